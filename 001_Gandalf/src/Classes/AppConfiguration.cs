@@ -1,0 +1,12 @@
+namespace Gandalf.Classes
+{
+    /// <summary>
+    /// Selects which environment the app runs against.
+    /// </summary>
+    public enum AppConfiguration
+    {
+        Simulator,
+        Test,
+        Production
+    }
+}

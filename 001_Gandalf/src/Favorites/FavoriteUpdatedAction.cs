@@ -1,0 +1,12 @@
+namespace Gandalf.Favorites
+{
+    /// <summary>
+    /// The kind of change reported by FavoriteUpdated.
+    /// </summary>
+    public enum FavoriteUpdatedAction
+    {
+        Inserted,
+        Updated,
+        Deleted,
+    }
+}

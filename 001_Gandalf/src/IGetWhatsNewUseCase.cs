@@ -1,0 +1,12 @@
+namespace Gandalf
+{
+    /// <summary>
+    /// Builds the "what's new" content to display.
+    /// </summary>
+    public interface IGetWhatsNewUseCase
+    {
+
+        WhatsNewModel Execute();
+
+    }
+}

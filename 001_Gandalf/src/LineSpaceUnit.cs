@@ -1,0 +1,12 @@
+namespace Gandalf
+{
+    /// <summary>
+    /// Unit used to interpret a line-spacing value.
+    /// </summary>
+    public enum LineSpaceUnit
+    {
+        Default,
+        Points,
+        Lines
+    }
+}

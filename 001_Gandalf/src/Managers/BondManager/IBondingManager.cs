@@ -1,0 +1,14 @@
+using System.Threading.Tasks;
+using CyveZo.App.Model.Managers.Scanning;
+
+namespace Gandalf.Managers.BondManager
+{
+    /// <summary>
+    /// Checks and creates the Bluetooth bond for a scanned pair.
+    /// </summary>
+    public interface IBondingManager
+    {
+        bool IsBondStateCorrect();
+        Task CreateBond(BleScanPair scanPair);
+    }
+}

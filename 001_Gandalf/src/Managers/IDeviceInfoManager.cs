@@ -1,0 +1,12 @@
+namespace Gandalf.Managers
+{
+	using CyveZo.App.Cloud;
+
+	public interface IDeviceInfoManager
+	{
+		/// <summary>
+		/// Builds the device info sent to the cloud around a notification handle.
+		/// </summary>
+		IDeviceInfo CreateDeviceInfo(string pnsHandle);
+	}
+}

@@ -1,0 +1,11 @@
+namespace Gandalf.Managers.LoggingManager
+{
+    /// <summary>
+    /// Picks between the app log and the user log.
+    /// </summary>
+    public enum LogType
+    {
+        Logs,
+        UserLogs
+    }
+}

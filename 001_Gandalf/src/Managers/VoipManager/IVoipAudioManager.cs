@@ -1,0 +1,20 @@
+using System;
+
+namespace Gandalf.Managers.VoipManager
+{
+    /// <summary>
+    /// Where call audio is played: phone speaker or hearing instruments.
+    /// </summary>
+    public enum VoipAudioRoute
+    {
+        Speaker = 0,
+        HI
+    }
+
+    public interface IVoipAudioManager
+    {
+        void RouteAudio(VoipAudioRoute audioRoute);
+        void Dispose();
+        event EventHandler<VoipAudioRoute> VoipAudioRouteChanged;
+    }
+}

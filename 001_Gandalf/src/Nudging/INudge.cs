@@ -1,0 +1,25 @@
+namespace Gandalf.Nudging
+{
+	/// <summary>
+	/// NoTip is 0, the value for no tip.
+	/// </summary>
+	public enum TipType
+	{
+		NoTip = 0,
+		MotivationalTip,
+		FunctionalTip
+	}
+
+	/// <summary>
+	/// Shows tips and counts their use per item.
+	/// </summary>
+	public interface INudge
+	{
+		NudgeInformation NudgeMessage { get; set; }
+		void InitNudging();
+		void SetNudgeMessage();
+		void NudginghandleGotIt(NudgeInformation nudgemessage);
+		void NudginghandleNoThanks();
+		void IncrementNudgeUsecount(int nudgeItem);
+	}
+}

@@ -1,0 +1,16 @@
+using Gandalf.Managers.FlowNavigationManager;
+using CyveZo.App.Model.Managers.Scanning;
+
+namespace Gandalf.PairingFlow.ViewModels
+{
+    /// <summary>
+    /// NotSelected comes first so that it is the default value of the enum.
+    /// </summary>
+    public enum PairingFlowHearingInstrumentType
+    {
+        NotSelected,
+        RechargeableBehindTheEar,
+        RechargeableInTheEar,
+        Replaceable,
+    }
+}

@@ -1,0 +1,22 @@
+namespace Gandalf
+{
+    /// <summary>
+    /// Side of the hearing instruments a program applies to.
+    /// </summary>
+    public enum ProgramSide
+    {
+        Both,
+        Left,
+        Right
+    }
+
+    /// <summary>
+    /// Whether a program change came from the user or from location.
+    /// </summary>
+    public enum ProgramTriggerSource
+    {
+        User,
+        Location
+    }
+
+}

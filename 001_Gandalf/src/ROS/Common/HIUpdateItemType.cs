@@ -1,0 +1,12 @@
+namespace Gandalf.ROS.Common
+{
+    /// <summary>
+    /// NotSupported is the first value, the default.
+    /// </summary>
+    public enum HIUpdateItemType
+    {
+        NotSupported,
+        RFT,
+        RFU,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Gandalf.ROS
+{
+    /// <summary>
+    /// Whether a remote action runs now or later.
+    /// </summary>
+    public enum RosRemoteActionType
+    {
+        Now,
+        Later,
+    }
+}

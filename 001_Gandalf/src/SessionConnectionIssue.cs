@@ -1,0 +1,13 @@
+namespace Gandalf
+{
+    /// <summary>
+    /// Reason a session connection failed. None means no issue.
+    /// </summary>
+    public enum SessionConnectionIssue
+    {
+        None,
+        NotKnown,
+        AuthorizationFailure,
+        NoNetwork
+    }
+}

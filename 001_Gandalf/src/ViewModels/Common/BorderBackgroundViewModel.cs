@@ -1,0 +1,34 @@
+using MvvmCross.Core.ViewModels;
+
+namespace Gandalf.ViewModels.Common
+{
+    /// <summary>
+    /// Fill and border colours for a background; each set raises a change even for an unchanged
+    /// value.
+    /// </summary>
+    public class BorderBackgroundViewModel : MvxViewModel
+    {
+        private PelnoDor _fillColor;
+        private PelnoDor _borderColor;
+
+        public PelnoDor FillColor
+        {
+            get { return _fillColor; }
+            set
+            {
+                _fillColor = value;
+                RaisePropertyChanged("FillColor");
+            }
+        }
+
+        public PelnoDor BorderColor
+        {
+            get { return _borderColor; }
+            set
+            {
+                _borderColor = value;
+                RaisePropertyChanged("BorderColor");
+            }
+        }
+    }
+}

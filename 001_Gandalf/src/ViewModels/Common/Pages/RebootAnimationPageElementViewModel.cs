@@ -1,0 +1,29 @@
+namespace Gandalf.ViewModels.Common.Pages
+{
+    public class RebootAnimationPageElementViewModel : PageElementViewModel
+    {
+        /// <summary>
+        /// The clip name is passed to the view as is; null means no clip has been set.
+        /// </summary>
+        private string videoClip;
+        public string VideoClip
+        {
+            get => this.videoClip;
+            set => this.SetProperty(ref this.videoClip, value, nameof(this.VideoClip));
+        }
+
+        private PelnoDor cardColor = SharedThemeManager.LightTheme.Background2;
+        public PelnoDor CardColor
+        {
+            get => this.cardColor;
+            set => this.SetProperty(ref this.cardColor, value, nameof(this.CardColor));
+        }
+
+        private PelnoDor backgroundColor = SharedThemeManager.LightTheme.Background;
+        public PelnoDor BackgroundColor
+        {
+            get => this.backgroundColor;
+            set => this.SetProperty(ref this.backgroundColor, value, nameof(this.BackgroundColor));
+        }
+    }
+}

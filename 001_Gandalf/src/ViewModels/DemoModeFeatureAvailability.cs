@@ -1,0 +1,26 @@
+using Gandalf.Classes;
+using Gandalf.Managers.StartupManager.Rules;
+using Gandalf.Presenters;
+using MvvmCross.Core.ViewModels;
+using System;
+
+namespace Gandalf.ViewModels
+{
+    public class DemoModeFeatureAvailability : MvxViewModel, IRuleShowDialog<bool>
+    {
+        public void Execute()
+        {
+            DialogViewModel.ShowDialog(title: new StringsIds("AdvTitleDemo"), message: new StringsIds("AdvDemo"), maximumHorizontalWidth: float.NaN, dialogPlacement: DialogPlacement.NotSet, moveToIdleOnClick: false, makeTransparentOnClick: CompletionHandler, showFrameWhenSimultaneous: true, orientation: GNOrientation.Horizontal, uiTestId: UITestIDs.DialogBoxDemoModePricePoint);
+        }
+
+		/// <summary>
+		/// Always reports true; this dialog only informs and offers no choice.
+		/// </summary>
+		public event EventHandler<bool> OnCompletion;
+
+		private void CompletionHandler(DialogViewModel viewModel)
+		{
+			OnCompletion?.Invoke(this, true);
+		}
+	}
+}

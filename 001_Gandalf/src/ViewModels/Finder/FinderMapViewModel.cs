@@ -1,0 +1,56 @@
+using Gandalf.Classes;
+using Gandalf.Location;
+using Gandalf.Model;
+using Gandalf.ViewModels.Favorites;
+using Plugin.Geolocator.Abstractions;
+using Xamarin.Essentials;
+
+namespace Gandalf.ViewModels.Finder
+{
+    /// <summary>
+    /// Map of where the hearing instruments were last located; it adds a permission warning on top
+    /// of the base permission handling.
+    /// </summary>
+    public class FinderMapViewModel : MapLocationViewModel
+    {
+        public FinderMapViewModel(IHearingModel hearingModel, ILocationManager locationManager, ICrossPlatformPermissions crossPlatformPermissions) : base(hearingModel, locationManager, crossPlatformPermissions)
+        {}
+        
+        /// <summary>
+        /// Setting this refreshes both time strings; a null value throws because PastTime is read
+        /// immediately.
+        /// </summary>
+        public HiAnnotationModel PressedMarkerData
+        {
+            get => _pressedMarkerData;
+            set
+            {
+                _pressedMarkerData = value;
+
+                ReadableTimeString = GetHumanReadableTimeDifferenceFromNow(_pressedMarkerData.PastTime);
+                ReadableNewTimeString = GetTimeString(_pressedMarkerData);
+            }
+        }
+
+        /// <summary>
+        /// These are plain properties without change notification, so the view must reread them
+        /// after PressedMarkerData is set.
+        /// </summary>
+        public string ReadableTimeString { get; set; }
+        public string ReadableNewTimeString { get; set; }
+
+        private HiAnnotationModel _pressedMarkerData;
+
+
+
+
+
+        protected override void UpdateLocationPermissions(PermissionStatus permissionStatus)
+        {
+            base.UpdateLocationPermissions(permissionStatus);
+            // Runs after the base update, so the warning is checked against the permission state
+            // the base has already applied.
+            CheckLocationPermissionsWarning(permissionStatus);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using Gandalf.Classes;
+using Gandalf.SharedThemeManagers;
+using Gandalf.SharedThemeManagers.Themes;
+using Gandalf.ViewModels.Model;
+
+namespace Gandalf.ViewModels.Home
+{
+    /// <summary>
+    /// Both methods ignore the state passed in and always return the same dark theme color.
+    /// </summary>
+    public class UXColorCodes
+    {
+        public static CyveZo.Gandalf.PelnoDor FromMixInTypeBrand(HIMixInState state)
+        {
+            return SharedThemeManager.DarkTheme.Brand;
+        }
+
+        public static CyveZo.Gandalf.PelnoDor FromMixInType(HIMixInState state)
+        {
+            return SharedThemeManager.DarkTheme.SliderStreamer;
+        }
+    }
+}

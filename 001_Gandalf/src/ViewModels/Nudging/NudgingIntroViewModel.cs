@@ -1,0 +1,26 @@
+using MvvmCross.Core.ViewModels;
+using Gandalf.ROS.Common;
+using Gandalf.ViewModels.Common.Pages;
+using Gandalf.Managers;
+using Gandalf.ViewModels.Common;
+using Gandalf.Classes;
+using CyveZo.App.Tracking.Gandalf.Extensions;
+using Gandalf.Nudging;
+using Persistence;
+using Gandalf.UI;
+using IoC;
+
+namespace Gandalf.ViewModels.Nudging
+{
+	/// <summary>
+	/// The intro screen keeps all its behaviour in AbstractNudgingIntroViewModel and adds nothing
+	/// of its own.
+	/// </summary>
+	public class NudgingIntroViewModel : AbstractNudgingIntroViewModel
+	{
+		public NudgingIntroViewModel()
+		{
+
+		}
+	}
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using Gandalf.Helpers;
+using Gandalf.Model;
+using Gandalf.Nudging;
+using Gandalf.Planning;
+using MvvmCross.Core.ViewModels;
+using MvvmCross.Platform;
+
+namespace Gandalf.ViewModels.Nudging
+{
+    /// <summary>
+    /// Dialog that shows a motivational nudge with no associated tip type.
+    /// </summary>
+    public class NudgingMotivationalDialogViewModel : NudgingDialogBaseViewModel
+    {
+        public static void ShowMotivationalDialog(NudgeInformation nudgeMessage, IEnumerable<NudgingDialogButtonViewModel> buttons)
+        {
+            // The base ShowDialog call yields the Guid that the local overload passes on as the
+            // navigation parameter.
+            ShowDialog(NudgingDialogBaseViewModel.ShowDialog(nudgeMessage, buttons, null, TipType.NoTip));
+        }
+
+        public static void ShowDialog(Guid id)
+        {
+            // The anonymous object's property name "id" becomes the navigation parameter key, so
+            // it must match the parameter the view model reads.
+            NavigationHelper.ShowViewModel<NudgingMotivationalDialogViewModel>(new
+            {
+                id
+            });
+        }
+    }
+
+}

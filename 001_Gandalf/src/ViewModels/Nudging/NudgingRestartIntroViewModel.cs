@@ -1,0 +1,27 @@
+using MvvmCross.Core.ViewModels;
+using Gandalf.ROS.Common;
+using Gandalf.ViewModels.Common.Pages;
+using Gandalf.Managers;
+using Gandalf.ViewModels.Common;
+using Gandalf.Classes;
+using CyveZo.App.Tracking.Gandalf.Extensions;
+using Gandalf.Nudging;
+using Persistence;
+using Gandalf.UI;
+using IoC;
+
+namespace Gandalf.ViewModels.Nudging
+{
+	/// <summary>
+	/// Shown from the restart page when the restart-intro setting is on; all behaviour is in
+	/// AbstractNudgingIntroViewModel.
+	/// </summary>
+	public class NudgingRestartIntroViewModel : AbstractNudgingIntroViewModel
+	{
+		public NudgingRestartIntroViewModel ()
+		{
+			
+		}
+
+	}
+}

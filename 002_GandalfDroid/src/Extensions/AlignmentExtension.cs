@@ -1,0 +1,30 @@
+using Android.Views;
+
+namespace Gandalf.Droid.Extensions
+{
+    public static class AlignmentExtension
+    {
+        /// <summary>
+        /// Maps a shared Alignment to Android gravity. Any value without its own case, including
+        /// members added later, falls back to Left, the same result as Alignment.Left.
+        /// </summary>
+        public static GravityFlags ToGravityFlags(this Alignment alignment)
+        {
+            switch (alignment)
+            {
+                case Alignment.Right:
+                    return GravityFlags.Right;
+                case Alignment.Left:
+                    return GravityFlags.Left;
+                case Alignment.Center:
+                    return GravityFlags.Center;
+                case Alignment.Bottom:
+                    return GravityFlags.Bottom;
+                case Alignment.Top:
+                    return GravityFlags.Top;
+                default:
+                    return GravityFlags.Left;
+            }
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using Android.App;
+using Android.Content;
+using FFImageLoading;
+using Gandalf.ViewModels.FittingRating;
+using Common.Logging;
+using MvvmCross.Platform;
+
+namespace Gandalf.Droid.Platform.Notifications
+{
+    /// <summary>
+    /// Dismisses the pending fitting rating notification, then asks the repository to remind later;
+    /// the intent action is read but not used.
+    /// </summary>
+    [BroadcastReceiver (Enabled = true)]
+    public class NotificationRateLaterReceiver : BroadcastReceiver
+    {
+        public override void OnReceive (Context context, Intent intent)
+        {
+            // clean the pending notification.
+            NotificationManager notificationManager = NotificationManager.FromContext (context);
+            // The notification id is the string resource id, matching the id
+            // DroidLocalNotification posts with.
+            notificationManager.Cancel (Resource.String.FittingRating_Notification_ChannelID);
+            notificationManager.Dispose ();
+
+            var action = intent.Action;
+
+            // stop the cycle.
+            Mvx.GetSingleton<IFittingRatingRepository> ().RemindAnotherTime ();
+        }
+    }
+}

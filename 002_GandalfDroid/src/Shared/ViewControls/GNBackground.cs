@@ -1,0 +1,45 @@
+using Android.Content;
+using Android.Graphics;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using Gandalf.Droid.Shared.ViewControls.Base;
+using Gandalf.ViewModels.Common;
+
+namespace Gandalf.Droid.Shared.ViewControls
+{
+	/// <summary>
+	/// Full-size background image; FitXy stretches it to the view bounds without keeping its aspect
+	/// ratio.
+	/// </summary>
+	[Register("gandalf/droid/shared/viewcontrols/GNBackground")]
+	public class GNBackground : ImageBase<GNBackground, FrameBackground>
+	{
+		public GNBackground(Context context) : base(context)
+		{
+			Initialize();
+		}
+
+		public GNBackground(Context context, IAttributeSet attrs) : base(context, attrs)
+		{
+			Initialize();
+		}
+
+		public GNBackground(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
+		{
+			Initialize();
+		}
+
+		private void Initialize()
+		{
+			SetScaleType(ScaleType.FitXy);
+		}
+
+		protected override void OnPrepareControl(MvvmCross.Binding.BindingContext.MvxFluentBindingDescriptionSet<GNBackground, FrameBackground> set)
+		{
+			set.Bind().For("BackgroundColor").To(vm => vm.BackgroundColor);
+			set.Bind().For("ImageSrc").To(vm => vm.BackgroundImage);
+		}
+	}
+}

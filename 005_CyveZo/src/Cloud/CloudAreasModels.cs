@@ -1,0 +1,63 @@
+namespace Cloud
+{
+    /// <summary>
+    /// The numbers are explicit because they are exchanged with the service.
+    /// </summary>
+    public enum RFXType
+    {
+        RFT = 1,
+        RFU = 2
+    }
+
+    public enum RfxPackageInfoType
+    {
+        Undefined = -1,
+        RFTDispenser = 0,
+        RFTRestore = 1,
+        RFTUpdate = 2,
+        RFTSettings = 3
+    }
+
+    /// <summary>
+    /// The 300 range is the wire code for each step, so never renumber; Undefined is the only value
+    /// not sent by the service.
+    /// </summary>
+    public enum RFTStatus
+    {
+        Undefined = 0,
+        SavedInCloud = 300,
+        SentToApp = 301,
+        DownloadedByApp = 302,
+        AcceptedAndAppliedByApp = 303,
+        DeletedByDispenser = 304,
+        Failed = 305,
+        RejectedByApp = 306
+    }
+
+    /// <summary>
+    /// The values do not follow lifecycle order; Closed is 1 and Sent is 3.
+    /// </summary>
+    public enum RSRStatus
+    {
+        Undefined = 0,
+        Sent = 3,
+        Failed = 2,
+        Closed = 1
+    }
+
+    /// <summary>
+    /// The 500 range is the wire code for each step and must stay fixed.
+    /// </summary>
+    public enum RFUStatus
+    {
+        Undefined = 0,
+        UploadedToCloud = 500,
+        ApprovedToDownload = 501,
+        NotifiedtoApp = 502,
+        DownloadedByApp = 503,
+        AcceptedbyApp = 504,
+        Failed = 505,
+        RejectedbyApp = 506,
+        DeletedByAdmin = 507
+    }
+}

@@ -1,0 +1,12 @@
+namespace CyveZo.App.Cloud
+{
+    /// <summary>
+    /// Tracks progress of registration with the service.
+    /// </summary>
+    public enum CloudManagerRegistrationState
+    {
+        NotRegistered,
+        Registering,
+        Registered
+    }
+}

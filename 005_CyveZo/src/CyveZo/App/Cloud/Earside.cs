@@ -1,0 +1,12 @@
+namespace CyveZo.App.Cloud
+{
+    /// <summary>
+    /// Values start at 1, so a default of 0 matches no named side.
+    /// </summary>
+    public enum Earside
+    {
+        Left = 1,
+        Right = 2,
+        Both = 3
+    }
+}

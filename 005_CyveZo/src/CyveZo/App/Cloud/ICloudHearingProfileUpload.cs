@@ -1,0 +1,13 @@
+using System.Threading.Tasks;
+
+namespace CyveZo.App.Cloud
+{
+    /// <summary>
+    /// HIPPA compliance
+    /// <para> Cloud manager should be decommissioned </para>
+    /// </summary>
+    public interface ICloudHearingProfileUpload
+    {
+        Task<bool> UploadHearingProfile(string hearingProfile);
+    }
+}

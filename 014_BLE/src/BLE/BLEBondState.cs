@@ -1,0 +1,13 @@
+namespace BLE
+{
+	/// <summary>
+	/// OS-level pairing state; Unavailable covers platforms that expose no bond state.
+	/// </summary>
+	public enum BLEBondState
+	{
+		Unbounded,
+		Bonding,
+		Bonded,
+		Unavailable
+	}
+}

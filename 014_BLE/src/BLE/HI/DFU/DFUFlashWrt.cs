@@ -1,0 +1,9 @@
+namespace BLE.HI.DFU
+{
+    /// <summary>
+    /// Plain property with no decoding of its own.
+    /// </summary>
+    public class DFUFlashWrt : PlatformProperty
+    {
+    }
+}

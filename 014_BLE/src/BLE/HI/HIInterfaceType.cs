@@ -1,0 +1,16 @@
+namespace BLE.HI
+{
+	/// <summary>
+	/// Protocol family spoken by a connected instrument.
+	/// </summary>
+	public enum HIInterfaceType
+	{
+		ThirdParty,
+		Palpatine4,
+		Palpatine5,
+		DFU,
+		Palpatine6,
+		Dooku1,
+		Dooku2
+	}
+}

@@ -1,0 +1,21 @@
+namespace BLE.HI
+{
+	/// <summary>
+	/// Progresses from NotTrustedConnected through a waiting state to TrustedConnected once a
+	/// trusted bond exists.
+	/// </summary>
+	public enum HIPlatformConnectionState
+	{
+		Disconnected,
+		Connecting,
+		NotTrustedConnected,
+		StartingTrustedBond,
+		WaitingForBoot,
+		WaitingForPasscode,
+		WaitingForDFUBond,
+		TrustedConnected
+	}
+
+
+
+}

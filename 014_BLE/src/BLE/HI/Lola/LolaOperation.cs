@@ -1,0 +1,9 @@
+namespace BLE.HI.Lola
+{
+    /// <summary>
+    /// Plain property with no decoding of its own.
+    /// </summary>
+    public class LolaOperation : PlatformProperty
+    {
+    }
+}

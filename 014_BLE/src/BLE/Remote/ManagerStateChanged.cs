@@ -1,0 +1,4 @@
+namespace BLE.Remote
+{
+	public delegate void ManagerStateChanged (ManagerState state);
+}

@@ -1,0 +1,15 @@
+namespace CyveZo.App.BLE
+{
+    public class BLEHostInformation
+    {
+        public string HostName { get; set; }
+        public string Version { get; set; }
+        public string OSBuild { get; set; }
+        public string OSVersion { get; set; }
+        public string OSSDKVersion { get; set; }
+
+        public BLEHostInformation()
+        {
+        }
+    }
+}

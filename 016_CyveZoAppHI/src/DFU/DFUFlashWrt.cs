@@ -1,0 +1,11 @@
+using CyveZo.App.HI.Platform;
+
+namespace CyveZo.App.HI.DFU
+{
+    /// <summary>
+    /// Marker property with no extra members.
+    /// </summary>
+    public class DFUFlashWrt : PlatformProperty
+    {
+    }
+}

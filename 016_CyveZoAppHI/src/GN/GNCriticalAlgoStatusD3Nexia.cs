@@ -1,0 +1,12 @@
+using CyveZo.App.Common;
+
+namespace CyveZo.App.HI.GN
+{
+	/// <summary>
+	/// Four-program variant, so Data must be exactly 8 bytes to be decoded.
+	/// </summary>
+	public class GNCriticalAlgoStatusD3Nexia: GNCriticalAlgoStatus
+	{
+        protected override int NB_OF_HI_PROGRAMS { get { return 4; } }
+	}
+}

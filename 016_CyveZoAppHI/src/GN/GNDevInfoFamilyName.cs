@@ -1,0 +1,11 @@
+namespace CyveZo.App.HI.GN
+{
+	public class GNDevInfoFamilyName : StringProperty
+	{
+		public string GetDevInfoFamilyName()
+		{
+			// Returns the cached value; no read is issued.
+			return GetString();
+		}
+	}
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace CyveZo.App.HI.GN
+{
+	public class GNDevInfoPrivateLabelID : HI.Platform.PlatformProperty
+	{
+		public ushort GetDevInfoPrivateLabelID()
+		{
+			// Requires exactly 2 bytes; otherwise 0.
+			if (Data != null && Data.Length == 2)
+			{
+				return BitConverter.ToUInt16(Data, 0);
+			}
+			return 0;
+		}
+
+		public override string ToString() => GetDevInfoPrivateLabelID().ToString();
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace CyveZo.App.HI.GN
+{
+	public class GNDevInfoProductID : StringProperty
+	{
+		public string GetDevInfoProductID()
+		{
+			// Trailing spaces pad the fixed-width field on the device.
+			return GetString().TrimEnd(' ');
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using CyveZo.App.Common;
+
+namespace CyveZo.App.HI.GN
+{
+	/// <summary>
+	/// Changes only the separator rule in ToString; the number of rows still comes from the label
+	/// arrays.
+	/// </summary>
+	public class GNInputModeD3Nexia : GNInputMode
+	{
+        protected override int NB_OF_HI_PROGRAMS { get { return 4; } }
+	}
+}

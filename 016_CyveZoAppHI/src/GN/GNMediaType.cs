@@ -1,0 +1,17 @@
+namespace CyveZo.App.HI.GN
+{
+    public class GNMediaType : Platform.PlatformProperty
+    {
+        /// <summary>
+        /// Only a two-byte value is returned; anything else gives null.
+        /// </summary>
+        public byte[] GetMediaType()
+        {
+            if (Data != null && Data.Length == 2)
+            {
+                return Data;
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Threading.Tasks;
+
+namespace CyveZo.App.HI.GN
+{
+    /// <summary>
+    /// Thin alias over the program index selector.
+    /// </summary>
+    public class GNProgramNameSelector : ProgramIndexSelectorProperty
+    {
+        public byte GetProgramNameSelector()
+        {
+            return GetProgramIndexSelector();
+        }
+
+        public async Task SetProgramNameSelector(byte programIndex)
+        {
+            await SetProgramIndexSelector(programIndex);
+        }
+    }
+}

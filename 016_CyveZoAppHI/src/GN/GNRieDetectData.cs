@@ -1,0 +1,13 @@
+namespace CyveZo.App.HI.GN
+{
+    public class GNRieDetectData : Platform.PlatformProperty
+    {
+        /// <summary>
+        /// Prints the array type name, not its contents, and needs non-null Data.
+        /// </summary>
+        public override string ToString()
+        {
+            return Data.ToString();
+        }
+    }
+}

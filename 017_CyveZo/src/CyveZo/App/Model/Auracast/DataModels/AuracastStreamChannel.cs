@@ -1,0 +1,10 @@
+namespace CyveZo.App.Model.Auracast.DataModels
+{
+    /// <summary>
+    /// Raw BLE data for one channel of a broadcast stream.
+    /// </summary>
+    public class AuracastStreamChannel
+    {
+        public byte[] BleData { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using CyveZo.App.Model.Auracast.Enums;
+
+namespace CyveZo.App.Model.Auracast.EventArgs
+{
+    /// <summary>
+    /// Carries the stream status code raised by the Auracast manager.
+    /// </summary>
+    public class AuracastStreamStatusEventArgs : System.EventArgs
+    {
+        public StreamStatusCodes Code { get; set; } 
+    }
+}

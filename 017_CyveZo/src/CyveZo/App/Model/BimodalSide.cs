@@ -1,0 +1,12 @@
+namespace CyveZo.App.Model
+{
+	/// <summary>
+	/// None is the default value of zero.
+	/// </summary>
+	public enum BimodalSide
+	{
+		None,
+		Left,
+		Right
+	}
+}

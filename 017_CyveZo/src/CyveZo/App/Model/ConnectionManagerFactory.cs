@@ -1,0 +1,61 @@
+using CyveZo.App.BLE;
+using CyveZo.App.Common;
+using CyveZo.App.HI;
+using CyveZo.App.Model;
+using CyveZo.App.Model.MobileDevice;
+using CyveZo.App.Model.PairingProvider;
+using CyveZo.App.Persistence;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace CyveZo.App.Model
+{
+    /// <summary>
+    /// Resolves each service in turn, then builds and initialises the manager. Dependencies must
+    /// list the same types, so keep both in step when a constructor argument changes.
+    /// </summary>
+    public class ConnectionManagerFactory : IManagerFactory, ICreator<object>
+    {
+
+        public async Task<object> CreateInstance()
+        {
+            var pairingProvider = await Singleton.Get<IPairingProvider>();
+            var connectionConfigurationManager = await Singleton.Get<IConnectionManagerConfiguration>();
+            var persistenceManager = await Singleton.Get<CyveZo.App.Persistence.IPersistenceManager>();
+            var hearingModel = await Singleton.Get<IHearingModel>();
+            var bleManager = await Singleton.Get<IBLEManager>();
+            var hiPlatformDeviceManager = await Singleton.Get<IHIPlatformDeviceManager>();
+            var mobileDeviceCapabilities = await Singleton.Get<IMobileDeviceCapabilities>();
+            var tracer = await Singleton.Get<CyveZo.App.Tracing.ITracer>();
+            var manager = new FastConnectionManager(HearingInstrumentCheckerJSON.Services, pairingProvider, connectionConfigurationManager, persistenceManager, hearingModel, bleManager,
+                hiPlatformDeviceManager,
+                mobileDeviceCapabilities,
+                tracer);
+            // Awaited before returning, so callers never receive a manager that has not been
+            // initialised.
+            await manager.Initialize();
+
+            return manager;
+        }
+
+        public List<Type> Dependencies
+        {
+            get
+            {
+                return new List<Type>() {
+                    typeof(IPairingProvider),
+                    typeof(IConnectionManagerConfiguration),
+                    typeof(IPersistenceManager),
+                    typeof(IHearingModel),
+                    typeof(IBLEManager),
+                    typeof(IHIPlatformDeviceManager),
+                    typeof(IMobileDeviceCapabilities),
+                    typeof(CyveZo.App.Tracing.ITracer)
+                };
+            }
+        }
+        public ManagerInitializationMode InitializationMode { get => ManagerInitializationMode.Synchronous; }
+
+    }
+}

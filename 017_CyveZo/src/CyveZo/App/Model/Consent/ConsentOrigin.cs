@@ -1,0 +1,12 @@
+namespace CyveZo.App.Model.Consent
+{
+    /// <summary>
+    /// Undefined is 0 and the default.
+    /// </summary>
+    public enum ConsentOrigin
+    {
+        Undefined,
+        FittingSoftware,
+        App
+    }
+}

@@ -1,0 +1,8 @@
+namespace CyveZo.App.Model
+{
+	public enum HIBatteryChargingState
+	{
+		NotCharging,
+		Charging
+	}
+}

@@ -1,0 +1,17 @@
+using System.Threading.Tasks;
+using CyveZo.App.Common;
+
+namespace CyveZo.App.Model
+{
+    /// <summary>
+    /// Each call returns a new checker with HearingInstrumentInfo at its default value. Assign it
+    /// before running any check.
+    /// </summary>
+    public class HearingInstrumentCheckerFactory : ICreator<HearingInstrumentCheckerBase>
+    {
+        public Task<HearingInstrumentCheckerBase> CreateInstance()
+        {
+            return Task.FromResult(new HearingInstrumentCheckerBase());
+        }
+    }
+}

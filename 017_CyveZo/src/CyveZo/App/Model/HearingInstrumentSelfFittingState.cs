@@ -1,0 +1,12 @@
+namespace CyveZo.App.Model
+{
+	/// <summary>
+	/// NotStarted is the default value of zero.
+	/// </summary>
+	public enum HearingInstrumentSelfFittingState
+	{
+		NotStarted,
+		HearingProfileAssesment,
+		HearingProfilePersonalizationDemo
+	}
+}

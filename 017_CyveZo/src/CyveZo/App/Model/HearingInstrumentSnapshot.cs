@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using CyveZo.App.HI;
+
+namespace CyveZo.App.Model
+{
+    /// <summary>
+    /// Holds a device's settings. FeatureToFeatureValue is get-only, so callers fill it but cannot
+    /// replace it.
+    /// </summary>
+    public class HearingInstrumentSnapshot
+    {
+        public SnapshotContents ContentsFlag { get; set; }
+        public ProgramIndex ProgramIndex { get; set; }
+        public Dictionary<string, string> FeatureToFeatureValue { get; } = new Dictionary<string, string>();
+        public Volume MicrophoneVolume { get; set; }
+        public Volume DeviceVolume { get; set; }
+        public GainInfo GainInfo { get; set; }
+
+        public override bool Equals(object obj)
+        {
+            return obj is HearingInstrumentSnapshot snapshot &&
+                   ContentsFlag == snapshot.ContentsFlag &&
+                   ProgramIndex == snapshot.ProgramIndex &&
+                   EqualityComparer<Volume>.Default.Equals(MicrophoneVolume, snapshot.MicrophoneVolume) &&
+                   EqualityComparer<Volume>.Default.Equals(DeviceVolume, snapshot.DeviceVolume) &&
+                   EqualityComparer<Dictionary<string, string>>.Default.Equals(FeatureToFeatureValue, snapshot.FeatureToFeatureValue) &&
+                   EqualityComparer<GainInfo>.Default.Equals(GainInfo, snapshot.GainInfo);
+        }
+        public override int GetHashCode()
+        {
+            int hashCode = 365092343;
+            // Combines the same fields Equals uses. Multiplication overflow wraps in the default
+            // unchecked context.
+            hashCode = hashCode * -1521134295 + ContentsFlag.GetHashCode();
+            hashCode = hashCode * -1521134295 + ProgramIndex.GetHashCode();
+            hashCode = hashCode * -1521134295 + EqualityComparer<Volume>.Default.GetHashCode(MicrophoneVolume);
+            hashCode = hashCode * -1521134295 + EqualityComparer<Volume>.Default.GetHashCode(DeviceVolume);
+            hashCode = hashCode * -1521134295 + EqualityComparer<Dictionary<string, string>>.Default.GetHashCode(FeatureToFeatureValue);
+            hashCode = hashCode * -1521134295 + EqualityComparer<GainInfo>.Default.GetHashCode(GainInfo);
+            return hashCode;
+        }
+    }
+}

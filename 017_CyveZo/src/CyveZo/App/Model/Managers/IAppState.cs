@@ -1,0 +1,18 @@
+namespace CyveZo.App.Model.Managers
+{
+    /// <summary>
+    /// Read-only view of whether the app is active and whether it is focused.
+    /// </summary>
+    public interface IAppState
+    {
+        bool IsAppActive
+        {
+            get;
+        }
+
+        bool IsAppFocused
+        {
+            get;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace CyveZo.App.Model.Managers
+{
+    public interface IConnectionStateManager
+    {
+        Task Initialize();
+    }
+}

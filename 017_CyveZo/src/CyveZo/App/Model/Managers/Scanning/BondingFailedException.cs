@@ -1,0 +1,14 @@
+using System;
+
+namespace CyveZo.App.Model.Managers.Scanning
+{
+    /// <summary>
+    /// Carries no message or inner exception; the type alone signals that bonding failed.
+    /// </summary>
+    public class BondingFailedException : Exception
+    {
+        public BondingFailedException()
+        {
+        }
+    }
+}

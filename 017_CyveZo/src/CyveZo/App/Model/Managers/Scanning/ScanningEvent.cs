@@ -1,0 +1,13 @@
+namespace CyveZo.App.Model.Managers.Scanning
+{
+    /// <summary>
+    /// FoundCompleteHearingAids is 0 and the default.
+    /// </summary>
+    public enum ScanningEvent
+    {
+        FoundCompleteHearingAids = 0,
+        FoundIncompleteHearingAids,
+        FoundNoHearingAids,
+        ResolvingHearingAid
+    }
+}

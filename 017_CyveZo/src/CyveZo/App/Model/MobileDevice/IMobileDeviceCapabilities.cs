@@ -1,0 +1,16 @@
+namespace CyveZo.App.Model.MobileDevice
+{
+    /// <summary>
+    /// Auto is 0 and the default.
+    /// </summary>
+    public enum ConnectionMethod
+    {
+        Auto,
+        Direct
+    }
+
+    public interface IMobileDeviceCapabilities
+    {
+        ConnectionMethod RequiredConnectionMethod { get; }
+    }
+}

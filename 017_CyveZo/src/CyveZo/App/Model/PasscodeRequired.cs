@@ -1,0 +1,13 @@
+using System.Threading;
+using System.Threading.Tasks;
+
+using CyveZo.App.HI;
+
+namespace CyveZo.App.Model
+{
+    /// <summary>
+    /// Asynchronously returns a passcode for the given platform and is cancellable through the
+    /// token.
+    /// </summary>
+    public delegate Task<string> PasscodeRequired(IHIPlatform platform, CancellationToken cancellationToken);
+}

@@ -1,0 +1,20 @@
+using System.Threading.Tasks;
+using CyveZo.App.HI.GN;
+
+namespace CyveZo.App.Model.PlatformBinding.Pipes
+{
+    public class HIAccelerationTapConfigPipe : HIPlatformInstrumentPipe<GNAccelerometerTapConfig>
+    {
+        public override string[] ModelProperties => new string[] { "AnswerCallsTapFeatureEnabled", "ChangeProgramTapFeatureEnabled" };
+
+        public override void ValueChanged(GNAccelerometerTapConfig property, HearingInstrument instrument)
+        {
+        }
+
+        public override async Task ApplyValue(GNAccelerometerTapConfig property, HearingInstrument instrument)
+        {
+            // Write the enabled.
+            property.SetProgramAndCallEnable(instrument.ChangeProgramTapFeatureEnabled, instrument.AnswerCallsTapFeatureEnabled);
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Threading.Tasks;
+using CyveZo.App.HI.GN;
+
+namespace CyveZo.App.Model.PlatformBinding.Pipes
+{
+    public class HICurrentActiveStreamProgramPipe : HIPlatformInstrumentPipe<GNCurrentActiveStreamProgram>
+    {
+        public override string[] ModelProperties => new string[] { "CurrentStreamSourceSlotIndex" };
+
+        public override Task ApplyValue(GNCurrentActiveStreamProgram property, HearingInstrument instrument)
+        {
+            return property.SetCurrentStreamSource(System.Convert.ToByte(instrument.CurrentStreamSourceSlotIndex));
+        }
+
+        public override void ValueChanged(GNCurrentActiveStreamProgram property, HearingInstrument instrument)
+        {
+            var index = property.GetCurrentActiveStreamer();
+            instrument.CurrentStreamSourceSlotIndex = index;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace CyveZo.App.Model
+{
+    /// <summary>
+    /// None is 0 and the default. The other values follow declaration order.
+    /// </summary>
+    public enum ProductInformationDeviceConfiguration
+    {
+        None,
+        HighClosed,
+        HighOpen,
+        NormalClosed,
+        NormalOpen,
+        LowClosed,
+        LowOpen,
+        ExtendedClosed,
+        ExtendedOpen
+    }
+}

@@ -1,0 +1,16 @@
+namespace CyveZo.App.Model
+{
+    /// <summary>
+    /// None is 0 and the default. The other values follow declaration order.
+    /// </summary>
+    public enum ProductInformationPricePointFamily
+    {
+        None,
+        Regular,
+        Tinnitus,
+        Pediatric,
+        KeyAccountRegular,
+        KeyAccountTinnitus,
+        KeyAccountPediatric
+    }
+}

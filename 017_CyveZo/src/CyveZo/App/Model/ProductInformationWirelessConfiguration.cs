@@ -1,0 +1,12 @@
+namespace CyveZo.App.Model
+{
+    /// <summary>
+    /// None is 0 and the default. The other values follow declaration order.
+    /// </summary>
+    public enum ProductInformationWirelessConfiguration
+    {
+        None,
+        Wireless,
+        NonWireless
+    }
+}

@@ -1,0 +1,16 @@
+namespace CyveZo.App.Model
+{
+    /// <summary>
+    /// Values are explicit from 0 to 6. NoAccessory is 0 and the default.
+    /// </summary>
+    public enum ProgramAccessoryType
+    {
+        NoAccessory = 0,
+        SASType1 = 1,
+        SpouseMicType1 = 2,
+        SASType2 = 3,
+        SpouseMicType2 = 4,
+        SpouseMicProType2 = 5,
+        SpouseMicMicroType2 = 6,
+    }
+}

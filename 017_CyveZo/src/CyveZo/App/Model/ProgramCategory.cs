@@ -1,0 +1,41 @@
+using System;
+
+namespace CyveZo.App.Model
+{
+    /// <summary>
+    /// Values are explicit and sparse, and there is no member with value 0, so
+    /// default(ProgramCategory) has no name.
+    /// </summary>
+    public enum ProgramCategory
+    {
+        NoDevice = 1,
+
+        UnknownDeviceMixIn = 101,
+
+        Auracast = 111,
+
+        GNLEAudioTVStreamer = 120,
+
+        GNLEAudioSpouseMic = 121,
+
+        ProximityBTB = 190,
+        SASSlotA = 191,
+        SASSlotB = 192,
+        SASSlotC = 193,
+
+        DeviceTelecoil = 200,
+        DeviceStreamer = 201,
+
+        /// <summary>
+        /// DeviceDAI has the same value, 255, so ToString and Enum.GetName may return either name
+        /// for this value.
+        /// </summary>
+        DeviceAudioInput = 255,
+
+        // Deprecated
+        [Obsolete("Depricated, please use DeviceAudioInput instead")]
+        DeviceDAI = 255
+    }
+
+    public delegate void ProgramCategoriesUpdated();
+}

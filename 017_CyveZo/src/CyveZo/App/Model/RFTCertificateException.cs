@@ -1,0 +1,15 @@
+using System.Security;
+
+namespace CyveZo.App.Model
+{
+    public class RFTCertificateException : SecurityException
+    {
+        public RFTCertificateException()
+        {
+        }
+
+        public RFTCertificateException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace CyveZo.App.Model
+{
+    public class RFTRebootHIException : TimeoutException
+    {
+        public RFTRebootHIException()
+        {
+        }
+
+        public RFTRebootHIException(string message) : base(message)
+        {
+        }
+    }
+}

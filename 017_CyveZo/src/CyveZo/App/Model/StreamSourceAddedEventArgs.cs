@@ -1,0 +1,18 @@
+using System;
+using CyveZo.App.Model.Accessories;
+
+namespace CyveZo.App.Model
+{
+    /// <summary>
+    /// Raised for a single stream source that was added.
+    /// </summary>
+    public class StreamSourceAddedEventArgs : EventArgs
+    {
+        public StreamSource StreamSource { get; }
+
+        public StreamSourceAddedEventArgs(StreamSource streamSource)
+        {
+            StreamSource = streamSource;
+        }
+    }
+}

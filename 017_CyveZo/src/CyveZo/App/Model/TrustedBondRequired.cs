@@ -1,0 +1,7 @@
+namespace CyveZo.App.Model
+{
+    /// <summary>
+    /// Takes no arguments, so handlers must get any context elsewhere.
+    /// </summary>
+    public delegate void TrustedBondRequired();
+}
