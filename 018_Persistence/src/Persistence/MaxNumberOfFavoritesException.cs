@@ -1,4 +1,4 @@
-using CyveZo.App.Common;
+using Common;
 using System;
 
 namespace Persistence
