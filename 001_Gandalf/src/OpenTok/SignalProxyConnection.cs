@@ -6,7 +6,7 @@ namespace Gandalf.OpenTok
     using BLE.Remote;
     using Common;
     using Common.Logging;
-    using Common.Logging.LogProvider;
+    using static Common.Logging.LogProvider;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Newtonsoft.Json.Serialization;

@@ -7,7 +7,7 @@ namespace Gandalf.ReceiverInEar
     using Cloud.Extensions;
     using Common;
     using Common.Logging;
-    using Common.Logging.LogProvider;
+    using static Common.Logging.LogProvider;
     using Model;
     using Persistence;
     using CyveZo.XPlatform.HardwareExtensions;

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 using Model;
 using Common.Logging;
-using Common.Logging.LogProvider;
+using static Common.Logging.LogProvider;
 
 using Cloud.Extensions;
 

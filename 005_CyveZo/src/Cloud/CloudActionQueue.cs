@@ -7,7 +7,7 @@ using CyveZo.XPlatform.CloudCommonData.Models;
 
 using Common;
 using Common.Logging;
-using Common.Logging.LogProvider;
+using static Common.Logging.LogProvider;
 using Newtonsoft.Json;
 using Persistence;
 

@@ -2,7 +2,7 @@ namespace Gandalf.Cross.Logging
 {
     using System;
     using Common.Logging;
-    using Common.Logging.LogProvider;
+    using static Common.Logging.LogProvider;
     using MvvmCross.Platform.Platform;
 
     /// <summary>

@@ -6,7 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Common;
 using Common.Config;
-using Common.Logging.LogProvider;
+using static Common.Logging.LogProvider;
 using BLE.GATT;
 
 using Nito.AsyncEx;
