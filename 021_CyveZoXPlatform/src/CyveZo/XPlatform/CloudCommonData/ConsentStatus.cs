@@ -1,0 +1,21 @@
+namespace CyveZo.XPlatform.CloudCommonData
+{
+    /// <summary>
+    /// State of the patient's consent as the cloud keeps it.
+    /// </summary>
+    public enum ConsentStatus
+    {
+        WaitingForApproval,
+        Approved,
+        Accepted,
+        Renewed,
+        Downloaded,
+        Expired,
+        Revoked,
+        Deleted,
+        Discontinued,
+        Yes,
+        No,
+        LiteOnly,
+    }
+}

@@ -1,0 +1,9 @@
+namespace CyveZo.XPlatform.CloudCommonData.Models
+{
+    /// <summary>
+    /// Release notes of a firmware update.
+    /// </summary>
+    public class RFUReleaseNotesDataModel
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace CyveZo.XPlatform.CloudCommonData.Models
+{
+    /// <summary>
+    /// Kind of answer to an RSR question.
+    /// </summary>
+    public enum RSRQuestionnaireQuestionAnswerType
+    {
+        Other,
+    }
+}

@@ -1,0 +1,9 @@
+namespace CyveZo.XPlatform.CloudCommonData
+{
+    /// <summary>
+    /// Connection state of a live assistance session that the app reports.
+    /// </summary>
+    public enum TAAppConnectionStatus
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace CyveZo.XPlatform.Common
+{
+    /// <summary>
+    /// Which ear a hearing instrument or payload belongs to.
+    /// </summary>
+    public enum EarSide
+    {
+        Left,
+        Right,
+        Binaural,
+    }
+}
