@@ -17,5 +17,6 @@ namespace CyveZo.App.Tracking
         Unknown,
         Disabled,
         Enabled,
+        OfflineOnly,
     }
 }

@@ -1,0 +1,18 @@
+// Stand-in for MvvmCross 5.1 (not served): null-safe raising of events.
+using System;
+
+namespace MvvmCross.Platform
+{
+    public static class MvxDelegateExtensionMethods
+    {
+        public static void Raise(this EventHandler eventHandler, object sender)
+        {
+            eventHandler?.Invoke(sender, EventArgs.Empty);
+        }
+
+        public static void Raise<T>(this EventHandler<T> eventHandler, object sender, T args)
+        {
+            eventHandler?.Invoke(sender, args);
+        }
+    }
+}

@@ -1,0 +1,41 @@
+// Stand-in for MvvmCross 5.1 (not served): static trace that hands lines to the registered IMvxTrace.
+using MvvmCross.Platform.IoC;
+
+namespace MvvmCross.Platform.Platform
+{
+    /// <summary>
+    /// Lines go to the IMvxTrace registered in the container; without one they are dropped.
+    /// </summary>
+    public static class MvxTrace
+    {
+        private const string DefaultTag = "mvx";
+
+        public static void Trace(string message, params object[] args)
+        {
+            TaggedTrace(MvxTraceLevel.Diagnostic, DefaultTag, message, args);
+        }
+
+        public static void Trace(MvxTraceLevel level, string message, params object[] args)
+        {
+            TaggedTrace(level, DefaultTag, message, args);
+        }
+
+        public static void Warning(string message, params object[] args)
+        {
+            TaggedTrace(MvxTraceLevel.Warning, DefaultTag, message, args);
+        }
+
+        public static void TaggedTrace(string tag, string message, params object[] args)
+        {
+            TaggedTrace(MvxTraceLevel.Diagnostic, tag, message, args);
+        }
+
+        public static void TaggedTrace(MvxTraceLevel level, string tag, string message, params object[] args)
+        {
+            if (MvxSimpleIoCContainer.Instance.TryResolve(typeof(IMvxTrace), out var trace))
+            {
+                ((IMvxTrace)trace).Trace(level, tag, message, args);
+            }
+        }
+    }
+}
