@@ -10,12 +10,13 @@ namespace CyveZo.App.Tracking
     }
 
     /// <summary>
-    /// Unknown is the default value of this enum.
+    /// Unknown is the default value of this enum; Default is its other name.
     /// </summary>
     public enum NativeTrackerEnabled
     {
         Unknown,
         Disabled,
         Enabled,
+        Default = Unknown,
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Android.Content;
-using CyveZo.App.Common;
+using Common;
 
 namespace Persistence.Droid
 {

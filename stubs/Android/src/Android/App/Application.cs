@@ -1,0 +1,116 @@
+// Stand-in for Mono.Android (not served): Android.App.Application, the app's process-wide context.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Android.Bluetooth;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+
+namespace Android.App
+{
+    /// <summary>
+    /// Holds what every context of the process shares. Preferences are kept in memory for the life
+    /// of the process.
+    /// </summary>
+    public class Application : Context
+    {
+        private static Application _context;
+
+        private readonly Dictionary<string, ISharedPreferences> _preferences = new Dictionary<string, ISharedPreferences>();
+        private readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> _receivers = new List<(BroadcastReceiver, IntentFilter)>();
+        private readonly Lazy<BluetoothManager> _bluetoothManager = new Lazy<BluetoothManager>(() => new BluetoothManager());
+
+        public Application()
+        {
+            Interlocked.CompareExchange(ref _context, this, null);
+        }
+
+        public Application(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+            Interlocked.CompareExchange(ref _context, this, null);
+        }
+
+        /// <summary>
+        /// A process has one application: the first one made. When the app makes none, the host
+        /// makes a plain one, as Android does for an app that declares no Application class.
+        /// </summary>
+        public static Context Context
+        {
+            get
+            {
+                if (_context == null)
+                {
+                    new Application();
+                }
+
+                return _context;
+            }
+        }
+
+        public override Context ApplicationContext => this;
+
+        /// <summary>
+        /// The host has no manifest; the package is named after the namespace of the application
+        /// class, in lower case.
+        /// </summary>
+        public override string PackageName => (GetType().Namespace ?? GetType().Name).ToLowerInvariant();
+
+        public override Java.IO.File FilesDir
+        {
+            get
+            {
+                var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), PackageName, "files");
+                Directory.CreateDirectory(path);
+                return new Java.IO.File(path);
+            }
+        }
+
+        public override ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
+        {
+            lock (_preferences)
+            {
+                if (!_preferences.TryGetValue(name, out var preferences))
+                {
+                    preferences = new SharedPreferencesImpl();
+                    _preferences.Add(name, preferences);
+                }
+
+                return preferences;
+            }
+        }
+
+        public override Java.Lang.Object GetSystemService(string name) =>
+            name == BluetoothService ? _bluetoothManager.Value : null;
+
+        public override Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            lock (_receivers)
+            {
+                _receivers.Add((receiver, filter));
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Each receiver whose filter has the intent's action gets it on the main thread.
+        /// </summary>
+        public override void SendBroadcast(Intent intent)
+        {
+            List<BroadcastReceiver> receivers;
+            lock (_receivers)
+            {
+                receivers = _receivers.Where(r => r.Filter.HasAction(intent.Action)).Select(r => r.Receiver).ToList();
+            }
+
+            var mainHandler = new Handler(Looper.MainLooper);
+            foreach (var receiver in receivers)
+            {
+                mainHandler.Post(() => receiver.OnReceive(this, intent));
+            }
+        }
+    }
+}

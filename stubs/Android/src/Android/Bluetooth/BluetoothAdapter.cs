@@ -1,0 +1,32 @@
+// Stand-in for Mono.Android (not served): Android.Bluetooth.BluetoothAdapter, the host's Bluetooth adapter.
+using System.Threading;
+using Android.Bluetooth.LE;
+
+namespace Android.Bluetooth
+{
+    /// <summary>
+    /// An adapter with no radio: it is switched on, and nothing is in range.
+    /// </summary>
+    public sealed class BluetoothAdapter : Java.Lang.Object
+    {
+        public const string ActionStateChanged = "android.bluetooth.adapter.action.STATE_CHANGED";
+        public const string ActionConnectionStateChanged = "android.bluetooth.adapter.action.CONNECTION_STATE_CHANGED";
+
+        /// <summary>
+        /// The last PSM handed out; LE dynamic PSMs start at 0x80.
+        /// </summary>
+        private int _lastPsm = 0x7F;
+
+        internal BluetoothAdapter()
+        {
+        }
+
+        public State State => State.On;
+
+        public BluetoothLeScanner BluetoothLeScanner { get; } = new BluetoothLeScanner();
+
+        public BluetoothDevice GetRemoteDevice(string address) => new BluetoothDevice(address);
+
+        public BluetoothServerSocket ListenUsingL2capChannel() => new BluetoothServerSocket(Interlocked.Increment(ref _lastPsm));
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for Mono.Android (not served): Android.Bluetooth.GattStatus, the result of a GATT operation.
+namespace Android.Bluetooth
+{
+    public enum GattStatus
+    {
+        Success = 0,
+        ConnectionTimedOut = 147,
+    }
+}

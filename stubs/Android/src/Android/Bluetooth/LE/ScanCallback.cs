@@ -1,0 +1,7 @@
+// Stand-in for Mono.Android (not served): Android.Bluetooth.LE.ScanCallback, hears the results of a scan.
+namespace Android.Bluetooth.LE
+{
+    public abstract class ScanCallback : Java.Lang.Object
+    {
+    }
+}

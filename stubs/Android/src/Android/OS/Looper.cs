@@ -1,0 +1,48 @@
+// Stand-in for Mono.Android (not served): Android.OS.Looper, a thread that runs queued work in order.
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+
+namespace Android.OS
+{
+    /// <summary>
+    /// The main looper owns the host's main thread. Work it runs that awaits comes back to it, as
+    /// on the Android UI thread; an exception thrown there ends the process, as a crash does.
+    /// </summary>
+    public sealed class Looper : Java.Lang.Object
+    {
+        private static readonly Lazy<Looper> Main = new Lazy<Looper>(() => new Looper("main"));
+
+        private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+
+        private Looper(string name)
+        {
+            new Thread(Loop) { IsBackground = true, Name = name }.Start();
+        }
+
+        public static Looper MainLooper => Main.Value;
+
+        internal void Enqueue(Action action) => _queue.Add(action);
+
+        private void Loop()
+        {
+            SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
+            foreach (var action in _queue.GetConsumingEnumerable())
+            {
+                action();
+            }
+        }
+
+        private sealed class LooperSynchronizationContext : SynchronizationContext
+        {
+            private readonly Looper _looper;
+
+            public LooperSynchronizationContext(Looper looper)
+            {
+                _looper = looper;
+            }
+
+            public override void Post(SendOrPostCallback d, object state) => _looper.Enqueue(() => d(state));
+        }
+    }
+}

@@ -1,0 +1,26 @@
+// Stand-in for Mono.Android (not served): Java.Lang.Object, the base of every Java-backed class.
+using System;
+using Android.Runtime;
+
+namespace Java.Lang
+{
+    /// <summary>
+    /// No Java object stands behind the stand-in, so there is no handle to keep or release.
+    /// </summary>
+    public class Object : IDisposable
+    {
+        public Object()
+        {
+        }
+
+        public Object(IntPtr handle, JniHandleOwnership transfer)
+        {
+        }
+
+        public Class Class => Class.FromType(GetType());
+
+        public void Dispose()
+        {
+        }
+    }
+}
