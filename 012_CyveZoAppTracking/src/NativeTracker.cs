@@ -10,7 +10,7 @@ namespace CyveZo.App.Tracking
     }
 
     /// <summary>
-    /// Unknown is the default value of this enum.
+    /// Unknown is the default value of this enum; Default is its other name.
     /// </summary>
     public enum NativeTrackerEnabled
     {
@@ -18,5 +18,6 @@ namespace CyveZo.App.Tracking
         Disabled,
         Enabled,
         OfflineOnly,
+        Default = Unknown,
     }
 }
