@@ -1,9 +1,11 @@
+using CyveZo.App.CrashReporter;
+
 namespace CyveZo.App.Diagnostics.Firebase.Crashes;
 
 /// <summary>
 /// The platform-neutral Firebase crash reporter; the platform part talks to Crashlytics.
 /// </summary>
-public abstract class FirebaseCrashReporter
+public abstract class FirebaseCrashReporter : ICrashReporter
 {
     public abstract Task Initialize();
 
