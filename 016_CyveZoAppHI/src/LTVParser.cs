@@ -1,9 +1,9 @@
-using CyveZo.App.Common.DataStructures;
-using CyveZo.App.Common.Logging;
+using Common.DataStructures;
+using Common.Logging;
 using System;
 using System.Collections.Generic;
 
-namespace CyveZo.App.HI
+namespace BLE.HI
 {
     /// <summary>
     /// Parses records laid out as [length][type][value...], where length covers the type byte plus

@@ -1,12 +1,11 @@
 using System;
 using System.Text;
-using CyveZo.App.BLE;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI.GN;
-using CyveZo.App.HI.Platform;
+using BLE;
+using Common.Logging;
+using BLE.HI.GN;
 using CyveZo.XPlatform.Transform.Parsers;
 
-namespace CyveZo.App.HI
+namespace BLE.HI
 {
     /// <summary>
     /// Decides whether message integrity checking is used, based on the fit-protocol config byte,

@@ -12,12 +12,12 @@ using CyveZo.App.Accessory.Enums;
 using CyveZo.App.Accessory.FirmwareUpdate;
 using CyveZo.App.Accessory.Managers;
 using CyveZo.App.Accessory.Scanning;
-using CyveZo.App.BLE;
-using CyveZo.App.Common;
-using CyveZo.App.Common.Comparers;
-using CyveZo.App.Common.Extensions;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.Common.CyveZoCrypto;
+using BLE;
+using Common;
+using Common.Comparers;
+using Common.Extensions;
+using Common.Logging;
+using Common.CyveZoCrypto;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
 using CyveZo.XPlatform.Transform.Parsers;
 #endregion

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using CyveZo.App.Accessory.Enums;
 using CyveZo.App.Accessory.Managers;
 using CyveZo.App.Accessory.Scanning;
-using CyveZo.App.BLE;
+using BLE;
 
 namespace CyveZo.App.Accessory.Device
 {

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using CyveZo.App.Accessory.DataModels;
 using CyveZo.App.Accessory.Enums;
 using CyveZo.App.Accessory.Scanning;
-using CyveZo.App.BLE;
+using BLE;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
 
 namespace CyveZo.App.Accessory.Device

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using CyveZo.App.Accessory.Managers;
 using CyveZo.App.Accessory.Scanning;
-using CyveZo.App.BLE;
+using BLE;
 using Newtonsoft.Json;
 
 namespace CyveZo.App.Accessory.Device

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using CyveZo.App.Common.Logging;
+using Common.Logging;
 
 namespace CyveZo.App.Accessory.Extensions {
 	public static class TaskExtension

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.App.Accessory.Device;
 using CyveZo.App.Accessory.Enums;
-using CyveZo.App.BLE;
+using BLE;
 
 namespace CyveZo.App.Accessory.FirmwareUpdate {
 	public class AccessoryFirmwareUpdateGatt : BaseAccessoryFirmwareUpdate

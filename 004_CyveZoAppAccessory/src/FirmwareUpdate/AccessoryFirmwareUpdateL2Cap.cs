@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading;
 using CyveZo.App.Accessory.Device;
 using CyveZo.App.Accessory.Enums;
-using CyveZo.App.BLE;
+using BLE;
 using System.Threading.Tasks;
 
 namespace CyveZo.App.Accessory.FirmwareUpdate {

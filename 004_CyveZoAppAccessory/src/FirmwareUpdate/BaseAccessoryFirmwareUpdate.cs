@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using CyveZo.App.BLE;
+using BLE;
 using CyveZo.App.Accessory.Enums;
 using CyveZo.App.Accessory.Extensions;
-using CyveZo.App.Common.Helpers;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.Common.Extensions;
+using Common.Helpers;
+using Common.Logging;
+using Common.Extensions;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
 using CyveZo.XPlatform.Helpers;
 using Org.BouncyCastle.Math;

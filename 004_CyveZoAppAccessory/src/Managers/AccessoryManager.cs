@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using CyveZo.App.Accessory.Device;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.Persistence;
+using Common.Logging;
+using Persistence;
 
 namespace CyveZo.App.Accessory.Managers
 {

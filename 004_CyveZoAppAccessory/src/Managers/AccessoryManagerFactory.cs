@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using CyveZo.App.Common;
-using CyveZo.App.Persistence;
+using Common;
+using Persistence;
 
 namespace CyveZo.App.Accessory.Managers
 {

@@ -6,8 +6,8 @@ using System.Linq;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 using CyveZo.App.Accessory.Enums;
-using CyveZo.App.BLE;
-using CyveZo.App.Common.Logging;
+using BLE;
+using Common.Logging;
 
 namespace CyveZo.App.Accessory.Scanning
 {

@@ -1,5 +1,5 @@
 using System;
-using CyveZo.App.BLE;
+using BLE;
 
 namespace CyveZo.App.Accessory.Scanning
 {

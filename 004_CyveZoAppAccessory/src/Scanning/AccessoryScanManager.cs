@@ -7,8 +7,8 @@ using System.Threading.Tasks;
 using CyveZo.App.Accessory.Device;
 using CyveZo.App.Accessory.Enums;
 using CyveZo.App.Accessory.Managers;
-using CyveZo.App.BLE;
-using CyveZo.App.Common.Logging;
+using BLE;
+using Common.Logging;
 
 namespace CyveZo.App.Accessory.Scanning
 {

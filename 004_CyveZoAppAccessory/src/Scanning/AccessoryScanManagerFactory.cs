@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CyveZo.App.Accessory.Managers;
-using CyveZo.App.BLE;
-using CyveZo.App.Common;
-using CyveZo.App.Common.Logging;
+using BLE;
+using Common;
+using Common.Logging;
 
 namespace CyveZo.App.Accessory.Scanning
 {

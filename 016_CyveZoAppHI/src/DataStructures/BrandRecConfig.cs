@@ -1,7 +1,7 @@
-using CyveZo.App.Common.DataStructures;
+using Common.DataStructures;
 using CyveZo.XPlatform.BleIdentifier;
 
-namespace CyveZo.App.HI.DataStructures
+namespace BLE.HI.DataStructures
 {
     /// <summary>
     /// Unpacks a configuration byte. Bit 0 is the side, bits 1 to 3 the brand, and bits 4 to 7 the

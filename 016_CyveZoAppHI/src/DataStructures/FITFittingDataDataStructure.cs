@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyveZo.App.Common.DataStructures;
-using CyveZo.App.HI.Platform;
+using Common.DataStructures;
 
-namespace CyveZo.App.HI.DataStructures
+namespace BLE.HI.DataStructures
 {
     /// <summary>
     /// Parses fitting data. Byte 0 is the length, byte 1 the type and bytes 2 to 3 the service

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace CyveZo.App.HI.DataStructures
+namespace BLE.HI.DataStructures
 {
     /// <summary>
     /// Firmware revision bytes. The first byte is a flag, so VersionWithoutFormat skips it.

@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
-using CyveZo.App.Common.DataStructures;
+using Common.DataStructures;
 using CyveZo.XPlatform.Transform;
 
-namespace CyveZo.App.HI.DataStructures
+namespace BLE.HI.DataStructures
 {
     /// <summary>
     /// Fixed 40-byte model record. Offsets: 0 version, 1 hardware, 2 to 6 serial, 7 brand config, 8

@@ -1,30 +1,10 @@
-using CyveZo.App.HI.Platform;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.Direct
+namespace BLE.HI.Direct
 {
-    /// <summary>
-    /// One handle reported during discovery.
-    /// </summary>
-    public class PlatformHandle
-    {
-        public int Handle { get; internal set; }
-        public Guid UUID { get; internal set; }
-        public int Size { get; internal set; }
-        public PlatformHandleOperation Operations { get; internal set; }
-
-        internal PlatformHandle(int handle, Guid uuid, int size, PlatformHandleOperation operations)
-        {
-            Handle = handle;
-            UUID = uuid;
-            Size = size;
-            Operations = operations;
-        }
-    }
-
     /// <summary>
     /// Starts discovery on a handle-based platform and collects the handles it reports until
     /// DiscoveryEnded.

@@ -1,7 +1,6 @@
-using CyveZo.App.HI.DataStructures;
-using CyveZo.App.HI.Platform;
+using BLE.HI.DataStructures;
 
-namespace CyveZo.App.HI.Fit
+namespace BLE.HI.Fit
 {
     /// <summary>
     /// Fitting data property that parses its payload lazily and caches the result.

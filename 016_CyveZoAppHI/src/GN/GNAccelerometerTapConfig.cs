@@ -1,9 +1,8 @@
 using System;
 using System.Collections;
 using System.Threading.Tasks;
-using CyveZo.App.HI.Platform;
 
-namespace CyveZo.App.HI.GN {
+namespace BLE.HI.GN {
     public class GNAccelerometerTapConfig : PlatformProperty {
         private const ushort ProgramControlMask = 0x01;
         private const ushort CallControlMask = 0x02;

@@ -1,8 +1,7 @@
 using System.Threading.Tasks;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI.Platform;
+using Common.Logging;
 
-namespace CyveZo.App.HI.GN {
+namespace BLE.HI.GN {
     public class GNActiveVent : PlatformProperty {
 
         private static readonly ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger<GNActiveVent>();

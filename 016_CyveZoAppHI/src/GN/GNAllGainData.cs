@@ -1,10 +1,9 @@
 using System;
 using System.Linq;
 using System.Text;
-using CyveZo.App.HI.BaseTypes;
-using CyveZo.App.HI.Platform;
+using BLE.HI.BaseTypes;
 
-namespace CyveZo.App.HI.GN {
+namespace BLE.HI.GN {
     public class GNAllGainData : PlatformProperty {
 
         /// <summary>

@@ -2,10 +2,9 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using CyveZo.App.HI.BaseTypes;
-using CyveZo.App.HI.Platform;
+using BLE.HI.BaseTypes;
 
-namespace CyveZo.App.HI.GN {
+namespace BLE.HI.GN {
     public class GNAllStdFeatures : PlatformProperty {
         private readonly string[] LABELS_FOR_PROGRAMS = new[] {"P1", "P2", "P3", "P4", "--", "AP", "SA", "SB", "SC"};
 

@@ -1,8 +1,7 @@
 using System.Text;
-using CyveZo.App.HI.BaseTypes;
-using CyveZo.App.HI.Platform;
+using BLE.HI.BaseTypes;
 
-namespace CyveZo.App.HI.GN {
+namespace BLE.HI.GN {
     public class GNAllVolumes : PlatformProperty {
 
         private readonly string[] LABELS_FOR_PROGRAMS = new[] { "P1", "P2", "P3", "P4", "--", "AP", "SA", "SB", "SC"};

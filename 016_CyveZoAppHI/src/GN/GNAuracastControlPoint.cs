@@ -1,10 +1,9 @@
 using System.Threading.Tasks;
-using CyveZo.App.Common;
-using CyveZo.App.Common.Extensions;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI.Platform;
+using Common;
+using Common.Extensions;
+using Common.Logging;
 
-namespace CyveZo.App.HI.GN {
+namespace BLE.HI.GN {
     public class GNAuracastControlPoint : PlatformProperty {
 
         private static readonly ILogger Logger = Common.Logging.LogProvider.LogManager.GetLogger<GNAuracastControlPoint>();

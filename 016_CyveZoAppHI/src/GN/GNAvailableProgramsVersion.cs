@@ -1,7 +1,6 @@
 using System;
-using CyveZo.App.HI.Platform;
 
-namespace CyveZo.App.HI.GN {
+namespace BLE.HI.GN {
     public class GNAvailableProgramsVersion : PlatformProperty {
 
         public uint GetAvailableProgramsVersion() {

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
-using CyveZo.App.HI.Platform;
 
-namespace CyveZo.App.HI.GN {
+namespace BLE.HI.GN {
     public class GNBondedSerialNumber : PlatformProperty {
 
         public byte[] GetBondedBtSerialNumber() { 

@@ -1,5 +1,4 @@
-using CyveZo.App.HI.Platform;
 
-namespace CyveZo.App.HI.GN {
+namespace BLE.HI.GN {
     public class GNClassifierData : PlatformProperty {}
 }

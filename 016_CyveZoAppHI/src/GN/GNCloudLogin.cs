@@ -1,11 +1,10 @@
 using System;
 using System.Threading.Tasks;
-using CyveZo.App.BLE;
-using CyveZo.App.Common;
-using CyveZo.App.HI.Platform;
+using BLE;
+using Common;
 
 
-namespace CyveZo.App.HI.GN {
+namespace BLE.HI.GN {
     public class GNCloudLogin : PlatformProperty {
         
         /// <summary>

@@ -1,6 +1,6 @@
-using CyveZo.App.Common;
+using Common;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
 	/// <summary>
 	/// Four-program variant, so Data must be exactly 8 bytes to be decoded.

@@ -1,11 +1,11 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using CyveZo.App.Common.Logging;
+using Common.Logging;
 using CyveZo.App.Tracing;
-using CyveZo.App.Common;
+using Common;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
 	public class GNCurrentActiveProgram : ProgramIndexSelectorProperty
 	{

@@ -1,11 +1,10 @@
 using System;
 using System.Threading.Tasks;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.BLE;
-using CyveZo.App.HI.Platform;
-using CyveZo.App.Common;
+using Common.Logging;
+using BLE;
+using Common;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
 	public class GNCurrentActiveStreamProgram : PlatformProperty
 	{

@@ -1,11 +1,11 @@
 using System;
 using System.Threading.Tasks;
-using CyveZo.App.BLE;
-using CyveZo.App.Common;
+using BLE;
+using Common;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
-    public class GNDHR : HI.Platform.PlatformProperty
+    public class GNDHR : PlatformProperty
     {
         /// <summary>
         /// A response shorter than 68 bytes, after its first byte is stripped, is treated as

@@ -1,9 +1,8 @@
 using System;
 using System.Text;
 using System.Threading.Tasks;
-using CyveZo.App.HI.Platform;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
 	public class GNDebugInfo : PlatformProperty
 	{

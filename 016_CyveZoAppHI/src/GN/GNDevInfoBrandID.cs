@@ -1,6 +1,6 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
-	public class GNDevInfoBrandID : HI.Platform.PlatformProperty
+	public class GNDevInfoBrandID : PlatformProperty
 	{
 		public byte GetBrandId()
 		{

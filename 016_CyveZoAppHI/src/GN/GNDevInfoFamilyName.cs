@@ -1,4 +1,4 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
 	public class GNDevInfoFamilyName : StringProperty
 	{

@@ -1,8 +1,8 @@
-using CyveZo.App.Common;
+using Common;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
-	public class GNDevInfoOptions : HI.Platform.PlatformProperty
+	public class GNDevInfoOptions : PlatformProperty
 	{
 		const int NB_OF_OPTION_BITS = 11;
 

@@ -1,8 +1,8 @@
 using System;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
-	public class GNDevInfoPrivateLabelID : HI.Platform.PlatformProperty
+	public class GNDevInfoPrivateLabelID : PlatformProperty
 	{
 		public ushort GetDevInfoPrivateLabelID()
 		{

@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
 	public class GNDevInfoProductID : StringProperty
 	{

@@ -1,6 +1,5 @@
-using CyveZo.App.HI.Platform;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     public class GNEarPieceConfiguration : PlatformProperty
     {

@@ -1,10 +1,9 @@
 using System;
 using System.Threading.Tasks;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI.Platform;
-using CyveZo.App.Common;
+using Common.Logging;
+using Common;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
 	public class GNFactoryReset : PlatformProperty
 	{

@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.BLE;
+using Common.Logging;
+using BLE;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
-    public class GNFeatureSupport : HI.Platform.PlatformProperty
+    public class GNFeatureSupport : PlatformProperty
 	{
         private static readonly ILogger _logger = LogProvider.LogManager.GetLogger<GNFeatureSupport>();
 

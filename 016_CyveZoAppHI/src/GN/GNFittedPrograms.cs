@@ -1,7 +1,6 @@
-using CyveZo.App.Common;
-using CyveZo.App.HI.Platform;
+using Common;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
 	public class GNFittedPrograms : ProgramMaskProperty
 	{

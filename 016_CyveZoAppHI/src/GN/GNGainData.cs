@@ -1,13 +1,13 @@
 using System;
 using System.Threading.Tasks;
-using CyveZo.App.Common;
-using CyveZo.App.HI.BaseTypes;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.BLE;
+using Common;
+using BLE.HI.BaseTypes;
+using Common.Logging;
+using BLE;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
-	public class GNGainData : HI.Platform.PlatformProperty
+	public class GNGainData : PlatformProperty
 	{
 		/// <summary>
 		/// The base layout has no middle band and uses a cutoff selector; the P6 subclass reverses

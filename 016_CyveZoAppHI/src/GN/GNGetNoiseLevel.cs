@@ -1,10 +1,9 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using CyveZo.App.BLE;
-using CyveZo.App.HI.Platform;
+using BLE;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     public class GNGetNoiseLevel : PlatformProperty
     {

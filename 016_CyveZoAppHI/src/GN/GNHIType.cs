@@ -1,8 +1,7 @@
-using CyveZo.App.Common;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI.Platform;
+using Common;
+using Common.Logging;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
 	public class GNHIType : PlatformProperty
 	{

@@ -1,9 +1,8 @@
 using System;
 using System.Threading.Tasks;
-using CyveZo.App.Common;
-using CyveZo.App.HI.Platform;
+using Common;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
 	public class GNHiState : PlatformProperty
 	{

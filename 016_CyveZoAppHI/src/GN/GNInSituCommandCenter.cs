@@ -1,12 +1,11 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI.Platform;
+using Common.Logging;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
-	public class GNInSituCommandCenter: HI.Platform.PlatformProperty
+	public class GNInSituCommandCenter: PlatformProperty
 	{
 		private static readonly ILogger _logger = LogProvider.LogManager.GetLogger<GNInSituCommandCenter>();
 

@@ -1,10 +1,9 @@
 using System;
 using System.Linq;
 using System.Text;
-using CyveZo.App.Common;
-using CyveZo.App.HI.Platform;
+using Common;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
 	public class GNInputMode: PlatformProperty
 	{

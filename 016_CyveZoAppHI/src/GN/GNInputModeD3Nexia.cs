@@ -1,6 +1,6 @@
-using CyveZo.App.Common;
+using Common;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
 	/// <summary>
 	/// Changes only the separator rule in ToString; the number of rows still comes from the label

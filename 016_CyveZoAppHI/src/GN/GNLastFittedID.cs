@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Eight-byte identifier read back as one 64-bit value; timestamp and firmware version are both

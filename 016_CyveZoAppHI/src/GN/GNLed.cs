@@ -1,11 +1,11 @@
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Single-byte LED setting.
     /// </summary>
-    public class GNLed : Platform.PlatformProperty
+    public class GNLed : PlatformProperty
     {
         public byte GetLed()
         {

@@ -1,6 +1,6 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
-    public class GNLeftRight : Platform.PlatformProperty
+    public class GNLeftRight : PlatformProperty
     {
         /// <summary>
         /// Returns 0 when no data is held, which IsLeftSide then reports as left.

@@ -1,13 +1,13 @@
-using CyveZo.App.BLE;
+using BLE;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Switches the instrument between the in-situ test app and the normal app, confirmed by a
     /// two-byte notification.
     /// </summary>
-    public class GNLoadInSitu : Platform.PlatformProperty
+    public class GNLoadInSitu : PlatformProperty
     {
         public async Task StartInSituApp()
         {

@@ -1,6 +1,6 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
-    public class GNMediaType : Platform.PlatformProperty
+    public class GNMediaType : PlatformProperty
     {
         /// <summary>
         /// Only a two-byte value is returned; anything else gives null.

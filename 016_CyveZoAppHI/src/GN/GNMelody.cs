@@ -1,11 +1,11 @@
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Single-byte melody setting, read and written like the LED.
     /// </summary>
-    public class GNMelody : Platform.PlatformProperty
+    public class GNMelody : PlatformProperty
     {
         public byte GetMelody()
         {

@@ -1,8 +1,8 @@
-using CyveZo.App.Common.Logging;
+using Common.Logging;
 using System;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Microphone attenuation; the trace lines bracket the write so a stalled write shows as a

@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Read-only accessor over the string value.

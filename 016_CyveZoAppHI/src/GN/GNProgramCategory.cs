@@ -1,12 +1,12 @@
 using System;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Program category byte; 0 when no data is held.
     /// </summary>
-    public class GNProgramCategory : Platform.PlatformProperty
+    public class GNProgramCategory : PlatformProperty
     {
         public byte GetProgramCategory()
         {

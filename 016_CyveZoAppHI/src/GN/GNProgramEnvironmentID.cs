@@ -2,12 +2,12 @@ using System;
 using System.Linq;
 using System.Text;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// One 32-bit environment ID per preset, packed in order in the data.
     /// </summary>
-    public class GNProgramEnvironmentID : Platform.PlatformProperty
+    public class GNProgramEnvironmentID : PlatformProperty
     {
         private static readonly Common.Logging.ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger<GNProgramEnvironmentID>();
 

@@ -1,4 +1,4 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Variant with only four presets, so the data must be 16 bytes and only P1 to P4 are shown.

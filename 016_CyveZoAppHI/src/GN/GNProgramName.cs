@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Program name string, with a firmware-specific write adjustment.
@@ -18,7 +18,7 @@ namespace CyveZo.App.HI.GN
         {
             // Reads the firmware revision on every write so the adjustment follows the connected
             // device.
-            var fwRev = await platform.Get<DevInfo.DevInfoFWRevision>();
+            var fwRev = await platform.Get<DevInfoFWRevision>();
 
             if (fwRev.GetString().EndsWith("P451"))
             {

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Thin alias over the program index selector.

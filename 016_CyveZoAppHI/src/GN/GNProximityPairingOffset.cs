@@ -1,13 +1,13 @@
-using CyveZo.App.Common.Logging;
+using Common.Logging;
 using System;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Remembers the last written offset because it is never read back from the device.
     /// </summary>
-    public class GNProximityPairingOffset : Platform.PlatformProperty
+    public class GNProximityPairingOffset : PlatformProperty
     {
         private bool lastKnownValueValid = false;
         /// <summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Table entry of 22 bytes: a 4-byte address at offset 0, the accessory type at 4, and 16

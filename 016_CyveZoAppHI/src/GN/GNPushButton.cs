@@ -1,9 +1,9 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Shows the first byte as a number, or "None" when there is no data.
     /// </summary>
-    public class GNPushButton : Platform.PlatformProperty
+    public class GNPushButton : PlatformProperty
     {
 
         public override string ToString()

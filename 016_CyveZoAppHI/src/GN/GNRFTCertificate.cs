@@ -1,9 +1,9 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Diagnostic label only; data is not decoded.
     /// </summary>
-    public class GNRFTCertificate : Platform.PlatformProperty
+    public class GNRFTCertificate : PlatformProperty
     {
         public override string ToString()
         {

@@ -1,9 +1,9 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Diagnostic label only; data is not decoded.
     /// </summary>
-    public class GNRFTNotify : Platform.PlatformProperty
+    public class GNRFTNotify : PlatformProperty
     {
 
         public override string ToString()

@@ -1,9 +1,9 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Diagnostic label only; data is not decoded.
     /// </summary>
-    public class GNRFTWrite : Platform.PlatformProperty
+    public class GNRFTWrite : PlatformProperty
     {
 
         public override string ToString()

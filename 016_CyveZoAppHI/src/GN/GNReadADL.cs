@@ -1,14 +1,14 @@
-using CyveZo.App.BLE;
-using CyveZo.App.Common.Logging;
+using BLE;
+using Common.Logging;
 using System;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Advanced data log, streamed as several notifications and reassembled into one buffer.
     /// </summary>
-    public class GNReadADL : Platform.PlatformProperty
+    public class GNReadADL : PlatformProperty
     {
         private static readonly ILogger logger = LogProvider.LogManager.GetLogger<GNReadADL>();
 

@@ -1,12 +1,12 @@
 using System;
 using System.Text;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Usage log area; layout is chosen by length: 40 bytes for P4/P5 and 12 bytes for P6.
     /// </summary>
-    public class GNReadDatalogAreaResult : Platform.PlatformProperty
+    public class GNReadDatalogAreaResult : PlatformProperty
     {
         private static readonly string[] LABELS_FOR_PRESETS = new string[] { "P1", "P2", "P3", "P4", "AP", "SAS", "BTB" };
 

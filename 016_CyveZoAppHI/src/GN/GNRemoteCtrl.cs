@@ -1,10 +1,10 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Two flag bytes; each accessor needs exactly two bytes and treats any non-zero byte as
     /// enabled.
     /// </summary>
-    public class GNRemoteCtrl : Platform.PlatformProperty
+    public class GNRemoteCtrl : PlatformProperty
     {
 
         public bool GetRFTEnabled()

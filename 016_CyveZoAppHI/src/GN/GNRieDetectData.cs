@@ -1,6 +1,6 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
-    public class GNRieDetectData : Platform.PlatformProperty
+    public class GNRieDetectData : PlatformProperty
     {
         /// <summary>
         /// Prints the array type name, not its contents, and needs non-null Data.

@@ -1,6 +1,6 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
-    public class GNSealingProperty : Platform.PlatformProperty
+    public class GNSealingProperty : PlatformProperty
     {
         public bool GetSealing()
         {

@@ -1,6 +1,6 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
-    public class GNSecurityStatus : Platform.PlatformProperty
+    public class GNSecurityStatus : PlatformProperty
     {
         public byte GetSecurityStatus()
         {

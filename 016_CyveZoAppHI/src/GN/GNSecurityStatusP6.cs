@@ -1,4 +1,4 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// P6 encodes pairing as bits instead of a single value.

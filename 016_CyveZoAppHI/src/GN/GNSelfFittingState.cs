@@ -1,11 +1,11 @@
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Writes the state followed by a zero byte.
     /// </summary>
-    public class GNSelfFittingState : Platform.PlatformProperty
+    public class GNSelfFittingState : PlatformProperty
     {
         public Task SetSelfFittingState(byte state)
         {

@@ -1,16 +1,16 @@
 using Nito.AsyncEx;
-using CyveZo.App.BLE;
+using BLE;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// 512-byte storage reached in chunks; every request is a four-byte header of operation, 0, and
     /// a little-endian offset.
     /// </summary>
-    public class GNSelfFittingStorage : Platform.PlatformProperty
+    public class GNSelfFittingStorage : PlatformProperty
     {
         enum GNSelfFittingOperation
         {

@@ -1,6 +1,6 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
-    public class GNSpeechNoiseRatio : Platform.PlatformProperty
+    public class GNSpeechNoiseRatio : PlatformProperty
     {
         /// <summary>
         /// Both values need exactly two bytes: own in byte 0, other in byte 1.

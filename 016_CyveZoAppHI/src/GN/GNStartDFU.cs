@@ -1,16 +1,16 @@
-using CyveZo.App.Common;
-using CyveZo.App.Common.Logging;
+using Common;
+using Common.Logging;
 using CyveZo.App.Tracing;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Starts firmware update with a three-step write sequence, each of the first two waiting for a
     /// notification.
     /// </summary>
-    public class GNStartDFU : Platform.PlatformProperty
+    public class GNStartDFU : PlatformProperty
     {
         private static readonly ILogger logger = LogProvider.LogManager.GetLogger<GNStartDFU>();
         private readonly ITracer _tracer;

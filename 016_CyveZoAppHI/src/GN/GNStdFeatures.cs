@@ -1,13 +1,13 @@
 using System;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Caches the last standard features seen or written so the text survives data of the wrong
     /// length.
     /// </summary>
-    public class GNStdFeatures : Platform.PlatformProperty
+    public class GNStdFeatures : PlatformProperty
     {
         private StandardFeaturesBLE? lastKnownValue = null;
 

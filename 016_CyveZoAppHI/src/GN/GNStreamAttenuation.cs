@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Stream attenuation; the same shape as the microphone variant but without tracing.

@@ -1,9 +1,8 @@
 using System;
 using System.Threading.Tasks;
-using CyveZo.App.HI.Platform;
 using CyveZo.XPlatform.BleIdentifier;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Wraps the stream balance property. Its value is the first byte of the raw data, cast

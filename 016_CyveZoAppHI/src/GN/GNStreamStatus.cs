@@ -1,7 +1,6 @@
 using System;
-using CyveZo.App.HI.Platform;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Decodes the stream status property. The same numeric codes mean different states depending

@@ -1,8 +1,7 @@
 using System;
 using System.Threading.Tasks;
-using CyveZo.App.HI.Platform;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// The stream type is the first byte of Data, cast to StreamType.

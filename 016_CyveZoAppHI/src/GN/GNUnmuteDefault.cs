@@ -1,6 +1,5 @@
-using CyveZo.App.HI.Platform;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// The attenuation is the first data byte. A null or empty payload gives 0.

@@ -1,6 +1,5 @@
-using CyveZo.App.HI.Platform;
 
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
     /// <summary>
     /// Adds no members and relies entirely on ByteArrayProperty behaviour.

@@ -1,4 +1,4 @@
-namespace CyveZo.App.HI.GN
+namespace BLE.HI.GN
 {
 	/// <summary>
 	/// Representation for reporting current streaming status.

@@ -2,10 +2,10 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Polly;
-using CyveZo.App.BLE;
-using CyveZo.App.Common.Logging;
+using BLE;
+using Common.Logging;
 
-namespace CyveZo.App.HI.RetryPolicies
+namespace BLE.HI.RetryPolicies
 { 
     /// <summary>
     /// Retries only on disconnect or reboot-wait exceptions, with 3 retries 2 s apart, so at most 4

@@ -12,5 +12,7 @@ namespace BLE.GATT
 		Dooku1,
 		Dooku2,
 		NonGN,
+		NativePtD,
+		NativeStream,
 	}
 }

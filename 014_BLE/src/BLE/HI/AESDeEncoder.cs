@@ -65,7 +65,7 @@ namespace BLE.HI
 
         public AESDeEncoder(byte[] key, bool useMic)
         {
-            ILogger debugLogger = null;
+            LoggerBase debugLogger = null;
             this.baseKey = key;
             // The factory takes the inverse of useMic, so passing true here gives the factory
             // false.

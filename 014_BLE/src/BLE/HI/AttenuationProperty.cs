@@ -1,3 +1,4 @@
+using BLE.HI.GN;
 using System.Threading.Tasks;
 
 namespace BLE.HI

@@ -11,6 +11,11 @@ namespace BLE.HI
 		DFU,
 		Palpatine6,
 		Dooku1,
-		Dooku2
+		Dooku2,
+		NativePtD,
+		NativeStream,
+		Hassium1_0,
+		Dooku3_1,
+		Bridge,
 	}
 }

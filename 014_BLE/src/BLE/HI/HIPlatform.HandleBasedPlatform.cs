@@ -2,7 +2,7 @@ using Common.Logging;
 using BLE.Content;
 using BLE.GATT;
 using BLE.HI.GN;
-using BLE.RetryPolicies;
+using BLE.HI.RetryPolicies;
 using CyveZo.XPlatform.Security;
 using System;
 using System.Collections.Generic;
@@ -14,7 +14,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Common;
 using Nito.AsyncEx;
-using BLE.HIDiscovery;
+using BLE.HI.Direct;
 
 namespace BLE.HI
 {
@@ -1259,7 +1259,7 @@ namespace BLE.HI
                 }
                 catch (HIWaitsForRebootException)
                 {
-                    base.TrustedBondStarted = new DateTime?(DateTime.Now);
+                    base.TrustedBondStarted = DateTime.Now;
                     base.State = HIPlatformConnectionState.WaitingForBoot;
                     trustedBondInformation1.SharedAppSecret = p6TrustKeyHandler.SharedAppKey;
                 }
@@ -1269,7 +1269,7 @@ namespace BLE.HI
                 WaitForBootRetryPolicy waitForBootRetryPolicy = new WaitForBootRetryPolicy(cancellationToken, trustedBondInformation1.SharedAppSecret);
                 WaitForBootRetryPolicy waitForBootRetryPolicy1 = waitForBootRetryPolicy;
                 Func<CancellationToken, Task> func = new Func<CancellationToken, Task>(this.WaitForHiDisconnectAsync);
-                byte num = await waitForBootRetryPolicy1.Run(func, new Func<byte[], Task<byte>>(this.FinalizeTrustedBondUsingBootAsync));
+                byte num = await waitForBootRetryPolicy1.Run(func, (secret, token) => this.FinalizeTrustedBondUsingBootAsync(secret));
                 trustedBondInformation1.SharedAppIndex = num;
                 // Cleared before reinit so a reconnect's Disconnect call can replace the encoder
                 // again.

@@ -5,11 +5,11 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Common;
-using Common.Config;
 using static Common.Logging.LogProvider;
 using BLE.GATT;
 
 using Nito.AsyncEx;
+using AsyncLock = Nito.AsyncEx.AsyncLock;
 
 [assembly: InternalsVisibleTo ("BLE.Client.iOS")]
 [assembly: InternalsVisibleTo ("BLE.Client.Android")]

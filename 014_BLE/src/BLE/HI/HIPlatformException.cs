@@ -1,5 +1,4 @@
 using System;
-using BLE.GN.GNP;
 
 namespace BLE.HI
 {

@@ -1,3 +1,4 @@
+using BLE.HI.GN;
 using CyveZo.App.Tracing;
 using Common;
 using Common.Logging;

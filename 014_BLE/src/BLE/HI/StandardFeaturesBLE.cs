@@ -12,6 +12,8 @@ namespace BLE.HI
     {
         public const int NbOfStandardFeaturesP5P6 = 8;
         public const int NbOfStandardFeaturesD1 = 9;
+        public const int NbOfStdFeaturesPerProgram8 = NbOfStandardFeaturesP5P6;
+        public const int NbOfStdFeaturesPerProgram9 = NbOfStandardFeaturesD1;
         public const byte StandardFeatureDisabled = 255;
 
         public StandardFeaturesBLE(byte[] standardFeaturesArray)
@@ -77,6 +79,8 @@ namespace BLE.HI
                 return NbOfStandardFeatures == NbOfStandardFeaturesD1;
             }
         }
+
+        public bool IsDooku => IsD1;
 
         /// <summary>
         /// Standard feature at specified index

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace CyveZo.App.BLE
+namespace BLE
 {
     public class AccessoryConstants
     {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using CyveZo.App.Common.Logging;
+using Common.Logging;
 
-namespace CyveZo.App.BLE
+namespace BLE
 {
     public class BLEAdvertisementPackage
     {

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
-using CyveZo.App.Common.Logging;
+using Common.Logging;
 
-namespace CyveZo.App.BLE
+namespace BLE
 {
     public class BLECharacteristics : IBLECharacteristics
     {

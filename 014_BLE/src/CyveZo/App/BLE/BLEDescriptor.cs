@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.BLE
+namespace BLE
 {
     public class BLEDescriptor: IBLEDescriptor
     {

@@ -1,4 +1,4 @@
-namespace CyveZo.App.BLE
+namespace BLE
 {
     public class BLEHostInformation
     {

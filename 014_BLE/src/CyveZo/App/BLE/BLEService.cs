@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.BLE
+namespace BLE
 {
     public class BLEService : IBLEService
     {

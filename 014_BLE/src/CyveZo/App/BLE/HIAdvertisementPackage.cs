@@ -5,10 +5,10 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
-using CyveZo.App.Common.DataStructures;
-using CyveZo.App.Common.Logging;
+using Common.DataStructures;
+using Common.Logging;
 
-namespace CyveZo.App.BLE
+namespace BLE
 {
     public class HIAdvertisementPackage : BLEAdvertisementPackage
     {

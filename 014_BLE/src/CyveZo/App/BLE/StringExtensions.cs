@@ -1,6 +1,6 @@
 using BLE;
 
-namespace CyveZo.App.BLE
+namespace BLE
 {
     public static class StringExtensions
     {

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using CyveZo.App.BLE;
-using CyveZo.App.Common.Events;
+using BLE;
+using Common.Events;
 
 namespace CyveZo.App.BLEExtensions
 {
