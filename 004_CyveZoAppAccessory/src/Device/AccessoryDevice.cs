@@ -17,7 +17,6 @@ using Common;
 using Common.Comparers;
 using Common.Extensions;
 using Common.Logging;
-using Common.CyveZoCrypto;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
 using CyveZo.XPlatform.Transform.Parsers;
 #endregion
@@ -658,7 +657,7 @@ namespace CyveZo.App.Accessory.Device
         {
             var timeOutDurationMs = 20000;
             Logger.Trace("{0}: Requesting Notification. Current NotificationByte = {1}", nameof(RequestExclusiveAccess), ConnectionState);
-            if (ConnectionState == (byte)AccessoryPairingReservationResult.ExclusiveAccessGranted)
+            if (ConnectionState == (byte)AccessoryConstants.PairingReservationState.GrantedExclusiveAccess)
             {
                 Logger.Info("{0}: Notification already received. Retrying bonding. Current NotificationByte = {1}", nameof(RequestExclusiveAccess), ConnectionState);
                 return true;
@@ -673,7 +672,7 @@ namespace CyveZo.App.Accessory.Device
 
             // timeOutDurationMs counts only the 2000 ms steps. The initial 200 ms and the time
             // spent logging are not subtracted.
-            while (ConnectionState != (byte)AccessoryPairingReservationResult.ExclusiveAccessGranted && timeOutDurationMs > 0)
+            while (ConnectionState != (byte)AccessoryConstants.PairingReservationState.GrantedExclusiveAccess && timeOutDurationMs > 0)
             {
                 Logger.Trace("{0}: Exclusive access not granted. Current NotificationByte = {1}", nameof(RequestExclusiveAccess), ConnectionState);
                 timeOutDurationMs -= 2000;
@@ -681,7 +680,7 @@ namespace CyveZo.App.Accessory.Device
                 await Task.Delay(2000);
             }
 
-            if (ConnectionState != (byte) AccessoryPairingReservationResult.ExclusiveAccessGranted)
+            if (ConnectionState != (byte) AccessoryConstants.PairingReservationState.GrantedExclusiveAccess)
             {
                 Logger.Error("{0}: Exclusive access not granted, timed out. Current NotificationByte = {1}", nameof(RequestExclusiveAccess), ConnectionState);
                 return false;

@@ -106,9 +106,9 @@ namespace CyveZo.App.Accessory.Device
                 case TypeCode.Byte:
                     // BitConverter has no byte overload, so a byte here widens to a 2-byte value;
                     // the low byte comes first only on little-endian platforms.
-                    return BitConverter.GetBytes(Convert.ToByte(typeValue));
+                    return BitConverter.GetBytes((short)Convert.ToByte(typeValue));
                 case TypeCode.SByte:
-                    return BitConverter.GetBytes(Convert.ToSByte(typeValue));
+                    return BitConverter.GetBytes((short)Convert.ToSByte(typeValue));
                 case TypeCode.UInt16:
                     return BitConverter.GetBytes(Convert.ToUInt16(typeValue));
                 case TypeCode.Int16:

@@ -42,29 +42,26 @@ namespace CyveZo.App.Accessory.Device
         BLEBondState BondState { get; }
         Task<BLEBondState> CreateBond();
         Task<BLEBondState> TryCreateBond(TimeSpan connectionTimeout);
-        /// <summary>
-        /// UpdateData tells the caller whether the stored device record should be saved again.
-        /// </summary>
-        Task<(bool Success, bool UpdateData)> RemoveBonds();
+        Task<(bool operationCompleted, bool operationSuccessful)> RemoveBonds();
 
         Task<bool> StartFirmwareUpdate(BleProtocol bleProtocol, FirmwareUpdatePackageData firmwarePackage);
         Task StopFirmwareUpdate();
         event EventHandler<bool> FirmwareUpdateCompleted;
         event EventHandler<float> FirmwareUpdateProgress;
 
-        Task<(bool Success, Version Version)> GetFirmwareVersion();
-        Task<(bool Success, bool ClearPreviousCommandQueue)> RestartDevice();
+        Task<(bool operationCompleted, Version firmwareVersion)> GetFirmwareVersion();
+        Task<(bool operationCompleted, bool operationSuccessful)> RestartDevice();
         TimeSpan FirmwareUpdateElapsedTime { get; }
 
-        Task<(bool Success, AccessorySettings Settings)> GetSettings();
-        Task<(bool Success, bool UpdateData)> SetStereoEnabled(bool enabled);
-        Task<(bool Success, bool UpdateData)> SetEncryptionEnabled(bool enabled);
-        Task<(bool Success, bool UpdateData)> SetVolume(int value);
-        Task<(bool Success, bool UpdateData)> SetSoundDelay(int value);
-        Task<(bool Success, bool UpdateData)> SetDeviceName(string deviceName);
-        Task<(bool Success, bool UpdateData)> GetAutomaticStreaming();
-        Task<(bool Success, bool UpdateData)> SetBroadcastCode(string broadcastCode);
-        Task<(bool Success, bool IsBonded)> IsDeviceBonded(byte[] btAddress);
-        Task<(bool Success, bool ClearPreviousCommandQueue)> RequestLinkDisconnect();
+        Task<(bool operationCompleted, AccessorySettings)> GetSettings();
+        Task<(bool operationCompleted, bool operationSuccessful)> SetStereoEnabled(bool enabled);
+        Task<(bool operationCompleted, bool operationSuccessful)> SetEncryptionEnabled(bool enabled);
+        Task<(bool operationCompleted, bool operationSuccessful)> SetVolume(int value);
+        Task<(bool operationCompleted, bool operationSuccessful)> SetSoundDelay(int value);
+        Task<(bool operationCompleted, bool operationSuccessful)> SetDeviceName(string deviceName);
+        Task<(bool operationCompleted, bool automaticStreamingEnabled)> GetAutomaticStreaming();
+        Task<(bool operationCompleted, bool operationSuccessful)> SetBroadcastCode(string broadcastCode);
+        Task<(bool operationCompleted, bool isBonded)> IsDeviceBonded(byte[] btAddress);
+        Task<(bool operationCompleted, bool operationSuccessful)> RequestLinkDisconnect();
     }
 }

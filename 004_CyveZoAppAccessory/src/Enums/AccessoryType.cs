@@ -7,6 +7,7 @@ namespace CyveZo.App.Accessory.Enums
     {
         Unknown = 0,
         TvStreamer3 = 2,
-        MultiMic = 1
+        MultiMic = 1,
+        None = -1
     }
 }

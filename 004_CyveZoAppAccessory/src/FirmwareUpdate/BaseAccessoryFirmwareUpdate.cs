@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using BLE;
 using CyveZo.App.Accessory.Enums;
 using CyveZo.App.Accessory.Extensions;
-using Common.Helpers;
 using Common.Logging;
 using Common.Extensions;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;

@@ -139,6 +139,8 @@ namespace CyveZo.App.Accessory.Scanning
         }
 
         // ReSharper disable once InconsistentNaming
+        private const int ServiceData16BitUUID = 0x16;
+
         protected override void ParseType(int advertisementType, byte[] data, int length)
         {
             base.ParseType(advertisementType, data, length);

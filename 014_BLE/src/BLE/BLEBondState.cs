@@ -8,6 +8,7 @@ namespace BLE
 		Unbounded,
 		Bonding,
 		Bonded,
-		Unavailable
+		Unavailable,
+		Unknown
 	}
 }

@@ -7,6 +7,7 @@ namespace BLE
 	{
 		SUCCESS,
 		FAILED,
-		DISCARDED
+		DISCARDED,
+		Success = SUCCESS
 	}
 }

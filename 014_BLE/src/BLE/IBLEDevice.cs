@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using static BLE.IBLEManager;
 
@@ -28,13 +29,18 @@ namespace BLE
 		BLEDeviceState State { get; }
 		BLEBondState BondedState { get; }
 
+		/// <summary>
+		/// Whether the platform reconnects by itself after the link drops.
+		/// </summary>
+		bool ReconnectOnDisconnect { get; set; }
+
 		List<IBLEService> Services { get; }
 		/// <summary>
 		/// Connect the specified timeout and autoConnect.
 		/// </summary>
 		/// <param name="timeout">Timeout in milliseconds (-1 no timeout).</param>
 		/// <param name="autoConnect">If set to <c>true</c> will connect as soon as the device connects for Android.</param>
-		Task<BLEDeviceState> Connect (int timeout = -1, bool autoConnect = true);
+		Task<BLEDeviceState> Connect (int timeout = -1, bool autoConnect = true, CancellationToken cancellation = default(CancellationToken));
 
 		Task<BLEDeviceState> Disconnect ();
 
