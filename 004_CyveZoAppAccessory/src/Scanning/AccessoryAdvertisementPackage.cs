@@ -6,8 +6,8 @@ using System.Linq;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 using CyveZo.App.Accessory.Enums;
-using CyveZo.App.BLE;
-using CyveZo.App.Common.Logging;
+using BLE;
+using Common.Logging;
 
 namespace CyveZo.App.Accessory.Scanning
 {
@@ -139,6 +139,8 @@ namespace CyveZo.App.Accessory.Scanning
         }
 
         // ReSharper disable once InconsistentNaming
+        private const int ServiceData16BitUUID = 0x16;
+
         protected override void ParseType(int advertisementType, byte[] data, int length)
         {
             base.ParseType(advertisementType, data, length);
