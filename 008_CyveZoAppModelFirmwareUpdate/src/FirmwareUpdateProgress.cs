@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace CyveZo.App.Model.FirmwareUpdate
+namespace Model
 {
     /// <summary>
     /// Progress snapshot passed to listeners. PercentageCompleted is a fraction from ProgressMin to

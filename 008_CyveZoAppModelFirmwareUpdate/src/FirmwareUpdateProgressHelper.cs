@@ -1,10 +1,10 @@
-using CyveZo.App.Common;
-using CyveZo.App.Common.Logging;
+using Common;
+using Common.Logging;
 using System.Diagnostics;
-using LogProvider = CyveZo.App.Common.Logging.LogProvider;
+using LogProvider = Common.Logging.LogProvider;
 using Math = System.Math;
 
-namespace CyveZo.App.Model.FirmwareUpdate
+namespace Model
 {
     /// <summary>
     /// Turns phase events into one monotonic progress value. Each phase owns a slice of 0..1 sized

@@ -1,11 +1,11 @@
-using CyveZo.App.Common;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI;
-using CyveZo.App.Persistence;
+using Common;
+using Common.Logging;
+using BLE.HI;
+using Persistence;
 using Newtonsoft.Json;
 using System;
 
-namespace CyveZo.App.Model.FirmwareUpdate
+namespace Model
 {
     public struct FirmwareUpdateRecoveryInfo
     {

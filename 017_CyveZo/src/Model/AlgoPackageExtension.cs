@@ -1,5 +1,5 @@
 using System;
-using ProductInformationPlatform = Common.ProductInformationPlatform;
+using ProductInformationPlatform = Model.ProductInformationPlatform;
 
 namespace Model
 {

@@ -1,8 +1,6 @@
 using Common.Logging;
-using Common.Extentions;
 
 using BLE.HI;
-using Persistence.DatabaseContext.SoundSetting;
 
 namespace Model
 {

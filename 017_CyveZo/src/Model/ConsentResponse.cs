@@ -1,4 +1,3 @@
-using Common.Consent;
 using Model.Consent;
 using System.Collections.Generic;
 using System.Text;

@@ -10,15 +10,14 @@ namespace Model
     using Common.Logging;
     using BLE;
     using BLE.HI;
+    using BLE.HI.GN;
     using Extensions;
     using MobileDevice;
     using Nito.AsyncEx;
     using Persistence;
-    using CyveZo.App.BLE;
     using CyveZo.App.Persistence;
     using CyveZo.App.Tracing;
     using CyveZo.XPlatform.BleIdentifier;
-    using CyveZo.XPlatform.HardwareExtensions;
     using AsyncLock = Common.AsyncLock;
     using Brand = CyveZo.XPlatform.BleIdentifier.Brand;
 

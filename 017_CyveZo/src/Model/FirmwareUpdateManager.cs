@@ -9,7 +9,7 @@ using BLE.HI;
 using BLE.HI.DFU;
 using CyveZo.App.Tracing;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
-using CyveZo.XPlatform.CommonDataFormatAPI.Parsers;
+using BLE.HI.GN;
 
 namespace Model
 {

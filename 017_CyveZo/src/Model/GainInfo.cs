@@ -1,10 +1,10 @@
 using BLE.HI;
-using Common.Extentions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 using AlgoPackage = CyveZo.XPlatform.BleIdentifier.AlgoPackage;
+using BLE.HI.BaseTypes;
 
 namespace Model
 {
@@ -323,7 +323,7 @@ namespace Model
                 return new GainInfo(0, 0, 0, CrossoverFrequencySelectorType.Freq1000Hz, CrossoverFrequencySelectorType.Freq3000Hz, true, gainHandles);
             }
 
-            if (info.ProductInfo.Platform == AlgoPackage.CSR_Palpatine || info.IsP6 || info.IsAtLeastDooku)
+            if (info.ProductInfo.Platform == AlgoPackage.CSR_Palpatine.ToProductInformationPlatform() || info.IsP6 || info.IsAtLeastDooku)
             {
                 // Dooku-family devices get 10 handles; Palpatine and P6 get 9.
                 var gainHandles = GainHandle.DefaultGainHandles(info.IsAtLeastDooku ? (byte)10 : (byte)9);

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using BLE.HI;
 using Common;
+using BLE.HI.GN;
 
 namespace Model
 {

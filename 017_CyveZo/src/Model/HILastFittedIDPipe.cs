@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using BLE.HI;
+using BLE.HI.GN;
 
 namespace Model
 {

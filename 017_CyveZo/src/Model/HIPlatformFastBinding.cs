@@ -9,8 +9,8 @@ using BLE;
 using BLE.HI;
 using Common;
 using CyveZo.XPlatform.BleIdentifier;
-using CyveZo.XPlatform.HardwareExtensions;
 using Persistence;
+using BLE.HI.GN;
 
 namespace Model
 {
@@ -24,11 +24,11 @@ namespace Model
 
 		private IPlatformHolder root;
 
-		private BLE.HI.GNRFTCertificate rftCertificateProperty;
+		private GNRFTCertificate rftCertificateProperty;
 
-		private BLE.HI.GNRFTWrite rftWriteProperty;
+		private GNRFTWrite rftWriteProperty;
 
-		private BLE.HI.GNRFTNotify rftNotifyProperty;
+		private GNRFTNotify rftNotifyProperty;
 
 		private Nito.AsyncEx.AsyncLock programlock = new Nito.AsyncEx.AsyncLock();
 

@@ -7,6 +7,7 @@ using Common;
 using Common.Logging;
 using BLE.HI;
 using System.Runtime.CompilerServices;
+using BLE.HI.GN;
 
 namespace Model
 {

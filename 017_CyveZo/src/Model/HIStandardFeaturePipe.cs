@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using BLE.HI;
 using Common.Logging;
+using BLE.HI.GN;
 
 namespace Model
 {

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using BLE.HI;
+using BLE.HI.GN;
 
 namespace Model
 {

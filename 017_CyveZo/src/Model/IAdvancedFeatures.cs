@@ -1,8 +1,3 @@
-using Model.ADL;
-using CyveZo.XPlatform.Helpers.Enumerations;
-using CyveZo.XPlatform.Transform;
-using CyveZo.XPlatform.Transform.ValueFormatter;
-using CyveZo.XPlatform.Transform.ValueMapperFactory;
 
 namespace Model
 {

@@ -1,6 +1,3 @@
-using Model.ADL;
-using Model.BLE;
-using Model.FeatureManager;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
 using System;
 using System.Collections.Generic;

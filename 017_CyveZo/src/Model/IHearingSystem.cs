@@ -1,8 +1,6 @@
-using Model.BLE;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Model.FeatureManager;
 using System.Threading.Tasks;
 
 namespace Model

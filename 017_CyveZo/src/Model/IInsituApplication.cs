@@ -1,4 +1,3 @@
-using CyveZo.XPlatform.HardwareExtensions.HA;
 using System;
 using System.Threading.Tasks;
 using BLE.HI;

@@ -1,5 +1,4 @@
 using System;
-using Persistence.DatabaseContext.SoundSetting;
 
 namespace Model
 {

@@ -1,4 +1,8 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Model.Helpers;
+using Nito.AsyncEx;
 using static Common.Logging.LogProvider;
 
 namespace Model.Managers
@@ -13,6 +17,19 @@ namespace Model.Managers
         public bool IsAppFocused { get; protected set; }
 
         public event EventHandler<AppStateChangedEventArgs> AppStateChanged;
+        /// <summary>
+        /// Raised once a state has held for ConfirmedDuration; a change undone within that time
+        /// confirms nothing.
+        /// </summary>
+        public event EventHandler<AppStateChangedEventArgs> AppStateConfirmed;
+
+        public TimeSpan ConfirmedDuration { get; } = TimeSpan.FromSeconds(1);
+
+        private DateTime _lastStateChanged = DateTime.UtcNow;
+        private readonly AsyncAutoResetEvent _foregroundEvent = new AsyncAutoResetEvent();
+        private readonly AsyncAutoResetEvent _backgroundEvent = new AsyncAutoResetEvent();
+        private readonly DelayedAction _delayedAction = new DelayedAction();
+        private IAppState _confirmedAppState = new AppState(false, false);
 
         public virtual void OnStart()
         {
@@ -67,7 +84,43 @@ namespace Model.Managers
                 IsAppFocused = isAppFocused;
 
                 OnAppStateChanged(oldAppState, this);
+
+                if (isAppActive && isAppFocused)
+                {
+                    _foregroundEvent.Set();
+                }
+                else if (!isAppActive && !isAppFocused)
+                {
+                    _backgroundEvent.Set();
+                }
             }
+        }
+
+        /// <summary>
+        /// Waits until no state change has happened for the given duration.
+        /// </summary>
+        public async Task WaitAsync(TimeSpan duration, CancellationToken cancelationToken = default(CancellationToken))
+        {
+            for (var wait = duration - (DateTime.UtcNow - _lastStateChanged); wait > TimeSpan.Zero; wait = duration - (DateTime.UtcNow - _lastStateChanged))
+            {
+                await Task.Delay(wait, cancelationToken);
+            }
+        }
+
+        public Task WaitForForegroundAsync(CancellationToken cancellationToken = default(CancellationToken))
+        {
+            if (IsAppActive && IsAppFocused)
+                return Task.CompletedTask;
+
+            return _foregroundEvent.WaitAsync(cancellationToken);
+        }
+
+        public Task WaitForBackgroundAsync(CancellationToken cancellationToken = default(CancellationToken))
+        {
+            if (!IsAppActive && !IsAppFocused)
+                return Task.CompletedTask;
+
+            return _backgroundEvent.WaitAsync(cancellationToken);
         }
 
         protected virtual void OnAppStateChanged(IAppState oldState, IAppState newState)
@@ -77,7 +130,17 @@ namespace Model.Managers
                 return;
             }
 
+            var confirmedState = new AppState(newState.IsAppActive, newState.IsAppFocused);
+            _delayedAction.ExecuteDeferred(ConfirmedDuration, new Action(() =>
+            {
+                if (_confirmedAppState.IsAppActive != confirmedState.IsAppActive || _confirmedAppState.IsAppFocused != confirmedState.IsAppFocused)
+                {
+                    AppStateConfirmed?.Invoke(this, new AppStateChangedEventArgs(_confirmedAppState, confirmedState));
+                    _confirmedAppState = confirmedState;
+                }
+            }));
             AppStateChanged?.Invoke(this, new AppStateChangedEventArgs(oldState, this));
+            _lastStateChanged = DateTime.UtcNow;
         }
     }
 }

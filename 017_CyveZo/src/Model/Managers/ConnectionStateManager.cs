@@ -45,6 +45,17 @@ namespace Model.Managers
             _bleManager.OnStateChanged += BleManager_OnStateChanged;
         }
 
+        /// <summary>
+        /// Starts the BLE manager and passes its current state through the change handler, so
+        /// startup takes the same path as a later change.
+        /// </summary>
+        public Task Initialize()
+        {
+            _bleManager.Initialize();
+            BleManager_OnStateChanged(_bleManager.State);
+            return Task.CompletedTask;
+        }
+
         private async void ConnectionManager_TrustedConnectionLost()
         {
             await DisconectAsync(true);

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using CyveZo.App.Model.Accessories;
+using Model.Accessories;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Carries the whole source list; the sequence is stored as given, so a lazy one is evaluated

@@ -1,6 +1,6 @@
-using CyveZo.App.BLE;
+using BLE;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     public static class BLEDeviceStateExtension
     {

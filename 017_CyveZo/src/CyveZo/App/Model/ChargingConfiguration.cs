@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
 	/// <summary>
 	/// Both is its own value, not a combination of Left and Right.

@@ -1,15 +1,15 @@
-using CyveZo.App.BLE;
-using CyveZo.App.Common;
-using CyveZo.App.HI;
-using CyveZo.App.Model;
-using CyveZo.App.Model.MobileDevice;
-using CyveZo.App.Model.PairingProvider;
-using CyveZo.App.Persistence;
+using BLE;
+using Common;
+using BLE.HI;
+using Model;
+using Model.MobileDevice;
+using Model.PairingProvider;
+using Persistence;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Resolves each service in turn, then builds and initialises the manager. Dependencies must
@@ -22,7 +22,7 @@ namespace CyveZo.App.Model
         {
             var pairingProvider = await Singleton.Get<IPairingProvider>();
             var connectionConfigurationManager = await Singleton.Get<IConnectionManagerConfiguration>();
-            var persistenceManager = await Singleton.Get<CyveZo.App.Persistence.IPersistenceManager>();
+            var persistenceManager = await Singleton.Get<Persistence.IPersistenceManager>();
             var hearingModel = await Singleton.Get<IHearingModel>();
             var bleManager = await Singleton.Get<IBLEManager>();
             var hiPlatformDeviceManager = await Singleton.Get<IHIPlatformDeviceManager>();

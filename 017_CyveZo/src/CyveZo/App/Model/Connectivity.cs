@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using CyveZo.App.Common;
+using Common;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// The lists below start empty, so checks can call Contains or Any on them when the downloaded

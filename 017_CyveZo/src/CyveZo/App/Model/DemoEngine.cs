@@ -5,7 +5,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using CyveZo.App.Accessory;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     public class DemoHearingInstrumentDescriptor
     {

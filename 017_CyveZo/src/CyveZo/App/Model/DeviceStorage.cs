@@ -1,13 +1,13 @@
 using Newtonsoft.Json;
 using System;
 using System.Threading.Tasks;
-using CyveZo.App.Persistence;
-using CyveZo.App.BLE;
-using CyveZo.App.HI;
-using CyveZo.App.Common;
-using CyveZo.App.Common.Logging;
+using Persistence;
+using BLE;
+using BLE.HI;
+using Common;
+using Common.Logging;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     // Note that this class is currently not threadsafe
     public class DeviceStorage
@@ -16,7 +16,7 @@ namespace CyveZo.App.Model
         /// Lazily created singleton whose bonds are held in memory and mirrored to the
         /// "ble.device.storage" user setting.
         /// </summary>
-        static readonly ILogger logger = CyveZo.App.Common.Logging.LogProvider.LogManager.GetLogger<DeviceStorage>();
+        static readonly ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger<DeviceStorage>();
 
         private static DeviceStorage instance;
         private IPersistenceManager persistenceManager;
@@ -48,7 +48,7 @@ namespace CyveZo.App.Model
             logger.Trace("DeviceStorage Constructor");
             // The constructor cannot await, so it blocks until the persistence manager is
             // resolved.
-            Task<IPersistenceManager> t = CyveZo.App.Common.Singleton.Get<IPersistenceManager>();
+            Task<IPersistenceManager> t = Common.Singleton.Get<IPersistenceManager>();
             t.Wait();
             persistenceManager = t.Result;
             string deviceStorageJSON = persistenceManager.GetUserSettingAsString("ble.device.storage");

@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Plain exceptions with the three usual constructors. They carry no extra data, so callers

@@ -1,7 +1,7 @@
 using System;
 using CyveZo.App;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Carries the reason discovery stopped so a caller can react without parsing the message.

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using CyveZo.App.Persistence;
-namespace CyveZo.App.Model
+using Persistence;
+namespace Model
 {
 /// <summary>
 /// Holds the table chosen by the last PerformQueryForPlatform call. After CleanupQueryResult the

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// A named feature with a non-empty list of allowed values. The list is held by reference, so

@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Immutable after construction. The name must be non-empty; any byte is accepted as the

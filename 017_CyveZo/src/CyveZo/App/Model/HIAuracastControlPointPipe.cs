@@ -1,14 +1,14 @@
-using CyveZo.App.Common.Extensions;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI.BaseTypes;
-using CyveZo.App.HI.GN;
-using CyveZo.App.HI.Platform;
+using Common.Extensions;
+using Common.Logging;
+using BLE.HI.BaseTypes;
+using BLE.HI.GN;
+using BLE.HI;
 using System;
 using System.Buffers.Binary;
 using System.Threading.Tasks;
-using static CyveZo.App.Common.Logging.LogProvider;
+using static Common.Logging.LogProvider;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     public class HIAuracastControlPointPipe : HIPlatformInstrumentPipe<GNAuracastControlPoint>
     {

@@ -1,9 +1,9 @@
 using CyveZo.App.Accessory;
-using CyveZo.App.HI;
-using CyveZo.App.HI.GN;
+using BLE.HI;
+using BLE.HI.GN;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     public class HIAvailableProgramVersionPipe : HIPlatformInstrumentPipe<GNAvailableProgramsVersion>
     {

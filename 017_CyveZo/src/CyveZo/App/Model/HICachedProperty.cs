@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI;
+using Common.Logging;
+using BLE.HI;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     // The idea of this class it to cache the last received value so a newly
     // attached HI will have the same values as the other HI and thus can

@@ -1,6 +1,6 @@
-using CyveZo.App.HI;
+using BLE.HI;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     public static class HIInterfaceTypeExtensions
     {

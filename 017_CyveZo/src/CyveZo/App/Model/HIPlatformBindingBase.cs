@@ -1,10 +1,10 @@
 using System.Threading.Tasks;
-using CyveZo.App.BLE;
-using CyveZo.App.Common;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI;
+using BLE;
+using Common;
+using Common.Logging;
+using BLE.HI;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     public abstract class HIPlatformBindingBase : IHIPlatformBinding
     {
@@ -18,7 +18,7 @@ namespace CyveZo.App.Model
         /// </summary>
         protected bool ongoingModelUpdate = false;
 
-        public abstract HIAdvertisementPackage CreateHearingInstrumentBLEAdvertisementPackage();
+        public abstract BLEAdvertisementPackage CreateBLEAdvertisementPackage();
 
         public IHearingInstrument HearingInstrument
         {

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Reflection;
-using CyveZo.App.BLE;
-using CyveZo.App.Common;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI;
+using BLE;
+using Common;
+using Common.Logging;
+using BLE.HI;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     public class HIPlatformBindingDemo : HIPlatformBindingBase
     {
@@ -52,7 +52,7 @@ namespace CyveZo.App.Model
             }
         }
 
-        public override HIAdvertisementPackage CreateHearingInstrumentBLEAdvertisementPackage()
+        public override HIAdvertisementPackage CreateBLEAdvertisementPackage()
         {
             return null;
         }
@@ -118,7 +118,7 @@ namespace CyveZo.App.Model
             _hearingInstrument.State = HearingInstrumentState.Connected;
             _hearingInstrument.SetRSSI(-32);
             _hearingInstrument.BatteryLevel = 10;
-            _hearingInstrument.BatteryChargingState = HIBatteryChargingState.NotCharging;
+            _hearingInstrument.BatteryChargerState = HIBatteryChargerState.NotCharging;
             _hearingInstrument.MixInState = HIMixInState.NoMixIn;
             _hearingInstrument.IsStreamingAudio = false;
             _hearingInstrument.GainInfo = GainInfo.Default(_hearingInstrument.Info);

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     public static class HearingGlobals
     {

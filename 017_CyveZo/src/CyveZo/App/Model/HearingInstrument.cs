@@ -4,25 +4,24 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using CyveZo.App.Common;
+using Common;
 using CyveZo.App.Accessory;
-using CyveZo.App.Common.Extensions;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI;
-using CyveZo.App.HI.BaseTypes;
-using CyveZo.App.HI.GN;
-using CyveZo.App.Model.Accessories;
-using CyveZo.App.Model.Persistence;
-using StreamStatusType = CyveZo.App.HI.GN.StreamStatusType;
+using Common.Extensions;
+using Common.Logging;
+using BLE.HI;
+using BLE.HI.BaseTypes;
+using BLE.HI.GN;
+using Model.Accessories;
+using StreamStatusType = BLE.HI.GN.StreamStatusType;
 using CDFCloudAPI = CyveZo.XPlatform.CommonDataFormatAPI;
 using Tracing = CyveZo.App.Tracing;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
-using CyveZo.App.Persistence;
+using Persistence;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
 using CyveZo.XPlatform.Helpers;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     public class HearingInstrument : NotifyPropertyChangedBase, IHearingInstrument
     {
@@ -38,7 +37,7 @@ namespace CyveZo.App.Model
 
         private const string DefaultUUID = "";
         private const byte DefaultBatteryLevel = 10;
-        private const HIBatteryChargingState DefaultBatteryChargingState = HIBatteryChargingState.NotCharging;
+        private const HIBatteryChargerState DefaultBatteryChargingState = HIBatteryChargerState.NotCharging;
         private const HILLBondState DefaultLinkLayerBondState = HILLBondState.Unbonded;
         private const uint DefaultAvailableProgramsVersion = 0;
         private const ulong DefaultLastFittedId = 0;
@@ -72,7 +71,7 @@ namespace CyveZo.App.Model
         private double _connectingProgress;
         private bool _sealingStatus;
         private bool _isRemoteControlPaired;
-        private HIBatteryChargingState _batteryChargingState;
+        private HIBatteryChargerState _batteryChargingState;
         private bool _suppressGainInfoMelody;
         private GainInfo _gainInfo;
         private bool _isBTBPaired;
@@ -116,6 +115,9 @@ namespace CyveZo.App.Model
         private FactoryResetState _factoryResetState;
 
         private HearingInstrumentMelody melody;
+        private ActiveVentState _activeVent;
+        private bool _hasActiveVent;
+        private bool _enableStickyVolumeControl;
         private HearingInstrumentLed led;
         private bool isRFTEnabled;
         private bool isRFUEnabled;
@@ -438,7 +440,7 @@ namespace CyveZo.App.Model
         }
 
         [JsonIgnore]
-        public bool InUse
+        public bool IsInUse
         {
             get { return State != HearingInstrumentState.NotUsed; }
         }
@@ -575,7 +577,7 @@ namespace CyveZo.App.Model
         }
 
         [JsonIgnore]
-        public HIBatteryChargingState BatteryChargingState
+        public HIBatteryChargerState BatteryChargerState
         {
             get { return _batteryChargingState; }
             internal set { SetProperty(ref _batteryChargingState, value); }
@@ -596,7 +598,7 @@ namespace CyveZo.App.Model
         }
 
         [JsonIgnore]
-        public HILLBondState LinkLayerBondState
+        public HILLBondState LLBondState
         {
             get { return _bondState; }
             internal set { SetProperty(ref _bondState, value); }
@@ -682,6 +684,38 @@ namespace CyveZo.App.Model
         public IProgram SelectedProgram
         {
             get { return allPrograms[(byte)SelectedProgramIndex]; }
+        }
+
+        public IProgram GetSelectedProgram() => SelectedProgram;
+
+        /// <summary>
+        /// Set from the receiver type once the instrument is bound.
+        /// </summary>
+        [JsonIgnore]
+        public bool HasActiveVent
+        {
+            get { return _hasActiveVent; }
+            set { SetProperty(ref _hasActiveVent, value); }
+        }
+
+        /// <summary>
+        /// Kept in step with the instrument by HIActiveVentPipe.
+        /// </summary>
+        [JsonIgnore]
+        public ActiveVentState ActiveVent
+        {
+            get { return _activeVent; }
+            set { SetProperty(ref _activeVent, value); }
+        }
+
+        /// <summary>
+        /// Kept in step with the instrument by HIEnableStickyVCPipe.
+        /// </summary>
+        [JsonIgnore]
+        public bool EnableStickyVolumeControl
+        {
+            get { return _enableStickyVolumeControl; }
+            set { SetProperty(ref _enableStickyVolumeControl, value); }
         }
 
         public bool IsSelectedProgramAtFittedValues()
@@ -837,9 +871,9 @@ namespace CyveZo.App.Model
         }
 
         // Subscription mechanism
-        private event EventHandler<RssiUpdatedEventArgs> rssiUpdated;
+        private event EventHandler<RSSIUpdatedEventArgs> rssiUpdated;
 
-        public event EventHandler<RssiUpdatedEventArgs> RSSIUpdated
+        public event EventHandler<RSSIUpdatedEventArgs> RSSIUpdated
         {
             add
             {
@@ -875,7 +909,7 @@ namespace CyveZo.App.Model
 
         private void OnRSSIUpdated(RSSIInfo rssiInfo)
         {
-            rssiUpdated?.Invoke(this, new RssiUpdatedEventArgs(rssiInfo));
+            rssiUpdated?.Invoke(this, new RSSIUpdatedEventArgs(rssiInfo));
         }
 
         private uint rssiSubscriberCount;
@@ -1279,6 +1313,18 @@ namespace CyveZo.App.Model
             return data;
         }
 
+        /// <summary>
+        /// Storage on the instrument is written by each SetStorageData; storage kept in local
+        /// persistence is written out here.
+        /// </summary>
+        public async Task FinalizeStorageOperation()
+        {
+            if (await GetPlatformFeature<GNSelfFittingStorage>() == null)
+            {
+                (await Singleton.Get<Persistence.IPersistenceManager>()).FlushUserSettings();
+            }
+        }
+
         public async Task SetSelfFittingState(HearingInstrumentSelfFittingState state)
         {
             // A missing feature turns the call into a no-op, but the state is still logged as set.
@@ -1379,7 +1425,7 @@ namespace CyveZo.App.Model
             return await ((await GetPlatformFeature<GNDeviceName>())?.GetDeviceName() ?? Task.FromResult(string.Empty));
         }
 
-        public async Task<IInsituApplication> StartInSitu() => await InsituApplication.Start(this, await Singleton.Get<IConnectionManager>());
+        public async Task<IInsituApplication> StartInsituAsync() => await InsituApplication.Start(this, await Singleton.Get<IConnectionManager>());
 
         public async Task StartStream(int slotIndex)
         {
@@ -1488,7 +1534,7 @@ namespace CyveZo.App.Model
         /// Returns null when there is no platform binding for this instrument. Callers treat null
         /// as "feature not present" and skip the device operation.
         /// </summary>
-        private async Task<TFeature> GetPlatformFeature<TFeature>() where TFeature : CyveZo.App.HI.Platform.PlatformProperty
+        private async Task<TFeature> GetPlatformFeature<TFeature>() where TFeature : BLE.HI.PlatformProperty
         {
             var pb = (await Singleton.Get<IConnectionManager>()).GetHIPlatformBindingForHI(this);
             if (pb == null || pb.HIPlatform == null)
@@ -2507,11 +2553,11 @@ namespace CyveZo.App.Model
             }
         }
 
-        public void SetBatteryChargerState(HIBatteryChargingState batteryChargerStateParam)
+        public void SetBatteryChargerState(HIBatteryChargerState batteryChargerStateParam)
         {
             if (DemoMode)
             {
-                BatteryChargingState = batteryChargerStateParam;
+                BatteryChargerState = batteryChargerStateParam;
             }
         }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Checks the device in HearingInstrumentInfo against the downloaded Connectivity.

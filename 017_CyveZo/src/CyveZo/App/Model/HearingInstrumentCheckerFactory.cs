@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
-using CyveZo.App.Common;
+using Common;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Each call returns a new checker with HearingInstrumentInfo at its default value. Assign it

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Shared holder for the downloaded configuration. AppSupportsP4P5 and Services dereference it,

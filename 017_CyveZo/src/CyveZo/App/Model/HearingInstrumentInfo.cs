@@ -3,10 +3,10 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using CyveZo.XPlatform.Transform.Parsers;
-using CyveZo.App.HI;
-using CyveZo.App.Common;
+using BLE.HI;
+using Common;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// A value type: assigning it copies the fields, but the HIID array reference is shared unless

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
 	/// <summary>
 	/// NotStarted is the default value of zero.

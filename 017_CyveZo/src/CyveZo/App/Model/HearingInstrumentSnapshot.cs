@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using CyveZo.App.HI;
+using BLE.HI;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Holds a device's settings. FeatureToFeatureValue is get-only, so callers fill it but cannot

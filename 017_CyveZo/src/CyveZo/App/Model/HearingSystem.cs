@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     using System;
     using System.Collections.Generic;
@@ -8,11 +8,11 @@ namespace CyveZo.App.Model
     using System.Threading.Tasks;
     using Newtonsoft.Json;
     using CyveZo.App.Accessory;
-    using CyveZo.App.Common;
-    using CyveZo.App.Common.Logging;
-    using CyveZo.App.HI.BaseTypes;
-    using CyveZo.App.Model.Configuration;
-    using CyveZo.App.Persistence;
+    using Common;
+    using Common.Logging;
+    using BLE.HI.BaseTypes;
+    using Model.Configuration;
+    using Persistence;
     using CyveZo.App.Tracing;
 
     public class HearingSystem : NotifyPropertyChangedBase, IHearingSystem
@@ -49,7 +49,7 @@ namespace CyveZo.App.Model
             hiLeft = CreateHearingInstrument(HearingInstrumentSide.Left, demoMode);
             hiRight = CreateHearingInstrument(HearingInstrumentSide.Right, demoMode);
 
-            AttachHearingInstruments(Instruments);
+            AttachHearingInstruments(HearingInstruments);
             // The starting configuration comes from the restored pairing, so connecting to the
             // same pair later does not raise a configuration change.
             _oldHearingSystemConfiguration = Configuration;
@@ -73,7 +73,7 @@ namespace CyveZo.App.Model
         /// </summary>
         ~HearingSystem()
         {
-            DetachHearingInstruments(Instruments);
+            DetachHearingInstruments(HearingInstruments);
         }
 
         public event HearingSystemConfigurationChanged HearingSystemConfigurationChanged;
@@ -83,14 +83,14 @@ namespace CyveZo.App.Model
         internal IHearingModel Owner { get; set; }
 
         [JsonIgnore]
-        public IReadOnlyList<IHearingInstrument> Instruments =>
-            new List<IHearingInstrument> { Left, Right };
+        public IReadOnlyList<IHearingInstrument> HearingInstruments =>
+            new List<IHearingInstrument> { HILeft, HIRight };
 
         [JsonIgnore]
-        public IHearingInstrument Left => hiLeft;
+        public IHearingInstrument HILeft => hiLeft;
 
         [JsonIgnore]
-        public IHearingInstrument Right => hiRight;
+        public IHearingInstrument HIRight => hiRight;
 
         /// <summary>
         /// When the snapshot has a program part, program changes on all paired instruments run to
@@ -116,21 +116,23 @@ namespace CyveZo.App.Model
                             .Select(e => (e as HearingInstrument).ApplySnapshot(snapshot)));
         }
 
+        public HearingSystemConfiguration GetHearingSystemConfiguration() => Configuration;
+
         public HearingSystemConfiguration Configuration
         {
             get
             {
-                if (Left.InUse && Right.InUse)
+                if (HILeft.IsInUse && HIRight.IsInUse)
                 {
                     return HearingSystemConfiguration.Binaural;
                 }
 
-                if (Left.InUse)
+                if (HILeft.IsInUse)
                 {
                     return HearingSystemConfiguration.MonauralLeft;
                 }
 
-                if (Right.InUse)
+                if (HIRight.IsInUse)
                 {
                     return HearingSystemConfiguration.MonauralRight;
                 }
@@ -152,7 +154,7 @@ namespace CyveZo.App.Model
                 return;
             }
 
-            foreach (var hi in Instruments.Cast<HearingInstrument>())
+            foreach (var hi in HearingInstruments.Cast<HearingInstrument>())
             {
                 hi.Reset();
             }
@@ -165,7 +167,7 @@ namespace CyveZo.App.Model
             }
         }
 
-        public IHearingInstrument InstrumentForSide(HearingInstrumentSide side)
+        public IHearingInstrument GetHearingInstrumentForSide(HearingInstrumentSide side)
         {
             // HearingInstrumentSide.Left or HearingInstrumentSide.Right.
             return side == HearingInstrumentSide.Left ? hiLeft : hiRight;
@@ -175,29 +177,29 @@ namespace CyveZo.App.Model
         /// An HIID must be exactly 20 bytes; null or any other length throws. Returns null if
         /// neither side matches.
         /// </summary>
-        public IHearingInstrument InstrumentWithHIID(byte[] hiid)
+        public IHearingInstrument GetHearingInstrumentWithHIID(byte[] hiid)
         {
             if (hiid == null || hiid.Length != 20)
             {
                 throw new ArgumentException();
             }
 
-            return Instruments.FirstOrDefault(hi => HearingInstrumentInfo.CompareHIIDs(hi.Info.HIID, hiid));
+            return HearingInstruments.FirstOrDefault(hi => HearingInstrumentInfo.CompareHIIDs(hi.Info.HIID, hiid));
         }
 
         public bool AnyPairedHearingInstruments()
         {
-            return Instruments.Any(hi => hi.State != HearingInstrumentState.NotUsed);
+            return HearingInstruments.Any(hi => hi.State != HearingInstrumentState.NotUsed);
         }
 
         public bool AnyConnectingHearingInstruments()
         {
-            return Instruments.Any(hi => hi.State == HearingInstrumentState.Connecting);
+            return HearingInstruments.Any(hi => hi.State == HearingInstrumentState.Connecting);
         }
 
         public bool AnyConnectedHearingInstruments()
         {
-            return Instruments.Any(hi => hi.State == HearingInstrumentState.Connected);
+            return HearingInstruments.Any(hi => hi.State == HearingInstrumentState.Connected);
         }
 
         /// <summary>
@@ -206,17 +208,17 @@ namespace CyveZo.App.Model
         /// </summary>
         public bool IsHIsCharging()
         {
-            return Instruments.All(hi => hi.BatteryChargingSupported && hi.BatteryChargingState == HIBatteryChargingState.Charging);
+            return HearingInstruments.All(hi => hi.BatteryChargingSupported && hi.BatteryChargerState == HIBatteryChargerState.Charging);
         }
 
         public bool IsAnyHIsCharging()
         {
-            return Instruments.Any(hi => hi.BatteryChargingSupported && hi.BatteryChargingState == HIBatteryChargingState.Charging);
+            return HearingInstruments.Any(hi => hi.BatteryChargingSupported && hi.BatteryChargerState == HIBatteryChargerState.Charging);
         }
 
         public bool AnyInstrumentsOTC()
         {
-            return Instruments.Any(hi => hi.Info.IsOTC);
+            return HearingInstruments.Any(hi => hi.Info.IsOTC);
         }
 
         /// <summary>
@@ -234,7 +236,7 @@ namespace CyveZo.App.Model
 
             if (hearingSystemConfiguration == HearingSystemConfiguration.Binaural)
             {
-                return Instruments.All(hi => hi.State == HearingInstrumentState.Connected);
+                return HearingInstruments.All(hi => hi.State == HearingInstrumentState.Connected);
             }
 
             if (hearingSystemConfiguration == HearingSystemConfiguration.MonauralLeft)
@@ -247,22 +249,22 @@ namespace CyveZo.App.Model
 
         public IHearingInstrument GetPairedHearingInstrument()
         {
-            return Instruments.FirstOrDefault(hi => hi.State != HearingInstrumentState.NotUsed);
+            return HearingInstruments.FirstOrDefault(hi => hi.State != HearingInstrumentState.NotUsed);
         }
 
         public IReadOnlyList<IHearingInstrument> GetPairedHearingInstruments()
         {
-            return Instruments.Where(hearingInstrument => hearingInstrument.State != HearingInstrumentState.NotUsed).ToList();
+            return HearingInstruments.Where(hearingInstrument => hearingInstrument.State != HearingInstrumentState.NotUsed).ToList();
         }
 
         public IHearingInstrument GetConnectedHearingInstrument()
         {
-            return Instruments.FirstOrDefault(hi => hi.State == HearingInstrumentState.Connected);
+            return HearingInstruments.FirstOrDefault(hi => hi.State == HearingInstrumentState.Connected);
         }
 
         public IReadOnlyList<IHearingInstrument> GetConnectedHearingInstruments()
         {
-            return Instruments.Where(hearingInstrument => hearingInstrument.State == HearingInstrumentState.Connected).ToList();
+            return HearingInstruments.Where(hearingInstrument => hearingInstrument.State == HearingInstrumentState.Connected).ToList();
         }
 
         /// <summary>
@@ -279,7 +281,7 @@ namespace CyveZo.App.Model
                 // Now get the latest battery update for the instrument that is not charging
                 if (IsAnyHIsCharging())
                 {
-                    if (hiLeft.BatteryChargingState != HIBatteryChargingState.Charging)
+                    if (hiLeft.BatteryChargerState != HIBatteryChargerState.Charging)
                     {
                         return hiLeft;
                     }
@@ -313,7 +315,7 @@ namespace CyveZo.App.Model
         public HearingSystemBatterySetup GetHearingSystemBatterySetup()
         {
             HearingSystemBatterySetup hearingSystemBatterySetup = HearingSystemBatterySetup.NoBatteries;
-            foreach (var hearingInstrument in Instruments)
+            foreach (var hearingInstrument in HearingInstruments)
             {
                 if (((HearingInstrument)hearingInstrument).BatteryChargingSupported)
                 {
@@ -329,7 +331,7 @@ namespace CyveZo.App.Model
 
         public bool AnyConnectedDevices()
         {
-            return Instruments.Any(hi => hi.IsDeviceConnected);
+            return HearingInstruments.Any(hi => hi.IsDeviceConnected);
         }
 
         /// <summary>
@@ -341,9 +343,9 @@ namespace CyveZo.App.Model
         {
             if (AnyPairedHearingInstruments())
             {
-                if (!Instruments.Any(hi => hi.State != HearingInstrumentState.NotUsed && hi.State != HearingInstrumentState.Connected))
+                if (!HearingInstruments.Any(hi => hi.State != HearingInstrumentState.NotUsed && hi.State != HearingInstrumentState.Connected))
                 {
-                    return Instruments.Any(hi => hi.State == HearingInstrumentState.Connected && hi.HasDevice && !hi.IsDeviceConnected);
+                    return HearingInstruments.Any(hi => hi.State == HearingInstrumentState.Connected && hi.HasDevice && !hi.IsDeviceConnected);
                 }
             }
 
@@ -354,7 +356,7 @@ namespace CyveZo.App.Model
         {
             // A battery level of exactly 1 is treated as empty, and only for connected
             // instruments.
-            return Instruments.Any(hi => hi.State == HearingInstrumentState.Connected && hi.BatteryLevel == 1);
+            return HearingInstruments.Any(hi => hi.State == HearingInstrumentState.Connected && hi.BatteryLevel == 1);
         }
 
         public bool AnyLowBatteries()
@@ -362,14 +364,14 @@ namespace CyveZo.App.Model
             return GetConnectedHearingInstruments().Any(x => x?.IsBatteryLevelLow ?? false);
         }
 
-        public void SelectedProgramIndex(ProgramIndex programIndex, bool forceProgramChange = false)
+        public void SetSelectedProgramIndex(ProgramIndex programIndex, bool forceProgramChange = false)
         {
             var operationName = "HearingSystem.SetSelectedProgramIndex";
             _tracer.Log("ProgramChange", $"{operationName} start");
             _tracer.Log("ProgramChangeHearingInstrument1", $"{operationName} start");
             _tracer.Log("ProgramChangeHearingInstrument2", $"{operationName} start");
             Logger.Trace("SetSelectedProgramIndex: {0} ForceProgramChange: {1}", programIndex, forceProgramChange);
-            foreach (var hearingInstrument in Instruments)
+            foreach (var hearingInstrument in HearingInstruments)
             {
                 // If in autoprogram mode do nothing.
                 if (!hearingInstrument.SelectedProgram.IsAutoProgram | forceProgramChange)
@@ -761,7 +763,7 @@ namespace CyveZo.App.Model
 
         public bool IsFeatureSupportedByBothInstruments(SupportedFeatures feature)
         {
-            foreach (var hearingInstrument in Instruments)
+            foreach (var hearingInstrument in HearingInstruments)
             {
                 if (hearingInstrument.State != HearingInstrumentState.NotUsed &&
                     (hearingInstrument.SupportedHIFeatures == null || !hearingInstrument.SupportedHIFeatures.Contains(feature)))
@@ -775,7 +777,7 @@ namespace CyveZo.App.Model
 
         public bool IsFeatureSupportedByAnyInstrument(SupportedFeatures feature)
         {
-            foreach (var hearingInstrument in Instruments)
+            foreach (var hearingInstrument in HearingInstruments)
             {
                 if (hearingInstrument.State != HearingInstrumentState.NotUsed &&
                     hearingInstrument.SupportedHIFeatures != null &&
@@ -1480,12 +1482,12 @@ namespace CyveZo.App.Model
         /// </summary>
         internal void UnitTest_SetHearingInstruments(HearingInstrument left, HearingInstrument right)
         {
-            DetachHearingInstruments(Instruments);
+            DetachHearingInstruments(HearingInstruments);
 
             hiLeft = left ?? hiLeft;
             hiRight = right ?? hiRight;
 
-            AttachHearingInstruments(Instruments);
+            AttachHearingInstruments(HearingInstruments);
         }
 
         /// <summary>

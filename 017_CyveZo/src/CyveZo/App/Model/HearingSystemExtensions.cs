@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Extension helpers over a hearing system that report charging and pick out the receiving aid
@@ -12,8 +12,8 @@ namespace CyveZo.App.Model
         /// </summary>
         public static ChargingConfiguration GetChargingConfiguration(this IHearingSystem hearingSystem)
         {
-            var leftCharging = hearingSystem.Left.BatteryChargingState == HIBatteryChargingState.Charging;
-            var rightCharging = hearingSystem.Right.BatteryChargingState == HIBatteryChargingState.Charging;
+            var leftCharging = hearingSystem.HILeft.BatteryChargerState == HIBatteryChargerState.Charging;
+            var rightCharging = hearingSystem.HIRight.BatteryChargerState == HIBatteryChargerState.Charging;
 
             ChargingConfiguration configuration;
             if (leftCharging && rightCharging)
@@ -61,7 +61,7 @@ namespace CyveZo.App.Model
                 }
 
                 return hearingInstrument.BatteryChargingSupported &&
-                       hearingInstrument.BatteryChargingState == HIBatteryChargingState.Charging;
+                       hearingInstrument.BatteryChargerState == HIBatteryChargerState.Charging;
             }
 
             return false;

@@ -1,6 +1,6 @@
-using CyveZo.App.Model.Consent;
+using Model.Consent;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// The user's consent answers and where they came from. Only ConsentResult can be set.

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
 	/// <summary>
 	/// Holds the demo mode setup and the translator for program names.
@@ -6,6 +6,6 @@ namespace CyveZo.App.Model
 	public interface IDemoModeConfiguration
 	{
 		DemoModeConfiguration Configuration { get; }
-		DemoModeProgramNameTranslator Translator { get; }
+		GetDemoModeProgramName Translator { get; }
 	}
 }

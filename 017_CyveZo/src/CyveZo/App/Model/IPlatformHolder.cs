@@ -4,10 +4,9 @@ using System.Threading.Tasks;
 
 using Newtonsoft.Json;
 
-using CyveZo.App.HI;
-using CyveZo.App.Persistence.Database.Peristers;
+using BLE.HI;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Tree node of cached instrument properties. Children form the tree and Strategy controls

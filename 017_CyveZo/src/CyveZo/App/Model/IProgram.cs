@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// A single program slot. It also exposes the advanced features through IAdvancedFeatures.

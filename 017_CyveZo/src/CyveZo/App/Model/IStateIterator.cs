@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using CyveZo.App.Model.Consent;
+using Model.Consent;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Walks the consent checkboxes in order, tracking the state of each step in ConsentSteps.

@@ -1,9 +1,9 @@
-using CyveZo.App.BLE;
-using CyveZo.App.HI.GN;
+using BLE;
+using BLE.HI.GN;
 using System;
 using System.Linq;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Typed accessors over IPersistenceManager user settings; every value lives under a fixed

@@ -1,9 +1,9 @@
 using System.Threading;
 using System.Threading.Tasks;
 
-using CyveZo.App.HI;
+using BLE.HI;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Asynchronously returns a passcode for the given platform and is cancellable through the

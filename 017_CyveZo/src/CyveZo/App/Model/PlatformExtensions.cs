@@ -1,12 +1,12 @@
-using CyveZo.App.BLE;
-using CyveZo.App.HI;
-using CyveZo.App.HI.Fit;
-using CyveZo.App.HI.GN;
+using BLE;
+using BLE.HI;
+using BLE.HI.Fit;
+using BLE.HI.GN;
 using CyveZo.XPlatform.BleIdentifier;
 
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     public static class PlatformExtensions
     {

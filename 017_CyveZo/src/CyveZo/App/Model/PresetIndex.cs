@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Implicit values 0 to 6. AutoPhone is 4 here but 5 in ProgramIndex, so do not cast between

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Values are implicit in declaration order. Inserting a member shifts every later numeric

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// NotPresent is 0, so an unset value reads as NotPresent.

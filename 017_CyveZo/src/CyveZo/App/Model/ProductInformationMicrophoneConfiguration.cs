@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// None is 0 and the default. Single to Quad are 1 to 4 in declaration order.

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// None is 0 and the default. Inserting a member shifts every later value.

@@ -1,9 +1,8 @@
 using Newtonsoft.Json;
-using CyveZo.App.BLE;
-using CyveZo.App.Common;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI;
-using CyveZo.App.HI.HearingInstrumentChecker;
+using BLE;
+using Common;
+using Common.Logging;
+using BLE.HI;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,7 +10,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     public class Program : NotifyPropertyChangedBase, IProgram, IAdvancedFeatures
     {
@@ -236,7 +235,7 @@ namespace CyveZo.App.Model
                 // thing.
                 if (Category == ProgramCategory.DeviceAudioInput && !TSGEnabled && OwnerHI != null && OwnerHI.Info.IsAtLeastDooku)
                 {
-                    IHearingInstrument otherInstrument = Side == HearingInstrumentSide.Right ? OwnerHI.Owner.Left : OwnerHI.Owner.Right;
+                    IHearingInstrument otherInstrument = Side == HearingInstrumentSide.Right ? OwnerHI.Owner.HILeft : OwnerHI.Owner.HIRight;
                     if (otherInstrument.State != HearingInstrumentState.Disconnected && otherInstrument.GetProgramForIndex(Index).TSGEnabled)
                         return false;
                 }
@@ -261,7 +260,7 @@ namespace CyveZo.App.Model
                     return ProgramDeviceType.NoDevice;
                 if (OwnerHI != null && OwnerHI.Info.IsAtLeastDooku && !TSGEnabled)
                 {
-                    IHearingInstrument otherInstrument = Side == HearingInstrumentSide.Right ? OwnerHI.Owner.Left : OwnerHI.Owner.Right;
+                    IHearingInstrument otherInstrument = Side == HearingInstrumentSide.Right ? OwnerHI.Owner.HILeft : OwnerHI.Owner.HIRight;
                     if (otherInstrument.State != HearingInstrumentState.Disconnected && otherInstrument.GetProgramForIndex(Index).TSGEnabled)
                         return ProgramDeviceType.NoDevice;
                 }
@@ -520,7 +519,7 @@ namespace CyveZo.App.Model
                     ResetFeatureDescriptorList();
                 }
                 advancedFeaturesCache.Clear();
-                if (OwnerHI != null && OwnerHI.Owner != null && OwnerHI.Owner.Left != null && OwnerHI.Owner.Right != null)
+                if (OwnerHI != null && OwnerHI.Owner != null && OwnerHI.Owner.HILeft != null && OwnerHI.Owner.HIRight != null)
                 {
                     HearingInstrument otherInstrument = OwnerHI.Owner.InstrumentForSide(Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                     (otherInstrument.GetProgramForIndex(Index) as Program).advancedFeaturesCache.Clear();
@@ -1084,7 +1083,7 @@ namespace CyveZo.App.Model
                 {
                     HearingInstrument instrumentForSide = this.OwnerHI.Owner.InstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                     Program programForIndex = instrumentForSide.GetProgramForIndex(this.Index) as Program;
-                    if (!instrumentForSide.InUse || !programForIndex.TSGEnabled)
+                    if (!instrumentForSide.IsInUse || !programForIndex.TSGEnabled)
                         return (FeatureDescriptor)null;
                     if (programForIndex.GetFeatureDescriptorForFeatureWithName(featureName) != null)
                     {
@@ -1295,7 +1294,7 @@ namespace CyveZo.App.Model
                     return -1;
                 HearingInstrument instrumentForSide1 = this.OwnerHI.Owner.InstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                 Program programForIndex = instrumentForSide1.GetProgramForIndex(Index) as Program;
-                if (!instrumentForSide1.InUse)
+                if (!instrumentForSide1.IsInUse)
                     return -1;
                 FeatureDescriptor featureDescriptorForFeatureWithName1 = programForIndex.GetFeatureDescriptorForFeatureWithName(featureName);
                 if (featureDescriptorForFeatureWithName1 == null)
@@ -1362,7 +1361,7 @@ namespace CyveZo.App.Model
                     return -1;
                 HearingInstrument instrumentForSide1 = this.OwnerHI.Owner.InstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                 Program programForIndex = instrumentForSide1.GetProgramForIndex(this.Index) as Program;
-                if (!instrumentForSide1.InUse)
+                if (!instrumentForSide1.IsInUse)
                     return -1;
                 FeatureDescriptor featureDescriptorForFeatureWithName1 = programForIndex.GetFeatureDescriptorForFeatureWithName(featureName);
                 if (featureDescriptorForFeatureWithName1 == null)
@@ -1733,7 +1732,7 @@ namespace CyveZo.App.Model
             {
                 // A feature set equal to the all-default pattern of the same length is taken to
                 // mean every feature is disabled, so nothing is sent.
-                StandardFeatures defaultFeatures = CyveZo.App.Model.StandardFeatures.Default(standardFeatures.NbOfStandardFeatures);
+                StandardFeatures defaultFeatures = Model.StandardFeatures.Default(standardFeatures.NbOfStandardFeatures);
                 StandardFeatures currentFeatures = this.StandardFeatures;
                 if (currentFeatures != defaultFeatures)
                 {

@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Values are explicit and sparse, and there is no member with value 0, so

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Values are explicit from 0 to 4. NoDevice is 0 and the default.

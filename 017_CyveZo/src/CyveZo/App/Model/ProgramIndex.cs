@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Values are explicit from 0 to 31. Casts to and from int depend on these exact numbers.

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Values are explicit from 0 to 38. Casts from int depend on them, so never renumber.

@@ -1,12 +1,12 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     using System;
     /// <summary>
     /// Carries one RSSI sample to listeners.
     /// </summary>
-    public class RssiUpdatedEventArgs : EventArgs
+    public class RSSIUpdatedEventArgs : EventArgs
     {
-        public RssiUpdatedEventArgs(RSSIInfo rssiInfo)
+        public RSSIUpdatedEventArgs(RSSIInfo rssiInfo)
         {
             RSSIInfo = rssiInfo;
         }

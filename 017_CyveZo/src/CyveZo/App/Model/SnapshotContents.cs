@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Bit flags that are combined with OR.

@@ -4,9 +4,9 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using CyveZo.App.HI;
+using BLE.HI;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Slot list of command ids, 8 slots for P5P6 and 9 for Dooku, where 0xFF marks a disabled

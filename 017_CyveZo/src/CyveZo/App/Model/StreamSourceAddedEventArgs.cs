@@ -1,7 +1,7 @@
 using System;
-using CyveZo.App.Model.Accessories;
+using Model.Accessories;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Raised for a single stream source that was added.

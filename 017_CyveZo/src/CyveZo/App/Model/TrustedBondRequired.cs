@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Takes no arguments, so handlers must get any context elsewhere.

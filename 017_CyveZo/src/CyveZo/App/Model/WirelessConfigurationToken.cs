@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Values are implicit, with None as 0. Reordering changes the numeric values.

@@ -18,5 +18,5 @@ namespace System.Runtime.CompilerServices
 
 namespace Microsoft.CodeAnalysis
 {
-    internal sealed class EmbeddedAttribute : Attribute { }
+    internal sealed class EmbeddedAttribute : System.Attribute { }
 }

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Accessories
+namespace Model.Accessories
 {
     /// <summary>
     /// Every member is settable. ProgramSlot is a plain int rather than a ProgramIndex.

@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
-using CyveZo.App.Common;
-using CyveZo.App.Model.Auracast.DataModels;
+using Common;
+using Model.Auracast.DataModels;
 
-namespace CyveZo.App.Model.Accessories
+namespace Model.Accessories
 {
     /// <summary>
     /// A stream source stored in one program slot of a hearing instrument.

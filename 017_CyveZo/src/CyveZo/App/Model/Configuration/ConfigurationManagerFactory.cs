@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using CyveZo.App.Common;
-using CyveZo.App.Persistence;
+using Common;
+using Persistence;
 
-namespace CyveZo.App.Model.Configuration
+namespace Model.Configuration
 {
     /// <summary>
     /// Creates the ConfigurationManager once the persistence manager is available.

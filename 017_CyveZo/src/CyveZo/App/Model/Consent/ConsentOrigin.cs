@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Consent
+namespace Model.Consent
 {
     /// <summary>
     /// Undefined is 0 and the default.

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Consent
+namespace Model.Consent
 {
     /// <summary>
     /// Unhandled is 0, so an unset result reads as Unhandled.

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Consent
+namespace Model.Consent
 {
     /// <summary>
     /// Unknown to Denied are 0 to 5. Update jumps to 12, so 6 to 11 have no name.

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model.Consent
+namespace Model.Consent
 {
     // Decouples the consent handling from the state machine
     public interface IConsentHandler

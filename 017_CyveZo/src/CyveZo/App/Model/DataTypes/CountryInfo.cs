@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.DataTypes
+namespace Model.DataTypes
 {
     /// <summary>
     /// Plain data holder for a country entry.

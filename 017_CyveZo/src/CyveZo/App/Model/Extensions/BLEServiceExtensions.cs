@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace CyveZo.App.Model.Extensions
+namespace Model.Extensions
 {
     /// <summary>
     /// Helpers that read one characteristic from a BLE service by its GUID.

@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace CyveZo.App.Model.Extensions
+namespace Model.Extensions
 {
     /// <summary>
     /// Helper methods for byte arrays

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
-namespace CyveZo.App.Model.Extensions
+namespace Model.Extensions
 {
     internal static class PropertyExtensions
     {

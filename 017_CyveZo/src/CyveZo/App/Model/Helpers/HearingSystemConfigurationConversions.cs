@@ -1,6 +1,6 @@
-using CyveZo.App.Model.Managers.Scanning;
+using Model.Managers.Scanning;
 
-namespace CyveZo.App.Model.Helpers
+namespace Model.Helpers
 {
     public static class HearingSystemConfigurationConversions
     {

@@ -1,7 +1,7 @@
-using CyveZo.App.Common.Logging;
-using CyveZo.App.Model.Managers.Scanning;
+using Common.Logging;
+using Model.Managers.Scanning;
 
-namespace CyveZo.App.Model.Helpers
+namespace Model.Helpers
 {
     public static class HearingSystemConfigurationHelper
     {

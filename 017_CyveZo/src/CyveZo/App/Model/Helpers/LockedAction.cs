@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Nito.AsyncEx;
 
-namespace CyveZo.App.Model.Helpers
+namespace Model.Helpers
 {
     /// <summary>
     /// Runs callbacks one at a time through a single async lock. Returns false when the lock is not

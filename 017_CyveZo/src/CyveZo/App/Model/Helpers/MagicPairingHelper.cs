@@ -2,10 +2,10 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.App.Accessory.Device;
-using CyveZo.App.Common.Extensions;
-using CyveZo.App.Common.Logging;
+using Common.Extensions;
+using Common.Logging;
 
-namespace CyveZo.App.Model.Helpers
+namespace Model.Helpers
 {
     /// <summary>
     /// A magic pairing requires a bond on both sides. The instrument must hold a stream source
@@ -32,7 +32,7 @@ namespace CyveZo.App.Model.Helpers
 
             var errorsFound = false; // Set to true if errors found while removing
 
-            foreach (var hearingInstrument in hearingModel.CurrentHearingSystem.Instruments)
+            foreach (var hearingInstrument in hearingModel.CurrentHearingSystem.HearingInstruments)
             {
                 // These checks do not depend on the instrument, so with a missing serial number
                 // every instrument is skipped and the method returns true.

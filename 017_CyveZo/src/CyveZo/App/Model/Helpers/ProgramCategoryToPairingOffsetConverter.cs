@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Helpers
+namespace Model.Helpers
 {
 	public static class ProgramCategoryToPairingOffsetConverter
 	{

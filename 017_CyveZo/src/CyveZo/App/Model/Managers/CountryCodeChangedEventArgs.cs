@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Model.Managers
+namespace Model.Managers
 {
     /// <summary>
     /// Provides data for the CountryCodeChanged event  that is raised by the ILocationService.

@@ -1,7 +1,7 @@
 using System;
-using CyveZo.App.Model.Managers.Scanning;
+using Model.Managers.Scanning;
 
-namespace CyveZo.App.Model.Managers
+namespace Model.Managers
 {
     /// <summary>
     /// EventArgs for when a device state is changed.

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Managers
+namespace Model.Managers
 {
     /// <summary>
     /// Read-only view of whether the app is active and whether it is focused.

@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model.Managers
+namespace Model.Managers
 {
     /// <summary>
     /// The On methods feed lifecycle changes. The Wait methods let callers await a given state.

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model.Managers
+namespace Model.Managers
 {
     public interface IConnectionStateManager
     {

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using CyveZo.App.Model.DataTypes;
+using Model.DataTypes;
 
 #pragma warning disable CS1591
 
-namespace CyveZo.App.Model.Managers
+namespace Model.Managers
 {
     /// <summary>
     /// CountryCode has only a getter, while the user and cloud codes can be set.

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
-using CyveZo.App.Model.Managers.Scanning;
+using Model.Managers.Scanning;
 
-namespace CyveZo.App.Model.Managers
+namespace Model.Managers
 {
     /// <summary>
     /// Start takes a timeout and returns nothing. StartAsync returns the pairs and is cancelled

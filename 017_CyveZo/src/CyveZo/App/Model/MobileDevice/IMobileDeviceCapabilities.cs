@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.MobileDevice
+namespace Model.MobileDevice
 {
     /// <summary>
     /// Auto is 0 and the default.

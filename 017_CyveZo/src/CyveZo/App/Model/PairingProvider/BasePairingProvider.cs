@@ -1,11 +1,11 @@
 using System;
 using System.Threading.Tasks;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.BLE;
-using CyveZo.App.Model.Managers.Scanning;
-using CyveZo.App.Persistence;
+using Common.Logging;
+using BLE;
+using Model.Managers.Scanning;
+using Persistence;
 
-namespace CyveZo.App.Model.PairingProvider
+namespace Model.PairingProvider
 {
     /// <summary>
     /// Base for pairing providers; it bonds the left and right instruments of a scan pair in that
@@ -145,17 +145,6 @@ namespace CyveZo.App.Model.PairingProvider
             Logger.Trace($"Hi UUID: {device.UUID}, OS did NOT automatically bond Hi");
 
             return false;
-        }
-    }
-
-    public static class PairingConfigurationExtension
-    {
-        /// <summary>
-        /// None gives 0, Both gives 2, and any other value gives 1.
-        /// </summary>
-        public static int DeviceCount(this PairingConfiguration e)
-        {
-            return e == PairingConfiguration.None ? 0 : e == PairingConfiguration.Both ? 2 : 1;
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
-using System.Threading.Tasks;
-using CyveZo.App.Model.Managers.Scanning;
 
-namespace CyveZo.App.Model.PairingProvider
+namespace Model
 {
     /// <summary>
     /// Left and Right are separate bits and Both is 3. Test with HasFlag.
@@ -14,17 +12,5 @@ namespace CyveZo.App.Model.PairingProvider
         Left = 1,
         Right = 2,
         Both = Left | Right
-    }
-
-    public interface IPairingProvider
-    {
-        event EventHandler OnPairingChanged;
-
-        PairingConfiguration Configuration { get; }
-
-        /// <summary>
-        /// The LE Audio streaming support flag is passed in by the caller, not looked up.
-        /// </summary>
-        Task CreateBondAsync(BleScanPair scanPair, bool isMobileDeviceSupportingLeAudioStreaming);
     }
 }

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Auracast.DataModels
+namespace Model.Auracast.DataModels
 {
     /// <summary>
     /// Describes one discovered broadcast stream. BroadcastCode is only relevant when IsEncrypted

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Auracast.DataModels
+namespace Model.Auracast.DataModels
 {
     /// <summary>
     /// Raw BLE data for one channel of a broadcast stream.

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Auracast.Enums
+namespace Model.Auracast.Enums
 {
     /// <summary>
     /// Specifies the GNtype/subtype used in LE and BIS information

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Auracast.Enums
+namespace Model.Auracast.Enums
 {
     /// <summary>
     /// Byte-backed opcode values that are not contiguous. There is no member with value 0.

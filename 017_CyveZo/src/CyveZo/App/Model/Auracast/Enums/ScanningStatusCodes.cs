@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Auracast.Enums
+namespace Model.Auracast.Enums
 {
     /// <summary>
     /// Byte-backed. ScanningStarted is 0, so default(ScanningStatusCodes) reads as started, not

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Auracast.Enums
+namespace Model.Auracast.Enums
 {
     /// <summary>
     /// Byte-backed. Undefined is 0 and the default.

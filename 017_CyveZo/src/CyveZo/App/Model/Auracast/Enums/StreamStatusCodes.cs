@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Auracast.Enums
+namespace Model.Auracast.Enums
 {
     /// <summary>
     /// Byte-backed. No member is 0, so default(StreamStatusCodes) is unnamed.

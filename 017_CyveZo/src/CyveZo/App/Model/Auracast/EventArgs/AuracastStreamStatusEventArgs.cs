@@ -1,7 +1,7 @@
 using System;
-using CyveZo.App.Model.Auracast.Enums;
+using Model.Auracast.Enums;
 
-namespace CyveZo.App.Model.Auracast.EventArgs
+namespace Model.Auracast.EventArgs
 {
     /// <summary>
     /// Carries the stream status code raised by the Auracast manager.

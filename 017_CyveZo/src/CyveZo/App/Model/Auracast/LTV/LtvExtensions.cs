@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Model.Auracast.LTV
+namespace Model.Auracast.LTV
 {
     /// <summary>
     /// Appends length-type-value structures to a byte array. Each structure is a one-byte length, a

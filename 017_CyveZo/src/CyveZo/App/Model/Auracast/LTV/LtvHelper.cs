@@ -2,9 +2,9 @@ using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Linq;
-using CyveZo.App.Common.Logging;
+using Common.Logging;
 
-namespace CyveZo.App.Model.Auracast.LTV
+namespace Model.Auracast.LTV
 {
     /// <summary>
     /// Parses length-type-value data into a map from type to value.

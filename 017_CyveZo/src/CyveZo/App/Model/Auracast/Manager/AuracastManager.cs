@@ -1,18 +1,18 @@
-using CyveZo.App.Common.Extensions;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI;
-using CyveZo.App.Model.Auracast.DataModels;
-using CyveZo.App.Model.Auracast.EventArgs;
-using CyveZo.App.Model.Auracast.Enums;
-using CyveZo.App.Model.Auracast.Parser;
+using Common.Extensions;
+using Common.Logging;
+using BLE.HI;
+using Model.Auracast.DataModels;
+using Model.Auracast.EventArgs;
+using Model.Auracast.Enums;
+using Model.Auracast.Parser;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using CyveZo.App.Model.Extensions.PropertyChangedSubscription;
+using Model.Extensions.PropertyChangedSubscription;
 
-namespace CyveZo.App.Model.Auracast.Manager
+namespace Model.Auracast.Manager
 {
     public class AuracastManager : IAuracastManager, IDisposable
     {
@@ -341,7 +341,7 @@ namespace CyveZo.App.Model.Auracast.Manager
             if(!GuardAuracastOperationChanged(side))
                 return;
 
-            var auracastOperation = _hearingModel.CurrentHearingSystem.InstrumentForSide(side).AuracastOperation;
+            var auracastOperation = _hearingModel.CurrentHearingSystem.GetHearingInstrumentForSide(side).AuracastOperation;
             
             Logger.Trace("Auracast operation changed {0}: {1}", side, auracastOperation.ToValueString());
             
@@ -350,7 +350,7 @@ namespace CyveZo.App.Model.Auracast.Manager
 
         private bool GuardAuracastOperationChanged(HearingInstrumentSide side)
         {
-            var auracastOperation = _hearingModel.CurrentHearingSystem.InstrumentForSide(side).AuracastOperation;
+            var auracastOperation = _hearingModel.CurrentHearingSystem.GetHearingInstrumentForSide(side).AuracastOperation;
 
             // A notification must carry an opcode byte plus at least one payload byte to pass this
             // guard, so a bare opcode is logged as too short and dropped.
@@ -681,7 +681,7 @@ namespace CyveZo.App.Model.Auracast.Manager
                 // raised by the assignment already finds it and GuardAuracastOperationChanged
                 // discards it as our own request.
                 _currentAuracastOperations[(int)side] = auracastOperation;
-                _hearingModel.CurrentHearingSystem.InstrumentForSide(side).AuracastOperation = auracastOperation;
+                _hearingModel.CurrentHearingSystem.GetHearingInstrumentForSide(side).AuracastOperation = auracastOperation;
             }
             catch (Exception ex)
             {

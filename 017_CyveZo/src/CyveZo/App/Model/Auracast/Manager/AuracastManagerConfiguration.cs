@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Model.Auracast.Manager
+namespace Model.Auracast.Manager
 {
     public class AuracastManagerConfiguration : IAuracastManagerConfiguration
     {

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using CyveZo.App.Common;
+using Common;
 
-namespace CyveZo.App.Model.Auracast.Manager
+namespace Model.Auracast.Manager
 {
     /// <summary>
     /// Builds the Auracast manager. It is created on first use and needs the hearing model to be

@@ -1,9 +1,9 @@
-using CyveZo.App.Model.Auracast.DataModels;
+using Model.Auracast.DataModels;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model.Auracast.Manager
+namespace Model.Auracast.Manager
 {
     /// <summary>
     /// Scanning and streaming of broadcast streams. Results arrive through events and FoundStreams.

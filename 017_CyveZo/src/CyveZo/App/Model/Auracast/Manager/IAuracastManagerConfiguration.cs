@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Model.Auracast.Manager
+namespace Model.Auracast.Manager
 {
     /// <summary>
     /// Two timeouts: one for the initial scan and one for later scans.

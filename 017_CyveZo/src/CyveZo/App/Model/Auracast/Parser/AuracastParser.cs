@@ -1,14 +1,14 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using CyveZo.App.Common.Extensions;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.Model.Auracast.DataModels;
-using CyveZo.App.Model.Auracast.Enums;
-using CyveZo.App.Model.Auracast.LTV;
-using CyveZo.App.Model.Extensions;
+using Common.Extensions;
+using Common.Logging;
+using Model.Auracast.DataModels;
+using Model.Auracast.Enums;
+using Model.Auracast.LTV;
+using Model.Extensions;
 
-namespace CyveZo.App.Model.Auracast.Parser
+namespace Model.Auracast.Parser
 {
     public static class AuracastParser
     {

@@ -1,9 +1,9 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using CyveZo.App.Common.Extensions;
+using Common.Extensions;
 
-namespace CyveZo.App.Model.Extensions.PropertyChangedSubscription
+namespace Model.Extensions.PropertyChangedSubscription
 {
     /// <summary>
     /// Holds one subscription per entry and disposes them all together. A name listed twice is

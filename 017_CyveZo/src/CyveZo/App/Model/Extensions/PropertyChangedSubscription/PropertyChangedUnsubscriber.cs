@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-namespace CyveZo.App.Model.Extensions.PropertyChangedSubscription
+namespace Model.Extensions.PropertyChangedSubscription
 {
     /// <summary>
     /// Runs an action when the source raises PropertyChanged for one property name; disposing

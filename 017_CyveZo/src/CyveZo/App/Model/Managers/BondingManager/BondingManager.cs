@@ -7,7 +7,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model.Managers.BondingManager
+namespace Model.Managers.BondingManager
 {
     /// <summary>
     /// The BondingManager's role is to create a bond between the phone and the hearing instruments. 

@@ -1,8 +1,8 @@
-using CyveZo.App.BLE;
+using BLE;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model.Managers.DFUScanningManager
+namespace Model.Managers.DFUScanningManager
 {
     /// <summary>
     /// Stops scanning for one instrument, or for all of them.

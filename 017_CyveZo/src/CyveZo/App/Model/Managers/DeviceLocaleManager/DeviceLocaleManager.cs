@@ -1,14 +1,14 @@
-using CyveZo.App.Common.Logging;
-using CyveZo.App.Model.DataTypes;
-using CyveZo.App.Model.Extensions;
-using CyveZo.App.Persistence;
+using Common.Logging;
+using Model.DataTypes;
+using Model.Extensions;
+using Persistence;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 
-namespace CyveZo.App.Model.Managers.DeviceLocaleManager
+namespace Model.Managers.DeviceLocaleManager
 {
     /// <summary>
     /// Resolves the country in priority order: cloud, then user choice, then phone (SIM, falling

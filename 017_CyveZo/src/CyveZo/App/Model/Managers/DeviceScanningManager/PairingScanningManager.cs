@@ -1,6 +1,6 @@
-using CyveZo.App.Common.Logging;
-using CyveZo.App.Model.Extensions;
-using CyveZo.App.Model.Managers.Scanning;
+using Common.Logging;
+using Model.Extensions;
+using Model.Managers.Scanning;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -8,7 +8,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model.Managers.DeviceScanningManager
+namespace Model.Managers.DeviceScanningManager
 {
     /// <summary>
     /// Implementation of the <see cref="IPairingScanningManager"/> interface for discovering pairing candidates.

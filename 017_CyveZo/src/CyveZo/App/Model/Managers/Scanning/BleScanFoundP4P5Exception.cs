@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Model.Managers.Scanning
+namespace Model.Managers.Scanning
 {
     /// <summary>
     /// Thrown with no message or inner exception; the type alone tells callers what happened.

@@ -2,17 +2,15 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using CyveZo.App.BLE;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI;
-using CyveZo.App.HI.DataStructures;
-using CyveZo.App.HI.DevInfo;
-using CyveZo.App.HI.GN;
-using CyveZo.App.Model.Managers.Scanning;
+using BLE;
+using Common.Logging;
+using BLE.HI;
+using BLE.HI.DataStructures;
+using BLE.HI.GN;
+using Model.Managers.Scanning;
 using CyveZo.XPlatform.BleIdentifier;
-using ProtoModels = CyveZo.XPlatform.Transform.ProtoModels;
 
-namespace CyveZo.App.Model.Managers.Scanning
+namespace Model.Managers.Scanning
 {
     /// <summary>
     /// Equality and hash code depend only on Uuid, so two items with the same UUID count as equal

@@ -1,12 +1,11 @@
-using CyveZo.App.BLE;
-using CyveZo.App.Common.DataStructures;
-using CyveZo.App.Common.Extensions;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI;
-using CyveZo.App.HI.DevInfo;
-using CyveZo.App.HI.Fit;
-using CyveZo.App.Model.Helpers;
-using CyveZo.App.Model.Managers.Scanning.Configuration;
+using BLE;
+using Common.DataStructures;
+using Common.Extensions;
+using Common.Logging;
+using BLE.HI;
+using BLE.HI.Fit;
+using Model.Helpers;
+using Model.Managers.Scanning.Configuration;
 
 using System;
 using System.Collections.Generic;
@@ -15,7 +14,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model.Managers.Scanning
+namespace Model.Managers.Scanning
 {
     public class BleScanManager : IBleScanManager
     {

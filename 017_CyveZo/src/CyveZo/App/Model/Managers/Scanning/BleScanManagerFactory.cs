@@ -1,11 +1,11 @@
-using CyveZo.App.BLE;
-using CyveZo.App.Common;
-using CyveZo.App.HI;
+using BLE;
+using Common;
+using BLE.HI;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model.Managers.Scanning
+namespace Model.Managers.Scanning
 {
     /// <summary>
     /// Class instantiating a BLEScanManager

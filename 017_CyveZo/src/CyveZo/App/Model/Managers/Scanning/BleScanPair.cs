@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Model.Managers.Scanning
+namespace Model.Managers.Scanning
 {
     /// <summary>
     /// Represents a pair of HearingInstrument with additional information.

@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Model.Managers.Scanning
+namespace Model.Managers.Scanning
 {
     /// <summary>
     /// Carries no message or inner exception; the type alone signals that bonding failed.

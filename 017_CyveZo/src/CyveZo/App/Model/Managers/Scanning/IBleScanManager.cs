@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using CyveZo.App.Model.Managers.Scanning.Configuration;
+using Model.Managers.Scanning.Configuration;
 
-namespace CyveZo.App.Model.Managers.Scanning
+namespace Model.Managers.Scanning
 {
     /// <summary>
     /// Decides when to search for default devices.

@@ -1,9 +1,9 @@
-namespace CyveZo.App.Model.Managers.Scanning
+namespace Model.Managers.Scanning
 {
     /// <summary>
     /// Represents an incomplete pair discovered item
     /// </summary>
-    /// <seealso cref="CyveZo.App.Model.Managers.Scanning.BleScanHiItem" />
+    /// <seealso cref="Model.Managers.Scanning.BleScanHiItem" />
     public class InCompleteBleScanHiItem : BleScanHiItem
     {
         /// <summary>

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Managers.Scanning
+namespace Model.Managers.Scanning
 {
     /// <summary>
     /// CycleStarted is 0. The later values follow declaration order.

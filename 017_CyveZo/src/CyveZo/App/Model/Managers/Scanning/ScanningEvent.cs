@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Managers.Scanning
+namespace Model.Managers.Scanning
 {
     /// <summary>
     /// FoundCompleteHearingAids is 0 and the default.

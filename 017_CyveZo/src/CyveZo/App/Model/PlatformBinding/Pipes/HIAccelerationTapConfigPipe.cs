@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
-using CyveZo.App.HI.GN;
+using BLE.HI.GN;
 
-namespace CyveZo.App.Model.PlatformBinding.Pipes
+namespace Model.PlatformBinding.Pipes
 {
     public class HIAccelerationTapConfigPipe : HIPlatformInstrumentPipe<GNAccelerometerTapConfig>
     {

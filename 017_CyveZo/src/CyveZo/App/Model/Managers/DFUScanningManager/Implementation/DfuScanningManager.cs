@@ -1,4 +1,4 @@
-using CyveZo.App.BLE;
+using BLE;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -6,7 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model.Managers.DFUScanningManager.Implementation
+namespace Model.Managers.DFUScanningManager.Implementation
 {
     public class DfuScanningManager : IDfuScanningManager
     {

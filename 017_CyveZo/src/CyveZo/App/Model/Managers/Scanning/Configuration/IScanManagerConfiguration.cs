@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Model.Managers.Scanning.Configuration
+namespace Model.Managers.Scanning.Configuration
 {
     /// <summary>
     /// The RSSI threshold is in dBm and is typically negative.

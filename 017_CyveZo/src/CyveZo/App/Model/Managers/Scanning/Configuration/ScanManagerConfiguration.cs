@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Model.Managers.Scanning.Configuration
+namespace Model.Managers.Scanning.Configuration
 {
     public class ScanManagerConfiguration : IScanManagerConfiguration
     {

@@ -1,0 +1,34 @@
+using System;
+using Common.Logging;
+
+namespace Common.ErrorHandling
+{
+    /// <summary>
+    /// Takes the messages meant for the user: each is logged, then handed to the presenter the app
+    /// gave (none when it gave null).
+    /// </summary>
+    public class LogManager
+    {
+        private static readonly ILogger Logger = LogProvider.LogManager.GetLogger<LogManager>();
+
+        private readonly Action<MessageLevel, string, string> _presenter;
+
+        public LogManager(Action<MessageLevel, string, string> presenter)
+        {
+            _presenter = presenter;
+        }
+
+        public void PresentMessage(MessageLevel level, LogSource source, string title, string message)
+        {
+            if (level == MessageLevel.Error)
+            {
+                Logger.Error("{0}: {1} - {2}", source, title, message);
+            }
+            else
+            {
+                Logger.Info("{0}: {1} - {2}", source, title, message);
+            }
+            _presenter?.Invoke(level, title, message);
+        }
+    }
+}

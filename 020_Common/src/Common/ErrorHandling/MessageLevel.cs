@@ -1,0 +1,8 @@
+namespace Common.ErrorHandling
+{
+    public enum MessageLevel
+    {
+        Information,
+        Error
+    }
+}
