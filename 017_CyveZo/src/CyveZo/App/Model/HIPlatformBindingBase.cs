@@ -18,6 +18,21 @@ namespace Model
         /// </summary>
         protected bool ongoingModelUpdate = false;
 
+        /// <summary>
+        /// The names HIPlatformFastBinding uses for the two fields above.
+        /// </summary>
+        protected HearingInstrument hearingInstrument
+        {
+            get { return _hearingInstrument; }
+            set { _hearingInstrument = value; }
+        }
+
+        protected IHIPlatform hiPlatform
+        {
+            get { return _hiPlatform; }
+            set { _hiPlatform = value; }
+        }
+
         public abstract BLEAdvertisementPackage CreateBLEAdvertisementPackage();
 
         public IHearingInstrument HearingInstrument
