@@ -12,7 +12,7 @@ namespace BLE
     /// </summary>
     public static class GNConstants
     {
-        private const string VendorBase = "-08C2-11E1-9073-0E8AC72E";
+        private const string VendorBase = "E0262760-08C2-11E1-9073-0E8AC72E";
 
         public static readonly Guid GNService = Short(HIAdvertisementPackage.GNH_SERVICE_UUID);
         public static readonly Guid OTCService = Short(HIAdvertisementPackage.OTC_SERVICE_UUID);
@@ -65,6 +65,6 @@ namespace BLE
 
         private static Guid Short(ushort id) => new Guid("0000" + id.ToString("X4") + "-0000-1000-8000-00805F9B34FB");
 
-        private static Guid Vendor(ushort id) => new Guid("E026" + id.ToString("X4") + VendorBase);
+        private static Guid Vendor(ushort id) => new Guid(VendorBase + id.ToString("X4"));
     }
 }
