@@ -912,13 +912,13 @@ namespace BLE.HI
                 {
                     throw new BLEDeviceException(base.device, "Could not resolve characteristics for the BLE command Gatt Service");
                 }
-                if ((await base.device.DiscoverServices(new List<Guid>()
+                IBLEService fitService = (await base.device.DiscoverServices(new List<Guid>()
                 {
                     GNConstants.FITService
-                })).FirstOrDefault<IBLEService>() != null)
+                })).FirstOrDefault<IBLEService>();
+                if (fitService != null)
                 {
-                    // Nothing assigns _fitProtocolConfig, so it stays null and MIC support is
-                    // created with state 0.
+                    this._fitProtocolConfig = await this.FindCharacteristics(fitService, GNConstants.FitProtocolConfig);
                     if (this._fitProtocolConfig == null)
                     {
                         HandleBasedPlatform.logger.Trace("We didn't get the FitProtocolConfig", new object[0]);
