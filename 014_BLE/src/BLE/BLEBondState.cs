@@ -9,6 +9,8 @@ namespace BLE
 		Bonding,
 		Bonded,
 		Unavailable,
-		Unknown
+		Unknown,
+		NotBonded = Unbounded,
+		NoBonding = Unknown
 	}
 }

@@ -7,6 +7,9 @@ namespace BLE
 	{
 		Disconnected,
 		Connecting,
-		Connected
+		Connected,
+		Discovered,
+		Advertising,
+		Gone
 	}
 }

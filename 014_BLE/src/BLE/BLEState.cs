@@ -8,6 +8,11 @@ namespace BLE
 		Unknown,
 		Off,
 		On,
-		Unauthorized
+		Unauthorized,
+		ON = On,
+		OFF = Off,
+		NotDetermined = Unknown,
+		PoweredOn = On,
+		Ready = On
 	}
 }

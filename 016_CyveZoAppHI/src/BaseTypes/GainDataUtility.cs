@@ -22,6 +22,15 @@ namespace BLE.HI.BaseTypes
         private const int OTCLength = 24;
         private const int BandCount = 3;
 
+        /// <summary>
+        /// P4/P5 bands step by 1 over -24..24; P6 and Dooku bands step by 4 over the same span, so
+        /// a value maps to the nearest of the -6..6 steps (halves away from zero).
+        /// </summary>
+        public static int ConvertValueFromP4P5RangeToP6D1Range(int value)
+        {
+            return (int)Math.Round(value / 4.0, MidpointRounding.AwayFromZero);
+        }
+
         public static GainInfoBLE CreateGainInfoFromGainDataP4P5(byte[] data)
         {
             var info = GainInfoBLE.Default(false, false, 0);

@@ -15,6 +15,29 @@ namespace BLE.HI.BaseTypes
 
         public sbyte LoudOffset { get; set; }
 
+        /// <summary>
+        /// A handle with no offset.
+        /// </summary>
+        public static GainHandle Default() => new GainHandle(0, 0);
+
+        public static GainHandle[] DefaultGainHandles(byte nbOfGainHandles)
+        {
+            var handles = new GainHandle[nbOfGainHandles];
+            for (int i = 0; i < handles.Length; i++)
+            {
+                handles[i] = Default();
+            }
+            return handles;
+        }
+
+        public override bool Equals(object obj) => obj is GainHandle other && SoftOffset == other.SoftOffset && LoudOffset == other.LoudOffset;
+
+        public override int GetHashCode() => (SoftOffset, LoudOffset).GetHashCode();
+
+        public static bool operator ==(GainHandle lhs, GainHandle rhs) => lhs is null ? rhs is null : lhs.Equals(rhs);
+
+        public static bool operator !=(GainHandle lhs, GainHandle rhs) => !(lhs == rhs);
+
         public override string ToString() => $"({SoftOffset}, {LoudOffset})";
     }
 }

@@ -56,6 +56,39 @@ namespace BLE.HI.BaseTypes
 
         public bool IsDooku => MiddleSupported && GainHandles.Length >= 10;
 
+        public bool IsD1 => IsDooku;
+
+        /// <summary>
+        /// The cutoff selector belongs to the bass/treble layout, the crossover selectors to the
+        /// layout with a middle band.
+        /// </summary>
+        public bool CutoffFrequencySelectorSupported => !MiddleSupported;
+
+        public bool CrossoverFrequencySelectorsSupported => MiddleSupported;
+
+        /// <summary>
+        /// Equal when layout, bands, selectors and every handle are equal.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is GainInfoBLE other
+                   && MiddleSupported == other.MiddleSupported && IsOTC == other.IsOTC
+                   && Bass == other.Bass && Middle == other.Middle && Treble == other.Treble
+                   && CutoffFrequencySelector == other.CutoffFrequencySelector
+                   && CrossoverFrequencyLowSelector == other.CrossoverFrequencyLowSelector
+                   && CrossoverFrequencyHighSelector == other.CrossoverFrequencyHighSelector
+                   && GainHandles.SequenceEqual(other.GainHandles);
+        }
+
+        public override int GetHashCode()
+        {
+            return (MiddleSupported, IsOTC, Bass, Middle, Treble, CutoffFrequencySelector, CrossoverFrequencyLowSelector, CrossoverFrequencyHighSelector, GainHandles.Length).GetHashCode();
+        }
+
+        public static bool operator ==(GainInfoBLE lhs, GainInfoBLE rhs) => lhs is null ? rhs is null : lhs.Equals(rhs);
+
+        public static bool operator !=(GainInfoBLE lhs, GainInfoBLE rhs) => !(lhs == rhs);
+
         /// <summary>
         /// The bands on the first line; the handles, when there are any, on the second.
         /// </summary>

@@ -1,4 +1,5 @@
 using BLE.HI;
+using Common.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -312,6 +313,23 @@ namespace Model
             {
                 gainInfoBLE.GainHandles[item.index] = item.value;
             }
+        }
+
+        /// <summary>
+        /// The model view of gains as the device reports them, kept as they are.
+        /// </summary>
+        internal GainInfo(GainInfoBLE gainInfoBLE)
+        {
+            this.gainInfoBLE = gainInfoBLE;
+            GainBandValueIncrement = gainInfoBLE.IsP4P5 ? GainBandValueIncrementP4P5 : GainBandValueIncrementP6;
+        }
+
+        /// <summary>
+        /// A copy of the gains in the form the device takes.
+        /// </summary>
+        internal GainInfoBLE ToBLE()
+        {
+            return Clone().gainInfoBLE;
         }
 
         public static GainInfo Default(HearingInstrumentInfo info)

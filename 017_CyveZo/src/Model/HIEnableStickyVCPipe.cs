@@ -16,9 +16,9 @@ namespace Model
 			await property.SetStickyVC(instrument.EnableStickyVolumeControl);
 		}
 
-		public override void ValueChanged(GNEnableStickyVC property, HearingInstrument instrument)
+		public override async void ValueChanged(GNEnableStickyVC property, HearingInstrument instrument)
 		{
-			instrument.EnableStickyVolumeControl = property.GetStickyVC();
+			instrument.EnableStickyVolumeControl = await property.GetStickyVC();
 		}
 	}
 }

@@ -52,8 +52,8 @@ namespace Model
 			Register(new HIStreamStatusPipe());
 			Register(new HIStreamTypePipe());
 			Register(new HIReceiverInEarPipe());
-			Register(new CyveZo.App.Model.PlatformBinding.Pipes.HISealingPipe());
-			Register(new CyveZo.App.Model.PlatformBinding.Pipes.HIFactoryResetPipe());
+			Register(new Model.PlatformBinding.Pipes.HISealingPipe());
+			Register(new Model.PlatformBinding.Pipes.HIFactoryResetPipe());
 			Register(new HIActiveVentPipe());
 		}
 

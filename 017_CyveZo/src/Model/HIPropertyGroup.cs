@@ -8,6 +8,7 @@ using Common.Logging;
 using BLE.HI;
 using System.Runtime.CompilerServices;
 using BLE.HI.GN;
+using BLE.HI.Fit;
 
 namespace Model
 {

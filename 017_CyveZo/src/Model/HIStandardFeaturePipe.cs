@@ -17,7 +17,7 @@ namespace Model
 		/// write.
 		/// </summary>
 		public override string[] ModelProperties =>
-			new[] { nameof(HearingInstrument.StandardFeatures.CurrentFeatureValuesChanged ) };
+			new[] { nameof(IAdvancedFeatures.CurrentFeatureValuesChanged ) };
 
 		public override async Task ApplyValue(GNStdFeatures property, HearingInstrument instrument)
 		{

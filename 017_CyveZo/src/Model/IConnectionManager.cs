@@ -50,7 +50,10 @@ namespace Model
         WaitingForBoot,
         BootingDisconnected,
         BootingNotTrustedConnected,
-        TrustedConnected
+        TrustedConnected,
+        Connected = NotTrustedConnected,
+        NotConnected = BootingDisconnected,
+        ConnectedToNotTrustedInstrument = BootingNotTrustedConnected
     }
 
     public enum DiscoveredHearingSystemStatus

@@ -15,9 +15,9 @@ namespace Model
     /// <summary>
     /// Connection states from least to most connected.
     /// </summary>
-    public enum HearingInstrumentState { NotUsed, Paired, Connecting, Connected }
+    public enum HearingInstrumentState { NotUsed, Paired, Connecting, Connected, Disconnected = Paired, NotDefined = NotUsed }
 
-    public enum HIMixInState { NoMixIn, iPhoneMixIn, BTBMixIn}
+    public enum HIMixInState { NoMixIn, iPhoneMixIn, BTBMixIn, MixIn, MixInOnly, LEConnected, LEMixIn, BDUPLEXMixIn }
 
     /// <summary>
     /// Values follow the device encoding, with 0 meaning bonded.
@@ -31,7 +31,8 @@ namespace Model
     public enum HIBatteryChargerState
     {
         NotCharging = 0x00,
-        Charging = 0x01
+        Charging = 0x01,
+        IsCharging = Charging
     }
 
     public enum ActiveVentState
@@ -122,7 +123,8 @@ namespace Model
 
         Kill = 22,
 
-        Busy = 23
+        Busy = 23,
+        None = Idle
     }
 
     /// <summary>

@@ -3,14 +3,19 @@ using System.ComponentModel;
 namespace Model {
 
     /// <summary>
-    /// Defines what changed in the HearingSystem for event notification 
+    /// The hearing system before and after the current hearing system changed.
     /// </summary>
-    public enum HearingSystemChangedEventArgs {
+    public class HearingSystemChangedEventArgs : System.EventArgs
+    {
+        public HearingSystemChangedEventArgs(IHearingSystem oldSystem, IHearingSystem newSystem)
+        {
+            OldSystem = oldSystem;
+            NewSystem = newSystem;
+        }
 
-        /// <summary>
-        /// A new device has been found, scanned, or paired in the operating system, could also have been OUT of BLE / FittingSW scope
-        /// </summary>
-        PairedDevicesChanged
+        public IHearingSystem OldSystem { get; }
+
+        public IHearingSystem NewSystem { get; }
     }
 
     /// <summary>

@@ -13,7 +13,9 @@ namespace Model
         None,
         MonauralLeft,
         MonauralRight,
-        Binaural
+        Binaural,
+        NotAssigned = None,
+        NotDefined = None
     }
 
     /// <summary>

@@ -17,5 +17,14 @@ namespace BLE.HI
 		Hassium1_0,
 		Dooku3_1,
 		Bridge,
+		NotDefined,
+		Palpatine6EmuLegacy,
+		Dooku3,
+		Dooku3Padmé,
+		CrossoverV3,
+		GnWireless,
+		AmbKit3Battery,
+		IPHone,
+		Torment = Dooku3_1
 	}
 }

@@ -13,7 +13,15 @@ namespace BLE.HI
 		WaitingForBoot,
 		WaitingForPasscode,
 		WaitingForDFUBond,
-		TrustedConnected
+		TrustedConnected,
+		Connected = NotTrustedConnected,
+		Ready = TrustedConnected,
+		TrustedBondEstablished = TrustedConnected,
+		Disconnecting,
+		Discovering,
+		HIIDRead,
+		TrustedBondStarted,
+		TrustedBondCreated
 	}
 
 

@@ -8,6 +8,9 @@ namespace BLE.HI
 		None,
 		Boot,
 		Passcode,
-		DFU
+		DFU,
+		WithPasscode = Passcode,
+		WithoutPasscode = Boot,
+		CreateForDFU = DFU
 	}
 }

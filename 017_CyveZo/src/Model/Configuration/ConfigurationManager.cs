@@ -1,4 +1,5 @@
 using Model;
+using Common.Extensions;
 using System;
 
 namespace Model.Configuration

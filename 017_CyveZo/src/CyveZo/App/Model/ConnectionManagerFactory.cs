@@ -20,18 +20,9 @@ namespace Model
 
         public async Task<object> CreateInstance()
         {
-            var pairingProvider = await Singleton.Get<IPairingProvider>();
-            var connectionConfigurationManager = await Singleton.Get<IConnectionManagerConfiguration>();
-            var persistenceManager = await Singleton.Get<Persistence.IPersistenceManager>();
-            var hearingModel = await Singleton.Get<IHearingModel>();
-            var bleManager = await Singleton.Get<IBLEManager>();
-            var hiPlatformDeviceManager = await Singleton.Get<IHIPlatformDeviceManager>();
-            var mobileDeviceCapabilities = await Singleton.Get<IMobileDeviceCapabilities>();
-            var tracer = await Singleton.Get<CyveZo.App.Tracing.ITracer>();
-            var manager = new FastConnectionManager(HearingInstrumentCheckerJSON.Services, pairingProvider, connectionConfigurationManager, persistenceManager, hearingModel, bleManager,
-                hiPlatformDeviceManager,
-                mobileDeviceCapabilities,
-                tracer);
+            // The manager takes its services from Singleton in Initialize; Dependencies makes sure
+            // they are built first.
+            var manager = new FastConnectionManager(HearingInstrumentCheckerJSON.Services);
             // Awaited before returning, so callers never receive a manager that has not been
             // initialised.
             await manager.Initialize();

@@ -70,7 +70,7 @@ namespace Model
             ongoingModelUpdate = true;
             // Data is applied only with exactly one flag per program index; anything else is
             // logged and dropped.
-            if (fittedPrograms != null && fittedPrograms.FlagCount == HearingGlobals.NumberOfProgramIndices)
+            if (fittedPrograms != null && fittedPrograms.FlagCount == HearingGlobals.NbOfHearingInstrumentPrograms)
             {
                 _hearingInstrument.ApplyFittedPrograms(fittedPrograms, true);
             }
@@ -87,13 +87,13 @@ namespace Model
             logger.Trace("{0}: ApplyProgramIsAvailable", _hearingInstrument.Side);
 
             ongoingModelUpdate = true;
-            if (availablePrograms != null && availablePrograms.FlagCount == HearingGlobals.NumberOfProgramIndices)
+            if (availablePrograms != null && availablePrograms.FlagCount == HearingGlobals.NbOfHearingInstrumentPrograms)
             {
                 // If program 1 is flagged unavailable, the whole vector is ignored and
                 // availability stays unchanged.
                 if (availablePrograms[0]) //Program1 is always available if bool[] is provided
                 {
-                    for (var i = 0; i < HearingGlobals.NumberOfProgramIndices; i++)
+                    for (var i = 0; i < HearingGlobals.NbOfHearingInstrumentPrograms; i++)
                     {
                         (_hearingInstrument.GetProgramForIndex((ProgramIndex)i) as Program).IsAvailable = availablePrograms[i];
                     }
@@ -114,9 +114,9 @@ namespace Model
             ongoingModelUpdate = true;
             // The array is indexed by preset index, so its length must match the preset count, not
             // the program count.
-            if (environmentIds != null && environmentIds.Length == HearingGlobals.NumberOfPresetIndices)
+            if (environmentIds != null && environmentIds.Length == HearingGlobals.NbOfHearingInstrumentPresets)
             {
-                for (var i = 0; i < HearingGlobals.NumberOfProgramIndices; i++)
+                for (var i = 0; i < HearingGlobals.NbOfHearingInstrumentPrograms; i++)
                 {
                     var program = _hearingInstrument.GetProgramForIndex((ProgramIndex)i) as Program;
                     // Each program reads its environment id through its preset slot, so several

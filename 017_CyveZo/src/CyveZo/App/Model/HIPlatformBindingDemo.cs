@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using BLE;
 using Common;
 using Common.Logging;
@@ -29,11 +30,26 @@ namespace Model
         private static readonly ILogger Logger = LogProvider.LogManager.GetLogger<HIPlatformBindingDemo>();
 
         private readonly IHearingModel _model;
+        private readonly string _demoModeConfigurationJSON;
 
         public HIPlatformBindingDemo(IHearingModel model)
         {
             Logger.Debug("HIPlatformBindingDemo Constructor");
             _model = model;
+        }
+
+        /// <summary>
+        /// A binding that attaches instruments with the demo setup of the given JSON text.
+        /// </summary>
+        public HIPlatformBindingDemo(string demoModeConfigurationJSON)
+        {
+            _demoModeConfigurationJSON = demoModeConfigurationJSON;
+        }
+
+        public override Task AttachHearingInstrumentToHIPlatform(IHearingInstrument hearingInstrumentParam, IHIPlatform hiPlatformParam, bool skipSecurityStatusCheckParam, TrustedBondInformation? trustedBondInformationParam = null)
+        {
+            AttachDemoHearingInstrument(hearingInstrumentParam, DemoModeConfiguration.LoadDemoModeConfiguration(_demoModeConfigurationJSON), hiPlatformParam);
+            return Task.CompletedTask;
         }
 
         private void CheckThatAttributeExistsForProperty(Type type, string propertyName, Type attrType)
@@ -76,8 +92,8 @@ namespace Model
             HearingInstrumentInfo info = HearingInstrumentInfo.Default();
             // Right and left get different fixed addresses, HIIDs and serial numbers so the two
             // sides stay distinct.
-            info.BluetoothAddress = _hearingInstrument.Side == Side.Right ? 137032494743552UL : 137032494743553UL;
-            info.HIID = _hearingInstrument.Side == Side.Right
+            info.BluetoothAddress = _hearingInstrument.Side == HearingInstrumentSide.Right ? 137032494743552UL : 137032494743553UL;
+            info.HIID = _hearingInstrument.Side == HearingInstrumentSide.Right
                 ? new byte[]
                 {
                     0x8c, 0x76, 0xf5, 0x4b, 0xb6, 0xf4, 0x43, 0x08, 0xaa, 0x11, 0x91, 0xd8, 0x1c, 0xee, 0xbb, 0x24, 0,
@@ -90,7 +106,7 @@ namespace Model
                 };
             info.FirmwareRevision = "L674P674C40";
             info.ModelNumber = hearingInstrumentDescriptor.ModelNumber;
-            info.SerialNumber = _hearingInstrument.Side == Side.Right ? "1600800000" : "1600800001";
+            info.SerialNumber = _hearingInstrument.Side == HearingInstrumentSide.Right ? "1600800000" : "1600800001";
             info.OwnId = "OwnId";
             info.OtherId = "OtherId";
             info.DeviceId = hearingInstrumentDescriptor.DeviceId;
@@ -137,8 +153,8 @@ namespace Model
             var demoProgramDescriptorList = hearingInstrumentDescriptor.DemoProgramDescriptors;
             
             // Depends on the padded list of 32 descriptors; an unpadded list would throw here.
-            var bv = new BitVector(HearingGlobals.NumberOfProgramIndices);
-            for (int i = 0; i < HearingGlobals.NumberOfProgramIndices; ++i)
+            var bv = new BitVector(HearingGlobals.NbOfHearingInstrumentPrograms);
+            for (int i = 0; i < HearingGlobals.NbOfHearingInstrumentPrograms; ++i)
             {
                 bv[i] = demoProgramDescriptorList[i].IsFitted;
             }
@@ -146,8 +162,8 @@ namespace Model
             ApplyProgramIsFitted(bv);
 
             var availablePrograms =
-                new BitVector(HearingGlobals.NumberOfProgramIndices);
-            for (var i = 0; i < HearingGlobals.NumberOfProgramIndices; i++)
+                new BitVector(HearingGlobals.NbOfHearingInstrumentPrograms);
+            for (var i = 0; i < HearingGlobals.NbOfHearingInstrumentPrograms; i++)
             {
                 // && binds tighter than ||, so programs 0-3 are always available and 6-8 only when
                 // fitted.
@@ -157,7 +173,7 @@ namespace Model
             }
             ApplyProgramIsAvailable(availablePrograms);
 
-            uint[] environmentIds = new uint[HearingGlobals.NumberOfPresetIndices];
+            uint[] environmentIds = new uint[HearingGlobals.NbOfHearingInstrumentPresets];
             for (var i = 0; i < 4; ++i)
             {
                 PresetIndex pi = HearingGlobals.PresetIndexFromProgramIndex((ProgramIndex)i);
@@ -210,7 +226,7 @@ namespace Model
             // Default volumes are set after DeviceVolume was copied from the old defaults, so they
             // take effect only on a later reset.
             Volume vol = Volume.Default();
-            vol.CurrentVolume = (int)hearingInstrumentDescriptor.DefaultAttenuation;
+            vol.CurrentVolume = (byte)hearingInstrumentDescriptor.DefaultAttenuation;
             _hearingInstrument.DefaultMicrophoneVolume = vol;
             _hearingInstrument.DefaultDeviceVolume = vol;
 
@@ -220,12 +236,12 @@ namespace Model
 
         private void ApplyProgramNames(IList<string> names)
         {
-            for (var i = 0; i < HearingGlobals.NumberOfProgramIndices; i++)
+            for (var i = 0; i < HearingGlobals.NbOfHearingInstrumentPrograms; i++)
             {
                 var p = _hearingInstrument.GetProgramForIndex((ProgramIndex)i);
                 // A name from the translator wins; the JSON name is used only when there is no
                 // translator or it returns null.
-                string name = _model.DemoModeConfiguration?.Translator?.Invoke((int)p.UnifiedEnvironmentId, p.AccessoryType)
+                string name = HearingModel.GetDemoModeProgramNameDeleg()?.Invoke((int)p.UnifiedEnvironmentId, p.AccessoryType)
                               ?? names[i];
                 (p as Program)?.SetFittedName(name);
             }
@@ -233,7 +249,7 @@ namespace Model
 
         private void ApplyProgramCategories(IList<ProgramCategory> categories)
         {
-            for (var i = 0; i < HearingGlobals.NumberOfProgramIndices; i++)
+            for (var i = 0; i < HearingGlobals.NbOfHearingInstrumentPrograms; i++)
             {
                 var program = _hearingInstrument.GetProgramForIndex((ProgramIndex)i) as Program;
                 if (program != null)
@@ -245,7 +261,7 @@ namespace Model
 
         private void ApplyProgramAccessoryTypes(IList<ProgramAccessoryType> accessoryTypes)
         {
-            for (var i = 0; i < HearingGlobals.NumberOfProgramIndices; i++)
+            for (var i = 0; i < HearingGlobals.NbOfHearingInstrumentPrograms; i++)
             {
                 var program = _hearingInstrument.GetProgramForIndex((ProgramIndex)i) as Program;
                 if (program != null)
@@ -306,7 +322,7 @@ namespace Model
                 return;
             }
 
-            var checker = _model.HearingInstrumentChecker;
+            var checker = HearingModel.GetHearingInstrumentCheckerFactory().CreateInstance().Result;
             checker.HearingInstrumentInfo = _hearingInstrument.Info;
 
             foreach (Program program in demoPrograms)

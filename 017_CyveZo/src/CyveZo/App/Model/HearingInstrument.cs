@@ -64,6 +64,7 @@ namespace Model
         private uint _availableProgramsVersion;
         private ProgramIndex _selectedProgramIndex;
         private int _ongoingProgramCounter;
+        private ProgramIndex _programChangeStartIndex;
         private bool _ongoingProgramChange;
         private int _currentStreamSourceSlotIndex;
         private bool _isInMaintenance;
@@ -636,7 +637,7 @@ namespace Model
         {
             // Standard features apply to the manual programs. From Dooku on they also apply to
             // AutoPhone and the streaming programs.
-            get { return allPrograms.Where(p => p.IsManualProgram || (Info.ProductInfo.Platform >= Platform.Dooku && (p.Index == ProgramIndex.AutoPhone || p.IsStreamingProgram))).ToList(); }
+            get { return allPrograms.Where(p => p.IsManualProgram || (Info.ProductInfo.Platform >= ProductInformationPlatform.Dooku && (p.Index == ProgramIndex.AutoPhone || p.IsStreamingProgram))).ToList(); }
         }
 
         [JsonIgnore]
@@ -1136,7 +1137,7 @@ namespace Model
                     // The task completes when ProgramChangeCompleted fires. If the change never
                     // completes, for example because the program is not available and the setter
                     // ignores it, this await never returns.
-                    ProgramChangeCompleted cpd = () => tcs.SetResult(true);
+                    ProgramChangeCompleted cpd = (instrument, oldProgramIndex, newProgramIndex) => tcs.SetResult(true);
                     try
                     {
                         ProgramChangeCompleted += cpd;
@@ -1561,7 +1562,7 @@ namespace Model
                         {
                             // From Dooku on, a non-DAI manual program is available exactly when it
                             // is fitted.
-                            if (Info.ProductInfo.Platform >= Platform.Dooku)
+                            if (Info.ProductInfo.Platform >= ProductInformationPlatform.Dooku)
                             {
                                 program.IsAvailable = program.IsFitted;
                             }
@@ -1655,12 +1656,13 @@ namespace Model
                         _ongoingProgramChange = value;
                         if (raiseStarted)
                         {
-                            ProgramChangeInitiated?.Invoke();
+                            _programChangeStartIndex = SelectedProgramIndex;
+                            ProgramChangeInitiated?.Invoke(this, _programChangeStartIndex, SelectedProgramIndex);
                         }
 
                         if (raiseEnded)
                         {
-                            ProgramChangeCompleted?.Invoke();
+                            ProgramChangeCompleted?.Invoke(this, _programChangeStartIndex, SelectedProgramIndex);
                         }
 
                         RaisePropertyChanged(() => OngoingProgramChange);
@@ -1982,7 +1984,7 @@ namespace Model
             get
             {
                 // This requires Owner to be set and throws if it is not.
-                var other = (Side == HearingInstrumentSide.Left ? Owner.Right : Owner.Left);
+                var other = (Side == HearingInstrumentSide.Left ? Owner.HIRight : Owner.HILeft);
                 return other as HearingInstrument;
             }
         }
@@ -2286,8 +2288,8 @@ namespace Model
                         Melody = HearingInstrumentMelody.VolumeChange;
                     }
                 }
-                else if ((GainInfo.IsP4P5 && (value.IsP6 || value.IsDooku))
-                      || ((GainInfo.IsP6 || GainInfo.IsDooku) && value.IsP4P5))
+                else if ((GainInfo.IsP4P5 && (value.IsP6 || value.IsD1))
+                      || ((GainInfo.IsP6 || GainInfo.IsD1) && value.IsP4P5))
                 {
                     // During satisfy, only allow changes inside same group (P4-P5 to P4-P5) to avoid UI update,
                     // KUpdate will be send by HI.

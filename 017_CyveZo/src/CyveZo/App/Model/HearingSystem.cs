@@ -39,7 +39,7 @@ namespace Model
         {
             Logger.Debug("HearingSystem Constructor DemoMode: {0}", demoMode);
 
-            Owner = owner;
+            OwnerHM = owner;
             _tracer = tracer;
             _persistenceManager = persistenceManager;
             _configurationManager = configurationManager;
@@ -53,6 +53,17 @@ namespace Model
             // The starting configuration comes from the restored pairing, so connecting to the
             // same pair later does not raise a configuration change.
             _oldHearingSystemConfiguration = Configuration;
+        }
+
+        /// <summary>
+        /// The form the hearing model builds its demo and live systems with: the services come from
+        /// Singleton, the demo setup from the JSON text, and the owner is set afterwards through
+        /// OwnerHM.
+        /// </summary>
+        public HearingSystem(bool demoMode, string demoModeConfigurationJSON)
+            : this(null, Singleton.GetSingleton<ITracer>(), Singleton.GetSingleton<IPersistenceManager>(), Singleton.GetSingleton<ConfigurationManager>(),
+                demoMode, string.IsNullOrEmpty(demoModeConfigurationJSON) ? null : new JsonDemoModeConfiguration(demoModeConfigurationJSON))
+        {
         }
 
         /// <summary>
@@ -80,7 +91,7 @@ namespace Model
         public event HearingSystemFittingChanged HearingSystemFittingChanged;
 
         [JsonIgnore]
-        internal IHearingModel Owner { get; set; }
+        internal IHearingModel OwnerHM { get; set; }
 
         [JsonIgnore]
         public IReadOnlyList<IHearingInstrument> HearingInstruments =>
@@ -374,7 +385,7 @@ namespace Model
             foreach (var hearingInstrument in HearingInstruments)
             {
                 // If in autoprogram mode do nothing.
-                if (!hearingInstrument.SelectedProgram.IsAutoProgram | forceProgramChange)
+                if (!hearingInstrument.GetSelectedProgram().IsAutoProgram | forceProgramChange)
                 {
                     hearingInstrument.SelectedProgramIndex = programIndex;
                 }
@@ -525,7 +536,7 @@ namespace Model
                 {
                     // The shared checker is changed for each instrument, so a result belongs only
                     // to the Info just assigned.
-                    var checker = Owner.HearingInstrumentChecker;
+                    var checker = OwnerHM.HearingInstrumentCheckerFactory.CreateInstance().Result;
                     checker.HearingInstrumentInfo = hi.Info;
                     return checker.IsSoundEnhancerSupported();
                 });
@@ -533,7 +544,7 @@ namespace Model
 
             foreach (var hearingInstrument in GetPairedHearingInstruments())
             {
-                var checker = Owner.HearingInstrumentChecker;
+                var checker = OwnerHM.HearingInstrumentCheckerFactory.CreateInstance().Result;
 
                 checker.HearingInstrumentInfo = hearingInstrument.Info;
 
@@ -549,7 +560,7 @@ namespace Model
         private bool IsHiBiCros()
         {
             return GetPairedHearingInstruments()
-                .Any(hi => hi.SupportedHIFeatures
+                .Any(hi => ((HearingInstrument)hi).SupportedHIFeatures
                     .Contains(SupportedFeatures.BiCrosEnabled));
         }
 
@@ -562,7 +573,7 @@ namespace Model
 
             foreach (var hearingInstrument in GetPairedHearingInstruments())
             {
-                var checker = Owner.HearingInstrumentChecker;
+                var checker = OwnerHM.HearingInstrumentCheckerFactory.CreateInstance().Result;
 
                 checker.HearingInstrumentInfo = hearingInstrument.Info;
 
@@ -763,7 +774,7 @@ namespace Model
 
         public bool IsFeatureSupportedByBothInstruments(SupportedFeatures feature)
         {
-            foreach (var hearingInstrument in HearingInstruments)
+            foreach (HearingInstrument hearingInstrument in HearingInstruments)
             {
                 if (hearingInstrument.State != HearingInstrumentState.NotUsed &&
                     (hearingInstrument.SupportedHIFeatures == null || !hearingInstrument.SupportedHIFeatures.Contains(feature)))
@@ -777,7 +788,7 @@ namespace Model
 
         public bool IsFeatureSupportedByAnyInstrument(SupportedFeatures feature)
         {
-            foreach (var hearingInstrument in HearingInstruments)
+            foreach (HearingInstrument hearingInstrument in HearingInstruments)
             {
                 if (hearingInstrument.State != HearingInstrumentState.NotUsed &&
                     hearingInstrument.SupportedHIFeatures != null &&
@@ -796,7 +807,7 @@ namespace Model
             {
                 // The demo translator takes precedence. names is indexed by program index, so it
                 // must hold an entry for every program index, or this throws.
-                program.Name = Owner.DemoModeConfiguration?.Translator?.Invoke((int)program.UnifiedEnvironmentId, program.AccessoryType) ?? names[(int)program.Index];
+                program.Name = _demoModeConfiguration?.Translator?.Invoke((int)program.UnifiedEnvironmentId, program.AccessoryType) ?? names[(int)program.Index];
             }
         }
 
@@ -857,7 +868,7 @@ namespace Model
                 {
                     // Uses Owner, which the main constructor assigns before it creates the
                     // instruments.
-                    var hiPlatformBindingDemo = new HIPlatformBindingDemo(Owner);
+                    var hiPlatformBindingDemo = new HIPlatformBindingDemo(OwnerHM);
                     hiPlatformBindingDemo.AttachDemoHearingInstrument(hearingInstrument, demoModeConfiguration, null);
                 }
             }
@@ -915,7 +926,7 @@ namespace Model
 
         private void CheckHearingSystemConfiguration()
         {
-            if (Owner == null)
+            if (OwnerHM == null)
             {
                 return;
             }
@@ -1132,7 +1143,7 @@ namespace Model
                         // HIPace.
 
                         if (hearingInstrument.Info.IsP5)
-                            (hearingInstrument.SelectedProgram as Program).ReapplyStandardFeatures();
+                            (hearingInstrument.GetSelectedProgram() as Program).ReapplyStandardFeatures();
                     }
                 }
             }
@@ -1148,7 +1159,7 @@ namespace Model
         /// still in a program change or batch update, so a change on both sides usually aligns
         /// once, after the later one.
         /// </summary>
-        private async void OnProgramChangeCompleted()
+        private async void OnProgramChangeCompleted(IHearingInstrument instrument, ProgramIndex oldProgramIndex, ProgramIndex newProgramIndex)
         {
             var operationName = "HearingSystem.OnProgramChangeCompleted";
             _tracer.Log("ProgramChange", $"{operationName} start");
@@ -1172,7 +1183,7 @@ namespace Model
                 foreach (var hearingInstrument in GetConnectedHearingInstruments())
                 {
                     if (hearingInstrument.Info.IsP5)
-                        (hearingInstrument.SelectedProgram as Program).ReapplyStandardFeatures();
+                        (hearingInstrument.GetSelectedProgram() as Program).ReapplyStandardFeatures();
 
                     _tracer.Log($"ProgramChangeHearingInstrument{hiCount}",
                         $"HearingSystem.OnProgramChangeCompleted hearingInstrument.UUID={hearingInstrument.UUID}");

@@ -35,7 +35,7 @@ namespace Model
         /// </summary>
         public static bool IsBiCrosReceiverConnected(this IHearingSystem hearingSystem)
         {
-            foreach (var hearingInstrument in hearingSystem.GetPairedHearingInstruments())
+            foreach (HearingInstrument hearingInstrument in hearingSystem.GetPairedHearingInstruments())
             {
                 if (hearingInstrument.SupportedHIFeatures.Contains(SupportedFeatures.BiCrosTransmitterMode))
                 {
@@ -53,7 +53,7 @@ namespace Model
         /// </summary>
         public static bool IsBiCrosReceiverCharging(this IHearingSystem hearingSystem)
         {
-            foreach (var hearingInstrument in hearingSystem.GetPairedHearingInstruments())
+            foreach (HearingInstrument hearingInstrument in hearingSystem.GetPairedHearingInstruments())
             {
                 if (hearingInstrument.SupportedHIFeatures.Contains(SupportedFeatures.BiCrosTransmitterMode))
                 {
@@ -73,7 +73,7 @@ namespace Model
         /// </summary>
         public static IHearingInstrument GetBiCrosReceiver(this IHearingSystem hearingSystem)
         {
-            foreach (var hearingInstrument in hearingSystem.GetPairedHearingInstruments())
+            foreach (HearingInstrument hearingInstrument in hearingSystem.GetPairedHearingInstruments())
             {
                 if (hearingInstrument.SupportedHIFeatures.Contains(SupportedFeatures.BiCrosTransmitterMode))
                 {

@@ -188,7 +188,7 @@ namespace Model
         {
             // The key is "bind." plus the Guid text, the same pattern that ClearLockInInstruments
             // deletes for the locked-in UUIDs.
-            persistenceManager.SetUserSetting<string>($"bind.{uuid}", bondedState.ToString());
+            persistenceManager.SetUserSetting($"bind.{uuid}", bondedState.ToString());
         }
 
         public static bool AnyLockedInInstruments(this Persistence.IPersistenceManager persistenceManager)

@@ -12,6 +12,9 @@ namespace Model
         P4,
         AutoPhone,
         Streamer,
-        IPhoneBTB
+        IPhoneBTB,
+        PhoneNA = AutoPhone,
+        PhoneRA = Streamer,
+        PhoneNB = IPhoneBTB
     }
 }

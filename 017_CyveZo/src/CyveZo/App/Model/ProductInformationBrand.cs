@@ -12,6 +12,7 @@ namespace Model
         CochlearCBAS,
         CochlearCIL,
         Fenlario,
-        BeMore
+        BeMore,
+        Unknown = None
     }
 }

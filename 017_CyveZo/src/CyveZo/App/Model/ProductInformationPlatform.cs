@@ -11,6 +11,8 @@ namespace Model
         Palpatine6,
         Dooku1,
         Dooku2,
-        Dooku3
+        Dooku3,
+        M1,
+        Dooku = Dooku1
     }
 }

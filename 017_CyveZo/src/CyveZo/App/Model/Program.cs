@@ -521,7 +521,7 @@ namespace Model
                 advancedFeaturesCache.Clear();
                 if (OwnerHI != null && OwnerHI.Owner != null && OwnerHI.Owner.HILeft != null && OwnerHI.Owner.HIRight != null)
                 {
-                    HearingInstrument otherInstrument = OwnerHI.Owner.InstrumentForSide(Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                    HearingInstrument otherInstrument = OwnerHI.Owner.GetHearingInstrumentForSide(Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                     (otherInstrument.GetProgramForIndex(Index) as Program).advancedFeaturesCache.Clear();
                 }
                 DefaultFeatureValuesChanged?.Invoke();
@@ -1081,7 +1081,7 @@ namespace Model
                 // no slot (index -1), so reads and writes for it go through the other ear.
                 if (!TSGEnabled)
                 {
-                    HearingInstrument instrumentForSide = this.OwnerHI.Owner.InstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                    HearingInstrument instrumentForSide = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                     Program programForIndex = instrumentForSide.GetProgramForIndex(this.Index) as Program;
                     if (!instrumentForSide.IsInUse || !programForIndex.TSGEnabled)
                         return (FeatureDescriptor)null;
@@ -1280,7 +1280,7 @@ namespace Model
                     // values that count.
                     if (IsHiBicross() && IsHiTransmitter())
                     {
-                        HearingInstrument instrumentForSide = this.OwnerHI.Owner.InstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                        HearingInstrument instrumentForSide = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                         commandId = (instrumentForSide.GetProgramForIndex(Index) as Program).defaultStandardFeatures[featureDescriptorForFeatureWithName.IndexInStandardFeatures];
                         return featureDescriptorForFeatureWithName.GetIndexOfFeatureValueWithCommandId(commandId);
                     }
@@ -1292,7 +1292,7 @@ namespace Model
                 // using that program's own descriptor slot.
                 if (this.OwnerHI == null || this.OwnerHI.Owner == null)
                     return -1;
-                HearingInstrument instrumentForSide1 = this.OwnerHI.Owner.InstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                HearingInstrument instrumentForSide1 = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                 Program programForIndex = instrumentForSide1.GetProgramForIndex(Index) as Program;
                 if (!instrumentForSide1.IsInUse)
                     return -1;
@@ -1350,7 +1350,7 @@ namespace Model
                     commandId = (byte)0;
                     if (this.IsHiBicross() && this.IsHiTransmitter())
                     {
-                        HearingInstrument instrumentForSide = this.OwnerHI.Owner.InstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                        HearingInstrument instrumentForSide = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                         commandId = (instrumentForSide.GetProgramForIndex(this.Index) as Program).standardFeatures[featureDescriptorForFeatureWithName.IndexInStandardFeatures];
                         return featureDescriptorForFeatureWithName.GetIndexOfFeatureValueWithCommandId(commandId);
                     }
@@ -1359,7 +1359,7 @@ namespace Model
                 }
                 if (this.OwnerHI == null || this.OwnerHI.Owner == null)
                     return -1;
-                HearingInstrument instrumentForSide1 = this.OwnerHI.Owner.InstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                HearingInstrument instrumentForSide1 = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                 Program programForIndex = instrumentForSide1.GetProgramForIndex(this.Index) as Program;
                 if (!instrumentForSide1.IsInUse)
                     return -1;
@@ -1548,7 +1548,7 @@ namespace Model
                     {
                         // When lowpass is pushed back on, it goes to 8000Hz on Dooku gain info and
                         // to 6000Hz otherwise.
-                        if (this.OwnerHI.GainInfo.IsDooku)
+                        if (this.OwnerHI.GainInfo.IsD1)
                         {
                             this.SetCurrentFeatureValueForFeatureWithName("Tsg.LowpassCutoffFrequency", "8000Hz", false);
                         }

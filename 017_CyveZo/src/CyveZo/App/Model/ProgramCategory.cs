@@ -34,7 +34,11 @@ namespace Model
 
         // Deprecated
         [Obsolete("Depricated, please use DeviceAudioInput instead")]
-        DeviceDAI = 255
+        DeviceDAI = 255,
+        DeviceAccessType0 = SASSlotA,
+        DeviceAccessType1 = SASSlotB,
+        DeviceAccessType2 = SASSlotC,
+        DeviceProgram = DeviceStreamer
     }
 
     public delegate void ProgramCategoriesUpdated();

@@ -60,7 +60,7 @@ namespace Model.Managers.DeviceLocaleManager
             // Null is stored as an empty string. This setter does not raise CountryCodeChanged
             // directly.
             set => this.SetProperty(ref _countryCodeUser, value ?? (value = string.Empty),
-                onUpdatedCallback: v => _persistenceManager.SetUserSetting("settings.countrycode.user", _countryCodeUser));
+                executeMethod: v => _persistenceManager.SetUserSetting("settings.countrycode.user", _countryCodeUser));
         }
 
         public string CountryCodeCloud

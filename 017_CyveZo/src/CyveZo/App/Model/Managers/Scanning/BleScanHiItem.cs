@@ -201,7 +201,7 @@ namespace Model.Managers.Scanning
                 gnOtherId,
                 firmwareRevision,
                 serialNumber
-            }, cancellationToken: cancellationToken);
+            });
 
             item.Side = gnLeftRight.IsLeftSide ? HearingInstrumentSide.Left : HearingInstrumentSide.Right;
             item.FirmwareRevision = firmwareRevision.GetFirmwareRevision();
@@ -245,7 +245,7 @@ namespace Model.Managers.Scanning
                 {
                     gnDeviceId,
                     gnDeviceBrandId,
-                }, cancellationToken: cancellationToken);
+                });
                 item.ProductId = gnDeviceId.GetDevInfoDeviceID();
                 item.BrandId = gnDeviceBrandId.GetBrandId();
             }

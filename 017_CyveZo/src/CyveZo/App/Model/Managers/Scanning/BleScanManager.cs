@@ -427,7 +427,7 @@ namespace Model.Managers.Scanning
                     var fitFittingData = await platform.Get<FitFittingData>();
                     var deviceName = await platform.Get<GenAccDeviceName>();
 
-                    await platform.Read(new IHIProperty[] { modelNumber, fitFittingData, deviceName }, null, cancellationToken);
+                    await platform.Read(new IHIProperty[] { modelNumber, fitFittingData, deviceName }, null);
 
                     if (result == null)
                     {
