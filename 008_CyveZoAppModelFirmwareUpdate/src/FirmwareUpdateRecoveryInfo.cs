@@ -39,7 +39,7 @@ namespace Model
         [JsonProperty]
         public string InitialFirmwareVersion { get; set; }
 
-        public FirmwareUpdateRecoveryInfo(HearingInstrumentSide side, byte[] hiid, TrustedBondInformation trustedBondInformation, bool isInDFUMode, bool criticalChangesMade, string initialFirmwareVersion)
+        public FirmwareUpdateRecoveryInfo(HearingInstrumentSide side, byte[] hiid, TrustedBondInformation trustedBondInformation, bool isInDFUMode, bool criticalChangesMade, string initialFirmwareVersion = null)
         {
             Side = side;
             // HIID is always 20 bytes. A null input leaves it all zeros, and any other length

@@ -593,7 +593,7 @@ namespace Model
             logger.Trace("{0} Binding is attached", platform.Device.UUID);
             // Platforms older than P5 get an empty trusted-bond record, so the next poll finds
             // trust data and does not start a new discovery.
-            if (platform.InterfaceType < HIPlatformInterfaceType.P5)
+            if (platform.InterfaceType < HIInterfaceType.Palpatine5)
             {
                 // store 'fake' TBI - 
                 _deviceStorage.SaveTrustedBondInformation(platform.Device, new TrustedBondInformation(0, new byte[0]));
@@ -690,7 +690,7 @@ namespace Model
         private Task<ProductInformation> GetProductInformation(IHIPlatform platform)
         {
             // P5 and newer use the brand and device ID path; older ones read a product ID string.
-            if (platform.InterfaceType >= HIPlatformInterfaceType.P5)
+            if (platform.InterfaceType >= HIInterfaceType.Palpatine5)
             {
                 return GetProductInformationFromP6AndD(platform);
             }
@@ -1571,7 +1571,7 @@ namespace Model
         private async Task<bool> GetIsRechargeable(IHIPlatform hiPlatform)
         {
             // Only P6 and newer platforms report a battery size that can be checked.
-            var hasRechargeableBatteryPlatform = hiPlatform.InterfaceType >= HIPlatformInterfaceType.P6;
+            var hasRechargeableBatteryPlatform = hiPlatform.InterfaceType >= HIInterfaceType.Palpatine6;
             if (!hasRechargeableBatteryPlatform)
                 return false;
             try

@@ -12,13 +12,13 @@ namespace Model
             : base($"Firmware update failed with {idleStatus} at {progress}")
         {
             IdleStatus = idleStatus;
-            Progress = progress;
+            FailedWithProgress = progress;
             RollbackRequired = rollbackRequired;
         }
 
         public FirmwareUpdateManagerFirmwareUpdateIdleStatus IdleStatus { get; }
 
-        public FirmwareUpdateProgress Progress { get; }
+        public FirmwareUpdateProgress FailedWithProgress { get; }
 
         public bool RollbackRequired { get; }
     }

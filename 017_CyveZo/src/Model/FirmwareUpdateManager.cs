@@ -793,8 +793,9 @@ namespace Model
             // A device counts as the aid in DFU mode when either its advertised complete device ID
             // or its serial number matches. Comparing against a nullable ID means that missing
             // fitting data simply does not match.
-            var completeDeviceIdMatches = advertisementPackage.CompleteDeviceId == GetCompleteDeviceIDFromFittingData(hearingInstrument.FittingData);
-            var serialNumberMatches = advertisementPackage.SerialnumberAsLong == hearingInstrument.Info.SerialNumberAsLong;
+            var hiAdvertisementPackage = advertisementPackage as HIAdvertisementPackage ?? new HIAdvertisementPackage(advertisementPackage);
+            var completeDeviceIdMatches = hiAdvertisementPackage.CompleteDeviceId == GetCompleteDeviceIDFromFittingData(hearingInstrument.FittingData);
+            var serialNumberMatches = hiAdvertisementPackage.SerialnumberAsLong == hearingInstrument.Info.SerialNumberAsLong;
             if (completeDeviceIdMatches || serialNumberMatches)
             {
                 logger.Trace("Found device in dfu mode");

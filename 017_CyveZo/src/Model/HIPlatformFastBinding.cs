@@ -9,8 +9,10 @@ using BLE;
 using BLE.HI;
 using Common;
 using CyveZo.XPlatform.BleIdentifier;
+using CyveZo.XPlatform.HardwareExtensions;
 using Persistence;
 using BLE.HI.GN;
+using BLE.HI.Fit;
 
 namespace Model
 {
@@ -487,15 +489,15 @@ namespace Model
 			{
 				NotifyPropertyChangedBase.EndUpdating();
 				hearingInstrument.IsBatchUpdating = false;
-				(hearingInstrument.OwnerHS.OwnerHM as HearingModel).TriggerSystemCompleted();
-				hearingInstrument.OwnerHS.CheckAlignment();
+				(hearingInstrument.Owner.OwnerHM as HearingModel).TriggerSystemCompleted();
+				hearingInstrument.Owner.CheckAlignment();
 			}
 		}
 
 		public override BLEAdvertisementPackage CreateBLEAdvertisementPackage()
 		{
 			byte branRecConfig = this.CreateBranRecConfig();
-			return new BLEAdvertisementPackage
+			return new HIAdvertisementPackage
 			{
 				LastFittedId = LastFittedIDUtility.ExtractTimestampFromLastFittedID(hearingInstrument.LastFittedId),
 				CompleteLocalName = hiPlatform.Device.Name,

@@ -81,7 +81,11 @@ namespace Model
         BTBType1        = 0x08,
         BTBType2        = 0x09,
         RCType1         = 0x0C,
-        RCType2         = 0x0D
+        RCType2         = 0x0D,
+        BTB = BTBType1,
+        BTB2E = BTBType2,
+        RC = RCType1,
+        RC2E = RCType2
     } 
 
     /// <summary>

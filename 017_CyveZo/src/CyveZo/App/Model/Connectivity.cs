@@ -31,6 +31,7 @@ namespace Model
         public bool TSGVolumeDisabled { get; set; }
         public bool RSRDisabled { get; set; }
         public bool CloudDisabled { get; set; }
+        public bool IsActiveVentSupported { get; set; }
         public List<Guid> ServiceUUID { get; set; } = new List<Guid>();
         public List<string> SuggestedAppSupportedHIs { get; set; } = new List<string>();
     }

@@ -22,6 +22,10 @@ namespace Model
         /// A label ID counts as private if it is in 1–100 or at least 10000. 0 and 101–9999 do not
         /// count.
         /// </summary>
+        /// <summary>
+        /// The length of an HIID.
+        /// </summary>
+        public const int GNMasterIdSize = HearingGlobals.HIIDLength;
         static readonly ushort PrivateLabelMinValue = 1;
         static readonly ushort PrivateLabelMaxValue = 100;
         static readonly ushort PrivateLabelUpperValue = 10000;

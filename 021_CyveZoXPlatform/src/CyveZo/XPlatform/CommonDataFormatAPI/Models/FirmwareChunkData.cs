@@ -8,5 +8,7 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI.Models
         public uint DestinationAddress { get; set; }
 
         public byte[] Data { get; set; }
+
+        public int ChunkDataLength => Data?.Length ?? 0;
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace CyveZo.XPlatform.CommonDataFormatAPI.Models
@@ -10,5 +11,13 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI.Models
         public string FirmwareCertificate { get; set; }
 
         public List<FirmwareChunkData> FirmwareChunks { get; set; } = new List<FirmwareChunkData>();
+
+        /// <summary>
+        /// The certificate bytes; empty when there is no certificate.
+        /// </summary>
+        public byte[] GetFirmwareCertificateRawData()
+        {
+            return string.IsNullOrEmpty(FirmwareCertificate) ? new byte[0] : Convert.FromBase64String(FirmwareCertificate);
+        }
     }
 }
