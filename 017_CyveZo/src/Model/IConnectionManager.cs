@@ -17,7 +17,16 @@ namespace Model
         Initialising,
         DiscoverKnownHIs,
         DiscoverUnknownHIs,
-        Idle
+        Idle,
+        ConnectedToSystem = Idle,
+        DiscoverSuccess = Idle,
+        IdleEnded = Idle,
+        DISCOVERING = DiscoverKnownHIs,
+        Discovering = DiscoverKnownHIs,
+        Scanning = DiscoverUnknownHIs,
+        WaitingForNewConnection = DiscoverUnknownHIs,
+        NONE = Undecided,
+        None = Undecided
     }
     
     /// <summary>
@@ -34,7 +43,35 @@ namespace Model
         FailedTrustedBondAuthBlocked,
         FailedHIsDisconnected,
         FailedUnexpectedError,
-        FailedTimeout
+        FailedTimeout,
+        HEARING_SYSTEM_RETRIEVAL_FAILED,
+        NoCentralsFound,
+        NotConnectableToAnyHI,
+        NotConnectableToLeftHI,
+        NotConnectableToRightHI,
+        StatusFitnotCompleted,
+        StatusOnlyVerifing,
+        UNKNOWN,
+        BLE_RECEIVER_NOT_STARTED = FailedBluetoothOff,
+        Completed = OkCompleteSystem,
+        Successful = OkCompleteSystem,
+        DiscoverTimeoutWhilePairing = FailedTimeout,
+        Error = FailedUnexpectedError,
+        ErrorBluetoothOff = FailedBluetoothOff,
+        ErrorHIs = FailedUnsupportedHIs,
+        ErrorNotPaired = FailedNoPairedHIs,
+        GeneralUnknownError = FailedUnexpectedError,
+        HEARING_SYSTEM_DISCONNECTED = FailedHIsDisconnected,
+        HEARING_SYSTEM_PAIRED_TO_OTHER_DEVICE = FailedTrustedBondAuthBlocked,
+        HINotPaired = FailedNoPairedHIs,
+        HIsAreDisconnected = FailedHIsDisconnected,
+        INTERNAL_ERROR = FailedUnexpectedError,
+        INVALID_BLE_STATE = FailedBluetoothOff,
+        NONE = NotIdle,
+        None = NotIdle,
+        NotSet = NotIdle,
+        NO_HEARING_SYSTEMS_PAIRED = FailedNoPairedHIs,
+        Undefined = NotIdle
     }
 
     /// <summary>
@@ -51,9 +88,19 @@ namespace Model
         BootingDisconnected,
         BootingNotTrustedConnected,
         TrustedConnected,
+        ERROR,
+        OutOfBondRange,
+        RequestTooSlow,
+        StepFourCompleted,
+        StepEightPhoneCheckTrustProfileCompleted,
         Connected = NotTrustedConnected,
         NotConnected = BootingDisconnected,
-        ConnectedToNotTrustedInstrument = BootingNotTrustedConnected
+        ConnectedToNotTrustedInstrument = BootingNotTrustedConnected,
+        Completed = TrustedConnected,
+        Done = TrustedConnected,
+        OK = TrustedConnected,
+        NONE = None,
+        REBOOT = WaitingForBoot
     }
 
     public enum DiscoveredHearingSystemStatus
@@ -61,7 +108,12 @@ namespace Model
         Complete,
         IncompleteLeftSideMissing,
         IncompleteRightSideMissing,
-        IncompleteBothSidesMissing
+        IncompleteBothSidesMissing,
+        Pristine,
+        Connected = Complete,
+        LeftConnected = IncompleteRightSideMissing,
+        RightConnected = IncompleteLeftSideMissing,
+        NotConnected = IncompleteBothSidesMissing
     }
 
     public enum DiscoveryAbortReason

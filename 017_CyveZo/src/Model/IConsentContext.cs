@@ -32,6 +32,9 @@ namespace Model
         Unknown,
         Declined,
         Accepted,
-        Selected
+        Selected,
+        NotAnswered,
+        Done,
+        Denied = Declined
     }
 }

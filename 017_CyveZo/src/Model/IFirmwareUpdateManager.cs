@@ -37,7 +37,13 @@ namespace Model {
         /// Ok does not come last, so the numeric order says nothing about success.
         /// </summary>
         Ok,
-        FailedPostInstallationReboot
+        FailedPostInstallationReboot,
+        InvalidCryptographyStatus,
+        LowBattery,
+        UserCancelled,
+        BluetoothDisabled = FailedBluetoothOff,
+        InvalidCertificate = FailedCertificateError,
+        PairingFailed = FailedTrustedBondEstablishment
     }
 
     /// <summary>
@@ -51,13 +57,23 @@ namespace Model {
         WritingChunks,
         CompletingUpdate,
         SwitchingToNormalMode,
-        PostInstallationReboot
+        PostInstallationReboot,
+        Finalizing = CompletingUpdate,
+        NoFirmwareUpdate = Idle,
+        PreparingForWrite = Initialising,
+        Writing = WritingChunks
     }
 
     public enum FirmwareUpdateManagerHIMode {
         HIFoundInDFUMode,
         HIFoundInNormalMode,
-        HINotFound
+        HINotFound,
+        Unknown,
+        FIRMWARE_UPDATE_MODE_JB7143_RESET_REQUIRED = HIFoundInDFUMode,
+        FIRMWARE_UPDATE_MODE_NORMAL = HIFoundInNormalMode,
+        InFirmwareUpdate = HIFoundInDFUMode,
+        Normal = HIFoundInNormalMode,
+        NotFound = HINotFound
     }
 
     /// <summary>

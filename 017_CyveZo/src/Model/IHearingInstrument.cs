@@ -10,14 +10,55 @@ namespace Model
     /// <summary>
     /// Side of the head the instrument is worn on.
     /// </summary>
-    public enum HearingInstrumentSide { Left, Right }
+    public enum HearingInstrumentSide { Left, Right, Unknown }
 
     /// <summary>
     /// Connection states from least to most connected.
     /// </summary>
-    public enum HearingInstrumentState { NotUsed, Paired, Connecting, Connected, Disconnected = Paired, NotDefined = NotUsed }
+    public enum HearingInstrumentState { NotUsed, Paired, Connecting, Connected,
+        Disconnecting,
+        Entered,
+        Lost,
+        NotAvailable,
+        In,
+        Out,
+        Standby,
+        PersonalInactive,
+        TransientProblem,
+        Disconnected = Paired,
+        NotDefined = NotUsed,
+        BleConnecting = Connecting,
+        ConnectedAndAttributesRead = Connected,
+        ConnectionFailed = Paired,
+        Fitted = Connected,
+        HiCommunicationEstablished = Connected,
+        Idle = NotUsed,
+        InUse = Connected,
+        InitialState = NotUsed,
+        Missing = Paired,
+        None = NotUsed,
+        NotConnected = Paired,
+        NotInUse = NotUsed,
+        NotPaired = NotUsed,
+        PairedConnected = Connected,
+        Ready = Connected,
+        Unavailable = Paired,
+        Unknown = NotUsed }
 
-    public enum HIMixInState { NoMixIn, iPhoneMixIn, BTBMixIn, MixIn, MixInOnly, LEConnected, LEMixIn, BDUPLEXMixIn }
+    public enum HIMixInState { NoMixIn, iPhoneMixIn, BTBMixIn,
+        MixIn,
+        MixInOnly,
+        LEConnected,
+        LEMixIn,
+        BDUPLEXMixIn,
+        BtBSync,
+        MasterDataSync,
+        Btb = BTBMixIn,
+        IPhone = iPhoneMixIn,
+        None = NoMixIn,
+        NotMixed = NoMixIn,
+        NotMixedIn = NoMixIn,
+        Off = NoMixIn }
 
     /// <summary>
     /// Values follow the device encoding, with 0 meaning bonded.
@@ -32,7 +73,13 @@ namespace Model
     {
         NotCharging = 0x00,
         Charging = 0x01,
-        IsCharging = Charging
+        FullyCharged,
+        ChargerConnectedReady,
+        IsCharging = Charging,
+        NoCharger = NotCharging,
+        NotInCharger = NotCharging,
+        Off = NotCharging,
+        On = Charging
     }
 
     public enum ActiveVentState
@@ -128,6 +175,7 @@ namespace Model
         Kill = 22,
 
         Busy = 23,
+        SetPersonalization,
         None = Idle
     }
 

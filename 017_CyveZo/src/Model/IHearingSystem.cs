@@ -14,8 +14,42 @@ namespace Model
         MonauralLeft,
         MonauralRight,
         Binaural,
+        BAA,
+        Single,
         NotAssigned = None,
-        NotDefined = None
+        NotDefined = None,
+        BiMultiChannel = Binaural,
+        Bilateral = Binaural,
+        BilateralFirmPaired = Binaural,
+        BinauralHearingInstruments = Binaural,
+        Both = Binaural,
+        Both_Bonded = Binaural,
+        Both_Dual = Binaural,
+        Dual = Binaural,
+        HIL = MonauralLeft,
+        HILandHIR = Binaural,
+        HIR = MonauralRight,
+        Internal_Binaural = Binaural,
+        Left = MonauralLeft,
+        LeftFirmPaired = MonauralLeft,
+        LeftHIOnly = MonauralLeft,
+        LeftOnly = MonauralLeft,
+        NotPaired = None,
+        OnlyLeft = MonauralLeft,
+        OnlyRight = MonauralRight,
+        Pair = Binaural,
+        Paired = Binaural,
+        Right = MonauralRight,
+        RightFirmPaired = MonauralRight,
+        RightOnly = MonauralRight,
+        Simultaneous = Binaural,
+        SingleLeft = MonauralLeft,
+        SingleRight = MonauralRight,
+        Stereo = Binaural,
+        Unconfigured = None,
+        Undefined = None,
+        Unknown = None,
+        Unspecified = None
     }
 
     /// <summary>
@@ -38,7 +72,10 @@ namespace Model
         Undecided,
         Supported,
         OnlySupportedByOtherApp,
-        NotSupported
+        NotSupported,
+        Demo,
+        SupportedButNotFitIos,
+        UnSupported = NotSupported
     }
 
     public delegate void HearingSystemConfigurationChanged(HearingSystemConfiguration hearingSystemConfiguration);

@@ -49,13 +49,7 @@ namespace Common
 
         protected void RaisePropertyChanged<T>(Expression<Func<T>> property)
         {
-            var member = property.Body as MemberExpression
-                         ?? (property.Body as UnaryExpression)?.Operand as MemberExpression;
-            if (member == null)
-            {
-                throw new ArgumentException("The expression must name a property", nameof(property));
-            }
-            RaisePropertyChanged(member.Member.Name);
+            RaisePropertyChanged(PropertyUtility.GetPropertyName(property));
         }
 
         /// <summary>

@@ -12,5 +12,21 @@ namespace Model
         SpouseMicType2 = 4,
         SpouseMicProType2 = 5,
         SpouseMicMicroType2 = 6,
+        DFMBlueClip,
+        DFMClip,
+        DigitalMicroRoger,
+        EarBTMic5Gen,
+        EarBTMic6Gen,
+        EarBTMic7Gen,
+        MiniTek,
+        RemoteMic1Gen,
+        RemoteMic25Gen,
+        RemoteMic2Gen,
+        RemoteMic3Gen,
+        SpeechBooster,
+        Streamer1Gen,
+        Streamer2Gen,
+        StreamerPro,
+        TCoil
     }
 }

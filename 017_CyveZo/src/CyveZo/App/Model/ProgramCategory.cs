@@ -35,10 +35,19 @@ namespace Model
         // Deprecated
         [Obsolete("Depricated, please use DeviceAudioInput instead")]
         DeviceDAI = 255,
+        Accessory,
+        Connected,
+        Device,
+        Super400,
         DeviceAccessType0 = SASSlotA,
         DeviceAccessType1 = SASSlotB,
         DeviceAccessType2 = SASSlotC,
-        DeviceProgram = DeviceStreamer
+        DeviceProgram = DeviceStreamer,
+        Dai = DeviceAudioInput,
+        Generic = NoDevice,
+        Streamer = DeviceStreamer,
+        StreamerCat200 = DeviceTelecoil,
+        TvStreamerCat255 = DeviceAudioInput
     }
 
     public delegate void ProgramCategoriesUpdated();

@@ -46,5 +46,22 @@ namespace Model
         ReservedPalladium29 = 29,
         ReservedPalladium30 = 30,
         ReservedPalladium31 = 31,
+        None,
+        P5,
+        AutomaticPhone = AutoPhone,
+        BTBPhone = BTB,
+        First = P1,
+        Fourth = P4,
+        HomeScreen = P1,
+        Program1 = P1,
+        Program2 = P2,
+        Program3 = P3,
+        Program4 = P4,
+        Program9 = StreamerC,
+        Program10 = IPhone,
+        Streamer1 = StreamerA,
+        Streamer2 = StreamerB,
+        Wireless = StreamerC,
+        WirelessAuto = BTB
     }
 }

@@ -13,6 +13,27 @@ namespace Model.Consent
         Denied,
         Update = 12,
         ForceNotFound = 13,
-        WidthdrawnNoRegistration = 14
+        WidthdrawnNoRegistration = 14,
+        Certain,
+        Declined,
+        DisplayMenu,
+        DisplayTerms,
+        ExistingAgreement,
+        Given,
+        MissingConsent,
+        NeedRegistration,
+        NoConsent,
+        None,
+        NotAsked,
+        OptedOut,
+        Renewal,
+        RenewalNeeded,
+        Renewed,
+        ResetAcceptNotification,
+        ResetDisplayMenu,
+        Start,
+        Uninformed,
+        Updated,
+        WithdrawnNoRegistration
     }
 }

@@ -11,6 +11,7 @@ namespace Model
         None = 0,
         Left = 1,
         Right = 2,
-        Both = Left | Right
+        Both = Left | Right,
+        FullyPaired = Both
     }
 }

@@ -8,6 +8,7 @@ namespace Model.Managers.Scanning
         FoundCompleteHearingAids = 0,
         FoundIncompleteHearingAids,
         FoundNoHearingAids,
-        ResolvingHearingAid
+        ResolvingHearingAid,
+        NoDeviceFound = FoundNoHearingAids
     }
 }
