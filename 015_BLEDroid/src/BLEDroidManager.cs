@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Android.Bluetooth;
 using Android.Bluetooth.LE;
 using Android.Content;
-using Android.Content.PM;
 using Android.OS;
 using Common.Logging;
 using Java.Lang.Reflect;
@@ -60,7 +59,7 @@ namespace BLE.Droid
 		{
 			get 
 			{
-				return BLE.HI.PlatformOS.OS_Android;
+				return BLE.HI.PlatformOS.Android;
 			}
 		}
 
@@ -81,7 +80,7 @@ namespace BLE.Droid
             // device is disconnected one after another, before listeners get the new state. A copy
             // of the cache is walked so a change to it during the awaits does not break the loop.
             if (BluetoothAdapter.ActionStateChanged.Equals(intent.Action)) {
-                if (State != BLEState.Powered) {
+                if (State != BLEState.On) {
                     _foundScanCallback = null;
                     foreach (var item in new List<BLEDroidDevice>(_deviceCache.Values)) {
                         await item.Disconnect();
@@ -256,11 +255,11 @@ namespace BLE.Droid
 			// One package per device is kept while scanning and parsed again on every result, so
 			// data from earlier results stays until StopScanning clears the cache.
 			BLEAdvertisementPackage package = GetAdvertismentPackageForDevice(dev.UUID);
-			package.ParseCompleteAdvertisementPackage (scanRecord);
+			package.SetAdvertisementPackage (scanRecord, PackageType.Legacy);
 			package.AdvertisementFlags = new BLEAdvertisementFlags (advertisementFlags);
 
 
-            logger.Trace("OnLeScan requires fast connect: {0}, ShortDeviceID: {1}, IsBondable: {2}", package.ShouldReadFittingData, package.ShortDeviceId, package.AdvertisementFlags.IsBondable);
+            logger.Trace("OnLeScan requires fast connect: {0}, ShortDeviceID: {1}, IsBondable: {2}", new LogArgumentDeferred(() => new HIAdvertisementPackage(package).ShouldReadFittingData), new LogArgumentDeferred(() => new HIAdvertisementPackage(package).ShortDeviceId), package.AdvertisementFlags.IsBondable);
 
 			if (ShouldScanResultBeDeliveredToCallback(package)) {
 			    _foundScanCallback?.Invoke(dev, package, rssi);
@@ -314,9 +313,9 @@ namespace BLE.Droid
 					return BLEState.Unknown;
 				}else{
 					if(_bluetoothAdapter.State == Android.Bluetooth.State.On) {
-						return BLEState.Powered;
+						return BLEState.On;
 					}
-					return BLEState.Unpowered;
+					return BLEState.Off;
 				}
 
 			}
@@ -611,7 +610,7 @@ namespace BLE.Droid
 				mainHandler.Post (async () => {
 
 					var device = GetCachedBleDroidDevice (gatt.Device);
-					var reconnectState = device.WillReconnect;
+					var reconnectState = device.ReconnectOnDisconnect;
                     // The state is always refreshed first with false, before checking newState,
                     // because a disconnected report can arrive while the gatt still counts as
                     // connected.

@@ -16,12 +16,29 @@ namespace Android.Bluetooth
 
         public string Address { get; }
 
+        /// <summary>
+        /// Null: no name was ever heard from the device.
+        /// </summary>
+        public string Name => null;
+
         public Bond BondState => Bond.None;
+
+        /// <summary>
+        /// The state of the GATT link to the device; with no radio it stays down.
+        /// </summary>
+        internal ProfileState ConnectionState { get; set; } = ProfileState.Disconnected;
 
         /// <summary>
         /// Null: the device's services have never been fetched.
         /// </summary>
         public ParcelUuid[] GetUuids() => null;
+
+        /// <summary>
+        /// No device answers, so bonding cannot start.
+        /// </summary>
+        public bool CreateBond() => false;
+
+        public BluetoothSocket CreateL2capChannel(int psm) => new BluetoothSocket();
 
         public BluetoothGatt ConnectGatt(Context context, bool autoConnect, BluetoothGattCallback callback) =>
             new BluetoothGatt(this);

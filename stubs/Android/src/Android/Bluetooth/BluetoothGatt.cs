@@ -1,8 +1,11 @@
 // Stand-in for Mono.Android (not served): Android.Bluetooth.BluetoothGatt, a GATT connection to a device.
+using System.Collections.Generic;
+
 namespace Android.Bluetooth
 {
     /// <summary>
-    /// The connection never comes up, so no operation can be started: each returns false.
+    /// An operation starts only while the device's link is up, and the host's links never come up
+    /// by themselves: there is no radio. Services hold what a discovery found; none ran.
     /// </summary>
     public sealed class BluetoothGatt : Java.Lang.Object
     {
@@ -13,10 +16,41 @@ namespace Android.Bluetooth
 
         public BluetoothDevice Device { get; }
 
-        public bool DiscoverServices() => false;
+        public IList<BluetoothGattService> Services { get; } = new List<BluetoothGattService>();
 
-        public bool ReadCharacteristic(BluetoothGattCharacteristic characteristic) => false;
+        private bool LinkUp => Device.ConnectionState == ProfileState.Connected;
 
-        public bool WriteCharacteristic(BluetoothGattCharacteristic characteristic) => false;
+        public bool DiscoverServices() => LinkUp;
+
+        public bool ReadCharacteristic(BluetoothGattCharacteristic characteristic) => LinkUp;
+
+        public bool WriteCharacteristic(BluetoothGattCharacteristic characteristic) => LinkUp;
+
+        public bool WriteDescriptor(BluetoothGattDescriptor descriptor) => LinkUp;
+
+        public bool SetCharacteristicNotification(BluetoothGattCharacteristic characteristic, bool enable) => LinkUp;
+
+        public bool ReadRemoteRssi() => LinkUp;
+
+        public bool RequestMtu(int mtu) => LinkUp;
+
+        public void Disconnect()
+        {
+            Device.ConnectionState = ProfileState.Disconnected;
+        }
+
+        public void Close()
+        {
+            Disconnect();
+        }
+
+        /// <summary>
+        /// Hidden, as in Android (reached through reflection): drops the cached services.
+        /// </summary>
+        private bool Refresh()
+        {
+            Services.Clear();
+            return true;
+        }
     }
 }

@@ -1,4 +1,5 @@
 // Stand-in for Mono.Android (not served): Android.Bluetooth.BluetoothGattService, a service of a GATT server.
+using System.Collections.Generic;
 using Java.Util;
 
 namespace Android.Bluetooth
@@ -11,5 +12,7 @@ namespace Android.Bluetooth
         }
 
         public UUID Uuid { get; }
+
+        public IList<BluetoothGattCharacteristic> Characteristics { get; } = new List<BluetoothGattCharacteristic>();
     }
 }

@@ -16,5 +16,7 @@ namespace Android.Bluetooth
         /// </summary>
         public IList<BluetoothDevice> GetDevicesMatchingConnectionStates(ProfileType profile, int[] states) =>
             new List<BluetoothDevice>();
+
+        public ProfileState GetConnectionState(BluetoothDevice device, ProfileType profile) => device.ConnectionState;
     }
 }

@@ -4,5 +4,7 @@ namespace Android.Bluetooth
     public enum Bond
     {
         None = 10,
+        Bonding = 11,
+        Bonded = 12,
     }
 }

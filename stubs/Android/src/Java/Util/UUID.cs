@@ -18,5 +18,9 @@ namespace Java.Util
         /// Java's form: lower-case hex digits in 8-4-4-4-12 groups.
         /// </summary>
         public override string ToString() => _value.ToString("D");
+
+        public override bool Equals(object obj) => obj is UUID other && other._value == _value;
+
+        public override int GetHashCode() => _value.GetHashCode();
     }
 }

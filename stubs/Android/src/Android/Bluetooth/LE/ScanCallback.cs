@@ -3,5 +3,8 @@ namespace Android.Bluetooth.LE
 {
     public abstract class ScanCallback : Java.Lang.Object
     {
+        public virtual void OnScanResult(ScanCallbackType callbackType, ScanResult result)
+        {
+        }
     }
 }
