@@ -18,6 +18,7 @@ namespace Model
     using CyveZo.App.Persistence;
     using CyveZo.App.Tracing;
     using CyveZo.XPlatform.BleIdentifier;
+    using CyveZo.XPlatform.HardwareExtensions;
     using AsyncLock = Common.AsyncLock;
     using Brand = CyveZo.XPlatform.BleIdentifier.Brand;
 
