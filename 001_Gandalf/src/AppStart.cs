@@ -1,5 +1,5 @@
 using MvvmCross.Core.ViewModels;
-using Gandalf.Model.Managers;
+using Model.Managers;
 
 
 namespace Gandalf

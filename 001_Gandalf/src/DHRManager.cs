@@ -1,5 +1,5 @@
 using Common;
-using Gandalf.Cloud;
+using Cloud;
 using System.Linq;
 using System.Threading.Tasks;
  

@@ -1,5 +1,5 @@
 using Common.Logging;
-using Gandalf.Cloud;
+using Cloud;
 using Newtonsoft.Json;
 using Persistence;
 using System;

@@ -1,5 +1,5 @@
 using Gandalf.Favorites;
-using Gandalf.Model;
+using Model;
 using MvvmCross.Core.ViewModels;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;

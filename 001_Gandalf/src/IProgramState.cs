@@ -1,4 +1,4 @@
-using Gandalf.Model;
+using Model;
 
 namespace Gandalf
 {

@@ -7,7 +7,7 @@ namespace Gandalf
     /// Holds objects for navigation under generated keys, because objects cannot be passed directly
     /// as navigation parameters.
     /// </summary>
-    public class ParameterCache : Common.IManager
+    public class ParameterCache : global::Common.IManager
     {
         public string storeParameter(object parameter)
         {

@@ -29,9 +29,9 @@ using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using Plugin.DeviceInfo;
 using Plugin.DeviceInfo.Abstractions;
-using CyveZo.App.Cloud;
-using CyveZo.App.Model.Consent;
-using CyveZo.App.Persistence;
+using Cloud;
+using Model.Consent;
+using Persistence;
 using CyveZo.App.Tracking;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
@@ -184,7 +184,7 @@ namespace Gandalf
         /// </summary>
         public void InitMenu()
         {
-            if (!CyveZo.App.Model.HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.CloudDisabled)
+            if (!Model.HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.CloudDisabled)
             {
                 _cloudManager.Consent.CloudAvailabilityChanged += OnMenuPreconditionChanged;
                 _cloudManager.Register.AppRegisteredInCloud += OnMenuPreconditionChanged;
@@ -445,7 +445,7 @@ namespace Gandalf
                 Items = new ObservableCollection<MenuSimpleItemViewModel>()
             };
 
-            if (!CyveZo.App.Model.HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.CloudDisabled)
+            if (!Model.HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.CloudDisabled)
             {
                 try
                 {
@@ -455,7 +455,7 @@ namespace Gandalf
                     // manager. With RSR disabled, only RFU is ever offered.
                     if (DemoModeHelper.IsInDemoMode)
                     {
-                        if (CyveZo.App.Model.HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.RSRDisabled)
+                        if (Model.HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.RSRDisabled)
                         {
                             cloudAvailability = CloudAvailabilityInfo.RfuOnly;
                         }
@@ -564,7 +564,7 @@ namespace Gandalf
                             });
                         }
 
-                        if (!CyveZo.App.Model.HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.RSRDisabled && cloudAvailability.IsRosAvailable == true)
+                        if (!Model.HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.RSRDisabled && cloudAvailability.IsRosAvailable == true)
                         {
                             menuGroup.Items.Add(new MenuItemViewModel(typeof(LaunchViewModel))
                             {
@@ -622,7 +622,7 @@ namespace Gandalf
 
             // && binds tighter than ||, so the test-mode setting alone shows the checklist item
             // and bypasses the brand, tele-audiology, demo and consent checks.
-            if (CyveZo.App.Model.CommonCheckerJSON.CommonBrandData.TeleAudiologyEnabled
+            if (Model.CommonCheckerJSON.CommonBrandData.TeleAudiologyEnabled
                 && _cloudManager.Register.IsTeleAudiologyEnabled && !_hearingModel.DemoMode
                 && _cloudManager.Consent.IsRFUConsentGiven
                 || _persistenceManager.GetUserSettingAsBool("testSettings.la.testModeVisible"))
@@ -752,7 +752,7 @@ namespace Gandalf
         /// </summary>
         private bool CanRateFitting()
         {
-            if (CyveZo.App.Model.HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.RSRDisabled)
+            if (Model.HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.RSRDisabled)
                 return false;
 
             if (_hearingModel.DemoMode)

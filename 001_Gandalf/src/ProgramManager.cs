@@ -177,7 +177,7 @@ namespace Gandalf
             CommonCenterPagedItemChangedCommand = new MvxCommand<int>(OnCommonItemPageChanged);
             UserActivityChangeProgramCommand = new MvxCommand<ProgramInformation>(OnUserActivityChangeProgram);
             StartDraggingCommand = new MvxCommand(StopAutoProgramChangeTimer);
-            autoProgramChangeTimer = new Common.Timer(TimeSpan.FromMilliseconds(AutomaticProgramChangeDelay));
+            autoProgramChangeTimer = new global::Common.Timer(TimeSpan.FromMilliseconds(AutomaticProgramChangeDelay));
             autoProgramChangeTimer.timerExpired += AutoProgramChangeTimerExpired;
             LoadProgramInfoList();
             if (_hearingModel.CurrentHearingSystem.AnyEnabledHighLevelTinnitusManagerFeaturesForStdFeaturesPrograms())
@@ -446,7 +446,7 @@ namespace Gandalf
         }
 
         private int automaticProgramChangeIndex;
-        private Common.Timer autoProgramChangeTimer;
+        private global::Common.Timer autoProgramChangeTimer;
         private void OnCommonItemPageChanged(int itemIndex)
         {
             // A swipe only previews the card: the write to the instruments is deferred until the

@@ -17,7 +17,7 @@ namespace Gandalf
         const string DarkThemeName = "Dark";
         const string CyveZoColorXml = "color.xml";
 
-        static readonly Common.Logging.ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger(typeof(SharedThemeManager));
+        static readonly global::Common.Logging.ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger(typeof(SharedThemeManager));
 
         private struct TextStyleColorExport
         {

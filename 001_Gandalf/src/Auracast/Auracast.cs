@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using CyveZo.App.Common;
-using CyveZo.App.Model;
+using Common;
+using Model;
 
 namespace Gandalf.Auracast;
 

@@ -84,7 +84,7 @@ namespace Gandalf.Classes
             hearingModel = Mvx.GetSingleton<IHearingModel>();
             hearingModel.PropertyChanged += Hm_PropertyChanged;
 
-            Task<IPersistenceManager> pmTask = Common.Singleton.Get<IPersistenceManager>();
+            Task<IPersistenceManager> pmTask = global::Common.Singleton.Get<IPersistenceManager>();
             pmTask.Wait();
             persistenceManager = pmTask.Result;
 

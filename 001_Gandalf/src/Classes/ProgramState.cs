@@ -191,7 +191,7 @@ namespace Gandalf.Classes
             }
 
             // Define the grace time with 2.5 seconds
-            private Common.Timer programChangingTimer = new Common.Timer(TimeSpan.FromMilliseconds(ProgramChangeDelay));
+            private global::Common.Timer programChangingTimer = new global::Common.Timer(TimeSpan.FromMilliseconds(ProgramChangeDelay));
 
             //this is when the delay has expired and we execute programchanged
             private void ProgramChangingTimerExpired(object sender, EventArgs e)

@@ -3,7 +3,8 @@ namespace Gandalf.Commands
     using System;
     using System.Threading.Tasks;
     using Common;
-    using Common.ErrorHandling;
+    using global::Common;
+    using global::Common.ErrorHandling;
     using MvvmCross.Core.ViewModels;
     using ViewModels;
 

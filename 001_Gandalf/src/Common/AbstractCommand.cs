@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Gandalf.Common.ErrorHandling;
+using Common.ErrorHandling;
 using MvvmCross.Core.ViewModels;
 
 namespace Gandalf.Common

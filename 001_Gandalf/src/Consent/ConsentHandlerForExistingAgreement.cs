@@ -5,12 +5,10 @@ using Common.Logging;
 
 using Gandalf.Consent.ViewModels;
 
-using CyveZoLink.Model.Hearing;
 using CyveZoLink.Model.Global;
 
 using CyveZo.App.Diagnostics;
 using Gandalf.ViewModels;
-using Gandalf.Cloud;
 using Gandalf.Classes;
 
 namespace Gandalf.Consent

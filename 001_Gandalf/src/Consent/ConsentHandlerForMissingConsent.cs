@@ -9,12 +9,10 @@ using Gandalf.Consent.GracePeriod;
 using Common;
 using Common.Logging;
 
-using CyveZoLink.Model.Hearing;
-using CyveZoLink.Persistence;
+using Persistence;
 
 using Gandalf.ViewModels;
 using Gandalf.Classes;
-using Gandalf.Cloud;
 
 namespace Gandalf.Consent
 {

@@ -3,15 +3,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 
-using CyveZoLink.Model.Hearing;
 using CyveZoLink.Handlers.MetaData;
 using CyveZoLink.Handlers.Profile;
-using CyveZoLink.Persistence;
+using Persistence;
 
 using Gandalf.Tracking;
 using Gandalf.Tracking.Cloud;
 
-using Gandalf.Cloud;
 
 using Common;
 using Common.Logging;

@@ -1,7 +1,7 @@
 using System;
 using System.Resources;
 using Gandalf.Location;
-using Gandalf.Persistence;
+using Persistence;
 using MvvmCross.Platform;
 using CyveZo.App.Diagnostics.AppCenter;
 

@@ -1,6 +1,6 @@
 namespace Gandalf.Favorites
 {
-	using CyveZo.App.Model;
+	using Model;
 
 	/// <summary>
 	/// UserInteraction is zero and so the default origin.

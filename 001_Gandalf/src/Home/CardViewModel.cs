@@ -4,11 +4,10 @@ namespace Gandalf.Home
   using System.Collections.ObjectModel;
   using System.Linq;
   using Common;
-  using Common.Logging;
+  using global::Common.Logging;
   using Gandalf.Classes;
   using Gandalf.Home.SmartAdjust;
   using Gandalf.Managers.VolumeManager;
-  using Gandalf.Persistence;
   using Gandalf.Utils;
   using Gandalf.ViewModels.Home.Cards;
   using Model;

@@ -1,7 +1,7 @@
 namespace Gandalf.Home
 {
   using System;
-  using Common.Logging;
+  using global::Common.Logging;
   using Gandalf.Managers.VolumeManager;
   using Gandalf.Utils;
   using Gandalf.ViewModels;

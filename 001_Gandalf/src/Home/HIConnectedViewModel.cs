@@ -93,7 +93,7 @@ namespace Gandalf.Home
 			Dispose(false);
 		}
 
-		static readonly Common.Logging.ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger<HIConnectedViewModel>();
+		static readonly global::Common.Logging.ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger<HIConnectedViewModel>();
 
 		public string LeftConnectionState
 		{

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using CyveZo.App.Model;
+using Model;
 using Common;
 using Common.ErrorHandling;
 using Plugin.Geofence.Abstractions;
 using MvvmCross.Platform;
-using CyveZo.App.Persistence;
+using Persistence;
 using Gandalf.Extensions;
 using Plugin.Geolocator.Abstractions;
 using Plugin.Geofence;
@@ -517,7 +517,7 @@ namespace Gandalf.Location
                 {
                     //find distance
                     LocationCoordinate wlocation = new LocationCoordinate() { Longitude = item.Value.Longitude, Latitude = item.Value.Latitude };
-                    double distance = CyveZo.App.Model.Distance.BetweenTwoLocationsInMeters(wlocation, location);
+                    double distance = Model.Distance.BetweenTwoLocationsInMeters(wlocation, location);
                     //map according to distance
                     if (distance < 50)
                     {

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using Xamarin.Essentials;
 using Common;
 using Common.Logging;
-using Gandalf.Persistence;
+using Persistence;
 using Model;
 using CyveZo.App.Tracking.Gandalf.Constants;
 using CyveZo.App.Tracking.Gandalf.Extensions;

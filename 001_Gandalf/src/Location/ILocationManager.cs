@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Gandalf.Model;
+using Model;
 using Plugin.Connectivity.Abstractions;
 using Plugin.Geofence.Abstractions;
 using Plugin.Geolocator.Abstractions;

@@ -1,6 +1,6 @@
 namespace Gandalf.Managers
 {
-	using CyveZo.App.Cloud;
+	using Cloud;
 
 	public interface IDeviceInfoManager
 	{

@@ -1,4 +1,4 @@
-using CyveZo.App.Model;
+using Model;
 using CyveZo.XPlatform.Logging;
 
 namespace Gandalf.Managers

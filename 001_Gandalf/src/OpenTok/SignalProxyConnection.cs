@@ -4,9 +4,9 @@ namespace Gandalf.OpenTok
     using System.Threading.Tasks;
     using BLE;
     using BLE.Remote;
-    using Common;
-    using Common.Logging;
-    using static Common.Logging.LogProvider;
+    using global::Common;
+    using global::Common.Logging;
+    using static global::Common.Logging.LogProvider;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Newtonsoft.Json.Serialization;

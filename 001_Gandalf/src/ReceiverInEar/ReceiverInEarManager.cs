@@ -1,7 +1,7 @@
 using System;
 using Common.Logging;
 using Gandalf.Classes;
-using Gandalf.Model;
+using Model;
 using CyveZo;
 using CyveZo.App.Tracking;
 using CyveZo.XPlatform.HardwareExtensions;

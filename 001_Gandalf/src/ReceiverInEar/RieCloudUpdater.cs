@@ -5,9 +5,9 @@ namespace Gandalf.ReceiverInEar
     using System.Linq;
     using System.Threading.Tasks;
     using Cloud.Extensions;
-    using Common;
-    using Common.Logging;
-    using static Common.Logging.LogProvider;
+    using global::Common;
+    using global::Common.Logging;
+    using static global::Common.Logging.LogProvider;
     using Model;
     using Persistence;
     using CyveZo.XPlatform.HardwareExtensions;

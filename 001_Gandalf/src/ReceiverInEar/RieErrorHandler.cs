@@ -1,8 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using Gandalf.Classes;
-using Gandalf.Model;
-using Gandalf.Model.Managers;
+using Model;
+using Model.Managers;
 using Gandalf.ViewModels;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;

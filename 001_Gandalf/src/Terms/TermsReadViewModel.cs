@@ -1,6 +1,6 @@
 using Gandalf.Classes;
 using Gandalf.Managers.TermsManager;
-using Gandalf.Model;
+using Model;
 using Gandalf.Text;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;

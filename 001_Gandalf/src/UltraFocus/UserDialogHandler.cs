@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Gandalf.Classes;
 using Gandalf.Managers;
 using Gandalf.Managers.StartupManager.Rules;
-using Gandalf.Model;
+using Model;
 using Gandalf.ViewModels;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;

@@ -21,7 +21,6 @@ using Plugin.DeviceInfo;
 using Plugin.DeviceInfo.Abstractions;
 using Plugin.Geolocator.Abstractions;
 using Plugin.Permissions.Abstractions;
-using CyveZo.App.Common;
 using CyveZo.App.Tracking;
 using CyveZo.App.Tracking.Gandalf.Events;
 using CyveZo.App.Tracking.Gandalf.Extensions;

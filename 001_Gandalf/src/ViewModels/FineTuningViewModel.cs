@@ -7,7 +7,7 @@ using Gandalf.Favorites;
 using Gandalf.Home;
 using Gandalf.Home.SmartAdjust;
 using Gandalf.Managers.VolumeManager;
-using Gandalf.Model;
+using Model;
 using Gandalf.Commands;
 using Gandalf.ViewModels.Common;
 using CyveZo.DataTypes;

@@ -7,7 +7,7 @@ using Gandalf.Classes;
 using Gandalf.Commands;
 using Gandalf.Favorites;
 using Gandalf.Managers;
-using Gandalf.Model;
+using Model;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;
 using MvvmCross.Core.ViewModels;
@@ -88,9 +88,9 @@ namespace Gandalf.ViewModels
         /// Starts as a detached placeholder so ReflectSelectedItem can clear its side label before
         /// any real item has been matched.
         /// </summary>
-        private Home.Program.ProgramItemViewModel leftSelectedProgram = new Home.Program.ProgramItemViewModel(ColorStyles.Dark);
+        private Gandalf.Home.Program.ProgramItemViewModel leftSelectedProgram = new Gandalf.Home.Program.ProgramItemViewModel(ColorStyles.Dark);
 
-        private Home.Program.ProgramItemViewModel rightSelectedProgram = new Home.Program.ProgramItemViewModel(ColorStyles.Dark);
+        private Gandalf.Home.Program.ProgramItemViewModel rightSelectedProgram = new Gandalf.Home.Program.ProgramItemViewModel(ColorStyles.Dark);
 
         /// <summary>
         /// Order matters: commands must exist before the toolbar buttons that wrap them, and
@@ -187,7 +187,7 @@ namespace Gandalf.ViewModels
 
             CloseEditProgramNamesCommand = new MvxCommand(Close, CanClose);
 
-            SelectProgramItemCommand = new MvxCommand<Home.Program.ProgramItemViewModel>(SelectProgramItem, CanSelectProgramItem);
+            SelectProgramItemCommand = new MvxCommand<Gandalf.Home.Program.ProgramItemViewModel>(SelectProgramItem, CanSelectProgramItem);
 
             AddFavoriteCommand = new CanAddFavoriteCommand(favoriteManager, showMessageIfLimitReached: true);
             EditFavoriteCommand = new MvxCommand<int>(ShowEditFavorite);
@@ -365,7 +365,7 @@ namespace Gandalf.ViewModels
         /// matches only a non-favourite item with that index. This keeps a favourite and its base
         /// program from both lighting up.
         /// </summary>
-        private Home.Program.ProgramItemViewModel GetNewSelectedViewModel(ProgramSectionViewModel section, ProgramInformation programInformation)
+        private Gandalf.Home.Program.ProgramItemViewModel GetNewSelectedViewModel(ProgramSectionViewModel section, ProgramInformation programInformation)
         {
             if (programInformation.Favorite != null)
             {
@@ -379,11 +379,11 @@ namespace Gandalf.ViewModels
         /// In edit mode every item can be tapped, so it can open its editor even when it could not
         /// be activated.
         /// </summary>
-        private bool CanSelectProgramItem(Home.Program.ProgramItemViewModel selectedProgram) =>
+        private bool CanSelectProgramItem(Gandalf.Home.Program.ProgramItemViewModel selectedProgram) =>
             IsInEditMode
             || selectedProgram.CanSelectProgram();
 
-        private void SelectProgramItem(Home.Program.ProgramItemViewModel newSelectedProgram)
+        private void SelectProgramItem(Gandalf.Home.Program.ProgramItemViewModel newSelectedProgram)
         {
             if (IsInEditMode)
             {

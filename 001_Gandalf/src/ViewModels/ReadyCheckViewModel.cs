@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 using MvvmCross.Core.ViewModels;
 
-using Gandalf.Model;
+using Model;
 using Gandalf.Services;
 using Gandalf.Classes;
 using Gandalf.Models.EntryFlowWizard;

@@ -318,9 +318,9 @@ namespace Gandalf.ViewModels
             // Only state, gain and fine-tuning package changes refresh the screen. Each of them
             // re-raises every derived property, because all of them depend on connection state and
             // on the gain settings.
-            if (e.PropertyName == Common.PropertyUtility.GetPropertyName(() => hi.State)
-                || e.PropertyName == Common.PropertyUtility.GetPropertyName(() => hi.GainInfo)
-                || e.PropertyName == Common.PropertyUtility.GetPropertyName(() => hi.ApplyingRemoteFineTuningPackage))
+            if (e.PropertyName == global::Common.PropertyUtility.GetPropertyName(() => hi.State)
+                || e.PropertyName == global::Common.PropertyUtility.GetPropertyName(() => hi.GainInfo)
+                || e.PropertyName == global::Common.PropertyUtility.GetPropertyName(() => hi.ApplyingRemoteFineTuningPackage))
             {
                 this.RaisePropertyChanged(() => ResetGainAllowed);
                 this.RaisePropertyChanged(() => GainInfo);

@@ -1,6 +1,6 @@
 using Common;
 using Gandalf.Classes;
-using Gandalf.Model;
+using Model;
 using Gandalf.ReceiverInEar;
 using Gandalf.ViewModels.TestPage;
 using MvvmCross.Core.ViewModels;

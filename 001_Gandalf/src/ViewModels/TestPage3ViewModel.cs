@@ -7,13 +7,12 @@ using MvvmCross.Platform;
 using CyveZo.XPlatform.Common;
 using System.Collections.Generic;
 using CyveZo.XPlatform.RemoteCommunication.GNR;
-using Gandalf.Cloud;
+using Cloud;
 using Model;
 using Persistence;
 using Gandalf.Classes;
 using Common;
 using System.ComponentModel;
-using Model.HearingInstrumentCheckerJSON;
 using static Common.Singleton;
 
 namespace Gandalf.ViewModels

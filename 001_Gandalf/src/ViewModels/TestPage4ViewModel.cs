@@ -4,7 +4,7 @@ using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using CyveZo.XPlatform.Common;
 using System.Text.RegularExpressions;
-using Gandalf.Cloud;
+using Cloud;
 using Model;
 using Persistence;
 using System.ComponentModel;

@@ -10,7 +10,7 @@ namespace Gandalf.ViewModels
     using MvvmCross.Core.ViewModels;
     using Newtonsoft.Json;
 
-    using Common;
+    using global::Common;
     using Model;
     using Persistence;
     using BLE.HI;
@@ -28,7 +28,7 @@ namespace Gandalf.ViewModels
 		private const string DeviceIdSettingKey = "test.volume.viewmodel.device.id";
 		private const string RFUIdSettingKey = "test.volume.viewmodel.rfu.id";
 
-		private static readonly Common.Logging.ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger<TestVolumeViewModel>();
+		private static readonly global::Common.Logging.ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger<TestVolumeViewModel>();
 
 		private IPersistenceManager persistenceManager;
 		private IHearingModel hearingModel;

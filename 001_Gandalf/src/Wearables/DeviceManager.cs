@@ -1,5 +1,5 @@
 using Gandalf.Common;
-using Gandalf.Persistence;
+using Persistence;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -153,7 +153,7 @@ namespace Gandalf.Wearables
         /// </summary>
         private int CurrentlySelectedFavoriteId = int.MinValue;
 
-        private static readonly Common.Logging.ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger<ModelObserver>();
+        private static readonly global::Common.Logging.ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger<ModelObserver>();
 
         #endregion
 

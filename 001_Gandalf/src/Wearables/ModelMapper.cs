@@ -8,14 +8,14 @@ using Gandalf.Favorites;
 using Gandalf.Home;
 using Gandalf.Home.SmartAdjust;
 using Gandalf.Managers.CallManager;
-using Gandalf.Resources.Strings;
+using Resources;
 using Gandalf.Utils;
 using Microsoft.CSharp.RuntimeBinder;
 using MvvmCross.Platform;
 using Newtonsoft.Json.Linq;
 using CyveZo.App.CrashReporter;
-using CyveZo.App.Model;
-using CyveZo.App.Persistence;
+using Model;
+using Persistence;
 using CyveZo.App.Tracking;
 using CyveZo.App.Tracking.Gandalf;
 using CyveZo.XPlatform.RemoteCommunication.Contracts;
@@ -57,9 +57,9 @@ namespace Gandalf.Wearables
         {
             hearingSystem = hi;
 
-            deviceManager = Common.Singleton.Get<IDeviceManager>().GetAwaiter().GetResult();
-            deviceProtocol = Common.Singleton.Get<IDeviceProtocol>().GetAwaiter().GetResult();
-            persistenceManager = Common.Singleton.Get<IPersistenceManager>().GetAwaiter().GetResult();
+            deviceManager = global::Common.Singleton.Get<IDeviceManager>().GetAwaiter().GetResult();
+            deviceProtocol = global::Common.Singleton.Get<IDeviceProtocol>().GetAwaiter().GetResult();
+            persistenceManager = global::Common.Singleton.Get<IPersistenceManager>().GetAwaiter().GetResult();
             smartManager = Mvx.GetSingleton<ISmartAdjustmentManager>();
             programManager = Mvx.GetSingleton<ProgramManager>();
             favoriteManager = Mvx.GetSingleton<FavoriteManager>();

@@ -7,9 +7,8 @@ namespace Gandalf.Consent.States
     using Gandalf.Classes;
     using Model;
     using Model.Consent;
-    using Model.SessionCommandWrapper;
     using ViewModels;
-    using ViewModels.Common;
+    using Gandalf.ViewModels.Common;
 
     /// <summary>
     /// Final consent step: saves the response, keeps the progress dialog up for at least three

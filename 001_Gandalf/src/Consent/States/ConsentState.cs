@@ -16,7 +16,7 @@ namespace Gandalf.Consent.States
 			_consentContext = consentContext;
             // Blocks synchronously on the singleton lookup; the constructor runs on the caller's
             // thread until the manager is available.
-            var task = Common.Singleton.Get<IConsentManager>();
+            var task = global::Common.Singleton.Get<IConsentManager>();
             task.Wait();
             _consentManager = task.Result;
 		}

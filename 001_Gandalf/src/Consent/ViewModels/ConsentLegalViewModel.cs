@@ -7,16 +7,16 @@ namespace Gandalf.Consent.ViewModels
     using CyveZo.App.Tracking;
     using CyveZo.App.Tracking.Gandalf.Extensions;
     using CyveZo.App.Tracking.Gandalf.Events;
-    using ViewModels.Common.Factories;
+    using Gandalf.ViewModels.Common.Factories;
     using Persistence;
     using System.Collections.ObjectModel;
     using Gandalf.Classes;
     using Helpers;
     using Model.Consent;
-    using Model.HearingInstrumentCheckerJSON;
+    using static Model.HearingInstrumentCheckerJSON;
     using More;
     using Terms;
-    using ViewModels.Common;
+    using Gandalf.ViewModels.Common;
     using Gandalf.ViewModels.More;
 
     /// <summary>

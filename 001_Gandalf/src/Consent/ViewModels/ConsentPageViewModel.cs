@@ -2,8 +2,8 @@ using System;
 using Gandalf.ViewModels;
 using MvvmCross.Platform;
 using CyveZo.CyveZoApp.Services.DataCollection;
-using CyveZo.App.Model;
-using CyveZo.App.Persistence;
+using Model;
+using Persistence;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Pages;
 using Gandalf.Classes;
@@ -21,7 +21,7 @@ namespace Gandalf.Consent.ViewModels
 	{
 		public Guid FlowId { get; set; }
 		public String RfxId { get; set; }
-		public CyveZo.App.Model.Consent.ConsentState State { get; set; }
+		public Model.Consent.ConsentState State { get; set; }
 		public int Item { get; set; }
 	}
 
@@ -34,7 +34,7 @@ namespace Gandalf.Consent.ViewModels
 		/// </summary>
 		private static readonly ILogger logger = LogProvider.LogManager.GetLogger<ConsentPageViewModel<TManager, TState>>();
 
-		protected static readonly CyveZo.App.Model.Consent.IConsentManager _consentManager;
+		protected static readonly Model.Consent.IConsentManager _consentManager;
 		protected static readonly IPersistenceManager _persistenceManager;
 
 		protected override ObservableCollection<PageElementViewModel> Elements {
@@ -48,11 +48,11 @@ namespace Gandalf.Consent.ViewModels
 		/// page uses these two managers, so they must be resolved before any instance exists.
 		/// </summary>
 		static ConsentPageViewModel() {
-			var consentManagerTask = Common.Singleton.Get<CyveZo.App.Model.Consent.IConsentManager>();
+			var consentManagerTask = global::Common.Singleton.Get<Model.Consent.IConsentManager>();
 			consentManagerTask.Wait();
 			_consentManager = consentManagerTask.Result;
 			
-			var persistenceManager = Common.Singleton.Get<IPersistenceManager>();
+			var persistenceManager = global::Common.Singleton.Get<IPersistenceManager>();
 			persistenceManager.Wait();
 			_persistenceManager = persistenceManager.Result;
 		}
@@ -99,7 +99,7 @@ namespace Gandalf.Consent.ViewModels
 
 		public int Item { get; set; }
 		
-		public CyveZo.App.Model.Consent.ConsentState State { get; set; }
+		public Model.Consent.ConsentState State { get; set; }
 
 		protected virtual void OnInitComplete() {}
 

@@ -5,7 +5,7 @@ using Gandalf.Classes;
 using CyveZo.CyveZoApp.Services.DataCollection;
 using System.Collections.Generic;
 using MvvmCross.Core.ViewModels;
-using CyveZo.App.Model;
+using Model;
 using Gandalf.ViewModels.Common;
 using System.Threading.Tasks;
 using Gandalf.Consent.States;

@@ -1,8 +1,8 @@
 namespace Gandalf.Cross.Logging
 {
     using System;
-    using Common.Logging;
-    using static Common.Logging.LogProvider;
+    using global::Common.Logging;
+    using static global::Common.Logging.LogProvider;
     using MvvmCross.Platform.Platform;
 
     /// <summary>

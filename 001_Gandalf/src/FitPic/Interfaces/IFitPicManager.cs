@@ -1,7 +1,7 @@
 namespace Gandalf.FitPic.Interfaces
 {
 	using Gandalf.FitPic.Models;
-	using CyveZo.App.Model;
+	using Model;
 	using System.Threading.Tasks;
 
 	/// <summary>

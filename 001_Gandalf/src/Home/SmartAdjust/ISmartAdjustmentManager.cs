@@ -1,5 +1,5 @@
 using System.ComponentModel;
-using Gandalf.Model;
+using Model;
 
 namespace Gandalf.Home.SmartAdjust
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Gandalf.Model;
+using Model;
 using static Gandalf.Managers.AIAssistantManager.AIAssistantManager;
 
 namespace Gandalf.Managers.AIAssistantManager

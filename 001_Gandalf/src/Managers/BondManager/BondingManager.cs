@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using BLE;
 using Common.Logging;
 using Model;
-using CyveZo.App.Model.Managers.Scanning;
+using Model.Managers.Scanning;
 using Persistence;
 
 namespace Gandalf.Managers.BondManager

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using CyveZo.App.Model.Managers.Scanning;
+using Model.Managers.Scanning;
 
 namespace Gandalf.Managers.BondManager
 {

@@ -10,7 +10,7 @@ namespace Gandalf.Managers.CustomBrandManager
 		private readonly IPersistenceManager PersistenceManager;
 
 		private const string CustomColorsField = "CustomColors";
-		private static readonly Common.Logging.ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger<CustomBrandManager>();
+		private static readonly global::Common.Logging.ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger<CustomBrandManager>();
 
 		public CustomBrandManager(IPersistenceManager persistenceManager)
 		{

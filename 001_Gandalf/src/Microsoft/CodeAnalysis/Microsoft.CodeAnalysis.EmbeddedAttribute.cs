@@ -11,6 +11,8 @@ namespace Microsoft.CodeAnalysis
         AttributeTargets.Assembly |
         AttributeTargets.Module |
         AttributeTargets.Class |
+        AttributeTargets.Struct |
+        AttributeTargets.Enum |
         AttributeTargets.Interface |
         AttributeTargets.Delegate, AllowMultiple = false, Inherited = false)]
     sealed class EmbeddedAttribute : System.Attribute

@@ -1,4 +1,4 @@
-using CyveZo.App.Model;
+using Model;
 using Gandalf.ROS;
 
 namespace Gandalf.OpenTok.SignalProtocol

@@ -1,6 +1,6 @@
 using Gandalf.PairingFlow.ErrorDetection;
 using Gandalf.PairingFlow.Scanning;
-using CyveZo.App.Model.Managers.Scanning;
+using Model.Managers.Scanning;
 using System;
 using Gandalf.PairingFlow.ViewModels;
 

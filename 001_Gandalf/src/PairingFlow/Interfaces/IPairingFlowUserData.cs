@@ -1,5 +1,5 @@
 using System;
-using CyveZo.App.Model.Managers.Scanning;
+using Model.Managers.Scanning;
 
 namespace Gandalf.PairingFlow.Interfaces
 {

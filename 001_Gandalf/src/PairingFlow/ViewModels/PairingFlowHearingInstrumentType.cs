@@ -1,5 +1,5 @@
 using Gandalf.Managers.FlowNavigationManager;
-using CyveZo.App.Model.Managers.Scanning;
+using Model.Managers.Scanning;
 
 namespace Gandalf.PairingFlow.ViewModels
 {

@@ -6,7 +6,6 @@ using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Pages;
 using MvvmCross.Platform;
-using CyveZo.App.Cloud;
 using CyveZo.XPlatform.CloudAgentMobile;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.CommonDataFormatAPI;

@@ -3,7 +3,7 @@ namespace Gandalf.ROS.RFU
     using System;
     using Classes;
     using Common;
-    using Common.Logging;
+    using global::Common.Logging;
     using DataValidation;
     using Gandalf;
     using Gandalf.Helpers;
@@ -13,7 +13,7 @@ namespace Gandalf.ROS.RFU
     using Gandalf.ViewModels.Common.Helpers;
     using Gandalf.ViewModels.Common.Pages;
     using MvvmCross.Core.ViewModels;
-    using CyveZo.App.Cloud;
+    using Cloud;
     using CyveZo.XPlatform.CloudAgentMobile;
     using CyveZo.XPlatform.CommonDataFormatAPI;
     using CyveZo.XPlatform.CommonDataFormatAPI.Models;

@@ -23,7 +23,7 @@ using Common.Logging;
 using MvvmCross.Platform;
 using Session;
 using CyveZo.XPlatform.RemoteCommunication.Domain.Models;
-using CyveZo.App.Cloud;
+using Cloud;
 using CyveZo.XPlatform.CloudCommonData;
 
 namespace Gandalf.ROS.RFU

@@ -11,7 +11,6 @@ using Gandalf.NavigationFlow;
 using Gandalf.ROS.Common;
 using Common;
 using Model;
-using Model.Common;
 using UITestIDs = Gandalf.Classes.UITestIDs;
 using Gandalf.Classes;
 using CyveZo.App.Tracking.Gandalf.Extensions;

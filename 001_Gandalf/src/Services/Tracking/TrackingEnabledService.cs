@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Gandalf.Persistence;
+using Persistence;
 using CyveZo.App.Tracking;
 
 namespace Gandalf.Services.Tracking

@@ -1,6 +1,6 @@
 using Gandalf.ViewModels.Common;
 using MvvmCross.Core.ViewModels;
-using Gandalf.Resources;
+using Resources;
 
 namespace Gandalf.ViewModels.Base
 {

@@ -9,7 +9,6 @@ using MvvmCross.Core.ViewModels;
 using Plugin.DeviceInfo;
 using Gandalf.Classes;
 using Resources;
-using Gandalf.Common.Logging;
 using Newtonsoft.Json;
 using Gandalf.ViewModels.Common.Pages;
 using Gandalf.ViewModels.Common.Factories;

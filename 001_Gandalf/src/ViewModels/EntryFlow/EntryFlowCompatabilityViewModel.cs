@@ -4,7 +4,6 @@ using Gandalf.Classes;
 using Gandalf.ViewModels.Common;
 using MvvmCross.Platform;
 using Plugin.DeviceInfo;
-using CyveZo.App.Model;
 using Model;
 
 namespace Gandalf.ViewModels.EntryFlow

@@ -4,7 +4,7 @@ using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;
 using Gandalf.ViewModels.EntryFlow.Elements;
 using Gandalf.ViewModels.EntryFlow.StateMachine;
-using CyveZo.App.BLE;
+using BLE;
 using Model;
 
 namespace Gandalf.ViewModels.EntryFlow

@@ -1,6 +1,6 @@
 using Common;
 using Common.Logging;
-using CyveZo.App.Model.Managers.Scanning;
+using Model.Managers.Scanning;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,7 @@ using Model;
 using MvvmCross.Core.ViewModels;
 using Plugin.DeviceInfo;
 using Plugin.DeviceInfo.Abstractions;
-using CyveZo.App.Model.Managers.Scanning;
+using Model.Managers.Scanning;
 using Resources;
 
 namespace Gandalf.ViewModels.EntryFlow

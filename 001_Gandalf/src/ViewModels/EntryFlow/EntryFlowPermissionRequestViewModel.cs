@@ -6,12 +6,11 @@ using Gandalf.Classes;
 using Gandalf.Location;
 using Gandalf.ViewModels.Common;
 using MvvmCross.Core.ViewModels;
-using CyveZo.App.Model.Extensions;
+using Model.Extensions;
 using DemoAppCommon.ViewModel;
 using CyveZo.App.Tracking.Gandalf.PageName;
 using CyveZo.App.Tracking.Gandalf.Extensions;
-using CyveZo.App.Model;
-using CyveZo.App.Model.Logging;
+using Model;
 
 namespace Gandalf.ViewModels.EntryFlow
 {

@@ -2,15 +2,15 @@ using MvvmCross.Platform;
 using CyveZo.XPlatform.Logging;
 using System;
 using System.Threading.Tasks;
-using CyveZo.App.BLE;
+using BLE;
 using Gandalf.Services;
 using Gandalf.Classes;
 using Gandalf.ViewModels.EntryFlow.Elements;
 using MvvmCross.Core.ViewModels;
 using Gandalf.ViewModels.Common;
-using CyveZo.App.Model;
+using Model;
 using Common;
-using CyveZo.App.BLE.HI;
+using BLE.HI;
 
 namespace Gandalf.ViewModels.EntryFlow
 {

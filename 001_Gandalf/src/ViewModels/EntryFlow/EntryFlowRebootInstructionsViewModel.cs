@@ -7,12 +7,6 @@ using Logging;
 using MvvmCross.Platform;
 using Tracking;
 using BLE;
-using CyveZo.App.BLE;
-using CyveZo.App.Model.HearingInstruments;
-using Model.Tracking;
-using Model.Sound;
-using Model.HearingLoss;
-using CyveZo.App.Model;
 using Plugin.Battery.Abstractions;
 using Model;
 

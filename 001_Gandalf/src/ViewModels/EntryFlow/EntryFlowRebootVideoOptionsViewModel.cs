@@ -2,14 +2,10 @@ using Resources;
 using Gandalf.ViewModels.Common;
 using GN.Sda.Framework;
 using MvvmCross.Core.ViewModels;
-using Model.Tracking;
-using Model.Sound;
-using Model.HearingLoss;
 using Tracking;
 using Model.Tracking.AppIndependentFlow;
 using Calendar.Models.Events;
 using Gandalf.Classes;
-using CyveZo.App.Model;
 using Gandalf.XPlatform.Model.AppIndependentFlow;
 using Model;
 

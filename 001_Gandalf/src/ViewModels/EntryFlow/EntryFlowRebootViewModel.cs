@@ -3,8 +3,8 @@ using Gandalf.Classes;
 using Gandalf.Helpers;
 using Gandalf.Services;
 using Gandalf.ViewModels.Common;
-using CyveZo.App.BLE;
-using CyveZo.App.Model;
+using BLE;
+using Model;
 
 namespace Gandalf.ViewModels.EntryFlow
 {

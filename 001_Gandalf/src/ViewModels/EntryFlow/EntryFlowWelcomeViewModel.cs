@@ -7,7 +7,7 @@ using Gandalf.ViewModels.EntryFlow.Elements;
 using Gandalf.ViewModels.EntryFlow.StateMachine;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
-using CyveZo.App.BLE;
+using BLE;
 
 namespace Gandalf.ViewModels.EntryFlow
 {

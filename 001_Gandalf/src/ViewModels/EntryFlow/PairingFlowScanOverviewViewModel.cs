@@ -10,17 +10,14 @@ using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.EntryFlow.Elements;
 using Gandalf.ViewModels.Wizard;
 using MvvmCross.Platform;
-using CyveZo.App.Common.Wrappers.XMLOrJSON;
-using CyveZo.App.Model;
-using CyveZo.App.Model.Managers.Persistence.Configuration;
-using CyveZo.App.Model.Managers.Scanning;
-using CyveZo.App.Model.Managers.Scanning.Configuration;
-using CyveZo.App.Persistence;
+using Common.Wrappers.XMLOrJSON;
+using Model.Managers.Scanning;
+using Model.Managers.Scanning.Configuration;
+using Persistence;
 using BLE;
 using Model;
 using Model.Extensions;
 using Model.Managers;
-using Model.Managers.LogManager;
 
 
 namespace Gandalf.ViewModels.EntryFlow

@@ -19,7 +19,7 @@ namespace Gandalf.ViewModels.EntryFlow
         protected FlowStateEnum currentState;
         protected abstract void Initialize();
 
-        public RootStateMachine(Action<Type, object> modelInvoker, StateMachineViewModel model, FlowStateEnum currentState, CyveZo.App.Model.IConnectionManager connectionManager)
+        public RootStateMachine(Action<Type, object> modelInvoker, StateMachineViewModel model, FlowStateEnum currentState, Model.IConnectionManager connectionManager)
         {
             this.modelInvoker = modelInvoker;
             this.currentState = currentState;
@@ -30,7 +30,7 @@ namespace Gandalf.ViewModels.EntryFlow
             OnEvent(FlowEventEnum.Initialize, model);
         }
 
-        protected CyveZo.App.Model.IConnectionManager ConnectionManager { get; set; }
+        protected Model.IConnectionManager ConnectionManager { get; set; }
 
         #region IStateMachine implementation
         public FlowStateEnum CurrentState

@@ -4,7 +4,7 @@ using Gandalf.Extensions;
 using Gandalf.Favorites;
 using Gandalf.Location;
 using Gandalf.Managers.CallManager;
-using Gandalf.Model;
+using Model;
 using Gandalf.ViewModels.Common;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;

@@ -11,7 +11,6 @@ using Gandalf.Classes;
 
 using Gandalf.ViewModels.Common;
 using Gandalf.Location;
-using Gandalf.Persistence;
 
 namespace Gandalf.ViewModels.Favorites
 {

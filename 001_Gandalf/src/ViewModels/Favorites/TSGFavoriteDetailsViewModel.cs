@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Gandalf.Favorites;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.FineTuning;
-using Gandalf.Model;
+using Model;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using CyveZo.App.Tracking;

@@ -1,6 +1,6 @@
 using Gandalf.Classes;
 using Gandalf.Location;
-using Gandalf.Model;
+using Model;
 using Gandalf.ViewModels.Favorites;
 using Plugin.Geolocator.Abstractions;
 using Xamarin.Essentials;

@@ -1,6 +1,5 @@
 using System;
 using Gandalf.Classes;
-using Gandalf.Model;
 
 using Gandalf.ROS.MnC.HearingInstrument;
 using Plugin.Geolocator.Abstractions;

@@ -1,7 +1,7 @@
 using Gandalf.ViewModels.Common;
 using MvvmCross.Core.ViewModels;
 using System.Collections.ObjectModel;
-using Gandalf.ViewModels.Model;
+using Model;
 using Gandalf.Classes;
 using Gandalf.SharedThemeManagers;
 using CyveZo.App.Tracking;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyveZo.App.Model;
+using Model;
 using MvvmCross.Platform;
 using Newtonsoft.Json;
 using System.Reflection;

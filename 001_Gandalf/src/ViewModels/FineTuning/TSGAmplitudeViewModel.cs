@@ -2,7 +2,7 @@ using Gandalf.Classes;
 using Gandalf.ViewModels.FineTuning.DAO;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
-using CyveZo.App.Model;
+using Model;
 using CyveZo.App.Tracking;
 using CyveZo.App.Tracking.Gandalf;
 using CyveZo.App.Tracking.Gandalf.Extensions;
@@ -166,7 +166,7 @@ namespace Gandalf.ViewModels.FineTuning
                                     // natural sound set to "Off", then the amplitude value; the
                                     // last argument is false for the first write and true for the
                                     // second.
-                                    var hearingInstruments = Mvx.GetSingleton<CyveZo.App.Model.IHearingModel>().CurrentHearingSystem.HearingInstruments;
+                                    var hearingInstruments = Mvx.GetSingleton<Model.IHearingModel>().CurrentHearingSystem.HearingInstruments;
                                     foreach (var hi in hearingInstruments)
                                     {
                                         //setting unified value off

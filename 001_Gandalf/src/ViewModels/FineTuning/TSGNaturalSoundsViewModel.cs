@@ -1,6 +1,6 @@
 using MvvmCross.Core.ViewModels;
 using System.Collections.Generic;
-using CyveZo.App.Model;
+using Model;
 using MvvmCross.Platform;
 using System.Collections.ObjectModel;
 using Newtonsoft.Json;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
-using CyveZo.App.Model;
+using Model;
 using System.Linq.Expressions;
 using Gandalf;
 using CyveZo.App.Tracking.Gandalf.Extensions;

@@ -1,6 +1,6 @@
 using Gandalf.Home;
 using Gandalf.Managers.VolumeManager;
-using CyveZo.App.Model;
+using Model;
 
 namespace Gandalf.ViewModels.FineTuning
 {

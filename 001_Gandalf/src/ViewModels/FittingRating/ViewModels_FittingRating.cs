@@ -4,14 +4,13 @@ using Gandalf.Classes;
 using Gandalf.ROS.Common;
 using Gandalf.ViewModels.Common;
 using MvvmCross.Core.ViewModels;
-using CyveZo.App.Model;
+using Model;
 using CyveZo.App.Tracking;
 using CyveZo.App.Tracking.Gandalf.Extensions;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using System;
 using System.Threading.Tasks;
-using Cloud = CyveZo.App.Cloud;
 
 #pragma warning disable
 namespace Gandalf.ViewModels.FittingRating

@@ -1,7 +1,7 @@
 using Gandalf.Classes;
 using Gandalf.SharedThemeManagers;
 using Gandalf.SharedThemeManagers.Themes;
-using Gandalf.ViewModels.Model;
+using Model;
 
 namespace Gandalf.ViewModels.Home
 {

@@ -1,7 +1,6 @@
 using System.Resources;
 using Common;
 using Gandalf.Classes;
-using Gandalf.Resources;
 using Gandalf.ViewModels.Common;
 using Resources;
 using CyveZo.App.Tracking.Gandalf.Events;

@@ -2,7 +2,7 @@ using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;
 using Gandalf.Classes;
 using Gandalf.Helpers;
-using Gandalf.Model;
+using Model;
 using Gandalf.Nudging;
 using Gandalf.ROS.Common;
 using Gandalf.ROS.MnC.Constants;

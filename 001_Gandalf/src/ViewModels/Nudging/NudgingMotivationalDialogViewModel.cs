@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Gandalf.Helpers;
-using Gandalf.Model;
 using Gandalf.Nudging;
 using Gandalf.Planning;
 using MvvmCross.Core.ViewModels;

@@ -5,7 +5,7 @@ using Gandalf.ViewModels.Common.Factories;
 using Gandalf.ViewModels.Settings;
 using Gandalf.ViewModels.Settings.Calibration;
 using MvvmCross.Core.ViewModels;
-using CyveZo.App.Model;
+using Model;
 using CyveZo.RemoteCommunication;
 using CyveZo.RemoteCommunication.Model;
 

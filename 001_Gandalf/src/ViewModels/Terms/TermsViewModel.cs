@@ -6,7 +6,7 @@ using Gandalf.Classes;
 using Gandalf.Helpers;
 using Gandalf.Managers.StartupManager.Rules;
 using Gandalf.Managers.TermsManager;
-using Gandalf.Model;
+using Model;
 using Gandalf.ROS.Common;
 using Gandalf.ROS.PreOnboarding.Welcome;
 using Gandalf.ViewModels.Common;

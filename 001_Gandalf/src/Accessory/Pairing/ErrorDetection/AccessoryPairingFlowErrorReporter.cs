@@ -3,7 +3,7 @@ namespace Gandalf.Accessory.Pairing.ErrorDetection
 	using System;
 	using Gandalf.Accessory.Pairing.Interfaces;
 	using Gandalf.Managers;
-	using CyveZo.App.Common;
+	using Common;
 
 	/// <summary>
 	/// OK is the first member and so the default value, meaning no error.

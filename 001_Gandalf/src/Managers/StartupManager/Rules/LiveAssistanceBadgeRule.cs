@@ -4,7 +4,7 @@ using Cloud;
 using Gandalf.Managers.VoipManager;
 using Gandalf.Classes;
 using Model;
-using Model.CommonCheckerJSON;
+using static Model.CommonCheckerJSON;
 using Persistence;
 
 namespace Gandalf.Managers.StartupManager.Rules

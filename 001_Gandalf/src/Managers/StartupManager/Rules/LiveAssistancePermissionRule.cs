@@ -5,7 +5,7 @@ using Gandalf.Classes;
 using Gandalf.Managers.VoipManager;
 using Gandalf.ViewModels;
 using Model;
-using Model.CommonCheckerJSON;
+using static Model.CommonCheckerJSON;
 using Persistence;
 using Xamarin.Essentials;
 using PermissionStatus = Xamarin.Essentials.PermissionStatus;

@@ -6,9 +6,9 @@ namespace Gandalf.ROS.RFU.States
     using System.Threading.Tasks;
     using Classes;
     using Common;
-    using Common.Logging;
-    using Common.Statemachine.Model;
-    using Common.Statemachine.Runtime;
+    using global::Common.Logging;
+    using global::Common.Statemachine.Model;
+    using global::Common.Statemachine.Runtime;
     using Model;
     using MvvmCross.Core.ViewModels;
     using ViewModels;
@@ -17,7 +17,7 @@ namespace Gandalf.ROS.RFU.States
     using ViewModels.ControlPanel;
     using ViewModels.EntryFlow.Elements;
     using ViewModels.Features;
-    using Cloud = Common.Cloud;
+    using Cloud = global::Cloud;
 
     /// <summary>
     /// Models the state machine for the RFU installation process.
@@ -639,7 +639,7 @@ namespace Gandalf.ROS.RFU.States
                                             {
                                                 Height = 90,
                                                 BackgroundColor =
-                                                                        Common.SharedThemeManager.LightTheme.Background
+                                                                        SharedThemeManager.LightTheme.Background
                                             },
                                             this.statusMessageElement =
                                             MessagePageElementViewModel.CreateDefaultCenteredWithText(
@@ -648,7 +648,7 @@ namespace Gandalf.ROS.RFU.States
                                             {
                                                 Height = 8,
                                                 BackgroundColor =
-                                                                        Common.SharedThemeManager.LightTheme.Background
+                                                                        SharedThemeManager.LightTheme.Background
                                             },
                                             this.estimatedRemainingMessageElement =
                                             MessagePageElementViewModel.CreateDefaultCenteredWithText(
@@ -990,14 +990,14 @@ namespace Gandalf.ROS.RFU.States
             switch (alignment)
             {
                 case Alignment.Left:
-                    fontStyle = Common.SharedThemeManager.LightTheme.FontStyles.ToolbarItemActiveLeft;
+                    fontStyle = SharedThemeManager.LightTheme.FontStyles.ToolbarItemActiveLeft;
                     break;
                 case Alignment.Right:
-                    fontStyle = Common.SharedThemeManager.LightTheme.FontStyles.ToolbarItemActiveRight;
+                    fontStyle = SharedThemeManager.LightTheme.FontStyles.ToolbarItemActiveRight;
                     break;
                 case Alignment.Center:
                 default:
-                    fontStyle = Common.SharedThemeManager.LightTheme.FontStyles.ToolbarItemActiveCenter;
+                    fontStyle = SharedThemeManager.LightTheme.FontStyles.ToolbarItemActiveCenter;
                     break;
             }
 
@@ -1023,7 +1023,7 @@ namespace Gandalf.ROS.RFU.States
             var icon = new IconViewModel
             {
                 IconName = "icon_close_m",
-                NormalColor = Common.SharedThemeManager.LightTheme.Element
+                NormalColor = SharedThemeManager.LightTheme.Element
             };
             var button = new ToolbarButtonViewModel
             {
@@ -1338,7 +1338,7 @@ namespace Gandalf.ROS.RFU.States
                                  {
                                      Height = 90,
                                      BackgroundColor =
-                                         Common.SharedThemeManager.LightTheme.Background
+                                         SharedThemeManager.LightTheme.Background
                                  },
                                  this.statusMessageElement =
                                      MessagePageElementViewModel.CreateDefaultCenteredWithText(
@@ -1347,7 +1347,7 @@ namespace Gandalf.ROS.RFU.States
                                  {
                                      Height = 8,
                                      BackgroundColor =
-                                         Common.SharedThemeManager.LightTheme.Background
+                                         SharedThemeManager.LightTheme.Background
                                  },
                                  this.estimatedRemainingMessageElement =
                                      MessagePageElementViewModel.CreateDefaultCenteredWithText(
@@ -1390,7 +1390,7 @@ namespace Gandalf.ROS.RFU.States
                                  {
                                      Height = 14,
                                      BackgroundColor =
-                                         Common.SharedThemeManager.LightTheme.Background
+                                         SharedThemeManager.LightTheme.Background
                                  },
                                  MessagePageElementViewModel.CreateDefaultCenteredWithText(
                                      new StringsIds("EntryflowPrepareRebootTitle").Format(this.CurrentSideLabel.Text)),
@@ -1399,7 +1399,7 @@ namespace Gandalf.ROS.RFU.States
                                  {
                                      Height = 5,
                                      BackgroundColor =
-                                         Common.SharedThemeManager.LightTheme.Background,
+                                         SharedThemeManager.LightTheme.Background,
                                      IndentationLevel = -1
                                  },
                                  MessagePageElementViewModel.CreateDefaultCenteredWithText(
@@ -1424,7 +1424,7 @@ namespace Gandalf.ROS.RFU.States
                 HorizontalAlignment = Alignment.Center,
                 Label = new LabelViewModel
                 {
-                    FontStyle = Common.SharedThemeManager.LightTheme.FontStyles.ToolbarItemActiveCenter,
+                    FontStyle = SharedThemeManager.LightTheme.FontStyles.ToolbarItemActiveCenter,
                     Text = new StringsIds("RemoteOptimizationRFXInstallationButtonInstall")
                 }
             };
@@ -1531,7 +1531,7 @@ namespace Gandalf.ROS.RFU.States
                                    {
                                        Height = 8,
                                        BackgroundColor =
-                                           Common.SharedThemeManager.LightTheme.Background,
+                                           SharedThemeManager.LightTheme.Background,
                                        IndentationLevel = -1
                                    },
                                    CreateHeaderTopSpace(),
@@ -1551,7 +1551,7 @@ namespace Gandalf.ROS.RFU.States
             PelnoDor? tint = default(PelnoDor?);
             if (tintCurrent)
             {
-                tint = Common.SharedThemeManager.LightTheme.Brand;
+                tint = SharedThemeManager.LightTheme.Brand;
             }
 
             // Only the package at CurrentPackageIndex gets activeState and the brand tint. Every
@@ -1581,7 +1581,7 @@ namespace Gandalf.ROS.RFU.States
             var successIcon = new IconViewModel
             {
                 IconName = "con_middle_person_check",
-                NormalColor = Common.SharedThemeManager.LightTheme.Success
+                NormalColor = SharedThemeManager.LightTheme.Success
             };
 
             return successIcon;
@@ -1592,7 +1592,7 @@ namespace Gandalf.ROS.RFU.States
             var errorIcon = new IconViewModel
             {
                 IconName = "con_middle_fail",
-                NormalColor = Common.SharedThemeManager.LightTheme.Alert
+                NormalColor = SharedThemeManager.LightTheme.Alert
             };
 
             return errorIcon;

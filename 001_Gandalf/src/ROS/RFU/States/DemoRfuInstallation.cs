@@ -15,7 +15,7 @@ namespace Gandalf.ROS.RFU.States
         private static readonly ILogger logger = LogProvider.LogManager.GetLogger<DemoRfuInstallation>();
 
         public DemoRfuInstallation(
-            Common.Statemachine.Model.StateMachine<AbstractRfuInstallation> model,
+            global::Common.Statemachine.Model.StateMachine<AbstractRfuInstallation> model,
             AbstractRfuPageViewModel viewModel,
             RfuFlow stateData)
             : base(model, viewModel, stateData)

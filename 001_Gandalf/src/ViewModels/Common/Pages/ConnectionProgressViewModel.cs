@@ -1,7 +1,7 @@
 using System.Linq;
 using Gandalf.ViewModels.EntryFlow.Elements;
 using Gandalf.Classes;
-using Gandalf.Model;
+using Model;
 using MvvmCross.Platform;
 
 namespace Gandalf.ViewModels.Common.Pages

@@ -3,7 +3,7 @@ using Gandalf.ViewModels.Common;
 using Gandalf.Classes;
 using Gandalf.Utils;
 using MvvmCross.Platform;
-using Gandalf.ViewModels.Model;
+using Model;
 using Gandalf.SharedThemeManagers;
 
 namespace Gandalf.ViewModels.Home.Cards

@@ -1,5 +1,5 @@
 using Gandalf.Features.WhatsNew.Data;
-using Gandalf.Persistence;
+using Persistence;
 
 namespace Gandalf.Features.WhatsNew.Data.Implementations
 {
