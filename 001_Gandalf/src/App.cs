@@ -12,7 +12,6 @@ using Gandalf.Helpers;
 using Gandalf.ReceiverInEar;
 using Gandalf.Services;
 using Gandalf.Services.Tracking;
-using Gandalf.ViewModels.Bonding;
 using Model.Configuration;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;

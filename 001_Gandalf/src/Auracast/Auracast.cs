@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Common;
-using Model;
+using CyveZo.App.Common;
+using CyveZo.App.Model;
 
 namespace Gandalf.Auracast;
 

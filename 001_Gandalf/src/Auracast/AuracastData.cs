@@ -1,9 +1,9 @@
 using System;
 using System.Threading.Tasks;
 using DRANOZA.Fitting.HIApp.Helper;
-using Common.Logging;
-using Model.Auracast;
-using Constants = BLE.XPlatform.RemoteCommunication.Constants;
+using CyveZo.App.Common.Logging;
+using CyveZo.App.Model.Auracast;
+using Constants = CyveZo.App.BLE.XPlatform.RemoteCommunication.Constants;
 
 namespace Gandalf.Auracast;
 

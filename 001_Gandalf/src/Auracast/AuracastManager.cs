@@ -8,9 +8,9 @@ using System.Text;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
-using Common.Extensions;
-using Common.Logging;
-using Model;
+using CyveZo.App.Common.Extensions;
+using CyveZo.App.Common.Logging;
+using CyveZo.App.Model;
 using Gandalf.Extensions;
 using Gandalf.Extensions.PropertyChangedSubscription;
 

@@ -2,8 +2,8 @@ using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
 using DRANOZA.Fitting.HIApp.Helper;
-using Common.Logging;
-using BLE.HI;
+using CyveZo.App.Common.Logging;
+using CyveZo.App.HI;
 
 namespace Gandalf.Auracast;
 

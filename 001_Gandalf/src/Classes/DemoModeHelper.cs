@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Model;
 using Model.Configuration;
 using Persistence;
-using CyveZo.ADL;
 using MvvmCross;
 using MvvmCross.Platform;
 

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using Common.Logging;
 using Newtonsoft.Json;
 using Persistence;
-using CyveZo.ADL;
 using System.Collections.Generic;
 using Common;
 using MvvmCross.Platform;

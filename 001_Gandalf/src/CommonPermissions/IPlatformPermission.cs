@@ -1,7 +1,6 @@
 namespace Gandalf.CommonPermissions
 {
 	using Gandalf.Classes;
-	using Microsoft.Maui.ApplicationModel;
 
 	/// <summary>
 	/// Links an app permission to its actual platform status.

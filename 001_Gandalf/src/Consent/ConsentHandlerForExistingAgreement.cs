@@ -5,7 +5,6 @@ using Common.Logging;
 
 using Gandalf.Consent.ViewModels;
 
-using CyveZoLink.Model.Global;
 
 using CyveZo.App.Diagnostics;
 using Gandalf.ViewModels;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.Net;
 
 using Gandalf.Consent.ViewModels;
-using Gandalf.Consent.GracePeriod;
 
 using Common;
 using Common.Logging;

@@ -3,8 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 
-using CyveZoLink.Handlers.MetaData;
-using CyveZoLink.Handlers.Profile;
 using Persistence;
 
 using Gandalf.Tracking;
@@ -18,7 +16,6 @@ using Gandalf.ViewModels;
 using Gandalf.Consent.ViewModels;
 using Gandalf.Consent.Proxy;
 using Gandalf.Managers;
-using Gandalf.Consent.GracePeriod;
 using MvvmCross.Platform;
 using Gandalf.Classes;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Gandalf.ViewModels;
-using Gandalf.ViewModels.Helpers;
 using MvvmCross.Core.ViewModels;
 
 namespace Gandalf.Extensions

@@ -13,7 +13,6 @@ namespace Gandalf.Home
   using Model;
   using MvvmCross.Core.ViewModels;
   using MvvmCross.Platform;
-  using Persistence.Extensions;
   using SharedThemeManager;
 
   /// <summary>

@@ -12,7 +12,6 @@ using System.Collections.Specialized;
 using Gandalf;
 using System.ComponentModel;
 using System.Collections.Generic;
-using Gandalf.Managers.VolumeManager.Mute;
 using Common;
 
 namespace Gandalf.Home

@@ -1,4 +1,3 @@
-using Gandalf.Managers.DeviceManager;
 using Model;
 using MvvmCross.Platform;
 

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Specialized;
 using Gandalf.Classes;
-using Gandalf.Controls;
-using Gandalf.Managers.DeviceManager;
 using Gandalf.Managers.VolumeManager;
 using Model;
 using MvvmCross.Core.ViewModels;
 using System.Threading.Tasks;
-using DeviceProtocol;
 
 namespace Gandalf.Home
 {

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using MvvmCross.Core.ViewModels;
-using Model;
+using MvvmCross.Commands;
+using CyveZo.App.Model;
 using CyveZo.XPlatform.Logging;
 
 namespace Gandalf.Managers
@@ -50,14 +50,14 @@ namespace Gandalf.Managers
         /// <summary>
         /// Looks up the model program held on the instrument for the given program index.
         /// </summary>
-        Model.IProgram GetProgramFromHI(ProgramIndex programIndex);
+        CyveZo.App.Model.IProgram GetProgramFromHI(ProgramIndex programIndex);
         bool IsIndexSelected(int newSelectedIndex);
         /// <summary>
         /// Nullable because there may be no current selection to report.
         /// </summary>
         ProgramIndex? GetCurrentSelectedProgramIndex();
         ProgramInformation GetProgramInformationForIndex(int index);
-        Model.IProgram GetCurrentSelectedProgram();
+        CyveZo.App.Model.IProgram GetCurrentSelectedProgram();
         bool IsInAutoProgram { get; }
 
         bool IsHiInTwoDifferentPrograms();
@@ -81,7 +81,7 @@ namespace Gandalf.Managers
         bool IsStreamerProgram(ProgramInformation pi);
         bool IsProgramChangeOngoing { get; }
         bool IsInManualProgram { get; }
-        ProgramInformation GetProgram(Model.IProgram program);
+        ProgramInformation GetProgram(CyveZo.App.Model.IProgram program);
         ProgramInformation GetProgram(ProgramIndex programindex);
         /// <summary>
         /// Passing false for writeToHearingInstrument changes only the app's selection and leaves

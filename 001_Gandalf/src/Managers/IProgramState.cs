@@ -1,4 +1,4 @@
-using Model;
+using CyveZo.App.Model;
 using CyveZo.XPlatform.Logging;
 
 namespace Gandalf.Managers

@@ -1,7 +1,6 @@
 using Gandalf.Classes;
 using Gandalf.Managers.TermsManager;
 using Model;
-using Gandalf.Text;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;
 using Gandalf.ViewModels.Terms;

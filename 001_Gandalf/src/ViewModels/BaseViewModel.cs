@@ -1,5 +1,4 @@
 using MvvmCross.Core.ViewModels;
-using MvvmCross.Localization;
 using MvvmCross.Platform;
 using System.Collections.Generic;
 

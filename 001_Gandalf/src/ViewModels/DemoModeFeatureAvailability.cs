@@ -1,6 +1,5 @@
 using Gandalf.Classes;
 using Gandalf.Managers.StartupManager.Rules;
-using Gandalf.Presenters;
 using MvvmCross.Core.ViewModels;
 using System;
 

@@ -10,8 +10,6 @@ using MvvmCross.Platform;
 using CyveZo.App.Tracking.Gandalf.Events;
 using CyveZo.App.Tracking.Gandalf.Extensions;
 using System.Globalization;
-using Gandalf.ViewModels.Common.ButtonsOnImage;
-using Gandalf.ViewModels.Common.Strips;
 using Model;
 
 namespace Gandalf.ViewModels

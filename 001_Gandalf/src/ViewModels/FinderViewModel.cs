@@ -14,7 +14,6 @@ using Gandalf.ViewModels.Finder;
 using Model;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
-using MvvmCross.Platform.Plugins;
 using Newtonsoft.Json;
 using Persistence;
 using Plugin.DeviceInfo;

@@ -1,7 +1,6 @@
 using Gandalf.Classes;
 using Gandalf.Managers.StartupManager.Rules;
 using Gandalf.Managers.VoipManager;
-using Gandalf.Presenters;
 using Persistence;
 using System;
 using System.Collections.Generic;

@@ -8,10 +8,8 @@ using MvvmCross.Core.ViewModels;
 using Model;
 using Gandalf.Services;
 using Gandalf.Classes;
-using Gandalf.Models.EntryFlowWizard;
 using Gandalf.ViewModels.EntryFlow.Elements;
 using Gandalf.ViewModels.Common;
-using Gandalf.ViewModels.Common.EntryFlow;
 
 using Common;
 using Common.Logging;

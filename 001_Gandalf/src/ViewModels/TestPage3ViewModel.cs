@@ -6,7 +6,6 @@ using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using CyveZo.XPlatform.Common;
 using System.Collections.Generic;
-using CyveZo.XPlatform.RemoteCommunication.GNR;
 using Cloud;
 using Model;
 using Persistence;

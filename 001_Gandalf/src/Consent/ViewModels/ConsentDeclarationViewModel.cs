@@ -1,9 +1,7 @@
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common.Pages;
 using Gandalf.Classes;
-using CyveZo.CyveZoApp.Services.DataCollection;
 using Model.Consent;
-using Gandalf.ROS.Styles;
 using Gandalf.ROS.Common;
 using Gandalf.ViewModels.Common;
 using System.Threading.Tasks;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Gandalf.Classes;
-using Gandalf.Consent.Services;
 using Gandalf.Consent.States;
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;

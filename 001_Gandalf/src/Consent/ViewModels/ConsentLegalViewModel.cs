@@ -14,7 +14,6 @@ namespace Gandalf.Consent.ViewModels
     using Helpers;
     using Model.Consent;
     using static Model.HearingInstrumentCheckerJSON;
-    using More;
     using Terms;
     using Gandalf.ViewModels.Common;
     using Gandalf.ViewModels.More;

@@ -1,7 +1,6 @@
 using System;
 using Gandalf.ViewModels;
 using MvvmCross.Platform;
-using CyveZo.CyveZoApp.Services.DataCollection;
 using Model;
 using Persistence;
 using Gandalf.ViewModels.Common;

@@ -2,7 +2,6 @@ using System;
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common.Pages;
 using Gandalf.Classes;
-using CyveZo.CyveZoApp.Services.DataCollection;
 using System.Collections.Generic;
 using MvvmCross.Core.ViewModels;
 using Model;
@@ -13,7 +12,6 @@ using Gandalf.NavigationFlow;
 using Gandalf.ROS.Common;
 using Plugin.DeviceInfo;
 using Newtonsoft.Json.Linq;
-using CyveZo.Utility;
 
 namespace Gandalf.Consent.ViewModels
 {

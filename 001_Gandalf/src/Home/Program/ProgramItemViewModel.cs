@@ -3,7 +3,6 @@ using MvvmCross.Platform;
 
 using Gandalf.Classes;
 using Gandalf.Helpers;
-using Gandalf.Hearing;
 using Gandalf.Managers.CallManager;
 using Gandalf.Nudging;
 using Gandalf.ViewModels.Common;

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Gandalf.Annotations;
 using Gandalf.Home.Program;
 using Gandalf.Managers.VolumeManager;
 using MvvmCross.Core.ViewModels;

@@ -1,4 +1,3 @@
-using Cloud.DataExtraction;
 using Gandalf.Classes;
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;

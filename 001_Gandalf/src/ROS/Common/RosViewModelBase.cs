@@ -1,6 +1,5 @@
 using Cloud;
 using Common;
-using DataExtraction;
 using Gandalf.Classes;
 using Gandalf.ViewModels.Common.Pages;
 using Model;

@@ -2,13 +2,11 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Gandalf.Classes;
-using Gandalf.Launch;
 using Gandalf.NavigationFlow;
 using Gandalf.ROS.Common;
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common.Pages;
 using MvvmCross.Core.ViewModels;
-using MvvmCross.Plugins.PhoneCall;
 
 using CyveZo.App.Tracking.Gandalf.Events;
 using CyveZo.App.Tracking.Gandalf.Extensions;

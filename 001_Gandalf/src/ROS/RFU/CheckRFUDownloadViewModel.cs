@@ -10,7 +10,6 @@ using CyveZo.XPlatform.CloudAgentMobile;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.CommonDataFormatAPI;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
-using CyveZo.XPlatform.CommonDataFormatAPI.Validation;
 using CyveZo.XPlatform.Helpers;
 using System;
 using System.Threading.Tasks;

@@ -9,14 +9,12 @@ using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Pages;
 using Gandalf.Wizards;
 using MvvmCross.Core;
-using Gandalf.ROS.Common.Pages;
 using System.Threading.Tasks;
 using Common.Logging;
 using CyveZo.App.CrashReporter;
 using MvvmCross.Platform;
 using Model;
 using CyveZo.XPlatform.Common;
-using Gandalf.Helpers.Extensions;
 using CyveZo.XPlatform.CloudCommonData;
 
 namespace Gandalf.ROS.RFU

@@ -4,23 +4,18 @@ namespace Gandalf.ROS.RFU
     using Classes;
     using Common;
     using global::Common.Logging;
-    using DataValidation;
     using Gandalf;
     using Gandalf.Helpers;
     using Gandalf.ROS.Common;
     using Gandalf.ViewModels.Common;
     using Gandalf.ViewModels.Common.Factories;
-    using Gandalf.ViewModels.Common.Helpers;
     using Gandalf.ViewModels.Common.Pages;
     using MvvmCross.Core.ViewModels;
     using Cloud;
     using CyveZo.XPlatform.CloudAgentMobile;
     using CyveZo.XPlatform.CommonDataFormatAPI;
     using CyveZo.XPlatform.CommonDataFormatAPI.Models;
-    using CyveZo.XPlatform.CommonDataFormatAPI.Validation;
     using CyveZo.XPlatform.Helpers;
-    using Session;
-    using Gandalf.Helpers.Extensions;
 
 
     /// <summary>

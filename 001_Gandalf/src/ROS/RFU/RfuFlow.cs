@@ -8,7 +8,6 @@ using Gandalf.ViewModels.Common.Pages;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using Newtonsoft.Json;
-using CyveZo.XPlatform.CloudCommonData.Models.Extensions;
 using StringsIds = Gandalf.Classes.StringsIds;
 
 namespace Gandalf.ROS.RFU

@@ -1,6 +1,5 @@
 using Common.Statemachine.Runtime;
 using Gandalf.Classes;
-using Gandalf.Helpers.Extensions;
 using Gandalf.NavigationFlow;
 using Gandalf.ROS.Common;
 using Gandalf.ViewModels;
@@ -9,7 +8,6 @@ using Gandalf.ViewModels.Common.Pages;
 using Gandalf.Wizards;
 using System.Threading.Tasks;
 using Gandalf.ROS.RFU.States;
-using Sessions;
 using Common.Logging;
 using CyveZo.App.CrashReporter;
 

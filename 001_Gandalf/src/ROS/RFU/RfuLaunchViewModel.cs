@@ -9,7 +9,6 @@ using Gandalf.ROS.RFU.States;
 using Gandalf.ROS.Common;
 using Gandalf.ViewModels.Common;
 using MvvmCross.Platform;
-using MvvmCross.Platform.Plugins;
 using MvvmCross.Core.ViewModels;
 using Common.Logging;
 using Resources;
@@ -21,7 +20,6 @@ using Cloud.Extensions;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
 using CyveZo.XPlatform.CommonDataFormatAPI;
-using Tracking;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.Helpers;
 

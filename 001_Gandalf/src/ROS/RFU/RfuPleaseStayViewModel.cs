@@ -3,7 +3,6 @@ using Gandalf.NavigationFlow;
 using Gandalf.ROS.Common;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Pages;
-using Gandalf.Wizards;
 using Model;
 using MvvmCross.Core;
 using System;

@@ -11,18 +11,13 @@ using Gandalf.ROS.Common;
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Pages;
-using Gandalf.ViewModels.Warning;
 using Gandalf.Wizards;
 using MvvmCross.Core;
 using MvvmCross.Core.ViewModels;
 using Common.Statemachine.Runtime;
-using Gandalf.CloudStatus;
-using Session.ReadyChecks;
 using Gandalf.ROS.RFU.States;
 using Common.Logging;
 using MvvmCross.Platform;
-using Session;
-using CyveZo.XPlatform.RemoteCommunication.Domain.Models;
 using Cloud;
 using CyveZo.XPlatform.CloudCommonData;
 

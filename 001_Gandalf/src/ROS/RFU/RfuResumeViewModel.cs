@@ -6,7 +6,6 @@ using Gandalf.ViewModels.Common.Pages;
 using Gandalf.Wizards;
 using System.Threading.Tasks;
 using Gandalf.ROS.RFU.States;
-using Sessions;
 
 namespace Gandalf.ROS.RFU
 {

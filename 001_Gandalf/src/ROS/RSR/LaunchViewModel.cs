@@ -1,5 +1,4 @@
 using MvvmCross.Platform;
-using MvvmCross.Localization;
 using MvvmCross.Core.ViewModels;
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;
@@ -11,7 +10,7 @@ using Gandalf.NavigationFlow;
 using Gandalf.ROS.Common;
 using Common;
 using Model;
-using UITestIDs = Gandalf.Classes.UITestIDs;
+using UITestIDs = Gandalf.UITestIDs;
 using Gandalf.Classes;
 using CyveZo.App.Tracking.Gandalf.Extensions;
 using RSR = Gandalf.ROS.RSR;

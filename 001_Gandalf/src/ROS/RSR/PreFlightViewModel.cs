@@ -1,20 +1,16 @@
 using MvvmCross.Platform;
-using MvvmCross.Localization;
 using MvvmCross.Core.ViewModels;
 using Gandalf.ViewModels;
 using System;
 using System.Linq;
-using Gandalf.ViewModels.Common.BaseViewModels;
 using Gandalf.ViewModels.Common.Pages;
 using Gandalf.Classes;
 using Gandalf.NavigationFlow;
 using Gandalf.ROS.Common;
 using System.Collections.Generic;
-using UITestIDs = Gandalf.Classes.UITestIDs;
-using CloudCommonData.Gandalf.Tracking;
+using UITestIDs = Gandalf.UITestIDs;
 using CyveZo.App.Tracking.Gandalf.Events;
 using CyveZo.App.Tracking.Gandalf.Extensions;
-using Gandalf.Navigation;
 using Model;
 using System.Threading.Tasks;
 

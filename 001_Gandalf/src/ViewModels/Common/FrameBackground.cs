@@ -1,5 +1,4 @@
 using Gandalf.Classes;
-using Gandalf.Providers;
 
 using Common;
 

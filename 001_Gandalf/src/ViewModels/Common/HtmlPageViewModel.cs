@@ -13,7 +13,6 @@ using Newtonsoft.Json;
 using Gandalf.ViewModels.Common.Pages;
 using Gandalf.ViewModels.Common.Factories;
 using Gandalf.ROS.Common;
-using Communication;
 
 namespace Gandalf.ViewModels.Common
 {

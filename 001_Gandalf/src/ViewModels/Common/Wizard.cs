@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using MvvmCross.Core.ViewModels;
 
 using Common;
-using Social;
 using Gandalf.Classes;
 using Gandalf.ViewModels.Common;
 using Gandalf.NavigationFlow;

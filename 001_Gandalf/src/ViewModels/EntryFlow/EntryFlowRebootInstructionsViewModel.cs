@@ -1,11 +1,8 @@
 using System;
 using System.Threading.Tasks;
-using GN.Sda.Framework;
 using Gandalf.Classes;
 using Gandalf.ViewModels.Common;
-using Logging;
 using MvvmCross.Platform;
-using Tracking;
 using BLE;
 using Plugin.Battery.Abstractions;
 using Model;

@@ -1,12 +1,7 @@
 using Resources;
 using Gandalf.ViewModels.Common;
-using GN.Sda.Framework;
 using MvvmCross.Core.ViewModels;
-using Tracking;
-using Model.Tracking.AppIndependentFlow;
-using Calendar.Models.Events;
 using Gandalf.Classes;
-using Gandalf.XPlatform.Model.AppIndependentFlow;
 using Model;
 
 namespace Gandalf.ViewModels.EntryFlow

@@ -1,4 +1,3 @@
-using Gandalf.Favorites.SubFeatures;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.FineTuning;
 using MvvmCross.Core.ViewModels;

@@ -1,6 +1,5 @@
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.FineTuning;
-using Gandalf.SharedThemeManagers;
 using MvvmCross.Core.ViewModels;
 using System.Collections.ObjectModel;
 

@@ -1,11 +1,6 @@
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
-using Gandalf.Controls.Common;
-using Gandalf.Analytics;
-using Gandalf.Analytics.Finetuning;
-using Gandalf.ViewModels.Onboarding;
 using Gandalf.ViewModels.Common;
-using Gandalf.Cross.Favorite;
 using Gandalf.ViewModels.FineTuning;
 
 namespace Gandalf.ViewModels.Favorites

@@ -3,7 +3,6 @@ using CyveZo.App.Tracking;
 using Resources;
 using Model;
 using Gandalf.Favorites;
-using ContentSortingTest.Controls;
 using MvvmCross.Platform;
 using Gandalf.Classes;
 using Gandalf.Home;

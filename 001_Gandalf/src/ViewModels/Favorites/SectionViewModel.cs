@@ -1,12 +1,8 @@
-using Gandalf.Analytics.Finetuning;
-using Gandalf.Controls;
-using Gandalf.Cross.Favorite;
 using Gandalf.Cross.ViewModel;
 using Gandalf.Utils;
 using MvvmCross.Platform;
 using MvvmCross.Core.ViewModels;
 using Gandalf.ViewModels.FineTuning;
-using Gandalf.Controls.Common;
 using Gandalf.Classes;
 
 using Gandalf.ViewModels.Common;

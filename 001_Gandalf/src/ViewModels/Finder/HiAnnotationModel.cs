@@ -1,7 +1,6 @@
 using System;
 using Gandalf.Classes;
 
-using Gandalf.ROS.MnC.HearingInstrument;
 using Plugin.Geolocator.Abstractions;
 
 namespace Gandalf.ViewModels.Finder

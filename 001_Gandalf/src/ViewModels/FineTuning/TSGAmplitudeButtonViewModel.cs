@@ -1,6 +1,5 @@
 using Gandalf.ViewModels.FineTuning;
 using MvvmCross.Core.ViewModels;
-using UI.XPlatform.Controls;
 
 namespace Gandalf.ViewModels.FineTuning
 {

@@ -9,7 +9,6 @@ using CyveZo.App.Tracking.Gandalf.Extensions;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using UI.XPlatform.Controls;
 
 namespace Gandalf.ViewModels.FineTuning
 {

@@ -16,7 +16,6 @@ using CyveZo.App.Tracking;
 using CyveZo.App.Tracking.Gandalf.Events;
 using CyveZo.App.Tracking.Gandalf.Extensions;
 using Gandalf.Managers.AIAssistantManager;
-using SharedThemeManager.Theme;
 
 namespace Gandalf.ViewModels.Help
 {

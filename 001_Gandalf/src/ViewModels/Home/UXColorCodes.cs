@@ -1,6 +1,4 @@
 using Gandalf.Classes;
-using Gandalf.SharedThemeManagers;
-using Gandalf.SharedThemeManagers.Themes;
 using Model;
 
 namespace Gandalf.ViewModels.Home

@@ -4,7 +4,6 @@ using Gandalf.Nudging;
 using Gandalf.ROS.Common;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Pages;
-using Gandalf.ViewModels.Hearingaid;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using Persistence;

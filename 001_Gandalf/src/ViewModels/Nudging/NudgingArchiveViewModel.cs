@@ -5,13 +5,9 @@ using Gandalf.Helpers;
 using Model;
 using Gandalf.Nudging;
 using Gandalf.ROS.Common;
-using Gandalf.ROS.MnC.Constants;
-using Gandalf.ROS.MnC.HearingInstrument.Entities;
 using Cloud;
-using Cloud.ROS.RemotCtrl.Rules;
 using Common;
 using Common.Logging;
-using Cloud.ROS.RemoteCtrl;
 using Gandalf.Cloud.CloudSaveOnClose;
 using MvvmCross.Core.ViewModels;
 using Plugin.Battery;
@@ -27,8 +23,6 @@ using System.Linq;
 using CyveZo.App.Tracking;
 using CyveZo.App.Tracking.Gandalf.Events;
 using CyveZo.App.Tracking.Gandalf.Extensions;
-using CyveZo.XPlatform.RemoteCommunication.Peripheral;
-using CyveZo.XPlatform.RemoteCommunication.Peripheral.Shared;
 
 namespace Gandalf.ViewModels.Nudging
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Gandalf.Classes;
 using Gandalf.Nudging;
 using Gandalf.ViewModels.Common;
-using IoC;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 

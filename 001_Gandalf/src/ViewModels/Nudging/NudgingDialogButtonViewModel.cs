@@ -1,7 +1,6 @@
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using Gandalf.Classes;
-using Gandalf.UI;
 using Common;
 using Gandalf.ViewModels.Common;
 

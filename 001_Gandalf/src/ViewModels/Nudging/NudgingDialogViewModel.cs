@@ -9,7 +9,6 @@ using Common;
 using MvvmCross.Platform;
 using System;
 using System.Collections.Generic;
-using Gandalf.UI;
 using Gandalf.Nudging;
 
 namespace Gandalf.ViewModels.Nudging

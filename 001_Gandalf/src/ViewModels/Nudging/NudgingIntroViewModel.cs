@@ -7,8 +7,6 @@ using Gandalf.Classes;
 using CyveZo.App.Tracking.Gandalf.Extensions;
 using Gandalf.Nudging;
 using Persistence;
-using Gandalf.UI;
-using IoC;
 
 namespace Gandalf.ViewModels.Nudging
 {

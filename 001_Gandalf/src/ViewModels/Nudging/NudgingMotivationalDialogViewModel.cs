@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Gandalf.Helpers;
 using Gandalf.Nudging;
-using Gandalf.Planning;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 

@@ -1,6 +1,5 @@
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common.Pages;
-using Gandalf.ViewModels.Learning;
 using MvvmCross.Core.ViewModels;
 
 namespace Gandalf.ViewModels.Nudging

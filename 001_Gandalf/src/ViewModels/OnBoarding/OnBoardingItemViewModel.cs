@@ -1,6 +1,6 @@
 using Gandalf.ViewModels.Common;
 using MvvmCross.Core.ViewModels;
-using Tracking.Gandalf.Events;
+using CyveZo.App.Tracking.Gandalf.Events;
 
 namespace Gandalf.ViewModels.OnBoarding
 {

@@ -4,7 +4,6 @@ using Gandalf.Managers.StartupManager.Rules;
 using Gandalf.Managers.VoipManager;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;
-using ModelBase;
 using MvvmCross.Core.ViewModels;
 using Plugin.Battery;
 using Plugin.Battery.Abstractions;

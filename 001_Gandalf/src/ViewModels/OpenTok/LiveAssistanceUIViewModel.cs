@@ -2,12 +2,8 @@ using Common.Logging;
 using Gandalf.Classes;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;
-using Gandalf.ViewModels.Settings;
-using Gandalf.ViewModels.Settings.Calibration;
 using MvvmCross.Core.ViewModels;
 using Model;
-using CyveZo.RemoteCommunication;
-using CyveZo.RemoteCommunication.Model;
 
 namespace Gandalf.ViewModels.OpenTok
 {

@@ -8,7 +8,6 @@ using Gandalf.Managers.StartupManager.Rules;
 using Gandalf.Managers.TermsManager;
 using Model;
 using Gandalf.ROS.Common;
-using Gandalf.ROS.PreOnboarding.Welcome;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;
 using Gandalf.ViewModels.Common.Pages;

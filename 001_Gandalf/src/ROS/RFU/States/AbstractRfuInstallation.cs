@@ -14,9 +14,7 @@ namespace Gandalf.ROS.RFU.States
     using ViewModels;
     using ViewModels.Common;
     using ViewModels.Common.Pages;
-    using ViewModels.ControlPanel;
     using ViewModels.EntryFlow.Elements;
-    using ViewModels.Features;
     using Cloud = global::Cloud;
 
     /// <summary>

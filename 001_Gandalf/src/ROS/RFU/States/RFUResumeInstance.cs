@@ -5,8 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Gandalf.Classes;
 using Gandalf.ROS.Common;
-using Gandalf.ROS.RFU.Journaling;
-using Gandalf.ROS.RFU.Real.Helpers;
 using Gandalf.ROS.RFU.States;
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;
@@ -20,8 +18,6 @@ using CyveZo.App.Tracking.Gandalf.Extensions;
 using CyveZo.App.Tracking.Gandalf.Helpers.Tracking;
 using CyveZo.App.Tracking.Gandalf.Helpers.Tracking.Events;
 using CyveZo.XPlatform.CloudCommonData.Models;
-using CyveZo.XPlatform.Common.OutFrameObjects.DeviceObjects;
-using CyveZo.XPlatform.RemoteCommunication.GNR;
 
 using RemotePackageDataTypeRFU = CyveZo.XPlatform.CloudCommonData.RemotePackageDataTypeRFU;
 using RFUStatus = CyveZo.XPlatform.CloudCommonData.RFUStatus;

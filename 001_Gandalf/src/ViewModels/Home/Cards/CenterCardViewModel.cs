@@ -4,8 +4,6 @@ using Gandalf.Managers.CallManager;
 using Gandalf.Utils;
 using Resources;
 using Model;
-using Gandalf.SharedThemeManagers;
-using CyveZo.Gandalf;
 using MvvmCross.Platform;
 
 namespace Gandalf.ViewModels.Home.Cards

@@ -4,7 +4,6 @@ using Gandalf.Classes;
 using Gandalf.Utils;
 using MvvmCross.Platform;
 using Model;
-using Gandalf.SharedThemeManagers;
 
 namespace Gandalf.ViewModels.Home.Cards
 {

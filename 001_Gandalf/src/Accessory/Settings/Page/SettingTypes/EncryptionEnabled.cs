@@ -4,7 +4,7 @@ using Gandalf.Classes;
 using Gandalf.ViewModels.SettingsItem;
 using CyveZo.App.Accessory.Device;
 using CyveZo.App.Tracking;
-using Tracking.Gandalf.Events;
+using CyveZo.App.Tracking.Gandalf.Events;
 
 namespace Gandalf.Accessory.Settings.Page.SettingTypes;
 
