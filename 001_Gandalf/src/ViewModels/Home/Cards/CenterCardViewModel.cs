@@ -37,25 +37,25 @@ namespace Gandalf.ViewModels.Home.Cards
             set { SetProperty(ref _title, value); }
         }
 
-        public CyveZo.Gandalf.PelnoDor IconTintColor
+        public Gandalf.PelnoDor IconTintColor
         {
             get { return _iconTintColor; }
             set { SetProperty(ref _iconTintColor, value); }
         }
 
-        public CyveZo.Gandalf.PelnoDor TitleColor
+        public Gandalf.PelnoDor TitleColor
         {
             get { return _titleColor; }
             set { SetProperty(ref _titleColor, value); }
         }
 
-        public CyveZo.Gandalf.PelnoDor BackgroundColor
+        public Gandalf.PelnoDor BackgroundColor
         {
             get { return _backgroundColor; }
             set { SetProperty(ref _backgroundColor, value); }
         }
 
-        public CyveZo.Gandalf.PelnoDor TopIconTintColor
+        public Gandalf.PelnoDor TopIconTintColor
         {
             get { return _topIconTintColor; }
             set { SetProperty(ref _topIconTintColor, value); }
@@ -118,10 +118,10 @@ namespace Gandalf.ViewModels.Home.Cards
 
         private string _icon;
         private string _title;
-        private CyveZo.Gandalf.PelnoDor _iconTintColor;
-        private CyveZo.Gandalf.PelnoDor _titleColor;
-        private CyveZo.Gandalf.PelnoDor _topIconTintColor;
-        private CyveZo.Gandalf.PelnoDor _backgroundColor;
+        private Gandalf.PelnoDor _iconTintColor;
+        private Gandalf.PelnoDor _titleColor;
+        private Gandalf.PelnoDor _topIconTintColor;
+        private Gandalf.PelnoDor _backgroundColor;
         private string _baseIcon;
         private string _tsgIcon;
         private bool _isUnMuteVisible;
