@@ -97,7 +97,7 @@ namespace Gandalf.ROS
         /// unpaired ear is never shown as connected or failed. With useAutoColor false, no colour
         /// is passed and the view keeps its own colour.
         /// </summary>
-        public void UpdateProgressDisplay(Pages.ConnectionProgressViewModel vm, Model.HearingInstrumentState? forcedState = null, bool useAutoColor = true)
+        public void UpdateProgressDisplay(ViewModels.Common.Pages.ConnectionProgressViewModel vm, Model.HearingInstrumentState? forcedState = null, bool useAutoColor = true)
         {
             foreach (var side in Sides)
             {

@@ -16,7 +16,7 @@ namespace Gandalf.ViewModels.Favorites
     {
         private ProgramManager programManager;
 
-        private Home.SmartAdjust.ISmartAdjustmentManager smartAdjustmentManager;
+        private Gandalf.Home.SmartAdjust.ISmartAdjustmentManager smartAdjustmentManager;
 
         public LabelViewModel BasedOnText { get; set; }
 
