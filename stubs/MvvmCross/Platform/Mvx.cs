@@ -100,6 +100,11 @@ namespace MvvmCross.Platform
             return Ioc.IoCConstruct(type);
         }
 
+        public static void CallbackWhenRegistered<T>(Action<T> action) where T : class
+        {
+            Ioc.CallbackWhenRegistered(typeof(T), () => action(Resolve<T>()));
+        }
+
         public static void Trace(MvxTraceLevel level, string message, params object[] args)
         {
             MvxTrace.Trace(level, message, args);

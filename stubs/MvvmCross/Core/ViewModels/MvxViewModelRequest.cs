@@ -6,6 +6,10 @@ namespace MvvmCross.Core.ViewModels
 {
     public class MvxViewModelRequest
     {
+        public MvxViewModelRequest()
+        {
+        }
+
         public MvxViewModelRequest(Type viewModelType, IMvxBundle parameterBundle, IMvxBundle presentationBundle)
         {
             ViewModelType = viewModelType;
@@ -13,11 +17,11 @@ namespace MvvmCross.Core.ViewModels
             PresentationValues = presentationBundle?.Data;
         }
 
-        public Type ViewModelType { get; }
+        public Type ViewModelType { get; set; }
 
-        public IDictionary<string, string> ParameterValues { get; }
+        public IDictionary<string, string> ParameterValues { get; set; }
 
-        public IDictionary<string, string> PresentationValues { get; }
+        public IDictionary<string, string> PresentationValues { get; set; }
     }
 
     public abstract class MvxPresentationHint

@@ -18,6 +18,7 @@ namespace MvvmCross.Platform.IoC
         private readonly object _lock = new object();
         private readonly Dictionary<Type, Resolver> _resolvers = new Dictionary<Type, Resolver>();
         private readonly Dictionary<Type, Type> _openGenerics = new Dictionary<Type, Type>();
+        private readonly Dictionary<Type, List<Action>> _callbacks = new Dictionary<Type, List<Action>>();
 
         public static MvxSimpleIoCContainer Instance { get; private set; } = new MvxSimpleIoCContainer();
 
@@ -145,12 +146,38 @@ namespace MvvmCross.Platform.IoC
                 type.FullName);
         }
 
-        private void Register(Type type, Resolver resolver)
+        /// <summary>
+        /// Runs the action now if the type can be resolved, else once it is registered.
+        /// </summary>
+        public void CallbackWhenRegistered(Type type, Action action)
         {
             lock (_lock)
             {
-                _resolvers[type] = resolver;
+                if (!_resolvers.ContainsKey(type))
+                {
+                    if (!_callbacks.TryGetValue(type, out var waiting))
+                    {
+                        _callbacks[type] = waiting = new List<Action>();
+                    }
+                    waiting.Add(action);
+                    return;
+                }
             }
+            action();
+        }
+
+        private void Register(Type type, Resolver resolver)
+        {
+            List<Action> waiting;
+            lock (_lock)
+            {
+                _resolvers[type] = resolver;
+                if (_callbacks.TryGetValue(type, out waiting))
+                {
+                    _callbacks.Remove(type);
+                }
+            }
+            waiting?.ForEach(action => action());
         }
 
         private Resolver FindResolver(Type type)

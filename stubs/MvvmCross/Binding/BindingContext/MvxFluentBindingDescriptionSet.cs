@@ -1,0 +1,204 @@
+// Stand-in for MvvmCross 5.1 (not served): bindings described in code and applied together.
+using System;
+using System.Collections.Generic;
+using System.Linq.Expressions;
+using MvvmCross.Binding.Bindings;
+using MvvmCross.Platform;
+using MvvmCross.Platform.Converters;
+using MvvmCross.Platform.Platform;
+
+namespace MvvmCross.Binding.BindingContext
+{
+    /// <summary>
+    /// Collects binding descriptions for views of the owner; Apply makes each binding against the
+    /// owner's current data context and registers it with the owner's binding context.
+    /// </summary>
+    public class MvxFluentBindingDescriptionSet<TOwningTarget, TSource>
+        where TOwningTarget : class, IMvxBindingContextOwner
+    {
+        private readonly List<IMvxApplicable> _descriptions = new List<IMvxApplicable>();
+
+        public MvxFluentBindingDescriptionSet(TOwningTarget bindingContextOwner)
+        {
+            BindingContextOwner = bindingContextOwner;
+        }
+
+        protected TOwningTarget BindingContextOwner { get; }
+
+        /// <summary>
+        /// A binding of the owner itself.
+        /// </summary>
+        public MvxFluentBindingDescription<TOwningTarget, TSource> Bind()
+        {
+            return Bind(BindingContextOwner);
+        }
+
+        public MvxFluentBindingDescription<TChildTarget, TSource> Bind<TChildTarget>(TChildTarget childTarget)
+            where TChildTarget : class
+        {
+            var description = new MvxFluentBindingDescription<TChildTarget, TSource>(BindingContextOwner, childTarget);
+            _descriptions.Add(description);
+            return description;
+        }
+
+        public void Apply()
+        {
+            foreach (var description in _descriptions)
+            {
+                description.Apply();
+            }
+            _descriptions.Clear();
+        }
+    }
+
+    internal interface IMvxApplicable
+    {
+        void Apply();
+    }
+
+    public class MvxFluentBindingDescription<TTarget, TSource> : IMvxApplicable
+        where TTarget : class
+    {
+        private readonly IMvxBindingContextOwner _owner;
+        private readonly TTarget _target;
+        private readonly MvxBindingDescription _description = new MvxBindingDescription();
+
+        internal MvxFluentBindingDescription(IMvxBindingContextOwner owner, TTarget target)
+        {
+            _owner = owner;
+            _target = target;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> For(string targetPropertyName)
+        {
+            _description.TargetName = targetPropertyName;
+            return this;
+        }
+
+        /// <summary>
+        /// A property path of the view (v => v.Text), or a call that names a custom binding
+        /// (v => v.BindVisible()), which is made on the bound view.
+        /// </summary>
+        public MvxFluentBindingDescription<TTarget, TSource> For(Expression<Func<TTarget, object>> targetProperty)
+        {
+            var body = Unwrap(targetProperty.Body);
+            if (body is MethodCallExpression)
+            {
+                return For((string)targetProperty.Compile()(_target));
+            }
+            return For(PathOf(body, targetProperty));
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> To(string sourcePropertyPath)
+        {
+            _description.SourcePath = sourcePropertyPath;
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> To(Expression<Func<TSource, object>> sourceProperty)
+        {
+            return To(PathOf(Unwrap(sourceProperty.Body), sourceProperty));
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> To<TOtherSource>(Expression<Func<TOtherSource, object>> sourceProperty)
+        {
+            return To(PathOf(Unwrap(sourceProperty.Body), sourceProperty));
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> OneWay() => Mode(MvxBindingMode.OneWay);
+
+        public MvxFluentBindingDescription<TTarget, TSource> TwoWay() => Mode(MvxBindingMode.TwoWay);
+
+        public MvxFluentBindingDescription<TTarget, TSource> Mode(MvxBindingMode mode)
+        {
+            _description.Mode = mode;
+            return this;
+        }
+
+        /// <summary>
+        /// The converter registered under the name; an unknown name leaves the binding without one.
+        /// </summary>
+        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(string converterName, object converterParameter = null)
+        {
+            IMvxValueConverter converter = null;
+            if (Mvx.TryResolve(out IMvxValueConverterLookup lookup))
+            {
+                converter = lookup.Find(converterName);
+            }
+            if (converter == null)
+            {
+                MvxBindingTrace.Trace(MvxTraceLevel.Error, "No value converter named {0}", converterName);
+            }
+            return WithConversion(converter, converterParameter);
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(IMvxValueConverter converter, object converterParameter = null)
+        {
+            _description.Converter = converter;
+            _description.ConverterParameter = converterParameter;
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> WithConversion<TValueConverter>(object converterParameter = null)
+            where TValueConverter : IMvxValueConverter, new()
+        {
+            return WithConversion(new TValueConverter(), converterParameter);
+        }
+
+        void IMvxApplicable.Apply()
+        {
+            if (_description.TargetName == null && Mvx.TryResolve(out IMvxBindingNameLookup names))
+            {
+                _description.TargetName = names.DefaultFor(_target.GetType());
+            }
+            var context = _owner.BindingContext;
+            context.RegisterBinding(_target, new MvxFullBinding(_target, _description, context.DataContext));
+        }
+
+        private static Expression Unwrap(Expression body)
+        {
+            while (body is UnaryExpression unary && (unary.NodeType == ExpressionType.Convert || unary.NodeType == ExpressionType.ConvertChecked))
+            {
+                body = unary.Operand;
+            }
+            return body;
+        }
+
+        /// <summary>
+        /// "A.B" for x => x.A.B; empty for x => x.
+        /// </summary>
+        private static string PathOf(Expression body, LambdaExpression lambda)
+        {
+            var names = new List<string>();
+            while (body is MemberExpression member)
+            {
+                names.Insert(0, member.Member.Name);
+                body = Unwrap(member.Expression);
+            }
+            if (body != lambda.Parameters[0])
+            {
+                throw new ArgumentException("Binding expression must be a property path: " + lambda);
+            }
+            return string.Join(".", names);
+        }
+    }
+
+    public static class MvxBindingContextOwnerExtensions
+    {
+        public static MvxFluentBindingDescriptionSet<TTarget, TSource> CreateBindingSet<TTarget, TSource>(this TTarget target)
+            where TTarget : class, IMvxBindingContextOwner
+        {
+            return new MvxFluentBindingDescriptionSet<TTarget, TSource>(target);
+        }
+
+        public static void DelayBind(this IMvxBindingContextOwner owner, Action action)
+        {
+            owner.BindingContext.DelayBind(action);
+        }
+
+        public static void ClearAllBindings(this IMvxBindingContextOwner owner)
+        {
+            owner.BindingContext.ClearAllBindings();
+        }
+    }
+}
