@@ -6,6 +6,8 @@ using System.Linq;
 using System.Threading;
 using Android.Bluetooth;
 using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
 using Android.OS;
 using Android.Runtime;
 
@@ -15,13 +17,37 @@ namespace Android.App
     /// Holds what every context of the process shares. Preferences are kept in memory for the life
     /// of the process.
     /// </summary>
-    public class Application : Context
+    public class Application : ContextWrapper
     {
         private static Application _context;
 
         private readonly Dictionary<string, ISharedPreferences> _preferences = new Dictionary<string, ISharedPreferences>();
         private readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> _receivers = new List<(BroadcastReceiver, IntentFilter)>();
         private readonly Lazy<BluetoothManager> _bluetoothManager = new Lazy<BluetoothManager>(() => new BluetoothManager());
+        private readonly List<IActivityLifecycleCallbacks> _lifecycleCallbacks = new List<IActivityLifecycleCallbacks>();
+        private readonly List<Intent> _startedActivities = new List<Intent>();
+        private readonly List<Intent> _startedServices = new List<Intent>();
+        private readonly Lazy<Resources> _resources = new Lazy<Resources>(() => new Resources());
+
+        /// <summary>
+        /// What an application hears of the life of its activities.
+        /// </summary>
+        public interface IActivityLifecycleCallbacks
+        {
+            void OnActivityCreated(Activity activity, Bundle savedInstanceState);
+
+            void OnActivityStarted(Activity activity);
+
+            void OnActivityResumed(Activity activity);
+
+            void OnActivityPaused(Activity activity);
+
+            void OnActivityStopped(Activity activity);
+
+            void OnActivitySaveInstanceState(Activity activity, Bundle outState);
+
+            void OnActivityDestroyed(Activity activity);
+        }
 
         public Application()
         {
@@ -51,6 +77,102 @@ namespace Android.App
         }
 
         public override Context ApplicationContext => this;
+
+        public override Resources Resources => _resources.Value;
+
+        public override Resources.Theme Theme { get; } = new Resources.Theme();
+
+        public override PackageManager PackageManager { get; } = new PackageManager();
+
+        /// <summary>
+        /// The intents of the activities started so far, oldest first: the host decides which it
+        /// brings up (the stand-in has no activity manager of its own).
+        /// </summary>
+        public IReadOnlyList<Intent> StartedActivities
+        {
+            get
+            {
+                lock (_startedActivities)
+                {
+                    return _startedActivities.ToList();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The intents of the services started and not stopped since.
+        /// </summary>
+        public IReadOnlyList<Intent> StartedServices
+        {
+            get
+            {
+                lock (_startedServices)
+                {
+                    return _startedServices.ToList();
+                }
+            }
+        }
+
+        public virtual void OnCreate()
+        {
+        }
+
+        public virtual void OnTerminate()
+        {
+        }
+
+        public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
+        {
+            lock (_lifecycleCallbacks)
+            {
+                _lifecycleCallbacks.Add(callback);
+            }
+        }
+
+        public void UnregisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
+        {
+            lock (_lifecycleCallbacks)
+            {
+                _lifecycleCallbacks.Remove(callback);
+            }
+        }
+
+        internal void DispatchActivityLifecycle(Action<IActivityLifecycleCallbacks> notify)
+        {
+            List<IActivityLifecycleCallbacks> callbacks;
+            lock (_lifecycleCallbacks)
+            {
+                callbacks = _lifecycleCallbacks.ToList();
+            }
+
+            callbacks.ForEach(notify);
+        }
+
+        public override void StartActivity(Intent intent)
+        {
+            lock (_startedActivities)
+            {
+                _startedActivities.Add(intent);
+            }
+        }
+
+        public override ComponentName StartService(Intent intent)
+        {
+            lock (_startedServices)
+            {
+                _startedServices.Add(intent);
+            }
+
+            return intent.Component;
+        }
+
+        public override bool StopService(Intent intent)
+        {
+            lock (_startedServices)
+            {
+                return _startedServices.RemoveAll(i => Equals(i.Component?.ClassName, intent.Component?.ClassName)) > 0;
+            }
+        }
 
         /// <summary>
         /// The host has no manifest; the package is named after the namespace of the application

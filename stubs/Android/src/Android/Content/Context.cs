@@ -1,13 +1,17 @@
 // Stand-in for Mono.Android (not served): Android.Content.Context, the app's handle on its host.
 using System;
 using Android.App;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.OS;
 using Android.Runtime;
 
 namespace Android.Content
 {
     /// <summary>
     /// Every context of the process belongs to the one application, which holds what they share:
-    /// its package name, files folder, preferences, receivers and system services.
+    /// its package name, files folder, preferences, receivers, started activities and services,
+    /// resources and system services.
     /// </summary>
     public abstract class Context : Java.Lang.Object
     {
@@ -27,6 +31,20 @@ namespace Android.Content
 
         public virtual Java.IO.File FilesDir => ApplicationContext.FilesDir;
 
+        public virtual Resources Resources => ApplicationContext.Resources;
+
+        public virtual Looper MainLooper => Looper.MainLooper;
+
+        public virtual PackageManager PackageManager => ApplicationContext.PackageManager;
+
+        public Permission CheckSelfPermission(string permission) => PackageManager.CheckPermission(permission, PackageName);
+
+        public virtual Resources.Theme Theme => ApplicationContext.Theme;
+
+        public virtual void SetTheme(int resid)
+        {
+        }
+
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) =>
             ApplicationContext.GetSharedPreferences(name, mode);
 
@@ -39,5 +57,17 @@ namespace Android.Content
             ApplicationContext.RegisterReceiver(receiver, filter);
 
         public virtual void SendBroadcast(Intent intent) => ApplicationContext.SendBroadcast(intent);
+
+        public virtual void StartActivity(Intent intent) => ApplicationContext.StartActivity(intent);
+
+        public void StartActivity(Type type) => StartActivity(new Intent(this, type));
+
+        public virtual ComponentName StartService(Intent intent) => ApplicationContext.StartService(intent);
+
+        public virtual bool StopService(Intent intent) => ApplicationContext.StopService(intent);
+
+        public string GetString(int resId) => Resources.GetString(resId);
+
+        public Graphics.Drawables.Drawable GetDrawable(int id) => Resources.GetDrawable(id, Theme);
     }
 }

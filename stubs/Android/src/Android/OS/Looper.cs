@@ -13,19 +13,32 @@ namespace Android.OS
     {
         private static readonly Lazy<Looper> Main = new Lazy<Looper>(() => new Looper("main"));
 
+        [ThreadStatic]
+        private static Looper _current;
+
         private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+        private readonly Thread _thread;
 
         private Looper(string name)
         {
-            new Thread(Loop) { IsBackground = true, Name = name }.Start();
+            _thread = new Thread(Loop) { IsBackground = true, Name = name };
+            _thread.Start();
         }
 
         public static Looper MainLooper => Main.Value;
+
+        /// <summary>
+        /// The looper of the calling thread, or null when it has none.
+        /// </summary>
+        public static Looper MyLooper() => _current;
+
+        public bool IsCurrentThread => Thread.CurrentThread == _thread;
 
         internal void Enqueue(Action action) => _queue.Add(action);
 
         private void Loop()
         {
+            _current = this;
             SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
             foreach (var action in _queue.GetConsumingEnumerable())
             {

@@ -19,7 +19,15 @@ namespace Java.Lang
 
         public Class Class => Class.FromType(GetType());
 
+        public IntPtr Handle => IntPtr.Zero;
+
         public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
         {
         }
     }

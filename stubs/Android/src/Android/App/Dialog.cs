@@ -1,0 +1,113 @@
+// Stand-in for Mono.Android (not served): Android.App.Dialog, a small window over an activity.
+using System;
+using Android.Content;
+using Android.Views;
+
+namespace Android.App
+{
+    /// <summary>
+    /// Keeps whether it is showing and what it holds; nothing reaches a screen.
+    /// </summary>
+    public class Dialog : Java.Lang.Object, IDialogInterface
+    {
+        private IDialogInterfaceOnDismissListener _onDismissListener;
+        private IDialogInterfaceOnCancelListener _onCancelListener;
+        private bool _dismissed;
+
+        public Dialog(Context context) : this(context, 0)
+        {
+        }
+
+        public Dialog(Context context, int themeResId)
+        {
+            Context = context;
+            ThemeResId = themeResId;
+            Window = new Window(context);
+        }
+
+        public event EventHandler DismissEvent;
+
+        public event EventHandler CancelEvent;
+
+        public event EventHandler ShowEvent;
+
+        public Context Context { get; }
+
+        public int ThemeResId { get; }
+
+        public Window Window { get; }
+
+        public bool IsShowing { get; private set; }
+
+        public bool Cancelable { get; private set; } = true;
+
+        public bool CanceledOnTouchOutside { get; private set; } = true;
+
+        public virtual void SetContentView(View view)
+        {
+            Window.ContentParent.RemoveAllViews();
+            Window.ContentParent.AddView(view);
+        }
+
+        public virtual void SetContentView(int layoutResID)
+        {
+            Window.ContentParent.RemoveAllViews();
+            LayoutInflater.From(Context).Inflate(layoutResID, Window.ContentParent);
+        }
+
+        public View FindViewById(int id) => Window.FindViewById(id);
+
+        public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
+
+        public void SetCancelable(bool flag) => Cancelable = flag;
+
+        public void SetCanceledOnTouchOutside(bool cancel) => CanceledOnTouchOutside = cancel;
+
+        public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => _onDismissListener = listener;
+
+        public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => _onCancelListener = listener;
+
+        public virtual void Show()
+        {
+            if (IsShowing)
+            {
+                return;
+            }
+
+            IsShowing = true;
+            _dismissed = false;
+            Window.DecorView.DispatchAttachedToWindow();
+            ShowEvent?.Invoke(this, EventArgs.Empty);
+        }
+
+        public virtual void Hide()
+        {
+            IsShowing = false;
+        }
+
+        public virtual void Dismiss()
+        {
+            if (_dismissed)
+            {
+                return;
+            }
+
+            _dismissed = true;
+            if (Window.DecorView.IsAttachedToWindow)
+            {
+                Window.DecorView.DispatchDetachedFromWindow();
+            }
+
+            IsShowing = false;
+            DismissEvent?.Invoke(this, EventArgs.Empty);
+            _onDismissListener?.OnDismiss(this);
+        }
+
+        public virtual void Cancel()
+        {
+            CancelEvent?.Invoke(this, EventArgs.Empty);
+            _onCancelListener?.OnCancel(this);
+            Dismiss();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for Mono.Android (not served): Android.Content.Res.AssetManager, the files packed with the app.
+namespace Android.Content.Res
+{
+    /// <summary>
+    /// The host packs no asset files with the app.
+    /// </summary>
+    public sealed class AssetManager : Java.Lang.Object
+    {
+        internal AssetManager()
+        {
+        }
+    }
+}

@@ -1,0 +1,41 @@
+// Stand-in for Mono.Android (not served): Android.Graphics.Bitmap, an image in memory.
+namespace Android.Graphics
+{
+    /// <summary>
+    /// Has a size and a config; its pixels are not kept (the host draws nothing).
+    /// </summary>
+    public sealed class Bitmap : Java.Lang.Object
+    {
+        private Bitmap(int width, int height, Config config)
+        {
+            Width = width;
+            Height = height;
+            GetConfig = config;
+        }
+
+        public int Width { get; }
+
+        public int Height { get; }
+
+        public Config GetConfig { get; }
+
+        public bool IsRecycled { get; private set; }
+
+        public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(width, height, config);
+
+        public void Recycle() => IsRecycled = true;
+
+        public sealed class Config : Java.Lang.Object
+        {
+            public static readonly Config Argb8888 = new Config();
+
+            public static readonly Config Rgb565 = new Config();
+
+            public static readonly Config Alpha8 = new Config();
+
+            private Config()
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for Mono.Android (not served): Android.Util.ComplexUnitType, the unit of a dimension.
+namespace Android.Util
+{
+    public enum ComplexUnitType
+    {
+        Px = 0,
+        Dip = 1,
+        Sp = 2,
+        Pt = 3,
+        In = 4,
+        Mm = 5,
+    }
+}

@@ -1,0 +1,39 @@
+// Stand-in for Mono.Android (not served): Android.Views.Window, the frame that holds an activity's views.
+using Android.Content;
+using Android.Widget;
+
+namespace Android.Views
+{
+    /// <summary>
+    /// The decor view holds the content frame (id android.R.id.content) into which the activity's
+    /// content view goes.
+    /// </summary>
+    public class Window : Java.Lang.Object
+    {
+        internal Window(Context context)
+        {
+            Context = context;
+            DecorView = new FrameLayout(context);
+            ContentParent = new FrameLayout(context) { Id = Android.Resource.Id.Content };
+            ((FrameLayout)DecorView).AddView(ContentParent, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
+        }
+
+        public Context Context { get; }
+
+        public View DecorView { get; }
+
+        internal ViewGroup ContentParent { get; }
+
+        public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
+
+        public void AddFlags(WindowManagerFlags flags) => Attributes.Flags |= flags;
+
+        public void ClearFlags(WindowManagerFlags flags) => Attributes.Flags &= ~flags;
+
+        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Attributes.Flags = (Attributes.Flags & ~mask) | (flags & mask);
+
+        public void SetSoftInputMode(SoftInput mode) => Attributes.SoftInputMode = mode;
+
+        public View FindViewById(int id) => DecorView.FindViewById(id);
+    }
+}

@@ -1,0 +1,69 @@
+// Stand-in for Mono.Android (not served): Android.Widget.AbsListView, a list of the views its adapter makes.
+using System;
+using Android.Content;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+
+namespace Android.Widget
+{
+    /// <summary>
+    /// Holds one child per item of its adapter, made again whenever the adapter's data change.
+    /// </summary>
+    public abstract class AbsListView : AdapterView<IListAdapter>
+    {
+        private IListAdapter _adapter;
+
+        protected AbsListView(Context context) : base(context)
+        {
+        }
+
+        protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        protected AbsListView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
+        {
+        }
+
+        protected AbsListView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
+        public override IListAdapter Adapter
+        {
+            get => _adapter;
+            set
+            {
+                if (_adapter is BaseAdapter old)
+                {
+                    old.DataSetChanged -= OnDataSetChanged;
+                }
+
+                _adapter = value;
+                if (_adapter is BaseAdapter now)
+                {
+                    now.DataSetChanged += OnDataSetChanged;
+                }
+
+                Populate();
+            }
+        }
+
+        private void OnDataSetChanged(object sender, EventArgs e) => Populate();
+
+        private void Populate()
+        {
+            RemoveAllViews();
+            for (var position = 0; position < (_adapter?.Count ?? 0); position++)
+            {
+                AddView(_adapter.GetView(position, null, this));
+            }
+        }
+
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) =>
+            LinearStack.Measure(this, true, widthMeasureSpec, heightMeasureSpec, SetMeasuredDimension);
+
+        protected override void OnLayout(bool changed, int l, int t, int r, int b) => LinearStack.Layout(this, true);
+    }
+}

@@ -1,0 +1,31 @@
+// Stand-in for Mono.Android (not served): Android.Widget.EditText, a text the user types.
+using System;
+using Android.Content;
+using Android.Runtime;
+using Android.Util;
+
+namespace Android.Widget
+{
+    public class EditText : TextView
+    {
+        public EditText(Context context) : base(context)
+        {
+            Focusable = true;
+        }
+
+        public EditText(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+            Focusable = true;
+        }
+
+        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        {
+            Focusable = true;
+        }
+
+        protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+            Focusable = true;
+        }
+    }
+}

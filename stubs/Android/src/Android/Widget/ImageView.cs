@@ -1,0 +1,51 @@
+// Stand-in for Mono.Android (not served): Android.Widget.ImageView, a view that shows an image.
+using System;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+
+namespace Android.Widget
+{
+    /// <summary>
+    /// Keeps the drawable it shows.
+    /// </summary>
+    public class ImageView : View
+    {
+        public ImageView(Context context) : base(context)
+        {
+        }
+
+        public ImageView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public ImageView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        {
+        }
+
+        public ImageView(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes)
+        {
+        }
+
+        protected ImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
+        public Drawable Drawable { get; private set; }
+
+        public virtual void SetImageDrawable(Drawable drawable)
+        {
+            Drawable = drawable;
+            RequestLayout();
+        }
+
+        public virtual void SetImageResource(int resId) => SetImageDrawable(resId == 0 ? null : Context.GetDrawable(resId));
+
+        public virtual void SetImageBitmap(Bitmap bm) => SetImageDrawable(bm == null ? null : new BitmapDrawable(Resources, bm));
+
+        protected override void OnDraw(Canvas canvas) => Drawable?.Draw(canvas);
+    }
+}
