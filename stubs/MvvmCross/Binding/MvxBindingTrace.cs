@@ -9,5 +9,10 @@ namespace MvvmCross.Binding
         {
             MvxTrace.TaggedTrace(level, "MvxBind", message, args);
         }
+
+        public static void Warning(string message, params object[] args)
+        {
+            Trace(MvxTraceLevel.Warning, message, args);
+        }
     }
 }

@@ -16,6 +16,8 @@ namespace Plugin.Permissions
     /// </summary>
     public class PermissionsImplementation : IPermissions
     {
+        public static PermissionsImplementation Current => (PermissionsImplementation)CrossPermissions.Current;
+
         public bool OpenAppSettings() => false;
     }
 

@@ -191,6 +191,26 @@ namespace MvvmCross.Binding.BindingContext
             return new MvxFluentBindingDescriptionSet<TTarget, TSource>(target);
         }
 
+        /// <summary>
+        /// For a base class binding itself as its derived type (this.CreateBindingSet&lt;TDerived, TViewModel&gt;()).
+        /// </summary>
+        public static MvxFluentBindingDescriptionSet<TTarget, TSource> CreateBindingSet<TTarget, TSource>(this IMvxBindingContextOwner owner)
+            where TTarget : class, IMvxBindingContextOwner
+        {
+            return new MvxFluentBindingDescriptionSet<TTarget, TSource>((TTarget)owner);
+        }
+
+        /// <summary>
+        /// Gives the owner a plain binding context when it has none.
+        /// </summary>
+        public static void CreateBindingContext(this IMvxBindingContextOwner owner)
+        {
+            if (owner.BindingContext == null)
+            {
+                owner.BindingContext = new MvxBindingContext();
+            }
+        }
+
         public static void DelayBind(this IMvxBindingContextOwner owner, Action action)
         {
             owner.BindingContext.DelayBind(action);

@@ -6,6 +6,13 @@ using MvvmCross.Platform.Core;
 
 namespace MvvmCross.Core.Navigation
 {
+    /// <summary>
+    /// Where a navigation service keeps values between two view models; this stand-in keeps none.
+    /// </summary>
+    public interface IMvxNavigationCache
+    {
+    }
+
     public interface IMvxNavigationService
     {
         Task Navigate<TViewModel>(IMvxBundle presentationBundle = null) where TViewModel : IMvxViewModel;
@@ -18,6 +25,17 @@ namespace MvvmCross.Core.Navigation
     /// </summary>
     public class MvxNavigationService : IMvxNavigationService
     {
+        public MvxNavigationService()
+        {
+        }
+
+        /// <summary>
+        /// The view dispatcher loads the view models it shows, so neither is kept.
+        /// </summary>
+        public MvxNavigationService(IMvxNavigationCache navigationCache, IMvxViewModelLoader viewModelLoader)
+        {
+        }
+
         private static IMvxViewDispatcher ViewDispatcher => MvxSingleton<IMvxMainThreadDispatcher>.Instance as IMvxViewDispatcher;
 
         public Task Navigate<TViewModel>(IMvxBundle presentationBundle = null) where TViewModel : IMvxViewModel

@@ -1,5 +1,6 @@
 // Stand-in for MvvmCross 5.1 (not served): a request a view model sends to its view.
 using System;
+using MvvmCross.Platform.WeakSubscription;
 
 namespace MvvmCross.Core.ViewModels
 {
@@ -15,6 +16,17 @@ namespace MvvmCross.Core.ViewModels
         public void Raise()
         {
             Requested?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
+    public static class MvxInteractionExtensions
+    {
+        /// <summary>
+        /// Listens to the interaction's requests without keeping the listener alive.
+        /// </summary>
+        public static IDisposable WeakSubscribe(this IMvxInteraction interaction, EventHandler<EventArgs> handler)
+        {
+            return new MvxWeakEventSubscription<IMvxInteraction, EventArgs>(interaction, nameof(IMvxInteraction.Requested), handler);
         }
     }
 }

@@ -55,7 +55,11 @@ namespace MvvmCross.Core.Views
             }
         }
 
-        private static Type ViewModelTypeOf(Type viewType)
+        /// <summary>
+        /// The view model class a view's ViewModel property declares (the nearest declaration),
+        /// or null for none, an interface or MvxNullViewModel.
+        /// </summary>
+        public static Type ViewModelTypeOf(Type viewType)
         {
             for (var t = viewType; t != null; t = t.BaseType)
             {

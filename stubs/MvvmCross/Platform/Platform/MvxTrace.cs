@@ -4,7 +4,8 @@ using MvvmCross.Platform.IoC;
 namespace MvvmCross.Platform.Platform
 {
     /// <summary>
-    /// Lines go to the IMvxTrace registered in the container; without one they are dropped.
+    /// Lines go to the IMvxTrace registered in the container; without one they are dropped. A
+    /// line without arguments is handed on as it is, not as a format.
     /// </summary>
     public static class MvxTrace
     {
@@ -34,7 +35,14 @@ namespace MvvmCross.Platform.Platform
         {
             if (MvxSimpleIoCContainer.Instance.TryResolve(typeof(IMvxTrace), out var trace))
             {
-                ((IMvxTrace)trace).Trace(level, tag, message, args);
+                if (args == null || args.Length == 0)
+                {
+                    ((IMvxTrace)trace).Trace(level, tag, message);
+                }
+                else
+                {
+                    ((IMvxTrace)trace).Trace(level, tag, message, args);
+                }
             }
         }
     }

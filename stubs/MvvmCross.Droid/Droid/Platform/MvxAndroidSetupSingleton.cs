@@ -1,0 +1,59 @@
+// Stand-in for MvvmCross 5.1 (not served): the one setup of the process.
+using System;
+using System.Linq;
+using Android.Content;
+using MvvmCross.Platform.Exceptions;
+
+namespace MvvmCross.Droid.Platform
+{
+    /// <summary>
+    /// Made for the application context: its Setup is the MvxAndroidSetup class of the
+    /// application's assembly, made with the context. EnsureInitialized runs the setup once; a
+    /// later call (from any thread) returns when that run is over.
+    /// </summary>
+    public class MvxAndroidSetupSingleton
+    {
+        private static readonly object Lock = new object();
+        private static MvxAndroidSetupSingleton _instance;
+
+        private readonly MvxAndroidSetup _setup;
+        private bool _initialized;
+
+        private MvxAndroidSetupSingleton(MvxAndroidSetup setup)
+        {
+            _setup = setup;
+        }
+
+        public static MvxAndroidSetupSingleton EnsureSingletonAvailable(Context applicationContext)
+        {
+            lock (Lock)
+            {
+                return _instance ??= new MvxAndroidSetupSingleton(CreateSetup(applicationContext));
+            }
+        }
+
+        public void EnsureInitialized()
+        {
+            lock (Lock)
+            {
+                if (_initialized)
+                {
+                    return;
+                }
+                _initialized = true;
+                _setup.Initialize();
+            }
+        }
+
+        private static MvxAndroidSetup CreateSetup(Context applicationContext)
+        {
+            var setupType = applicationContext.GetType().Assembly.GetTypes()
+                .FirstOrDefault(t => !t.IsAbstract && typeof(MvxAndroidSetup).IsAssignableFrom(t));
+            if (setupType == null)
+            {
+                throw new MvxException("No setup class in {0}", applicationContext.GetType().Assembly.GetName().Name);
+            }
+            return (MvxAndroidSetup)Activator.CreateInstance(setupType, applicationContext);
+        }
+    }
+}

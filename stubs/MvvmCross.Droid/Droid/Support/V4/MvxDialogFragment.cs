@@ -1,0 +1,113 @@
+// Stand-in for MvvmCross 5.1 (not served): a support dialog fragment bound to a view model.
+using System;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using MvvmCross.Binding.BindingContext;
+using MvvmCross.Binding.Droid.BindingContext;
+using MvvmCross.Binding.Droid.Views;
+using MvvmCross.Core.ViewModels;
+using MvvmCross.Droid.Shared.Fragments;
+
+namespace MvvmCross.Droid.Support.V4
+{
+    /// <summary>
+    /// Its binding context inflates with the inflater OnCreateView is given. When created
+    /// without a view model it gets one (see MvxFragmentViewModels); saving its state keeps the
+    /// view model for the remade fragment.
+    /// </summary>
+    public abstract class MvxDialogFragment : Android.Support.V4.App.DialogFragment, IMvxFragmentView, IMvxLayoutInflaterHolder
+    {
+        protected MvxDialogFragment()
+        {
+            BindingContext = new MvxAndroidBindingContext(null, this);
+        }
+
+        protected MvxDialogFragment(IntPtr javaReference, JniHandleOwnership transfer)
+            : base(javaReference, transfer)
+        {
+            BindingContext = new MvxAndroidBindingContext(null, this);
+        }
+
+        public IMvxBindingContext BindingContext { get; set; }
+
+        public LayoutInflater LayoutInflater { get; private set; }
+
+        public object DataContext
+        {
+            get => BindingContext.DataContext;
+            set => BindingContext.DataContext = value;
+        }
+
+        public virtual IMvxViewModel ViewModel
+        {
+            get => DataContext as IMvxViewModel;
+            set
+            {
+                DataContext = value;
+                OnViewModelSet();
+            }
+        }
+
+        public virtual string UniqueImmutableCacheTag => Tag;
+
+        public virtual void OnViewModelSet()
+        {
+        }
+
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            MvxFragmentViewModels.EnsureViewModel(this, Arguments);
+        }
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            LayoutInflater = inflater ?? LayoutInflater.From(Activity);
+            return base.OnCreateView(inflater, container, savedInstanceState);
+        }
+
+        /// <summary>
+        /// Gives the binding context an inflater before the dialog inflates its layout.
+        /// </summary>
+        public void EnsureBindingContextSet(Bundle savedInstanceState)
+        {
+            LayoutInflater ??= LayoutInflater.From(Activity);
+            if (BindingContext == null)
+            {
+                BindingContext = new MvxAndroidBindingContext(Activity, this);
+            }
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            MvxFragmentViewModels.Keep(this);
+            base.OnSaveInstanceState(outState);
+        }
+
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            BindingContext.ClearAllBindings();
+        }
+    }
+
+    public abstract class MvxDialogFragment<TViewModel> : MvxDialogFragment
+        where TViewModel : IMvxViewModel
+    {
+        protected MvxDialogFragment()
+        {
+        }
+
+        protected MvxDialogFragment(IntPtr javaReference, JniHandleOwnership transfer)
+            : base(javaReference, transfer)
+        {
+        }
+
+        public new TViewModel ViewModel
+        {
+            get => (TViewModel)base.ViewModel;
+            set => base.ViewModel = value;
+        }
+    }
+}
