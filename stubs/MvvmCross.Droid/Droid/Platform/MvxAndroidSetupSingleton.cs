@@ -8,7 +8,7 @@ namespace MvvmCross.Droid.Platform
 {
     /// <summary>
     /// Made for the application context: its Setup is the MvxAndroidSetup class of the
-    /// application's assembly, made with the context. EnsureInitialized runs the setup once; a
+    /// application's assembly (else of another loaded assembly), made with the context. EnsureInitialized runs the setup once; a
     /// later call (from any thread) returns when that run is over.
     /// </summary>
     public class MvxAndroidSetupSingleton
@@ -47,11 +47,13 @@ namespace MvvmCross.Droid.Platform
 
         private static MvxAndroidSetup CreateSetup(Context applicationContext)
         {
-            var setupType = applicationContext.GetType().Assembly.GetTypes()
+            var appAssembly = applicationContext.GetType().Assembly;
+            var setupType = new[] { appAssembly }.Concat(AppDomain.CurrentDomain.GetAssemblies().Where(a => a != appAssembly))
+                .SelectMany(a => a.GetTypes())
                 .FirstOrDefault(t => !t.IsAbstract && typeof(MvxAndroidSetup).IsAssignableFrom(t));
             if (setupType == null)
             {
-                throw new MvxException("No setup class in {0}", applicationContext.GetType().Assembly.GetName().Name);
+                throw new MvxException("No setup class for {0}", appAssembly.GetName().Name);
             }
             return (MvxAndroidSetup)Activator.CreateInstance(setupType, applicationContext);
         }
