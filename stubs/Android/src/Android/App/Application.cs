@@ -28,6 +28,8 @@ namespace Android.App
         private readonly List<Intent> _startedActivities = new List<Intent>();
         private readonly List<Intent> _startedServices = new List<Intent>();
         private readonly Lazy<Resources> _resources = new Lazy<Resources>(() => new Resources());
+        private readonly Dictionary<string, Java.Lang.Object> _services = new Dictionary<string, Java.Lang.Object>();
+        private readonly Lazy<ApplicationInfo> _applicationInfo;
 
         /// <summary>
         /// What an application hears of the life of its activities.
@@ -51,11 +53,13 @@ namespace Android.App
 
         public Application()
         {
+            _applicationInfo = new Lazy<ApplicationInfo>(() => new ApplicationInfo(this));
             Interlocked.CompareExchange(ref _context, this, null);
         }
 
         public Application(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
+            _applicationInfo = new Lazy<ApplicationInfo>(() => new ApplicationInfo(this));
             Interlocked.CompareExchange(ref _context, this, null);
         }
 
@@ -180,14 +184,13 @@ namespace Android.App
         /// </summary>
         public override string PackageName => (GetType().Namespace ?? GetType().Name).ToLowerInvariant();
 
-        public override Java.IO.File FilesDir
+        public override Java.IO.File FilesDir => Folder("files");
+
+        private Java.IO.File Folder(string name)
         {
-            get
-            {
-                var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), PackageName, "files");
-                Directory.CreateDirectory(path);
-                return new Java.IO.File(path);
-            }
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), PackageName, name);
+            Directory.CreateDirectory(path);
+            return new Java.IO.File(path);
         }
 
         public override ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
@@ -204,8 +207,73 @@ namespace Android.App
             }
         }
 
-        public override Java.Lang.Object GetSystemService(string name) =>
-            name == BluetoothService ? _bluetoothManager.Value : null;
+        /// <summary>
+        /// Each system service is made once, on first use; the host has none besides these.
+        /// </summary>
+        public override Java.Lang.Object GetSystemService(string name)
+        {
+            lock (_services)
+            {
+                if (!_services.TryGetValue(name, out var service))
+                {
+                    service = MakeSystemService(name);
+                    if (service != null)
+                    {
+                        _services.Add(name, service);
+                    }
+                }
+
+                return service;
+            }
+        }
+
+        private Java.Lang.Object MakeSystemService(string name)
+        {
+            switch (name)
+            {
+                case BluetoothService:
+                    return _bluetoothManager.Value;
+                case NotificationService:
+                    return new NotificationManager();
+                case ActivityService:
+                    return new ActivityManager();
+                case AudioService:
+                    return new Media.AudioManager();
+                case KeyguardService:
+                    return new KeyguardManager();
+                case InputMethodService:
+                    return new Views.InputMethods.InputMethodManager();
+                case ConnectivityService:
+                    return new Net.ConnectivityManager();
+                case TelecomService:
+                    return new Telecom.TelecomManager();
+                case TelephonyService:
+                    return new Telephony.TelephonyManager();
+                case LayoutInflaterService:
+                    return Views.LayoutInflater.From(this);
+                default:
+                    return null;
+            }
+        }
+
+        public override Java.IO.File CacheDir => Folder("cache");
+
+        public override AssetManager Assets { get; } = new AssetManager();
+
+        public override ContentResolver ContentResolver { get; } = new ContentResolver();
+
+        public override ApplicationInfo ApplicationInfo => _applicationInfo.Value;
+
+        public override void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (_receivers)
+            {
+                if (_receivers.RemoveAll(r => r.Receiver == receiver) == 0)
+                {
+                    throw new Java.Lang.IllegalArgumentException("Receiver not registered: " + receiver);
+                }
+            }
+        }
 
         public override Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {

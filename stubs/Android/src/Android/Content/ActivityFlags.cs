@@ -12,6 +12,8 @@ namespace Android.Content
         ClearTop = 0x04000000,
         ReorderToFront = 0x00020000,
         NoAnimation = 0x00010000,
+        NoUserAction = 0x00040000,
+        ExcludeFromRecents = 0x00800000,
         ClearTask = 0x00008000,
         GrantReadUriPermission = 0x00000001,
     }

@@ -15,7 +15,17 @@ namespace Android.Content
     /// </summary>
     public abstract class Context : Java.Lang.Object
     {
+        public const string ActivityService = "activity";
+        public const string AudioService = "audio";
         public const string BluetoothService = "bluetooth";
+        public const string ConnectivityService = "connectivity";
+        public const string InputMethodService = "input_method";
+        public const string KeyguardService = "keyguard";
+        public const string LayoutInflaterService = "layout_inflater";
+        public const string NotificationService = "notification";
+        public const string TelecomService = "telecom";
+        public const string TelephonyService = "phone";
+        public const string WindowService = "window";
 
         protected Context()
         {
@@ -31,7 +41,15 @@ namespace Android.Content
 
         public virtual Java.IO.File FilesDir => ApplicationContext.FilesDir;
 
+        public virtual Java.IO.File CacheDir => ApplicationContext.CacheDir;
+
         public virtual Resources Resources => ApplicationContext.Resources;
+
+        public virtual AssetManager Assets => ApplicationContext.Assets;
+
+        public virtual ContentResolver ContentResolver => ApplicationContext.ContentResolver;
+
+        public virtual ApplicationInfo ApplicationInfo => ApplicationContext.ApplicationInfo;
 
         public virtual Looper MainLooper => Looper.MainLooper;
 
@@ -56,6 +74,8 @@ namespace Android.Content
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) =>
             ApplicationContext.RegisterReceiver(receiver, filter);
 
+        public virtual void UnregisterReceiver(BroadcastReceiver receiver) => ApplicationContext.UnregisterReceiver(receiver);
+
         public virtual void SendBroadcast(Intent intent) => ApplicationContext.SendBroadcast(intent);
 
         public virtual void StartActivity(Intent intent) => ApplicationContext.StartActivity(intent);
@@ -63,6 +83,8 @@ namespace Android.Content
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
 
         public virtual ComponentName StartService(Intent intent) => ApplicationContext.StartService(intent);
+
+        public ComponentName StartForegroundService(Intent service) => StartService(service);
 
         public virtual bool StopService(Intent intent) => ApplicationContext.StopService(intent);
 

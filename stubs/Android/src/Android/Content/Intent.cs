@@ -1,5 +1,7 @@
 // Stand-in for Mono.Android (not served): Android.Content.Intent, an action or a component with extras.
 using System;
+using System.Collections.Generic;
+using Android.App;
 using Android.OS;
 
 namespace Android.Content
@@ -12,6 +14,7 @@ namespace Android.Content
         public const string ActionSendto = "android.intent.action.SENDTO";
         public const string ActionDial = "android.intent.action.DIAL";
         public const string ActionCall = "android.intent.action.CALL";
+        public const string ActionCloseSystemDialogs = "android.intent.action.CLOSE_SYSTEM_DIALOGS";
         public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
@@ -46,6 +49,11 @@ namespace Android.Content
             SetClass(packageContext, type);
         }
 
+        public Intent(Context packageContext, Java.Lang.Class cls)
+        {
+            SetClass(packageContext, cls);
+        }
+
         public Intent(Intent other)
         {
             Action = other.Action;
@@ -53,6 +61,8 @@ namespace Android.Content
             Type = other.Type;
             Flags = other.Flags;
             Component = other.Component;
+            Package = other.Package;
+            Categories = new HashSet<string>(other.Categories);
             _extras = new Bundle(other._extras);
         }
 
@@ -65,6 +75,10 @@ namespace Android.Content
         public ActivityFlags Flags { get; set; }
 
         public ComponentName Component { get; set; }
+
+        public string Package { get; private set; }
+
+        public ICollection<string> Categories { get; private set; } = new HashSet<string>();
 
         public Bundle Extras => _extras.IsEmpty ? null : new Bundle(_extras);
 
@@ -98,11 +112,31 @@ namespace Android.Content
             return this;
         }
 
-        public Intent SetClass(Context packageContext, Type type)
+        public Intent SetClass(Context packageContext, Type type) => SetClass(packageContext, Java.Lang.Class.FromType(type));
+
+        public Intent SetClass(Context packageContext, Java.Lang.Class cls)
         {
-            Component = new ComponentName(packageContext?.PackageName, type.FullName);
+            Component = new ComponentName(packageContext?.PackageName, cls.Name);
             return this;
         }
+
+        public Intent SetPackage(string packageName)
+        {
+            Package = packageName;
+            return this;
+        }
+
+        public Intent AddCategory(string category)
+        {
+            Categories.Add(category);
+            return this;
+        }
+
+        /// <summary>
+        /// The app is the only app on the host: an intent resolves only to a class of its own.
+        /// </summary>
+        public ComponentName ResolveActivity(PM.PackageManager pm) =>
+            Component != null && Component.PackageName == Application.Context.PackageName ? Component : null;
 
         public Intent SetComponent(ComponentName component)
         {

@@ -7,5 +7,7 @@ namespace Android.Runtime
     public sealed class PreserveAttribute : Attribute
     {
         public bool AllMembers { get; set; }
+
+        public bool Conditional { get; set; }
     }
 }

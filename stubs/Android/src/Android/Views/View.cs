@@ -24,6 +24,7 @@ namespace Android.Views
         private IOnClickListener _onClickListener;
         private IOnTouchListener _onTouchListener;
         private Drawable _background;
+        private ViewPropertyAnimator _animator;
 
         public View(Context context)
         {
@@ -51,6 +52,8 @@ namespace Android.Views
         public event EventHandler<LongClickEventArgs> LongClick;
 
         public event EventHandler<TouchEventArgs> Touch;
+
+        public event EventHandler<LayoutChangeEventArgs> LayoutChange;
 
         public interface IOnClickListener
         {
@@ -223,6 +226,26 @@ namespace Android.Views
             }
         }
 
+        public Animations.Animation Animation { get; private set; }
+
+        /// <summary>
+        /// One animator per view, as on Android: a new Animate() call goes on with it.
+        /// </summary>
+        public ViewPropertyAnimator Animate() => _animator ??= new ViewPropertyAnimator(this);
+
+        public void StartAnimation(Animations.Animation animation)
+        {
+            Animation?.Stop();
+            Animation = animation;
+            animation.Run();
+        }
+
+        public void ClearAnimation()
+        {
+            Animation?.Stop();
+            Animation = null;
+        }
+
         public Java.Lang.Object GetTag(int key) => _keyedTags.TryGetValue(key, out var tag) ? tag : null;
 
         public void SetTag(int key, Java.Lang.Object tag) => _keyedTags[key] = tag;
@@ -371,6 +394,7 @@ namespace Android.Views
         public virtual void Layout(int l, int t, int r, int b)
         {
             var changed = l != Left || t != Top || r != Right || b != Bottom;
+            var oldBounds = (Left, Top, Right, Bottom);
             var oldWidth = Width;
             var oldHeight = Height;
             Left = l;
@@ -384,6 +408,7 @@ namespace Android.Views
 
             OnLayout(changed, l, t, r, b);
             IsLayoutRequested = false;
+            LayoutChange?.Invoke(this, new LayoutChangeEventArgs(this, l, t, r, b, oldBounds.Left, oldBounds.Top, oldBounds.Right, oldBounds.Bottom));
         }
 
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom)
@@ -490,6 +515,40 @@ namespace Android.Views
             }
 
             public bool Handled { get; set; }
+        }
+
+        public class LayoutChangeEventArgs : EventArgs
+        {
+            public LayoutChangeEventArgs(View v, int left, int top, int right, int bottom, int oldLeft, int oldTop, int oldRight, int oldBottom)
+            {
+                V = v;
+                Left = left;
+                Top = top;
+                Right = right;
+                Bottom = bottom;
+                OldLeft = oldLeft;
+                OldTop = oldTop;
+                OldRight = oldRight;
+                OldBottom = oldBottom;
+            }
+
+            public View V { get; }
+
+            public int Left { get; }
+
+            public int Top { get; }
+
+            public int Right { get; }
+
+            public int Bottom { get; }
+
+            public int OldLeft { get; }
+
+            public int OldTop { get; }
+
+            public int OldRight { get; }
+
+            public int OldBottom { get; }
         }
 
         public class TouchEventArgs : EventArgs

@@ -30,5 +30,16 @@ namespace Java.Lang
         protected virtual void Dispose(bool disposing)
         {
         }
+
+        /// <summary>
+        /// A boxed Java number read as a .NET number; any other object does not convert.
+        /// </summary>
+        public static explicit operator float(Object value) => ((Number)value).FloatValue();
+
+        public static explicit operator int(Object value) => ((Number)value).IntValue();
+
+        public static explicit operator double(Object value) => ((Number)value).DoubleValue();
+
+        public static explicit operator long(Object value) => ((Number)value).LongValue();
     }
 }

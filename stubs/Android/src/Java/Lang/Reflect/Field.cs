@@ -14,8 +14,17 @@ namespace Java.Lang.Reflect
         }
 
         /// <summary>
+        /// .NET reflection reaches private fields without being asked, so this only keeps the flag.
+        /// </summary>
+        public bool Accessible { get; set; }
+
+        /// <summary>
         /// The receiver is null for a static field.
         /// </summary>
         public int GetInt(object receiver) => Convert.ToInt32(_field.GetValue(receiver));
+
+        public Object Get(Object receiver) => (Object)_field.GetValue(receiver);
+
+        public void Set(Object receiver, Object value) => _field.SetValue(receiver, value);
     }
 }

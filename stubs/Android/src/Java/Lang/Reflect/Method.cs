@@ -12,6 +12,8 @@ namespace Java.Lang.Reflect
             _method = method;
         }
 
+        public bool Accessible { get; set; }
+
         public object Invoke(object receiver, params object[] args) => _method.Invoke(receiver, args);
     }
 }

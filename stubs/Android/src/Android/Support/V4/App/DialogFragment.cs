@@ -8,6 +8,8 @@ using Android.Views;
 
 namespace Android.Support.V4.App
 {
+    using View = Android.Views.View;
+
     /// <summary>
     /// Its view goes into the dialog it makes; the dialog shows while the fragment is started and
     /// is dismissed with its view.

@@ -9,6 +9,8 @@ using Android.Views;
 
 namespace Android.Support.V4.App
 {
+    using View = Android.Views.View;
+
     /// <summary>
     /// Its fragment manager brings it through its life: attach, create, create view, view
     /// created, activity created, start, resume, and back through pause, stop, destroy view,

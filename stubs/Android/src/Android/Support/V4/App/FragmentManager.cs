@@ -7,6 +7,8 @@ using Android.Views;
 
 namespace Android.Support.V4.App
 {
+    using View = Android.Views.View;
+
     /// <summary>
     /// Keeps the fragments added to its host in order and brings each to the host's state.
     /// Committed transactions run on the main thread, in order; those added to the back stack are

@@ -1,0 +1,8 @@
+// Stand-in for Mono.Android (not served): Android.Graphics.Drawables.AnimationDrawable, frames shown one after another.
+
+namespace Android.Graphics.Drawables
+{
+    public class AnimationDrawable : DrawableContainer
+    {
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for Mono.Android (not served): Android.Graphics.SurfaceTexture, images from a stream, as a texture.
+
+namespace Android.Graphics
+{
+    public class SurfaceTexture : Java.Lang.Object
+    {
+    }
+}
