@@ -62,6 +62,14 @@ namespace Android.App
 
         public ScreenOrientation RequestedOrientation { get; set; }
 
+        public IWindowManager WindowManager { get; } = new WindowManager();
+
+        public string Title { get; set; } = string.Empty;
+
+        public bool IsTaskInBack { get; private set; }
+
+        public bool MoveTaskToBack(bool nonRoot) => IsTaskInBack = true;
+
         public View CurrentFocus => Window.DecorView.FindViewTraversal(v => v.IsFocused);
 
         public virtual void SetContentView(int layoutResID)

@@ -59,6 +59,8 @@ namespace Android.App
 
         public T FindViewById<T>(int id) where T : View => FindViewById(id) as T;
 
+        public bool RequestWindowFeature(int featureId) => Window.RequestFeature((WindowFeatures)featureId);
+
         public void SetCancelable(bool flag) => Cancelable = flag;
 
         public void SetCanceledOnTouchOutside(bool cancel) => CanceledOnTouchOutside = cancel;

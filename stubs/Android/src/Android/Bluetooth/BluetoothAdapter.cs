@@ -11,6 +11,7 @@ namespace Android.Bluetooth
     {
         public const string ActionStateChanged = "android.bluetooth.adapter.action.STATE_CHANGED";
         public const string ActionConnectionStateChanged = "android.bluetooth.adapter.action.CONNECTION_STATE_CHANGED";
+        public const string ActionRequestEnable = "android.bluetooth.adapter.action.REQUEST_ENABLE";
 
         /// <summary>
         /// The last PSM handed out; LE dynamic PSMs start at 0x80.
@@ -22,6 +23,16 @@ namespace Android.Bluetooth
         }
 
         public State State => State.On;
+
+        /// <summary>
+        /// The adapter of the host's Bluetooth service.
+        /// </summary>
+        public static BluetoothAdapter DefaultAdapter => ((BluetoothManager)App.Application.Context.GetSystemService(Content.Context.BluetoothService)).Adapter;
+
+        /// <summary>
+        /// The adapter is on already.
+        /// </summary>
+        public bool Enable() => true;
 
         public BluetoothLeScanner BluetoothLeScanner { get; } = new BluetoothLeScanner();
 

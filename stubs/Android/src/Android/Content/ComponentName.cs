@@ -9,6 +9,10 @@ namespace Android.Content
             ClassName = className;
         }
 
+        public ComponentName(Context pkg, string className) : this(pkg.PackageName, className)
+        {
+        }
+
         public string PackageName { get; }
 
         public string ClassName { get; }

@@ -25,6 +25,13 @@ namespace Android.Graphics
 
         public void Recycle() => IsRecycled = true;
 
+        /// <summary>
+        /// The host keeps no pixels, so there is nothing to fill.
+        /// </summary>
+        public void EraseColor(int c)
+        {
+        }
+
         public sealed class Config : Java.Lang.Object
         {
             public static readonly Config Argb8888 = new Config();

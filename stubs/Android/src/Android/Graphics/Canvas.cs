@@ -86,6 +86,18 @@ namespace Android.Graphics
         {
         }
 
+        public void DrawPaint(Paint paint)
+        {
+        }
+
+        public void DrawLines(float[] pts, int offset, int count, Paint paint)
+        {
+        }
+
+        public Bitmap Bitmap { get; private set; }
+
+        public void SetBitmap(Bitmap bitmap) => Bitmap = bitmap;
+
         public void DrawRect(Rect rect, Paint paint)
         {
         }

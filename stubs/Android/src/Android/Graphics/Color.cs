@@ -42,6 +42,45 @@ namespace Android.Graphics
 
         public byte B { get; set; }
 
+        public static Color AliceBlue => new Color(unchecked((int)0xFFF0F8FF));
+
+        /// <summary>
+        /// Hue in degrees, saturation and brightness (lightness) from 0 to 1, as HSL.
+        /// </summary>
+        public float GetHue()
+        {
+            float r = R / 255f, g = G / 255f, b = B / 255f;
+            float max = Math.Max(r, Math.Max(g, b)), min = Math.Min(r, Math.Min(g, b));
+            if (max == min)
+            {
+                return 0f;
+            }
+
+            var delta = max - min;
+            var hue = max == r ? (g - b) / delta : max == g ? 2f + (b - r) / delta : 4f + (r - g) / delta;
+            hue *= 60f;
+            return hue < 0f ? hue + 360f : hue;
+        }
+
+        public float GetSaturation()
+        {
+            float r = R / 255f, g = G / 255f, b = B / 255f;
+            float max = Math.Max(r, Math.Max(g, b)), min = Math.Min(r, Math.Min(g, b));
+            if (max == min)
+            {
+                return 0f;
+            }
+
+            var lightness = (max + min) / 2f;
+            return lightness <= 0.5f ? (max - min) / (max + min) : (max - min) / (2f - max - min);
+        }
+
+        public float GetBrightness()
+        {
+            float r = R / 255f, g = G / 255f, b = B / 255f;
+            return (Math.Max(r, Math.Max(g, b)) + Math.Min(r, Math.Min(g, b))) / 2f;
+        }
+
         public static Color Transparent => new Color(0);
 
         public static Color Black => new Color(unchecked((int)0xFF000000));

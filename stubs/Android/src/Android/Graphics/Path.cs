@@ -37,6 +37,10 @@ namespace Android.Graphics
 
         public void AddRoundRect(RectF rect, float[] radii, Direction dir) => IsEmpty = false;
 
+        public void AddOval(float left, float top, float right, float bottom, Direction dir) => IsEmpty = false;
+
+        public void AddPath(Path src) => IsEmpty &= src.IsEmpty;
+
         public void AddCircle(float x, float y, float radius, Direction dir) => IsEmpty = false;
 
         public void AddArc(RectF oval, float startAngle, float sweepAngle) => IsEmpty = false;

@@ -13,6 +13,8 @@ namespace Android.Graphics
 
         public static Typeface DefaultBold { get; } = new Typeface("sans-serif", TypefaceStyle.Bold);
 
+        public static Typeface SansSerif { get; } = new Typeface("sans-serif", TypefaceStyle.Normal);
+
         public string FamilyName { get; }
 
         public TypefaceStyle Style { get; }

@@ -12,6 +12,12 @@ namespace Android.OS
 
         public static string RadioVersion => null;
 
+        public static string Hardware => Environment.OSVersion.Platform.ToString().ToLowerInvariant();
+
+        public static string Id => Environment.OSVersion.Version.ToString();
+
+        public static string Fingerprint => $"host/{Model}/{Id}:{VERSION.Release}/{Id}/{VERSION.Sdk}:user/release-keys";
+
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Tiramisu;

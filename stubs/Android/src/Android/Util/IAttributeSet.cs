@@ -5,6 +5,8 @@ namespace Android.Util
     {
         int AttributeCount { get; }
 
+        int StyleAttribute { get; }
+
         string GetAttributeName(int index);
 
         string GetAttributeValue(int index);

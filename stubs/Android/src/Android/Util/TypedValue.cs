@@ -3,6 +3,8 @@ namespace Android.Util
 {
     public class TypedValue : Java.Lang.Object
     {
+        public float Float { get; set; }
+
         public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics)
         {
             switch (unit)

@@ -6,5 +6,7 @@ namespace Android.Views
         IViewParent Parent { get; }
 
         void RequestLayout();
+
+        void RequestDisallowInterceptTouchEvent(bool disallowIntercept);
     }
 }

@@ -30,6 +30,13 @@ namespace Android.Views
 
         public int PointerCount => 1;
 
+        /// <summary>
+        /// The host's touches have one pointer, with id 0.
+        /// </summary>
+        public int ActionIndex => 0;
+
+        public int GetPointerId(int pointerIndex) => 0;
+
         public float GetX(int pointerIndex) => X;
 
         public float GetY(int pointerIndex) => Y;

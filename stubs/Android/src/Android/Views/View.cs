@@ -25,6 +25,7 @@ namespace Android.Views
         private IOnTouchListener _onTouchListener;
         private Drawable _background;
         private ViewPropertyAnimator _animator;
+        private ViewTreeObserver _treeObserver;
 
         public View(Context context)
         {
@@ -409,6 +410,10 @@ namespace Android.Views
             OnLayout(changed, l, t, r, b);
             IsLayoutRequested = false;
             LayoutChange?.Invoke(this, new LayoutChangeEventArgs(this, l, t, r, b, oldBounds.Left, oldBounds.Top, oldBounds.Right, oldBounds.Bottom));
+            if (Parent == null)
+            {
+                _treeObserver?.DispatchOnGlobalLayout();
+            }
         }
 
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom)
@@ -576,6 +581,109 @@ namespace Android.Views
             public static int GetSize(int measureSpec) => measureSpec & ~ModeMask;
 
             public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & ~ModeMask) | ((int)mode & ModeMask);
+        }
+
+        public event EventHandler<KeyEventArgs> KeyPress;
+
+        public ViewTreeObserver ViewTreeObserver => Parent is View parent ? parent.ViewTreeObserver : _treeObserver ??= new ViewTreeObserver();
+
+        public StatusBarVisibility SystemUiVisibility { get; set; }
+
+        public bool DuplicateParentStateEnabled { get; set; }
+
+        public bool ClipToOutline { get; set; }
+
+        public bool KeepScreenOn { get; set; }
+
+        public bool VerticalScrollBarEnabled { get; set; }
+
+        public bool VerticalFadingEdgeEnabled { get; set; }
+
+        public bool ScrollbarFadingEnabled { get; set; } = true;
+
+        public LayerType LayerType { get; private set; }
+
+        public bool WillNotDraw { get; private set; }
+
+        public void SetLayerType(LayerType layerType, Paint paint) => LayerType = layerType;
+
+        public void SetWillNotDraw(bool willNotDraw) => WillNotDraw = willNotDraw;
+
+        public float GetX() => X;
+
+        public float GetY() => Y;
+
+        public void SetX(float x) => X = x;
+
+        public void SetY(float y) => Y = y;
+
+        /// <summary>
+        /// The host's window fills the screen from its top left corner, so a view is at the same
+        /// place in the window and on the screen: the sum of its and its parents' positions.
+        /// </summary>
+        public void GetLocationInWindow(int[] outLocation)
+        {
+            float x = 0, y = 0;
+            for (var view = this; view != null; view = view.Parent as View)
+            {
+                x += view.X;
+                y += view.Y;
+            }
+
+            outLocation[0] = (int)x;
+            outLocation[1] = (int)y;
+        }
+
+        public void GetLocationOnScreen(int[] outLocation) => GetLocationInWindow(outLocation);
+
+        /// <summary>
+        /// The host has no vibrator: the feedback is done when the view allows it.
+        /// </summary>
+        public bool PerformHapticFeedback(FeedbackConstants feedbackConstant, FeedbackFlags flags) => Enabled;
+
+        /// <summary>
+        /// Runs the KeyPress handlers, and tells whether one took the key.
+        /// </summary>
+        public bool DispatchKeyEvent(KeyEvent e)
+        {
+            var handlers = KeyPress;
+            if (handlers == null)
+            {
+                return false;
+            }
+
+            var args = new KeyEventArgs(true, e.KeyCode, e);
+            handlers(this, args);
+            return args.Handled;
+        }
+
+        protected virtual void DrawableStateChanged()
+        {
+        }
+
+        /// <summary>
+        /// A plain view has no state of its own to keep.
+        /// </summary>
+        protected virtual IParcelable OnSaveInstanceState() => null;
+
+        protected virtual void OnRestoreInstanceState(IParcelable state)
+        {
+        }
+
+        public class KeyEventArgs : EventArgs
+        {
+            public KeyEventArgs(bool handled, Keycode keyCode, KeyEvent e)
+            {
+                Handled = handled;
+                KeyCode = keyCode;
+                Event = e;
+            }
+
+            public bool Handled { get; set; }
+
+            public Keycode KeyCode { get; }
+
+            public KeyEvent Event { get; }
         }
     }
 }

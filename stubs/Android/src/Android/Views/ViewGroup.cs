@@ -45,6 +45,21 @@ namespace Android.Views
 
         public bool ClipToPadding { get; set; } = true;
 
+        public void SetClipChildren(bool clipChildren) => ClipChildren = clipChildren;
+
+        public void SetClipToPadding(bool clipToPadding) => ClipToPadding = clipToPadding;
+
+        public bool DisallowInterceptTouchEvent { get; private set; }
+
+        /// <summary>
+        /// A child asks its parents not to take the touches it is handling.
+        /// </summary>
+        public virtual void RequestDisallowInterceptTouchEvent(bool disallowIntercept)
+        {
+            DisallowInterceptTouchEvent = disallowIntercept;
+            Parent?.RequestDisallowInterceptTouchEvent(disallowIntercept);
+        }
+
         public virtual View GetChildAt(int index) => index >= 0 && index < _children.Count ? _children[index] : null;
 
         public int IndexOfChild(View child) => _children.IndexOf(child);

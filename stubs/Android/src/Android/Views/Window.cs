@@ -35,5 +35,27 @@ namespace Android.Views
         public void SetSoftInputMode(SoftInput mode) => Attributes.SoftInputMode = mode;
 
         public View FindViewById(int id) => DecorView.FindViewById(id);
+
+        public Graphics.Drawables.Drawable BackgroundDrawable { get; private set; }
+
+        public int StatusBarColor { get; private set; }
+
+        public int NavigationBarColor { get; private set; }
+
+        public bool RequestFeature(WindowFeatures featureId) => true;
+
+        public void SetBackgroundDrawable(Graphics.Drawables.Drawable drawable) => BackgroundDrawable = drawable;
+
+        public void SetGravity(GravityFlags gravity) => Attributes.Gravity = gravity;
+
+        public void SetLayout(int width, int height)
+        {
+            Attributes.Width = width;
+            Attributes.Height = height;
+        }
+
+        public void SetStatusBarColor(Graphics.Color color) => StatusBarColor = color;
+
+        public void SetNavigationBarColor(Graphics.Color color) => NavigationBarColor = color;
     }
 }

@@ -15,6 +15,12 @@ namespace Android.Views
 
         public float DimAmount { get; set; }
 
+        public int WindowAnimations { get; set; }
+
+        public float HorizontalMargin { get; set; }
+
+        public float VerticalMargin { get; set; }
+
         public int X { get; set; }
 
         public int Y { get; set; }

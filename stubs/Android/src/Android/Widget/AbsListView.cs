@@ -65,5 +65,28 @@ namespace Android.Widget
             LinearStack.Measure(this, true, widthMeasureSpec, heightMeasureSpec, SetMeasuredDimension);
 
         protected override void OnLayout(bool changed, int l, int t, int r, int b) => LinearStack.Layout(this, true);
+
+        public interface IOnScrollListener
+        {
+            void OnScroll(AbsListView view, int firstVisibleItem, int visibleItemCount, int totalItemCount);
+
+            void OnScrollStateChanged(AbsListView view, [GeneratedEnum] ScrollState scrollState);
+        }
+
+        public ChoiceMode ChoiceMode { get; set; }
+
+        /// <summary>
+        /// The host shows every item at once, so the list never scrolls.
+        /// </summary>
+        public bool CanScrollList(int direction) => false;
+
+        /// <summary>
+        /// The listener hears where the list stands: all its items in view, from the first.
+        /// </summary>
+        public void SetOnScrollListener(IOnScrollListener l) => l?.OnScroll(this, 0, ChildCount, _adapter?.Count ?? 0);
+
+        public void SmoothScrollToPosition(int position)
+        {
+        }
     }
 }

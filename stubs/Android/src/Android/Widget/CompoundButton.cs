@@ -23,5 +23,48 @@ namespace Android.Widget
         protected CompoundButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
+
+        private bool _checked;
+
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        public virtual bool Checked
+        {
+            get => _checked;
+            set
+            {
+                if (_checked == value)
+                {
+                    return;
+                }
+
+                _checked = value;
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(this, value));
+            }
+        }
+
+        public virtual void Toggle() => Checked = !Checked;
+
+        /// <summary>
+        /// A click turns the button over before the click handlers run.
+        /// </summary>
+        public override bool PerformClick()
+        {
+            Toggle();
+            return base.PerformClick();
+        }
+
+        public class CheckedChangeEventArgs : EventArgs
+        {
+            public CheckedChangeEventArgs(CompoundButton buttonView, bool isChecked)
+            {
+                ButtonView = buttonView;
+                IsChecked = isChecked;
+            }
+
+            public CompoundButton ButtonView { get; }
+
+            public bool IsChecked { get; }
+        }
     }
 }

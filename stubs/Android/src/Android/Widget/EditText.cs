@@ -27,5 +27,22 @@ namespace Android.Widget
         {
             Focusable = true;
         }
+
+        public int SelectionStart { get; private set; }
+
+        public int SelectionEnd { get; private set; }
+
+        /// <summary>
+        /// Puts the cursor at the index; an index outside the text throws, as on Android.
+        /// </summary>
+        public void SetSelection(int index)
+        {
+            if (index < 0 || index > Length())
+            {
+                throw new Java.Lang.IndexOutOfBoundsException("setSelection " + index + " out of bounds");
+            }
+
+            SelectionStart = SelectionEnd = index;
+        }
     }
 }

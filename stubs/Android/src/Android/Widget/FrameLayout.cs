@@ -66,5 +66,9 @@ namespace Android.Widget
 
             public GravityFlags Gravity { get; set; } = (GravityFlags)(-1);
         }
+
+        public GravityFlags ForegroundGravity { get; private set; }
+
+        public void SetForegroundGravity(GravityFlags foregroundGravity) => ForegroundGravity = foregroundGravity;
     }
 }

@@ -47,5 +47,38 @@ namespace Android.Widget
         public virtual void SetImageBitmap(Bitmap bm) => SetImageDrawable(bm == null ? null : new BitmapDrawable(Resources, bm));
 
         protected override void OnDraw(Canvas canvas) => Drawable?.Draw(canvas);
+
+        public ScaleType GetScaleType() => _scaleType;
+
+        private ScaleType _scaleType = ScaleType.FitCenter;
+
+        public void SetScaleType(ScaleType scaleType) => _scaleType = scaleType;
+
+        /// <summary>
+        /// Tints the image with the colour.
+        /// </summary>
+        public void SetColorFilter(Color color, PorterDuff.Mode mode) => SetColorFilter(new PorterDuffColorFilter(color, mode));
+
+        public void SetColorFilter(ColorFilter cf)
+        {
+            ColorFilter = cf;
+            Drawable?.SetColorFilter(cf);
+        }
+
+        public ColorFilter ColorFilter { get; private set; }
+
+        public sealed class ScaleType : Java.Lang.Object
+        {
+            public static readonly ScaleType Center = new ScaleType();
+            public static readonly ScaleType CenterCrop = new ScaleType();
+            public static readonly ScaleType CenterInside = new ScaleType();
+            public static readonly ScaleType FitCenter = new ScaleType();
+            public static readonly ScaleType FitXy = new ScaleType();
+            public static readonly ScaleType Matrix = new ScaleType();
+
+            private ScaleType()
+            {
+            }
+        }
     }
 }

@@ -4,6 +4,7 @@ using Android.Content;
 using Android.Runtime;
 using Android.Util;
 using Android.Views;
+using Android.Graphics.Drawables;
 
 namespace Android.Widget
 {
@@ -84,5 +85,11 @@ namespace Android.Widget
 
             public GravityFlags Gravity { get; set; } = (GravityFlags)(-1);
         }
+
+        public Drawable DividerDrawable { get; private set; }
+
+        public void SetDividerDrawable(Drawable divider) => DividerDrawable = divider;
+
+        public ShowDividers ShowDividers { get; set; }
     }
 }

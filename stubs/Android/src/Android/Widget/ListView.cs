@@ -3,6 +3,7 @@ using System;
 using Android.Content;
 using Android.Runtime;
 using Android.Util;
+using Android.Graphics.Drawables;
 
 namespace Android.Widget
 {
@@ -23,5 +24,11 @@ namespace Android.Widget
         protected ListView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
+
+        public Drawable Divider { get; set; }
+
+        public int DividerHeight { get; set; }
+
+        public Drawable OverscrollFooter { get; set; }
     }
 }

@@ -3,6 +3,7 @@ using System;
 using Android.Content;
 using Android.Runtime;
 using Android.Util;
+using Android.Graphics.Drawables;
 
 namespace Android.Widget
 {
@@ -21,6 +22,34 @@ namespace Android.Widget
         }
 
         protected ProgressBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
+        private int _progress;
+
+        public int Max { get; set; } = 100;
+
+        public virtual int Progress
+        {
+            get => _progress;
+            set
+            {
+                var progress = Math.Clamp(value, 0, Max);
+                if (progress == _progress)
+                {
+                    return;
+                }
+
+                _progress = progress;
+                OnProgressChanged(progress);
+            }
+        }
+
+        public bool Indeterminate { get; set; }
+
+        public Drawable ProgressDrawable { get; set; }
+
+        internal virtual void OnProgressChanged(int progress)
         {
         }
     }

@@ -23,5 +23,42 @@ namespace Android.Widget
         protected RadioGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
+
+        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
+
+        public int CheckedRadioButtonId { get; private set; } = NoId;
+
+        /// <summary>
+        /// Checks the radio button of that id, unchecks the others.
+        /// </summary>
+        public void Check(int id)
+        {
+            for (var i = 0; i < ChildCount; i++)
+            {
+                if (GetChildAt(i) is RadioButton button)
+                {
+                    button.Checked = button.Id == id;
+                }
+            }
+
+            if (CheckedRadioButtonId != id)
+            {
+                CheckedRadioButtonId = id;
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(this, id));
+            }
+        }
+
+        public new class CheckedChangeEventArgs : EventArgs
+        {
+            public CheckedChangeEventArgs(RadioGroup group, int checkedId)
+            {
+                Group = group;
+                CheckedId = checkedId;
+            }
+
+            public RadioGroup Group { get; }
+
+            public int CheckedId { get; }
+        }
     }
 }

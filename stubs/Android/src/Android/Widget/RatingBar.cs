@@ -23,5 +23,40 @@ namespace Android.Widget
         protected RatingBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
+
+        private float _rating;
+
+        public event EventHandler<RatingBarChangeEventArgs> RatingBarChange;
+
+        public float Rating
+        {
+            get => _rating;
+            set
+            {
+                if (_rating.Equals(value))
+                {
+                    return;
+                }
+
+                _rating = value;
+                RatingBarChange?.Invoke(this, new RatingBarChangeEventArgs(this, value, false));
+            }
+        }
+
+        public class RatingBarChangeEventArgs : EventArgs
+        {
+            public RatingBarChangeEventArgs(RatingBar ratingBar, float rating, bool fromUser)
+            {
+                RatingBar = ratingBar;
+                Rating = rating;
+                FromUser = fromUser;
+            }
+
+            public RatingBar RatingBar { get; }
+
+            public float Rating { get; }
+
+            public bool FromUser { get; }
+        }
     }
 }

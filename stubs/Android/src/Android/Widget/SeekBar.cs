@@ -23,5 +23,25 @@ namespace Android.Widget
         protected SeekBar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
+
+        public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
+
+        internal override void OnProgressChanged(int progress) => ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, progress, false));
+
+        public class ProgressChangedEventArgs : EventArgs
+        {
+            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser)
+            {
+                SeekBar = seekBar;
+                Progress = progress;
+                FromUser = fromUser;
+            }
+
+            public SeekBar SeekBar { get; }
+
+            public int Progress { get; }
+
+            public bool FromUser { get; }
+        }
     }
 }

@@ -3,6 +3,8 @@ using System;
 using Android.Content;
 using Android.Runtime;
 using Android.Util;
+using Android.Content.Res;
+using Android.Graphics.Drawables;
 
 namespace Android.Widget
 {
@@ -23,5 +25,11 @@ namespace Android.Widget
         protected Switch(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
+
+        public Drawable ThumbDrawable { get; set; } = new ColorDrawable();
+
+        public Drawable TrackDrawable { get; set; } = new ColorDrawable();
+
+        public ColorStateList TrackTintList { get; set; }
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using Android.App;
 using Android.Content;
+using Android.Content.Res;
 using Android.Graphics;
 using Android.Runtime;
 using Android.Text;
@@ -53,6 +54,12 @@ namespace Android.Widget
         {
             var old = _text;
             var now = text ?? string.Empty;
+            foreach (var filter in _filters)
+            {
+                now = filter.Filter(now);
+            }
+
+            TextFormatted = null;
             BeforeTextChanged?.Invoke(this, new TextChangedEventArgs(old, 0, old.Length, now.Length));
             _text = now;
             OnTextChanged(now, 0, old.Length, now.Length);
@@ -63,17 +70,121 @@ namespace Android.Widget
 
         public void SetText(int resId) => SetText(Context.GetString(resId));
 
+        /// <summary>
+        /// Styled text: the view keeps it and shows its characters.
+        /// </summary>
+        public void SetText(Java.Lang.ICharSequence text, BufferType type)
+        {
+            SetText(text?.ToString());
+            TextFormatted = text;
+        }
+
+        public Java.Lang.ICharSequence TextFormatted { get; private set; }
+
+        public int Length() => Text.Length;
+
         public virtual string Hint { get; set; }
 
-        public float TextSize { get; set; } = 14f * Application.Context.Resources.DisplayMetrics.ScaledDensity;
+        /// <summary>
+        /// Read in pixels, set in scaled pixels (sp), as on Android.
+        /// </summary>
+        public float TextSize
+        {
+            get => Paint.TextSize;
+            set => SetTextSize(ComplexUnitType.Sp, value);
+        }
 
-        public void SetTextSize(ComplexUnitType unit, float size) => TextSize = TypedValue.ApplyDimension(unit, size, Resources.DisplayMetrics);
+        public void SetTextSize(ComplexUnitType unit, float size) => Paint.TextSize = TypedValue.ApplyDimension(unit, size, Resources.DisplayMetrics);
 
         public int CurrentTextColor { get; private set; } = Color.Black;
 
-        public void SetTextColor(Color color) => CurrentTextColor = color;
+        public void SetTextColor(Color color)
+        {
+            CurrentTextColor = color;
+            TextColors = ColorStateList.ValueOf(color);
+        }
 
-        public Typeface Typeface { get; set; } = Typeface.Default;
+        public void SetTextColor(ColorStateList colors)
+        {
+            TextColors = colors;
+            CurrentTextColor = colors.DefaultColor;
+        }
+
+        public ColorStateList TextColors { get; private set; } = ColorStateList.ValueOf(Color.Black);
+
+        public int CurrentHintTextColor { get; private set; } = Color.Gray;
+
+        public void SetHintTextColor(Color color) => CurrentHintTextColor = color;
+
+        public TextUtils.TruncateAt Ellipsize { get; set; }
+
+        public int MaxLines { get; private set; } = int.MaxValue;
+
+        public void SetMaxLines(int maxLines) => MaxLines = maxLines;
+
+        public bool IsSingleLine { get; private set; }
+
+        public void SetSingleLine(bool singleLine)
+        {
+            IsSingleLine = singleLine;
+            MaxLines = singleLine ? 1 : int.MaxValue;
+        }
+
+        public bool IsAllCaps { get; private set; }
+
+        public void SetAllCaps(bool allCaps) => IsAllCaps = allCaps;
+
+        public float LineSpacingExtra { get; private set; }
+
+        public float LineSpacingMultiplier { get; private set; } = 1f;
+
+        public void SetLineSpacing(float add, float mult)
+        {
+            LineSpacingExtra = add;
+            LineSpacingMultiplier = mult;
+        }
+
+        public bool IncludeFontPadding { get; private set; } = true;
+
+        public void SetIncludeFontPadding(bool includepad) => IncludeFontPadding = includepad;
+
+        public bool HorizontallyScrolling { get; private set; }
+
+        public void SetHorizontallyScrolling(bool whether) => HorizontallyScrolling = whether;
+
+        public void SetMinHeight(int minPixels) => SetMinimumHeight(minPixels);
+
+        public InputTypes InputType { get; set; }
+
+        public Text.Method.IMovementMethod MovementMethod { get; set; }
+
+        public Scroller Scroller { get; private set; }
+
+        public void SetScroller(Scroller s) => Scroller = s;
+
+        private IInputFilter[] _filters = new IInputFilter[0];
+
+        /// <summary>
+        /// Text set later is cut by the filters; the host takes length filters.
+        /// </summary>
+        public void SetFilters(IInputFilter[] filters) => _filters = filters ?? new IInputFilter[0];
+
+        public IInputFilter[] GetFilters() => _filters;
+
+        public TextPaint Paint { get; } = new TextPaint { TextSize = 14f * Application.Context.Resources.DisplayMetrics.ScaledDensity, Typeface = Typeface.Default };
+
+        public enum BufferType
+        {
+            Normal = 0,
+            Spannable = 1,
+            Editable = 2,
+        }
+
+        public Typeface Typeface
+        {
+            get => Paint.Typeface;
+            set => Paint.SetTypeface(value);
+        }
 
         public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = Typeface.Create(tf, style);
 

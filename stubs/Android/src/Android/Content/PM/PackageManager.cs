@@ -20,6 +20,23 @@ namespace Android.Content.PM
         }
 
         /// <summary>
+        /// Only the app itself is installed; for any other name this throws, as Android does for a
+        /// package it does not have.
+        /// </summary>
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) =>
+            packageName == App.Application.Context.PackageName ? new PackageInfo(App.Application.Context) : throw new NameNotFoundException(packageName);
+
+        public Intent GetLaunchIntentForPackage(string packageName) =>
+            packageName == App.Application.Context.PackageName ? new Intent(Intent.ActionMain).SetPackage(packageName) : null;
+
+        public class NameNotFoundException : Android.Util.AndroidException
+        {
+            public NameNotFoundException(string name) : base(name)
+            {
+            }
+        }
+
+        /// <summary>
         /// The host's grant of a permission to the app.
         /// </summary>
         public void GrantPermission(string permName)

@@ -9,5 +9,7 @@ namespace Android.Content.Res
         public Orientation Orientation { get; set; } = Orientation.Portrait;
 
         public float FontScale { get; set; } = 1f;
+
+        public UiMode UiMode { get; set; } = UiMode.TypeNormal | UiMode.NightNo;
     }
 }

@@ -20,6 +20,10 @@ namespace Android.Content.Res
 
         public Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => throw new NotFoundException(id);
 
+        public void GetValue(int id, TypedValue outValue, bool resolveRefs) => throw new NotFoundException(id);
+
+        public string GetResourceEntryName(int resid) => throw new NotFoundException(resid);
+
         public int GetInteger(int id) => throw new NotFoundException(id);
 
         public bool GetBoolean(int id) => throw new NotFoundException(id);

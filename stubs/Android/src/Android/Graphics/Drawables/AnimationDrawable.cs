@@ -4,5 +4,10 @@ namespace Android.Graphics.Drawables
 {
     public class AnimationDrawable : DrawableContainer
     {
+        public bool IsRunning { get; private set; }
+
+        public void Start() => IsRunning = true;
+
+        public void Stop() => IsRunning = false;
     }
 }

@@ -51,5 +51,44 @@ namespace Android.Graphics.Drawables
         }
 
         public virtual Drawable Mutate() => this;
+
+        public ICallback Callback { get; set; }
+
+        public interface ICallback
+        {
+            void InvalidateDrawable(Drawable who);
+        }
+
+        public Content.Res.ColorStateList TintList { get; private set; }
+
+        public virtual void SetTintList(Content.Res.ColorStateList tint) => TintList = tint;
+
+        public int[] State { get; private set; } = new int[0];
+
+        public int Level { get; private set; }
+
+        /// <summary>
+        /// Tells whether the new state changed the drawable.
+        /// </summary>
+        public bool SetState(int[] stateSet)
+        {
+            State = stateSet;
+            return OnStateChange(stateSet);
+        }
+
+        public bool SetLevel(int level)
+        {
+            if (Level == level)
+            {
+                return false;
+            }
+
+            Level = level;
+            return OnLevelChange(level);
+        }
+
+        protected virtual bool OnStateChange(int[] state) => false;
+
+        protected virtual bool OnLevelChange(int level) => false;
     }
 }

@@ -14,5 +14,9 @@ namespace Android.Graphics.Drawables
         public ColorStateList Color { get; }
 
         public Drawable Mask { get; }
+
+        public PointF Hotspot { get; private set; }
+
+        public void SetHotspot(float x, float y) => Hotspot = new PointF(x, y);
     }
 }

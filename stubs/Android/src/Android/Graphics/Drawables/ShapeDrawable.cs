@@ -18,6 +18,17 @@ namespace Android.Graphics.Drawables
 
         public Paint Paint { get; } = new Paint();
 
+        private int _intrinsicWidth = -1;
+        private int _intrinsicHeight = -1;
+
+        public override int IntrinsicWidth => _intrinsicWidth;
+
+        public override int IntrinsicHeight => _intrinsicHeight;
+
+        public void SetIntrinsicWidth(int width) => _intrinsicWidth = width;
+
+        public void SetIntrinsicHeight(int height) => _intrinsicHeight = height;
+
         public override int Opacity => -3;
 
         public override void Draw(Canvas canvas) => Shape?.Draw(canvas, Paint);
