@@ -9,9 +9,9 @@ using MvvmCross.Binding.Droid.Views;
 namespace MvvmCross.Binding.Droid
 {
     /// <summary>
-    /// Views get "Visible" and "Hidden"; a binding that names no property binds a text view's
-    /// Text and a list view's ItemsSource. Any other name binds the view's property or event of
-    /// that name.
+    /// Views get "Visible" and "Hidden", compound buttons "Checked"; a binding that names no
+    /// property binds a text view's Text, a compound button's Checked and a list's ItemsSource.
+    /// Any other name binds the view's property or event of that name.
     /// </summary>
     public class MvxAndroidBindingBuilder : MvxBindingBuilder
     {
@@ -20,12 +20,14 @@ namespace MvvmCross.Binding.Droid
             base.FillTargetFactories(registry);
             registry.RegisterFactory(new MvxCustomBindingFactory<View>("Visible", view => new MvxViewVisibleBinding(view)));
             registry.RegisterFactory(new MvxCustomBindingFactory<View>("Hidden", view => new MvxViewVisibleBinding(view, true)));
+            registry.RegisterFactory(new MvxCustomBindingFactory<CompoundButton>("Checked", button => new MvxCompoundButtonCheckedTargetBinding(button)));
         }
 
         protected override void FillDefaultBindingNames(IMvxBindingNameRegistry registry)
         {
             base.FillDefaultBindingNames(registry);
             registry.AddOrOverwrite(typeof(TextView), "Text");
+            registry.AddOrOverwrite(typeof(CompoundButton), "Checked");
             registry.AddOrOverwrite(typeof(MvxListView), "ItemsSource");
             registry.AddOrOverwrite(typeof(MvvmCross.Droid.Support.V7.RecyclerView.MvxRecyclerView), "ItemsSource");
         }

@@ -1,6 +1,7 @@
 // Stand-in for MvvmCross 5.1 (not served): target bindings on Android views.
 using System;
 using Android.Views;
+using Android.Widget;
 using MvvmCross.Binding.Bindings.Target;
 using MvvmCross.Binding.ExtensionMethods;
 
@@ -33,6 +34,53 @@ namespace MvvmCross.Binding.Droid.Target
         protected override void SetValueImpl(object target, object value)
         {
             ((View)target).Visibility = value.ConvertToBoolean() != _hidden ? ViewStates.Visible : ViewStates.Gone;
+        }
+    }
+
+    /// <summary>
+    /// "Checked" of a compound button (switch, check box): two-way by default; a change the
+    /// user makes goes back to the source.
+    /// </summary>
+    public class MvxCompoundButtonCheckedTargetBinding : MvxAndroidTargetBinding
+    {
+        private bool _subscribed;
+
+        public MvxCompoundButtonCheckedTargetBinding(CompoundButton target)
+            : base(target)
+        {
+        }
+
+        public override Type TargetType => typeof(bool);
+
+        public override MvxBindingMode DefaultMode => MvxBindingMode.TwoWay;
+
+        protected override void SetValueImpl(object target, object value)
+        {
+            ((CompoundButton)target).Checked = (bool)value;
+        }
+
+        public override void SubscribeToEvents()
+        {
+            if (Target is CompoundButton button && !_subscribed)
+            {
+                button.CheckedChange += OnCheckedChange;
+                _subscribed = true;
+            }
+        }
+
+        private void OnCheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e)
+        {
+            FireValueChanged(e.IsChecked);
+        }
+
+        protected override void Dispose(bool isDisposing)
+        {
+            if (isDisposing && _subscribed && Target is CompoundButton button)
+            {
+                button.CheckedChange -= OnCheckedChange;
+                _subscribed = false;
+            }
+            base.Dispose(isDisposing);
         }
     }
 }
