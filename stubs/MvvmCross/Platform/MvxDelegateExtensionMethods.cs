@@ -5,9 +5,13 @@ namespace MvvmCross.Platform
 {
     public static class MvxDelegateExtensionMethods
     {
-        public static void Raise(this EventHandler eventHandler, object sender)
+        /// <summary>
+        /// Without arguments the handlers get empty ones. Where MvvmCross.Platform.Core is also
+        /// imported, a call without arguments takes that namespace's Raise, which does the same.
+        /// </summary>
+        public static void Raise(this EventHandler eventHandler, object sender, EventArgs args = null)
         {
-            eventHandler?.Invoke(sender, EventArgs.Empty);
+            eventHandler?.Invoke(sender, args ?? EventArgs.Empty);
         }
 
         public static void Raise<T>(this EventHandler<T> eventHandler, object sender, T args)

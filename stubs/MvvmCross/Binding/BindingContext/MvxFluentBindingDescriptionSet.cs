@@ -56,69 +56,47 @@ namespace MvvmCross.Binding.BindingContext
         void Apply();
     }
 
-    public class MvxFluentBindingDescription<TTarget, TSource> : IMvxApplicable
+    /// <summary>
+    /// What a fluent binding describes, and how it is made against the owner's data context.
+    /// </summary>
+    public abstract class MvxBaseFluentBindingDescription<TTarget>
         where TTarget : class
     {
         private readonly IMvxBindingContextOwner _owner;
-        private readonly TTarget _target;
-        private readonly MvxBindingDescription _description = new MvxBindingDescription();
 
-        internal MvxFluentBindingDescription(IMvxBindingContextOwner owner, TTarget target)
+        internal MvxBaseFluentBindingDescription(IMvxBindingContextOwner owner, TTarget target)
         {
             _owner = owner;
-            _target = target;
+            Target = target;
         }
 
-        public MvxFluentBindingDescription<TTarget, TSource> For(string targetPropertyName)
+        protected TTarget Target { get; }
+
+        protected MvxBindingDescription Description { get; } = new MvxBindingDescription();
+
+        /// <summary>
+        /// The view property of a property path (v => v.Text), or of a call that names a custom
+        /// binding (v => v.BindVisible()), which is made on the bound view.
+        /// </summary>
+        protected string TargetNameOf(Expression<Func<TTarget, object>> targetProperty)
         {
-            _description.TargetName = targetPropertyName;
-            return this;
+            var body = Unwrap(targetProperty.Body);
+            return body is MethodCallExpression ? (string)targetProperty.Compile()(Target) : PathOf(body, targetProperty);
         }
 
         /// <summary>
-        /// A property path of the view (v => v.Text), or a call that names a custom binding
-        /// (v => v.BindVisible()), which is made on the bound view.
+        /// "A.B" for x => x.A.B; empty for x => x.
         /// </summary>
-        public MvxFluentBindingDescription<TTarget, TSource> For(Expression<Func<TTarget, object>> targetProperty)
+        protected static string PathOf(LambdaExpression lambda)
         {
-            var body = Unwrap(targetProperty.Body);
-            if (body is MethodCallExpression)
-            {
-                return For((string)targetProperty.Compile()(_target));
-            }
-            return For(PathOf(body, targetProperty));
-        }
-
-        public MvxFluentBindingDescription<TTarget, TSource> To(string sourcePropertyPath)
-        {
-            _description.SourcePath = sourcePropertyPath;
-            return this;
-        }
-
-        public MvxFluentBindingDescription<TTarget, TSource> To(Expression<Func<TSource, object>> sourceProperty)
-        {
-            return To(PathOf(Unwrap(sourceProperty.Body), sourceProperty));
-        }
-
-        public MvxFluentBindingDescription<TTarget, TSource> To<TOtherSource>(Expression<Func<TOtherSource, object>> sourceProperty)
-        {
-            return To(PathOf(Unwrap(sourceProperty.Body), sourceProperty));
-        }
-
-        public MvxFluentBindingDescription<TTarget, TSource> OneWay() => Mode(MvxBindingMode.OneWay);
-
-        public MvxFluentBindingDescription<TTarget, TSource> TwoWay() => Mode(MvxBindingMode.TwoWay);
-
-        public MvxFluentBindingDescription<TTarget, TSource> Mode(MvxBindingMode mode)
-        {
-            _description.Mode = mode;
-            return this;
+            var body = Unwrap(lambda.Body);
+            return PathOf(body, lambda);
         }
 
         /// <summary>
         /// The converter registered under the name; an unknown name leaves the binding without one.
         /// </summary>
-        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(string converterName, object converterParameter = null)
+        protected static IMvxValueConverter ConverterNamed(string converterName)
         {
             IMvxValueConverter converter = null;
             if (Mvx.TryResolve(out IMvxValueConverterLookup lookup))
@@ -129,30 +107,20 @@ namespace MvvmCross.Binding.BindingContext
             {
                 MvxBindingTrace.Trace(MvxTraceLevel.Error, "No value converter named {0}", converterName);
             }
-            return WithConversion(converter, converterParameter);
+            return converter;
         }
 
-        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(IMvxValueConverter converter, object converterParameter = null)
+        /// <summary>
+        /// A binding that names no view property binds the view type's default one.
+        /// </summary>
+        protected void ApplyDescription()
         {
-            _description.Converter = converter;
-            _description.ConverterParameter = converterParameter;
-            return this;
-        }
-
-        public MvxFluentBindingDescription<TTarget, TSource> WithConversion<TValueConverter>(object converterParameter = null)
-            where TValueConverter : IMvxValueConverter, new()
-        {
-            return WithConversion(new TValueConverter(), converterParameter);
-        }
-
-        void IMvxApplicable.Apply()
-        {
-            if (_description.TargetName == null && Mvx.TryResolve(out IMvxBindingNameLookup names))
+            if (Description.TargetName == null && Mvx.TryResolve(out IMvxBindingNameLookup names))
             {
-                _description.TargetName = names.DefaultFor(_target.GetType());
+                Description.TargetName = names.DefaultFor(Target.GetType());
             }
             var context = _owner.BindingContext;
-            context.RegisterBinding(_target, new MvxFullBinding(_target, _description, context.DataContext));
+            context.RegisterBinding(Target, new MvxFullBinding(Target, Description, context.DataContext));
         }
 
         private static Expression Unwrap(Expression body)
@@ -164,9 +132,6 @@ namespace MvvmCross.Binding.BindingContext
             return body;
         }
 
-        /// <summary>
-        /// "A.B" for x => x.A.B; empty for x => x.
-        /// </summary>
         private static string PathOf(Expression body, LambdaExpression lambda)
         {
             var names = new List<string>();
@@ -180,6 +145,109 @@ namespace MvvmCross.Binding.BindingContext
                 throw new ArgumentException("Binding expression must be a property path: " + lambda);
             }
             return string.Join(".", names);
+        }
+    }
+
+    /// <summary>
+    /// One binding of a view to the owner's data context, applied on its own.
+    /// </summary>
+    public class MvxFluentBindingDescription<TTarget> : MvxBaseFluentBindingDescription<TTarget>
+        where TTarget : class
+    {
+        internal MvxFluentBindingDescription(IMvxBindingContextOwner owner, TTarget target)
+            : base(owner, target)
+        {
+        }
+
+        public MvxFluentBindingDescription<TTarget> For(string targetPropertyName)
+        {
+            Description.TargetName = targetPropertyName;
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget> For(Expression<Func<TTarget, object>> targetProperty)
+        {
+            return For(TargetNameOf(targetProperty));
+        }
+
+        public MvxFluentBindingDescription<TTarget> To<TSource>(Expression<Func<TSource, object>> sourceProperty)
+        {
+            Description.SourcePath = PathOf(sourceProperty);
+            return this;
+        }
+
+        public void Apply()
+        {
+            ApplyDescription();
+        }
+    }
+
+    public class MvxFluentBindingDescription<TTarget, TSource> : MvxBaseFluentBindingDescription<TTarget>, IMvxApplicable
+        where TTarget : class
+    {
+        internal MvxFluentBindingDescription(IMvxBindingContextOwner owner, TTarget target)
+            : base(owner, target)
+        {
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> For(string targetPropertyName)
+        {
+            Description.TargetName = targetPropertyName;
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> For(Expression<Func<TTarget, object>> targetProperty)
+        {
+            return For(TargetNameOf(targetProperty));
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> To(string sourcePropertyPath)
+        {
+            Description.SourcePath = sourcePropertyPath;
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> To(Expression<Func<TSource, object>> sourceProperty)
+        {
+            return To(PathOf(sourceProperty));
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> To<TOtherSource>(Expression<Func<TOtherSource, object>> sourceProperty)
+        {
+            return To(PathOf(sourceProperty));
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> OneWay() => Mode(MvxBindingMode.OneWay);
+
+        public MvxFluentBindingDescription<TTarget, TSource> TwoWay() => Mode(MvxBindingMode.TwoWay);
+
+        public MvxFluentBindingDescription<TTarget, TSource> Mode(MvxBindingMode mode)
+        {
+            Description.Mode = mode;
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(string converterName, object converterParameter = null)
+        {
+            return WithConversion(ConverterNamed(converterName), converterParameter);
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(IMvxValueConverter converter, object converterParameter = null)
+        {
+            Description.Converter = converter;
+            Description.ConverterParameter = converterParameter;
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> WithConversion<TValueConverter>(object converterParameter = null)
+            where TValueConverter : IMvxValueConverter, new()
+        {
+            return WithConversion(new TValueConverter(), converterParameter);
+        }
+
+        void IMvxApplicable.Apply()
+        {
+            ApplyDescription();
         }
     }
 
@@ -209,6 +277,24 @@ namespace MvvmCross.Binding.BindingContext
             {
                 owner.BindingContext = new MvxBindingContext();
             }
+        }
+
+        /// <summary>
+        /// A binding of the owner itself.
+        /// </summary>
+        public static MvxFluentBindingDescription<TTarget> CreateBinding<TTarget>(this TTarget owner)
+            where TTarget : class, IMvxBindingContextOwner
+        {
+            return new MvxFluentBindingDescription<TTarget>(owner, owner);
+        }
+
+        /// <summary>
+        /// A binding of a view to the owner's data context.
+        /// </summary>
+        public static MvxFluentBindingDescription<TTarget> CreateBinding<TTarget>(this IMvxBindingContextOwner owner, TTarget target)
+            where TTarget : class
+        {
+            return new MvxFluentBindingDescription<TTarget>(owner, target);
         }
 
         public static void DelayBind(this IMvxBindingContextOwner owner, Action action)
