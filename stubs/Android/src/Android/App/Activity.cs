@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android (not served): Android.App.Activity, one screen of the app and its life.
 using System;
+using System.Linq;
 using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -198,8 +199,14 @@ namespace Android.App
         {
         }
 
+        /// <summary>
+        /// Whether this is the oldest activity alive, the root of the app's task.
+        /// </summary>
+        public bool IsTaskRoot => Application.LiveActivities.FirstOrDefault() == this;
+
         public void PerformCreate(Bundle savedInstanceState)
         {
+            Application.ActivityAlive(this, true);
             OnCreate(savedInstanceState);
             if (savedInstanceState != null)
             {
@@ -256,6 +263,7 @@ namespace Android.App
             DispatchFragments(FragmentState.Destroyed);
             OnDestroy();
             IsDestroyed = true;
+            Application.ActivityAlive(this, false);
             if (_visible)
             {
                 _visible = false;

@@ -26,6 +26,7 @@ namespace Android.App
         private readonly Lazy<BluetoothManager> _bluetoothManager = new Lazy<BluetoothManager>(() => new BluetoothManager());
         private readonly List<IActivityLifecycleCallbacks> _lifecycleCallbacks = new List<IActivityLifecycleCallbacks>();
         private readonly List<Intent> _startedActivities = new List<Intent>();
+        private readonly List<Activity> _liveActivities = new List<Activity>();
         private readonly List<Intent> _startedServices = new List<Intent>();
         private readonly Lazy<Resources> _resources = new Lazy<Resources>(() => new Resources());
         private readonly Dictionary<string, Java.Lang.Object> _services = new Dictionary<string, Java.Lang.Object>();
@@ -138,6 +139,35 @@ namespace Android.App
             lock (_lifecycleCallbacks)
             {
                 _lifecycleCallbacks.Remove(callback);
+            }
+        }
+
+        /// <summary>
+        /// The activities created and not yet destroyed, oldest first: the host keeps them all in one task.
+        /// </summary>
+        internal IReadOnlyList<Activity> LiveActivities
+        {
+            get
+            {
+                lock (_liveActivities)
+                {
+                    return _liveActivities.ToList();
+                }
+            }
+        }
+
+        internal void ActivityAlive(Activity activity, bool alive)
+        {
+            lock (_liveActivities)
+            {
+                if (alive)
+                {
+                    _liveActivities.Add(activity);
+                }
+                else
+                {
+                    _liveActivities.Remove(activity);
+                }
             }
         }
 

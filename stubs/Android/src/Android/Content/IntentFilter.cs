@@ -7,6 +7,15 @@ namespace Android.Content
     {
         private readonly List<string> _actions = new List<string>();
 
+        public IntentFilter()
+        {
+        }
+
+        public IntentFilter(string action)
+        {
+            AddAction(action);
+        }
+
         public void AddAction(string action)
         {
             _actions.Add(action);

@@ -7,7 +7,8 @@ namespace Android.Views
 {
     /// <summary>
     /// Collects the end values, then on Start runs a value animator that moves each property from
-    /// where it is to its end value.
+    /// where it is to its end value. Values given and not started start on the main thread's next
+    /// turn, as on Android.
     /// </summary>
     public sealed class ViewPropertyAnimator : Java.Lang.Object
     {
@@ -112,6 +113,17 @@ namespace Android.Views
 
         private ViewPropertyAnimator Property(Func<float> get, Action<float> set, Func<float, float> end)
         {
+            if (_properties.Count == 0)
+            {
+                new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+                {
+                    if (_properties.Count > 0)
+                    {
+                        Start();
+                    }
+                });
+            }
+
             _properties.Add((get, set, end));
             return this;
         }

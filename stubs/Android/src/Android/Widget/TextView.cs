@@ -18,6 +18,14 @@ namespace Android.Widget
     {
         private string _text = string.Empty;
 
+        /// <summary>
+        /// The drawable of the text cursor: Android keeps it in this private field, which callers
+        /// set through JNI; the host draws no cursor.
+        /// </summary>
+#pragma warning disable CS0169
+        private int mCursorDrawableRes;
+#pragma warning restore CS0169
+
         public TextView(Context context) : base(context)
         {
         }

@@ -1,14 +1,19 @@
 // Stand-in for Mono.Android (not served): Java.Lang.Object, the base of every Java-backed class.
 using System;
+using System.Runtime.InteropServices;
 using Android.Runtime;
 
 namespace Java.Lang
 {
     /// <summary>
-    /// No Java object stands behind the stand-in, so there is no handle to keep or release.
+    /// No Java object stands behind the stand-in: an object's handle is a (weak) handle to the
+    /// .NET object itself, given out on first use and zero once the object is disposed.
     /// </summary>
     public class Object : IDisposable
     {
+        private GCHandle _handle;
+        private bool _disposed;
+
         public Object()
         {
         }
@@ -19,11 +24,41 @@ namespace Java.Lang
 
         public Class Class => Class.FromType(GetType());
 
-        public IntPtr Handle => IntPtr.Zero;
+        public IntPtr Handle
+        {
+            get
+            {
+                lock (this)
+                {
+                    if (_disposed)
+                    {
+                        return IntPtr.Zero;
+                    }
+
+                    if (!_handle.IsAllocated)
+                    {
+                        _handle = GCHandle.Alloc(this, GCHandleType.Weak);
+                    }
+
+                    return GCHandle.ToIntPtr(_handle);
+                }
+            }
+        }
+
+        internal static Object FromHandle(IntPtr handle) => handle == IntPtr.Zero ? null : (Object)GCHandle.FromIntPtr(handle).Target;
 
         public void Dispose()
         {
             Dispose(true);
+            lock (this)
+            {
+                _disposed = true;
+                if (_handle.IsAllocated)
+                {
+                    _handle.Free();
+                }
+            }
+
             GC.SuppressFinalize(this);
         }
 

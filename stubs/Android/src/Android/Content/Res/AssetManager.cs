@@ -9,5 +9,10 @@ namespace Android.Content.Res
         internal AssetManager()
         {
         }
+
+        /// <summary>
+        /// No asset is packed, so none is found.
+        /// </summary>
+        public AssetFileDescriptor OpenFd(string fileName) => throw new Java.IO.FileNotFoundException(fileName);
     }
 }

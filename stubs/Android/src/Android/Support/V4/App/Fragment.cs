@@ -67,6 +67,18 @@ namespace Android.Support.V4.App
 
         public virtual bool UserVisibleHint { get; set; } = true;
 
+        public Java.Lang.Object EnterTransition { get; set; }
+
+        public Java.Lang.Object ExitTransition { get; set; }
+
+        public Java.Lang.Object ReturnTransition { get; set; }
+
+        /// <summary>
+        /// The animation of the fragment's view as it is added or removed; none unless the
+        /// fragment makes one.
+        /// </summary>
+        public virtual Views.Animations.Animation OnCreateAnimation(int transit, bool enter, int nextAnim) => null;
+
         public virtual void SetMenuVisibility(bool menuVisible) => IsMenuVisible = menuVisible;
 
         public string GetString(int resId) => Resources.GetString(resId);

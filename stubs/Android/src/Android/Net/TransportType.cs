@@ -1,0 +1,13 @@
+// Stand-in for Mono.Android (not served): Android.Net.TransportType, how a network is reached.
+namespace Android.Net
+{
+    public enum TransportType
+    {
+        Cellular = 0,
+        Wifi = 1,
+        Bluetooth = 2,
+        Ethernet = 3,
+        Vpn = 4,
+        WifiAware = 5,
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for Mono.Android (not served): Android.Renderscripts.Allocation, memory a kernel reads or writes.
+using Android.Graphics;
+
+namespace Android.Renderscripts
+{
+    public class Allocation : Java.Lang.Object
+    {
+        private Allocation(Bitmap bitmap)
+        {
+            Bitmap = bitmap;
+        }
+
+        public Bitmap Bitmap { get; }
+
+        public static Allocation CreateFromBitmap(RenderScript rs, Bitmap b) => new Allocation(b);
+    }
+}
