@@ -25,14 +25,14 @@ namespace Android.App
         public Activity()
         {
             _window = new Lazy<Window>(() => new Window(this));
-            _fragmentManager = new Lazy<FragmentManager>(() => new FragmentManager());
+            _fragmentManager = new Lazy<FragmentManager>(() => new FragmentManager(this));
             AttachBaseContext(Application.Context);
         }
 
         protected Activity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
             _window = new Lazy<Window>(() => new Window(this));
-            _fragmentManager = new Lazy<FragmentManager>(() => new FragmentManager());
+            _fragmentManager = new Lazy<FragmentManager>(() => new FragmentManager(this));
             AttachBaseContext(Application.Context);
         }
 

@@ -32,6 +32,11 @@ namespace Android.App
 
             public string ProcessName { get; }
 
+            /// <summary>
+            /// The packages running in the process: the app's.
+            /// </summary>
+            public string[] PkgList => new[] { Application.Context.PackageName };
+
             public int Pid { get; }
 
             public int Uid { get; }

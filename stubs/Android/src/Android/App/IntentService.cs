@@ -17,6 +17,13 @@ namespace Android.App
         {
         }
 
+        protected IntentService(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+
         protected IntentService(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }

@@ -10,14 +10,16 @@ namespace Android.Graphics
         {
             Width = width;
             Height = height;
-            GetConfig = config;
+            _config = config;
         }
 
         public int Width { get; }
 
         public int Height { get; }
 
-        public Config GetConfig { get; }
+        private readonly Config _config;
+
+        public Config GetConfig() => _config;
 
         public bool IsRecycled { get; private set; }
 

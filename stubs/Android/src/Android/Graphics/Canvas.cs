@@ -94,6 +94,10 @@ namespace Android.Graphics
         {
         }
 
+        public void DrawLines(float[] pts, Paint paint)
+        {
+        }
+
         public Bitmap Bitmap { get; private set; }
 
         public void SetBitmap(Bitmap bitmap) => Bitmap = bitmap;

@@ -6,7 +6,8 @@ namespace Android.Media
 {
     /// <summary>
     /// Goes through the player's states: prepared (on the main thread, after PrepareAsync),
-    /// started, paused, reset, released. The host has no decoder, so nothing is heard or shown.
+    /// started, paused, reset, released. The host has no decoder, so nothing is heard or shown,
+    /// and a started player that does not loop has played to the end at once.
     /// </summary>
     public class MediaPlayer : Java.Lang.Object
     {
@@ -50,6 +51,14 @@ namespace Android.Media
             }
 
             IsPlaying = true;
+            if (!Looping)
+            {
+                new Handler(Looper.MainLooper).Post(() =>
+                {
+                    IsPlaying = false;
+                    Completion?.Invoke(this, EventArgs.Empty);
+                });
+            }
         }
 
         public void Pause() => IsPlaying = false;

@@ -12,7 +12,7 @@ namespace Android.Views
             EventTime = eventTime;
         }
 
-        public MotionEventActions Action { get; private set; }
+        public MotionEventActions Action { get; set; }
 
         public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
 
@@ -36,6 +36,10 @@ namespace Android.Views
         public int ActionIndex => 0;
 
         public int GetPointerId(int pointerIndex) => 0;
+
+        public float GetX() => X;
+
+        public float GetY() => Y;
 
         public float GetX(int pointerIndex) => X;
 

@@ -172,13 +172,16 @@ namespace Android.Views
 
         public bool IsAttachedToWindow { get; private set; }
 
-        public int Left { get; private set; }
+        /// <summary>
+        /// The bounds in the parent; setting one side moves it alone, as on Android.
+        /// </summary>
+        public int Left { get; set; }
 
-        public int Top { get; private set; }
+        public int Top { get; set; }
 
-        public int Right { get; private set; }
+        public int Right { get; set; }
 
-        public int Bottom { get; private set; }
+        public int Bottom { get; set; }
 
         public int Width => Right - Left;
 
@@ -685,5 +688,21 @@ namespace Android.Views
 
             public KeyEvent Event { get; }
         }
+
+        public int ScrollX { get; private set; }
+
+        public int ScrollY { get; private set; }
+
+        public void ScrollTo(int x, int y)
+        {
+            if (x != ScrollX || y != ScrollY)
+            {
+                ScrollX = x;
+                ScrollY = y;
+                Invalidate();
+            }
+        }
+
+        public void ScrollBy(int x, int y) => ScrollTo(ScrollX + x, ScrollY + y);
     }
 }

@@ -59,6 +59,8 @@ namespace Android.Widget
         /// </summary>
         public void SetColorFilter(Color color, PorterDuff.Mode mode) => SetColorFilter(new PorterDuffColorFilter(color, mode));
 
+        public void SetColorFilter(Color color) => SetColorFilter(color, PorterDuff.Mode.SrcAtop);
+
         public void SetColorFilter(ColorFilter cf)
         {
             ColorFilter = cf;

@@ -48,7 +48,7 @@ namespace Android.Widget
             }
         }
 
-        public new class CheckedChangeEventArgs : EventArgs
+        public class CheckedChangeEventArgs : EventArgs
         {
             public CheckedChangeEventArgs(RadioGroup group, int checkedId)
             {

@@ -22,6 +22,10 @@ namespace Android.Widget
         {
         }
 
+        public Switch(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes)
+        {
+        }
+
         protected Switch(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }

@@ -179,7 +179,7 @@ namespace Android.Widget
 
         public IInputFilter[] GetFilters() => _filters;
 
-        public TextPaint Paint { get; } = new TextPaint { TextSize = 14f * Application.Context.Resources.DisplayMetrics.ScaledDensity, Typeface = Typeface.Default };
+        public Paint Paint { get; } = new TextPaint { TextSize = 14f * Application.Context.Resources.DisplayMetrics.ScaledDensity, Typeface = Typeface.Default };
 
         public enum BufferType
         {

@@ -67,6 +67,15 @@ namespace Java.Lang
         }
 
         /// <summary>
+        /// A .NET string or int boxed as a Java object, as Java.Lang.String or Integer.
+        /// </summary>
+        public static implicit operator Object(string value) => value == null ? null : new String(value);
+
+        public static implicit operator Object(int value) => new Integer(value);
+
+        public static explicit operator string(Object value) => value?.ToString();
+
+        /// <summary>
         /// A boxed Java number read as a .NET number; any other object does not convert.
         /// </summary>
         public static explicit operator float(Object value) => ((Number)value).FloatValue();

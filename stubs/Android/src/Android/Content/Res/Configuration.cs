@@ -2,14 +2,10 @@
 namespace Android.Content.Res
 {
     /// <summary>
-    /// A phone held upright, at the default font scale.
+    /// A plain phone in day mode.
     /// </summary>
     public sealed class Configuration : Java.Lang.Object
     {
-        public Orientation Orientation { get; set; } = Orientation.Portrait;
-
-        public float FontScale { get; set; } = 1f;
-
         public UiMode UiMode { get; set; } = UiMode.TypeNormal | UiMode.NightNo;
     }
 }

@@ -10,6 +10,14 @@ namespace Android.Graphics.Drawables
     {
         private Rect _bounds = new Rect();
 
+        protected Drawable()
+        {
+        }
+
+        protected Drawable(System.IntPtr javaReference, Runtime.JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
         public Rect Bounds
         {
             get => _bounds;

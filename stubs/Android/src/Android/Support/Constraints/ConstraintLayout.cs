@@ -24,6 +24,12 @@ namespace Android.Support.Constraints
         {
         }
 
+        /// <summary>
+        /// The connections of the children's sides; the host places the children without them.
+        /// </summary>
+        internal System.Collections.Generic.Dictionary<(int ViewId, int Side), (int ViewId, int Side)> Connections { get; set; } =
+            new System.Collections.Generic.Dictionary<(int, int), (int, int)>();
+
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) =>
             global::Android.Widget.OverlayLayout.Measure(this, widthMeasureSpec, heightMeasureSpec, SetMeasuredDimension);
 

@@ -1,6 +1,8 @@
 // Stand-in for the Android support library (not served): Android.Support.V7.Widget.RecyclerView, a list of views made by an adapter.
 using System;
+using System.Collections.Generic;
 using Android.Content;
+using Android.Graphics;
 using Android.Runtime;
 using Android.Util;
 using Android.Views;
@@ -9,10 +11,17 @@ namespace Android.Support.V7.Widget
 {
     /// <summary>
     /// Holds one child per item of its adapter, made and bound by the adapter; when the adapter's
-    /// data change, the children are made again. Nothing is recycled (the host does not scroll).
+    /// data change, the children are made again. Nothing is recycled. Scrolling moves the scroll
+    /// position at once; a smooth scroll goes through the settling state to idle.
     /// </summary>
     public class RecyclerView : ViewGroup
     {
+        public const int ScrollStateIdle = 0;
+        public const int ScrollStateDragging = 1;
+        public const int ScrollStateSettling = 2;
+
+        private readonly List<ItemDecoration> _decorations = new List<ItemDecoration>();
+        private readonly State _state = new State();
         private Adapter _adapter;
         private LayoutManager _layoutManager;
 
@@ -32,6 +41,10 @@ namespace Android.Support.V7.Widget
         {
         }
 
+        public int ScrollState { get; private set; }
+
+        public bool NestedScrollingEnabled { get; set; } = true;
+
         public Adapter GetAdapter() => _adapter;
 
         public virtual void SetAdapter(Adapter adapter)
@@ -44,7 +57,48 @@ namespace Android.Support.V7.Widget
 
         public LayoutManager GetLayoutManager() => _layoutManager;
 
-        public virtual void SetLayoutManager(LayoutManager layout) => _layoutManager = layout;
+        public virtual void SetLayoutManager(LayoutManager layout)
+        {
+            _layoutManager = layout;
+            if (layout != null)
+            {
+                layout.RecyclerView = this;
+            }
+
+            RequestLayout();
+        }
+
+        public void AddItemDecoration(ItemDecoration decor)
+        {
+            _decorations.Add(decor);
+            RequestLayout();
+        }
+
+        public virtual bool Fling(int velocityX, int velocityY) => false;
+
+        public virtual void OnScrollStateChanged(int state)
+        {
+        }
+
+        public void ScrollToPosition(int position) => _layoutManager?.ScrollToPosition(position);
+
+        public void SmoothScrollToPosition(int position) => _layoutManager?.SmoothScrollToPosition(this, _state, position);
+
+        public void SmoothScrollBy(int dx, int dy)
+        {
+            SetScrollState(ScrollStateSettling);
+            ScrollBy(dx, dy);
+            SetScrollState(ScrollStateIdle);
+        }
+
+        internal void SetScrollState(int state)
+        {
+            if (ScrollState != state)
+            {
+                ScrollState = state;
+                OnScrollStateChanged(state);
+            }
+        }
 
         /// <summary>
         /// Makes and binds a child for each item of the adapter.
@@ -59,17 +113,65 @@ namespace Android.Support.V7.Widget
 
             for (var position = 0; position < _adapter.ItemCount; position++)
             {
-                var holder = _adapter.OnCreateViewHolder(this, _adapter.GetItemViewType(position));
+                var viewType = _adapter.GetItemViewType(position);
+                var holder = _adapter.OnCreateViewHolder(this, viewType);
                 holder.Position = position;
+                holder.ItemViewType = viewType;
+                holder.ItemView.SetTag(HolderKey, holder);
                 _adapter.OnBindViewHolder(holder, position);
                 AddView(holder.ItemView);
             }
         }
 
+        internal const int HolderKey = 0x7f_ff_00_02;
+
+        protected override bool CheckLayoutParams(ViewGroup.LayoutParams p) => p is LayoutParams;
+
+        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+
+        protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p);
+
         protected override void OnMeasure(int widthSpec, int heightSpec) =>
             global::Android.Widget.LinearStack.Measure(this, _layoutManager?.IsVertical ?? true, widthSpec, heightSpec, SetMeasuredDimension);
 
         protected override void OnLayout(bool changed, int l, int t, int r, int b) => global::Android.Widget.LinearStack.Layout(this, _layoutManager?.IsVertical ?? true);
+
+        protected override void DispatchDraw(Canvas canvas)
+        {
+            foreach (var decoration in _decorations)
+            {
+                decoration.OnDraw(canvas, this, _state);
+            }
+
+            base.DispatchDraw(canvas);
+        }
+
+        public new class LayoutParams : MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height)
+            {
+            }
+
+            public LayoutParams(ViewGroup.LayoutParams source) : base(source)
+            {
+            }
+        }
+
+        /// <summary>
+        /// What the recycler view knows of its state while it lays out and draws.
+        /// </summary>
+        public class State : Java.Lang.Object
+        {
+        }
+
+        public abstract class ItemDecoration : Java.Lang.Object
+        {
+            public virtual void GetItemOffsets(Rect outRect, View view, RecyclerView parent, State state) => outRect.Set(0, 0, 0, 0);
+
+            public virtual void OnDraw(Canvas c, RecyclerView parent, State state)
+            {
+            }
+        }
 
         public abstract class Adapter : Java.Lang.Object
         {
@@ -118,11 +220,52 @@ namespace Android.Support.V7.Widget
             public int AdapterPosition => Position;
 
             public int LayoutPosition => Position;
+
+            public int ItemViewType { get; internal set; }
         }
 
+        /// <summary>
+        /// Places the items of a recycler view and scrolls among them.
+        /// </summary>
         public abstract class LayoutManager : Java.Lang.Object
         {
+            internal RecyclerView RecyclerView { get; set; }
+
             internal virtual bool IsVertical => true;
+
+            public bool IsSmoothScrolling { get; private set; }
+
+            public View FindViewByPosition(int position) => RecyclerView?.GetChildAt(position);
+
+            public virtual void ScrollToPosition(int position)
+            {
+                var child = FindViewByPosition(position);
+                if (child != null)
+                {
+                    RecyclerView.ScrollTo(IsVertical ? 0 : child.Left, IsVertical ? child.Top : 0);
+                }
+            }
+
+            public virtual void SmoothScrollToPosition(RecyclerView recyclerView, State state, int position)
+            {
+            }
+
+            /// <summary>
+            /// Runs the scroller to its target: settling, at the target, then idle.
+            /// </summary>
+            public void StartSmoothScroll(SmoothScroller smoothScroller)
+            {
+                IsSmoothScrolling = true;
+                RecyclerView?.SetScrollState(ScrollStateSettling);
+                ScrollToPosition(smoothScroller.TargetPosition);
+                IsSmoothScrolling = false;
+                RecyclerView?.SetScrollState(ScrollStateIdle);
+            }
+        }
+
+        public abstract class SmoothScroller : Java.Lang.Object
+        {
+            public int TargetPosition { get; set; } = -1;
         }
     }
 }
