@@ -1,11 +1,11 @@
-using CyveZo.App.Common;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI;
-using CyveZo.App.Persistence;
+using Common;
+using Common.Logging;
+using BLE.HI;
+using Persistence;
 using Newtonsoft.Json;
 using System;
 
-namespace CyveZo.App.Model.FirmwareUpdate
+namespace Model
 {
     public struct FirmwareUpdateRecoveryInfo
     {
@@ -39,7 +39,7 @@ namespace CyveZo.App.Model.FirmwareUpdate
         [JsonProperty]
         public string InitialFirmwareVersion { get; set; }
 
-        public FirmwareUpdateRecoveryInfo(HearingInstrumentSide side, byte[] hiid, TrustedBondInformation trustedBondInformation, bool isInDFUMode, bool criticalChangesMade, string initialFirmwareVersion)
+        public FirmwareUpdateRecoveryInfo(HearingInstrumentSide side, byte[] hiid, TrustedBondInformation trustedBondInformation, bool isInDFUMode, bool criticalChangesMade, string initialFirmwareVersion = null)
         {
             Side = side;
             // HIID is always 20 bytes. A null input leaves it all zeros, and any other length

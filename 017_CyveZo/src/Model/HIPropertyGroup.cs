@@ -7,6 +7,8 @@ using Common;
 using Common.Logging;
 using BLE.HI;
 using System.Runtime.CompilerServices;
+using BLE.HI.GN;
+using BLE.HI.Fit;
 
 namespace Model
 {

@@ -1,6 +1,3 @@
-using Model.ADL;
-using Model.BLE;
-using Model.FeatureManager;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
 using System;
 using System.Collections.Generic;
@@ -13,14 +10,55 @@ namespace Model
     /// <summary>
     /// Side of the head the instrument is worn on.
     /// </summary>
-    public enum HearingInstrumentSide { Left, Right }
+    public enum HearingInstrumentSide { Left, Right, Unknown }
 
     /// <summary>
     /// Connection states from least to most connected.
     /// </summary>
-    public enum HearingInstrumentState { NotUsed, Paired, Connecting, Connected }
+    public enum HearingInstrumentState { NotUsed, Paired, Connecting, Connected,
+        Disconnecting,
+        Entered,
+        Lost,
+        NotAvailable,
+        In,
+        Out,
+        Standby,
+        PersonalInactive,
+        TransientProblem,
+        Disconnected = Paired,
+        NotDefined = NotUsed,
+        BleConnecting = Connecting,
+        ConnectedAndAttributesRead = Connected,
+        ConnectionFailed = Paired,
+        Fitted = Connected,
+        HiCommunicationEstablished = Connected,
+        Idle = NotUsed,
+        InUse = Connected,
+        InitialState = NotUsed,
+        Missing = Paired,
+        None = NotUsed,
+        NotConnected = Paired,
+        NotInUse = NotUsed,
+        NotPaired = NotUsed,
+        PairedConnected = Connected,
+        Ready = Connected,
+        Unavailable = Paired,
+        Unknown = NotUsed }
 
-    public enum HIMixInState { NoMixIn, iPhoneMixIn, BTBMixIn}
+    public enum HIMixInState { NoMixIn, iPhoneMixIn, BTBMixIn,
+        MixIn,
+        MixInOnly,
+        LEConnected,
+        LEMixIn,
+        BDUPLEXMixIn,
+        BtBSync,
+        MasterDataSync,
+        Btb = BTBMixIn,
+        IPhone = iPhoneMixIn,
+        None = NoMixIn,
+        NotMixed = NoMixIn,
+        NotMixedIn = NoMixIn,
+        Off = NoMixIn }
 
     /// <summary>
     /// Values follow the device encoding, with 0 meaning bonded.
@@ -34,7 +72,14 @@ namespace Model
     public enum HIBatteryChargerState
     {
         NotCharging = 0x00,
-        Charging = 0x01
+        Charging = 0x01,
+        FullyCharged,
+        ChargerConnectedReady,
+        IsCharging = Charging,
+        NoCharger = NotCharging,
+        NotInCharger = NotCharging,
+        Off = NotCharging,
+        On = Charging
     }
 
     public enum ActiveVentState
@@ -83,7 +128,11 @@ namespace Model
         BTBType1        = 0x08,
         BTBType2        = 0x09,
         RCType1         = 0x0C,
-        RCType2         = 0x0D
+        RCType2         = 0x0D,
+        BTB = BTBType1,
+        BTB2E = BTBType2,
+        RC = RCType1,
+        RC2E = RCType2
     } 
 
     /// <summary>
@@ -125,7 +174,9 @@ namespace Model
 
         Kill = 22,
 
-        Busy = 23
+        Busy = 23,
+        SetPersonalization,
+        None = Idle
     }
 
     /// <summary>

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using CyveZo.App.Common;
+using Common;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// The lists below start empty, so checks can call Contains or Any on them when the downloaded
@@ -31,6 +31,7 @@ namespace CyveZo.App.Model
         public bool TSGVolumeDisabled { get; set; }
         public bool RSRDisabled { get; set; }
         public bool CloudDisabled { get; set; }
+        public bool IsActiveVentSupported { get; set; }
         public List<Guid> ServiceUUID { get; set; } = new List<Guid>();
         public List<string> SuggestedAppSupportedHIs { get; set; } = new List<string>();
     }

@@ -4,25 +4,24 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using CyveZo.App.Common;
+using Common;
 using CyveZo.App.Accessory;
-using CyveZo.App.Common.Extensions;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI;
-using CyveZo.App.HI.BaseTypes;
-using CyveZo.App.HI.GN;
-using CyveZo.App.Model.Accessories;
-using CyveZo.App.Model.Persistence;
-using StreamStatusType = CyveZo.App.HI.GN.StreamStatusType;
+using Common.Extensions;
+using Common.Logging;
+using BLE.HI;
+using BLE.HI.BaseTypes;
+using BLE.HI.GN;
+using Model.Accessories;
+using StreamStatusType = BLE.HI.GN.StreamStatusType;
 using CDFCloudAPI = CyveZo.XPlatform.CommonDataFormatAPI;
 using Tracing = CyveZo.App.Tracing;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
-using CyveZo.App.Persistence;
+using Persistence;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
 using CyveZo.XPlatform.Helpers;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     public class HearingInstrument : NotifyPropertyChangedBase, IHearingInstrument
     {
@@ -38,7 +37,7 @@ namespace CyveZo.App.Model
 
         private const string DefaultUUID = "";
         private const byte DefaultBatteryLevel = 10;
-        private const HIBatteryChargingState DefaultBatteryChargingState = HIBatteryChargingState.NotCharging;
+        private const HIBatteryChargerState DefaultBatteryChargingState = HIBatteryChargerState.NotCharging;
         private const HILLBondState DefaultLinkLayerBondState = HILLBondState.Unbonded;
         private const uint DefaultAvailableProgramsVersion = 0;
         private const ulong DefaultLastFittedId = 0;
@@ -65,6 +64,7 @@ namespace CyveZo.App.Model
         private uint _availableProgramsVersion;
         private ProgramIndex _selectedProgramIndex;
         private int _ongoingProgramCounter;
+        private ProgramIndex _programChangeStartIndex;
         private bool _ongoingProgramChange;
         private int _currentStreamSourceSlotIndex;
         private bool _isInMaintenance;
@@ -72,7 +72,7 @@ namespace CyveZo.App.Model
         private double _connectingProgress;
         private bool _sealingStatus;
         private bool _isRemoteControlPaired;
-        private HIBatteryChargingState _batteryChargingState;
+        private HIBatteryChargerState _batteryChargingState;
         private bool _suppressGainInfoMelody;
         private GainInfo _gainInfo;
         private bool _isBTBPaired;
@@ -116,6 +116,9 @@ namespace CyveZo.App.Model
         private FactoryResetState _factoryResetState;
 
         private HearingInstrumentMelody melody;
+        private ActiveVentState _activeVent;
+        private bool _hasActiveVent;
+        private bool _enableStickyVolumeControl;
         private HearingInstrumentLed led;
         private bool isRFTEnabled;
         private bool isRFUEnabled;
@@ -438,7 +441,7 @@ namespace CyveZo.App.Model
         }
 
         [JsonIgnore]
-        public bool InUse
+        public bool IsInUse
         {
             get { return State != HearingInstrumentState.NotUsed; }
         }
@@ -575,7 +578,7 @@ namespace CyveZo.App.Model
         }
 
         [JsonIgnore]
-        public HIBatteryChargingState BatteryChargingState
+        public HIBatteryChargerState BatteryChargerState
         {
             get { return _batteryChargingState; }
             internal set { SetProperty(ref _batteryChargingState, value); }
@@ -596,7 +599,7 @@ namespace CyveZo.App.Model
         }
 
         [JsonIgnore]
-        public HILLBondState LinkLayerBondState
+        public HILLBondState LLBondState
         {
             get { return _bondState; }
             internal set { SetProperty(ref _bondState, value); }
@@ -634,7 +637,7 @@ namespace CyveZo.App.Model
         {
             // Standard features apply to the manual programs. From Dooku on they also apply to
             // AutoPhone and the streaming programs.
-            get { return allPrograms.Where(p => p.IsManualProgram || (Info.ProductInfo.Platform >= Platform.Dooku && (p.Index == ProgramIndex.AutoPhone || p.IsStreamingProgram))).ToList(); }
+            get { return allPrograms.Where(p => p.IsManualProgram || (Info.ProductInfo.Platform >= ProductInformationPlatform.Dooku && (p.Index == ProgramIndex.AutoPhone || p.IsStreamingProgram))).ToList(); }
         }
 
         [JsonIgnore]
@@ -682,6 +685,38 @@ namespace CyveZo.App.Model
         public IProgram SelectedProgram
         {
             get { return allPrograms[(byte)SelectedProgramIndex]; }
+        }
+
+        public IProgram GetSelectedProgram() => SelectedProgram;
+
+        /// <summary>
+        /// Set from the receiver type once the instrument is bound.
+        /// </summary>
+        [JsonIgnore]
+        public bool HasActiveVent
+        {
+            get { return _hasActiveVent; }
+            set { SetProperty(ref _hasActiveVent, value); }
+        }
+
+        /// <summary>
+        /// Kept in step with the instrument by HIActiveVentPipe.
+        /// </summary>
+        [JsonIgnore]
+        public ActiveVentState ActiveVent
+        {
+            get { return _activeVent; }
+            set { SetProperty(ref _activeVent, value); }
+        }
+
+        /// <summary>
+        /// Kept in step with the instrument by HIEnableStickyVCPipe.
+        /// </summary>
+        [JsonIgnore]
+        public bool EnableStickyVolumeControl
+        {
+            get { return _enableStickyVolumeControl; }
+            set { SetProperty(ref _enableStickyVolumeControl, value); }
         }
 
         public bool IsSelectedProgramAtFittedValues()
@@ -837,9 +872,9 @@ namespace CyveZo.App.Model
         }
 
         // Subscription mechanism
-        private event EventHandler<RssiUpdatedEventArgs> rssiUpdated;
+        private event EventHandler<RSSIUpdatedEventArgs> rssiUpdated;
 
-        public event EventHandler<RssiUpdatedEventArgs> RSSIUpdated
+        public event EventHandler<RSSIUpdatedEventArgs> RSSIUpdated
         {
             add
             {
@@ -875,7 +910,7 @@ namespace CyveZo.App.Model
 
         private void OnRSSIUpdated(RSSIInfo rssiInfo)
         {
-            rssiUpdated?.Invoke(this, new RssiUpdatedEventArgs(rssiInfo));
+            rssiUpdated?.Invoke(this, new RSSIUpdatedEventArgs(rssiInfo));
         }
 
         private uint rssiSubscriberCount;
@@ -1102,7 +1137,7 @@ namespace CyveZo.App.Model
                     // The task completes when ProgramChangeCompleted fires. If the change never
                     // completes, for example because the program is not available and the setter
                     // ignores it, this await never returns.
-                    ProgramChangeCompleted cpd = () => tcs.SetResult(true);
+                    ProgramChangeCompleted cpd = (instrument, oldProgramIndex, newProgramIndex) => tcs.SetResult(true);
                     try
                     {
                         ProgramChangeCompleted += cpd;
@@ -1279,6 +1314,18 @@ namespace CyveZo.App.Model
             return data;
         }
 
+        /// <summary>
+        /// Storage on the instrument is written by each SetStorageData; storage kept in local
+        /// persistence is written out here.
+        /// </summary>
+        public async Task FinalizeStorageOperation()
+        {
+            if (await GetPlatformFeature<GNSelfFittingStorage>() == null)
+            {
+                (await Singleton.Get<Persistence.IPersistenceManager>()).FlushUserSettings();
+            }
+        }
+
         public async Task SetSelfFittingState(HearingInstrumentSelfFittingState state)
         {
             // A missing feature turns the call into a no-op, but the state is still logged as set.
@@ -1379,7 +1426,7 @@ namespace CyveZo.App.Model
             return await ((await GetPlatformFeature<GNDeviceName>())?.GetDeviceName() ?? Task.FromResult(string.Empty));
         }
 
-        public async Task<IInsituApplication> StartInSitu() => await InsituApplication.Start(this, await Singleton.Get<IConnectionManager>());
+        public async Task<IInsituApplication> StartInsituAsync() => await InsituApplication.Start(this, await Singleton.Get<IConnectionManager>());
 
         public async Task StartStream(int slotIndex)
         {
@@ -1488,7 +1535,7 @@ namespace CyveZo.App.Model
         /// Returns null when there is no platform binding for this instrument. Callers treat null
         /// as "feature not present" and skip the device operation.
         /// </summary>
-        private async Task<TFeature> GetPlatformFeature<TFeature>() where TFeature : CyveZo.App.HI.Platform.PlatformProperty
+        private async Task<TFeature> GetPlatformFeature<TFeature>() where TFeature : BLE.HI.PlatformProperty
         {
             var pb = (await Singleton.Get<IConnectionManager>()).GetHIPlatformBindingForHI(this);
             if (pb == null || pb.HIPlatform == null)
@@ -1515,7 +1562,7 @@ namespace CyveZo.App.Model
                         {
                             // From Dooku on, a non-DAI manual program is available exactly when it
                             // is fitted.
-                            if (Info.ProductInfo.Platform >= Platform.Dooku)
+                            if (Info.ProductInfo.Platform >= ProductInformationPlatform.Dooku)
                             {
                                 program.IsAvailable = program.IsFitted;
                             }
@@ -1609,12 +1656,13 @@ namespace CyveZo.App.Model
                         _ongoingProgramChange = value;
                         if (raiseStarted)
                         {
-                            ProgramChangeInitiated?.Invoke();
+                            _programChangeStartIndex = SelectedProgramIndex;
+                            ProgramChangeInitiated?.Invoke(this, _programChangeStartIndex, SelectedProgramIndex);
                         }
 
                         if (raiseEnded)
                         {
-                            ProgramChangeCompleted?.Invoke();
+                            ProgramChangeCompleted?.Invoke(this, _programChangeStartIndex, SelectedProgramIndex);
                         }
 
                         RaisePropertyChanged(() => OngoingProgramChange);
@@ -1936,7 +1984,7 @@ namespace CyveZo.App.Model
             get
             {
                 // This requires Owner to be set and throws if it is not.
-                var other = (Side == HearingInstrumentSide.Left ? Owner.Right : Owner.Left);
+                var other = (Side == HearingInstrumentSide.Left ? Owner.HIRight : Owner.HILeft);
                 return other as HearingInstrument;
             }
         }
@@ -2240,8 +2288,8 @@ namespace CyveZo.App.Model
                         Melody = HearingInstrumentMelody.VolumeChange;
                     }
                 }
-                else if ((GainInfo.IsP4P5 && (value.IsP6 || value.IsDooku))
-                      || ((GainInfo.IsP6 || GainInfo.IsDooku) && value.IsP4P5))
+                else if ((GainInfo.IsP4P5 && (value.IsP6 || value.IsD1))
+                      || ((GainInfo.IsP6 || GainInfo.IsD1) && value.IsP4P5))
                 {
                     // During satisfy, only allow changes inside same group (P4-P5 to P4-P5) to avoid UI update,
                     // KUpdate will be send by HI.
@@ -2507,11 +2555,11 @@ namespace CyveZo.App.Model
             }
         }
 
-        public void SetBatteryChargerState(HIBatteryChargingState batteryChargerStateParam)
+        public void SetBatteryChargerState(HIBatteryChargerState batteryChargerStateParam)
         {
             if (DemoMode)
             {
-                BatteryChargingState = batteryChargerStateParam;
+                BatteryChargerState = batteryChargerStateParam;
             }
         }
 

@@ -3,10 +3,10 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using CyveZo.XPlatform.Transform.Parsers;
-using CyveZo.App.HI;
-using CyveZo.App.Common;
+using BLE.HI;
+using Common;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// A value type: assigning it copies the fields, but the HIID array reference is shared unless
@@ -22,6 +22,10 @@ namespace CyveZo.App.Model
         /// A label ID counts as private if it is in 1–100 or at least 10000. 0 and 101–9999 do not
         /// count.
         /// </summary>
+        /// <summary>
+        /// The length of an HIID.
+        /// </summary>
+        public const int GNMasterIdSize = HearingGlobals.HIIDLength;
         static readonly ushort PrivateLabelMinValue = 1;
         static readonly ushort PrivateLabelMaxValue = 100;
         static readonly ushort PrivateLabelUpperValue = 10000;

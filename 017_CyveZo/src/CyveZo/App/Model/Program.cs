@@ -1,9 +1,8 @@
 using Newtonsoft.Json;
-using CyveZo.App.BLE;
-using CyveZo.App.Common;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.HI;
-using CyveZo.App.HI.HearingInstrumentChecker;
+using BLE;
+using Common;
+using Common.Logging;
+using BLE.HI;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,7 +10,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     public class Program : NotifyPropertyChangedBase, IProgram, IAdvancedFeatures
     {
@@ -236,7 +235,7 @@ namespace CyveZo.App.Model
                 // thing.
                 if (Category == ProgramCategory.DeviceAudioInput && !TSGEnabled && OwnerHI != null && OwnerHI.Info.IsAtLeastDooku)
                 {
-                    IHearingInstrument otherInstrument = Side == HearingInstrumentSide.Right ? OwnerHI.Owner.Left : OwnerHI.Owner.Right;
+                    IHearingInstrument otherInstrument = Side == HearingInstrumentSide.Right ? OwnerHI.Owner.HILeft : OwnerHI.Owner.HIRight;
                     if (otherInstrument.State != HearingInstrumentState.Disconnected && otherInstrument.GetProgramForIndex(Index).TSGEnabled)
                         return false;
                 }
@@ -261,7 +260,7 @@ namespace CyveZo.App.Model
                     return ProgramDeviceType.NoDevice;
                 if (OwnerHI != null && OwnerHI.Info.IsAtLeastDooku && !TSGEnabled)
                 {
-                    IHearingInstrument otherInstrument = Side == HearingInstrumentSide.Right ? OwnerHI.Owner.Left : OwnerHI.Owner.Right;
+                    IHearingInstrument otherInstrument = Side == HearingInstrumentSide.Right ? OwnerHI.Owner.HILeft : OwnerHI.Owner.HIRight;
                     if (otherInstrument.State != HearingInstrumentState.Disconnected && otherInstrument.GetProgramForIndex(Index).TSGEnabled)
                         return ProgramDeviceType.NoDevice;
                 }
@@ -520,9 +519,9 @@ namespace CyveZo.App.Model
                     ResetFeatureDescriptorList();
                 }
                 advancedFeaturesCache.Clear();
-                if (OwnerHI != null && OwnerHI.Owner != null && OwnerHI.Owner.Left != null && OwnerHI.Owner.Right != null)
+                if (OwnerHI != null && OwnerHI.Owner != null && OwnerHI.Owner.HILeft != null && OwnerHI.Owner.HIRight != null)
                 {
-                    HearingInstrument otherInstrument = OwnerHI.Owner.InstrumentForSide(Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                    HearingInstrument otherInstrument = OwnerHI.Owner.GetHearingInstrumentForSide(Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                     (otherInstrument.GetProgramForIndex(Index) as Program).advancedFeaturesCache.Clear();
                 }
                 DefaultFeatureValuesChanged?.Invoke();
@@ -1082,9 +1081,9 @@ namespace CyveZo.App.Model
                 // no slot (index -1), so reads and writes for it go through the other ear.
                 if (!TSGEnabled)
                 {
-                    HearingInstrument instrumentForSide = this.OwnerHI.Owner.InstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                    HearingInstrument instrumentForSide = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                     Program programForIndex = instrumentForSide.GetProgramForIndex(this.Index) as Program;
-                    if (!instrumentForSide.InUse || !programForIndex.TSGEnabled)
+                    if (!instrumentForSide.IsInUse || !programForIndex.TSGEnabled)
                         return (FeatureDescriptor)null;
                     if (programForIndex.GetFeatureDescriptorForFeatureWithName(featureName) != null)
                     {
@@ -1281,7 +1280,7 @@ namespace CyveZo.App.Model
                     // values that count.
                     if (IsHiBicross() && IsHiTransmitter())
                     {
-                        HearingInstrument instrumentForSide = this.OwnerHI.Owner.InstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                        HearingInstrument instrumentForSide = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                         commandId = (instrumentForSide.GetProgramForIndex(Index) as Program).defaultStandardFeatures[featureDescriptorForFeatureWithName.IndexInStandardFeatures];
                         return featureDescriptorForFeatureWithName.GetIndexOfFeatureValueWithCommandId(commandId);
                     }
@@ -1293,9 +1292,9 @@ namespace CyveZo.App.Model
                 // using that program's own descriptor slot.
                 if (this.OwnerHI == null || this.OwnerHI.Owner == null)
                     return -1;
-                HearingInstrument instrumentForSide1 = this.OwnerHI.Owner.InstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                HearingInstrument instrumentForSide1 = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                 Program programForIndex = instrumentForSide1.GetProgramForIndex(Index) as Program;
-                if (!instrumentForSide1.InUse)
+                if (!instrumentForSide1.IsInUse)
                     return -1;
                 FeatureDescriptor featureDescriptorForFeatureWithName1 = programForIndex.GetFeatureDescriptorForFeatureWithName(featureName);
                 if (featureDescriptorForFeatureWithName1 == null)
@@ -1351,7 +1350,7 @@ namespace CyveZo.App.Model
                     commandId = (byte)0;
                     if (this.IsHiBicross() && this.IsHiTransmitter())
                     {
-                        HearingInstrument instrumentForSide = this.OwnerHI.Owner.InstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                        HearingInstrument instrumentForSide = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                         commandId = (instrumentForSide.GetProgramForIndex(this.Index) as Program).standardFeatures[featureDescriptorForFeatureWithName.IndexInStandardFeatures];
                         return featureDescriptorForFeatureWithName.GetIndexOfFeatureValueWithCommandId(commandId);
                     }
@@ -1360,9 +1359,9 @@ namespace CyveZo.App.Model
                 }
                 if (this.OwnerHI == null || this.OwnerHI.Owner == null)
                     return -1;
-                HearingInstrument instrumentForSide1 = this.OwnerHI.Owner.InstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                HearingInstrument instrumentForSide1 = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                 Program programForIndex = instrumentForSide1.GetProgramForIndex(this.Index) as Program;
-                if (!instrumentForSide1.InUse)
+                if (!instrumentForSide1.IsInUse)
                     return -1;
                 FeatureDescriptor featureDescriptorForFeatureWithName1 = programForIndex.GetFeatureDescriptorForFeatureWithName(featureName);
                 if (featureDescriptorForFeatureWithName1 == null)
@@ -1549,7 +1548,7 @@ namespace CyveZo.App.Model
                     {
                         // When lowpass is pushed back on, it goes to 8000Hz on Dooku gain info and
                         // to 6000Hz otherwise.
-                        if (this.OwnerHI.GainInfo.IsDooku)
+                        if (this.OwnerHI.GainInfo.IsD1)
                         {
                             this.SetCurrentFeatureValueForFeatureWithName("Tsg.LowpassCutoffFrequency", "8000Hz", false);
                         }
@@ -1733,7 +1732,7 @@ namespace CyveZo.App.Model
             {
                 // A feature set equal to the all-default pattern of the same length is taken to
                 // mean every feature is disabled, so nothing is sent.
-                StandardFeatures defaultFeatures = CyveZo.App.Model.StandardFeatures.Default(standardFeatures.NbOfStandardFeatures);
+                StandardFeatures defaultFeatures = Model.StandardFeatures.Default(standardFeatures.NbOfStandardFeatures);
                 StandardFeatures currentFeatures = this.StandardFeatures;
                 if (currentFeatures != defaultFeatures)
                 {

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Consent
+namespace Model.Consent
 {
     /// <summary>
     /// Unhandled is 0, so an unset result reads as Unhandled.
@@ -16,6 +16,35 @@ namespace CyveZo.App.Model.Consent
         ConsentReGivenByUserNeedRegistration,
         ConsentReGivenAfterExpired,
         ConsentReGivenAfterNewVersion,
-        ConsentWaitingForUserInput
+        ConsentWaitingForUserInput,
+        Aborted,
+        AcceptDeliberateMissing,
+        AcceptDeliberateWithdrawnNoRegistration,
+        AcceptImplicitExisting,
+        AcceptImplicitMissing,
+        AnotherRequestInProgress,
+        Approved,
+        Break,
+        CloudException,
+        CloudWebException,
+        ConnectionFailure,
+        ConnectionFailureUnknown,
+        ConsentRenewedAndRegistered,
+        Failed,
+        FailedDueToLatestApp,
+        FailedDueToUpdatedConsentExtection,
+        InternalServerError,
+        NoConsent,
+        NoInternetConnection,
+        NotComplete,
+        NotStarted,
+        RegisteredConsent,
+        RegisteredConsentRenewal,
+        RegisteredConsentRenewalDeclined,
+        RemoveDeliberateWithdrawnNoRegistration,
+        RemoveImplicitExisting,
+        RemoveImplicitMissing,
+        RequestSkippedWithdrawn,
+        Unknown
     }
 }

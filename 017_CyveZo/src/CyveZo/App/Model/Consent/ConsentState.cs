@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Consent
+namespace Model.Consent
 {
     /// <summary>
     /// Unknown to Denied are 0 to 5. Update jumps to 12, so 6 to 11 have no name.
@@ -13,6 +13,27 @@ namespace CyveZo.App.Model.Consent
         Denied,
         Update = 12,
         ForceNotFound = 13,
-        WidthdrawnNoRegistration = 14
+        WidthdrawnNoRegistration = 14,
+        Certain,
+        Declined,
+        DisplayMenu,
+        DisplayTerms,
+        ExistingAgreement,
+        Given,
+        MissingConsent,
+        NeedRegistration,
+        NoConsent,
+        None,
+        NotAsked,
+        OptedOut,
+        Renewal,
+        RenewalNeeded,
+        Renewed,
+        ResetAcceptNotification,
+        ResetDisplayMenu,
+        Start,
+        Uninformed,
+        Updated,
+        WithdrawnNoRegistration
     }
 }

@@ -1,14 +1,14 @@
-using CyveZo.App.Common.Logging;
-using CyveZo.App.Model.DataTypes;
-using CyveZo.App.Model.Extensions;
-using CyveZo.App.Persistence;
+using Common.Logging;
+using Model.DataTypes;
+using Model.Extensions;
+using Persistence;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 
-namespace CyveZo.App.Model.Managers.DeviceLocaleManager
+namespace Model.Managers.DeviceLocaleManager
 {
     /// <summary>
     /// Resolves the country in priority order: cloud, then user choice, then phone (SIM, falling
@@ -60,7 +60,7 @@ namespace CyveZo.App.Model.Managers.DeviceLocaleManager
             // Null is stored as an empty string. This setter does not raise CountryCodeChanged
             // directly.
             set => this.SetProperty(ref _countryCodeUser, value ?? (value = string.Empty),
-                onUpdatedCallback: v => _persistenceManager.SetUserSetting("settings.countrycode.user", _countryCodeUser));
+                executeMethod: v => _persistenceManager.SetUserSetting("settings.countrycode.user", _countryCodeUser));
         }
 
         public string CountryCodeCloud
