@@ -35,5 +35,7 @@ namespace Android.Widget
         public Drawable TrackDrawable { get; set; } = new ColorDrawable();
 
         public ColorStateList TrackTintList { get; set; }
+
+        public ColorStateList ThumbTintList { get; set; }
     }
 }

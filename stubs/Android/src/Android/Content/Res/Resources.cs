@@ -24,6 +24,8 @@ namespace Android.Content.Res
 
         public string GetResourceEntryName(int resid) => throw new NotFoundException(resid);
 
+        public int GetColor(int id, Theme theme) => throw new NotFoundException(id);
+
         public int GetInteger(int id) => throw new NotFoundException(id);
 
         public bool GetBoolean(int id) => throw new NotFoundException(id);
@@ -49,6 +51,10 @@ namespace Android.Content.Res
         /// </summary>
         public sealed class Theme : Java.Lang.Object
         {
+            /// <summary>
+            /// The host reads no layout attributes or styles, so every attribute is unset.
+            /// </summary>
+            public TypedArray ObtainStyledAttributes(Util.IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes) => new TypedArray();
         }
     }
 }

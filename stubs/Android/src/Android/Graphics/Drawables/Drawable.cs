@@ -71,6 +71,8 @@ namespace Android.Graphics.Drawables
 
         public virtual void SetTintList(Content.Res.ColorStateList tint) => TintList = tint;
 
+        public PorterDuff.Mode TintMode { get; set; } = PorterDuff.Mode.SrcIn;
+
         public int[] State { get; private set; } = new int[0];
 
         public int Level { get; private set; }
