@@ -6,6 +6,8 @@ using System.Linq;
 using System.Threading;
 using Android.Bluetooth;
 using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
 using Android.OS;
 using Android.Runtime;
 
@@ -15,21 +17,50 @@ namespace Android.App
     /// Holds what every context of the process shares. Preferences are kept in memory for the life
     /// of the process.
     /// </summary>
-    public class Application : Context
+    public class Application : ContextWrapper
     {
         private static Application _context;
 
         private readonly Dictionary<string, ISharedPreferences> _preferences = new Dictionary<string, ISharedPreferences>();
         private readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> _receivers = new List<(BroadcastReceiver, IntentFilter)>();
         private readonly Lazy<BluetoothManager> _bluetoothManager = new Lazy<BluetoothManager>(() => new BluetoothManager());
+        private readonly List<IActivityLifecycleCallbacks> _lifecycleCallbacks = new List<IActivityLifecycleCallbacks>();
+        private readonly List<Intent> _startedActivities = new List<Intent>();
+        private readonly List<Activity> _liveActivities = new List<Activity>();
+        private readonly List<Intent> _startedServices = new List<Intent>();
+        private readonly Lazy<Resources> _resources = new Lazy<Resources>(() => new Resources());
+        private readonly Dictionary<string, Java.Lang.Object> _services = new Dictionary<string, Java.Lang.Object>();
+        private readonly Lazy<ApplicationInfo> _applicationInfo;
+
+        /// <summary>
+        /// What an application hears of the life of its activities.
+        /// </summary>
+        public interface IActivityLifecycleCallbacks
+        {
+            void OnActivityCreated(Activity activity, Bundle savedInstanceState);
+
+            void OnActivityStarted(Activity activity);
+
+            void OnActivityResumed(Activity activity);
+
+            void OnActivityPaused(Activity activity);
+
+            void OnActivityStopped(Activity activity);
+
+            void OnActivitySaveInstanceState(Activity activity, Bundle outState);
+
+            void OnActivityDestroyed(Activity activity);
+        }
 
         public Application()
         {
+            _applicationInfo = new Lazy<ApplicationInfo>(() => new ApplicationInfo(this));
             Interlocked.CompareExchange(ref _context, this, null);
         }
 
         public Application(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
+            _applicationInfo = new Lazy<ApplicationInfo>(() => new ApplicationInfo(this));
             Interlocked.CompareExchange(ref _context, this, null);
         }
 
@@ -52,20 +83,144 @@ namespace Android.App
 
         public override Context ApplicationContext => this;
 
+        public override Resources Resources => _resources.Value;
+
+        public override Resources.Theme Theme { get; } = new Resources.Theme();
+
+        public override PackageManager PackageManager { get; } = new PackageManager();
+
+        /// <summary>
+        /// The intents of the activities started so far, oldest first: the host decides which it
+        /// brings up (the stand-in has no activity manager of its own).
+        /// </summary>
+        public IReadOnlyList<Intent> StartedActivities
+        {
+            get
+            {
+                lock (_startedActivities)
+                {
+                    return _startedActivities.ToList();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The intents of the services started and not stopped since.
+        /// </summary>
+        public IReadOnlyList<Intent> StartedServices
+        {
+            get
+            {
+                lock (_startedServices)
+                {
+                    return _startedServices.ToList();
+                }
+            }
+        }
+
+        public virtual void OnCreate()
+        {
+        }
+
+        public virtual void OnTerminate()
+        {
+        }
+
+        public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
+        {
+            lock (_lifecycleCallbacks)
+            {
+                _lifecycleCallbacks.Add(callback);
+            }
+        }
+
+        public void UnregisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
+        {
+            lock (_lifecycleCallbacks)
+            {
+                _lifecycleCallbacks.Remove(callback);
+            }
+        }
+
+        /// <summary>
+        /// The activities created and not yet destroyed, oldest first: the host keeps them all in one task.
+        /// </summary>
+        internal IReadOnlyList<Activity> LiveActivities
+        {
+            get
+            {
+                lock (_liveActivities)
+                {
+                    return _liveActivities.ToList();
+                }
+            }
+        }
+
+        internal void ActivityAlive(Activity activity, bool alive)
+        {
+            lock (_liveActivities)
+            {
+                if (alive)
+                {
+                    _liveActivities.Add(activity);
+                }
+                else
+                {
+                    _liveActivities.Remove(activity);
+                }
+            }
+        }
+
+        internal void DispatchActivityLifecycle(Action<IActivityLifecycleCallbacks> notify)
+        {
+            List<IActivityLifecycleCallbacks> callbacks;
+            lock (_lifecycleCallbacks)
+            {
+                callbacks = _lifecycleCallbacks.ToList();
+            }
+
+            callbacks.ForEach(notify);
+        }
+
+        public override void StartActivity(Intent intent)
+        {
+            lock (_startedActivities)
+            {
+                _startedActivities.Add(intent);
+            }
+        }
+
+        public override ComponentName StartService(Intent intent)
+        {
+            lock (_startedServices)
+            {
+                _startedServices.Add(intent);
+            }
+
+            return intent.Component;
+        }
+
+        public override bool StopService(Intent intent)
+        {
+            lock (_startedServices)
+            {
+                return _startedServices.RemoveAll(i => Equals(i.Component?.ClassName, intent.Component?.ClassName)) > 0;
+            }
+        }
+
         /// <summary>
         /// The host has no manifest; the package is named after the namespace of the application
         /// class, in lower case.
         /// </summary>
         public override string PackageName => (GetType().Namespace ?? GetType().Name).ToLowerInvariant();
 
-        public override Java.IO.File FilesDir
+        public override Java.IO.File FilesDir => Folder("files");
+
+        private Java.IO.File Folder(string name)
         {
-            get
-            {
-                var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), PackageName, "files");
-                Directory.CreateDirectory(path);
-                return new Java.IO.File(path);
-            }
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), PackageName, name);
+            Directory.CreateDirectory(path);
+            return new Java.IO.File(path);
         }
 
         public override ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
@@ -82,8 +237,73 @@ namespace Android.App
             }
         }
 
-        public override Java.Lang.Object GetSystemService(string name) =>
-            name == BluetoothService ? _bluetoothManager.Value : null;
+        /// <summary>
+        /// Each system service is made once, on first use; the host has none besides these.
+        /// </summary>
+        public override Java.Lang.Object GetSystemService(string name)
+        {
+            lock (_services)
+            {
+                if (!_services.TryGetValue(name, out var service))
+                {
+                    service = MakeSystemService(name);
+                    if (service != null)
+                    {
+                        _services.Add(name, service);
+                    }
+                }
+
+                return service;
+            }
+        }
+
+        private Java.Lang.Object MakeSystemService(string name)
+        {
+            switch (name)
+            {
+                case BluetoothService:
+                    return _bluetoothManager.Value;
+                case NotificationService:
+                    return new NotificationManager();
+                case ActivityService:
+                    return new ActivityManager();
+                case AudioService:
+                    return new Media.AudioManager();
+                case KeyguardService:
+                    return new KeyguardManager();
+                case InputMethodService:
+                    return new Views.InputMethods.InputMethodManager();
+                case ConnectivityService:
+                    return new Net.ConnectivityManager();
+                case TelecomService:
+                    return new Telecom.TelecomManager();
+                case TelephonyService:
+                    return new Telephony.TelephonyManager();
+                case LayoutInflaterService:
+                    return Views.LayoutInflater.From(this);
+                default:
+                    return null;
+            }
+        }
+
+        public override Java.IO.File CacheDir => Folder("cache");
+
+        public override AssetManager Assets { get; } = new AssetManager();
+
+        public override ContentResolver ContentResolver { get; } = new ContentResolver();
+
+        public override ApplicationInfo ApplicationInfo => _applicationInfo.Value;
+
+        public override void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (_receivers)
+            {
+                if (_receivers.RemoveAll(r => r.Receiver == receiver) == 0)
+                {
+                    throw new Java.Lang.IllegalArgumentException("Receiver not registered: " + receiver);
+                }
+            }
+        }
 
         public override Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
