@@ -13,6 +13,8 @@ namespace BLE
 		OFF = Off,
 		NotDetermined = Unknown,
 		PoweredOn = On,
-		Ready = On
+		Ready = On,
+		TurnedOn = On,
+		POWERED_ON = On
 	}
 }

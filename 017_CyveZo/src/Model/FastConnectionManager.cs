@@ -64,6 +64,7 @@ namespace Model
         private bool _lastDemoState;
         private bool _enabled = true;
         private bool _connectionManagerIsSuspended;
+        private bool _discoverySuspended;
         private readonly Nito.AsyncEx.AsyncLock _discoverLock = new Nito.AsyncEx.AsyncLock();
         private readonly AsyncLock _resetLock = new AsyncLock();
         private readonly AsyncLock _bondLock = new AsyncLock();
@@ -1335,6 +1336,7 @@ namespace Model
         /// </summary>
         public void SuspendDiscovery()
         {
+            _discoverySuspended = true;
             EndPoll();
         }
 
@@ -1343,7 +1345,13 @@ namespace Model
         /// </summary>
         public void ResumeDiscovery()
         {
+            _discoverySuspended = false;
             StartPoll();
+        }
+
+        public bool DiscoverySuspended()
+        {
+            return _discoverySuspended;
         }
 
         public async void TriggerDiscoveryAttempt(bool retryIfNoPairedHIsFound = false, Guid? seededDeviceIdLeft = null,

@@ -311,6 +311,17 @@ namespace Model
             return FirmwareUpdateRecoveryInfo.Get();
         }
 
+        /// <summary>
+        ///     True when an update of this instrument was interrupted and its recovery info is kept:
+        ///     finishing that update does not wait for the instrument's RFU flag.
+        /// </summary>
+        public static bool CanApplyRfuRegardlessOfRfuFlag(IHearingInstrument hearingInstrument)
+        {
+            var recoveryInfo = FirmwareUpdateRecoveryInfo.Get();
+            return recoveryInfo.HasValue && hearingInstrument?.Info != null &&
+                   HearingInstrumentInfo.CompareHIIDs(recoveryInfo.Value.HIID, hearingInstrument.Info.HIID);
+        }
+
         private void HearingInstrumentOnPropertyChangedWaitForHINotConnecting(object sender, PropertyChangedEventArgs e)
         {
             // Only changes of the State property are of interest here. Any state other than

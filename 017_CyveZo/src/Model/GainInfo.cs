@@ -47,6 +47,7 @@ namespace Model
             Freq3000Hz  = 6,
             Freq4000Hz  = 7,
             Freq6000Hz  = 8,
+            Off,
         }
 
         public const CutoffFrequencySelectorType CutoffFrequencySelectorDefaultValue = CutoffFrequencySelectorType.Freq1500Hz;

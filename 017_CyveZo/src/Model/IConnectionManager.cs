@@ -199,6 +199,11 @@ namespace Model
         void ResumeDiscovery();
 
         /// <summary>
+        /// True from SuspendDiscovery until ResumeDiscovery.
+        /// </summary>
+        bool DiscoverySuspended();
+
+        /// <summary>
         /// Suspend connection manager from potential events taking place in CM, usually needed when App goes inactive / enters background.
         /// </summary>
         void SuspendConnectionManager();

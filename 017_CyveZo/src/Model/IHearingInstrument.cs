@@ -25,6 +25,7 @@ namespace Model
         Standby,
         PersonalInactive,
         TransientProblem,
+        Localizing,
         Disconnected = Paired,
         NotDefined = NotUsed,
         BleConnecting = Connecting,
@@ -43,7 +44,13 @@ namespace Model
         PairedConnected = Connected,
         Ready = Connected,
         Unavailable = Paired,
-        Unknown = NotUsed }
+        Unknown = NotUsed,
+        UnknownState = NotUsed,
+        NotReady = NotUsed,
+        NotConfigured = NotUsed,
+        Running = Connected,
+        Success = Connected,
+        ActiveUseCompatible = Connected }
 
     public enum HIMixInState { NoMixIn, iPhoneMixIn, BTBMixIn,
         MixIn,
@@ -58,7 +65,10 @@ namespace Model
         None = NoMixIn,
         NotMixed = NoMixIn,
         NotMixedIn = NoMixIn,
-        Off = NoMixIn }
+        Off = NoMixIn,
+        Hearing = NoMixIn,
+        iPhone = iPhoneMixIn,
+        B2B = BTBMixIn }
 
     /// <summary>
     /// Values follow the device encoding, with 0 meaning bonded.
@@ -79,7 +89,8 @@ namespace Model
         NoCharger = NotCharging,
         NotInCharger = NotCharging,
         Off = NotCharging,
-        On = Charging
+        On = Charging,
+        CuffIn = ChargerConnectedReady
     }
 
     public enum ActiveVentState
@@ -176,6 +187,7 @@ namespace Model
 
         Busy = 23,
         SetPersonalization,
+        HeyCyveZo,
         None = Idle
     }
 

@@ -49,7 +49,14 @@ namespace Model
         Unconfigured = None,
         Undefined = None,
         Unknown = None,
-        Unspecified = None
+        Unspecified = None,
+        Unpaired = None,
+        OneHiLeft = MonauralLeft,
+        OneHiRight = MonauralRight,
+        LeftAndRight = Binaural,
+        BTELeft = MonauralLeft,
+        BTERight = MonauralRight,
+        BTEStereo = Binaural
     }
 
     /// <summary>

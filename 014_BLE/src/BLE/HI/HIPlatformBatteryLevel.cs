@@ -7,6 +7,7 @@ namespace BLE.HI
 	{
 		Normal = 0x00,
 		Low = 0x01,
-		Critical = 0x02
+		Critical = 0x02,
+		OK = Normal
 	}
 }

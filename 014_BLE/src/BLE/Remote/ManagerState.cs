@@ -7,6 +7,7 @@ namespace BLE.Remote
     {
 		DISCONNECTED,
 		CONNECTING,
-		CONNECTED
+		CONNECTED,
+		PoweredOn = CONNECTED
     }
 }

@@ -27,6 +27,7 @@ namespace Model
         Streamer1Gen,
         Streamer2Gen,
         StreamerPro,
-        TCoil
+        TCoil,
+        TVBox1 = Streamer1Gen
     }
 }

@@ -17,5 +17,10 @@ namespace CyveZo.XPlatform.CloudCommonData
         Yes,
         No,
         LiteOnly,
+        Patient_Agreed,
+        Hearing_Professional_Agreed,
+        Rejected,
+        NoConsent,
+        NotComplete,
     }
 }

@@ -6,5 +6,6 @@ namespace CyveZo.XPlatform.CloudCommonData
     public enum Platform
     {
         Automatic,
+        Android,
     }
 }

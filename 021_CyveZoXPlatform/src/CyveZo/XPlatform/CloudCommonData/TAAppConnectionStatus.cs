@@ -5,5 +5,8 @@ namespace CyveZo.XPlatform.CloudCommonData
     /// </summary>
     public enum TAAppConnectionStatus
     {
+        NotifyReceived,
+        UserAccepted,
+        UserRejected,
     }
 }

@@ -8,5 +8,7 @@ namespace CyveZo.XPlatform.Common
         Left,
         Right,
         Binaural,
+        None,
+        Both = Binaural,
     }
 }

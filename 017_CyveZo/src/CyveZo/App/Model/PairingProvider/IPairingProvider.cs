@@ -12,6 +12,7 @@ namespace Model
         Left = 1,
         Right = 2,
         Both = Left | Right,
-        FullyPaired = Both
+        FullyPaired = Both,
+        NONE = None
     }
 }

@@ -5,5 +5,10 @@ namespace CyveZo.XPlatform.CloudCommonData.ModelData
     /// </summary>
     public class TeleAudiologySessionStatus
     {
+        public TAFSWConnectionStatus FSWConnectionStatus { get; set; }
+
+        public TAAppConnectionStatus PatientConnectionStatus { get; set; }
+
+        public TAAppRejectedReasonCode RejectedReason { get; set; }
     }
 }

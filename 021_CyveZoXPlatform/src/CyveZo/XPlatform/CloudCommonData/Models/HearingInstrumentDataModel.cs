@@ -36,5 +36,7 @@ namespace CyveZo.XPlatform.CloudCommonData.Models
         public string FDIVersion { get; set; }
 
         public string Challenge { get; set; }
+
+        public int CustomerCode { get; set; }
     }
 }

@@ -7,6 +7,11 @@ namespace CyveZo.XPlatform.CloudCommonData.Models
     /// </summary>
     public class RSRQuestionnaireInfo
     {
+        /// <summary>
+        /// The culture name of the language the answers were given in.
+        /// </summary>
+        public string LanguageId { get; set; }
+
         public List<RSRQuestionnaireQuestionInfo> Questions { get; set; }
     }
 }

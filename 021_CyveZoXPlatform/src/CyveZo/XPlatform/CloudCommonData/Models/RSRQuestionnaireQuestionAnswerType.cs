@@ -6,5 +6,8 @@ namespace CyveZo.XPlatform.CloudCommonData.Models
     public enum RSRQuestionnaireQuestionAnswerType
     {
         Other,
+        Text,
+        FixedTextarea,
+        FreeText = Other,
     }
 }

@@ -7,6 +7,8 @@ namespace CyveZo.XPlatform.CloudCommonData.Models
     /// </summary>
     public class RSRQuestionnaireQuestionInfo
     {
+        public RSRQuestionnaireQuestionType QuestionType { get; set; }
+
         public string TitleId { get; set; }
 
         public List<RSRQuestionnaireQuestionAnswerInfo> Answers { get; set; }

@@ -12,5 +12,11 @@ namespace CyveZo.XPlatform.CloudCommonData.Models
         public string PackageData { get; set; }
 
         public HearingInstrumentDataModel HearingInstrument { get; set; }
+
+        public RemotePackageDataTypeRFU RFUType { get; set; }
+
+        public RFUStatus Status { get; set; }
+
+        public string TargetedFirmwareVersion { get; set; }
     }
 }
