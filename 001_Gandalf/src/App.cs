@@ -33,12 +33,13 @@ using Gandalf.Classes;
 using Plugin.Battery.Abstractions;
 using Common;
 using Cloud;
-using H = Resources.Strings;
 using CyveZo.App.CrashReporter;
 using CyveZo.App.Tracking.Gandalf;
 
 namespace Gandalf
 {
+    using H = Resources.Strings;
+
     public class App : MvxApplication
     {
         private readonly bool _runningInDevice;

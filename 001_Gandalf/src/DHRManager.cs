@@ -1,4 +1,5 @@
 using Common;
+using Common.Extensions;
 using Cloud;
 using System.Linq;
 using System.Threading.Tasks;

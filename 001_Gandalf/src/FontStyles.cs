@@ -683,6 +683,17 @@ namespace Gandalf
                 TextColor = theme.ElementContrast
             };
 
+            // The page-specific styles below are the general ones of the same role: titles like
+            // HeaderCenter, texts like CaptionCentered and BodyLeft, buttons like Button1 and Button2.
+            NoHearingAidsFoundTitle = HeaderCenter;
+            NoHearingAidsBodyText = CaptionCentered;
+            NoHearingAidsLineText = BodyLeft;
+            NoHearingAidsTryAgainButtonText = Button1;
+
+            NudgeNotificationPermissionTitle = HeaderCenter;
+            NudgeNotificationPermissionMessage = CaptionCentered;
+            NudgeNotificationPermissionToggleText = BodyLeft;
+            NudgeNotificationPermissionSkipText = Button2;
         }
 
         public FontStyle Badge { get; }
@@ -766,6 +777,16 @@ namespace Gandalf
         public FontStyle AIAssistantHeader { get; }
         public FontStyle AIAssistantText { get; }
         public FontStyle AIAssistantFullText { get; }
+
+        public FontStyle NoHearingAidsFoundTitle { get; }
+        public FontStyle NoHearingAidsBodyText { get; }
+        public FontStyle NoHearingAidsLineText { get; }
+        public FontStyle NoHearingAidsTryAgainButtonText { get; }
+
+        public FontStyle NudgeNotificationPermissionTitle { get; }
+        public FontStyle NudgeNotificationPermissionMessage { get; }
+        public FontStyle NudgeNotificationPermissionToggleText { get; }
+        public FontStyle NudgeNotificationPermissionSkipText { get; }
 
         /// <summary>
         /// Read once per process from the shared config; every style built in the constructor uses

@@ -156,6 +156,18 @@ namespace Gandalf
         FontStyle AIAssistantText { get; }
 
         FontStyle AIAssistantFullText { get; }
+
+        // Entry flow: hearing aids not found
+        FontStyle NoHearingAidsFoundTitle { get; }
+        FontStyle NoHearingAidsBodyText { get; }
+        FontStyle NoHearingAidsLineText { get; }
+        FontStyle NoHearingAidsTryAgainButtonText { get; }
+
+        // Notification permission
+        FontStyle NudgeNotificationPermissionTitle { get; }
+        FontStyle NudgeNotificationPermissionMessage { get; }
+        FontStyle NudgeNotificationPermissionToggleText { get; }
+        FontStyle NudgeNotificationPermissionSkipText { get; }
         #endregion
     }
 }

@@ -29,6 +29,7 @@ using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using Plugin.DeviceInfo;
 using Plugin.DeviceInfo.Abstractions;
+using Platform = Plugin.DeviceInfo.Abstractions.Platform;
 using Cloud;
 using Model.Consent;
 using Persistence;

@@ -11,12 +11,13 @@ namespace Gandalf
     }
 
     /// <summary>
-    /// Whether a program change came from the user or from location.
+    /// Whether a program change came from the user or from location; Unknown when neither is known.
     /// </summary>
     public enum ProgramTriggerSource
     {
         User,
-        Location
+        Location,
+        Unknown
     }
 
 }

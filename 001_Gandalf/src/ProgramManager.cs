@@ -1238,8 +1238,8 @@ namespace Gandalf
             StopAutoProgramChangeTimer();
             ClearAndLoadPrograms();
             SideDidProgramChange sides = SideDidProgramChange.None;
-            sides |= hiLeft.State == HearingInstrumentState.InUse ? SideDidProgramChange.LeftDidProgramChange : SideDidProgramChange.None;
-            sides |= hiRight.State == HearingInstrumentState.InUse ? SideDidProgramChange.RightDidProgramChange : SideDidProgramChange.None;
+            sides |= hiLeft.State == HearingInstrumentState.InUse ? SideDidProgramChange.Left : SideDidProgramChange.None;
+            sides |= hiRight.State == HearingInstrumentState.InUse ? SideDidProgramChange.Right : SideDidProgramChange.None;
             if (sides != SideDidProgramChange.None)
             {
                 OnProgramSelectionChanged(sides);

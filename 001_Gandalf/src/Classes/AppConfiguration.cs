@@ -7,6 +7,7 @@ namespace Gandalf.Classes
     {
         Simulator,
         Test,
-        Production
+        Production,
+        Debug
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Common;
+using Common.Extensions;
 using Common.Logging;
 using Gandalf.Managers.VoipManager;
 using Xamarin.Essentials;

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using Persistence;
 using System.Collections.Generic;
 using Common;
+using Common.Extensions;
 using MvvmCross.Platform;
 using MvvmCross;
 

@@ -12,7 +12,7 @@ namespace Gandalf.Classes
     /// Pairs a resource key with its resolved text; equality compares both.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("Text = {Text} UITestID = {UITestID}")]
-    public class StringsIds : IEquatable<StringsIds>
+    public partial class StringsIds : IEquatable<StringsIds>
     {
         #region Constructors
 
@@ -23,19 +23,19 @@ namespace Gandalf.Classes
         {
         }
 
-        public StringsIds(string uiTestID, string text)
+        public StringsIds(string valueId = null, string LocalizedValue = null)
         {
-            UITestID = uiTestID;
-            Text = text;
+            UITestID = valueId;
+            Text = LocalizedValue;
         }
 
         /// <summary>
         /// Looks the key up as a static property of Resources.Strings; a missing key gives empty
         /// text and a logged warning instead of an exception.
         /// </summary>
-        public StringsIds(string uiTestID)
+        public StringsIds(string valueId)
         {
-            UITestID = uiTestID;
+            UITestID = valueId;
 
             if (String.IsNullOrEmpty(UITestID))
             {
@@ -44,7 +44,7 @@ namespace Gandalf.Classes
             }
 
             var string_class = typeof(Resources.Strings);
-            var prop_info = string_class.GetRuntimeProperty(uiTestID);
+            var prop_info = string_class.GetRuntimeProperty(valueId);
             var obj = prop_info?.GetValue(null);
 
             Text = obj?.ToString();
@@ -52,7 +52,7 @@ namespace Gandalf.Classes
             if (Text == null)
             {
                 Text = string.Empty;
-                logger.Warn("Lookup of '{0}' failed!", uiTestID);
+                logger.Warn("Lookup of '{0}' failed!", valueId);
             }
         }
 

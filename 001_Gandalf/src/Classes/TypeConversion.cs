@@ -19,7 +19,7 @@ namespace Gandalf.Classes
 	/// </summary>
 	public interface IFullScreenIntentPermission
 	{
-		Task<Microsoft.Maui.ApplicationModel.PermissionStatus> CheckStatus();
+		Task<Xamarin.Essentials.PermissionStatus> CheckStatus();
 		void Request();
 		Task RequestWithDialog();
 	}
@@ -29,14 +29,14 @@ namespace Gandalf.Classes
 	/// </summary>
 	public interface IPhoneCallPermissionsSdk30AndBelow
 	{
-		Task<Microsoft.Maui.ApplicationModel.PermissionStatus> CheckStatusAsync();
-		Task<Microsoft.Maui.ApplicationModel.PermissionStatus> RequestAsync();
+		Task<Xamarin.Essentials.PermissionStatus> CheckStatusAsync();
+		Task<Xamarin.Essentials.PermissionStatus> RequestAsync();
 	}
 
 	public interface IPhoneCallPermissionsSdk31AndAbove
 	{
-		Task<Microsoft.Maui.ApplicationModel.PermissionStatus> CheckStatusAsync();
-		Task<Microsoft.Maui.ApplicationModel.PermissionStatus> RequestAsync();
+		Task<Xamarin.Essentials.PermissionStatus> CheckStatusAsync();
+		Task<Xamarin.Essentials.PermissionStatus> RequestAsync();
 	}
 
 	public enum PlatformType

@@ -59,7 +59,7 @@ namespace Gandalf.CloudEnvironment
                         CloudUrl = Integration_URL,
                         SubscriptionKey = "<INTEGRATION_SUBSCRIPTION_KEY>"
                     };
-                case CloudEnvironments.Stageing:
+                case CloudEnvironments.Staging:
                     return new ConfigurationData
                     {
                         CloudUrl = Stageing_URL,

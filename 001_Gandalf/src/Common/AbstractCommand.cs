@@ -52,7 +52,7 @@ namespace Gandalf.Common
             {
                 // Without a view model, the error goes to the shared LogManager instead of being
                 // shown by a screen.
-                var logManager = await Singleton.Get<LogManager>();
+                var logManager = await global::Common.Singleton.Get<LogManager>();
                 logManager.PresentException(ex, MessageLevel.Error, source);
             }
         }

@@ -1,6 +1,7 @@
 namespace Gandalf.CommonPermissions
 {
 	using Gandalf.Classes;
+	using Xamarin.Essentials;
 
 	/// <summary>
 	/// Links an app permission to its actual platform status.

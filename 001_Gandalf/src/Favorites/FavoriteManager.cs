@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using Common;
+using Common.Extensions;
 using Common.Logging;
 using Gandalf.Classes;
 using Gandalf.Home.SmartAdjust;
@@ -593,7 +594,7 @@ namespace Gandalf.Favorites
             // has mix-in active.
             if (_hearingSystem.GetConnectedHearingInstruments().Any(x => x.GetSelectedProgram().IsStreamingProgram))
             {
-                if (_hearingSystem.GetConnectedHearingInstruments().Any(x => x.MixInState != MixInState.None))
+                if (_hearingSystem.GetConnectedHearingInstruments().Any(x => x.MixInState != HIMixInState.None))
                 {
                     return AddFavoriteEnumStatus.InStreamerAndMixInActive;
                 }

@@ -4,6 +4,7 @@ namespace Gandalf.Home
   using System.Collections.ObjectModel;
   using System.Linq;
   using Common;
+  using global::Common.Extensions;
   using global::Common.Logging;
   using Gandalf.Classes;
   using Gandalf.Home.SmartAdjust;
@@ -13,7 +14,7 @@ namespace Gandalf.Home
   using Model;
   using MvvmCross.Core.ViewModels;
   using MvvmCross.Platform;
-  using SharedThemeManager;
+  using static SharedThemeManager;
 
   /// <summary>
   /// Keeps the home screen card as one shared center card or as a left and right pair. CenterCards

@@ -8,7 +8,7 @@ namespace Gandalf.Home
   using MvvmCross.Platform;
   using MvvmCross.Platform.Exceptions;
   using CyveZo.App.Tracking.Gandalf.Extensions;
-  using SharedThemeManager;
+  using static SharedThemeManager;
 
   /// <summary>
   /// Slider pair for the device volume, wired to the home view model. In the code shown, the top

@@ -68,7 +68,7 @@ namespace Gandalf.Home
             bool deviceVolume = forMixedIn ? displayedProgram.HasDevice : displayedProgram.HasDeviceMixIn(hi);
 
             return hi.State != HearingInstrumentState.Unavailable &&
-                   displayedProgram.DeviceType != DeviceType.NoDevice && deviceVolume;
+                   displayedProgram.DeviceType != ProgramDeviceType.NoDevice && deviceVolume;
         }
     }
 }

@@ -517,7 +517,7 @@ namespace Gandalf.Location
                 {
                     //find distance
                     LocationCoordinate wlocation = new LocationCoordinate() { Longitude = item.Value.Longitude, Latitude = item.Value.Latitude };
-                    double distance = Model.Distance.BetweenTwoLocationsInMeters(wlocation, location);
+                    double distance = Distance.BetweenTwoLocationsInMeters(wlocation, location);
                     //map according to distance
                     if (distance < 50)
                     {

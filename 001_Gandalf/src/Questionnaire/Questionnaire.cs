@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using QuestionnaireAnswerType = CyveZo.XPlatform.CloudCommonData.Models.RSRQuestionnaireQuestionAnswerType;
 
 namespace Questionnaire
 {

@@ -1,5 +1,7 @@
 namespace Gandalf.StateMachine
 {
+    using Gandalf.ViewModels.EntryFlow;
+
     /// <summary>
     /// Takes events in and moves to a new CurrentState; sourceModel is the view model that raised
     /// the event.
