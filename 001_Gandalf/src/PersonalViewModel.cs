@@ -614,7 +614,7 @@ namespace Gandalf
                 }
                 catch (Exception ex)
                 {
-                    menuGroup.Items.Add(new MenuSimpleItemViewModel()
+                    menuGroup.Items.Add(new MenuSimpleItemViewModel(null)
                     {
                         Text = new StringsIds(UITestIDs.FailedToCreateRemoteServicesMenu, "Failed to create remote services menu: " + ex)
                     });

@@ -196,10 +196,10 @@ namespace Gandalf
             // progress.
             return new ROS.RsrViewModel(
                 title: flow.Title,
-                date: DateTimeOffset.Now,
+                timeStamp: DateTimeOffset.Now,
 				status: flow.FlowState == ROS.Common.RsrFlowState.Failed ? Cloud.RSRStatus.Failed : Cloud.RSRStatus.Sent,
-				illustraton: "ros_entry_illustration_2_s",
-				viewButton: null);
+				iconName: "ros_entry_illustration_2_s",
+				actionViewModel: null);
         }
     }
 }

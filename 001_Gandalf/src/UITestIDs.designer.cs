@@ -601,6 +601,54 @@ namespace Gandalf {
             }
         }
         
+        public static string HeaderDemoLabel {
+            get {
+                return ResourceManager.GetString("HeaderDemoLabel", resourceCulture);
+            }
+        }
+        
+        public static string HomeButtonLabelFineTune {
+            get {
+                return ResourceManager.GetString("HomeButtonLabelFineTune", resourceCulture);
+            }
+        }
+        
+        public static string HomeSliderLabelSurroundingsVolume {
+            get {
+                return ResourceManager.GetString("HomeSliderLabelSurroundingsVolume", resourceCulture);
+            }
+        }
+        
+        public static string HomeSliderMic1Gen {
+            get {
+                return ResourceManager.GetString("HomeSliderMic1Gen", resourceCulture);
+            }
+        }
+        
+        public static string HomeSliderMic2Gen {
+            get {
+                return ResourceManager.GetString("HomeSliderMic2Gen", resourceCulture);
+            }
+        }
+        
+        public static string HomeSliderMic3Gen {
+            get {
+                return ResourceManager.GetString("HomeSliderMic3Gen", resourceCulture);
+            }
+        }
+        
+        public static string HomeSliderStreamer1Gen {
+            get {
+                return ResourceManager.GetString("HomeSliderStreamer1Gen", resourceCulture);
+            }
+        }
+        
+        public static string HomeSliderStreamer2Gen {
+            get {
+                return ResourceManager.GetString("HomeSliderStreamer2Gen", resourceCulture);
+            }
+        }
+        
         public static string LiveAssistanceAudioButton {
             get {
                 return ResourceManager.GetString("LiveAssistanceAudioButton", resourceCulture);

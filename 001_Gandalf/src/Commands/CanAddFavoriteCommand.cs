@@ -75,9 +75,9 @@ namespace Gandalf.Commands
                 {
                     var audioManager = Mvx.GetSingleton<ICallManager>();
                     DialogViewModel.ShowDialog(
-                        header: new StringsIds("FavoriteDetailsLocationNotAvailableTitle"),
+                        title: new StringsIds("FavoriteDetailsLocationNotAvailableTitle"),
                         message: audioManager.IsInCall ? new StringsIds("FavoriteDetailsAddNotAvailablePhoneCallBody") : new StringsIds("FavoriteDetailsAddNotAvailableAudioStreamingBody"),
-                        uiTestId: UITestIDs.DialogBoxFavoriteLocationNotAvailable);
+                        uitestid: UITestIDs.DialogBoxFavoriteLocationNotAvailable);
                     return;
                 }
             }
@@ -99,33 +99,33 @@ namespace Gandalf.Commands
             {
                 case AddFavoriteEnumStatus.InAutoProgram:
                     DialogViewModel.ShowDialog(
-                        header: new StringsIds("ProgramOverviewTitleAddFavorite"),
+                        title: new StringsIds("ProgramOverviewTitleAddFavorite"),
                         message: new StringsIds("ProgramOverviewMessageAddFavoriteError"),
-                        uiTestId: UITestIDs.DialogBoxFavoriteAddError);
+                        uitestid: UITestIDs.DialogBoxFavoriteAddError);
                     break;
                 case AddFavoriteEnumStatus.InDAI:
                     DialogViewModel.ShowDialog(
-                        header: new StringsIds("ProgramOverviewTitleAddFavorite"),
+                        title: new StringsIds("ProgramOverviewTitleAddFavorite"),
                         message: new StringsIds("ProgramOverviewMessageAddFavoriteError"),
-                        uiTestId: UITestIDs.DialogBoxFavoriteAddError);
+                        uitestid: UITestIDs.DialogBoxFavoriteAddError);
                     break;
                 case AddFavoriteEnumStatus.IsNotConnectedToHI:
                     DialogViewModel.ShowDialog(
-                        header: new StringsIds("ProgramOverviewTitleAddFavorite"),
+                        title: new StringsIds("ProgramOverviewTitleAddFavorite"),
                         message: new StringsIds("ProgramOverviewMessageAddFavoriteError"),
-                        uiTestId: UITestIDs.DialogBoxFavoriteAddError);
+                        uitestid: UITestIDs.DialogBoxFavoriteAddError);
                     break;
                 case AddFavoriteEnumStatus.TwoDifferentPrograms:
                     DialogViewModel.ShowDialog(
-                        header: new StringsIds("ProgramOverviewTitleAddFavorite"),
+                        title: new StringsIds("ProgramOverviewTitleAddFavorite"),
                         message: new StringsIds("ProgramOverviewMessageAddFavoriteError"),
-                        uiTestId: UITestIDs.DialogBoxFavoriteAddError);
+                        uitestid: UITestIDs.DialogBoxFavoriteAddError);
                     break;
                 case AddFavoriteEnumStatus.MaximumNumberExceeded:
                     DialogViewModel.ShowDialog(
-                        header: new StringsIds("ProgramOverviewTitleAddFavorite"),
+                        title: new StringsIds("ProgramOverviewTitleAddFavorite"),
                         message: new StringsIds("ProgramOverviewMessageMaxExceed"),
-                        uiTestId: UITestIDs.DialogBoxFavoriteMaxExceed);
+                        uitestid: UITestIDs.DialogBoxFavoriteMaxExceed);
                     break;
                 case AddFavoriteEnumStatus.IsPossible:
                     // Position -1 opens the details page for a new favourite.

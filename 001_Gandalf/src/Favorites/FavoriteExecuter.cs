@@ -149,7 +149,7 @@ namespace Gandalf.Favorites
 
                 // Gain is always written, but it does not count as a volume change for the melody
                 // below.
-                hearingInstrument.SetGainInfo(desiredGainInfo, adapt: false);
+                hearingInstrument.SetGainInfo(desiredGainInfo, false);
 
                 var selectedProgram = hearingInstrument.GetSelectedProgram();
 

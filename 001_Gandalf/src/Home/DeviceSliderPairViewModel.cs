@@ -128,7 +128,7 @@ namespace Gandalf.Home
       var newValue = VolumeMapper.FromSliderToUi(value);
       _homeViewModel.CardModel.VolumeChangedByUser(
         new Classes.StringsIds(UITestIDs.VolumeChanged, newValue.ToString()),
-        isSplit: false, isMasterVolume: true);
+        false, true);
       _homeViewModel.CardModel.VolumeAdjustedByUser();
 
       // Cards are hidden while dragging (see Changing) and shown again once the value is
@@ -148,7 +148,7 @@ namespace Gandalf.Home
 
       _homeViewModel.CardModel.VolumeChangingByUser(
         new Classes.StringsIds(UITestIDs.VolumeChanging, VolumeMapper.FromSliderToUi(value).ToString()),
-        isSplit: false, isMasterVolume: true);
+        false, true);
       _homeViewModel.CardsVisible = false;
     }
 
@@ -187,8 +187,8 @@ namespace Gandalf.Home
 
       _homeViewModel.CardModel.VolumeChangingByUser(
         new Classes.StringsIds(UITestIDs.VolumeChanging, VolumeMapper.FromSliderToUi(value).ToString()),
-        isSplit: IsSplit,
-        isMasterVolume: false);
+        IsSplit,
+        false);
       _homeViewModel.CardsVisible = false;
     }
 
@@ -219,8 +219,8 @@ namespace Gandalf.Home
 
       _homeViewModel.CardModel.VolumeChangedByUser(
         new Classes.StringsIds(UITestIDs.VolumeChanged, newValue.ToString()),
-        isSplit: IsSplit,
-        isMasterVolume: false);
+        IsSplit,
+        false);
       _homeViewModel.CardModel.VolumeAdjustedByUser();
 
       _homeViewModel.CardsVisible = true;
@@ -272,7 +272,7 @@ namespace Gandalf.Home
         return;
       }
 
-      _homeViewModel.DeviceVisible = HearingSystem.GetDeviceVisibility(forceHS: true);
+      _homeViewModel.DeviceVisible = HearingSystem.GetDeviceVisibility(true);
     }
   }
 }

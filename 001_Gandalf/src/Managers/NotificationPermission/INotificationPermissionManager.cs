@@ -10,5 +10,15 @@ namespace Gandalf.Managers.NotificationPermission
         Task<bool> CheckNotificationSettingsStatus();
         Task<bool> ShowTurnOnNotificationsDialog();
         Task<bool> RequestAuthentication();
+
+        /// <summary>
+        /// Whether the user has allowed or denied notifications, so there is nothing left to ask.
+        /// </summary>
+        Task<bool> PermissionIsDecided();
+
+        /// <summary>
+        /// Kept across starts: the entry flow asks for the permission only once.
+        /// </summary>
+        bool DidPromptForPreNotificationPermissionDuringEntryFlow { get; set; }
     }
 }
