@@ -184,6 +184,7 @@ namespace Gandalf
 
             Singleton.Set<IBleScanManager>(new BleScanManagerFactory());
             Singleton.Set<IEntryFlowManager>(new EntryFlowManagerFactory());
+            Singleton.Set<ViewModels.EntryFlow.IEntryFlowEvents>(new ViewModels.EntryFlow.EntryFlowEventsFactory());
 
             //set cloudmanager enviroment here
             try
