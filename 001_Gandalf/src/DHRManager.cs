@@ -1,5 +1,4 @@
 using Common;
-using Common.Extensions;
 using Cloud;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Common;
-using Common.Extensions;
 using Common.Logging;
 using Gandalf.Managers.VoipManager;
 using Xamarin.Essentials;

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Persistence;
 using System.Collections.Generic;
 using Common;
-using Common.Extensions;
 using MvvmCross.Platform;
 using MvvmCross;
 

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using Common;
-using Common.Extensions;
 using Common.Logging;
 using Gandalf.Classes;
 using Gandalf.Home.SmartAdjust;
