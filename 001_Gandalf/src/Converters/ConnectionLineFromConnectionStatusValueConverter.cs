@@ -3,8 +3,8 @@ namespace Gandalf.Converters
     using System;
     using System.Globalization;
     using MvvmCross.Platform.Converters;
-    using ViewModels.EntryFlow.Elements;
-    using static ViewModels.EntryFlow.Elements.ConnectionStatus;
+    using ConnectionProgress;
+    using static ConnectionProgress.ConnectionStatus;
 
     /// <summary>
     /// Defines an <see cref="ConnectionLineFromConnectionStatusValueConverter"/>.

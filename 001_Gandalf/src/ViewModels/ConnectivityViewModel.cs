@@ -904,7 +904,7 @@ namespace Gandalf.ViewModels
             this.RightStreamerConnectionPulse = new AnimatedAlertViewModel();
             this.WatchConnectionPulse = new AnimatedAlertViewModel();
 
-            this.DeviceOrHearingInstrumentIssueDialogOkButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ConnectivityButtonOK"));
+            this.DeviceOrHearingInstrumentIssueDialogOkButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ConnectivityButtonOK"), null);
             this.BatteryDialogLearnMoreButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ConnectivityBatteryStatusInfoButtonLearnMore"), new MvxCommand(BatteryAlerthandleLearnMore));
             this.BatteryDialogCancelButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ConnectivityBatteryStatusInfoButtonCancel"), new MvxCommand(BatteryAlertHandleCancel));
 
@@ -1986,7 +1986,7 @@ namespace Gandalf.ViewModels
             helpInitArguments.HelpGroup = helpGroup;
             // Only the Id is passed to the help pager. The group travels through the state
             // manager.
-            this.ShowViewModel<HelpViewPagerViewModel>(new { helpInitArguments.Id });
+            this.ShowViewModel<HelpViewPagerViewModel>(new { id = helpInitArguments.Id });
         }
 
         private void BatteryAlertHandleCancel()

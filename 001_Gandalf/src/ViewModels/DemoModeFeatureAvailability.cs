@@ -9,7 +9,7 @@ namespace Gandalf.ViewModels
     {
         public void Execute()
         {
-            DialogViewModel.ShowDialog(title: new StringsIds("AdvTitleDemo"), message: new StringsIds("AdvDemo"), maximumHorizontalWidth: float.NaN, dialogPlacement: DialogPlacement.NotSet, moveToIdleOnClick: false, makeTransparentOnClick: CompletionHandler, showFrameWhenSimultaneous: true, orientation: GNOrientation.Horizontal, uiTestId: UITestIDs.DialogBoxDemoModePricePoint);
+            DialogViewModel.ShowDialog(title: new StringsIds("AdvTitleDemo"), message: new StringsIds("AdvDemo"), yOffset: float.NaN, dPlacement: DialogPlacement.NotSet, isChecked: false, completionHandler: CompletionHandler, androidDismiss: true, orientation: GNOrientation.Horizontal, uitestid: UITestIDs.DialogBoxDemoModePricePoint);
         }
 
 		/// <summary>

@@ -441,12 +441,12 @@ namespace Gandalf.ViewModels
 
         protected static void ShowProgessDialog(Guid id)
         {           
-            NavigationHelper.ShowViewModel<Consent.ViewModels.ConsentDialogViewModel>(new { id = id });
+            NavigationHelper.ShowViewModel<Consent.ViewModels.ConsentDialogViewModel>(new { argumentsId = id });
         }
 
         private static void ShowDialog(Guid id)
         {
-            NavigationHelper.ShowViewModel<DialogViewModel>(new { id = id });
+            NavigationHelper.ShowViewModel<DialogViewModel>(new { argumentsId = id });
         }       
 
         private static void SetupCheckbox(StringsIds checkboxText, bool isChecked, DialogViewModelInitArguments args)

@@ -423,10 +423,10 @@ namespace Gandalf.ViewModels
         {
             yield return DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ResponseOptionsCancelCaption"),
                                                                           null,
-                                                                          isDefaultButton: true);
+                                                                          isCloseButton: true);
             yield return DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ResponseOptionsYesCaption"),
                                                                           DeleteCommand,
-                                                                          isDefaultButton:true);
+                                                                          isCloseButton:true);
         }
     }
 }

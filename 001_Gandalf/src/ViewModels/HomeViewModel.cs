@@ -627,7 +627,7 @@ namespace Gandalf.ViewModels
             didShowTouchSoundsWarningDialog = true;
 
             var ok = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ConsentPopupButtonOK"), new MvxCommand(Ok), true);
-            DialogViewModel.ShowDialog(new StringsIds("PhoneClipIssueAndroidNotificationTitle"), new StringsIds("AndroidTouchSoundsNotificationBody"), new[] { ok });
+            DialogViewModel.ShowDialog(new StringsIds("PhoneClipIssueAndroidNotificationTitle"), new StringsIds("AndroidTouchSoundsNotificationBody"), new[] { ok }, uitestid: null);
         }
 
         #endregion

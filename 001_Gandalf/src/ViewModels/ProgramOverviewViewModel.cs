@@ -394,9 +394,8 @@ namespace Gandalf.ViewModels
                                                new StringsIds("ProgramOverviewMessageEditAutoprogram"),
                                                float.NaN,
                                                DialogPlacement.NotSet,
-                                               iconimage: false,
-                                               IsDismissOnHWKeyPress: true,
-                                               UIContext: UITestIDs.DialogBoxUnable);
+                                               androidDismiss: true,
+                                               uitestid: UITestIDs.DialogBoxUnable);
 
                     return;
                 }
@@ -408,7 +407,7 @@ namespace Gandalf.ViewModels
                 }
 
                 var favoriteId = newSelectedProgram.ProgramInformation.Favorite.Id;
-                ShowViewModel<FavoritesDetailsViewModel>(new { id = favoriteId, isInEditMode = true });
+                ShowViewModel<FavoritesDetailsViewModel>(new { favoriteId = favoriteId, fromOverview = true });
             }
             else
             {
@@ -616,7 +615,7 @@ namespace Gandalf.ViewModels
 
         private void ShowEditFavorite(int favoriteId)
         {
-            ShowViewModel<FavoritesDetailsViewModel>(new { id = favoriteId, isInEditMode = true });
+            ShowViewModel<FavoritesDetailsViewModel>(new { favoriteId = favoriteId, fromOverview = true });
         }
         #endregion
     }

@@ -514,11 +514,11 @@ namespace Gandalf.ViewModels
             MvxCommand rightButtonCommand = new MvxCommand(() => cancel = false);
             var buttons = new List<DialogButtonViewModel>()
             {
-                DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("RFXInstallationErrorAbortNotificationConfirmButtonText"), leftButtonCommand, moveToIdleOnClick: true),
-                DialogViewModelInitArguments.CreateBoldButton(new StringsIds("RFXInstallationErrorAbortNotificationDeclineButtonText"), rightButtonCommand, moveToIdleOnClick: true),
+                DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("RFXInstallationErrorAbortNotificationConfirmButtonText"), leftButtonCommand, isCloseButton: true),
+                DialogViewModelInitArguments.CreateBoldButton(new StringsIds("RFXInstallationErrorAbortNotificationDeclineButtonText"), rightButtonCommand, isCloseButton: true),
             };
 
-            DialogViewModel.ShowDialog(new StringsIds("RFXInstallationErrorAbortNotificationTitle"), message, buttons, moveToIdleOnClick: false, makeTransparentOnClick: callback, showFrameWhenSimultaneous: false, orientation: GNOrientation.Horizontal, uiTestId: UITestIDs.DialogBoxHiInstallationAbort);
+            DialogViewModel.ShowDialog(new StringsIds("RFXInstallationErrorAbortNotificationTitle"), message, buttons, isChecked: false, completionHandler: callback, androidDismiss: false, orientation: GNOrientation.Horizontal, uitestid: UITestIDs.DialogBoxHiInstallationAbort);
         }
 
         /// <summary>

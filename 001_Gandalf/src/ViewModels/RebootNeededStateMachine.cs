@@ -7,7 +7,7 @@ namespace Gandalf.ViewModels
     /// reachable from the intro and from both readiness checks. Every path to end reports exactly
     /// one outcome through its transition effect.
     /// </summary>
-    public class RebootNeededStateMachine : StateMachine<RebootNeededInstance>
+    public class RebootNeededStateMachine : global::Common.Statemachine.Model.StateMachine<RebootNeededInstance>
     {
         public RebootNeededStateMachine() : base("RebootNeededStateMachine")
         {

@@ -209,7 +209,7 @@ namespace Gandalf.ViewModels
                 buttonViewModel2,
                 buttonViewModel3,
                 buttonViewModel1
-            });
+            }, uitestid: null);
         }
 
         private async Task StartLiveAssistance(int delay = 0)
@@ -253,7 +253,7 @@ namespace Gandalf.ViewModels
             DialogViewModel.ShowDialog(new StringsIds((string)null, title), new StringsIds((string)null, body), new List<DialogButtonViewModel>()
             {
               buttonViewModel
-            });
+            }, uitestid: null);
         }
 
         private void ShowCreateOpenTokConfigDialog()
@@ -266,7 +266,7 @@ namespace Gandalf.ViewModels
             // platforms.
             if (CrossDeviceInfo.Current.Platform != Platform.iOS)
                 buttonViewModelArray = new DialogButtonViewModel[] { buttonViewModel3, buttonViewModel1, buttonViewModel2 };
-            DialogViewModel.ShowDialog(new StringsIds((string)null, "Create OpenTok.config"), new StringsIds((string)null, "How do you want to share OpenTok.config?"), buttonViewModelArray);
+            DialogViewModel.ShowDialog(new StringsIds((string)null, "Create OpenTok.config"), new StringsIds((string)null, "How do you want to share OpenTok.config?"), buttonViewModelArray, uitestid: null);
         }
 
         private async Task ShareOpenTokConfigByClipboardAsync()

@@ -5,6 +5,7 @@ using MvvmCross.Platform;
 
 using Common;
 using Common.Logging;
+using Gandalf.Classes;
 using Gandalf.ROS.Common;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Nudging;

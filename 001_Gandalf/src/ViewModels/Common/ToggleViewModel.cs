@@ -1,3 +1,4 @@
+using Gandalf.Classes;
 using Gandalf.ViewModels.Common.Pages;
 
 namespace Gandalf.ViewModels.Common

@@ -1,5 +1,6 @@
 using System;
 using Gandalf.Classes;
+using Gandalf.ConnectionProgress;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;
 using Gandalf.ViewModels.EntryFlow.Elements;

@@ -136,7 +136,7 @@ namespace Gandalf.ViewModels.EntryFlow
             // dialog.
             var buttons = new List<DialogButtonViewModel> { buttonNegative, button };
 
-            DialogViewModel.ShowDialog(title, message, buttons, float.NaN, DialogPlacement.NotSet, null, false, null, true, orientation, trackingID: "DialogBoxPairWithHis");
+            DialogViewModel.ShowDialog(title, message, buttons, float.NaN, DialogPlacement.NotSet, null, false, null, true, orientation, uitestid: "DialogBoxPairWithHis");
         }
 
         private void AskUserToConfirmPairingMonaural(string hiName, bool isMonauralLeft, TaskCompletionSource<Answer> taskCompletionSource)

@@ -372,7 +372,7 @@ namespace Gandalf.ViewModels.EntryFlow
         {
             DialogButtonViewModel okButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ConnectivityButtonOK"), null);
             DialogViewModel.ShowDialog(new StringsIds("EntryflowBatteriesAreLowAlertTitle"), new StringsIds("EntryflowBatteriesAreLowAlertMessage"), 
-                                    new[] {okButton}, useInTest: true, testID: UITestIDs.DialogBoxHiBatteriesLow);
+                                    new[] {okButton}, uitestid: UITestIDs.DialogBoxHiBatteriesLow);
         }
         #endregion
     }

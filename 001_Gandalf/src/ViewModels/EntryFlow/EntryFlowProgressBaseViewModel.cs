@@ -1,5 +1,6 @@
 using System.Linq.Expressions;
 using Gandalf.Classes;
+using Gandalf.ConnectionProgress;
 using Gandalf.Helpers;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.EntryFlow.Elements;

@@ -1,8 +1,10 @@
 using Common;
 using Common.Logging;
 using Gandalf.Classes;
+using Gandalf.ConnectionProgress;
 using Gandalf.Extensions;
 using Gandalf.Services;
+using Gandalf.StateMachine;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;
 using Gandalf.ViewModels.Common.Pages;
@@ -630,8 +632,8 @@ namespace Gandalf.ViewModels.EntryFlow
                                        buttons,
                                        float.NaN,
                                        DialogPlacement.NotSet,
-                                       automationId: UITestIDs.DialogBoxDemoMode,
-                                       completeAction: completeAction);
+                                       uitestid: UITestIDs.DialogBoxDemoMode,
+                                       completionHandler: completeAction);
         }
     }
 }

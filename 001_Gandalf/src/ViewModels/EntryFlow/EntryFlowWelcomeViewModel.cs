@@ -282,7 +282,7 @@ namespace Gandalf.ViewModels.EntryFlow
                 _pleasePairInSettingsDialogIsVisible = false;
             }), true);
 
-            DialogViewModel.ShowDialog(new StringsIds("EntryFlowPairingPrepareTitle"), new StringsIds("GCErrorMsgNoPairedHi"), new DialogButtonViewModel[] { okButton });
+            DialogViewModel.ShowDialog(new StringsIds("EntryFlowPairingPrepareTitle"), new StringsIds("GCErrorMsgNoPairedHi"), new DialogButtonViewModel[] { okButton }, uitestid: null);
         }
 
         /// <summary>

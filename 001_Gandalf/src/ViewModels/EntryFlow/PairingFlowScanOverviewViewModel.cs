@@ -4,6 +4,7 @@ using System.Threading;
 using Common;
 using Common.Logging;
 using Gandalf.Classes;
+using Gandalf.ConnectionProgress;
 using Gandalf.Managers.BondManager;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.EntryFlow.Elements;

@@ -2,6 +2,7 @@ using CyveZo.XPlatform.Logging;
 using System;
 using System.Diagnostics;
 using Common;
+using Gandalf.StateMachine;
 
 namespace Gandalf.ViewModels.EntryFlow
 {
@@ -72,7 +73,7 @@ namespace Gandalf.ViewModels.EntryFlow
             var id = parameterCache.storeParameter(this);
             // The view model receives only the id, and uses it to retrieve this state machine from
             // the cache.
-            modelInvoker.Invoke(modelType, new r<String>(id));
+            modelInvoker.Invoke(modelType, new { parameterId = id });
         }
 
         // Source model calls "TearDown" method.

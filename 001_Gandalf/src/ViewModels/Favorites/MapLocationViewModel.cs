@@ -571,11 +571,11 @@ namespace Gandalf.ViewModels.Favorites
 
                 var buttons = new[]
                 {
-                    DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("DialogClose")),
+                    DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("DialogClose"), null),
                     DialogViewModelInitArguments.CreateBoldButton(new StringsIds("ErrorGettingGoToSettingsButtonText"), _openAppSettings)
                 };
 
-                DialogViewModel.ShowDialog(new StringsIds("FavoriteDetailsLocationLocationPermissionsHeader"), new StringsIds("FavoriteDetailsLocationLocationPermissionsBody"), buttons, onClosedAction: obj => _showingLocationPermissionsWarning = false);
+                DialogViewModel.ShowDialog(new StringsIds("FavoriteDetailsLocationLocationPermissionsHeader"), new StringsIds("FavoriteDetailsLocationLocationPermissionsBody"), buttons, completionHandler: obj => _showingLocationPermissionsWarning = false);
             }
         }
 

@@ -1,3 +1,4 @@
+using Gandalf.Classes;
 using Gandalf.Utils;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.FineTuning;

@@ -14,6 +14,7 @@ namespace Gandalf.ViewModels.FineTuning
     public class TSGViewModel : TSGCommonViewModel
     {
         private bool enabled = true;
+        private FineTuningViewModel owner;
 
         public TSGViewModel(FineTuningViewModel owner, ITracker tracker)
         {

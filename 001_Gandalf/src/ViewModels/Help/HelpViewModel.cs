@@ -804,7 +804,7 @@ namespace Gandalf.ViewModels.Help
 
             initArguments.HelpGroup = GroupViewModel;
 
-            ShowViewModel<HelpViewPagerViewModel>(new { appStartupId = initArguments.Id });
+            ShowViewModel<HelpViewPagerViewModel>(new { id = initArguments.Id });
         }
 
         public PelnoDor CollectionViewBackGroundColor

@@ -83,16 +83,16 @@ namespace Gandalf.ViewModels.Common.Pages
             switch (state)
             {
                 case HearingInstrumentState.NotAvailable:
-                    deviceProgressViewModel.Status = Gandalf.ViewModels.EntryFlow.Elements.ConnectionStatus.NotAvailable;
+                    deviceProgressViewModel.Status = Gandalf.ConnectionProgress.ConnectionStatus.NotAvailable;
                     break;
                 case HearingInstrumentState.ConnectionFailed:
-                    deviceProgressViewModel.Status = Gandalf.ViewModels.EntryFlow.Elements.ConnectionStatus.ConnectionFailed;
+                    deviceProgressViewModel.Status = Gandalf.ConnectionProgress.ConnectionStatus.ConnectionFailed;
                     break;
                 case HearingInstrumentState.Connecting:
-                    deviceProgressViewModel.Status = Gandalf.ViewModels.EntryFlow.Elements.ConnectionStatus.Connecting;
+                    deviceProgressViewModel.Status = Gandalf.ConnectionProgress.ConnectionStatus.Connecting;
                     break;
                 case HearingInstrumentState.Connected:
-                    deviceProgressViewModel.Status = Gandalf.ViewModels.EntryFlow.Elements.ConnectionStatus.ConnectionSucceeded;
+                    deviceProgressViewModel.Status = Gandalf.ConnectionProgress.ConnectionStatus.ConnectionSucceeded;
                     break;
                 default:
                     // Any state not listed throws, so a new instrument state must be mapped here

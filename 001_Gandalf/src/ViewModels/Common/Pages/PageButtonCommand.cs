@@ -1,4 +1,5 @@
 using Gandalf.Classes;
+using Gandalf.Common;
 
 namespace Gandalf.ViewModels.Common.Pages
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Gandalf.Classes;
+using Gandalf.ConnectionProgress;
 using Newtonsoft.Json;
 
 namespace Gandalf.ViewModels.EntryFlow.Elements

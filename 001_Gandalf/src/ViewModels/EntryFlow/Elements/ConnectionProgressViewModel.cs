@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Linq.Expressions;
 using MvvmCross.Core.ViewModels;
 using Gandalf.Classes;
+using Gandalf.ConnectionProgress;
 using Gandalf.ViewModels.Common;
 
 namespace Gandalf.ViewModels.EntryFlow.Elements

@@ -1,5 +1,6 @@
 using Common;
 using Gandalf.Classes;
+using Gandalf.ConnectionProgress;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;
 using MvvmCross.Core.ViewModels;

@@ -3,6 +3,7 @@ using Common.Logging;
 using Gandalf.Classes;
 using Gandalf.Extensions;
 using Gandalf.Location;
+using Gandalf.StateMachine;
 using Gandalf.ViewModels.EntryFlow;
 using MvvmCross.Platform;
 using Persistence;

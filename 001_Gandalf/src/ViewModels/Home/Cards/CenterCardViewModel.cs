@@ -258,7 +258,7 @@ namespace Gandalf.ViewModels.Home.Cards
             BackgroundColor = SharedThemeManager.DarkTheme.Element;
             TopIconTintColor = TitleColor;
 
-            CardState = CardState.Disconnected;
+            CardState = CardState.Disabled;
         }
 
         /// <summary>

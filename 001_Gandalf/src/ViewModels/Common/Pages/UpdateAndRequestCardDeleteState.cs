@@ -1,0 +1,13 @@
+namespace Gandalf.ViewModels.Common.Pages
+{
+    /// <summary>
+    /// The delete button of an updates-and-requests card: hidden, shrunk (first tap expands it) or
+    /// expanded (the next tap deletes).
+    /// </summary>
+    public enum UpdateAndRequestCardDeleteState
+    {
+        Hidden,
+        Shrinked,
+        Expanded
+    }
+}

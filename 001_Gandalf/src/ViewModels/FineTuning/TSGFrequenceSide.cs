@@ -1,0 +1,12 @@
+namespace Gandalf.ViewModels.FineTuning
+{
+    /// <summary>
+    /// The side a tinnitus frequency value applies to.
+    /// </summary>
+    public enum TSGFrequenceSide
+    {
+        Left,
+        Right,
+        Both
+    }
+}

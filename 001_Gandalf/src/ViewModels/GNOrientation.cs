@@ -1,0 +1,11 @@
+namespace Gandalf.ViewModels
+{
+    /// <summary>
+    /// How a dialog stacks its buttons; Horizontal is the default.
+    /// </summary>
+    public enum GNOrientation
+    {
+        Horizontal,
+        Vertical
+    }
+}

@@ -1,0 +1,16 @@
+namespace Gandalf.ViewModels
+{
+    /// <summary>
+    /// Why the home screen is disabled, if it is; NotSet is the default.
+    /// </summary>
+    public enum HomeDisableStateEnum
+    {
+        NotSet,
+        Enabled,
+        Connecting,
+        WaitForBoot,
+        DisabledIssue,
+        DisabledBatteriesCharging,
+        DisabledBatteriesFull
+    }
+}
