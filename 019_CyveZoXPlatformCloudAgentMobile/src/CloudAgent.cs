@@ -880,7 +880,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
         /// <param name="countryCode">The country code to look for.</param>
         /// <param name="stateCode">The state code to look for.</param>
         /// <returns>the latest consent.</returns>
-        public static async Task<ConsentModel> GetLatestConsentAsync(string language, HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft, string deviceID, string countryCode, string stateCode = null)
+        public static async Task<ConsentModel> GetLatestConsentAsync(string language, HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft, string deviceID, string countryCode = null, string stateCode = null)
         {
             ConsentModel result = null;
             using (var agent = new CloudAgentMobile())
@@ -970,7 +970,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
         /// <param name="countryCode">The country code to look for.</param>
         /// <param name="stateCode">The state code to look for.</param>
         /// <returns>the submit consent status.</returns>
-        public static async Task<bool> SubmitPatientConsent(string patientName, string consentID, ConsentStatus status, HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft, string deviceID, string language, string optionalConsent, string countryCode, string stateCode = null)
+        public static async Task<bool> SubmitPatientConsent(string patientName, string consentID, ConsentStatus status, HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft, string deviceID, string language, string optionalConsent, string countryCode = null, string stateCode = null)
         {
             using (var agent = new CloudAgentMobile())
             {

@@ -7,6 +7,7 @@ using Cloud.Extensions;
 using CyveZo.XPlatform.CloudCommonData.Models;
 
 using Common;
+using Common.Extensions;
 using Model;
 
 namespace Cloud

@@ -1,5 +1,6 @@
 using Cloud.Extensions;
 using Common;
+using Common.Extensions;
 using Common.Logging;
 using Model.Configuration;
 using Model.Consent;
@@ -408,7 +409,7 @@ namespace Cloud
         public async Task<RemoteServiceRequestMobileStatusModel> GetRemoteServiceRequestCurrentStatusAsync(string rsrId, string hiid, string btAddress, bool includeRsrPackage = false) =>
             await HandleCloudCall(() => CloudAgent.GetRemoteServiceRequestCurrentStatusAsync(rsrId, hiid, btAddress, includeRsrPackage, null));
 
-        public async Task<bool> UpdateRemoteFineTuningStatusAsync(string rftId, RFTStatus cloudStatus, HearingInstrumentDataModel hiR, HearingInstrumentDataModel hiL)
+        public async Task<bool> UpdateRemoteFineTuningStatusAsync(string rftId, CyveZo.XPlatform.CloudCommonData.RFTStatus cloudStatus, HearingInstrumentDataModel hiR, HearingInstrumentDataModel hiL)
         {
             // Serialises RFT status updates among themselves, on top of the shared call lock. That
             // keeps status transitions from separate callers from interleaving.
@@ -472,6 +473,9 @@ namespace Cloud
 
         public async Task<bool> UpdatePNSHandleAsync(MobileDevice mobileDevice) =>
             await HandleCloudCall(() => CloudAgent.UpdatePNSHandleAsync(mobileDevice));
+
+        public async Task<MobileInitializationInfo> GetInitializationInfoAsync(HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft, string deviceId) =>
+            await HandleCloudCall(() => CloudAgent.GetInitializationInfoAsync(hiModelRight, hiModelLeft, deviceId, null, null, null));
 
         //Consent
         public async Task<ConsentModel> GetLatestConsentAsync(string language, HearingInstrumentDataModel hiRight, HearingInstrumentDataModel hiLeft, string deviceId) =>

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Cloud
 {
@@ -84,6 +85,16 @@ namespace Cloud
 				return null;
 
 			return parameterValues.Select((p, i) => ConvertWeaklyTypedValue(p, parmInfos[i].ParameterType));
+		}
+		/// <summary>
+		/// JSON gives back longs, strings and JSON objects; a value that is not yet of the
+		/// parameter type is read into it through JSON again.
+		/// </summary>
+		private static object ConvertWeaklyTypedValue(object value, Type type)
+		{
+			if (value == null || IsInstanceOfType(type, value))
+				return value;
+			return JToken.FromObject(value).ToObject(type);
 		}
 		private static bool IsInstanceOfType(Type type, object obj)
 		{

@@ -324,14 +324,15 @@ namespace Cloud
         }
 
         /// <summary>
-        /// If the patient has only lite consent, the latest consent is fetched instead, so that a
+        /// The status is the consent model passed in, else the patient's status from the cloud. If
+        /// the patient has only lite consent, the latest consent is fetched instead, so that a
         /// new version or origin is taken from it.
         /// </summary>
-        public Task<ConsentInfo> UpdateConsentStatusAsync()
+        public Task<ConsentInfo> UpdateConsentStatusAsync(ConsentModel consentModel = null)
         {
             return InvokeCloudCall(async () =>
             {
-                var currentPatientConsentInfo = await GetPatientConsentStatusAsync();
+                var currentPatientConsentInfo = consentModel?.ToConsentInfo() ?? await GetPatientConsentStatusAsync();
                 if (currentPatientConsentInfo.Status == ConsentStatus.LiteOnly)
                 {
                     currentPatientConsentInfo = await GetLatestConsentAsync();
@@ -501,7 +502,7 @@ namespace Cloud
                 // Unknown and raises no pending event.
                 CloudAvailability = CloudAvailabilityInfo.Unknown;
                 var consentManager = await Common.Singleton.Get<IConsentManager>();
-                result = await consentManager.RequestConsentAsync(state, forceConsentUI: false);
+                result = await consentManager.RequestConsentAsync(state, requestInitiatedByUser: false);
             }
             finally
             {

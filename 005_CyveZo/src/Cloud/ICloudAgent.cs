@@ -37,6 +37,8 @@ namespace Cloud
 
         Task<string> RenewClientLicenseAsync(string licenseString);
 
+        Task<MobileInitializationInfo> GetInitializationInfoAsync(HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft, string deviceId);
+
         Task<bool> UpdateLanguageAsync(string deviceId, string language);
 
         Task<bool> SubmitDhrDataAsync(string serializedContent);

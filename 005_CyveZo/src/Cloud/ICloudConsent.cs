@@ -29,6 +29,6 @@ namespace Cloud
 
         Task SubmitConsent(ConsentResponse consentResponse);
 
-        Task<ConsentInfo> UpdateConsentStatusAsync();
+        Task<ConsentInfo> UpdateConsentStatusAsync(CyveZo.XPlatform.CloudCommonData.Models.ConsentModel consentModel = null);
     }
 }

@@ -61,11 +61,12 @@ namespace Cloud.Extensions
         public static Task<MobileDeviceWithHearingInstruments> ToMobileDeviceWithHI(
             this AppRegistrationInfo info,
             ICloudAgent agent,
-            string mobileDeviceId)
+            string mobileDeviceId,
+            string baiduUserId = "")
         {
             // Uses every instrument info held by the registration. Use the other overload to send
             // only some of them.
-            return info.ToMobileDeviceWithHI(agent, mobileDeviceId, info.HearingInstrumentInfos);
+            return info.ToMobileDeviceWithHI(agent, mobileDeviceId, info.HearingInstrumentInfos, baiduUserId);
         }
 
         /// <summary>
@@ -80,7 +81,8 @@ namespace Cloud.Extensions
             this AppRegistrationInfo info,
             ICloudAgent agent,
             string mobileDeviceId,
-            IEnumerable<HearingInstrumentInfo> his)
+            IEnumerable<Cloud.HearingInstrumentInfo> his,
+            string baiduUserId = "")
         {
             // Builds the registration model and fills in one challenge response per instrument.
             // The cloud challenge is fetched once and the same bytes go to every instrument.
@@ -97,6 +99,8 @@ namespace Cloud.Extensions
                 AppVersion = info.DeviceInfo.AppVersion,
                 IsVOIPNotificationEnabled = info.DeviceInfo.IsVOIPNotificationEnabled,
                 VOIPPNSHandle = info.DeviceInfo.VOIPPNSHandle,
+                NotificationUserId = baiduUserId,
+                NotificationPlatform = string.IsNullOrWhiteSpace(baiduUserId) ? "" : "Baidu",
             };
 
             Platform platform;

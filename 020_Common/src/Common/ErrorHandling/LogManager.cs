@@ -30,5 +30,20 @@ namespace Common.ErrorHandling
             }
             _presenter?.Invoke(level, title, message);
         }
+
+        /// <summary>
+        /// Logs a fault that the user is not shown.
+        /// </summary>
+        public void LogError(Exception exception, MessageLevel level, LogSource source, string message)
+        {
+            if (level == MessageLevel.Error)
+            {
+                Logger.Error(exception, "{0}: {1}", source, message);
+            }
+            else
+            {
+                Logger.Info(exception, "{0}: {1}", source, message);
+            }
+        }
     }
 }

@@ -11,5 +11,15 @@ namespace Common.Extensions
         {
             eventHandler?.Invoke(sender, EventArgs.Empty);
         }
+
+        public static void Raise(this EventHandler eventHandler, object sender, EventArgs args)
+        {
+            eventHandler?.Invoke(sender, args);
+        }
+
+        public static void Raise<T>(this EventHandler<T> eventHandler, object sender, T args)
+        {
+            eventHandler?.Invoke(sender, args);
+        }
     }
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     /// <summary>
     /// Bit flags, so several checks can be combined. NoChecks is zero, the empty set.

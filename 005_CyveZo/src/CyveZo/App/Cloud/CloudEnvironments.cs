@@ -1,4 +1,4 @@
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     /// <summary>
     /// Selects which service environment the app talks to.

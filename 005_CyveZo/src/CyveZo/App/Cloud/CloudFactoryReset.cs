@@ -1,11 +1,11 @@
-using CyveZo.App.Common;
-using CyveZo.App.Common.ErrorHandling;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.Model;
-using CyveZo.App.Model.Configuration;
-using CyveZo.App.Persistence;
+using Common;
+using Common.ErrorHandling;
+using Common.Logging;
+using Model;
+using Model.Configuration;
+using Persistence;
 
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     internal class CloudFactoryReset : CloudBase, ICloudFactoryReset
     {

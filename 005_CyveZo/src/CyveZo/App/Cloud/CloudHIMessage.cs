@@ -1,16 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyveZo.App.Common;
-using CyveZo.App.Common.ErrorHandling;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.Model;
-using CyveZo.App.Model.Configuration;
+using Common;
+using Common.ErrorHandling;
+using Common.Logging;
+using Model;
+using Model.Configuration;
 using CyveZo.XPlatform.CloudCommonData.Models;
-using CyveZo.App.Persistence;
-using CyveZo.App.Cloud.Extensions;
+using Persistence;
+using Cloud.Extensions;
 
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     internal class CloudHIMessage : CloudBase, ICloudHIMessage
     {

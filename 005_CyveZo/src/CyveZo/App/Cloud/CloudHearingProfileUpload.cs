@@ -1,15 +1,15 @@
 using System;
-using CyveZo.App.Common;
-using CyveZo.App.Common.ErrorHandling;
-using CyveZo.App.Model;
-using CyveZo.App.Model.Configuration;
-using CyveZo.App.Persistence;
+using Common;
+using Common.ErrorHandling;
+using Model;
+using Model.Configuration;
+using Persistence;
 using CyveZo.XPlatform.CommonDataFormatAPI;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
 using Newtonsoft.Json;
 using CyveZo.XPlatform.CloudCommonData;
 
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     internal class CloudHearingProfileUpload : CloudBase, ICloudHearingProfileUpload
     {

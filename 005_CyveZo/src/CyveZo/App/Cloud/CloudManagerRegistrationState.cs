@@ -1,4 +1,4 @@
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     /// <summary>
     /// Tracks progress of registration with the service.

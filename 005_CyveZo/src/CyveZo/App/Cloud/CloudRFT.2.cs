@@ -1,9 +1,5 @@
 using Common.Logging;
-using Context.Mobile;
-using Context.Mobile.Cloud;
-using Context.Mobile.Cloud.Extensions;
-using CyveZo.App.Cloud.Extensions;
-using CyveZo.App.Model.Cloud;
+using Cloud.Extensions;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.CommonDataFormatAPI;
@@ -13,7 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     /// <summary>
     /// Cloud calls for remote fine-tuning. By default they require registration and ROS consent.

@@ -4,15 +4,15 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using CyveZo.App.Cloud.Extensions;
-using CyveZo.App.Common;
-using CyveZo.App.Common.ErrorHandling;
-using CyveZo.App.Common.Extensions;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.Model;
-using CyveZo.App.Model.Configuration;
-using CyveZo.App.Model.Consent;
-using CyveZo.App.Persistence;
+using Cloud.Extensions;
+using Common;
+using Common.ErrorHandling;
+using Common.Extensions;
+using Common.Logging;
+using Model;
+using Model.Configuration;
+using Model.Consent;
+using Persistence;
 using CyveZo.XPlatform.CloudAgentMobile;
 using CyveZo.XPlatform.CloudAgentMobile.Models;
 using CyveZo.XPlatform.CloudAgentMobile.Rendezvous;
@@ -20,7 +20,7 @@ using CyveZo.XPlatform.CloudAgentMobile.Rendezvous.Models;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     /// <summary>
     /// Registers the phone and its hearing instruments with the cloud and keeps that registration
@@ -31,7 +31,7 @@ namespace CyveZo.App.Cloud
     {
         #region private properties
 
-        private readonly IPersistenceManager _persistenceManager;
+        private IPersistenceManager _persistenceManager => PersistenceManager;
         private bool _isHCPTeleAudiologyEnabled;
         private bool _isPatientTeleAudiologyEnabled;
 
@@ -55,18 +55,18 @@ namespace CyveZo.App.Cloud
             }
         }
 
-        public bool? IsRosEnabledGlobally
+        public bool? IsRosEnabled
         {
             get
             {
-                return _isRosEnabledGlobally;
+                return _isRosEnabled;
             }
             private set
             {
-                if (value != _isRosEnabledGlobally)
+                if (value != _isRosEnabled)
                 {
-                    _isRosEnabledGlobally = value;
-                    RaisePropertyChanged(nameof(IsRosEnabledGlobally));
+                    _isRosEnabled = value;
+                    RaisePropertyChanged(nameof(IsRosEnabled));
                 }
             }
         }
@@ -103,18 +103,18 @@ namespace CyveZo.App.Cloud
             }
         }
 
-        public bool? IsRftEnabledForInstruments
+        public bool? IsRosEnabledForInstrument
         {
             get
             {
-                return _isRftEnabledForInstruments;
+                return _isRosEnabledForInstrument;
             }
             private set
             {
-                if (value != _isRftEnabledForInstruments)
+                if (value != _isRosEnabledForInstrument)
                 {
-                    _isRftEnabledForInstruments = value;
-                    RaisePropertyChanged(nameof(IsRftEnabledForInstruments));
+                    _isRosEnabledForInstrument = value;
+                    RaisePropertyChanged(nameof(IsRosEnabledForInstrument));
                 }
             }
         }
@@ -149,6 +149,8 @@ namespace CyveZo.App.Cloud
             }
         }
 
+        private bool HasAppVersionChanged => _persistenceManager.getAppVersion(Configuration) != CurrentRegistrationInfo.DeviceInfo.AppVersion;
+
         private bool HasFittingChanged
         {
             get
@@ -156,7 +158,7 @@ namespace CyveZo.App.Cloud
                 // True when any connected instrument is missing from the known-device set or its
                 // last fitted id differs from the persisted one. Each evaluation reads persistence
                 // again for every instrument.
-                return GetCurrentRegistrationInfo().HearingInstrumentInfos.Any(i => ShouldUpdateCloud(i.HIIDAsString, i.LastFittedId));
+                return CurrentRegistrationInfo.HearingInstrumentInfos.Any(i => ShouldUpdateCloud(i.HIIDAsString, i.LastFittedId));
             }
         }
 
@@ -175,9 +177,8 @@ namespace CyveZo.App.Cloud
 
         #region methods
 
-        internal CloudRegister(ICloudManager manager, IPersistenceManager persistenceManager, IHearingModel hearingModel, INetworkMonitor networkMonitor, ConfigurationManager configurationManager, LogManager logManager, IFileSystemAdapter fileSystemAdapter) : base(manager, persistenceManager, hearingModel, networkMonitor, configurationManager, logManager, fileSystemAdapter, null)
+        internal CloudRegister(CloudManager manager) : base(manager)
         {
-            _persistenceManager = persistenceManager;
         }
 
         /// <summary>
@@ -216,13 +217,13 @@ namespace CyveZo.App.Cloud
                 return false;
             }
 
-            if (_hearingModel.DemoMode)
+            if (HearingModel.DemoMode)
             {
                 Logger.Info("App is running in Demo mode");
                 return false;
             }
 
-            if (!GetCurrentRegistrationInfo().HasConnectedHearingInstruments)
+            if (!CurrentRegistrationInfo.HasConnectedHearingInstruments)
             {
                 Logger.Trace("RegisterAppAsync has no connected HIs");
                 return false;
@@ -233,8 +234,8 @@ namespace CyveZo.App.Cloud
 
         private async Task UpdateLiveAssistanceAvailability()
         {
-            var leftHiAsHiDataModel = GetCurrentRegistrationInfo().HearingInstrumentInfos.FirstOrDefault(hi => hi.EarSide == Earside.Left)?.ToHIDataModel();
-            var rightHiAsHiDataModel = GetCurrentRegistrationInfo().HearingInstrumentInfos.FirstOrDefault(hi => hi.EarSide == Earside.Right)?.ToHIDataModel();
+            var leftHiAsHiDataModel = CurrentRegistrationInfo.HearingInstrumentInfos.FirstOrDefault(hi => hi.EarSide == Earside.Left)?.ToHIDataModel();
+            var rightHiAsHiDataModel = CurrentRegistrationInfo.HearingInstrumentInfos.FirstOrDefault(hi => hi.EarSide == Earside.Right)?.ToHIDataModel();
 
             // The left instrument is preferred. The right one is used only when no left instrument
             // is present.
@@ -274,16 +275,16 @@ namespace CyveZo.App.Cloud
             // A null handle falls back to the last persisted one. If that is also null or empty,
             // the fixed no-handle token is used, so the registration never carries an empty push
             // handle.
-            if (GetCurrentRegistrationInfo().DeviceInfo.PNSHandle == null)
+            if (CurrentRegistrationInfo.DeviceInfo.PNSHandle == null)
             {
-                GetCurrentRegistrationInfo().DeviceInfo.PNSHandle = _persistenceManager.GetPNSHandle();
-                Logger.Trace("Current registration info reuses previous PNS handle {0}", GetCurrentRegistrationInfo().DeviceInfo.PNSHandle ?? "none");
+                CurrentRegistrationInfo.DeviceInfo.PNSHandle = _persistenceManager.GetPNSHandle(Configuration);
+                Logger.Trace("Current registration info reuses previous PNS handle {0}", CurrentRegistrationInfo.DeviceInfo.PNSHandle ?? "none");
             }
 
-            if (string.IsNullOrEmpty(GetCurrentRegistrationInfo().DeviceInfo.PNSHandle))
+            if (string.IsNullOrEmpty(CurrentRegistrationInfo.DeviceInfo.PNSHandle))
             {
                 Logger.Trace("Current registration info is set to no PNS token");
-                GetCurrentRegistrationInfo().DeviceInfo.PNSHandle = PushTokenNoHandle;
+                CurrentRegistrationInfo.DeviceInfo.PNSHandle = PushTokenNoHandle;
             }
         }
 
@@ -325,7 +326,7 @@ namespace CyveZo.App.Cloud
                 else
                 {
                     await UpdateLiveAssistanceAvailability();
-                    await GetCloudFR().GetFittingRatingAsync();
+                    await _manager._cloudFR.GetFittingRatingAsync();
                     // Nothing changed, so last fitted ids are not rewritten. Settings and the
                     // known-device file are still refreshed.
                     PersistCloudRegistration();
@@ -352,7 +353,7 @@ namespace CyveZo.App.Cloud
                 throw new ConsentException(ConsentState.NotFound);
             }
 
-            await GetCloudConsent().UpdateCloudAvailabilityFromConsentStatus(initializationInfo.Consent);
+            await _manager._cloudConsent.UpdateConsentStatusAsync(initializationInfo.Consent);
 
             // Only Accepted or Renewed with no newer version lets registration go on. Every other
             // status ends in an exception, either a ConsentException the UI can act on or a
@@ -392,7 +393,7 @@ namespace CyveZo.App.Cloud
             }
 
             await UpdateLiveAssistanceAvailability();
-            await GetCloudFR().GetFittingRatingAsync();
+            await _manager._cloudFR.GetFittingRatingAsync();
             // Last fitted ids are stored only after a full registration or update has succeeded,
             // so a failed call leaves the fitting marked as changed and it is retried on the next
             // run.
@@ -407,15 +408,15 @@ namespace CyveZo.App.Cloud
         {
             // A missing initialization info is treated as globally disabled for both services.
             IsRfuEnabledGlobally = initializationInfo?.GlobalRFUIndicator ?? false;
-            IsRosEnabledGlobally = initializationInfo?.GlobalROSIndicator ?? false;
+            IsRosEnabled = initializationInfo?.GlobalROSIndicator ?? false;
 
             // Per-instrument support is queried only while the matching global flag is on.
             // Otherwise the previous per-instrument value is kept.
             if (IsRfuEnabledGlobally.HasValue && IsRfuEnabledGlobally.Value) //only check for instrument support when rfu is allowed globally
                 IsRfuEnabledForInstruments = initializationInfo?.HearingInstruments.Exists(o => o.IsRFUEnabled);
 
-            if (IsRosEnabledGlobally.HasValue && IsRosEnabledGlobally.Value) //only check for instrument support when ros is allowed globally
-                IsRftEnabledForInstruments = initializationInfo?.HearingInstruments.Exists(o => o.IsRFTEnabled);
+            if (IsRosEnabled.HasValue && IsRosEnabled.Value) //only check for instrument support when ros is allowed globally
+                IsRosEnabledForInstrument = initializationInfo?.HearingInstruments.Exists(o => o.IsRFTEnabled);
         }
 
         private async Task<bool> HandleNewRegistration()
@@ -426,7 +427,7 @@ namespace CyveZo.App.Cloud
             Logger.Trace("Cloud registration complete: Mobile device id = '{0}'", MobileDeviceId);
 
             await UpdateLiveAssistanceAvailability();
-            await GetCloudFR().GetFittingRatingAsync();
+            await _manager._cloudFR.GetFittingRatingAsync();
             PersistCloudRegistration(storeLastFittedId: true);
 
             AppRegisteredInCloud?.Invoke(this, EventArgs.Empty);
@@ -438,28 +439,26 @@ namespace CyveZo.App.Cloud
         {
             // Every cloud component goes through ConsentChanging before any of them gets
             // ConsentNeeded.
-            GetCloudBases().ForEach((e) => e.ConsentChanging());
-            GetCloudBases().ForEach((e) => e.ConsentNeeded());
+            _manager._cloudBases.ForEach((e) => e.ConsentChanging());
+            _manager._cloudBases.ForEach((e) => e.ConsentNeeded());
 
             // Trigger update of Telause flag.
             if (!_isPatientTeleAudiologyEnabled || !_isHCPTeleAudiologyEnabled)
             {
                 _isHCPTeleAudiologyEnabled = true;
                 _isPatientTeleAudiologyEnabled = true;
-                _persistenceManager.SetTeleAudiologyHCPAvailable(_isHCPTeleAudiologyEnabled);
-                _persistenceManager.SetTeleAudiologyPatientAvailable(_isPatientTeleAudiologyEnabled);
+                _persistenceManager.SetTeleAudiologyHCPAvailable(Configuration, _isHCPTeleAudiologyEnabled);
+                _persistenceManager.SetTeleAudiologyPatientAvailable(Configuration, _isPatientTeleAudiologyEnabled);
                 AppRegisteredInCloud?.Invoke(this, EventArgs.Empty);
             }
         }
 
         private async Task<MobileInitializationInfo> GetInitializationInfo()
         {
-            var leftHiAsHiDataModel = GetCurrentRegistrationInfo().HearingInstrumentInfos.FirstOrDefault(hi => hi.EarSide == Earside.Left)?.ToHIDataModel();
-            var rightHiAsHiDataModel = GetCurrentRegistrationInfo().HearingInstrumentInfos.FirstOrDefault(hi => hi.EarSide == Earside.Right)?.ToHIDataModel();
+            var leftHiAsHiDataModel = CurrentRegistrationInfo.HearingInstrumentInfos.FirstOrDefault(hi => hi.EarSide == Earside.Left)?.ToHIDataModel();
+            var rightHiAsHiDataModel = CurrentRegistrationInfo.HearingInstrumentInfos.FirstOrDefault(hi => hi.EarSide == Earside.Right)?.ToHIDataModel();
 
-            var consentDataStoredInHi = _hearingModel.CurrentHearingSystem.GetHearingInstrumentWithBestAvailableState().GetPatientConsentData();
-
-            return await (await GetCloudAgent()).GetInitializationInfoAsync(rightHiAsHiDataModel, leftHiAsHiDataModel, MobileDeviceId, consentDataStoredInHi.HcpId, consentDataStoredInHi.StoreId, consentDataStoredInHi.PatientGuid);
+            return await (await GetCloudAgent()).GetInitializationInfoAsync(rightHiAsHiDataModel, leftHiAsHiDataModel, MobileDeviceId);
         }
 
         private async Task HandleRegisterOtherIdChanged()
@@ -468,7 +467,7 @@ namespace CyveZo.App.Cloud
             var conMgr = await Singleton.Get<IConnectionManager>();
 
             // The list is copied with ToArray before the loop, which awaits cloud calls inside it.
-            foreach (var hiInfo in GetCurrentRegistrationInfo().HearingInstrumentInfos.ToArray())
+            foreach (var hiInfo in CurrentRegistrationInfo.HearingInstrumentInfos.ToArray())
             {
                 var persistenceKey = "HandleRegisterOtherIdChangedKeyPrefix-" + hiInfo.HIIDAsString;
                 var historicalValueOtherId = _persistenceManager.GetUserSettingAsString(persistenceKey);
@@ -503,7 +502,7 @@ namespace CyveZo.App.Cloud
         {
             // A new registration needs the whole hearing system connected. Otherwise this returns
             // false and nothing is sent.
-            if (!_hearingModel.CurrentHearingSystem.HearingSystemFullyConnected())
+            if (!HearingModel.CurrentHearingSystem.HearingSystemFullyConnected())
             {
                 Logger.Error($"Cannot register with the cloud as the system isn't fully connected");
                 return false;
@@ -522,12 +521,12 @@ namespace CyveZo.App.Cloud
 
             MobileDeviceWithHearingInstruments mDevice =
                 
-                await GetCurrentRegistrationInfo().ToMobileDeviceWithHI(agent, MobileDeviceId, baiduUserId);
+                await CurrentRegistrationInfo.ToMobileDeviceWithHI(agent, MobileDeviceId, baiduUserId);
             
             // The id assigned by the cloud is persisted at once, so later runs take the update
             // path instead of registering again.
             MobileDeviceId = await agent.RegisterMobileDeviceAsync(mDevice);
-            _persistenceManager.SetMobileDeviceID(MobileDeviceId);
+            _persistenceManager.SetMobileDeviceID(Configuration, MobileDeviceId);
 
             Logger.Trace("Registered mobile device: {0}", MobileDeviceId);
             return true;
@@ -535,7 +534,7 @@ namespace CyveZo.App.Cloud
 
         private async Task<bool> UpdateMobileDeviceRegistration()
         {
-            if (!_hearingModel.CurrentHearingSystem.HearingSystemFullyConnected())
+            if (!HearingModel.CurrentHearingSystem.HearingSystemFullyConnected())
             {
                 Logger.Error($"Cannot update registration with the cloud as the system isn't fully connected");
                 return false;
@@ -552,7 +551,7 @@ namespace CyveZo.App.Cloud
 
             MobileDeviceWithHearingInstruments mDevice =
 
-                await GetCurrentRegistrationInfo().ToMobileDeviceWithHI(agent, MobileDeviceId, baiduUserId);
+                await CurrentRegistrationInfo.ToMobileDeviceWithHI(agent, MobileDeviceId, baiduUserId);
 
             await agent.UpdateMobileDeviceAsync(mDevice);
 
@@ -563,7 +562,7 @@ namespace CyveZo.App.Cloud
 
         internal bool ShouldUpdateCloud(string hiid, ulong hiLastFittingId)
         {
-            var persistentLastFitted = _persistenceManager.GetLastFittedId(hiid);
+            var persistentLastFitted = _persistenceManager.GetLastFittedId(Configuration, hiid);
             // An instrument never seen before always counts as changed, whatever its fitting id.
             // The set compares ids ignoring case unless it has been replaced by a deserialized
             // set.
@@ -574,18 +573,18 @@ namespace CyveZo.App.Cloud
         {
             // Marks consent as needed on all components before re-registering the changed
             // instruments.
-            GetCloudBases().ForEach((e) => e.ConsentNeeded());
+            _manager._cloudBases.ForEach((e) => e.ConsentNeeded());
 
-            List<HearingInstrumentInfo> currentHearingInstruments = GetCurrentRegistrationInfo().HearingInstrumentInfos.ToList();
+            List<HearingInstrumentInfo> currentHearingInstruments = CurrentRegistrationInfo.HearingInstrumentInfos.ToList();
 
             Logger.Trace($"Updating with all instruments {currentHearingInstruments.Count}");
             // All current instruments must be connected. Otherwise this throws instead of
             // returning false, and the calling registration aborts.
-            if (currentHearingInstruments.TrueForAll(hi => hi.IsInstrumentsConnected(_hearingModel.CurrentHearingSystem)))
+            if (currentHearingInstruments.TrueForAll(hi => hi.IsInstrumentsConnected(HearingModel.CurrentHearingSystem)))
             {
                 ICloudAgent agent = await GetCloudAgent();
                 string baiduUserId = _persistenceManager.GetUserSettingAsString("settings.baidu.userId") ?? "";
-                MobileDeviceWithHearingInstruments mDevice = await GetCurrentRegistrationInfo().ToMobileDeviceWithHI(agent, MobileDeviceId, currentHearingInstruments, baiduUserId);
+                MobileDeviceWithHearingInstruments mDevice = await CurrentRegistrationInfo.ToMobileDeviceWithHI(agent, MobileDeviceId, currentHearingInstruments, baiduUserId);
                 await agent.RegisterMobileDeviceWithHIAsync(mDevice);
                 return true;
             }
@@ -598,26 +597,26 @@ namespace CyveZo.App.Cloud
         {
             // Compares the last persisted language with the current one. The update is skipped
             // when they are equal.
-            if (_persistenceManager.GetUILanguage() != GetCurrentRegistrationInfo().DeviceInfo.UILanguage)
-                await (await GetCloudAgent()).UpdateLanguageAsync(MobileDeviceId, GetCurrentRegistrationInfo().DeviceInfo.UILanguage);
+            if (_persistenceManager.GetUILanguage(Configuration) != CurrentRegistrationInfo.DeviceInfo.UILanguage)
+                await (await GetCloudAgent()).UpdateLanguageAsync(MobileDeviceId, CurrentRegistrationInfo.DeviceInfo.UILanguage);
         }
 
         private async Task HandlePnsHandle()
         {
-            string pnsHandle = _persistenceManager.GetPNSHandle();
-            string voIPHandle = _persistenceManager.GetVoIPHandle();
-            bool voipEnabled = _persistenceManager.GetVoIPEnabled();
+            string pnsHandle = _persistenceManager.GetPNSHandle(Configuration);
+            string voIPHandle = _persistenceManager.GetVoIPHandle(Configuration);
+            bool voipEnabled = _persistenceManager.GetVoIPEnabled(Configuration);
 
             // Null handles are compared as empty strings, matching how PersistCloudRegistration
             // stores them, so null against empty does not trigger an update.
-            string registeredInfoPnsHandle = GetCurrentRegistrationInfo().DeviceInfo.PNSHandle ?? string.Empty;
-            string registeredInfoVoIPHandle = GetCurrentRegistrationInfo().DeviceInfo.VOIPPNSHandle ?? string.Empty;
-            bool registeredInfoVoIPEnabled = GetCurrentRegistrationInfo().DeviceInfo.IsVOIPNotificationEnabled;
+            string registeredInfoPnsHandle = CurrentRegistrationInfo.DeviceInfo.PNSHandle ?? string.Empty;
+            string registeredInfoVoIPHandle = CurrentRegistrationInfo.DeviceInfo.VOIPPNSHandle ?? string.Empty;
+            bool registeredInfoVoIPEnabled = CurrentRegistrationInfo.DeviceInfo.IsVOIPNotificationEnabled;
 
             if ((pnsHandle != registeredInfoPnsHandle) || (voIPHandle != registeredInfoVoIPHandle) || (voipEnabled != registeredInfoVoIPEnabled))
             {
                 ICloudAgent agent = await GetCloudAgent();
-                MobileDevice mDevice = GetCurrentRegistrationInfo().DeviceInfo.ToMobileDevice(MobileDeviceId);
+                MobileDevice mDevice = CurrentRegistrationInfo.DeviceInfo.ToMobileDevice(MobileDeviceId);
                 await agent.UpdatePNSHandleAsync(mDevice);
             }
             else
@@ -644,7 +643,7 @@ namespace CyveZo.App.Cloud
         {
             _knownDevicesIds.Clear();
 
-            var knownDevicesString = _fileSystemAdapter.ReadText(KnownDevicesFileName);
+            var knownDevicesString = _manager.FileSystemAdapter.ReadText(KnownDevicesFileName);
 
             // With no stored file the set stays empty, so every instrument counts as unknown.
             if (knownDevicesString is null)
@@ -658,33 +657,33 @@ namespace CyveZo.App.Cloud
         private void PersistCloudRegistration(bool storeLastFittedId = false)
         {
             Logger.Info("Persisting Cloud Information");
-            _persistenceManager.SetAppVersion(GetCurrentRegistrationInfo().DeviceInfo.AppVersion);
-            _persistenceManager.SetUILanguage(GetCurrentRegistrationInfo().DeviceInfo.UILanguage);
-            _persistenceManager.SetPNSHandle(GetCurrentRegistrationInfo().DeviceInfo.PNSHandle ?? string.Empty);
-            _persistenceManager.SetVoIPHandle(GetCurrentRegistrationInfo().DeviceInfo.VOIPPNSHandle ?? string.Empty);
-            _persistenceManager.SetVoIPEnabled(GetCurrentRegistrationInfo().DeviceInfo.IsVOIPNotificationEnabled);
-            _persistenceManager.SetTeleAudiologyHCPAvailable(_isHCPTeleAudiologyEnabled);
-            _persistenceManager.SetTeleAudiologyPatientAvailable(IsPatientTeleAudiologyEnabled);
+            _persistenceManager.SetAppVersion(Configuration, CurrentRegistrationInfo.DeviceInfo.AppVersion);
+            _persistenceManager.SetUILanguage(Configuration, CurrentRegistrationInfo.DeviceInfo.UILanguage);
+            _persistenceManager.SetPNSHandle(Configuration, CurrentRegistrationInfo.DeviceInfo.PNSHandle ?? string.Empty);
+            _persistenceManager.SetVoIPHandle(Configuration, CurrentRegistrationInfo.DeviceInfo.VOIPPNSHandle ?? string.Empty);
+            _persistenceManager.SetVoIPEnabled(Configuration, CurrentRegistrationInfo.DeviceInfo.IsVOIPNotificationEnabled);
+            _persistenceManager.SetTeleAudiologyHCPAvailable(Configuration, _isHCPTeleAudiologyEnabled);
+            _persistenceManager.SetTeleAudiologyPatientAvailable(Configuration, IsPatientTeleAudiologyEnabled);
 
             if (storeLastFittedId)
             {
-                GetCurrentRegistrationInfo()
+                CurrentRegistrationInfo
                     .HearingInstrumentInfos
                     .ForEach(e =>
                     {
                         Logger.Trace($"Persisting last fitted id {e.HIIDAsString} {e.LastFittedId}");
-                        _persistenceManager.SetLastFittedId(e.HIIDAsString, e.LastFittedId);
+                        _persistenceManager.SetLastFittedId(Configuration, e.HIIDAsString, e.LastFittedId);
                     });
             }
 
             // The known-device set is rebuilt from the current instruments only, so instruments no
             // longer paired drop out and count as new if they return.
             _knownDevicesIds.Clear();
-            _knownDevicesIds.UnionWith(GetCurrentRegistrationInfo().HearingInstrumentInfos.Select(e => e.HIIDAsString));
+            _knownDevicesIds.UnionWith(CurrentRegistrationInfo.HearingInstrumentInfos.Select(e => e.HIIDAsString));
 
             var json = JsonConvert.SerializeObject(_knownDevicesIds);
 
-            _fileSystemAdapter.WriteText(KnownDevicesFileName, json);
+            _manager.FileSystemAdapter.WriteText(KnownDevicesFileName, json);
         }
 
         internal override void ConsentNeeded()
@@ -693,8 +692,8 @@ namespace CyveZo.App.Cloud
             // The assignments run inside the calls, so each field is cleared before it is
             // persisted. The patient flag goes through its setter and raises
             // TeleAudiologyStatusChanged if it was on.
-            _persistenceManager.SetTeleAudiologyHCPAvailable(_isHCPTeleAudiologyEnabled = false);
-            _persistenceManager.SetTeleAudiologyPatientAvailable(IsPatientTeleAudiologyEnabled = false);
+            _persistenceManager.SetTeleAudiologyHCPAvailable(Configuration, _isHCPTeleAudiologyEnabled = false);
+            _persistenceManager.SetTeleAudiologyPatientAvailable(Configuration, IsPatientTeleAudiologyEnabled = false);
         }
 
         internal override void ReInitialize()
@@ -705,7 +704,7 @@ namespace CyveZo.App.Cloud
             // devices are cleared instead of being loaded from persistence.
             if (HearingInstrumentCheckerJSON.HearingInstrumentCheckerData.CloudDisabled)
             {
-                IsRosEnabledGlobally = false;
+                IsRosEnabled = false;
                 IsRfuEnabledGlobally = false;
                 IsRfuEnabledForInstruments = false;
                 _isHCPTeleAudiologyEnabled = false;
@@ -716,15 +715,15 @@ namespace CyveZo.App.Cloud
                 return;
             }
 
-            IsRosEnabledGlobally = _persistenceManager.GetRosAvailable();
-            IsRfuEnabledGlobally = _persistenceManager.GetRfuAvailable();
+            IsRosEnabled = _persistenceManager.GetRosAvailable(Configuration);
+            IsRfuEnabledGlobally = _persistenceManager.GetRfuAvailable(Configuration);
             // The per-instrument flag is reset to null ("unknown") until the next registration
             // fills it in.
             IsRfuEnabledForInstruments = null;
             // A missing stored value counts as false.
-            _isHCPTeleAudiologyEnabled = _persistenceManager.GetTeleAudiologyHCPAvailable() == true;
-            IsPatientTeleAudiologyEnabled = _persistenceManager.GetTeleAudiologyPatientAvailable() == true;
-            MobileDeviceId = _persistenceManager.GetMobileDeviceID();
+            _isHCPTeleAudiologyEnabled = _persistenceManager.GetTeleAudiologyHCPAvailable(Configuration) == true;
+            IsPatientTeleAudiologyEnabled = _persistenceManager.GetTeleAudiologyPatientAvailable(Configuration) == true;
+            MobileDeviceId = _persistenceManager.GetMobileDeviceID(Configuration);
             LoadKnownDeviceIds();
         }
 
@@ -741,10 +740,10 @@ namespace CyveZo.App.Cloud
         private static readonly ILogger Logger = LogProvider.LogManager.GetLogger<CloudRegister>();
 
         private string _mobileDeviceId;
-        private bool? _isRosEnabledGlobally;
+        private bool? _isRosEnabled;
         private bool? _isRfuEnabledGlobally;
         private bool? _isRfuEnabledForInstruments;
-        private bool? _isRftEnabledForInstruments;
+        private bool? _isRosEnabledForInstrument;
         private HashSet<string> _knownDevicesIds = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         #endregion fields

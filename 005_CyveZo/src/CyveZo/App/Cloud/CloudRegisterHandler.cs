@@ -1,16 +1,15 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using GN.Fitting.DeviceStorage;
-using CyveZo.App.Cloud.Extensions;
-using CyveZo.App.Common;
-using CyveZo.App.Common.ErrorHandling;
-using CyveZo.App.Common.Logging;
-using CyveZo.App.Model;
-using CyveZo.App.Model.Configuration;
-using CyveZo.App.Persistence;
+using Cloud.Extensions;
+using Common;
+using Common.ErrorHandling;
+using Common.Logging;
+using Model;
+using Model.Configuration;
+using Persistence;
 
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     /// <summary>
     /// Decides when the phone and its hearing aids get registered with the cloud, driven by network
@@ -26,7 +25,7 @@ namespace CyveZo.App.Cloud
         private readonly AsyncLock _lock;
         internal CloudManagerRegistrationState _currentState;
 
-        internal CloudRegisterHandler(ICloudManager manager, IPersistenceManager persistenceManager, IHearingModel hearingModel, INetworkMonitor networkMonitor, ConfigurationManager configurationManager, LogManager logManager, IFileSystemAdapter fileSystemAdapter) : base(manager, persistenceManager, hearingModel, networkMonitor, configurationManager, logManager, fileSystemAdapter)
+        internal CloudRegisterHandler(CloudManager manager) : base(manager)
         {
             _lock = new AsyncLock();
         }
@@ -46,9 +45,9 @@ namespace CyveZo.App.Cloud
             if (!_followingInit)
             {
                 _followingInit = true;
-                _networkMonitor.StatusChanged += NetworkMonitor_StatusChanged;
+                _manager.NetworkMonitor.StatusChanged += NetworkMonitor_StatusChanged;
 
-                foreach (var hi in _hearingModel.LiveHearingSystem.Instruments)
+                foreach (var hi in HearingModel.LiveHearingSystem.HearingInstruments)
                 {
                     hi.PropertyChanged += Hi_PropertyChanged;
                 }
@@ -75,11 +74,11 @@ namespace CyveZo.App.Cloud
 
         private void ProcessAllActionQueueOnCloudBases()
         {
-            if (_networkMonitor.IsNetworkAvailable && _currentState == CloudManagerRegistrationState.Registered)
+            if (_manager.NetworkMonitor.IsNetworkAvailable && _currentState == CloudManagerRegistrationState.Registered)
             {
                 // A failure in one cloud base is logged and does not stop the queues of the others
                 // from being processed.
-                GetCloudBases().ForEach(cb =>
+                _manager._cloudBases.ForEach(cb =>
                 {
                     try
                     {
@@ -102,18 +101,18 @@ namespace CyveZo.App.Cloud
 
         private void AdjustRegistrationStateBasedOnEvents()
         {
-            foreach (var hi in _hearingModel.LiveHearingSystem.GetConnectedHearingInstruments())
+            foreach (var hi in HearingModel.LiveHearingSystem.GetConnectedHearingInstruments())
             {
                 // A fitting id that differs from the persisted one means the aids were refitted,
                 // so registration is redone with every instrument present.
-                if (hi.LastFittedId != PersistenceManager.GetLastFittedId(hi.Info.HIID))
+                if (hi.LastFittedId != PersistenceManager.GetLastFittedId(Configuration, hi.Info.HIID))
                 {
                     Logger.Info("New fitting and we need the entire system to be reconnected");
                     _forceFullRegistration = true;
                     _currentState = CloudManagerRegistrationState.NotRegistered;
                 }
 
-                if (!GetCloudRegister().IsHearingInstrumentKnown(hi.Info.HIID))
+                if (!_manager._cloudRegister.IsHearingInstrumentKnown(hi.Info.HIID))
                 {
                     Logger.Info("New instrument was paired in - new registration and we need the entire system");
                     _forceFullRegistration = true;
@@ -123,7 +122,7 @@ namespace CyveZo.App.Cloud
 
             // A changed push handle forces re-registration but, unlike a fitting change, does not
             // demand the full system.
-            if (_manager.CurrentRegistrationInfo?.DeviceInfo.PNSHandle != PersistenceManager.GetPNSHandle())
+            if (_manager.CurrentRegistrationInfo?.DeviceInfo.PNSHandle != PersistenceManager.GetPNSHandle(Configuration))
             {
                 Logger.Info("PNS Handle was changed so we need a new registration");
                 _currentState = CloudManagerRegistrationState.NotRegistered;
@@ -131,8 +130,8 @@ namespace CyveZo.App.Cloud
 
             // The VoIP handle and the VoIP enabled flag are compared together; a change in either
             // one re-registers.
-            if (_manager.CurrentRegistrationInfo?.DeviceInfo.VOIPPNSHandle != PersistenceManager.GetVoIPHandle() ||
-                _manager.CurrentRegistrationInfo?.DeviceInfo.IsVOIPNotificationEnabled != PersistenceManager.GetVoIPEnabled())
+            if (_manager.CurrentRegistrationInfo?.DeviceInfo.VOIPPNSHandle != PersistenceManager.GetVoIPHandle(Configuration) ||
+                _manager.CurrentRegistrationInfo?.DeviceInfo.IsVOIPNotificationEnabled != PersistenceManager.GetVoIPEnabled(Configuration))
             {
                 Logger.Info("PNS Handle was changed so we need a new registration");
                 _currentState = CloudManagerRegistrationState.NotRegistered;
@@ -148,20 +147,20 @@ namespace CyveZo.App.Cloud
             }
 
             // Some instruments do not support LastFittedId, we must wait untill it is not zero otherwise it will cause an unnecessary registration loop
-            if (_hearingModel.CurrentHearingSystem.GetPairedHearingInstruments().Any(hi => hi.LastFittedId == 0))
+            if (HearingModel.CurrentHearingSystem.GetPairedHearingInstruments().Any(hi => hi.LastFittedId == 0))
             {
                 Logger.Debug("Invalid Last fitted Id");
                 return false;
             }
 
-            if (_hearingModel.DemoMode)
+            if (HearingModel.DemoMode)
             {
                 Logger.Debug("Demo mode");
                 return false;
             }
 
             // We do not wan't to register until RFT is completely applied.
-            if (_hearingModel.LiveHearingSystem.GetConnectedHearingInstruments().Any(hi => hi.ApplyingRemoteFineTuningPackage))
+            if (HearingModel.LiveHearingSystem.GetConnectedHearingInstruments().Any(hi => hi.ApplyingRemoteFineTuningPackage))
             {
                 Logger.Debug("Applying RFT packages");
                 return false;
@@ -178,7 +177,7 @@ namespace CyveZo.App.Cloud
                 return false;
             }
 
-            if (!_networkMonitor.IsNetworkAvailable)
+            if (!_manager.NetworkMonitor.IsNetworkAvailable)
             {
                 Logger.Debug("No internet");
                 return false;
@@ -192,14 +191,14 @@ namespace CyveZo.App.Cloud
             // When a full system is not required, at least one instrument must still be connected.
             if (!canRegsiterWithoutBeingFullSystem)
             {
-                if (_hearingModel.LiveHearingSystem.Instruments.All(hi => hi.State == HearingInstrumentState.Disconnected))
+                if (HearingModel.LiveHearingSystem.HearingInstruments.All(hi => hi.State == HearingInstrumentState.Disconnected))
                 {
                     Logger.Debug("No instruments are connected");
                     return false;
                 }
             }
 
-            if (canRegsiterWithoutBeingFullSystem && !_hearingModel.LiveHearingSystem.HearingSystemFullyConnected())
+            if (canRegsiterWithoutBeingFullSystem && !HearingModel.LiveHearingSystem.HearingSystemFullyConnected())
             {
                 Logger.Debug("System isn't fully connected and it is required");
                 return false;
@@ -224,8 +223,8 @@ namespace CyveZo.App.Cloud
                         // back off.
                         _currentState = CloudManagerRegistrationState.Registering;
                         Logger.Info("Will register");
-                        GetCloudBases().ForEach(e=>e.CloudRegistering());
-                        if (await GetCloudRegister().PerformRegistration())
+                        _manager._cloudBases.ForEach(e=>e.CloudRegistering());
+                        if (await _manager._cloudRegister.PerformRegistration())
                         {
                             Logger.Info("Registered");
                             // The force flag is cleared only after a successful registration, so a
@@ -233,13 +232,13 @@ namespace CyveZo.App.Cloud
                             _forceFullRegistration = false;
                             _currentState = CloudManagerRegistrationState.Registered;
                             ProcessAllActionQueueOnCloudBases();
-                            GetCloudBases().ForEach(e => e.CloudRegistrated());
+                            _manager._cloudBases.ForEach(e => e.CloudRegistrated());
                         }
                         else
                         {
                             Logger.Info("Did not register");
                             _currentState = CloudManagerRegistrationState.NotRegistered;
-                            GetCloudBases().ForEach(e => e.CloudNotRegistered());
+                            _manager._cloudBases.ForEach(e => e.CloudNotRegistered());
                         }
                     }
                     catch (Exception ex)
@@ -249,7 +248,7 @@ namespace CyveZo.App.Cloud
                         Logger.Error(ex, "Failed registration");
                         HandleServiceException(ex);
                         _currentState = CloudManagerRegistrationState.NotRegistered;
-                        GetCloudBases().ForEach(e => e.CloudNotRegistered());
+                        _manager._cloudBases.ForEach(e => e.CloudNotRegistered());
                     }
                 }
             }
@@ -259,7 +258,7 @@ namespace CyveZo.App.Cloud
         {
             // Service details are logged only when the service error is wrapped as the inner
             // exception; other exceptions add nothing here.
-            if (ex?.InnerException is XPlatform.Helpers.ServiceException serviceException)
+            if (ex?.InnerException is CyveZo.XPlatform.Helpers.ServiceException serviceException)
             {
                 Logger.Error("Http status code : {0}", serviceException.StatusCode);
                 foreach (var error in serviceException.Errors)

@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
 	/// <summary>
 	/// Reports the new registration state.

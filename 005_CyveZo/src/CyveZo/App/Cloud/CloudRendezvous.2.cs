@@ -1,17 +1,13 @@
 using System;
 using System.Threading.Tasks;
 using Common.Logging;
-using Context.Mobile;
-using Context.Mobile.Cloud;
-using Context.Mobile.Cloud.Extensions;
-using CyveZo.App.Cloud.Extensions;
-using CyveZo.App.Model.Cloud;
+using Cloud.Extensions;
 using CyveZo.XPlatform.CloudAgentMobile.Rendezvous.Models;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.ModelData;
 using CyveZo.XPlatform.Common;
 
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     /// <summary>
     /// Cloud calls for remote live-assistance sessions. Calls that pass no checks use

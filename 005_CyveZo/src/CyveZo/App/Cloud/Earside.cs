@@ -1,4 +1,4 @@
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     /// <summary>
     /// Values start at 1, so a default of 0 matches no named side.

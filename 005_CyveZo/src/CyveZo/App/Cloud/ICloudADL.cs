@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
-using CyveZo.App.Model;
+using Model;
 
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     /// <summary>
     /// Sends ADL info for hearing instruments to the service.

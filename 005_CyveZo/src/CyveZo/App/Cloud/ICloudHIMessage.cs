@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 using CyveZo.XPlatform.CloudCommonData.Models;
 
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     /// <summary>
     /// HIPPA compliance

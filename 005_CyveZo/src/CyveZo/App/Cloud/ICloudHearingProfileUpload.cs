@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     /// <summary>
     /// HIPPA compliance

@@ -1,17 +1,18 @@
 namespace CyveZo.XPlatform.CloudCommonData
 {
     /// <summary>
-    /// State of a remote fine-tuning package.
+    /// State of a remote fine-tuning package; the numbers are the service's codes, the same as the
+    /// app's own RFTStatus.
     /// </summary>
     public enum RFTStatus
     {
-        Undefined,
-        SavedInCloud,
-        SentToApp,
-        DownloadedByApp,
-        AcceptedAndAppliedByApp,
-        RejectedByApp,
-        DeletedByDispenser,
-        Failed,
+        Undefined = 0,
+        SavedInCloud = 300,
+        SentToApp = 301,
+        DownloadedByApp = 302,
+        AcceptedAndAppliedByApp = 303,
+        RejectedByApp = 306,
+        DeletedByDispenser = 304,
+        Failed = 305,
     }
 }

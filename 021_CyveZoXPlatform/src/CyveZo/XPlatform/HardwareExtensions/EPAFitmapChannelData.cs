@@ -6,5 +6,7 @@ namespace CyveZo.XPlatform.HardwareExtensions
     public class EPAFitmapChannelData
     {
         public ReceiverType ReceiverType { get; set; }
+
+        public uint SerialNumber { get; set; }
     }
 }

@@ -4,13 +4,15 @@ namespace CyveZo.XPlatform.HardwareExtensions
 {
     /// <summary>
     /// Reads the receiver detection data of a receiver-in-ear instrument. The layout of this build:
-    /// a format byte (1), the type of the current receiver, then a CRC-8 (polynomial 0x07, start 0)
-    /// over the bytes before it.
+    /// a format byte (1); the current receiver: type (1 byte), serial number (4, little-endian);
+    /// the fitted receiver alike; a status byte (bits from the lowest: receiver attached, receiver
+    /// CRC valid, ROM version supported, side changed, power level changed, type changed); then a
+    /// CRC-8 (polynomial 0x07, start 0) over the bytes before it.
     /// </summary>
     public static class ReceiverDataParser
     {
         private const byte SupportedFormat = 1;
-        private const int Length = 3;
+        private const int Length = 13;
 
         /// <exception cref="NotSupportedException">data missing, too short or of another format</exception>
         /// <exception cref="CrcVerificationException">the checksum does not match</exception>
@@ -24,8 +26,28 @@ namespace CyveZo.XPlatform.HardwareExtensions
             {
                 throw new CrcVerificationException("Receiver detection data fails its CRC");
             }
-            var receiverType = Enum.IsDefined(typeof(ReceiverType), (int)data[1]) ? (ReceiverType)data[1] : ReceiverType.Unknown;
-            return new ReceiverParseResult { CurrentReceiverData = new EPAFitmapChannelData { ReceiverType = receiverType } };
+            var status = data[11];
+            return new ReceiverParseResult
+            {
+                CurrentReceiverData = ReadChannel(data, 1),
+                FittedReceiverData = ReadChannel(data, 6),
+                Status = new ReceiverStatus
+                {
+                    IsReceiverAttached = (status & 0x01) != 0,
+                    IsCRCValid = (status & 0x02) != 0,
+                    IsRomVersionSupported = (status & 0x04) != 0,
+                    IsSideChanged = (status & 0x08) != 0,
+                    IsPowerLevelChanged = (status & 0x10) != 0,
+                    IsReceiverTypeChanged = (status & 0x20) != 0,
+                }
+            };
+        }
+
+        private static EPAFitmapChannelData ReadChannel(byte[] data, int offset)
+        {
+            var receiverType = Enum.IsDefined(typeof(ReceiverType), (int)data[offset]) ? (ReceiverType)data[offset] : ReceiverType.Unknown;
+            var serialNumber = (uint)(data[offset + 1] | data[offset + 2] << 8 | data[offset + 3] << 16 | data[offset + 4] << 24);
+            return new EPAFitmapChannelData { ReceiverType = receiverType, SerialNumber = serialNumber };
         }
 
         internal static byte Crc8(byte[] data, int count)

@@ -11,5 +11,13 @@ namespace CyveZo.XPlatform.Helpers
         {
             return value == null ? null : Convert.FromBase64String(value);
         }
+
+        /// <summary>
+        /// The Base64 text of the bytes; null for null.
+        /// </summary>
+        public static string GetBase64StringFromBytes(this byte[] value)
+        {
+            return value == null ? null : Convert.ToBase64String(value);
+        }
     }
 }

@@ -1,15 +1,15 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using CyveZo.App.HI;
-using CyveZo.App.Model;
+using BLE.HI;
+using Model;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.CloudAgentMobile.Rendezvous.Models;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.Common;
 using CyveZo.XPlatform.Helpers;
 
-namespace CyveZo.App.Cloud.Extensions
+namespace Cloud.Extensions
 {
     /// <summary>
     /// Turns HearingInstrumentInfo into the service data models, encoding addresses and IDs as
@@ -57,8 +57,8 @@ namespace CyveZo.App.Cloud.Extensions
                 SerialNumber = info.SerialNumber,
                 ModelName = info.ModelName,
                 DeviceName = info.DeviceName,
-                CDIVersion = CyveZo.App.Model.HearingInstrumentInfo.TDIVersionFromPlatform(info.Platform, info.FirmwareVersion)?.ToString(),
-                FDIVersion = CyveZo.App.Model.HearingInstrumentInfo.TDIVersionFromPlatform(info.Platform, info.FirmwareVersion)?.ToString()
+                CDIVersion = Model.HearingInstrumentInfo.TDIVersionFromPlatform(info.Platform, info.FirmwareVersion)?.ToString(),
+                FDIVersion = Model.HearingInstrumentInfo.TDIVersionFromPlatform(info.Platform, info.FirmwareVersion)?.ToString()
             };
         }
         
@@ -79,7 +79,7 @@ namespace CyveZo.App.Cloud.Extensions
             string btAddress = ConversionHelpers.GetBase64StringFromBytes(addressBytes);
             string HIID = ConversionHelpers.GetBase64StringFromBytes(info.HIID);
 
-            ulong timeStamp = LastFittedIDUtility.ExtractTimestampFromLastFittedID(info.LastFittedId);
+            uint timeStamp = LastFittedIDUtility.ExtractTimestampFromLastFittedID(info.LastFittedId);
 
             return new HIDataModel
             {

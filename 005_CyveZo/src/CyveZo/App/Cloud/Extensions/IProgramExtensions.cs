@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using CyveZo.App.Model;
+using Model;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.Common;
 
-namespace CyveZo.App.Cloud.Extensions
+namespace Cloud.Extensions
 {
     /// <summary>
     /// Converts app programs to cloud program models.

@@ -1,4 +1,4 @@
-using CyveZo.App.Model;
+using Model;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
@@ -7,7 +7,7 @@ using System;
 using System.Security;
 using CyveZo.XPlatform.CommonDataFormatAPI;
 
-namespace CyveZo.App.Cloud.Extensions
+namespace Cloud.Extensions
 {
     /// <summary>
     /// Wraps a fine-tuning model as an RFT-type RFXInfo, keeping the source model and both ear
@@ -24,7 +24,7 @@ namespace CyveZo.App.Cloud.Extensions
                 Description = model.Description,
                 LastFittedID = model.LastFittedID,
                 RFTID = model.RFTID,
-                RFTStatus = model.RFTStatus,
+                RFTStatus = (RFTStatus)model.RFTStatus,
                 HiRight = hiRight,
                 HiLeft = hiLeft,
                 ReceivedDate = model.ReceivedDate,

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CyveZo.XPlatform.CloudCommonData;
 
-namespace CyveZo.App.Cloud.Extensions
+namespace Cloud.Extensions
 {
     /// <summary>
     /// Reads the questionnaire and creation time out of a service-request package stored as JSON.

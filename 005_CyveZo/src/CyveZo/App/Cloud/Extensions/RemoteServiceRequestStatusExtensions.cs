@@ -1,7 +1,7 @@
 using System;
 using CyveZo.XPlatform.CloudCommonData;
 
-namespace CyveZo.App.Cloud.Extensions
+namespace Cloud.Extensions
 {
     /// <summary>
     /// Maps the cloud request status to the app's status.
@@ -12,17 +12,17 @@ namespace CyveZo.App.Cloud.Extensions
         /// Only Closed, Failed, Sent and Undefined are supported. Any other value throws
         /// ArgumentOutOfRangeException.
         /// </summary>
-        public static RSRStatus ToRSRStatus(this XPlatform.CloudCommonData.RSRStatus status)
+        public static RSRStatus ToRSRStatus(this CyveZo.XPlatform.CloudCommonData.RSRStatus status)
         {
             switch (status)
             {
-                case XPlatform.CloudCommonData.RSRStatus.Closed:
+                case CyveZo.XPlatform.CloudCommonData.RSRStatus.Closed:
                     return RSRStatus.Closed;
-                case XPlatform.CloudCommonData.RSRStatus.Failed:
+                case CyveZo.XPlatform.CloudCommonData.RSRStatus.Failed:
                     return RSRStatus.Failed;
-                case XPlatform.CloudCommonData.RSRStatus.Sent:
+                case CyveZo.XPlatform.CloudCommonData.RSRStatus.Sent:
                     return RSRStatus.Sent;
-                case XPlatform.CloudCommonData.RSRStatus.Undefined:
+                case CyveZo.XPlatform.CloudCommonData.RSRStatus.Undefined:
                     return RSRStatus.Undefined;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(status), "Enum value not supported");

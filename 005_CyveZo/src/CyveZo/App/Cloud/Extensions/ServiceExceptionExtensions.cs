@@ -1,9 +1,9 @@
 using System;
 using System.Text;
-using CyveZo.App.Model.Consent;
+using Model.Consent;
 using CyveZo.XPlatform.Helpers;
 
-namespace CyveZo.App.Cloud.Extensions
+namespace Cloud.Extensions
 {
     /// <summary>
     /// Turns service errors into app exceptions.

@@ -1,8 +1,8 @@
-using CyveZo.App.Model;
+using Model;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using System.Linq;
 
-namespace CyveZo.App.Cloud.Extensions
+namespace Cloud.Extensions
 {
     /// <summary>
     /// Maps a submitted request to response info.

@@ -1,8 +1,8 @@
 using CyveZo.XPlatform.Common;
 using System;
-using CyveZo.App.Model;
+using Model;
 
-namespace CyveZo.App.Cloud.Extensions
+namespace Cloud.Extensions
 {
     internal static class XEarsideExtensions
     {

@@ -7,6 +7,12 @@ namespace Model.Consent
     {
         Undefined,
         FittingSoftware,
-        App
+        App,
+        User = App,
+        LitePast,
+        LiteFuture,
+        FromNewVersion,
+        FromTermsChange,
+        FromStartupScreen
     }
 }

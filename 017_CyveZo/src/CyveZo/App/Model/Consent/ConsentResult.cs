@@ -45,6 +45,25 @@ namespace Model.Consent
         RemoveImplicitExisting,
         RemoveImplicitMissing,
         RequestSkippedWithdrawn,
-        Unknown
+        Unknown,
+        NotSet = Unhandled,
+        UserAborted = Aborted,
+        Accepted,
+        Accept = Accepted,
+        AcceptCached,
+        NotAvailable,
+        InProcess,
+        PersonalInfoNotEdited,
+        PersonalInfoEditedAndAccepted,
+        AcknowledgedPreviously,
+        AcknowledgedTwicePreviously,
+        ApprovedWithOptionalConsents,
+        Declined,
+        Revoked,
+        AccountDeletionRequested,
+        Pending,
+        TermsUpdated,
+        AnonymousAccessGranted,
+        AccessRestored
     }
 }

@@ -14,6 +14,23 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI.Models
         public string Signature { get; set; }
 
         /// <summary>
+        /// True when the package carries a certificate that reads as Base64 and is not empty. The
+        /// certificate is trusted only through the signature that <see cref="IsRFUPackageDataValid"/>
+        /// checks, which covers it.
+        /// </summary>
+        public bool IsPackageCertificateValid()
+        {
+            try
+            {
+                return FirmwareData != null && FirmwareData.GetFirmwareCertificateRawData().Length > 0;
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
         /// True only for a complete image whose signature verifies under
         /// <see cref="EncryptDecrptHelpers.RfuSigningKey"/>. The signed bytes are the certificate,
         /// then each chunk's address (4 bytes, little-endian) and data, in order.

@@ -1,5 +1,6 @@
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.Common;
+using CyveZo.XPlatform.HardwareExtensions;
 
 namespace CyveZo.XPlatform.CommonDataFormatAPI.Models
 {
@@ -27,6 +28,8 @@ namespace CyveZo.XPlatform.CommonDataFormatAPI.Models
         public string FDIVersion { get; set; }
 
         public string FSWVersion { get; set; }
+
+        public ReceiverType ReceiverType { get; set; }
 
         public string ReceiverSerialNumber { get; set; }
 
