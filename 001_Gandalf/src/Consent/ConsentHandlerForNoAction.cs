@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Gandalf.Consent.States;
 using Model.Consent;
+using ConsentState = Model.Consent.ConsentState;
 using Model;
 using Persistence;
 using Common;

@@ -8,6 +8,7 @@ using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;
 using Model;
 using Model.Consent;
+using ConsentState = Model.Consent.ConsentState;
 using MvvmCross.Core.ViewModels;
 using System.Net;
 using System.Threading;

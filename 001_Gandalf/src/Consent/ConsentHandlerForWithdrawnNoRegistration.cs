@@ -5,11 +5,13 @@ using System.Threading.Tasks;
 using Common;
 using Common.Logging;
 using Gandalf.Consent.States;
+using Gandalf.Classes;
 using Gandalf.Consent.ViewModels;
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;
 using Model;
 using Model.Consent;
+using ConsentState = Model.Consent.ConsentState;
 using Persistence;
 
 namespace Gandalf.Consent

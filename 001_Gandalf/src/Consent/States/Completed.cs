@@ -7,7 +7,7 @@ namespace Gandalf.Consent.States
     using Gandalf.Classes;
     using Model;
     using Model.Consent;
-    using ViewModels;
+    using Gandalf.ViewModels;
     using Gandalf.ViewModels.Common;
 
     /// <summary>

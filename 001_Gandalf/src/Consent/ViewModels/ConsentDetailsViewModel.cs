@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Gandalf.Consent.States;
+using Gandalf.Classes;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Pages;
 using Model.Consent;

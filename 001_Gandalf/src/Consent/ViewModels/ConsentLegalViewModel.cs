@@ -102,7 +102,7 @@ namespace Gandalf.Consent.ViewModels
             else if (DemoModeHelper.IsInDemoMode)
                 cloudAvailability = CloudAvailabilityInfo.All;
             else
-                cloudAvailability = (await Singleton.Get<ICloudManager>()).Consent.CloudAvailability;
+                cloudAvailability = (await global::Common.Singleton.Get<ICloudManager>()).Consent.CloudAvailability;
 
             items.Add(new MenuItemBadgeViewModel(typeof(ManufacturerViewModel), null)
             {

@@ -174,7 +174,7 @@ namespace Gandalf.Consent.ViewModels
                         Text = new StringsIds(LocalizedStrings_Auto.ConsentOverviewDemoText),
                     });
                 }
-                else if ((await Singleton.Get<ICloudManager>()).Consent.CloudAvailability == CloudAvailabilityInfo.Unknown)
+                else if ((await global::Common.Singleton.Get<ICloudManager>()).Consent.CloudAvailability == CloudAvailabilityInfo.Unknown)
                 {
                     items.Add(new ActivityMenuItemViewModel
                     {

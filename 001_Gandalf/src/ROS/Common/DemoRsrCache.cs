@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using Cloud;
+using Gandalf.Classes;
 
 namespace Gandalf.ROS.Common
 {

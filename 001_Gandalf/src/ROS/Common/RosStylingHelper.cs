@@ -95,7 +95,7 @@ namespace Gandalf.ROS.Common
         /// Progress is taken as 0 to 100 and shown as a rounded percentage, e.g. 42 becomes 0.42,
         /// shown as "42%".
         /// </summary>
-        public static void UpdateStatusText(ConnectionProgressViewModel status)
+        public static void UpdateStatusText(Gandalf.ViewModels.EntryFlow.Elements.ConnectionProgressViewModel status)
         {
             var progress = status.Progress / 100.0;
             status.SetStatusText(new StringsIds(UITestIDs.ConnectionProgress, progress.ToString("0%")));

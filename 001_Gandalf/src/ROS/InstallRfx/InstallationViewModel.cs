@@ -19,6 +19,7 @@ using Gandalf.ViewModels.EntryFlow.Elements;
 using Model;
 using Cloud;
 using Cloud.Extensions;
+using HearingInstrumentInfo = Cloud.HearingInstrumentInfo;
 using Newtonsoft.Json;
 using CyveZo.App.Tracking.Gandalf.Extensions;
 using MvvmCross.Platform;

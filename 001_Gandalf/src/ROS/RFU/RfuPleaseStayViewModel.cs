@@ -1,3 +1,4 @@
+using Common;
 using Gandalf.Classes;
 using Gandalf.NavigationFlow;
 using Gandalf.ROS.Common;

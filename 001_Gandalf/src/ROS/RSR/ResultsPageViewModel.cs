@@ -8,6 +8,7 @@ namespace Gandalf.ROS.RSR
     using Gandalf.ROS.Common;
     using MvvmCross.Platform;
     using CyveZo.XPlatform.CloudCommonData;
+    using RSRStatus = Cloud.RSRStatus;
     using ViewModels;
     using ViewModels.Common;
     using ViewModels.Common.Pages;

@@ -482,7 +482,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
             // The restore button is offered when any hearing instrument's cached rollback info
             // matches its last fitted id and has no known applied package; bimodal systems never
             // get the button.
-            foreach (HearingInstrumentInfo hiInfo in CloudManager.CurrentRegistrationInfo?.HearingInstrumentInfos ?? Enumerable.Empty<HearingInstrumentInfo>())
+            foreach (Cloud.HearingInstrumentInfo hiInfo in CloudManager.CurrentRegistrationInfo?.HearingInstrumentInfos ?? Enumerable.Empty<Cloud.HearingInstrumentInfo>())
             {
                 RftRollBackInfo details = RftCache[hiInfo.HIIDAsString];
                 if (details != null)

@@ -1,4 +1,5 @@
 using Gandalf.Managers.VoipManager;
+using Gandalf.Classes;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;
 using MvvmCross.Core.ViewModels;

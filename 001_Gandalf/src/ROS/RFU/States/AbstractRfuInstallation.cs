@@ -16,6 +16,7 @@ namespace Gandalf.ROS.RFU.States
     using ViewModels.Common.Pages;
     using ViewModels.EntryFlow.Elements;
     using Cloud = global::Cloud;
+    using ConnectionProgressViewModel = Gandalf.ViewModels.Common.Pages.ConnectionProgressViewModel;
 
     /// <summary>
     /// Models the state machine for the RFU installation process.
@@ -23,7 +24,7 @@ namespace Gandalf.ROS.RFU.States
     public abstract class AbstractRfuInstallation : StateMachineInstance<AbstractRfuInstallation>
     {
         private static readonly ILogger logger = LogProvider.LogManager.GetLogger<AbstractRfuInstallation>();
-        private readonly StateMachine<AbstractRfuInstallation> model;
+        private readonly global::Common.Statemachine.Model.StateMachine<AbstractRfuInstallation> model;
         private readonly AbstractRfuPageViewModel viewModel;
         private ConnectionProgressViewModel connectionProgressElement;
         private MessagePageElementViewModel headerTitleElement;
@@ -44,7 +45,7 @@ namespace Gandalf.ROS.RFU.States
         /// <param name="viewModel">The view model.</param>
         /// <param name="stateData">The state data object.</param>
         protected AbstractRfuInstallation(
-            StateMachine<AbstractRfuInstallation> model, 
+            global::Common.Statemachine.Model.StateMachine<AbstractRfuInstallation> model, 
             AbstractRfuPageViewModel viewModel, 
             [NotNull] RfuFlow stateData)
         {
@@ -282,7 +283,7 @@ namespace Gandalf.ROS.RFU.States
             }
         }
 
-        protected StateMachine<AbstractRfuInstallation> Model
+        protected global::Common.Statemachine.Model.StateMachine<AbstractRfuInstallation> Model
         {
             get
             {

@@ -13,7 +13,7 @@ namespace Gandalf.ROS.RFU.States
     /// "installing", with failure, battery, rollback and finished branches. Events are plain
     /// strings evaluated against the current state.
     /// </summary>
-    public class InstallationStateMachine : StateMachine<AbstractRfuInstallation>
+    public class InstallationStateMachine : global::Common.Statemachine.Model.StateMachine<AbstractRfuInstallation>
     {
         private const string DefaultName = "RfuInstallation";
         private readonly bool runFromUnitTest;

@@ -49,7 +49,7 @@ namespace Gandalf.ROS.RFU.States
         private static readonly PelnoDor HeaderSpaceBackgroundColor = RosStylingHelper.MessageTitleBackgroundColor;
         private static readonly ILogger logger = LogProvider.LogManager.GetLogger<RfuResumeInstance>();
 
-        public RfuResumeInstance(StateMachine<AbstractRfuResumeInstance> model, AbstractRfuPageViewModel viewModel, RfuFlow stateData)
+        public RfuResumeInstance(global::Common.Statemachine.Model.StateMachine<AbstractRfuResumeInstance> model, AbstractRfuPageViewModel viewModel, RfuFlow stateData)
         {
             // All three are required because every later method reaches the flow, the page or the
             // state machine without null checks.
@@ -70,7 +70,7 @@ namespace Gandalf.ROS.RFU.States
             return header;
         }
 
-        public StateMachine<AbstractRfuResumeInstance> Model { get; private set; }
+        public global::Common.Statemachine.Model.StateMachine<AbstractRfuResumeInstance> Model { get; private set; }
         public AbstractRfuPageViewModel ViewModel { get; private set; }
         public RfuFlow FlowData { get; private set; }
         private string SideLabel { get; set; }

@@ -27,7 +27,7 @@ namespace Gandalf.ROS.RFU.States
         private FirmwareUpdateManagerFirmwareUpdatePhase updatePhase;
         private static readonly ILogger logger = LogProvider.LogManager.GetLogger<RfuInstallation>();
 
-        public RfuInstallation(StateMachine<AbstractRfuInstallation> model, AbstractRfuPageViewModel viewModel, RfuFlow stateData, CyveZo.App.Tracking.ITracker tracker)
+        public RfuInstallation(global::Common.Statemachine.Model.StateMachine<AbstractRfuInstallation> model, AbstractRfuPageViewModel viewModel, RfuFlow stateData, CyveZo.App.Tracking.ITracker tracker)
             : base(model, viewModel, stateData)
         {
             _tracker = tracker;

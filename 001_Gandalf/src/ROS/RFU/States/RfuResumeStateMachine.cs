@@ -8,7 +8,7 @@ namespace Gandalf.ROS.RFU.States
     /// Flow for resuming an interrupted update. It first handles any pending device reboot, then
     /// shows the intro. Every cancel ends in one of two failure screens before closing.
     /// </summary>
-    public class RfuResumeStateMachine : StateMachine<AbstractRfuResumeInstance>
+    public class RfuResumeStateMachine : global::Common.Statemachine.Model.StateMachine<AbstractRfuResumeInstance>
     {
         private const string DefaultName = "RfuResumeInstallation";
 
