@@ -57,10 +57,10 @@ namespace Gandalf.Consent
 
 				logger.Error(e, "Failed to handle existing consent");
 
-				var cp = DialogViewModel.ShowDialog(new StringsIds("ConsentPopupErrorTitle"),
+				DialogViewModel.ShowDialog(new StringsIds("ConsentPopupErrorTitle"),
 													new StringsIds("MyCyvezoCyveZoAssistEndedWithErrorText"),
-													onClosed: onClosing, isCancellable: true,
-													uiIdentifier: UITestIDs.DialogBoxConsentMissing);
+													completionHandler: onClosing, androidDismiss: true,
+													uitestid: UITestIDs.DialogBoxConsentMissing);
 
                 return Model.Consent.ConsentResult.NotStarted;
             }

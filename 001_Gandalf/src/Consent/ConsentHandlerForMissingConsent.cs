@@ -154,10 +154,10 @@ namespace Gandalf.Consent
 					mgr.AbortConsentFlow();
 				};
 
-                var cp = DialogViewModel.ShowDialog(new StringsIds("ConsentPopupErrorTitle"),
+                DialogViewModel.ShowDialog(new StringsIds("ConsentPopupErrorTitle"),
 													new StringsIds("MyCyvezoCyveZoAssistEndedWithErrorText"),
-													onClosed: onClosing, isCancellable: true,
-													uiIdentifier: UITestIDs.DialogBoxConsentMissing);
+													completionHandler: onClosing, androidDismiss: true,
+													uitestid: UITestIDs.DialogBoxConsentMissing);
 				logger.Error(e, "Failed to handle existing consent.");
 				SetConsentResult(Model.Consent.ConsentResult.NotStarted);
 				// A first run may reach here with no response yet, so the result falls back to

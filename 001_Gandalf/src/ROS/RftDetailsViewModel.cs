@@ -184,7 +184,7 @@ namespace Gandalf.ROS
             },
             vm => true);
 
-            return CreateButton(command: command, label: CreateAlternateButtonLabel(new StringsIds(nameof(StringsIds.RemoteOptimizationRFXInstallationRetryButtonText))));
+            return CreateButton(cmd: command, label: CreateAlternateButtonLabel(new StringsIds(nameof(StringsIds.RemoteOptimizationRFXInstallationRetryButtonText))));
         }
 
         /// <summary>

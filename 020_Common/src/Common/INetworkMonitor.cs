@@ -11,5 +11,17 @@ namespace Common
         bool IsNetworkAvailable { get; }
 
         event EventHandler StatusChanged;
+
+        /// <summary>
+        /// The kind of connection (Wifi, 4G, …) for reports; "Unknown" when there is none.
+        /// </summary>
+        string GetNetworkType();
+
+        /// <summary>
+        /// Estimated bandwidths in kbit/s, null when unknown.
+        /// </summary>
+        int? GetDownSpeed();
+
+        int? GetUpSpeed();
     }
 }

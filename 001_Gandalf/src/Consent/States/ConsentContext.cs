@@ -73,7 +73,7 @@ namespace Gandalf.Consent.States
             _consentState = InStepProgress;
         }
 
-        public ConsentCheckboxInfo CurrentStep { get; private set; }
+        public ConsentCheckboxInfo CurrentStep { get; set; }
 
         public ConsentResult ConsentResult { get; set; }
 
@@ -133,7 +133,7 @@ namespace Gandalf.Consent.States
         public void ShowConsentProgressDialog()
         {
             var dlgButtons = new System.Collections.Generic.List<DialogButtonViewModel>();
-            dlgButtons.Add(DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ConsentPopupButtonOK")));
+            dlgButtons.Add(DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ConsentPopupButtonOK"), null));
 
             // The first call opens the progress dialog; later calls reuse the open dialog and only
             // refresh its content.

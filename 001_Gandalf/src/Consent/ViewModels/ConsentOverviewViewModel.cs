@@ -95,7 +95,7 @@ namespace Gandalf.Consent.ViewModels
                 CanStartConsent = false;
                 // Waits for the whole consent flow, then rebuilds so icons reflect the new
                 // answers.
-                await _consentManager.RequestConsentAsync(Model.Consent.ConsentState.Start, manuallyStarted: true);
+                await _consentManager.RequestConsentAsync(Model.Consent.ConsentState.Start, requestInitiatedByUser: true);
                 await UpdateMenu();
             }
             catch (Exception)
@@ -126,6 +126,11 @@ namespace Gandalf.Consent.ViewModels
             Header.AddBackButton(this);
             await UpdateMenu();
         }
+
+        /// <summary>
+        /// The overview lists its content in Menu, so the page itself holds no elements.
+        /// </summary>
+        protected override Task<PageElementViewModel[]> CreateItems() => Task.FromResult(new PageElementViewModel[0]);
 
         async Task UpdateMenu()
         {

@@ -148,10 +148,10 @@ namespace Gandalf.Consent.ViewModels
 			};
 
 			List<DialogButtonViewModel> buttons = new List<DialogButtonViewModel>();
-			buttons.Add(DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ConsentPopupButtonNo"), cmdNo, isCancel: true));
-			buttons.Add(DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ConsentPopupButtonYes"), cmdYes, isCancel: true));
+			buttons.Add(DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ConsentPopupButtonNo"), cmdNo, isCloseButton: true));
+			buttons.Add(DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ConsentPopupButtonYes"), cmdYes, isCloseButton: true));
 
-			DialogViewModel.ShowDialog(new StringsIds("ConsentPopupTitleAgreeToDecline"), ShowDeclineMessage(), buttons, onDeactivate: deactivated, addDefaultLastButton: true, uiTestTag: UITestIDs.DialogBoxConsentDecline);
+			DialogViewModel.ShowDialog(new StringsIds("ConsentPopupTitleAgreeToDecline"), ShowDeclineMessage(), buttons, completionHandler: deactivated, uitestid: UITestIDs.DialogBoxConsentDecline);
 		}
 		
 		private StringsIds ShowDeclineMessage() {

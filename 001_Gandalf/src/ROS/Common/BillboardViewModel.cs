@@ -87,7 +87,7 @@ namespace Gandalf.ROS.Common
 
                 instructionLabel1 =
                     RosStylingHelper.CreateCenteredMessageLabel(instruction1)
-                        .Weighted()
+                        .Weighted("")
                         .Spaced(1f, LineSpaceUnit.Lines),
 
                 image = new IconViewModel

@@ -16,5 +16,28 @@ namespace Gandalf.ROS.Common
         {
 
         }
+
+        public void WriteAllBytes(string fileName, byte[] data)
+        {
+        }
+
+        public byte[] ReadAllBytes(string fileName)
+        {
+            return null;
+        }
+
+        public bool Exists(string fileName)
+        {
+            return false;
+        }
+
+        public void Delete(string fileName)
+        {
+        }
+
+        public string GetFullPath(string fileName)
+        {
+            return fileName;
+        }
     }
 }

@@ -139,7 +139,7 @@ namespace Gandalf.ROS.Common
                 // AutoNavigationFlowManager.
                 nav.CurrentStepChanged -= this.WizardStatusViewModel.OnCurrentStepChanged;
 
-                this.RfxFlowManager.RfxListViewModel?.HandleRftInstallationCompleted();
+                RfxFlowManager.RfxListViewModel?.HandleRftInstallationCompleted();
                 try
                 {
                     // A failure to resolve the flow manager is logged and does not stop the

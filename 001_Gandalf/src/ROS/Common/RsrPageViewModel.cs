@@ -41,7 +41,7 @@ namespace Gandalf.ROS.Common
         public RsrPageViewModel()
         {
             this.Title = CreateTitle(new StringsIds("ROSNewRSRTitleNewServiceRequest"));
-            this.WizardStatusViewModel = WizardStatusViewModelFactory.Create(numberOfSteps: MaxCnt, ShowQuestionMark: true);
+            this.WizardStatusViewModel = WizardStatusViewModelFactory.Create(numberOfSteps: MaxCnt);
         }
 
 
@@ -54,7 +54,7 @@ namespace Gandalf.ROS.Common
         {
             if (StateData != null)
             {
-                if (StateData.FlowState == RsrFlowState.NotFinished)
+                if (StateData.FlowState == RsrFlowState.New)
                 {
                     StateDataManager.Remove(StateData.Id);
                 }
@@ -89,7 +89,7 @@ namespace Gandalf.ROS.Common
            
             StateData = flow;
             StateData.PreflightResult = RSRPreflightResult.None;
-            WizardStatusViewModel = WizardStatusViewModelFactory.Create(numberOfSteps: numberOfSteps, ShowQuestionMark: true);
+            WizardStatusViewModel = WizardStatusViewModelFactory.Create(numberOfSteps: numberOfSteps);
             // Removing before adding keeps the handler from being attached twice when Init runs
             // again with the same wizard model.
             flowMgr.CurrentStepChanged -= WizardStatusViewModel.OnCurrentStepChanged;
@@ -164,8 +164,8 @@ namespace Gandalf.ROS.Common
 
             var settingValue = persistenceMgr.GetUserSettingAsInt(ShowDemoModeDialogSetting);
             var ci = CloudAvailabilityInfo.Get(
-                                     isRfuAvailableOverride: persistenceMgr.GetUserSettingAsBool("testSettings.cloud.isRfuAvailable", true),
-                                     isRosAvailableOverride: persistenceMgr.GetUserSettingAsBool("testSettings.cloud.isRosAvailable", true)); 
+                                     isRfuAvailable: persistenceMgr.GetUserSettingAsBool("testSettings.cloud.isRfuAvailable", true),
+                                     isRosAvailable: persistenceMgr.GetUserSettingAsBool("testSettings.cloud.isRosAvailable", true)); 
             // A missing availability value counts as available. In that case the "not enabled"
             // notice is shown once, and the setting is then stored so it is suppressed afterwards.
             if (settingValue != DoNotShowDemoModeCheckbox && ci.IsRosAvailable.GetValueOrDefault(true))

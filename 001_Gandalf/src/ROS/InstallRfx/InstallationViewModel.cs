@@ -123,7 +123,7 @@ public class InstallationViewModel : RfxPageViewModel {
     /// <summary>
     /// Errors are hidden until ShowException decides per failure whether to show them.
     /// </summary>
-    Gandalf.ViewModels.Common.Pages.ConnectionProgressViewModel rfxConnectionProgressViewModel = new Gandalf.ViewModels.Common.Pages.ConnectionProgressViewModel(createCheckmarkOnError:true, createCheckmarkOnCompletion:false) {
+    Gandalf.ViewModels.Common.Pages.ConnectionProgressViewModel rfxConnectionProgressViewModel = new Gandalf.ViewModels.Common.Pages.ConnectionProgressViewModel(true, false) {
         HideErrors = true
     };
     ErrorDisplayHelper conDisplayHelper = new ErrorDisplayHelper();
@@ -908,6 +908,11 @@ public class InstallationViewModel : RfxPageViewModel {
             }
         }
     }
+
+    /// <summary>
+    /// Adds the given elements in order, as the base does for a list.
+    /// </summary>
+    private void AddElements(params PageElementViewModel[] elements) => base.AddElements(elements);
 
     private async Task ResetElements() {
         var items = await this.CreateItems();

@@ -32,7 +32,7 @@ namespace Gandalf.ROS.RFU
 		public RfuChecklistViewModel()
 		{
             this.Footer.AddButton(this.CreateCancelButton());
-            ToolbarButtonViewModel continueButton = this.CreateContinueButton<RfuPreflightViewModel>(additionalTitle: new StringsIds("RFUInstructionButtonAcceptAndContinue"));
+            ToolbarButtonViewModel continueButton = this.CreateContinueButton<RfuPreflightViewModel>(text: new StringsIds("RFUInstructionButtonAcceptAndContinue"));
             this.Footer.AddButton(continueButton);
 		}
 

@@ -91,6 +91,19 @@ namespace Gandalf.ROS.RFU
 			badgeManager.Save();
 		}
 
+		readonly CancellationTokenSource cancelTokenSource = new CancellationTokenSource();
+
+		/// <summary>
+		/// Cancelled when the flow is cancelled, so a running load stops.
+		/// </summary>
+		CancellationToken CancelToken => cancelTokenSource.Token;
+
+		protected override void CancelFlow()
+		{
+			cancelTokenSource.Cancel();
+			base.CancelFlow();
+		}
+
 		protected override async System.Threading.Tasks.Task<PageElementViewModel[]> CreateItems()
 		{
 			return await CreateItemsAsync(CancelToken);		
@@ -149,7 +162,7 @@ namespace Gandalf.ROS.RFU
 				buttons[buttons.Count - 1].Label.FontStyle = lFontStyle;
 			}
 
-			DialogViewModel.ShowDialog (title, message, buttons, onConfirm: async (DialogViewModel dlg) => {
+			DialogViewModel.ShowDialog (title, message, buttons, completionHandler: async (DialogViewModel dlg) => {
 				if (cancel)
 					Close(this);
 				else
@@ -651,7 +664,7 @@ namespace Gandalf.ROS.RFU
 
 		void ShowRFUInstallationErrorDialog()
 		{
-			var okButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ROSNewRSRButtonOk"));
+			var okButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ROSNewRSRButtonOk"), null);
 			DialogViewModel.ShowDialog(new StringsIds("CompatibilityHeader"), new StringsIds("RFUInstallationFailedText"), new[] { okButton }, UITestIDs.DialogBoxRFUInstallationError);
 		}
 

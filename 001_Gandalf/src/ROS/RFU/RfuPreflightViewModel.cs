@@ -40,7 +40,7 @@ namespace Gandalf.ROS.RFU
 		{
             this.cancelButton = this.CreateCancelButton();
             this.continueButton = this.CreateContinueButton<RfuInstallViewModel>();
-            this.retryButton = this.CreateStartButton(_ => Retry(_), additionalTitle: new StringsIds("RemoteOptimizationRFXInstallationRetryButtonText"));
+            this.retryButton = this.CreateStartButton(_ => Retry(_), text: new StringsIds("RemoteOptimizationRFXInstallationRetryButtonText"));
             // The ready check list gets the footer and page elements, and it calls
             // ProceedeToNextView when it decides the flow can go on.
             ErrorReadyCheck = new ReadyCheckListViewModel(Footer, ProceedeToNextView, PageElements);

@@ -4,6 +4,7 @@ using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Pages;
 using Gandalf.Wizards;
+using System.Linq;
 using System.Threading.Tasks;
 using Gandalf.ROS.RFU.States;
 

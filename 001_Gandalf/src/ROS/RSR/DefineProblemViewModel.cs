@@ -45,7 +45,7 @@ namespace Gandalf.ROS.RSR
                 // previous button and the continue button is centred.
                 Footer.ButtonList.Clear();
                 Footer.AddButton(CreateRsrCancelButtonWithConfirmation());
-                Footer.AddButton(CreateContinueButton<DefineWhenViewModel>(horizontalAlignment: Alignment.Center));
+                Footer.AddButton(CreateContinueButton<DefineWhenViewModel>(alignment: Alignment.Center));
             }
         }
 

@@ -19,7 +19,7 @@ using Persistence;
 
 namespace Gandalf.ROS.RSR
 {
-    [NavigationFlow(startFlow: true)]
+    [NavigationFlow(true)]
     public class LaunchViewModel : RsrPageViewModel
     {
         private IPersistenceManager persistenceMgr;
@@ -100,15 +100,15 @@ namespace Gandalf.ROS.RSR
             var buttons = new System.Collections.Generic.List<DialogButtonViewModel>()
             {
                 DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("RemoteOptimizationRFXInstallationLabelCloseAfterInstall"),
-                    okCommand, isDefault: true),
-                DialogViewModelInitArguments.CreateBoldButton(new StringsIds("FPRAbortAlertButtonLabelDontClose"), null, isDefault: true),
+                    okCommand, isCloseButton: true),
+                DialogViewModelInitArguments.CreateBoldButton(new StringsIds("FPRAbortAlertButtonLabelDontClose"), null, isCloseButton: true),
             };
 
             DialogViewModel.ShowDialog(
                 new StringsIds("FPRAbortAlertHeader"),
                 new StringsIds("FPRAbortAlertBody"),
                 buttons,
-                uiTestID: UITestIDs.DialogBoxAreYouSure);
+                uitestid: UITestIDs.DialogBoxAreYouSure);
         }
 
         void AddDemoModeElements()

@@ -64,7 +64,7 @@ namespace Gandalf.ROS.RSR
 
                 var imageButtonLabel = CreateBoldButtonLabel(new StringsIds("RemoteOptimizationRFXInstallationLabelCloseAfterInstall"));
 
-                closeButtonViewModel = this.CreateButton(command, imageButtonLabel, alignment: Alignment.Center, contentAlignment: Alignment.Left);
+                closeButtonViewModel = this.CreateButton(command, imageButtonLabel, alignment: Alignment.Center, iconAlignment: Alignment.Left);
             }
             else if (RsrFlowManager.RsrRequestFromEmptyRootViewModel is not null)
             {
@@ -87,7 +87,7 @@ namespace Gandalf.ROS.RSR
 
                 var imageButtonLabel = CreateBoldButtonLabel(new StringsIds("RemoteOptimizationRFXInstallationLabelCloseAfterInstall"));
 
-                closeButtonViewModel = this.CreateButton(command, imageButtonLabel, alignment: Alignment.Center, contentAlignment: Alignment.Left);
+                closeButtonViewModel = this.CreateButton(command, imageButtonLabel, alignment: Alignment.Center, iconAlignment: Alignment.Left);
             }
             else
             {

@@ -21,13 +21,13 @@ namespace Gandalf.ROS.UpdatesAndRequests
 		private LabelViewModel header = new LabelViewModel
 		{
 		    FontStyle = HeaderFont,
-			Text = new StringsIds(valueId: "RemoteOptimizationRFXInstallNewFittingNonAvailableNoPreviousRequests"),
+			Text = new StringsIds(uiTestID: "RemoteOptimizationRFXInstallNewFittingNonAvailableNoPreviousRequests"),
 		};
 
 		private LabelViewModel message = new LabelViewModel
 		{
 			FontStyle = MessageFont,
-			Text = new StringsIds(valueId: "RemoteOptimizationRFXInstallNewFittingNonAvailableLabelNoPreviousRequests"),
+			Text = new StringsIds(uiTestID: "RemoteOptimizationRFXInstallNewFittingNonAvailableLabelNoPreviousRequests"),
 		};
 		private ButtonViewModel requestHelpButton;
 
@@ -44,8 +44,8 @@ namespace Gandalf.ROS.UpdatesAndRequests
 				}
 				break;
 			case NoUpdatesType.NoClosedUpdatesAndRequests:
-				header.Text = new StringsIds(valueId: "RemoteOptimizationRFXNonClosedAvailableNoRequests");
-				message.Text = new StringsIds(valueId: "RemoteOptimizationRFXNonClosedAvailableLabelNoRequests");
+				header.Text = new StringsIds(uiTestID: "RemoteOptimizationRFXNonClosedAvailableNoRequests");
+				message.Text = new StringsIds(uiTestID: "RemoteOptimizationRFXNonClosedAvailableLabelNoRequests");
 				break;
 			}
 
@@ -130,7 +130,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
 				Label = new LabelViewModel
 				{
 					FontStyle = ButtonFont,
-					Text = new StringsIds(valueId: "RemoteOptimizationRFXInstallNewFittingNonAvailableButtonNoPreviousRequests")
+					Text = new StringsIds(uiTestID: "RemoteOptimizationRFXInstallNewFittingNonAvailableButtonNoPreviousRequests")
 				},
 				Click = CreateRequestHelpTap(RootViewModel),
 				Enabled = true,

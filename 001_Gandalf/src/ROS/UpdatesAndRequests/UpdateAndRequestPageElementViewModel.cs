@@ -130,7 +130,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
             Init(rsr.CreatedDate, isNew: rsr.FlowState == RsrFlowState.New);
 
             Title.Text = rsr.Title;
-            StatusText.Text = new StringsIds(LocalizedValue: "Not Sent");
+            StatusText.Text = new StringsIds(uiTestID: null, text: "Not Sent");
             TimestampText.Text = new StringsIds(UITestIDs.TimeStamp, GetTimestampText(rsr.CreatedDate));
             Icon = GetStatusIcon(RSRStatus.Failed);
 
@@ -138,7 +138,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
             // rather than recreated.
             var retryAction = new MvvmCross.Core.ViewModels.MvxCommand(() => ShowViewModel<ROS.RSR.SummaryPageViewModel>(
                 new PageViewModelInitArguments { FlowId = rsr.Id }));
-            Action = CreateAction(retryAction, new StringsIds(LocalizedValue: "Retry"), hot: true);
+            Action = CreateAction(retryAction, new StringsIds(uiTestID: null, text: "Retry"), hot: true);
             // Delete takes two taps. The first tap expands the button and the second removes the
             // draft; Hidden ignores taps.
             CardDeleteState = UpdateAndRequestCardDeleteState.Shrinked;
@@ -188,7 +188,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
                 Label = new LabelViewModel
                 {
                     FontStyle = deleteButtonStyle,
-                    Text = new StringsIds(valueId: "RosRsrDraftDeleteButtonText")
+                    Text = new StringsIds(uiTestID: "RosRsrDraftDeleteButtonText")
                 },
                 Icon = new IconViewModel
                 {
@@ -239,11 +239,11 @@ namespace Gandalf.ROS.UpdatesAndRequests
             switch (rollbackInfo.DataType)
             {
                 case RfxPackageInfoType.RFTDispenser:
-                    Title.Text = new StringsIds(valueId: "ROSRollbackDispenserOptionTitleLabel");
+                    Title.Text = new StringsIds(uiTestID: "ROSRollbackDispenserOptionTitleLabel");
                     action = PageViewModelAction.RollBackDispenser;
                     break;
                 case RfxPackageInfoType.RFTRestore:
-                    Title.Text = new StringsIds(valueId: "ROSRollbackPreviousOptionTitleLabel");
+                    Title.Text = new StringsIds(uiTestID: "ROSRollbackPreviousOptionTitleLabel");
                     action = PageViewModelAction.RollBack;
                     break;
                 default:
@@ -279,7 +279,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
                 ShowViewModel<ROS.InstallRfx.InstallGuideViewModel>(parameters);
             });
 
-            var btnText = new StringsIds(valueId: "ROSRollbackChooseButtonLabel");
+            var btnText = new StringsIds(uiTestID: "ROSRollbackChooseButtonLabel");
             Action = CreateAction(installAction, btnText, IsHot);
         }
 
@@ -612,7 +612,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
                                 ROSCacheHelper.RftCache.Save();
                                 ShowViewModel<RFTDetailsViewModel>(new { RftId = rfxInfo.RFTID });
                             });
-            var btnText = new StringsIds(valueId: "ROSGeneralInstallActionButtonTitle");
+            var btnText = new StringsIds(uiTestID: "ROSGeneralInstallActionButtonTitle");
             Action = CreateAction(installAction, btnText, isHot);
         }
 
@@ -624,7 +624,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
                 ROSCacheHelper.RftCache.Save();
                 ShowViewModel<RFTDetailsViewModel>(new { RftId = rfxInfo.RFTID });
             });
-            var btnText = new StringsIds(valueId: "ROSGeneralReadActionButtonTitle");
+            var btnText = new StringsIds(uiTestID: "ROSGeneralReadActionButtonTitle");
             Action = CreateAction(installAction, btnText, isHot);
         }
 
@@ -646,7 +646,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
                 });
             });
 
-            var btnText = new StringsIds(valueId: "ROSGeneralReadActionButtonTitle");
+            var btnText = new StringsIds(uiTestID: "ROSGeneralReadActionButtonTitle");
             Action = CreateAction(showDetailsAction, btnText, isHot);
         }
 
@@ -664,9 +664,9 @@ namespace Gandalf.ROS.UpdatesAndRequests
         private void ShowInstallationErrorDialog()
         {
             var okButton = DialogViewModelInitArguments.CreateDefaultButton
-                           (new StringsIds(valueId: "ROSNewRSRButtonOk"), shouldClosePage: true);
-            DialogViewModel.ShowDialog(new StringsIds(valueId: "RieNotificationRftErrorTitle"), 
-                                       new StringsIds(valueId: "RieNotificationRftErrorBody"), new[] { okButton }, UITestIDs.DialogBoxRieNotificationRftError);
+                           (new StringsIds(uiTestID: "ROSNewRSRButtonOk"), null, isCloseButton: true);
+            DialogViewModel.ShowDialog(new StringsIds(uiTestID: "RieNotificationRftErrorTitle"), 
+                                       new StringsIds(uiTestID: "RieNotificationRftErrorBody"), new[] { okButton }, UITestIDs.DialogBoxRieNotificationRftError);
         }
 
         private async Task DoShowRftPackageDetailsCommand()

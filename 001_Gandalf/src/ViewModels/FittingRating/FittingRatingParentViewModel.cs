@@ -128,14 +128,14 @@ namespace Gandalf.ViewModels.FittingRating
                     new StringsIds("RemoteOptimizationRFXInstallationLabelCloseAfterInstall"),
                     closeButton),
                 DialogViewModelInitArguments.CreateBoldButton(
-                    new StringsIds("FPRAbortAlertButtonLabelDontClose"))
+                    new StringsIds("FPRAbortAlertButtonLabelDontClose"), null)
             };
 
             DialogViewModel.ShowDialog(
               new StringsIds("FPRAbortAlertHeader"),
               new StringsIds("FPRAbortAlertBody"),
               buttons,
-              uiTestID: UITestIDs.DialogBoxAreYouSure);
+              uitestid: UITestIDs.DialogBoxAreYouSure);
         }
 
         private void OnClose()
@@ -179,21 +179,21 @@ namespace Gandalf.ViewModels.FittingRating
                 null,
                 new StringsIds("RemoteOptimizationRFXInstallationLabelCloseAfterInstall"),
                 new MvxCommand(OnClose),
-                alignment: Alignment.Center, luxAlignmentIn400: Alignment.Left);
+                horizontalAlignment: Alignment.Center, iconHorizontalAlignment: Alignment.Left);
         }
 
         private void AddFooterNoThanksElaborate()
         {
             FooterViewModel.AddButton(string.Empty,
                 new StringsIds("ConsentPopupButtonNoThanks"),
-                commmand: new MvxCommand(CloseForThanksViewModel),
-                alignment: Alignment.Left);
+                new MvxCommand(CloseForThanksViewModel),
+                Alignment.Left);
 
             FooterViewModel.AddBoldButton(
                 null,
                 new StringsIds("FPRButtonLabelStartRSR"),
                 new MvxCommand(StartRSR),
-                alignment: Alignment.Right, luxAlignmentIn400: Alignment.Left);
+                horizontalAlignment: Alignment.Right, iconHorizontalAlignment: Alignment.Left);
         }
 
         private void StartRSR()

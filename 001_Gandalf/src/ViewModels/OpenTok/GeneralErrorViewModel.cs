@@ -108,11 +108,11 @@ namespace Gandalf.ViewModels.OpenTok
 
             FooterViewModel = FooterViewModelFactory.CreateFooter(ColorStyles.Light);
             FooterViewModel.AddBoldButton(
-                icon: null,
+                iconName: null,
                 new StringsIds("ToolbarItemClose"),
                 new MvxCommand(OnClose),
-                textAlignment: Alignment.Center,
-                iconAlignment: Alignment.Left);
+                horizontalAlignment: Alignment.Center,
+                iconHorizontalAlignment: Alignment.Left);
 
             // Registers this page under the voip manager's id, replacing whatever page was stored
             // there before under StartNew.

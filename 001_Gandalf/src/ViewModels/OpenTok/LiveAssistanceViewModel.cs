@@ -637,7 +637,7 @@ namespace Gandalf.ViewModels.OpenTok
         void RemoteFittingFlowStateMachine_SaveProgressChanged(object source, RemoteFittingActionInfoManager.ActionInfoSaveProgressChangedEventArgs e)
         {
             LiveAssistanceUI.RemoteFittingAction = RemoteFittingAction.RemoteSave;
-            LiveAssistanceUI.InstallProgressSliderValue = e.Progress;
+            LiveAssistanceUI.InstallProgressSliderValue = (float)e.Progress;
             LiveAssistanceUI.UpdateProgress(LiveAssistanceUI.InstallProgressSliderValue, _hearingModel.CurrentHearingSystem.GetHearingSystemConfiguration());
             RaisePropertyChanged(() => LiveAssistanceUI);
         }

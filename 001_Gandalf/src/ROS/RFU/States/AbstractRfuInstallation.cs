@@ -967,8 +967,8 @@ namespace Gandalf.ROS.RFU.States
                 new StringsIds("RFXInstallationErrorAbortNotificationTitle"),
                 helper.CancelRfuInstallationMessage,
                 buttons,
-                callback: callback,
-                uiTestId: UITestIDs.DialogBoxHiInstallationAbort);
+                completionHandler: callback,
+                uitestid: UITestIDs.DialogBoxHiInstallationAbort);
         }
 
         /// <summary>
@@ -1130,8 +1130,8 @@ namespace Gandalf.ROS.RFU.States
                 this.IsBinaural ? new StringsIds("RFUInstallationNotificationReplaceBatteriesTitle") : new StringsIds("RFUInstallationNotificationReplaceBatteriesTitleSingle"),
                 this.IsBinaural ? new StringsIds("RFUInstallationNotificationReplaceBatteriesBody") : new StringsIds("RFUInstallationNotificationReplaceBatteriesBodySingle"),
                 buttons,
-                callback: callback,
-                uiTestId: UITestIDs.DialogBoxHiBatteriesLow);
+                completionHandler: callback,
+                uitestid: UITestIDs.DialogBoxHiBatteriesLow);
         }
 
         /// <summary>
