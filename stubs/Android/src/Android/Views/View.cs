@@ -594,6 +594,8 @@ namespace Android.Views
 
         public bool DuplicateParentStateEnabled { get; set; }
 
+        public TextAlignment TextAlignment { get; set; } = TextAlignment.Gravity;
+
         public bool ClipToOutline { get; set; }
 
         public bool KeepScreenOn { get; set; }

@@ -45,6 +45,8 @@ namespace Android.Views
 
         public bool ClipToPadding { get; set; } = true;
 
+        public bool TransitionGroup { get; set; }
+
         public void SetClipChildren(bool clipChildren) => ClipChildren = clipChildren;
 
         public void SetClipToPadding(bool clipToPadding) => ClipToPadding = clipToPadding;

@@ -85,8 +85,17 @@ namespace Android.Widget
         /// </summary>
         public void SetOnScrollListener(IOnScrollListener l) => l?.OnScroll(this, 0, ChildCount, _adapter?.Count ?? 0);
 
+        /// <summary>
+        /// Every item is in view already (see CanScrollList), so there is nowhere to scroll.
+        /// </summary>
         public void SmoothScrollToPosition(int position)
         {
         }
+
+        public void SmoothScrollBy(int distance, int duration)
+        {
+        }
+
+        public Graphics.Color CacheColorHint { get; set; }
     }
 }
