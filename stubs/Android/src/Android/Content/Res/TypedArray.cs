@@ -13,7 +13,7 @@ namespace Android.Content.Res
 
         public float GetDimension(int index, float defValue) => defValue;
 
-        public int GetColor(int index, int defValue) => defValue;
+        public Graphics.Color GetColor(int index, int defValue) => new Graphics.Color(defValue);
 
         public bool GetBoolean(int index, bool defValue) => defValue;
 

@@ -208,10 +208,28 @@ namespace Android.Support.V4.View
             }
         }
 
+        protected override bool CheckLayoutParams(ViewGroup.LayoutParams p) => p is LayoutParams;
+
+        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams();
+
+        protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams();
+
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) =>
             global::Android.Widget.OverlayLayout.Measure(this, widthMeasureSpec, heightMeasureSpec, SetMeasuredDimension);
 
         protected override void OnLayout(bool changed, int l, int t, int r, int b) => global::Android.Widget.OverlayLayout.Layout(this);
+
+        /// <summary>
+        /// Every child fills the pager; a decor child (a title strip) is not a page.
+        /// </summary>
+        public new class LayoutParams : ViewGroup.LayoutParams
+        {
+            public LayoutParams() : base(MatchParent, MatchParent)
+            {
+            }
+
+            public bool IsDecor { get; set; }
+        }
 
         public class PageSelectedEventArgs : EventArgs
         {
