@@ -191,6 +191,14 @@ namespace Android.Views
 
         public int MeasuredHeight { get; private set; }
 
+        /// <summary>
+        /// The measured size with the state bits; the host's measures are never too small, so
+        /// there are none.
+        /// </summary>
+        public int MeasuredWidthAndState => MeasuredWidth;
+
+        public int MeasuredHeightAndState => MeasuredHeight;
+
         public int PaddingLeft { get; private set; }
 
         public int PaddingTop { get; private set; }

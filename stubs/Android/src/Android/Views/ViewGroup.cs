@@ -47,6 +47,10 @@ namespace Android.Views
 
         public bool TransitionGroup { get; set; }
 
+        public bool ChildrenDrawingCacheEnabled { get; private set; }
+
+        protected void SetChildrenDrawingCacheEnabled(bool enabled) => ChildrenDrawingCacheEnabled = enabled;
+
         public void SetClipChildren(bool clipChildren) => ClipChildren = clipChildren;
 
         public void SetClipToPadding(bool clipToPadding) => ClipToPadding = clipToPadding;

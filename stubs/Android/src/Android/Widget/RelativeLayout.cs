@@ -35,6 +35,10 @@ namespace Android.Widget
         {
         }
 
+        public GravityFlags Gravity { get; private set; } = GravityFlags.Start | GravityFlags.Top;
+
+        public void SetGravity(GravityFlags gravity) => Gravity = gravity;
+
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) =>
             OverlayLayout.Measure(this, widthMeasureSpec, heightMeasureSpec, SetMeasuredDimension);
 

@@ -4,6 +4,7 @@ using Android.App;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
+using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Text;
 using Android.Util;
@@ -129,6 +130,27 @@ namespace Android.Widget
         public int MaxLines { get; private set; } = int.MaxValue;
 
         public void SetMaxLines(int maxLines) => MaxLines = maxLines;
+
+        public int MinLines { get; private set; }
+
+        public void SetMinLines(int minLines) => MinLines = minLines;
+
+        public int CompoundDrawablePadding { get; set; }
+
+        /// <summary>
+        /// The drawables at the start, top, end and bottom of the text.
+        /// </summary>
+        public Drawable[] CompoundDrawablesRelative { get; private set; } = new Drawable[4];
+
+        public void SetCompoundDrawablesRelativeWithIntrinsicBounds(Drawable start, Drawable top, Drawable end, Drawable bottom)
+        {
+            foreach (var drawable in new[] { start, top, end, bottom })
+            {
+                drawable?.SetBounds(0, 0, drawable.IntrinsicWidth, drawable.IntrinsicHeight);
+            }
+
+            CompoundDrawablesRelative = new[] { start, top, end, bottom };
+        }
 
         public bool IsSingleLine { get; private set; }
 
