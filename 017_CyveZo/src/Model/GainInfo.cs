@@ -1,10 +1,11 @@
 using BLE.HI;
-using Common.Extentions;
+using Common.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 using AlgoPackage = CyveZo.XPlatform.BleIdentifier.AlgoPackage;
+using BLE.HI.BaseTypes;
 
 namespace Model
 {
@@ -314,6 +315,23 @@ namespace Model
             }
         }
 
+        /// <summary>
+        /// The model view of gains as the device reports them, kept as they are.
+        /// </summary>
+        internal GainInfo(GainInfoBLE gainInfoBLE)
+        {
+            this.gainInfoBLE = gainInfoBLE;
+            GainBandValueIncrement = gainInfoBLE.IsP4P5 ? GainBandValueIncrementP4P5 : GainBandValueIncrementP6;
+        }
+
+        /// <summary>
+        /// A copy of the gains in the form the device takes.
+        /// </summary>
+        internal GainInfoBLE ToBLE()
+        {
+            return Clone().gainInfoBLE;
+        }
+
         public static GainInfo Default(HearingInstrumentInfo info)
         {
             // Check OTC first: only this branch passes isOTC true, and it always uses 10 handles.
@@ -323,7 +341,7 @@ namespace Model
                 return new GainInfo(0, 0, 0, CrossoverFrequencySelectorType.Freq1000Hz, CrossoverFrequencySelectorType.Freq3000Hz, true, gainHandles);
             }
 
-            if (info.ProductInfo.Platform == AlgoPackage.CSR_Palpatine || info.IsP6 || info.IsAtLeastDooku)
+            if (info.ProductInfo.Platform == AlgoPackage.CSR_Palpatine.ToProductInformationPlatform() || info.IsP6 || info.IsAtLeastDooku)
             {
                 // Dooku-family devices get 10 handles; Palpatine and P6 get 9.
                 var gainHandles = GainHandle.DefaultGainHandles(info.IsAtLeastDooku ? (byte)10 : (byte)9);

@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using BLE.HI;
+using BLE.HI.GN;
 
 namespace Model
 {
@@ -15,9 +16,9 @@ namespace Model
 			await property.SetStickyVC(instrument.EnableStickyVolumeControl);
 		}
 
-		public override void ValueChanged(GNEnableStickyVC property, HearingInstrument instrument)
+		public override async void ValueChanged(GNEnableStickyVC property, HearingInstrument instrument)
 		{
-			instrument.EnableStickyVolumeControl = property.GetStickyVC();
+			instrument.EnableStickyVolumeControl = await property.GetStickyVC();
 		}
 	}
 }

@@ -11,6 +11,8 @@ using Common;
 using CyveZo.XPlatform.BleIdentifier;
 using CyveZo.XPlatform.HardwareExtensions;
 using Persistence;
+using BLE.HI.GN;
+using BLE.HI.Fit;
 
 namespace Model
 {
@@ -24,11 +26,11 @@ namespace Model
 
 		private IPlatformHolder root;
 
-		private BLE.HI.GNRFTCertificate rftCertificateProperty;
+		private GNRFTCertificate rftCertificateProperty;
 
-		private BLE.HI.GNRFTWrite rftWriteProperty;
+		private GNRFTWrite rftWriteProperty;
 
-		private BLE.HI.GNRFTNotify rftNotifyProperty;
+		private GNRFTNotify rftNotifyProperty;
 
 		private Nito.AsyncEx.AsyncLock programlock = new Nito.AsyncEx.AsyncLock();
 
@@ -487,15 +489,15 @@ namespace Model
 			{
 				NotifyPropertyChangedBase.EndUpdating();
 				hearingInstrument.IsBatchUpdating = false;
-				(hearingInstrument.OwnerHS.OwnerHM as HearingModel).TriggerSystemCompleted();
-				hearingInstrument.OwnerHS.CheckAlignment();
+				(hearingInstrument.Owner.OwnerHM as HearingModel).TriggerSystemCompleted();
+				hearingInstrument.Owner.CheckAlignment();
 			}
 		}
 
 		public override BLEAdvertisementPackage CreateBLEAdvertisementPackage()
 		{
 			byte branRecConfig = this.CreateBranRecConfig();
-			return new BLEAdvertisementPackage
+			return new HIAdvertisementPackage
 			{
 				LastFittedId = LastFittedIDUtility.ExtractTimestampFromLastFittedID(hearingInstrument.LastFittedId),
 				CompleteLocalName = hiPlatform.Device.Name,

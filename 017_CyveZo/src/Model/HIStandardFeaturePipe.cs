@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using BLE.HI;
 using Common.Logging;
+using BLE.HI.GN;
 
 namespace Model
 {
@@ -16,7 +17,7 @@ namespace Model
 		/// write.
 		/// </summary>
 		public override string[] ModelProperties =>
-			new[] { nameof(HearingInstrument.StandardFeatures.CurrentFeatureValuesChanged ) };
+			new[] { nameof(IAdvancedFeatures.CurrentFeatureValuesChanged ) };
 
 		public override async Task ApplyValue(GNStdFeatures property, HearingInstrument instrument)
 		{

@@ -1,9 +1,9 @@
-using CyveZo.App.BLE;
-using CyveZo.App.HI.GN;
+using BLE;
+using BLE.HI.GN;
 using System;
 using System.Linq;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Typed accessors over IPersistenceManager user settings; every value lives under a fixed
@@ -188,7 +188,7 @@ namespace CyveZo.App.Model
         {
             // The key is "bind." plus the Guid text, the same pattern that ClearLockInInstruments
             // deletes for the locked-in UUIDs.
-            persistenceManager.SetUserSetting<string>($"bind.{uuid}", bondedState.ToString());
+            persistenceManager.SetUserSetting($"bind.{uuid}", bondedState.ToString());
         }
 
         public static bool AnyLockedInInstruments(this Persistence.IPersistenceManager persistenceManager)

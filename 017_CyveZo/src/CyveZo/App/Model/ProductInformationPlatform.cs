@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// None is 0 and the default. The other values follow declaration order.
@@ -11,6 +11,8 @@ namespace CyveZo.App.Model
         Palpatine6,
         Dooku1,
         Dooku2,
-        Dooku3
+        Dooku3,
+        M1,
+        Dooku = Dooku1
     }
 }

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Values are explicit from 0 to 6. NoAccessory is 0 and the default.
@@ -12,5 +12,21 @@ namespace CyveZo.App.Model
         SpouseMicType2 = 4,
         SpouseMicProType2 = 5,
         SpouseMicMicroType2 = 6,
+        DFMBlueClip,
+        DFMClip,
+        DigitalMicroRoger,
+        EarBTMic5Gen,
+        EarBTMic6Gen,
+        EarBTMic7Gen,
+        MiniTek,
+        RemoteMic1Gen,
+        RemoteMic25Gen,
+        RemoteMic2Gen,
+        RemoteMic3Gen,
+        SpeechBooster,
+        Streamer1Gen,
+        Streamer2Gen,
+        StreamerPro,
+        TCoil
     }
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Values are explicit and sparse, and there is no member with value 0, so
@@ -34,7 +34,20 @@ namespace CyveZo.App.Model
 
         // Deprecated
         [Obsolete("Depricated, please use DeviceAudioInput instead")]
-        DeviceDAI = 255
+        DeviceDAI = 255,
+        Accessory,
+        Connected,
+        Device,
+        Super400,
+        DeviceAccessType0 = SASSlotA,
+        DeviceAccessType1 = SASSlotB,
+        DeviceAccessType2 = SASSlotC,
+        DeviceProgram = DeviceStreamer,
+        Dai = DeviceAudioInput,
+        Generic = NoDevice,
+        Streamer = DeviceStreamer,
+        StreamerCat200 = DeviceTelecoil,
+        TvStreamerCat255 = DeviceAudioInput
     }
 
     public delegate void ProgramCategoriesUpdated();

@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model
+namespace Model
 {
     /// <summary>
     /// Values are explicit from 0 to 31. Casts to and from int depend on these exact numbers.
@@ -46,5 +46,22 @@ namespace CyveZo.App.Model
         ReservedPalladium29 = 29,
         ReservedPalladium30 = 30,
         ReservedPalladium31 = 31,
+        None,
+        P5,
+        AutomaticPhone = AutoPhone,
+        BTBPhone = BTB,
+        First = P1,
+        Fourth = P4,
+        HomeScreen = P1,
+        Program1 = P1,
+        Program2 = P2,
+        Program3 = P3,
+        Program4 = P4,
+        Program9 = StreamerC,
+        Program10 = IPhone,
+        Streamer1 = StreamerA,
+        Streamer2 = StreamerB,
+        Wireless = StreamerC,
+        WirelessAuto = BTB
     }
 }

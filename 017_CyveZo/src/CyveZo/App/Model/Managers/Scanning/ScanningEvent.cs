@@ -1,4 +1,4 @@
-namespace CyveZo.App.Model.Managers.Scanning
+namespace Model.Managers.Scanning
 {
     /// <summary>
     /// FoundCompleteHearingAids is 0 and the default.
@@ -8,6 +8,7 @@ namespace CyveZo.App.Model.Managers.Scanning
         FoundCompleteHearingAids = 0,
         FoundIncompleteHearingAids,
         FoundNoHearingAids,
-        ResolvingHearingAid
+        ResolvingHearingAid,
+        NoDeviceFound = FoundNoHearingAids
     }
 }
