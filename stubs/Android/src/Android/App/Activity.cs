@@ -155,6 +155,14 @@ namespace Android.App
         {
         }
 
+        public virtual void OnAttachedToWindow()
+        {
+        }
+
+        public virtual void OnDetachedFromWindow()
+        {
+        }
+
         protected virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
         }
@@ -239,6 +247,7 @@ namespace Android.App
             {
                 _visible = true;
                 Window.DecorView.DispatchAttachedToWindow();
+                OnAttachedToWindow();
             }
         }
 
@@ -268,6 +277,7 @@ namespace Android.App
             {
                 _visible = false;
                 Window.DecorView.DispatchDetachedFromWindow();
+                OnDetachedFromWindow();
             }
         }
 

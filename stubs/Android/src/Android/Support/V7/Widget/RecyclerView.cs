@@ -125,6 +125,27 @@ namespace Android.Support.V7.Widget
 
         internal const int HolderKey = 0x7f_ff_00_02;
 
+        public override void OnViewAdded(View child)
+        {
+            base.OnViewAdded(child);
+            if (IsAttachedToWindow && child.GetTag(HolderKey) is ViewHolder holder)
+            {
+                _adapter?.OnViewAttachedToWindow(holder);
+            }
+        }
+
+        internal override void DispatchAttachedToWindow()
+        {
+            base.DispatchAttachedToWindow();
+            for (var i = 0; i < ChildCount; i++)
+            {
+                if (GetChildAt(i).GetTag(HolderKey) is ViewHolder holder)
+                {
+                    _adapter?.OnViewAttachedToWindow(holder);
+                }
+            }
+        }
+
         protected override bool CheckLayoutParams(ViewGroup.LayoutParams p) => p is LayoutParams;
 
         protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
@@ -196,6 +217,13 @@ namespace Android.Support.V7.Widget
             public virtual long GetItemId(int position) => -1;
 
             public void NotifyDataSetChanged() => _recyclerView?.Populate();
+
+            /// <summary>
+            /// The holder's view has been attached to the window with the recycler view.
+            /// </summary>
+            public virtual void OnViewAttachedToWindow(Java.Lang.Object holder)
+            {
+            }
 
             internal void Attach(RecyclerView recyclerView) => _recyclerView = recyclerView;
 
