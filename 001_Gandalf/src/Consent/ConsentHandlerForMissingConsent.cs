@@ -4,17 +4,14 @@ using System.Threading.Tasks;
 using System.Net;
 
 using Gandalf.Consent.ViewModels;
-using Gandalf.Consent.GracePeriod;
 
 using Common;
 using Common.Logging;
 
-using CyveZoLink.Model.Hearing;
-using CyveZoLink.Persistence;
+using Persistence;
 
 using Gandalf.ViewModels;
 using Gandalf.Classes;
-using Gandalf.Cloud;
 
 namespace Gandalf.Consent
 {

@@ -5,13 +5,11 @@ using System.Threading.Tasks;
 
 using MvvmCross.Core.ViewModels;
 
-using Gandalf.Model;
+using Model;
 using Gandalf.Services;
 using Gandalf.Classes;
-using Gandalf.Models.EntryFlowWizard;
 using Gandalf.ViewModels.EntryFlow.Elements;
 using Gandalf.ViewModels.Common;
-using Gandalf.ViewModels.Common.EntryFlow;
 
 using Common;
 using Common.Logging;

@@ -5,22 +5,16 @@ using Common;
 using Common.Logging;
 using Gandalf.Classes;
 using Gandalf.Managers.BondManager;
-using Gandalf.Managers.ConnectionManager;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.EntryFlow.Elements;
-using Gandalf.ViewModels.Wizard;
 using MvvmCross.Platform;
-using CyveZo.App.Common.Wrappers.XMLOrJSON;
-using CyveZo.App.Model;
-using CyveZo.App.Model.Managers.Persistence.Configuration;
-using CyveZo.App.Model.Managers.Scanning;
-using CyveZo.App.Model.Managers.Scanning.Configuration;
-using CyveZo.App.Persistence;
+using Model.Managers.Scanning;
+using Model.Managers.Scanning.Configuration;
+using Persistence;
 using BLE;
 using Model;
 using Model.Extensions;
 using Model.Managers;
-using Model.Managers.LogManager;
 
 
 namespace Gandalf.ViewModels.EntryFlow
