@@ -8,6 +8,7 @@ namespace Gandalf.ROS.RSR
     using Gandalf.ROS.Common;
     using MvvmCross.Platform;
     using CyveZo.XPlatform.CloudCommonData;
+    using RSRStatus = Cloud.RSRStatus;
     using ViewModels;
     using ViewModels.Common;
     using ViewModels.Common.Pages;
@@ -63,7 +64,7 @@ namespace Gandalf.ROS.RSR
 
                 var imageButtonLabel = CreateBoldButtonLabel(new StringsIds("RemoteOptimizationRFXInstallationLabelCloseAfterInstall"));
 
-                closeButtonViewModel = this.CreateButton(command, imageButtonLabel, alignment: Alignment.Center, contentAlignment: Alignment.Left);
+                closeButtonViewModel = this.CreateButton(command, imageButtonLabel, alignment: Alignment.Center, iconAlignment: Alignment.Left);
             }
             else if (RsrFlowManager.RsrRequestFromEmptyRootViewModel is not null)
             {
@@ -86,7 +87,7 @@ namespace Gandalf.ROS.RSR
 
                 var imageButtonLabel = CreateBoldButtonLabel(new StringsIds("RemoteOptimizationRFXInstallationLabelCloseAfterInstall"));
 
-                closeButtonViewModel = this.CreateButton(command, imageButtonLabel, alignment: Alignment.Center, contentAlignment: Alignment.Left);
+                closeButtonViewModel = this.CreateButton(command, imageButtonLabel, alignment: Alignment.Center, iconAlignment: Alignment.Left);
             }
             else
             {
