@@ -95,7 +95,7 @@ namespace Gandalf
 
         private static void OnAppThemeChanged()
         {
-            EventExtensions.Raise(AppThemeChanged, typeof(SharedThemeManager), EventArgs.Empty);
+            global::Common.EventExtensions.Raise(AppThemeChanged, typeof(SharedThemeManager), EventArgs.Empty);
         }
 
         private static IAppTheme _theme;

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Common;
 using Common.ErrorHandling;
 using MvvmCross.Core.ViewModels;
 
@@ -52,7 +53,7 @@ namespace Gandalf.Common
             {
                 // Without a view model, the error goes to the shared LogManager instead of being
                 // shown by a screen.
-                var logManager = await global::Common.Singleton.Get<LogManager>();
+                var logManager = await Singleton.Get<LogManager>();
                 logManager.PresentException(ex, MessageLevel.Error, source);
             }
         }
