@@ -23,19 +23,19 @@ namespace Gandalf.Classes
         {
         }
 
-        public StringsIds(string valueId = null, string LocalizedValue = null)
+        public StringsIds(string uiTestID, string text)
         {
-            UITestID = valueId;
-            Text = LocalizedValue;
+            UITestID = uiTestID;
+            Text = text;
         }
 
         /// <summary>
         /// Looks the key up as a static property of Resources.Strings; a missing key gives empty
         /// text and a logged warning instead of an exception.
         /// </summary>
-        public StringsIds(string valueId)
+        public StringsIds(string uiTestID)
         {
-            UITestID = valueId;
+            UITestID = uiTestID;
 
             if (String.IsNullOrEmpty(UITestID))
             {
@@ -44,7 +44,7 @@ namespace Gandalf.Classes
             }
 
             var string_class = typeof(Resources.Strings);
-            var prop_info = string_class.GetRuntimeProperty(valueId);
+            var prop_info = string_class.GetRuntimeProperty(uiTestID);
             var obj = prop_info?.GetValue(null);
 
             Text = obj?.ToString();
@@ -52,7 +52,7 @@ namespace Gandalf.Classes
             if (Text == null)
             {
                 Text = string.Empty;
-                logger.Warn("Lookup of '{0}' failed!", valueId);
+                logger.Warn("Lookup of '{0}' failed!", uiTestID);
             }
         }
 
