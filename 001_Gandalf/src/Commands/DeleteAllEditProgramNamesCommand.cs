@@ -117,9 +117,9 @@ namespace Gandalf.Commands
         /// <returns>List of <see cref="DialogButtonViewModel"/>.</returns>
         private List<DialogButtonViewModel> GetDialogButtonList()
         {
-            var cancelButton = CreateDefaultButton(new Classes.StringsIds("ProgOverviewButtonDeleteAllOptionNo"), highlighted: true);
-            // Deletion runs only from the Yes button. The highlighted No button is the default
-            // choice and does nothing.
+            var cancelButton = CreateDefaultButton(new Classes.StringsIds("ProgOverviewButtonDeleteAllOptionNo"), null);
+            // Deletion runs only from the Yes button. The No button is the default choice and does
+            // nothing.
             var deleteButton = CreateDefaultButton(new Classes.StringsIds("ProgOverviewButtonDeleteAllOptionYes"), new MvxCommand(this.DeleteAllFavorites), true);
             return new List<DialogButtonViewModel> { cancelButton, deleteButton };
         }
