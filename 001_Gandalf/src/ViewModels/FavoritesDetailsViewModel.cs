@@ -252,7 +252,7 @@ namespace Gandalf.ViewModels
                 }
             }
 
-            if (!_editingFavorite && favoriteResult != AddFavoriteEnumStatus.Allowed)
+            if (!_editingFavorite && favoriteResult != AddFavoriteEnumStatus.IsPossible)
             {
                 return false;
             }

@@ -153,7 +153,7 @@ namespace Gandalf.ViewModels
             GainViewModel = new GainViewModel(this, Tracker);
             HeaderViewModel = HeaderViewModelFactory.CreateHeader(new StringsIds(), ColorStyles.Dark).AddCloseButton(this);
 
-            TabPanel = new SegmentedViewModel(
+            TabPanel = new SegmentedViewModel(new[] {
                 new SegmentViewModel
                 {
                     Title = new StringsIds("FineTuneSwitchButtonTitleFinetune")
@@ -162,7 +162,7 @@ namespace Gandalf.ViewModels
                 {
                     Title = new StringsIds("FineTuneSwitchButtonTitleTinnitusManager")
                 }
-            ) { BackColor = PelnoDor.Empty };
+            }) { BackColor = PelnoDor.Empty };
 
             // Opening the screen counts as an access. Afterwards, an access is tracked only when
             // the user returns to the first segment.
@@ -212,7 +212,7 @@ namespace Gandalf.ViewModels
 
         private void BuildPageViewModels()
         {
-            canAddFavorite = new CanAddFavoriteCommand(Mvx.GetSingleton<FavoriteManager>());
+            canAddFavorite = new CanAddFavoriteCommand(Mvx.GetSingleton<FavoriteManager>(), fromOverview: false);
 
             FooterViewModel = FooterViewModelFactory.CreateFooter(ColorStyles.Dark)
                 .AddButtonNoColorStyle(

@@ -189,7 +189,7 @@ namespace Gandalf.ViewModels
 
             SelectProgramItemCommand = new MvxCommand<Gandalf.Home.Program.ProgramItemViewModel>(SelectProgramItem, CanSelectProgramItem);
 
-            AddFavoriteCommand = new CanAddFavoriteCommand(favoriteManager, showMessageIfLimitReached: true);
+            AddFavoriteCommand = new CanAddFavoriteCommand(favoriteManager, fromOverview: true);
             EditFavoriteCommand = new MvxCommand<int>(ShowEditFavorite);
         }
 

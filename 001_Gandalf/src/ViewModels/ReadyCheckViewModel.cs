@@ -354,7 +354,7 @@ namespace Gandalf.ViewModels
             else
             {
                 model.State = value.Value
-                    ? RadioButtonElementViewModel.RadioButtonState.OK : RadioButtonElementViewModel.RadioButtonState.Warning;
+                    ? RadioButtonElementViewModel.RadioButtonState.Selected : RadioButtonElementViewModel.RadioButtonState.Unselected;
             }
 
             OnOkStateChanged();

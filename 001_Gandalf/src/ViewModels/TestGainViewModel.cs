@@ -269,18 +269,18 @@ namespace Gandalf.ViewModels
             }
         }
 
-        public BLE.HI.GainHandle GainHandle
+        public BLE.HI.BaseTypes.GainHandle GainHandle
         {
             get 
             {
                 if (!hearingSystem.HearingSystemFullyConnected())
-                    return BLE.HI.GainHandle.Default(); 
+                    return BLE.HI.BaseTypes.GainHandle.Default(); 
 
                 IHearingInstrument hi = hearingSystem.GetConnectedHearingInstrument();
                 if (hi != null && hi.GainInfo.GainHandlesSupported)
                     return hi.GainInfo.GainHandles[selectedGainHandleIndex];
 
-                return BLE.HI.GainHandle.Default(); 
+                return BLE.HI.BaseTypes.GainHandle.Default(); 
             }
         }
 

@@ -327,11 +327,11 @@ namespace Gandalf.ViewModels
         /// </summary>
         private void SetRieInitialState()
         {
-            if ((_rieManager.CurrentRieStatus.HiSide == RieErrorSide.Right || _rieManager.CurrentRieStatus.HiSide == RieErrorSide.None || _rieManager.CurrentRieStatus.HiSide == RieErrorSide.Both) && _rieManager.CurrentRieStatus.ErrorState == RieErrorState.None)
+            if ((_rieManager.CurrentRieStatus.HiSide == RieErrorSide.Right || _rieManager.CurrentRieStatus.HiSide == RieErrorSide.None || _rieManager.CurrentRieStatus.HiSide == RieErrorSide.Both) && _rieManager.CurrentRieStatus.ErrorState == RieErrorState.Unknown)
             {
                 (hearingSystem.GetHearingInstrumentForSide(HearingInstrumentSide.Right) as HearingInstrument).SetReceiverInEarState(RightRieOK);
             }
-            if ((_rieManager.CurrentRieStatus.HiSide == RieErrorSide.Left || _rieManager.CurrentRieStatus.HiSide == RieErrorSide.None || _rieManager.CurrentRieStatus.HiSide == RieErrorSide.Both) && _rieManager.CurrentRieStatus.ErrorState == RieErrorState.None)
+            if ((_rieManager.CurrentRieStatus.HiSide == RieErrorSide.Left || _rieManager.CurrentRieStatus.HiSide == RieErrorSide.None || _rieManager.CurrentRieStatus.HiSide == RieErrorSide.Both) && _rieManager.CurrentRieStatus.ErrorState == RieErrorState.Unknown)
             {
                 (hearingSystem.GetHearingInstrumentForSide(HearingInstrumentSide.Left) as HearingInstrument).SetReceiverInEarState(LeftRieOK);
             }

@@ -228,7 +228,7 @@ namespace Gandalf.ViewModels
                     // SendADL is read inside the lambda, which runs only after the constructor has
                     // assigned it.
                     SendADL.Click.RaiseCanExecuteChanged();
-                    await adlManager.SendADLDataAsync(sendAll: true);
+                    await adlManager.SendADLDataAsync(throwOnError: true);
                 }
                 catch (Exception exception)
                 {

@@ -877,7 +877,7 @@ namespace Gandalf.ViewModels
 
 		async Task HandleConsent(HearingInstrumentDataModel leftHIDataModel, HearingInstrumentDataModel rightHIDataModel)
 		{
-			ConsentModel latestConsent = await CyveZo.XPlatform.CloudAgentMobile.CloudAgent.GetLatestConsentAsync(language, rightHIDataModel, leftHIDataModel, this.deviceID);
+			ConsentModel latestConsent = await CyveZo.XPlatform.CloudAgentMobile.CloudAgent.GetLatestConsentAsync(language, rightHIDataModel, leftHIDataModel, this.deviceID, null);
 			logger.Trace("Consent status is: " + latestConsent.Status);
 			// Consent is submitted as patient-agreed only when neither the patient nor a hearing
 			// professional has already agreed, so an existing agreement is never overwritten.

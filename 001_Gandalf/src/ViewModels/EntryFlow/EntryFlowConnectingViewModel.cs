@@ -211,7 +211,7 @@ namespace Gandalf.ViewModels.EntryFlow
                 case ConnectionManagerDiscoverIdleStatus.NotConnectableToAnyHI:
                     // The "Not compatible" prefix is a literal and is not taken from the string
                     // table.
-                    UpdateStatusText($"Not compatible\n{(new StringsIds("GCErrorMsgNotCompatible3"))}");
+                    UpdateStatusText(new StringsIds(null, $"Not compatible\n{(new StringsIds("GCErrorMsgNotCompatible3"))}"));
                     break;
                 default:
                     UpdateStatusText(new StringsIds("GCErrorMessageGeneral"));

@@ -60,7 +60,7 @@ namespace Gandalf.ViewModels.EntryFlow
         {
             // Discovery starts as soon as the screen opens; it is not tracked here, unlike the
             // retry after Bluetooth comes back on.
-            TriggerDiscoverAttempt(trackDiscover: false);
+            TriggerDiscoverAttempt(retryDiscoverAttempt: false);
             ConfigureSpinner();            
         }
 
@@ -169,7 +169,7 @@ namespace Gandalf.ViewModels.EntryFlow
             {
                 if (BleManager.State == BLEState.On)
                 {
-                    TriggerDiscoverAttempt(trackDiscover: true);
+                    TriggerDiscoverAttempt(retryDiscoverAttempt: true);
                 }
             }
             else if (discoverIdleStatus == ConnectionManagerDiscoverIdleStatus.StatusFitnotCompleted ||

@@ -47,7 +47,7 @@ namespace Gandalf.ViewModels.EntryFlow
         public EntryFlowViewModel()
         {
             // Set default values
-            WizardStatus = WizardStatusViewModelFactory.Create(4, "progress_1", show: true);
+            WizardStatus = WizardStatusViewModelFactory.Create(4, "progress_1", showProgressBar: true);
             WizardStatus.Title = new LabelViewModel
             {
                 FontStyle = SharedThemeManager.LightTheme.FontStyles.Title,
@@ -296,7 +296,7 @@ namespace Gandalf.ViewModels.EntryFlow
             if (parameter == null)
             {
                 IEntryFlowManager entryFlowManager = Singleton.Get<IEntryFlowManager>().Result;
-                if (entryFlowManager.ShouldStartEntryFlow())
+                if (entryFlowManager.ShouldStartEntryFlow(this))
                 {
                     entryFlowManager.LaunchEntryFlow(FlowStateEnum.Start, false);
                 }

@@ -110,7 +110,7 @@ namespace Gandalf.ViewModels.EntryFlow
         {
             // Resets both sides before the state check, so a new search never starts from an
             // earlier connection attempt.
-            ConnectionManager.Reset(connectLeft: true, connectRight: true);
+            ConnectionManager.Reset(descriptorState: true, discoverState: true);
             BleManager_OnStateChanged(BleManager.State);
         }
 
@@ -266,7 +266,7 @@ namespace Gandalf.ViewModels.EntryFlow
                     // retry instead of being moved on.
                     logger.Debug("No device selected for bond, scanning should be retried.");
                     SetRebootVideoGuideButtonVisible();
-                    ConfigureRetryButton(enabled: true);
+                    ConfigureRetryButton(show: true);
                 }
             }
             catch (BleScanFoundP4P5Exception)
@@ -281,7 +281,7 @@ namespace Gandalf.ViewModels.EntryFlow
             catch (BondingFailedException)
             {
                 logger.Debug("Bonding failed");
-                ConfigureRetryButton(enabled: true);
+                ConfigureRetryButton(show: true);
             }
             catch (Exception e)
             {
@@ -295,7 +295,7 @@ namespace Gandalf.ViewModels.EntryFlow
 
         protected override ToolbarButtonViewModel CreateRetryButton(Alignment alignment, Func<bool> canExecute = null)
         {
-            return CreateButton(EntryFlowEventEnum.Retry, new StringsIds("DroidPairButtonSearch"), alignment, canExecute: canExecute);
+            return CreateButton(EntryFlowEventEnum.Retry, new StringsIds("DroidPairButtonSearch"), alignment, false, canExecute: canExecute);
         }
 
         /// <summary>

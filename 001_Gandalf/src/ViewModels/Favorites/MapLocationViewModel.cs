@@ -97,8 +97,8 @@ namespace Gandalf.ViewModels.Favorites
             LocationAddressLabelBackgroundColor = SharedThemeManager.LightTheme.BackgroundDialog;
             SegmentedControlBackgroundColor = SharedThemeManager.LightTheme.SliderTrack;
 
-            LocationSegmentedViewModel = new SegmentedViewModel(new SegmentViewModel(SegmentedControlMapLabel, null),
-                                                                new SegmentViewModel(SegmentedControlSatelliteLabel, null))
+            LocationSegmentedViewModel = new SegmentedViewModel(new[] { new SegmentViewModel(SegmentedControlMapLabel, null),
+                                                                new SegmentViewModel(SegmentedControlSatelliteLabel, null) })
             {
                 SelectedIndex = 0,
                 TintColor = SegmentedControlColor,

@@ -51,7 +51,7 @@ namespace Gandalf.ViewModels.FineTuning
         private bool ShouldSplit()
         {
             //if we are viewing left/right at the same time, but not configured for dual vc (by program)
-            if (ProgramManager.IsInTwoDifferentProgramsOrMixIns())
+            if (ProgramManager.IsInTwoDifferentProgramsOrMixIns(deviceSlider: false))
             {
                 return false;
             }

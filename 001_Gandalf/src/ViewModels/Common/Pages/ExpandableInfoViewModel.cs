@@ -135,12 +135,12 @@ namespace Gandalf.ViewModels.Common.Pages
 
         private static IconViewModel CreateDefaultCollapsedIcon()
         {
-            return ROS.Common.RosStylingHelper.CreateTintedIcon(iconResource: "icon_arrow_right_s");
+            return ROS.Common.RosStylingHelper.CreateTintedIcon(imageName: "icon_arrow_right_s");
         }
 
         private static IconViewModel CreateDefaultExpandedIcon()
         {
-            return ROS.Common.RosStylingHelper.CreateTintedIcon(iconResource: "icon_arrow_down_s");
+            return ROS.Common.RosStylingHelper.CreateTintedIcon(imageName: "icon_arrow_down_s");
         }
     }
 }
