@@ -4,6 +4,7 @@ using System.Collections.Specialized;
 using Common;
 using Gandalf.Classes;
 using MvvmCross.Core.ViewModels;
+using MvvmCross.Platform;
 
 namespace Gandalf.ViewModels.Common.Pages
 {
