@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Common;
 using Common.ErrorHandling;
 using MvvmCross.Core.ViewModels;
 
