@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 using Persistence;
 
-using Gandalf.Tracking;
-using Gandalf.Tracking.Cloud;
 
 
 using Common;

@@ -36,7 +36,7 @@ namespace Gandalf.OpenTok
         public static TransferTrustedBondInformation FromDeviceStorage(Guid instrumentID)
         {
             // Returns null when there is nothing stored for this instrument.
-            var tbi = Gandalf.Model.DeviceStorage.GetInstance().GetTrustedBondInformation(instrumentID);
+            var tbi = global::Model.DeviceStorage.GetInstance().GetTrustedBondInformation(instrumentID);
             if (tbi.HasValue)
             {
                 return new TransferTrustedBondInformation() { InstrumentUUID = instrumentID, TrustedBondInformation = tbi.Value };
@@ -48,7 +48,7 @@ namespace Gandalf.OpenTok
         public async Task ToDeviceStorage()
         {
             var manager = await Singleton.Get<IBLEManager>();
-            var ds = Gandalf.Model.DeviceStorage.GetInstance();
+            var ds = global::Model.DeviceStorage.GetInstance();
 
             // Clears the stored information before saving, so the received value replaces any
             // existing one.

@@ -6,6 +6,7 @@ namespace Gandalf.ROS.RFU.States
     using System.Threading.Tasks;
     using Classes;
     using Common;
+    using global::Common;
     using global::Common.Logging;
     using global::Common.Statemachine.Model;
     using global::Common.Statemachine.Runtime;

@@ -20,7 +20,7 @@ using CyveZo.App.Tracking.Gandalf.Helpers.Tracking.Events;
 using CyveZo.XPlatform.CloudCommonData.Models;
 
 using RemotePackageDataTypeRFU = CyveZo.XPlatform.CloudCommonData.RemotePackageDataTypeRFU;
-using RFUStatus = CyveZo.XPlatform.CloudCommonData.RFUStatus;
+using RFUStatus = Cloud.RFUStatus;
 using MvvmCross.Platform;
 using Common.Logging;
 using Common;
@@ -274,7 +274,7 @@ namespace Gandalf.ROS.RFU.States
                 var status = new RemoteFirmwareUpdateDataModel()
                 {
                     RFUID = FlowData.RfuId,
-                    Status = RFUStatus.Fail,
+                    Status = RFUStatus.Failed,
                     RFUType = RemotePackageDataTypeRFU.Firmware,
                     HearingInstrument = Package.HearingInstrument.ToHIDataModel()
                 };
