@@ -97,8 +97,8 @@ namespace Gandalf.ViewModels.Favorites
             LocationAddressLabelBackgroundColor = SharedThemeManager.LightTheme.BackgroundDialog;
             SegmentedControlBackgroundColor = SharedThemeManager.LightTheme.SliderTrack;
 
-            LocationSegmentedViewModel = new SegmentedViewModel(new SegmentViewModel(SegmentedControlMapLabel, null),
-                                                                new SegmentViewModel(SegmentedControlSatelliteLabel, null))
+            LocationSegmentedViewModel = new SegmentedViewModel(new[] { new SegmentViewModel(SegmentedControlMapLabel, null),
+                                                                new SegmentViewModel(SegmentedControlSatelliteLabel, null) })
             {
                 SelectedIndex = 0,
                 TintColor = SegmentedControlColor,
@@ -571,11 +571,11 @@ namespace Gandalf.ViewModels.Favorites
 
                 var buttons = new[]
                 {
-                    DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("DialogClose")),
+                    DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("DialogClose"), null),
                     DialogViewModelInitArguments.CreateBoldButton(new StringsIds("ErrorGettingGoToSettingsButtonText"), _openAppSettings)
                 };
 
-                DialogViewModel.ShowDialog(new StringsIds("FavoriteDetailsLocationLocationPermissionsHeader"), new StringsIds("FavoriteDetailsLocationLocationPermissionsBody"), buttons, onClosedAction: obj => _showingLocationPermissionsWarning = false);
+                DialogViewModel.ShowDialog(new StringsIds("FavoriteDetailsLocationLocationPermissionsHeader"), new StringsIds("FavoriteDetailsLocationLocationPermissionsBody"), buttons, completionHandler: obj => _showingLocationPermissionsWarning = false);
             }
         }
 
