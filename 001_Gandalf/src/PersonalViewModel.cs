@@ -29,6 +29,7 @@ using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using Plugin.DeviceInfo;
 using Plugin.DeviceInfo.Abstractions;
+using Platform = Plugin.DeviceInfo.Abstractions.Platform;
 using Cloud;
 using Model.Consent;
 using Persistence;
@@ -613,7 +614,7 @@ namespace Gandalf
                 }
                 catch (Exception ex)
                 {
-                    menuGroup.Items.Add(new MenuSimpleItemViewModel()
+                    menuGroup.Items.Add(new MenuSimpleItemViewModel(null)
                     {
                         Text = new StringsIds(UITestIDs.FailedToCreateRemoteServicesMenu, "Failed to create remote services menu: " + ex)
                     });

@@ -12,7 +12,7 @@ namespace Gandalf.Classes
     /// Pairs a resource key with its resolved text; equality compares both.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("Text = {Text} UITestID = {UITestID}")]
-    public class StringsIds : IEquatable<StringsIds>
+    public partial class StringsIds : IEquatable<StringsIds>
     {
         #region Constructors
 

@@ -593,7 +593,7 @@ namespace Gandalf.Favorites
             // has mix-in active.
             if (_hearingSystem.GetConnectedHearingInstruments().Any(x => x.GetSelectedProgram().IsStreamingProgram))
             {
-                if (_hearingSystem.GetConnectedHearingInstruments().Any(x => x.MixInState != MixInState.None))
+                if (_hearingSystem.GetConnectedHearingInstruments().Any(x => x.MixInState != HIMixInState.None))
                 {
                     return AddFavoriteEnumStatus.InStreamerAndMixInActive;
                 }
