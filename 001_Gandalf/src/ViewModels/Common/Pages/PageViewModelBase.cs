@@ -21,6 +21,11 @@ namespace Gandalf.ViewModels.Common.Pages
     /// </summary>
     public abstract class PageViewModelBase : MvxViewModel, IPageElementOwner, IDisposable
     {
+        /// <summary>
+        /// The view name tracked when an RFU flow is left before its pages have their state.
+        /// </summary>
+        public const string RFUInitializePage = "RFUInitializePage";
+
         public ITracker Tracker { get; }
         ObservableCollection<PageElementViewModel> IPageElementOwner.Elements => Elements;
 
