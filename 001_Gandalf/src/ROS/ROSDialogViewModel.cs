@@ -46,14 +46,14 @@ namespace Gandalf.ROS
 
             var buttons = new System.Collections.Generic.List<DialogButtonViewModel>
             {
-                DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(StringsIds.Strings.ConsentPopupButtonNoThanks), dismiss: true),
-                DialogViewModelInitArguments.CreateBoldButton(new StringsIds(StringsIds.Strings.FPROfferRollbackAlertButtonLabelYes), rollBackButtonHandler, dismiss: true)
+                DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(StringsIds.Strings.ConsentPopupButtonNoThanks), null, isCloseButton: true),
+                DialogViewModelInitArguments.CreateBoldButton(new StringsIds(StringsIds.Strings.FPROfferRollbackAlertButtonLabelYes), rollBackButtonHandler, isCloseButton: true)
             };
             DialogViewModel.ShowDialog(
                 new StringsIds(StringsIds.Strings.FPROfferRollbackAlertHeader),
                 new StringsIds(StringsIds.Strings.FPROfferRollbackAlertBody),
                 buttons,
-                uiTestID: UITestIDs.DialogBoxHiFittingRollback);
+                uitestid: UITestIDs.DialogBoxHiFittingRollback);
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace Gandalf.Consent.States
             var titleAndMessages = ConsentStatusMessages.CompletedTitleAndMessage(response);
             var buttons = new List<DialogButtonViewModel>
                 {
-                    DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(LocalizedStrings_Auto.ConsentPopupButtonOK))
+                    DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(LocalizedStrings_Auto.ConsentPopupButtonOK), null)
                 };
 
             Action<DialogViewModel> handler = (dlg) =>

@@ -276,9 +276,9 @@ namespace Gandalf.ROS.Common
                         dialogTitle,
                         isMonarual ? dialogMessageMonaural : dialogMessageBinaural,
                         buttons,
-                        dialogOrientation: GNOrientation.Horizontal,
-                        buttonUITestID: uitestid,
-                        onDialogClosed: confirmCancelDialogClosed);
+                        orientation: GNOrientation.Horizontal,
+                        uitestid: uitestid,
+                        completionHandler: confirmCancelDialogClosed);
                 },
                                                     canExecute: m => true);
 

@@ -124,12 +124,12 @@ namespace Gandalf.ROS.Common
                 if (count == MaxCnt - 1)
                 {
                     // show 5. rsr notification popup
-                    DialogViewModel.ShowDialog(new StringsIds("ROSNewRSR5thHeader"), new StringsIds("ROSNewRSRLabel5thRequest"), dialogOrientation: GNOrientation.Horizontal, buttonUITestID: UITestIDs.DialogBoxNotification);
+                    DialogViewModel.ShowDialog(new StringsIds("ROSNewRSR5thHeader"), new StringsIds("ROSNewRSRLabel5thRequest"), orientation: GNOrientation.Horizontal, uitestid: UITestIDs.DialogBoxNotification);
                 }
 
                 if (count >= MaxCnt)
                 {
-                    DialogViewModel.ShowDialog(new StringsIds("ROSNewRSRLabelRequestLimitHeader"), new StringsIds("ROSNewRSRLabel6thRequest"), dialogOrientation: GNOrientation.Horizontal, buttonUITestID: UITestIDs.DialogBoxNotification);
+                    DialogViewModel.ShowDialog(new StringsIds("ROSNewRSRLabelRequestLimitHeader"), new StringsIds("ROSNewRSRLabel6thRequest"), orientation: GNOrientation.Horizontal, uitestid: UITestIDs.DialogBoxNotification);
                     // At the limit the footer keeps only a cancel button, so the flow cannot
                     // continue.
                     Footer.ButtonList.Clear();
@@ -173,7 +173,7 @@ namespace Gandalf.ROS.Common
             DialogViewModel.ShowDialog(
                         title: new StringsIds("ROSNewRsrDialogTitleRosNotEnabled"),
                         message: new StringsIds("ROSNewRsrDialogLabelRosNotEnabled"), 
-                        dialogOrientation: GNOrientation.Horizontal, buttonUITestID: UITestIDs.DialogBoxDemoMode);
+                        orientation: GNOrientation.Horizontal, uitestid: UITestIDs.DialogBoxDemoMode);
                     persistenceMgr.SetUserSetting(ShowDemoModeDialogSetting, DoNotShowDemoModeCheckbox);
                 return;
             }
@@ -214,9 +214,9 @@ namespace Gandalf.ROS.Common
                 };
 
                 DialogViewModel.ShowDialog(new StringsIds("ROSNewRSRDemoModeHeader"), new StringsIds("ROSNewRSRLabelDemoYouAreInDemoMode2"),
-                    dialogOptionsItems: buttonItems, checkBoxLabel: new StringsIds("ROSNewRSRLabelDemoModeDontShowAgain"),
-                     onDialogClosed: dialogClosed,
-                     dialogOrientation: GNOrientation.Horizontal, buttonUITestID: UITestIDs.DialogBoxDemoMode);
+                    buttons: buttonItems, checkboxText: new StringsIds("ROSNewRSRLabelDemoModeDontShowAgain"),
+                     completionHandler: dialogClosed,
+                     orientation: GNOrientation.Horizontal, uitestid: UITestIDs.DialogBoxDemoMode);
             }
         }
         

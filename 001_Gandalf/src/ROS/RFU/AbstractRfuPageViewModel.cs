@@ -49,7 +49,7 @@ namespace Gandalf.ROS.RFU
 
             var label = CreateBoldButtonLabel(new StringsIds(StringsIds.Strings.RemoteOptimizationRFXInstallationLabelCloseAfterInstall));
 
-            return CreateButton(command, label, buttonType: ToolbarButtonType.Standard, iconAlignment: Alignment.Center, labelDockPosition: Alignment.Left);
+            return CreateButton(command, label, type: ToolbarButtonType.Standard, alignment: Alignment.Center, iconAlignment: Alignment.Left);
         }
 
         public ToolbarButtonViewModel CreateCloseButton()
@@ -68,7 +68,7 @@ namespace Gandalf.ROS.RFU
 
             var label = CreateBoldButtonLabel(new StringsIds(StringsIds.Strings.RemoteOptimizationRFXInstallationLabelCloseAfterInstall));
 
-            return CreateButton(command, label, buttonType: ToolbarButtonType.Standard, iconAlignment: Alignment.Center, labelDockPosition: Alignment.Left);
+            return CreateButton(command, label, type: ToolbarButtonType.Standard, alignment: Alignment.Center, iconAlignment: Alignment.Left);
         }
 
         public ToolbarButtonViewModel CreateCancelButton()

@@ -41,7 +41,7 @@ namespace Gandalf.ROS.RFU
         public RfuPleaseStayViewModel()
         {
 
-            ToolbarButtonViewModel continueButton = this.CreateDynamicStartButton(() => typeof(RfuChecklistViewModel), alignment: ViewModels.Alignment.Center, additionalTitle: null);
+            ToolbarButtonViewModel continueButton = this.CreateDynamicStartButton(() => typeof(RfuChecklistViewModel), alignment: Alignment.Center, text: null);
             continueButton.Label.Text = new StringsIds("RFUContinueButtonText");
             Footer.AddButton(continueButton);
         }

@@ -123,7 +123,7 @@ namespace Gandalf.ROS.RSR
 
                     DialogViewModel.ShowDialog(StringsIds.ROSExceptionAlertTitleNoNetwork,
                                                StringsIds.ROSExceptionAlertMessageNoNetwork,
-                                               UITestID: UITestIDs.DialogBoxNetworkIssue);
+                                               uitestid: UITestIDs.DialogBoxNetworkIssue);
                 }
                 catch (Exception ex)
                 {
@@ -203,7 +203,7 @@ namespace Gandalf.ROS.RSR
                 {
                     DialogViewModel.ShowDialog(StringsIds.ROSExceptionAlertTitleNoNetwork,
                                                StringsIds.ROSExceptionAlertMessageNoNetwork,
-                                               UITestID: UITestIDs.DialogBoxNetworkIssue);
+                                               uitestid: UITestIDs.DialogBoxNetworkIssue);
 
                     StateData.FlowState = RsrFlowState.Failed;
                     return;
@@ -216,12 +216,12 @@ namespace Gandalf.ROS.RSR
             }
             catch (NoDevicesConnectedException)
             {
-                DialogViewModel.ShowDialog(StringsIds.ROSExceptionAlertTitleRequestFailedCaption2, StringsIds.ROSExceptionAlertTitleRequestFailed2, UITestID: UITestIDs.DialogBoxHiNotConnected);
+                DialogViewModel.ShowDialog(StringsIds.ROSExceptionAlertTitleRequestFailedCaption2, StringsIds.ROSExceptionAlertTitleRequestFailed2, uitestid: UITestIDs.DialogBoxHiNotConnected);
                 StateData.FlowState = RsrFlowState.Failed;
             }
             catch (Exception)
             {
-                DialogViewModel.ShowDialog(StringsIds.ROSExceptionAlertTitleRequestFailed, StringsIds.ROSExceptionAlertMessageRequestFailed, UITestID: UITestIDs.DialogBoxNetworkIssue);
+                DialogViewModel.ShowDialog(StringsIds.ROSExceptionAlertTitleRequestFailed, StringsIds.ROSExceptionAlertMessageRequestFailed, uitestid: UITestIDs.DialogBoxNetworkIssue);
                 StateData.FlowState = RsrFlowState.Failed;
             }
             finally

@@ -137,9 +137,9 @@ namespace Gandalf.ROS.UpdatesAndRequests
                     null,
                     false,
                     CreateDefaultDialogCompletionHandler(),
-                    cancelButton: true,
+                    androidDismiss: true,
                     orientation: GNOrientation.Horizontal,
-                    telemetryViewName: UITestIDs.DialogBoxNetworkIssue);
+                    uitestid: UITestIDs.DialogBoxNetworkIssue);
             }
             catch (ROSUnavailableException)
             {
@@ -161,9 +161,9 @@ namespace Gandalf.ROS.UpdatesAndRequests
                     null,
                     false,
                     CreateDefaultDialogCompletionHandler(),
-                    cancelButton: true,
+                    androidDismiss: true,
                     orientation: GNOrientation.Horizontal,
-                    telemetryViewName: UITestIDs.DialogBoxNetworkIssue);
+                    uitestid: UITestIDs.DialogBoxNetworkIssue);
 
                 var logger = await Singleton.Get<LogManager>();
                 logger.LogError(ex, MessageLevel.Error, LogSource.App, "Failed to get the list of RSRs from the cloud");
@@ -197,9 +197,9 @@ namespace Gandalf.ROS.UpdatesAndRequests
                     null,
                     false,
                     CreateDefaultDialogCompletionHandler(),
-                    cancelButton: true,
+                    androidDismiss: true,
                     orientation: GNOrientation.Horizontal,
-                    telemetryViewName: UITestIDs.DialogBoxHiNotConnected);
+                    uitestid: UITestIDs.DialogBoxHiNotConnected);
 
                 return GetNoDataElements();
             }

@@ -624,16 +624,8 @@ namespace Gandalf.ViewModels.OpenTok
                         new StringsIds("LiveAssistanceNotificationTitle"),
                         bodyString,
                         dialogButtons,
-                        imageRatio: float.NaN,
-                        placement: DialogPlacement.NotSet,
-                        hintText: null,
-                        showCancelButton: false,
-                        accessoryView: null,
-                        ignoreAccessibilityFocus: true,
-                        stackOrientation: GNOrientation.Vertical,
-                        uiTestContext: UITestIDs.DialogBoxAreYouSure,
-                        icon: null,
-                        forceDisableCancelIdealOS: true);
+                        orientation: GNOrientation.Vertical,
+                        uitestid: UITestIDs.DialogBoxAreYouSure);
         }
 
         void HandleGotoSettingsAction()

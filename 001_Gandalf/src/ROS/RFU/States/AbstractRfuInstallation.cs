@@ -5,6 +5,7 @@ namespace Gandalf.ROS.RFU.States
     using System.Linq;
     using System.Threading.Tasks;
     using Classes;
+    using Gandalf.ConnectionProgress;
     using Common;
     using global::Common;
     using global::Common.Logging;
