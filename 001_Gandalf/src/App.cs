@@ -33,12 +33,13 @@ using Gandalf.Classes;
 using Plugin.Battery.Abstractions;
 using Common;
 using Cloud;
-using H = Resources.Strings;
 using CyveZo.App.CrashReporter;
 using CyveZo.App.Tracking.Gandalf;
 
 namespace Gandalf
 {
+    using H = Resources.Strings;
+
     public class App : MvxApplication
     {
         private readonly bool _runningInDevice;
@@ -183,6 +184,7 @@ namespace Gandalf
 
             Singleton.Set<IBleScanManager>(new BleScanManagerFactory());
             Singleton.Set<IEntryFlowManager>(new EntryFlowManagerFactory());
+            Singleton.Set<ViewModels.EntryFlow.IEntryFlowEvents>(new ViewModels.EntryFlow.EntryFlowEventsFactory());
 
             //set cloudmanager enviroment here
             try

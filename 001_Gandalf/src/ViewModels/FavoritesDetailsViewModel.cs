@@ -252,7 +252,7 @@ namespace Gandalf.ViewModels
                 }
             }
 
-            if (!_editingFavorite && favoriteResult != AddFavoriteEnumStatus.Allowed)
+            if (!_editingFavorite && favoriteResult != AddFavoriteEnumStatus.IsPossible)
             {
                 return false;
             }
@@ -423,10 +423,10 @@ namespace Gandalf.ViewModels
         {
             yield return DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ResponseOptionsCancelCaption"),
                                                                           null,
-                                                                          isDefaultButton: true);
+                                                                          isCloseButton: true);
             yield return DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ResponseOptionsYesCaption"),
                                                                           DeleteCommand,
-                                                                          isDefaultButton:true);
+                                                                          isCloseButton:true);
         }
     }
 }

@@ -41,7 +41,7 @@ namespace Gandalf.ROS.Common
         public RsrPageViewModel()
         {
             this.Title = CreateTitle(new StringsIds("ROSNewRSRTitleNewServiceRequest"));
-            this.WizardStatusViewModel = WizardStatusViewModelFactory.Create(numberOfSteps: MaxCnt, ShowQuestionMark: true);
+            this.WizardStatusViewModel = WizardStatusViewModelFactory.Create(numberOfSteps: MaxCnt);
         }
 
 
@@ -54,7 +54,7 @@ namespace Gandalf.ROS.Common
         {
             if (StateData != null)
             {
-                if (StateData.FlowState == RsrFlowState.NotFinished)
+                if (StateData.FlowState == RsrFlowState.New)
                 {
                     StateDataManager.Remove(StateData.Id);
                 }
@@ -89,7 +89,7 @@ namespace Gandalf.ROS.Common
            
             StateData = flow;
             StateData.PreflightResult = RSRPreflightResult.None;
-            WizardStatusViewModel = WizardStatusViewModelFactory.Create(numberOfSteps: numberOfSteps, ShowQuestionMark: true);
+            WizardStatusViewModel = WizardStatusViewModelFactory.Create(numberOfSteps: numberOfSteps);
             // Removing before adding keeps the handler from being attached twice when Init runs
             // again with the same wizard model.
             flowMgr.CurrentStepChanged -= WizardStatusViewModel.OnCurrentStepChanged;
@@ -124,12 +124,12 @@ namespace Gandalf.ROS.Common
                 if (count == MaxCnt - 1)
                 {
                     // show 5. rsr notification popup
-                    DialogViewModel.ShowDialog(new StringsIds("ROSNewRSR5thHeader"), new StringsIds("ROSNewRSRLabel5thRequest"), dialogOrientation: GNOrientation.Horizontal, buttonUITestID: UITestIDs.DialogBoxNotification);
+                    DialogViewModel.ShowDialog(new StringsIds("ROSNewRSR5thHeader"), new StringsIds("ROSNewRSRLabel5thRequest"), orientation: GNOrientation.Horizontal, uitestid: UITestIDs.DialogBoxNotification);
                 }
 
                 if (count >= MaxCnt)
                 {
-                    DialogViewModel.ShowDialog(new StringsIds("ROSNewRSRLabelRequestLimitHeader"), new StringsIds("ROSNewRSRLabel6thRequest"), dialogOrientation: GNOrientation.Horizontal, buttonUITestID: UITestIDs.DialogBoxNotification);
+                    DialogViewModel.ShowDialog(new StringsIds("ROSNewRSRLabelRequestLimitHeader"), new StringsIds("ROSNewRSRLabel6thRequest"), orientation: GNOrientation.Horizontal, uitestid: UITestIDs.DialogBoxNotification);
                     // At the limit the footer keeps only a cancel button, so the flow cannot
                     // continue.
                     Footer.ButtonList.Clear();
@@ -164,8 +164,8 @@ namespace Gandalf.ROS.Common
 
             var settingValue = persistenceMgr.GetUserSettingAsInt(ShowDemoModeDialogSetting);
             var ci = CloudAvailabilityInfo.Get(
-                                     isRfuAvailableOverride: persistenceMgr.GetUserSettingAsBool("testSettings.cloud.isRfuAvailable", true),
-                                     isRosAvailableOverride: persistenceMgr.GetUserSettingAsBool("testSettings.cloud.isRosAvailable", true)); 
+                                     isRfuAvailable: persistenceMgr.GetUserSettingAsBool("testSettings.cloud.isRfuAvailable", true),
+                                     isRosAvailable: persistenceMgr.GetUserSettingAsBool("testSettings.cloud.isRosAvailable", true)); 
             // A missing availability value counts as available. In that case the "not enabled"
             // notice is shown once, and the setting is then stored so it is suppressed afterwards.
             if (settingValue != DoNotShowDemoModeCheckbox && ci.IsRosAvailable.GetValueOrDefault(true))
@@ -173,7 +173,7 @@ namespace Gandalf.ROS.Common
             DialogViewModel.ShowDialog(
                         title: new StringsIds("ROSNewRsrDialogTitleRosNotEnabled"),
                         message: new StringsIds("ROSNewRsrDialogLabelRosNotEnabled"), 
-                        dialogOrientation: GNOrientation.Horizontal, buttonUITestID: UITestIDs.DialogBoxDemoMode);
+                        orientation: GNOrientation.Horizontal, uitestid: UITestIDs.DialogBoxDemoMode);
                     persistenceMgr.SetUserSetting(ShowDemoModeDialogSetting, DoNotShowDemoModeCheckbox);
                 return;
             }
@@ -214,9 +214,9 @@ namespace Gandalf.ROS.Common
                 };
 
                 DialogViewModel.ShowDialog(new StringsIds("ROSNewRSRDemoModeHeader"), new StringsIds("ROSNewRSRLabelDemoYouAreInDemoMode2"),
-                    dialogOptionsItems: buttonItems, checkBoxLabel: new StringsIds("ROSNewRSRLabelDemoModeDontShowAgain"),
-                     onDialogClosed: dialogClosed,
-                     dialogOrientation: GNOrientation.Horizontal, buttonUITestID: UITestIDs.DialogBoxDemoMode);
+                    buttons: buttonItems, checkboxText: new StringsIds("ROSNewRSRLabelDemoModeDontShowAgain"),
+                     completionHandler: dialogClosed,
+                     orientation: GNOrientation.Horizontal, uitestid: UITestIDs.DialogBoxDemoMode);
             }
         }
         

@@ -137,9 +137,9 @@ namespace Gandalf.ROS.UpdatesAndRequests
                     null,
                     false,
                     CreateDefaultDialogCompletionHandler(),
-                    cancelButton: true,
+                    androidDismiss: true,
                     orientation: GNOrientation.Horizontal,
-                    telemetryViewName: UITestIDs.DialogBoxNetworkIssue);
+                    uitestid: UITestIDs.DialogBoxNetworkIssue);
             }
             catch (ROSUnavailableException)
             {
@@ -161,9 +161,9 @@ namespace Gandalf.ROS.UpdatesAndRequests
                     null,
                     false,
                     CreateDefaultDialogCompletionHandler(),
-                    cancelButton: true,
+                    androidDismiss: true,
                     orientation: GNOrientation.Horizontal,
-                    telemetryViewName: UITestIDs.DialogBoxNetworkIssue);
+                    uitestid: UITestIDs.DialogBoxNetworkIssue);
 
                 var logger = await Singleton.Get<LogManager>();
                 logger.LogError(ex, MessageLevel.Error, LogSource.App, "Failed to get the list of RSRs from the cloud");
@@ -197,9 +197,9 @@ namespace Gandalf.ROS.UpdatesAndRequests
                     null,
                     false,
                     CreateDefaultDialogCompletionHandler(),
-                    cancelButton: true,
+                    androidDismiss: true,
                     orientation: GNOrientation.Horizontal,
-                    telemetryViewName: UITestIDs.DialogBoxHiNotConnected);
+                    uitestid: UITestIDs.DialogBoxHiNotConnected);
 
                 return GetNoDataElements();
             }
@@ -482,7 +482,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
             // The restore button is offered when any hearing instrument's cached rollback info
             // matches its last fitted id and has no known applied package; bimodal systems never
             // get the button.
-            foreach (HearingInstrumentInfo hiInfo in CloudManager.CurrentRegistrationInfo?.HearingInstrumentInfos ?? Enumerable.Empty<HearingInstrumentInfo>())
+            foreach (Cloud.HearingInstrumentInfo hiInfo in CloudManager.CurrentRegistrationInfo?.HearingInstrumentInfos ?? Enumerable.Empty<Cloud.HearingInstrumentInfo>())
             {
                 RftRollBackInfo details = RftCache[hiInfo.HIIDAsString];
                 if (details != null)

@@ -1,5 +1,6 @@
 using System;
 using Gandalf.Classes;
+using Gandalf.ConnectionProgress;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;
 using Gandalf.ViewModels.EntryFlow.Elements;
@@ -210,7 +211,7 @@ namespace Gandalf.ViewModels.EntryFlow
                 case ConnectionManagerDiscoverIdleStatus.NotConnectableToAnyHI:
                     // The "Not compatible" prefix is a literal and is not taken from the string
                     // table.
-                    UpdateStatusText($"Not compatible\n{(new StringsIds("GCErrorMsgNotCompatible3"))}");
+                    UpdateStatusText(new StringsIds(null, $"Not compatible\n{(new StringsIds("GCErrorMsgNotCompatible3"))}"));
                     break;
                 default:
                     UpdateStatusText(new StringsIds("GCErrorMessageGeneral"));

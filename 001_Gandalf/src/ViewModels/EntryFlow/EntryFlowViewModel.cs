@@ -1,8 +1,10 @@
 using Common;
 using Common.Logging;
 using Gandalf.Classes;
+using Gandalf.ConnectionProgress;
 using Gandalf.Extensions;
 using Gandalf.Services;
+using Gandalf.StateMachine;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;
 using Gandalf.ViewModels.Common.Pages;
@@ -45,7 +47,7 @@ namespace Gandalf.ViewModels.EntryFlow
         public EntryFlowViewModel()
         {
             // Set default values
-            WizardStatus = WizardStatusViewModelFactory.Create(4, "progress_1", show: true);
+            WizardStatus = WizardStatusViewModelFactory.Create(4, "progress_1", showProgressBar: true);
             WizardStatus.Title = new LabelViewModel
             {
                 FontStyle = SharedThemeManager.LightTheme.FontStyles.Title,
@@ -294,7 +296,7 @@ namespace Gandalf.ViewModels.EntryFlow
             if (parameter == null)
             {
                 IEntryFlowManager entryFlowManager = Singleton.Get<IEntryFlowManager>().Result;
-                if (entryFlowManager.ShouldStartEntryFlow())
+                if (entryFlowManager.ShouldStartEntryFlow(this))
                 {
                     entryFlowManager.LaunchEntryFlow(FlowStateEnum.Start, false);
                 }
@@ -630,8 +632,8 @@ namespace Gandalf.ViewModels.EntryFlow
                                        buttons,
                                        float.NaN,
                                        DialogPlacement.NotSet,
-                                       automationId: UITestIDs.DialogBoxDemoMode,
-                                       completeAction: completeAction);
+                                       uitestid: UITestIDs.DialogBoxDemoMode,
+                                       completionHandler: completeAction);
         }
     }
 }

@@ -20,7 +20,7 @@ using CyveZo.App.Tracking.Gandalf.Helpers.Tracking.Events;
 using CyveZo.XPlatform.CloudCommonData.Models;
 
 using RemotePackageDataTypeRFU = CyveZo.XPlatform.CloudCommonData.RemotePackageDataTypeRFU;
-using RFUStatus = CyveZo.XPlatform.CloudCommonData.RFUStatus;
+using RFUStatus = Cloud.RFUStatus;
 using MvvmCross.Platform;
 using Common.Logging;
 using Common;
@@ -49,7 +49,7 @@ namespace Gandalf.ROS.RFU.States
         private static readonly PelnoDor HeaderSpaceBackgroundColor = RosStylingHelper.MessageTitleBackgroundColor;
         private static readonly ILogger logger = LogProvider.LogManager.GetLogger<RfuResumeInstance>();
 
-        public RfuResumeInstance(StateMachine<AbstractRfuResumeInstance> model, AbstractRfuPageViewModel viewModel, RfuFlow stateData)
+        public RfuResumeInstance(global::Common.Statemachine.Model.StateMachine<AbstractRfuResumeInstance> model, AbstractRfuPageViewModel viewModel, RfuFlow stateData)
         {
             // All three are required because every later method reaches the flow, the page or the
             // state machine without null checks.
@@ -70,7 +70,7 @@ namespace Gandalf.ROS.RFU.States
             return header;
         }
 
-        public StateMachine<AbstractRfuResumeInstance> Model { get; private set; }
+        public global::Common.Statemachine.Model.StateMachine<AbstractRfuResumeInstance> Model { get; private set; }
         public AbstractRfuPageViewModel ViewModel { get; private set; }
         public RfuFlow FlowData { get; private set; }
         private string SideLabel { get; set; }
@@ -274,7 +274,7 @@ namespace Gandalf.ROS.RFU.States
                 var status = new RemoteFirmwareUpdateDataModel()
                 {
                     RFUID = FlowData.RfuId,
-                    Status = RFUStatus.Fail,
+                    Status = RFUStatus.Failed,
                     RFUType = RemotePackageDataTypeRFU.Firmware,
                     HearingInstrument = Package.HearingInstrument.ToHIDataModel()
                 };
