@@ -13,10 +13,15 @@ namespace Gandalf.Nudging
 		NoArrow = 5
 	}
 
+	/// <summary>
+	/// Down and Right name the two directions by the way the arrow points.
+	/// </summary>
 	public enum NudgeDirection
 	{
 		Vertical = 0,
-		Horizontical = 1
+		Horizontical = 1,
+		Down = Vertical,
+		Right = Horizontical
 	}
 
 	public enum GuidingTipGroup

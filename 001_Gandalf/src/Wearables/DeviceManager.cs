@@ -1,3 +1,4 @@
+using Common;
 using Gandalf.Common;
 using Persistence;
 using System;

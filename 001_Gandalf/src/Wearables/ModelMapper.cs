@@ -18,7 +18,8 @@ using Model;
 using Persistence;
 using CyveZo.App.Tracking;
 using CyveZo.App.Tracking.Gandalf;
-using CyveZo.XPlatform.RemoteCommunication.Contracts;
+using DeviceCategory = Model.ProgramCategory;
+using Platform = Model.ProductInformationPlatform;
 using static System.Convert;
 
 
@@ -405,7 +406,7 @@ namespace Gandalf.Wearables
                     {
                         // A definition with no matching instrument program is skipped and does not
                         // consume a key number.
-                        if (pi.Index == program.Index)
+                        if ((ProgramIndex)pi.Index == program.Index)
                         {
                             programDictionary[ModelKey.ProgramType.RawValue] = ProgramType.TypeFromProgram(program);
                             programDictionary[ModelKey.ProgramName.RawValue] = pi.NameHi;
@@ -524,7 +525,7 @@ namespace Gandalf.Wearables
                         {
                             foreach (var program in hearingSystem.GetHearingInstrumentWithBestAvailableState().AllPrograms)
                             {
-                                if (pi.Index == program.Index && program.IsManualProgram)
+                                if ((ProgramIndex)pi.Index == program.Index && program.IsManualProgram)
                                 {
                                     if (pnrDescriptor == null)
                                     {
@@ -623,7 +624,7 @@ namespace Gandalf.Wearables
 
                 message.AddBool(ModelKey.InCall, this.GetInCallState());
 
-                message.AddBool(ModelKey.DeviceIsVisible, hearingSystem.GetDeviceVisibility());
+                message.AddBool(ModelKey.DeviceIsVisible, hearingSystem.GetDeviceVisibility(true));
 
                 message.AddModel(ModelKey.Programs, this.GetPrograms());
 
@@ -846,7 +847,7 @@ namespace Gandalf.Wearables
                 }
                 else if (key == ModelKey.DeviceIsVisible)
                 {
-                    message.AddBool(key, hearingSystem.GetDeviceVisibility());
+                    message.AddBool(key, hearingSystem.GetDeviceVisibility(true));
                 }
             }
 
@@ -1292,7 +1293,7 @@ namespace Gandalf.Wearables
 
                 foreach (ProgramInformation pi in this.programManager.AvailableProgramDefinitions)
                 {
-                    if (pi.Index == program.Index)
+                    if ((ProgramIndex)pi.Index == program.Index)
                     {
                         return i;
                     }

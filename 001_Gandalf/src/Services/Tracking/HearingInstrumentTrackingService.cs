@@ -7,6 +7,7 @@ using CyveZo.App.Tracking;
 using CyveZo.App.Tracking.Extensions;
 using CyveZo.App.Tracking.Gandalf.Extensions;
 using Common;
+using Common.Extensions;
 
 namespace Gandalf.Services.Tracking
 {
@@ -50,7 +51,7 @@ namespace Gandalf.Services.Tracking
 
 		private bool GetIsMixinActive(IHearingSystem hearingSystem)
 		{
-			return hearingSystem.HearingInstruments.Any(hi => hi.MixInState != MixInState.NoMixIn);
+			return hearingSystem.HearingInstruments.Any(hi => hi.MixInState != HIMixInState.NoMixIn);
 		}
 
 		private void SetIsMixinActive(bool value)

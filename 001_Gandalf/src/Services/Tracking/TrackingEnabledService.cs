@@ -39,7 +39,7 @@ namespace Gandalf.Services.Tracking
 
 		private async Task UpdateTrackingEnabled()
 		{
-			await _nativeTracker.SetEnabledAsync(IsEnabled && IsAccepted);
+			await _nativeTracker.SetEnabledAsync(IsEnabled && IsAccepted ? NativeTrackerEnabled.Enabled : NativeTrackerEnabled.Disabled);
 		}
 
 		private void OnUserSettingChanged(object sender, Persistence.UserSettingsChangedEventArgs e)
