@@ -518,11 +518,11 @@ namespace Cloud
         // Fitting Rating
 
         public async Task<RemoteFineTuningRatingsModel> GetFittingRatingAsync(HearingInstrumentDataModel hiLeft, HearingInstrumentDataModel hiRight) =>
-            await HandleCloudCall(() => CloudAgent.GetFittingRatingAsync(hiLeft, hiRight));
+            await HandleCloudCall(() => CloudAgent.GetFittingRatingAsync(hiRight, hiLeft));
 
         public async Task<bool> UpdateFittingRatingAsync(HearingInstrumentDataModel hiLeft, HearingInstrumentDataModel hiRight,
                                                           RemoteFineTuningRatingsModel remoteFineTuningRatingsModel) =>
-            await HandleCloudCall(() => CloudAgent.UpdateFittingRatingAsync(hiLeft, hiRight, remoteFineTuningRatingsModel));
+            await HandleCloudCall(() => CloudAgent.UpdateFittingRatingAsync(hiRight, hiLeft, remoteFineTuningRatingsModel));
 
         // TeleKey
 

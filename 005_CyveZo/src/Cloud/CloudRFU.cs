@@ -28,8 +28,13 @@ namespace Cloud
         internal CloudRFU(CloudManager manager)
             : base(manager)
         {
-            // The queue persists under its own key, so RFU status updates that fail offline
-            // survive restarts apart from other queues.
+        }
+
+        internal override void ReInitialize()
+        {
+            base.ReInitialize();
+            // Made here, once the manager holds its persistence. The queue persists under its own
+            // key, so RFU status updates that fail offline survive restarts apart from other queues.
             this.ActionQueue = new CloudActionQueue(this._manager.PersistenceManager, "Cloud.CloudManager.OfflineActions.RFU");
         }
 

@@ -10,12 +10,12 @@ using System.Threading.Tasks;
 namespace Gandalf.Tests.Cloud
 {
     /// <summary>
-    /// Plays the cloud service on 127.0.0.1: records each request and answers it with the status
+    /// Plays the cloud service on 127.0.0.1: records each request (with its body) and answers it with the status
     /// and JSON body the test's handler gives.
     /// </summary>
     internal sealed class TestCloudServer : IDisposable
     {
-        public sealed record Request(string Method, string Path, NameValueCollection Headers, IReadOnlyDictionary<string, string> Cookies);
+        public sealed record Request(string Method, string Path, NameValueCollection Headers, IReadOnlyDictionary<string, string> Cookies, string Body);
 
         private readonly HttpListener _listener = new HttpListener();
         private readonly Func<Request, (int Status, string Body)> _handler;
@@ -60,7 +60,12 @@ namespace Gandalf.Tests.Cloud
                     .Split(';', StringSplitOptions.RemoveEmptyEntries)
                     .Select(c => c.Trim().Split('=', 2))
                     .ToDictionary(c => c[0], c => Uri.UnescapeDataString(c[1]));
-                var request = new Request(context.Request.HttpMethod, context.Request.Url.AbsolutePath.TrimStart('/'), context.Request.Headers, cookies);
+                string requestBody;
+                using (var reader = new System.IO.StreamReader(context.Request.InputStream))
+                {
+                    requestBody = await reader.ReadToEndAsync();
+                }
+                var request = new Request(context.Request.HttpMethod, context.Request.Url.AbsolutePath.TrimStart('/'), context.Request.Headers, cookies, requestBody);
                 lock (_requests) _requests.Add(request);
 
                 var (status, body) = _handler(request);

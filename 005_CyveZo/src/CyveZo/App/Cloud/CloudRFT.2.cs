@@ -24,8 +24,13 @@ namespace Cloud
         internal CloudRFT(CloudManager manager)
             : base(manager)
         {
-            // The queue is keyed by this name in persistence, so renaming it loses any entries
-            // already stored under the old name.
+        }
+
+        internal override void ReInitialize()
+        {
+            base.ReInitialize();
+            // Made here, once the manager holds its persistence. The queue is keyed by this name
+            // in persistence, so renaming it loses any entries already stored under the old name.
             ActionQueue = new CloudActionQueue(_manager.PersistenceManager,
                                                "Cloud.CloudManager.OfflineActions.RFT");
         }

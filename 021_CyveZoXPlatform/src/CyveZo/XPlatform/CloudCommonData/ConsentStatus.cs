@@ -1,13 +1,13 @@
 namespace CyveZo.XPlatform.CloudCommonData
 {
     /// <summary>
-    /// State of the patient's consent as the cloud keeps it.
+    /// State of the patient's consent as the cloud keeps it; Accepted is the newer name of Approved.
     /// </summary>
     public enum ConsentStatus
     {
         WaitingForApproval,
         Approved,
-        Accepted,
+        Accepted = Approved,
         Renewed,
         Downloaded,
         Expired,
