@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Model;
 using Model.Configuration;
 using Persistence;
-using CyveZo.ADL;
 using MvvmCross;
 using MvvmCross.Platform;
 
@@ -84,7 +83,7 @@ namespace Gandalf.Classes
             hearingModel = Mvx.GetSingleton<IHearingModel>();
             hearingModel.PropertyChanged += Hm_PropertyChanged;
 
-            Task<IPersistenceManager> pmTask = Common.Singleton.Get<IPersistenceManager>();
+            Task<IPersistenceManager> pmTask = global::Common.Singleton.Get<IPersistenceManager>();
             pmTask.Wait();
             persistenceManager = pmTask.Result;
 

@@ -3,15 +3,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 
-using CyveZoLink.Model.Hearing;
-using CyveZoLink.Handlers.MetaData;
-using CyveZoLink.Handlers.Profile;
-using CyveZoLink.Persistence;
+using Persistence;
 
 using Gandalf.Tracking;
 using Gandalf.Tracking.Cloud;
 
-using Gandalf.Cloud;
 
 using Common;
 using Common.Logging;
@@ -20,7 +16,6 @@ using Gandalf.ViewModels;
 using Gandalf.Consent.ViewModels;
 using Gandalf.Consent.Proxy;
 using Gandalf.Managers;
-using Gandalf.Consent.GracePeriod;
 using MvvmCross.Platform;
 using Gandalf.Classes;
 

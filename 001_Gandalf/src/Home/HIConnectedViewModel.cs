@@ -12,7 +12,6 @@ using System.Collections.Specialized;
 using Gandalf;
 using System.ComponentModel;
 using System.Collections.Generic;
-using Gandalf.Managers.VolumeManager.Mute;
 using Common;
 
 namespace Gandalf.Home
@@ -93,7 +92,7 @@ namespace Gandalf.Home
 			Dispose(false);
 		}
 
-		static readonly Common.Logging.ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger<HIConnectedViewModel>();
+		static readonly global::Common.Logging.ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger<HIConnectedViewModel>();
 
 		public string LeftConnectionState
 		{

@@ -2,10 +2,9 @@ using System;
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common.Pages;
 using Gandalf.Classes;
-using CyveZo.CyveZoApp.Services.DataCollection;
 using System.Collections.Generic;
 using MvvmCross.Core.ViewModels;
-using CyveZo.App.Model;
+using Model;
 using Gandalf.ViewModels.Common;
 using System.Threading.Tasks;
 using Gandalf.Consent.States;
@@ -13,7 +12,6 @@ using Gandalf.NavigationFlow;
 using Gandalf.ROS.Common;
 using Plugin.DeviceInfo;
 using Newtonsoft.Json.Linq;
-using CyveZo.Utility;
 
 namespace Gandalf.Consent.ViewModels
 {

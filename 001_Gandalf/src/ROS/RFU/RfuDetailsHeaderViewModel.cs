@@ -3,24 +3,19 @@ namespace Gandalf.ROS.RFU
     using System;
     using Classes;
     using Common;
-    using Common.Logging;
-    using DataValidation;
+    using global::Common.Logging;
     using Gandalf;
     using Gandalf.Helpers;
     using Gandalf.ROS.Common;
     using Gandalf.ViewModels.Common;
     using Gandalf.ViewModels.Common.Factories;
-    using Gandalf.ViewModels.Common.Helpers;
     using Gandalf.ViewModels.Common.Pages;
     using MvvmCross.Core.ViewModels;
-    using CyveZo.App.Cloud;
+    using Cloud;
     using CyveZo.XPlatform.CloudAgentMobile;
     using CyveZo.XPlatform.CommonDataFormatAPI;
     using CyveZo.XPlatform.CommonDataFormatAPI.Models;
-    using CyveZo.XPlatform.CommonDataFormatAPI.Validation;
     using CyveZo.XPlatform.Helpers;
-    using Session;
-    using Gandalf.Helpers.Extensions;
 
 
     /// <summary>

@@ -9,12 +9,10 @@ using MvvmCross.Core.ViewModels;
 using Plugin.DeviceInfo;
 using Gandalf.Classes;
 using Resources;
-using Gandalf.Common.Logging;
 using Newtonsoft.Json;
 using Gandalf.ViewModels.Common.Pages;
 using Gandalf.ViewModels.Common.Factories;
 using Gandalf.ROS.Common;
-using Communication;
 
 namespace Gandalf.ViewModels.Common
 {

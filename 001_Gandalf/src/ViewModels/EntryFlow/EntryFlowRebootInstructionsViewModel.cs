@@ -1,18 +1,9 @@
 using System;
 using System.Threading.Tasks;
-using GN.Sda.Framework;
 using Gandalf.Classes;
 using Gandalf.ViewModels.Common;
-using Logging;
 using MvvmCross.Platform;
-using Tracking;
 using BLE;
-using CyveZo.App.BLE;
-using CyveZo.App.Model.HearingInstruments;
-using Model.Tracking;
-using Model.Sound;
-using Model.HearingLoss;
-using CyveZo.App.Model;
 using Plugin.Battery.Abstractions;
 using Model;
 

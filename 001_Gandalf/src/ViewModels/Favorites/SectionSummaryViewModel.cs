@@ -3,7 +3,6 @@ using CyveZo.App.Tracking;
 using Resources;
 using Model;
 using Gandalf.Favorites;
-using ContentSortingTest.Controls;
 using MvvmCross.Platform;
 using Gandalf.Classes;
 using Gandalf.Home;
@@ -17,7 +16,7 @@ namespace Gandalf.ViewModels.Favorites
     {
         private ProgramManager programManager;
 
-        private Home.SmartAdjust.ISmartAdjustmentManager smartAdjustmentManager;
+        private Gandalf.Home.SmartAdjust.ISmartAdjustmentManager smartAdjustmentManager;
 
         public LabelViewModel BasedOnText { get; set; }
 

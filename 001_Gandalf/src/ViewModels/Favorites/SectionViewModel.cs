@@ -1,17 +1,12 @@
-using Gandalf.Analytics.Finetuning;
-using Gandalf.Controls;
-using Gandalf.Cross.Favorite;
 using Gandalf.Cross.ViewModel;
 using Gandalf.Utils;
 using MvvmCross.Platform;
 using MvvmCross.Core.ViewModels;
 using Gandalf.ViewModels.FineTuning;
-using Gandalf.Controls.Common;
 using Gandalf.Classes;
 
 using Gandalf.ViewModels.Common;
 using Gandalf.Location;
-using Gandalf.Persistence;
 
 namespace Gandalf.ViewModels.Favorites
 {

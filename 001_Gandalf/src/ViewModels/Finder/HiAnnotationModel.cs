@@ -1,8 +1,6 @@
 using System;
 using Gandalf.Classes;
-using Gandalf.Model;
 
-using Gandalf.ROS.MnC.HearingInstrument;
 using Plugin.Geolocator.Abstractions;
 
 namespace Gandalf.ViewModels.Finder

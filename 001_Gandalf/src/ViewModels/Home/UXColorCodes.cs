@@ -1,7 +1,5 @@
 using Gandalf.Classes;
-using Gandalf.SharedThemeManagers;
-using Gandalf.SharedThemeManagers.Themes;
-using Gandalf.ViewModels.Model;
+using Model;
 
 namespace Gandalf.ViewModels.Home
 {
@@ -10,12 +8,12 @@ namespace Gandalf.ViewModels.Home
     /// </summary>
     public class UXColorCodes
     {
-        public static CyveZo.Gandalf.PelnoDor FromMixInTypeBrand(HIMixInState state)
+        public static Gandalf.PelnoDor FromMixInTypeBrand(HIMixInState state)
         {
             return SharedThemeManager.DarkTheme.Brand;
         }
 
-        public static CyveZo.Gandalf.PelnoDor FromMixInType(HIMixInState state)
+        public static Gandalf.PelnoDor FromMixInType(HIMixInState state)
         {
             return SharedThemeManager.DarkTheme.SliderStreamer;
         }
