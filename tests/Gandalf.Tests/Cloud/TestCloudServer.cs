@@ -10,8 +10,8 @@ using System.Threading.Tasks;
 namespace Gandalf.Tests.Cloud
 {
     /// <summary>
-    /// Plays the cloud service on 127.0.0.1: records each request (with its body) and answers it with the status
-    /// and JSON body the test's handler gives.
+    /// Plays the cloud service on 127.0.0.1: records each request with its body and answers it
+    /// with the status and JSON body the test's handler gives.
     /// </summary>
     internal sealed class TestCloudServer : IDisposable
     {
