@@ -1,9 +1,5 @@
 using Common.Logging;
-using Context.Mobile;
-using Context.Mobile.Cloud;
-using Context.Mobile.Cloud.Extensions;
-using CyveZo.App.Cloud.Extensions;
-using CyveZo.App.Model.Cloud;
+using Cloud.Extensions;
 using CyveZo.XPlatform.CloudCommonData;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.CommonDataFormatAPI;
@@ -13,7 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace CyveZo.App.Cloud
+namespace Cloud
 {
     /// <summary>
     /// Cloud calls for remote fine-tuning. By default they require registration and ROS consent.
@@ -28,8 +24,13 @@ namespace CyveZo.App.Cloud
         internal CloudRFT(CloudManager manager)
             : base(manager)
         {
-            // The queue is keyed by this name in persistence, so renaming it loses any entries
-            // already stored under the old name.
+        }
+
+        internal override void ReInitialize()
+        {
+            base.ReInitialize();
+            // Made here, once the manager holds its persistence. The queue is keyed by this name
+            // in persistence, so renaming it loses any entries already stored under the old name.
             ActionQueue = new CloudActionQueue(_manager.PersistenceManager,
                                                "Cloud.CloudManager.OfflineActions.RFT");
         }
