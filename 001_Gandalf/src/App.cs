@@ -119,7 +119,7 @@ namespace Gandalf
             Mvx.RegisterType<IMvxJsonConverter, MvxJsonConverter>();
             Mvx.RegisterType<IVoipPermissionsBadgeManager, VoipPermissionsBadgeManager>();
             Mvx.RegisterType<IFavoriteExecuter, FavoriteExecuter>();
-            Mvx.RegisterType<IEventPersistence, Tracking.Gandalf.Persistence.EventPersistence>();
+            Mvx.RegisterType<IEventPersistence, CyveZo.App.Tracking.Gandalf.Persistence.EventPersistence>();
 
             // Singleton-managed types are copied into Mvx later by MoveSingletonsToMvx. Until then
             // Mvx cannot resolve them.

@@ -135,7 +135,7 @@ namespace Gandalf.Home
       // committed.
       _homeViewModel.CardsVisible = true;
 
-      Tracker.VolumeEvent().VolumeChanged("Right", oldValue, newValue, (uint)_homeViewModel.ProgramManager.GetCurrentSelectedProgramIndex(), (int)_homeViewModel.ProgramManager.GetCurrentSelectedEnvironmentID(), _homeViewModel.ProgramManager.GetCurrentSelectedProgram().DeviceType.ToString(), _homeViewModel.ProgramManager.IsInFavorite, "SmartPhone");
+      Tracker.VolumeEvent().VolumeChanged("Right", oldValue, newValue, _homeViewModel.ProgramManager.GetCurrentSelectedEnvironmentID(), (int)_homeViewModel.ProgramManager.GetCurrentSelectedProgramIndex(), _homeViewModel.ProgramManager.GetCurrentSelectedProgram().DeviceType.ToString(), _homeViewModel.ProgramManager.IsInFavorite, "SmartPhone");
     }
 
     internal override void DoTopSliderChanging(float value)
@@ -206,7 +206,7 @@ namespace Gandalf.Home
         var oldValue = VolumeMapper.FromVolumeToUi(GetDeviceVolumeLeft());
         SetDeviceVolumeLeft((byte)(VolumeOffset + (value * VolumeSpan)));
 
-        Tracker.VolumeEvent().VolumeChanged("Left", oldValue, newValue, (uint)_homeViewModel.ProgramManager.GetCurrentSelectedProgramIndex(), (int)_homeViewModel.ProgramManager.GetCurrentSelectedEnvironmentID(), _homeViewModel.ProgramManager.GetCurrentSelectedProgram().DeviceType.ToString(), _homeViewModel.ProgramManager.IsInFavorite, "SmartPhone");
+        Tracker.VolumeEvent().VolumeChanged("Left", oldValue, newValue, _homeViewModel.ProgramManager.GetCurrentSelectedEnvironmentID(), (int)_homeViewModel.ProgramManager.GetCurrentSelectedProgramIndex(), _homeViewModel.ProgramManager.GetCurrentSelectedProgram().DeviceType.ToString(), _homeViewModel.ProgramManager.IsInFavorite, "SmartPhone");
       }
       else
       {
@@ -214,7 +214,7 @@ namespace Gandalf.Home
         var oldValue = VolumeMapper.FromVolumeToUi(GetDeviceVolumeLeft());
         SetDeviceVolumeBoth((byte)(VolumeOffset + (value * VolumeSpan)));
 
-        Tracker.VolumeEvent().VolumeChanged("Both", oldValue, newValue, (uint)_homeViewModel.ProgramManager.GetCurrentSelectedProgramIndex(), (int)_homeViewModel.ProgramManager.GetCurrentSelectedEnvironmentID(), _homeViewModel.ProgramManager.GetCurrentSelectedProgram().DeviceType.ToString(), _homeViewModel.ProgramManager.IsInFavorite, "SmartPhone");
+        Tracker.VolumeEvent().VolumeChanged("Both", oldValue, newValue, _homeViewModel.ProgramManager.GetCurrentSelectedEnvironmentID(), (int)_homeViewModel.ProgramManager.GetCurrentSelectedProgramIndex(), _homeViewModel.ProgramManager.GetCurrentSelectedProgram().DeviceType.ToString(), _homeViewModel.ProgramManager.IsInFavorite, "SmartPhone");
       }
 
       _homeViewModel.CardModel.VolumeChangedByUser(

@@ -1,6 +1,5 @@
 using System;
 using System.Linq.Expressions;
-using CyveZo.App.Tracking.Gandalf.Extensions;
 using Gandalf.Nudging;
 using Gandalf.ViewModels;
 using MvvmCross.Platform;

@@ -5,8 +5,6 @@ using Common;
 using Common.Logging;
 using Persistence;
 using Model;
-using CyveZo.App.Tracking.Gandalf.Constants;
-using CyveZo.App.Tracking.Gandalf.Extensions;
 
 namespace Gandalf.Location
 {

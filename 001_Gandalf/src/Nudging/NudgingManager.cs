@@ -8,7 +8,6 @@ using MvvmCross.Platform;
 using Newtonsoft.Json;
 using Persistence;
 using CyveZo.App.Tracking;
-using CyveZo.App.Tracking.Gandalf;
 using CyveZo.App.Tracking.Gandalf.Events;
 using CyveZo.App.Tracking.Gandalf.Extensions;
 using System;

@@ -1123,21 +1123,21 @@ namespace Gandalf.ViewModels
 
                 RightSideInLegalAutopprogram = RightSideConnectedAndInLegalAutoprogram && !isOneMixInSupported;
 
-                // The Dooku flags need platform AUNITE_3 or later, mix-in support, a connected
+                // The Dooku flags need platform Dooku or later, mix-in support, a connected
                 // side and a specific mix-in state. SpecialBtb needs MasterDataSync.
                 // MixInCaseIphone needs BtBSync with no call in progress. MixInCaseInCall needs
                 // any mix-in state other than None during a call.
-                DookuSpecialBtbCaseLeft = HiLeft.Info.ProductInfo.Platform >= ProductPlatform.AUNITE_3 && HiLeft.MixInSupported && HiLeft.MixInState == HIMixInState.MasterDataSync && LeftSideConnected; 
-                DookuSpecialBtbCaseRight = HiRight.Info.ProductInfo.Platform >= ProductPlatform.AUNITE_3 && HiRight.MixInSupported && HiRight.MixInState == HIMixInState.MasterDataSync && RightSideConnected;
+                DookuSpecialBtbCaseLeft = HiLeft.Info.ProductInfo.Platform >= ProductInformationPlatform.Dooku && HiLeft.MixInSupported && HiLeft.MixInState == HIMixInState.MasterDataSync && LeftSideConnected; 
+                DookuSpecialBtbCaseRight = HiRight.Info.ProductInfo.Platform >= ProductInformationPlatform.Dooku && HiRight.MixInSupported && HiRight.MixInState == HIMixInState.MasterDataSync && RightSideConnected;
 
-                DookuMixInCaseIphoneLeft = HiLeft.Info.ProductInfo.Platform >= ProductPlatform.AUNITE_3 && HiLeft.MixInSupported && HiLeft.MixInState == HIMixInState.BtBSync
+                DookuMixInCaseIphoneLeft = HiLeft.Info.ProductInfo.Platform >= ProductInformationPlatform.Dooku && HiLeft.MixInSupported && HiLeft.MixInState == HIMixInState.BtBSync
                     && LeftSideConnected && !GetInCallState();
-                DookuMixInCaseIphoneRight = HiRight.Info.ProductInfo.Platform >= ProductPlatform.AUNITE_3 && HiRight.MixInSupported && HiRight.MixInState == HIMixInState.BtBSync
+                DookuMixInCaseIphoneRight = HiRight.Info.ProductInfo.Platform >= ProductInformationPlatform.Dooku && HiRight.MixInSupported && HiRight.MixInState == HIMixInState.BtBSync
                     && RightSideConnected && !GetInCallState();
 
-                DookuMixInCaseInCallLeft = HiLeft.Info.ProductInfo.Platform >= ProductPlatform.AUNITE_3 && HiLeft.MixInSupported && HiLeft.MixInState != HIMixInState.None
+                DookuMixInCaseInCallLeft = HiLeft.Info.ProductInfo.Platform >= ProductInformationPlatform.Dooku && HiLeft.MixInSupported && HiLeft.MixInState != HIMixInState.None
                     && LeftSideConnected && GetInCallState();
-                DookuMixInCaseInCallRight = HiRight.Info.ProductInfo.Platform >= ProductPlatform.AUNITE_3 && HiRight.MixInSupported && HiRight.MixInState != HIMixInState.None
+                DookuMixInCaseInCallRight = HiRight.Info.ProductInfo.Platform >= ProductInformationPlatform.Dooku && HiRight.MixInSupported && HiRight.MixInState != HIMixInState.None
                     && RightSideConnected && GetInCallState();
 
                 // Streamer layout is only worked out when at least one side has a reason to show a
@@ -1604,7 +1604,7 @@ namespace Gandalf.ViewModels
             if(isConnectedNotCharging != ConnectedNotCharging)
             {
                 ConnectedNotCharging = isConnectedNotCharging;
-                _tracker.UserProfileEvent().SetUserProfile(ConnectedNotCharging.ToString());
+                _tracker.UserProfileEvent().SetUserProfile(ConnectedNotCharging.ToString(), CyveZo.App.Tracking.Gandalf.Events.UserProfile.ConnectedNotCharging);
             }
         }
 
@@ -2078,7 +2078,7 @@ namespace Gandalf.ViewModels
         {
             // The checks run in priority order. MasterDataSync mix-in and Program10 both map to
             // BTBImage, and Program9 comes before any category check.
-            if (hi.Info.ProductInfo.Platform >= ProductPlatform.AUNITE_3 && hi.MixInSupported && 
+            if (hi.Info.ProductInfo.Platform >= ProductInformationPlatform.Dooku && hi.MixInSupported && 
                 hi.MixInState == HIMixInState.MasterDataSync)
             {
                 return BTBImage;

@@ -246,7 +246,7 @@ namespace Gandalf.ViewModels
             // connected instrument and any connected instrument has mix-in turned on.
             if(_hearingModel.CurrentHearingSystem.GetConnectedHearingInstruments().Any(x => x.GetProgramForIndex((ProgramIndex)currentFavorite.ProgramIndex).IsStreamingProgram))
             {
-                if (_hearingModel.CurrentHearingSystem.GetConnectedHearingInstruments().Any(x => x.MixInState != MixInStates.Off))
+                if (_hearingModel.CurrentHearingSystem.GetConnectedHearingInstruments().Any(x => x.MixInState != HIMixInState.NoMixIn))
                 {
                     return false;
                 }

@@ -10,7 +10,6 @@ using Gandalf.Managers.VolumeManager;
 using Model;
 using Gandalf.Commands;
 using Gandalf.ViewModels.Common;
-using CyveZo.DataTypes;
 using CyveZo.App.Tracking;
 using Gandalf.ViewModels.FineTuning;
 using MvvmCross.Platform;

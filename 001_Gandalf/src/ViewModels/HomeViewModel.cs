@@ -20,7 +20,6 @@ using Gandalf.ViewModels.Nudging;
 using Model;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
-using CyveZo.App.Tracking.Gandalf.Events;
 using CyveZo.App.Tracking.Gandalf.Extensions;
 using VisaIconType = CyveZo.XPlatform.Common.VisaIconType;
 

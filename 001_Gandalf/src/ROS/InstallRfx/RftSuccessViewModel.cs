@@ -7,7 +7,6 @@ using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Pages;
 using MvvmCross.Platform;
-using CyveZo.App.Tracking.Gandalf.Events;
 
 namespace Gandalf.ROS.InstallRfx
 {

@@ -6,7 +6,6 @@ using Gandalf.ROS.Common;
 using MvvmCross.Core.Navigation;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Plugins.Messenger;
-using CyveZo.App.Tracking.Gandalf.Events;
 using Gandalf.Managers.NotificationPermission;
 using MvvmCross.Platform;
 using Cloud;

@@ -4,6 +4,7 @@ using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Pages;
 using MvvmCross.Core.ViewModels;
+using CyveZo.App.Tracking.Gandalf.Extensions;
 
 namespace Gandalf.ROS.RFU
 {

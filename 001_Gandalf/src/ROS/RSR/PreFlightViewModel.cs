@@ -9,8 +9,6 @@ using Gandalf.NavigationFlow;
 using Gandalf.ROS.Common;
 using System.Collections.Generic;
 using UITestIDs = Gandalf.UITestIDs;
-using CyveZo.App.Tracking.Gandalf.Events;
-using CyveZo.App.Tracking.Gandalf.Extensions;
 using Model;
 using System.Threading.Tasks;
 

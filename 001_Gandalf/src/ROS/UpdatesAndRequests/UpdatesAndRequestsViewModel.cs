@@ -489,7 +489,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
                 {
                     if (details.LastFittedId.HasValue)
                     {
-                        if (details.LastFittedId.Value == hiInfo.LastFittedId && details.AppliedPackage == RFTPackage.UNKNOWN)
+                        if (details.LastFittedId.Value == hiInfo.LastFittedId && details.AppliedPackage == RftRollBackAppliedPackage.None)
                         {
                             if (restoreBtn == null && connectionManager != null && !connectionManager.HearingSystemDescriptor.IsBimodal)
                             {

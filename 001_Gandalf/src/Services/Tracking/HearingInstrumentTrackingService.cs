@@ -7,7 +7,6 @@ using CyveZo.App.Tracking;
 using CyveZo.App.Tracking.Extensions;
 using CyveZo.App.Tracking.Gandalf.Extensions;
 using Common;
-using Common.Extensions;
 
 namespace Gandalf.Services.Tracking
 {

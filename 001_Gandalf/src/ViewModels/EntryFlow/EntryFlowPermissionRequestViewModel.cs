@@ -7,8 +7,6 @@ using Gandalf.Location;
 using Gandalf.ViewModels.Common;
 using MvvmCross.Core.ViewModels;
 using Model.Extensions;
-using CyveZo.App.Tracking.Gandalf.PageName;
-using CyveZo.App.Tracking.Gandalf.Extensions;
 using Model;
 
 namespace Gandalf.ViewModels.EntryFlow

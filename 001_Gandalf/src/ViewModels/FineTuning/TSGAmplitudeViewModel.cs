@@ -4,7 +4,6 @@ using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using Model;
 using CyveZo.App.Tracking;
-using CyveZo.App.Tracking.Gandalf;
 using CyveZo.App.Tracking.Gandalf.Extensions;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -8,7 +8,6 @@ using Gandalf.ROS.Common;
 using Cloud;
 using Common;
 using Common.Logging;
-using Gandalf.Cloud.CloudSaveOnClose;
 using MvvmCross.Core.ViewModels;
 using Plugin.Battery;
 using Plugin.Connectivity;
@@ -345,7 +344,7 @@ namespace Gandalf.ViewModels.Nudging
 
         private void OnFirstTimeArchive()
         {
-            var okButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("NudgingArchiveDialogConfirm"));
+            var okButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("NudgingArchiveDialogConfirm"), null);
 
             DialogViewModel.ShowDialog(new StringsIds("NudgingArchiveDialogHeader"), new StringsIds("NudgingArchiveDialogText"), new[] { okButton }, UITestIDs.DialogBoxNotification);
             // Once incremented, the CanExecute check turns false for every instance in this

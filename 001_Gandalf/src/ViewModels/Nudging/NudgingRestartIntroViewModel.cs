@@ -4,7 +4,6 @@ using Gandalf.ViewModels.Common.Pages;
 using Gandalf.Managers;
 using Gandalf.ViewModels.Common;
 using Gandalf.Classes;
-using CyveZo.App.Tracking.Gandalf.Extensions;
 using Gandalf.Nudging;
 using Persistence;
 

@@ -1,6 +1,5 @@
 using Gandalf.ViewModels.Common;
 using MvvmCross.Core.ViewModels;
-using CyveZo.App.Tracking.Gandalf.Events;
 
 namespace Gandalf.ViewModels.OnBoarding
 {

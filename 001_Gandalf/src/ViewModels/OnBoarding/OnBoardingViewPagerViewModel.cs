@@ -4,7 +4,6 @@ using Gandalf.Managers.StartupManager.Rules;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Factories;
 using MvvmCross.Core.ViewModels;
-using CyveZo.App.Tracking.Gandalf.Events;
 
 namespace Gandalf.ViewModels.OnBoarding
 {

@@ -13,10 +13,7 @@ using MvvmCross.Core.ViewModels;
 using Common.Statemachine.Model;
 using Common.Statemachine.Runtime;
 using Model;
-using CyveZo.App.Tracking.Gandalf;
 using CyveZo.App.Tracking.Gandalf.Extensions;
-using CyveZo.App.Tracking.Gandalf.Helpers.Tracking;
-using CyveZo.App.Tracking.Gandalf.Helpers.Tracking.Events;
 using CyveZo.XPlatform.CloudCommonData.Models;
 
 using RemotePackageDataTypeRFU = CyveZo.XPlatform.CloudCommonData.RemotePackageDataTypeRFU;
