@@ -6,7 +6,11 @@ namespace Cloud
     public enum RFXType
     {
         RFT = 1,
-        RFU = 2
+        RFU = 2,
+        RFTUpdate = RFT,
+        RFTPackage = RFT,
+        Software = RFT,
+        RFUUpdate = RFU
     }
 
     public enum RfxPackageInfoType
@@ -15,7 +19,9 @@ namespace Cloud
         RFTDispenser = 0,
         RFTRestore = 1,
         RFTUpdate = 2,
-        RFTSettings = 3
+        RFTSettings = 3,
+        FittingData = RFTRestore,
+        Software = RFTDispenser
     }
 
     /// <summary>
@@ -31,7 +37,25 @@ namespace Cloud
         AcceptedAndAppliedByApp = 303,
         DeletedByDispenser = 304,
         Failed = 305,
-        RejectedByApp = 306
+        RejectedByApp = 306,
+        InstalledBySpecialist = 307,
+        InstalledByRoS = 308,
+        ClosedByTimeout = 309,
+        InformationalPackageReady = 310,
+        InstallationPackageReady = 311,
+        RedirectedToRFX = 312,
+        RolledBack = 313,
+        Completed = 314,
+        Unknown = Undefined,
+        Made = SavedInCloud,
+        NewNotification = SentToApp,
+        NotStarted = DownloadedByApp,
+        Applied = AcceptedAndAppliedByApp,
+        Installed = AcceptedAndAppliedByApp,
+        ApplyingFailed = Failed,
+        Error = Failed,
+        Aborted = RejectedByApp,
+        ClosedBySpecialist = DeletedByDispenser
     }
 
     /// <summary>
@@ -42,7 +66,14 @@ namespace Cloud
         Undefined = 0,
         Sent = 3,
         Failed = 2,
-        Closed = 1
+        Closed = 1,
+        Responded = 4,
+        Expired = 5,
+        Temporary = 6,
+        Open = Sent,
+        Delivered = Sent,
+        SubmitFailed = Failed,
+        Completed = Closed
     }
 
     /// <summary>
@@ -58,6 +89,8 @@ namespace Cloud
         AcceptedbyApp = 504,
         Failed = 505,
         RejectedbyApp = 506,
-        DeletedByAdmin = 507
+        DeletedByAdmin = 507,
+        NotifiedToApp = NotifiedtoApp,
+        RejectedByApp = RejectedbyApp
     }
 }

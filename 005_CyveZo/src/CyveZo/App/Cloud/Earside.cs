@@ -7,6 +7,9 @@ namespace Cloud
     {
         Left = 1,
         Right = 2,
-        Both = 3
+        Both = 3,
+        LeftEar = Left,
+        RightEar = Right,
+        BothEar = Both
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using Common.Extensions;
+using Common;
 
 namespace Model.Extensions.PropertyChangedSubscription
 {
