@@ -73,8 +73,8 @@ namespace Common
         public static async Task<T> Get<T>() => (T)await Get(typeof(T));
 
         /// <summary>
-        /// Builds the instance on the first call (after its dependencies) and returns the same one
-        /// afterwards. An unregistered type throws <see cref="InvalidOperationException"/>.
+        /// Builds the instance on the first call (after its dependencies; an <see cref="IManager"/> is
+        /// then told the system is ready) and returns the same one afterwards. An unregistered type throws <see cref="InvalidOperationException"/>.
         /// </summary>
         public static Task<object> Get(Type type)
         {
@@ -100,7 +100,9 @@ namespace Common
             {
                 await Get(dependency);
             }
-            return await factory.CreateInstance();
+            var instance = await factory.CreateInstance();
+            (instance as IManager)?.OnManagerSystemReady();
+            return instance;
         }
 
         /// <summary>

@@ -11,21 +11,34 @@ namespace Common
         private readonly TimeSpan interval;
         private readonly System.Threading.Timer timer;
 
+        private volatile bool running;
+
         public event EventHandler timerExpired;
 
         public Timer(TimeSpan interval)
         {
             this.interval = interval;
-            timer = new System.Threading.Timer(_ => timerExpired?.Invoke(this, EventArgs.Empty));
+            timer = new System.Threading.Timer(_ =>
+            {
+                running = false;
+                timerExpired?.Invoke(this, EventArgs.Empty);
+            });
         }
+
+        /// <summary>
+        /// True from the start until the timer expires or is stopped.
+        /// </summary>
+        public bool TimerRunning => running;
 
         public void StartTimer()
         {
+            running = true;
             timer.Change(interval, System.Threading.Timeout.InfiniteTimeSpan);
         }
 
         public void StopTimer()
         {
+            running = false;
             timer.Change(System.Threading.Timeout.InfiniteTimeSpan, System.Threading.Timeout.InfiniteTimeSpan);
         }
 

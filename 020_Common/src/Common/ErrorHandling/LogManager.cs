@@ -32,6 +32,16 @@ namespace Common.ErrorHandling
         }
 
         /// <summary>
+        /// Tells the user of a fault: it is logged, then its message handed to the presenter under
+        /// the name of its source.
+        /// </summary>
+        public void PresentException(Exception exception, MessageLevel level, LogSource source)
+        {
+            LogError(exception, level, source, exception.Message);
+            _presenter?.Invoke(level, source.ToString(), exception.Message);
+        }
+
+        /// <summary>
         /// Logs a fault that the user is not shown.
         /// </summary>
         public void LogError(Exception exception, MessageLevel level, LogSource source, string message)

@@ -13,6 +13,7 @@ namespace Model
         Dooku2,
         Dooku3,
         M1,
+        FalconNeo,
         Dooku = Dooku1,
         AUNITE_3 = Dooku
     }

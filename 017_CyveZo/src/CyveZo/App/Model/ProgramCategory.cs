@@ -47,7 +47,9 @@ namespace Model
         Generic = NoDevice,
         Streamer = DeviceStreamer,
         StreamerCat200 = DeviceTelecoil,
-        TvStreamerCat255 = DeviceAudioInput
+        TvStreamerCat255 = DeviceAudioInput,
+        Unknown = 0,
+        Automatic = 260
     }
 
     public delegate void ProgramCategoriesUpdated();
