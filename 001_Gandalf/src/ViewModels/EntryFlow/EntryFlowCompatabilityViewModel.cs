@@ -1,5 +1,4 @@
 using System;
-using GN.Sda.Framework;
 using Gandalf.Classes;
 using Gandalf.ViewModels.Common;
 using MvvmCross.Platform;
