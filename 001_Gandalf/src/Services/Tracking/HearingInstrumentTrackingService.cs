@@ -50,7 +50,7 @@ namespace Gandalf.Services.Tracking
 
 		private bool GetIsMixinActive(IHearingSystem hearingSystem)
 		{
-			return hearingSystem.HearingInstruments.Any(hi => hi.MixInState != MixInState.NoMixIn);
+			return hearingSystem.HearingInstruments.Any(hi => hi.MixInState != HIMixInState.NoMixIn);
 		}
 
 		private void SetIsMixinActive(bool value)
