@@ -74,7 +74,7 @@ namespace Gandalf.ROS
                     RftRollBackInfo info = ROSCacheHelper.RftCache[hi.HIIDAsString];
                     if (info != null)
                         if (info.LastFittedId.HasValue)
-                            if (info.LastFittedId.Value == hi.LastFittedId && info.AppliedPackage == RollBackPackage.None)
+                            if (info.LastFittedId.Value == hi.LastFittedId && info.AppliedPackage == RftRollBackAppliedPackage.None)
                                 hasRFX = true;
                 }
             }

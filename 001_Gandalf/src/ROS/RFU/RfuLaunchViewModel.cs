@@ -17,6 +17,7 @@ using Gandalf.ViewModels.Common.Pages;
 using Gandalf.Classes;
 using Cloud;
 using Cloud.Extensions;
+using RFUStatus = CyveZo.XPlatform.CloudCommonData.RFUStatus;
 using CyveZo.XPlatform.CloudCommonData.Models;
 using CyveZo.XPlatform.CommonDataFormatAPI.Models;
 using CyveZo.XPlatform.CommonDataFormatAPI;

@@ -24,8 +24,8 @@ namespace Gandalf.ROS.RSR
                 // reason "Leave" and this screen's view name.
                 Close(StateData.Launcher);
                 Tracker.RSREvent().FittingRequestFinished("Leave", LeaveView());
-            }, pageViewModel => true), new LabelViewModel { Text = new StringsIds("ROSNewRSRButtonClose"), FontStyle = SharedThemeManager.LightTheme.FontStyles.ToolbarItemActiveCenter }, toolbarButtonType: ToolbarButtonType.Standard
-            , horizontalAlignment: Alignment.Center));
+            }, pageViewModel => true), new LabelViewModel { Text = new StringsIds("ROSNewRSRButtonClose"), FontStyle = SharedThemeManager.LightTheme.FontStyles.ToolbarItemActiveCenter }, type: ToolbarButtonType.Standard
+            , alignment: Alignment.Center));
 
             // This screen is not a numbered wizard step, so the step indicator is hidden.
             WizardStatusViewModel.ShowView = false;

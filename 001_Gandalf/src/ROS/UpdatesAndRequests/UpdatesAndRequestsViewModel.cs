@@ -305,7 +305,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
                 areHisConnected = hmTask.Result.CurrentHearingSystem?.HearingSystemFullyConnected() ?? false;
             }
 
-            var noDataElementType = filter.IsClosed ? NoUpdatesType.Closed : NoUpdatesType.Open;
+            var noDataElementType = filter.IsClosed ? NoUpdatesType.NoClosedUpdatesAndRequests : NoUpdatesType.NoOpenUpdatesAndRequests;
             result.Add(new NoUpdatesOrRequestsPageElementViewModel(this, noDataElementType, (bool)areHisConnected));
         }
 

@@ -17,7 +17,7 @@ using CyveZo.App.Tracking.Gandalf.Extensions;
 using CyveZo.XPlatform.CloudCommonData.Models;
 
 using RemotePackageDataTypeRFU = CyveZo.XPlatform.CloudCommonData.RemotePackageDataTypeRFU;
-using RFUStatus = Cloud.RFUStatus;
+using RFUStatus = CyveZo.XPlatform.CloudCommonData.RFUStatus;
 using MvvmCross.Platform;
 using Common.Logging;
 using Common;
@@ -271,7 +271,7 @@ namespace Gandalf.ROS.RFU.States
                 var status = new RemoteFirmwareUpdateDataModel()
                 {
                     RFUID = FlowData.RfuId,
-                    Status = RFUStatus.Failed,
+                    Status = RFUStatus.Fail,
                     RFUType = RemotePackageDataTypeRFU.Firmware,
                     HearingInstrument = Package.HearingInstrument.ToHIDataModel()
                 };

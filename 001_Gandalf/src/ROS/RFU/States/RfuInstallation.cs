@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Cloud;
 using Cloud.Extensions;
+using RFUStatus = CyveZo.XPlatform.CloudCommonData.RFUStatus;
 using Newtonsoft.Json;
 
 namespace Gandalf.ROS.RFU.States
