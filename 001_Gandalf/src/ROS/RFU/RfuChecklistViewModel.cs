@@ -7,7 +7,6 @@ using Gandalf.ROS.Common;
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Pages;
-using Gandalf.Wizards;
 using MvvmCross.Core;
 using System.Threading.Tasks;
 using Common.Logging;

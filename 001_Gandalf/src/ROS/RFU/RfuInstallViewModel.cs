@@ -5,7 +5,6 @@ using Gandalf.ROS.Common;
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Pages;
-using Gandalf.Wizards;
 using System.Linq;
 using System.Threading.Tasks;
 using Gandalf.ROS.RFU.States;

@@ -11,7 +11,6 @@ using Gandalf.ROS.Common;
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Pages;
-using Gandalf.Wizards;
 using MvvmCross.Core;
 using MvvmCross.Core.ViewModels;
 using Common.Statemachine.Runtime;

@@ -3,7 +3,6 @@ using Gandalf.NavigationFlow;
 using Gandalf.ViewModels;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Common.Pages;
-using Gandalf.Wizards;
 using System.Linq;
 using System.Threading.Tasks;
 using Gandalf.ROS.RFU.States;

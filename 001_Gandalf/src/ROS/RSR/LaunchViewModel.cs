@@ -19,7 +19,7 @@ using Persistence;
 
 namespace Gandalf.ROS.RSR
 {
-    [NavigationFlow(true)]
+    [NavigationFlow(startFlow: true)]
     public class LaunchViewModel : RsrPageViewModel
     {
         private IPersistenceManager persistenceMgr;
