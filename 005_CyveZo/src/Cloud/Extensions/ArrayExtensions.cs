@@ -1,6 +1,6 @@
 namespace Cloud.Extensions
 {
-    internal static class ArrayExtensions
+    public static class ArrayExtensions
     {
         /// <summary>
         /// Compares this instance to a specified object and returns an integer that indicates whether this instance precedes, follows, or appears in the same position in the sort order as the specified object.
