@@ -21,7 +21,6 @@ using Model;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using CyveZo.App.Tracking.Gandalf.Extensions;
-using VisaIconType = CyveZo.XPlatform.Common.VisaIconType;
 
 namespace Gandalf.ViewModels
 {

@@ -1,6 +1,5 @@
 using Gandalf.Classes;
 using Gandalf.Home;
-using Gandalf.SharedThemeManagers;
 using MvvmCross.Core.ViewModels;
 using System;
 
@@ -69,7 +68,7 @@ namespace Gandalf.ViewModels.FineTuning
         /// <summary>
         /// Plain auto-property, so a new font style after binding is not sent to the view.
         /// </summary>
-        public GnStyle.FontStyle TitleFontStyle { get; set; } = SharedThemeManager.DarkTheme.FontStyles.BodyLeft;
+        public FontStyle TitleFontStyle { get; set; } = SharedThemeManager.DarkTheme.FontStyles.BodyLeft;
 
         public SliderViewModel AdvFeatureSlider
         {

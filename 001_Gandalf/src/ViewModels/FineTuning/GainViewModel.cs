@@ -3,7 +3,6 @@ using MvvmCross.Core.ViewModels;
 using System.Collections.ObjectModel;
 using Model;
 using Gandalf.Classes;
-using Gandalf.SharedThemeManagers;
 using CyveZo.App.Tracking;
 using CyveZo.App.Tracking.Gandalf.Extensions;
 
@@ -15,7 +14,7 @@ namespace Gandalf.ViewModels.FineTuning
     /// </summary>
     public class GainViewModel : MvxViewModel
     {
-        public GnStyle.FontStyle LevelFontStyle
+        public FontStyle LevelFontStyle
         {
             get;
             set;
