@@ -128,8 +128,8 @@ namespace Gandalf.Commands
                         uitestid: UITestIDs.DialogBoxFavoriteMaxExceed);
                     break;
                 case AddFavoriteEnumStatus.IsPossible:
-                    // Position -1 opens the details page for a new favourite.
-                    this.ShowViewModel<FavoritesDetailsViewModel>(new { position = -1, fromProgramOverview = this._fromOverview });
+                    // Id -1 opens the details page for a new favourite.
+                    this.ShowViewModel<FavoritesDetailsViewModel>(new { favoriteId = -1, fromOverview = this._fromOverview });
                     break;
                 default: return;
             }

@@ -3,7 +3,7 @@ namespace Gandalf.Home
   using System;
   using System.Collections.ObjectModel;
   using System.Linq;
-  using Common;
+  using global::Common;
   using global::Common.Extensions;
   using global::Common.Logging;
   using Gandalf.Classes;

@@ -559,13 +559,13 @@ namespace Gandalf.ViewModels
         /// </summary>
         private async void CurrentHearingSystem_HI_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(IHearingModel.SelectedProgramIndex))
+            if (e.PropertyName == nameof(IHearingInstrument.SelectedProgramIndex))
             {
                 toDo |= DirtyFlag.SelectedProgram;
             }
-            else if (e.PropertyName == nameof(IHearingModel.AvailableProgramsVersion)
-                || e.PropertyName == nameof(IHearingModel.State)
-                || e.PropertyName == nameof(IHearingModel.MixInState))
+            else if (e.PropertyName == nameof(IHearingInstrument.AvailableProgramsVersion)
+                || e.PropertyName == nameof(IHearingInstrument.State)
+                || e.PropertyName == nameof(IHearingInstrument.MixInState))
             {
                 toDo |= DirtyFlag.Full;
             }

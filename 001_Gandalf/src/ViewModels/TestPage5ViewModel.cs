@@ -156,7 +156,7 @@ namespace Gandalf.ViewModels
         /// </summary>
         private void RFUValidation()
         {
-            var json = Mvx.GetSingleton<Persistence.IPersistenceManager>().GetFirmwareUpdateData();
+            var json = Mvx.GetSingleton<Persistence.IPersistenceManager>().GetTestFirmwareUpdateData();
             if(json!= null)
             {
                 try

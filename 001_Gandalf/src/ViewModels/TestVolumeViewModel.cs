@@ -883,7 +883,7 @@ namespace Gandalf.ViewModels
 			// professional has already agreed, so an existing agreement is never overwritten.
 			if (latestConsent.Status != ConsentStatus.Patient_Agreed && latestConsent.Status != ConsentStatus.Hearing_Professional_Agreed)
 			{
-				await CyveZo.XPlatform.CloudAgentMobile.CloudAgent.SubmitPatientConsent("", latestConsent.ConsentID, ConsentStatus.Patient_Agreed, rightHIDataModel, leftHIDataModel, deviceID, language);
+				await CyveZo.XPlatform.CloudAgentMobile.CloudAgent.SubmitPatientConsent("", latestConsent.ConsentID, ConsentStatus.Patient_Agreed, rightHIDataModel, leftHIDataModel, deviceID, language, null);
 			}
 		}
 

@@ -30,7 +30,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
 
         private static readonly PelnoDor BrandColor = SharedThemeManager.LightTheme.Brand;
         private static readonly PelnoDor Element = SharedThemeManager.LightTheme.Element;
-        private static readonly PelnoDor backgroundColorDefault = SharedThemeManager.LightTheme.BackgroundPrimary;
+        private static readonly PelnoDor backgroundColorDefault = SharedThemeManager.LightTheme.Background;
 
         private PelnoDor backgroundColor = backgroundColorDefault;
         private PelnoDor borderColor = Element;
@@ -50,7 +50,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
         private static readonly FontStyle BodyLeft = fontStyles.BodyLeft;
         private static readonly FontStyle Button1 = fontStyles.Button1;
         private static readonly FontStyle Button2 = fontStyles.Button2;
-        private static readonly FontStyle BadgeFontStyle = fontStyles.BadgeFontStyle;
+        private static readonly FontStyle BadgeFontStyle = fontStyles.Badge;
         private RFXInfo rfxInfo;
         /// <summary>
         /// RFT statuses whose card offers Read rather than Install. Other statuses get neither

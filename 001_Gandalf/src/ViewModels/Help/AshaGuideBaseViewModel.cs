@@ -65,7 +65,7 @@ namespace Gandalf.ViewModels.Help
 
         void ResetDirectAudioStreamingBadge()
         {
-            _badgeManager.SetCount(0, BadgeConstants.DirectAudioStreamingCountKey);
+            _badgeManager.SetCount(0, BadgeManager.DirectAudioStreamingCountKey);
         }
     }
 }

@@ -50,7 +50,7 @@ namespace Gandalf.ViewModels.WhatsNew
         {
             GetWhatsNewUseCase = getWhatsNewUseCase;
 
-            HeaderVM = Factories.HeaderViewModelFactory.CreateHeader(new StringsIds("MoreHelpSubmenuWhatsNewLabel"), ColorStyles.Dark);
+            HeaderVM = Common.Factories.HeaderViewModelFactory.CreateHeader(new StringsIds("MoreHelpSubmenuWhatsNewLabel"), ColorStyles.Dark);
             HeaderVM.AddCloseButton(CloseParentView);
 
             CloseViewCommand = new MvxCommand(CloseParentView);
@@ -183,10 +183,10 @@ namespace Gandalf.ViewModels.WhatsNew
         #region PRIVATE AND PROTECTED METHODS
         private void CreateButtons()
         {
-            prevButton = Factories.ButtonViewModelFactory.CreateToolbarButton("icon_arrow_left_circle_s", new StringsIds("HelpButtonPreviousLabel"), previousButton = new MvxCommand(ChangePrevious, CanChangePrevious), ColorStyles.Dark, Alignment.Left);
-            nxtButton = Factories.ButtonViewModelFactory.CreateToolbarButton("icon_arrow_right_circle_s", new StringsIds("HelpButtonNextLabel"), nextButton = new MvxCommand(ChangeNext, CanChangeNext), ColorStyles.Dark, Alignment.Right);
+            prevButton = Common.Factories.ButtonViewModelFactory.CreateToolbarButton("icon_arrow_left_circle_s", new StringsIds("HelpButtonPreviousLabel"), previousButton = new MvxCommand(ChangePrevious, CanChangePrevious), ColorStyles.Dark, Alignment.Left);
+            nxtButton = Common.Factories.ButtonViewModelFactory.CreateToolbarButton("icon_arrow_right_circle_s", new StringsIds("HelpButtonNextLabel"), nextButton = new MvxCommand(ChangeNext, CanChangeNext), ColorStyles.Dark, Alignment.Right);
 
-            gotItButton = Factories.ButtonViewModelFactory.CreateToolbarButton("", new StringsIds("NudgingTipConfirmButton"), GotItCommand = new MvxCommand(OnGotIt), ColorStyles.Dark, Alignment.Right);
+            gotItButton = Common.Factories.ButtonViewModelFactory.CreateToolbarButton("", new StringsIds("NudgingTipConfirmButton"), GotItCommand = new MvxCommand(OnGotIt), ColorStyles.Dark, Alignment.Right);
         }
 
         public Action CloseAction { get; set; }
@@ -218,7 +218,7 @@ namespace Gandalf.ViewModels.WhatsNew
 
         public FooterViewModel CreateFooter()
         {
-            FooterViewModel = Factories.FooterViewModelFactory.CreateFooter(ColorStyles.Dark);
+            FooterViewModel = Common.Factories.FooterViewModelFactory.CreateFooter(ColorStyles.Dark);
             FooterViewModel.ButtonList.Add(prevButton);
             // The paginator starts on page 0 and has one dot per item.
             FooterViewModel.AddPaginator(NumberOfSubSections, 0);

@@ -75,7 +75,7 @@ namespace Gandalf.ViewModels.EntryFlow.Elements
             }
         }
 
-        public bool Visible => status != ConnectionStatus.Hidden;
+        public bool Visible => status != ConnectionStatus.NotAvailable;
 
         public bool Error => status == ConnectionStatus.ConnectionFailed;
 
