@@ -181,8 +181,9 @@ namespace Gandalf.Favorites
             favorite.Created = DateTime.Now;
 
             // Only one favorite is selected at a time: every selected one is cleared and saved
-            // before the new one is marked.
-            foreach (var favoriteToBeUnselected in Favorites.Where(f => f.IsSelected))
+            // before the new one is marked. The loop runs over a copy: saving raises the data access's
+            // update event, which replaces the favorite in Favorites.
+            foreach (var favoriteToBeUnselected in Favorites.Where(f => f.IsSelected).ToList())
             {
                 favoriteToBeUnselected.IsSelected = false;
                 FavoriteDb favoriteDb = favoriteToBeUnselected.ModelToDb(_hearingModel.DemoMode);

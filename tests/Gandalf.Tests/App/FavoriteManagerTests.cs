@@ -1,0 +1,33 @@
+using System;
+using Gandalf.Favorites;
+using MvvmCross.Platform;
+using Xunit;
+
+namespace Gandalf.Tests.App
+{
+    [Collection(AppCollection.Name)]
+    public class FavoriteManagerTests
+    {
+        [Fact]
+        public void AddFavoriteRefusesOnePastTheMaximumOrWithATooShortName()
+        {
+            new AppRig(onDevice: false);
+            var favorites = Mvx.Resolve<IFavoriteManager>();
+            Favorite Snapshot(string name)
+            {
+                var favorite = favorites.CreateFavoriteSnapShotFromHI();
+                favorite.FriendlyName = name;
+                return favorite;
+            }
+
+            Assert.Throws<ArgumentException>(() => favorites.AddFavorite(Snapshot("")));
+            for (var i = 1; i <= 10; i++)
+            {
+                favorites.AddFavorite(Snapshot("Place " + i));
+            }
+
+            Assert.Throws<global::Persistence.MaxNumberOfFavoritesException>(() => favorites.AddFavorite(Snapshot("Place 11")));
+            Assert.Equal(10, favorites.Favorites.Count);
+        }
+    }
+}
