@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Gandalf.Extensions;
 using Gandalf.Managers;
 using MvvmCross.Platform;
 using Xunit;
@@ -22,6 +23,7 @@ namespace Gandalf.Tests.App
             await app.Screens.WaitFor("TermsViewModel");
             app.Screens.Close("TermsViewModel");
             await app.Screens.WaitFor("MainViewModel");
+            await Within(pass);
 
             Assert.Equal(new[] { "TermsViewModel", "MainViewModel" }, app.Screens.Shown);
         }
@@ -30,9 +32,11 @@ namespace Gandalf.Tests.App
         public async Task SkipsRulesHiddenInDemoMode()
         {
             var app = new AppRig(onDevice: false);
+            app.Settings.SetShownPricePointDifferentiation();
 
             var pass = Mvx.Resolve<IStartupManager>().Start();
             await app.Screens.WaitFor("MainViewModel");
+            await Within(pass);
 
             Assert.Equal(new[] { "MainViewModel" }, app.Screens.Shown);
         }
