@@ -362,8 +362,8 @@ namespace Cloud
         /// <summary>
         /// Combines the consent result with the ROS flag into an availability value. RFU counts as
         /// always present, so Hidden is never reached in the first branch. LitePast origin always
-        /// disables ROS. If consent is given but the origin is neither LitePast nor LiteFuture, the
-        /// value stays Unknown.
+        /// disables ROS. Consent given from any other origin (the consent screens, a new version, the
+        /// user) gives RFU, and ROS when the service offers it.
         /// </summary>
         internal void UpdateCloudAvailability(bool isConsentGiven, ConsentOrigin origin, ConsentResponse response = null)
         {
@@ -392,7 +392,7 @@ namespace Cloud
                     // otherwise Get(true, false), because anyRos is false for LitePast.
                     currentAvailability = (_manager._cloudRegister.IsRosEnabled == false) ? (anyRfu ? CloudAvailabilityInfo.RfuOnly : CloudAvailabilityInfo.Hidden) : (anyRos | anyRfu ? CloudAvailabilityInfo.Get(anyRfu, anyRos) : CloudAvailabilityInfo.Hidden);
                 }
-                else if (origin == ConsentOrigin.LiteFuture)
+                else
                 {
                     currentAvailability = (anyRos | anyRfu ? CloudAvailabilityInfo.Get(anyRfu, anyRos) : CloudAvailabilityInfo.Hidden);
                 }
