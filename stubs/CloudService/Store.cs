@@ -131,7 +131,8 @@ namespace CloudService
 
         public Settings Settings { get; set; } = new Settings();
 
-        public int LastId { get; set; }
+        /// <summary>The last id given out of each kind (device-1, rsr-1, …).</summary>
+        public Dictionary<string, int> LastIds { get; set; } = new Dictionary<string, int>();
 
         public Dictionary<string, Licence> Licences { get; set; } = new Dictionary<string, Licence>();
 
@@ -182,7 +183,7 @@ namespace CloudService
             File.Move(temporary, StorePath, true);
         }
 
-        public string NewId(string kind) => kind + "-" + ++LastId;
+        public string NewId(string kind) => kind + "-" + (LastIds[kind] = LastIds.GetValueOrDefault(kind) + 1);
 
         public static string NewSecret() => Convert.ToBase64String(RandomNumberGenerator.GetBytes(24)).Replace('+', '-').Replace('/', '_');
 
