@@ -157,7 +157,7 @@ namespace Cloud.Extensions
                 {
                     var response = await hi.GetChallengeResponseAsync(challenge);
 
-                    logger.Trace("Response from hi was success == {0} in attempt {1}", response != null, 9 - maxAttempts);
+                    logger.Trace("Response from hi was success == {0} in attempt {1}", response != null, 6 - maxAttempts);
 
                     if (response != null)
                     {
