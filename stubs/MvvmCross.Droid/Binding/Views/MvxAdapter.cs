@@ -123,6 +123,13 @@ namespace MvvmCross.Binding.Droid.Views
 
         protected virtual View GetBindableView(View convertView, object dataContext, ViewGroup parent, int templateId)
         {
+            if (templateId == 0)
+            {
+                // No template: the item's text, as Android's simple list item shows it.
+                var text = convertView as TextView ?? new TextView(Context);
+                text.Text = dataContext?.ToString();
+                return text;
+            }
             if (convertView is MvxListItemView reused && reused.TemplateId == templateId)
             {
                 reused.DataContext = dataContext;

@@ -4,7 +4,6 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using MvvmCross.Base;
-using MvvmCross.Core.Platform;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Core.Views;
 using MvvmCross.Droid.Platform;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Android.App;
 using Android.Content;
-using MvvmCross.Core.Platform;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Core.Views;
 using MvvmCross.Platform;

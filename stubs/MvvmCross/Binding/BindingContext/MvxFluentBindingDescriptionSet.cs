@@ -64,6 +64,8 @@ namespace MvvmCross.Binding.BindingContext
     {
         private readonly IMvxBindingContextOwner _owner;
 
+        private bool _applied;
+
         internal MvxBaseFluentBindingDescription(IMvxBindingContextOwner owner, TTarget target)
         {
             _owner = owner;
@@ -111,10 +113,16 @@ namespace MvvmCross.Binding.BindingContext
         }
 
         /// <summary>
-        /// A binding that names no view property binds the view type's default one.
+        /// A binding that names no view property binds the view type's default one. A description
+        /// is applied once: one applied on its own is not applied again with its set.
         /// </summary>
         protected void ApplyDescription()
         {
+            if (_applied)
+            {
+                return;
+            }
+            _applied = true;
             if (Description.TargetName == null && Mvx.TryResolve(out IMvxBindingNameLookup names))
             {
                 Description.TargetName = names.DefaultFor(Target.GetType());
@@ -245,7 +253,7 @@ namespace MvvmCross.Binding.BindingContext
             return WithConversion(new TValueConverter(), converterParameter);
         }
 
-        void IMvxApplicable.Apply()
+        public void Apply()
         {
             ApplyDescription();
         }

@@ -2,10 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
-using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform.Platform;
 
-namespace MvvmCross.Core.Platform
+namespace MvvmCross.Core.ViewModels
 {
     public interface IMvxNavigationSerializer
     {

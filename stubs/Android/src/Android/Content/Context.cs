@@ -82,6 +82,11 @@ namespace Android.Content
 
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
 
+        /// <summary>
+        /// The options (how the activity comes in) are not used: the host shows no animation.
+        /// </summary>
+        public virtual void StartActivity(Intent intent, OS.Bundle options) => StartActivity(intent);
+
         public virtual ComponentName StartService(Intent intent) => ApplicationContext.StartService(intent);
 
         public ComponentName StartForegroundService(Intent service) => StartService(service);

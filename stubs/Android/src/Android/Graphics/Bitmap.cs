@@ -25,6 +25,14 @@ namespace Android.Graphics
 
         public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(width, height, config);
 
+        /// <summary>
+        /// The part of the source at x, y of the given size.
+        /// </summary>
+        public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height)
+        {
+            return new Bitmap(width, height, source._config);
+        }
+
         public void Recycle() => IsRecycled = true;
 
         /// <summary>

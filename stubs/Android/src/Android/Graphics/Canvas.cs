@@ -130,6 +130,10 @@ namespace Android.Graphics
         {
         }
 
+        public void DrawOval(float left, float top, float right, float bottom, Paint paint)
+        {
+        }
+
         public void DrawArc(RectF oval, float startAngle, float sweepAngle, bool useCenter, Paint paint)
         {
         }

@@ -162,6 +162,8 @@ namespace Android.Graphics
 
         public float MeasureText(string text) => (text?.Length ?? 0) * TextSize / 2f;
 
+        public float MeasureText(string text, int start, int end) => MeasureText(text.Substring(start, end - start));
+
         public void GetTextBounds(string text, int start, int end, Rect bounds) =>
             bounds.Set(0, (int)-Math.Ceiling(TextSize), (int)Math.Ceiling(MeasureText(text.Substring(start, end - start))), 0);
 

@@ -33,7 +33,11 @@ namespace Android.Graphics
 
         public void AddRect(RectF rect, Direction dir) => IsEmpty = false;
 
+        public void AddRect(float left, float top, float right, float bottom, Direction dir) => IsEmpty = false;
+
         public void AddRoundRect(RectF rect, float rx, float ry, Direction dir) => IsEmpty = false;
+
+        public void AddRoundRect(float left, float top, float right, float bottom, float rx, float ry, Direction dir) => IsEmpty = false;
 
         public void AddRoundRect(RectF rect, float[] radii, Direction dir) => IsEmpty = false;
 

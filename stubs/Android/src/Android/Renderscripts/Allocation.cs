@@ -13,5 +13,12 @@ namespace Android.Renderscripts
         public Bitmap Bitmap { get; }
 
         public static Allocation CreateFromBitmap(RenderScript rs, Bitmap b) => new Allocation(b);
+
+        /// <summary>
+        /// The host keeps no pixels, so there is nothing to copy.
+        /// </summary>
+        public void CopyTo(Bitmap b)
+        {
+        }
     }
 }

@@ -612,6 +612,11 @@ namespace Android.Views
 
         public bool VerticalFadingEdgeEnabled { get; set; }
 
+        /// <summary>
+        /// The colour the view is drawn on, which its fading edges fade to; 0 when not one colour.
+        /// </summary>
+        public virtual int SolidColor => 0;
+
         public bool ScrollbarFadingEnabled { get; set; } = true;
 
         public LayerType LayerType { get; private set; }

@@ -71,6 +71,13 @@ namespace Android.Widget
             public long Id { get; }
         }
 
+        public class ItemSelectedEventArgs : ItemClickEventArgs
+        {
+            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) : base(parent, view, position, id)
+            {
+            }
+        }
+
         public class ItemLongClickEventArgs : ItemClickEventArgs
         {
             public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id) : base(parent, view, position, id)

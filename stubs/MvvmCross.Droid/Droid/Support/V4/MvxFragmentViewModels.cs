@@ -1,6 +1,5 @@
 // Stand-in for MvvmCross 5.1 (not served): where a fragment's view model comes from.
 using Android.OS;
-using MvvmCross.Core.Platform;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Core.Views;
 using MvvmCross.Droid.Shared.Fragments;

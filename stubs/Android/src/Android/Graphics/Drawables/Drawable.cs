@@ -48,6 +48,8 @@ namespace Android.Graphics.Drawables
 
         public virtual void SetColorFilter(ColorFilter colorFilter) => ColorFilter = colorFilter;
 
+        public void SetColorFilter(Color color, PorterDuff.Mode mode) => SetColorFilter(new PorterDuffColorFilter(color, mode));
+
         public abstract void Draw(Canvas canvas);
 
         protected virtual void OnBoundsChange(Rect bounds)
