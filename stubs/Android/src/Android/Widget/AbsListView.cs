@@ -35,16 +35,8 @@ namespace Android.Widget
             get => _adapter;
             set
             {
-                if (_adapter is BaseAdapter old)
-                {
-                    old.DataSetChanged -= OnDataSetChanged;
-                }
-
+                BaseAdapter.MoveHandler(_adapter, value, OnDataSetChanged);
                 _adapter = value;
-                if (_adapter is BaseAdapter now)
-                {
-                    now.DataSetChanged += OnDataSetChanged;
-                }
 
                 Populate();
             }

@@ -35,5 +35,21 @@ namespace Android.Widget
         public abstract View GetView(int position, View convertView, ViewGroup parent);
 
         public virtual void NotifyDataSetChanged() => DataSetChanged?.Invoke(this, EventArgs.Empty);
+
+        /// <summary>
+        /// Moves a view's handler of data changes from the adapter it showed to the one it shows now.
+        /// </summary>
+        internal static void MoveHandler(IListAdapter old, IListAdapter now, EventHandler handler)
+        {
+            if (old is BaseAdapter oldAdapter)
+            {
+                oldAdapter.DataSetChanged -= handler;
+            }
+
+            if (now is BaseAdapter newAdapter)
+            {
+                newAdapter.DataSetChanged += handler;
+            }
+        }
     }
 }
