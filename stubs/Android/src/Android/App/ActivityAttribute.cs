@@ -11,6 +11,8 @@ namespace Android.App
 
         public bool MainLauncher { get; set; }
 
+        public bool NoHistory { get; set; }
+
         public string Theme { get; set; }
 
         public ConfigChanges ConfigurationChanges { get; set; }

@@ -31,6 +31,8 @@ namespace Android.Graphics
 
         public void ArcTo(RectF oval, float startAngle, float sweepAngle) => IsEmpty = false;
 
+        public void ArcTo(float left, float top, float right, float bottom, float startAngle, float sweepAngle, bool forceMoveTo) => IsEmpty = false;
+
         public void AddRect(RectF rect, Direction dir) => IsEmpty = false;
 
         public void AddRect(float left, float top, float right, float bottom, Direction dir) => IsEmpty = false;
