@@ -31,9 +31,15 @@ namespace Android.Graphics
 
         public void ArcTo(RectF oval, float startAngle, float sweepAngle) => IsEmpty = false;
 
+        public void ArcTo(float left, float top, float right, float bottom, float startAngle, float sweepAngle, bool forceMoveTo) => IsEmpty = false;
+
         public void AddRect(RectF rect, Direction dir) => IsEmpty = false;
 
+        public void AddRect(float left, float top, float right, float bottom, Direction dir) => IsEmpty = false;
+
         public void AddRoundRect(RectF rect, float rx, float ry, Direction dir) => IsEmpty = false;
+
+        public void AddRoundRect(float left, float top, float right, float bottom, float rx, float ry, Direction dir) => IsEmpty = false;
 
         public void AddRoundRect(RectF rect, float[] radii, Direction dir) => IsEmpty = false;
 
