@@ -34,6 +34,9 @@ namespace CloudService
 
         public List<HearingInstrumentDataModel> HearingInstruments { get; set; } = new List<HearingInstrumentDataModel>();
 
+        /// <summary>What the clinician writes in the chat, one line after another once the phone sees the clinician (lines added later follow).</summary>
+        public List<string> ChatLines { get; set; } = new List<string>();
+
         /// <summary>Set when the clinician has left the session.</summary>
         public bool Ended { get; set; }
     }

@@ -72,6 +72,7 @@ namespace CloudService
         private readonly Dictionary<string, (Func<Call, object> Handler, bool Anonymous)> _routes = new Dictionary<string, (Func<Call, object>, bool)>(StringComparer.OrdinalIgnoreCase);
         private readonly Store _store;
         private readonly SignIn _signIn;
+        private readonly VideoService _video;
 
         public CloudServer(int port, string dataFolder)
         {
@@ -85,6 +86,7 @@ namespace CloudService
             devices.Map(this);
             new RemoteServices(_store, clinic, devices).Map(this);
             new Rendezvous(_store, clinic).Map(this);
+            _video = new VideoService(_store, clinic);
             DataFolder = dataFolder;
         }
 
@@ -129,6 +131,12 @@ namespace CloudService
         private async Task AnswerAsync(HttpListenerContext context)
         {
             var request = context.Request;
+            if (request.IsWebSocketRequest && request.Url.AbsolutePath.Trim('/') == VideoService.Path)
+            {
+                await _video.ServeAsync(context);
+                return;
+            }
+
             var call = new Call
             {
                 Method = request.HttpMethod,

@@ -11,7 +11,7 @@ namespace CloudService
 {
     /// <summary>
     /// The sessions are the clinic's (la/*.json); the events the phone sends are kept with their
-    /// session in the store.
+    /// session in the store, where the video side (VideoService) keeps its signals and end.
     /// </summary>
     internal sealed class Rendezvous
     {
@@ -34,7 +34,7 @@ namespace CloudService
         /// <summary>Live assistance is on for an instrument while a session the clinic offers names it.</summary>
         private object Status(Call call)
         {
-            var sessions = _clinic.Sessions().Where(s => !s.Ended).ToList();
+            var sessions = _clinic.Sessions().Where(s => !_store.HasEnded(s)).ToList();
             return new HIDataModelCollection
             {
                 HIs = Named.Sided(call).Select(hi => new HIDataModel
@@ -57,31 +57,26 @@ namespace CloudService
                 throw CloudError.NotFound("The session is not offered to these instruments");
             }
 
-            var last = _store.SessionEvents.TryGetValue(session.SessionID, out var events) ? events.LastOrDefault() : null;
+            var last = _store.LiveSessions.GetValueOrDefault(session.SessionID)?.Events.LastOrDefault();
             return new TeleAudiologySessionStatus
             {
-                FSWConnectionStatus = session.Ended ? TAFSWConnectionStatus.TAFSWDisconnected : TAFSWConnectionStatus.NIL,
+                FSWConnectionStatus = _store.HasEnded(session) ? TAFSWConnectionStatus.TAFSWDisconnected : TAFSWConnectionStatus.NIL,
                 PatientConnectionStatus = last?.Status ?? TAAppConnectionStatus.NotifyReceived,
                 RejectedReason = last?.RejectedReason ?? TAAppRejectedReasonCode.NIL,
             };
         }
 
-        /// <summary>Keeps the phone's event (call received, accepted, rejected); a session the clinician has left takes none.</summary>
+        /// <summary>Keeps the phone's event (call received, accepted, rejected) with its session; a session that has ended takes none.</summary>
         private object Event(Call call)
         {
             var connection = call.Read<TeleAudiologyConnectionEvent>();
             var session = SessionOf(connection.SessionID);
-            if (session.Ended)
+            if (_store.HasEnded(session))
             {
-                throw new CloudError(HttpStatusCode.Conflict, "SessionEnded", "The clinician has left the session");
+                throw new CloudError(HttpStatusCode.Conflict, "SessionEnded", "The session has ended");
             }
 
-            if (!_store.SessionEvents.TryGetValue(session.SessionID, out var events))
-            {
-                _store.SessionEvents[session.SessionID] = events = new List<TeleAudiologyConnectionEvent>();
-            }
-
-            events.Add(connection);
+            _store.LiveSession(session.SessionID).Events.Add(connection);
             Console.WriteLine("Session {0}: {1} from phone {2}", session.SessionID, connection.Status, connection.DeviceID);
             return Devices.Ok();
         }

@@ -161,8 +161,8 @@ namespace CloudService
 
         public List<Upload> Uploads { get; set; } = new List<Upload>();
 
-        /// <summary>Live-assistance connection events by session id.</summary>
-        public Dictionary<string, List<TeleAudiologyConnectionEvent>> SessionEvents { get; set; } = new Dictionary<string, List<TeleAudiologyConnectionEvent>>();
+        /// <summary>Live-assistance sessions by id: the phone's connection events and signals, the end.</summary>
+        public Dictionary<string, LiveSessionRecord> LiveSessions { get; set; } = new Dictionary<string, LiveSessionRecord>();
 
         private string StorePath => Path.Combine(_folder, "store.json");
 
@@ -196,6 +196,13 @@ namespace CloudService
             Uploads.Add(upload);
             return upload;
         }
+
+        public LiveSessionRecord LiveSession(string sessionId) =>
+            LiveSessions.TryGetValue(sessionId, out var record) ? record : LiveSessions[sessionId] = new LiveSessionRecord();
+
+        /// <summary>A session ends when the clinic's file says so or once the phone has left it.</summary>
+        public bool HasEnded(LiveAssistanceSession session) =>
+            session.Ended || (LiveSessions.TryGetValue(session.SessionID, out var record) && record.Ended != null);
 
         public Patient PatientOf(IEnumerable<string> hiids)
         {
