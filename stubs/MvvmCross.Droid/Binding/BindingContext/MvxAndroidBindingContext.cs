@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Android.Content;
 using Android.Views;
 using MvvmCross.Binding.BindingContext;
+using MvvmCross.Binding.Droid.Binders;
 using MvvmCross.Binding.Droid.Views;
 
 namespace MvvmCross.Binding.Droid.BindingContext
@@ -18,8 +19,9 @@ namespace MvvmCross.Binding.Droid.BindingContext
     }
 
     /// <summary>
-    /// Inflates with the holder's layout inflater; while it does, it is the current binding
-    /// context (MvxAndroidBindingContextHelpers.Current), so views made by the inflation can join it.
+    /// Inflates in the context of the holder's layout inflater, binding each view's MvxBind
+    /// (MvxLayoutInflater); while it does, it is the current binding context
+    /// (MvxAndroidBindingContextHelpers.Current), so views made by the inflation can join it.
     /// </summary>
     public class MvxAndroidBindingContext : MvxBindingContext, IMvxAndroidBindingContext
     {
@@ -41,7 +43,7 @@ namespace MvvmCross.Binding.Droid.BindingContext
 
         public View BindingInflate(int resourceId, ViewGroup viewGroup, bool attachToParent)
         {
-            var inflater = LayoutInflaterHolder?.LayoutInflater ?? LayoutInflater.From(DroidContext);
+            var inflater = new MvxLayoutInflater((LayoutInflaterHolder?.LayoutInflater ?? LayoutInflater.From(DroidContext)).Context, this);
             MvxAndroidBindingContextHelpers.Push(this);
             try
             {

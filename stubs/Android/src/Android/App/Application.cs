@@ -14,12 +14,15 @@ using Android.Runtime;
 namespace Android.App
 {
     /// <summary>
-    /// Holds what every context of the process shares. Preferences are kept in memory for the life
-    /// of the process.
+    /// Holds what every context of the process shares. The app's files, cache and preferences are
+    /// kept under the data folder the host sets, so a later start finds what an earlier one wrote;
+    /// without one, files go to a folder of the package under the user's local data and
+    /// preferences are kept in memory for the life of the process.
     /// </summary>
     public class Application : ContextWrapper
     {
         private static Application _context;
+        private static string _dataFolder;
 
         private readonly Dictionary<string, ISharedPreferences> _preferences = new Dictionary<string, ISharedPreferences>();
         private readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> _receivers = new List<(BroadcastReceiver, IntentFilter)>();
@@ -80,6 +83,30 @@ namespace Android.App
                 return _context;
             }
         }
+
+        /// <summary>
+        /// The app's data folder on this host (files/, cache/, shared_prefs/), set by the host
+        /// before it makes the application. As on Xamarin.Android, HOME then names the files
+        /// folder, which .NET's personal folder is.
+        /// </summary>
+        public static string DataFolder
+        {
+            get => _dataFolder;
+            set
+            {
+                _dataFolder = value;
+                if (value != null)
+                {
+                    Directory.CreateDirectory(Path.Combine(value, "files"));
+                    Environment.SetEnvironmentVariable("HOME", Path.Combine(value, "files"));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The application made so far, if any (Context makes a plain one when there is none).
+        /// </summary>
+        internal static Application Current => _context;
 
         public override Context ApplicationContext => this;
 
@@ -209,16 +236,16 @@ namespace Android.App
         }
 
         /// <summary>
-        /// The host has no manifest; the package is named after the namespace of the application
-        /// class, in lower case.
+        /// The package the app's manifest names; without one, the namespace of the application
+        /// class in lower case.
         /// </summary>
-        public override string PackageName => (GetType().Namespace ?? GetType().Name).ToLowerInvariant();
+        public override string PackageName => ResourceTable.App.PackageName ?? (GetType().Namespace ?? GetType().Name).ToLowerInvariant();
 
         public override Java.IO.File FilesDir => Folder("files");
 
         private Java.IO.File Folder(string name)
         {
-            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), PackageName, name);
+            var path = Path.Combine(_dataFolder ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), PackageName), name);
             Directory.CreateDirectory(path);
             return new Java.IO.File(path);
         }
@@ -229,7 +256,7 @@ namespace Android.App
             {
                 if (!_preferences.TryGetValue(name, out var preferences))
                 {
-                    preferences = new SharedPreferencesImpl();
+                    preferences = new SharedPreferencesImpl(_dataFolder == null ? null : Path.Combine(_dataFolder, "shared_prefs", name + ".xml"));
                     _preferences.Add(name, preferences);
                 }
 

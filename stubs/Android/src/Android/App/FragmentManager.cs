@@ -27,6 +27,26 @@ namespace Android.App
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
+        /// <summary>
+        /// A fragment that a layout names is added at once with the element's id; its view takes
+        /// the element's place.
+        /// </summary>
+        internal View AddFromLayout(Fragment fragment, int id, ViewGroup parent)
+        {
+            fragment.Id = id;
+            fragment.Activity = _activity;
+            _fragments.Add(fragment);
+            fragment.OnAttach(_activity);
+            fragment.OnCreate(null);
+            fragment.View = fragment.OnCreateView(LayoutInflater.From(_activity), parent, null);
+            if (fragment.View != null)
+            {
+                fragment.View.Id = id;
+            }
+
+            return fragment.View;
+        }
+
         internal void Replace(int containerViewId, Fragment fragment)
         {
             var container = _activity.FindViewById(containerViewId) as ViewGroup;

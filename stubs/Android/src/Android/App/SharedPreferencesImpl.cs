@@ -1,12 +1,57 @@
 // Stand-in for Mono.Android (not served): the host's store behind Android.Content.ISharedPreferences.
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Android.Content;
 
 namespace Android.App
 {
+    /// <summary>
+    /// With a file, the values are read from it when made and written to it on each commit, as
+    /// Android's shared_prefs/NAME.xml: &lt;map&gt; of string, int, long and boolean entries.
+    /// </summary>
     internal sealed class SharedPreferencesImpl : ISharedPreferences
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+        private readonly string _file;
+
+        public SharedPreferencesImpl(string file)
+        {
+            _file = file;
+            if (file == null || !File.Exists(file))
+            {
+                return;
+            }
+
+            foreach (var entry in XDocument.Load(file).Root.Elements())
+            {
+                var value = (string)entry.Attribute("value");
+                _values[(string)entry.Attribute("name")] = entry.Name.LocalName switch
+                {
+                    "int" => int.Parse(value, CultureInfo.InvariantCulture),
+                    "long" => long.Parse(value, CultureInfo.InvariantCulture),
+                    "boolean" => bool.Parse(value),
+                    _ => entry.Value,
+                };
+            }
+        }
+
+        private void Save()
+        {
+            if (_file == null)
+            {
+                return;
+            }
+
+            var map = new XElement("map", _values.Select(v => v.Value is string text
+                ? new XElement("string", new XAttribute("name", v.Key), text)
+                : new XElement(v.Value is int ? "int" : v.Value is long ? "long" : "boolean", new XAttribute("name", v.Key),
+                    new XAttribute("value", v.Value is bool flag ? (flag ? "true" : "false") : ((System.IFormattable)v.Value).ToString(null, CultureInfo.InvariantCulture)))));
+            Directory.CreateDirectory(Path.GetDirectoryName(_file));
+            new XDocument(map).Save(_file);
+        }
 
         public IDictionary<string, object> All
         {
@@ -86,6 +131,8 @@ namespace Android.App
                             _preferences._values[change.Key] = change.Value;
                         }
                     }
+
+                    _preferences.Save();
                 }
 
                 _changes.Clear();

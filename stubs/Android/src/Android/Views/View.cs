@@ -34,15 +34,50 @@ namespace Android.Views
 
         public View(Context context, IAttributeSet attrs) : this(context)
         {
+            ReadAttributes(attrs);
         }
 
         public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context)
         {
+            ReadAttributes(attrs);
         }
 
         public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context)
         {
+            ReadAttributes(attrs);
         }
+
+        /// <summary>
+        /// A layout's android:id, android:visibility and android:background.
+        /// </summary>
+        private void ReadAttributes(IAttributeSet attrs)
+        {
+            if (!(attrs is XmlAttributeSet xml))
+            {
+                return;
+            }
+
+            var table = Resources.Table;
+            if (xml.Android("id") != null)
+            {
+                Id = table.Resolve(xml.Android("id"));
+            }
+
+            if (xml.Android("visibility") != null)
+            {
+                _visibility = VisibilityOf(xml.Android("visibility"));
+            }
+
+            if (xml.Android("background") != null)
+            {
+                _background = Resources.GetDrawable(table.Resolve(xml.Android("background")), null);
+            }
+        }
+
+        internal static ViewStates VisibilityOf(string value) =>
+            value == "gone" ? ViewStates.Gone : value == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
+
+        internal void DispatchFinishInflate() => OnFinishInflate();
 
         protected View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {

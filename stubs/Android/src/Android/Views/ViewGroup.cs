@@ -162,7 +162,7 @@ namespace Android.Views
 
         protected virtual LayoutParams GenerateLayoutParams(LayoutParams p) => p == null ? GenerateDefaultLayoutParams() : new LayoutParams(p);
 
-        public virtual LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
+        public virtual LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
 
         protected abstract override void OnLayout(bool changed, int l, int t, int r, int b);
 
@@ -287,8 +287,21 @@ namespace Android.Views
             {
             }
 
+            /// <summary>
+            /// A layout's android:layout_width and android:layout_height.
+            /// </summary>
             public LayoutParams(Context c, IAttributeSet attrs) : this(WrapContent, WrapContent)
             {
+                Width = Size(c, attrs, "layout_width");
+                Height = Size(c, attrs, "layout_height");
+            }
+
+            private static int Size(Context c, IAttributeSet attrs, string name)
+            {
+                var value = (attrs as XmlAttributeSet)?.Android(name);
+                return value == null || value == "wrap_content" ? WrapContent
+                    : value == "match_parent" || value == "fill_parent" ? MatchParent
+                    : (int)c.Resources.Dimension(value);
             }
 
             public int Width { get; set; }

@@ -19,6 +19,11 @@ namespace Android.Views
         public ViewStub(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             Visibility = ViewStates.Gone;
+            if (attrs is XmlAttributeSet xml)
+            {
+                LayoutResource = Resources.Table.Resolve(xml.Android("layout"));
+                InflatedId = xml.Android("inflatedId") != null ? Resources.Table.Resolve(xml.Android("inflatedId")) : NoId;
+            }
         }
 
         public int LayoutResource { get; set; }

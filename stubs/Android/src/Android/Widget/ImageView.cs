@@ -20,6 +20,11 @@ namespace Android.Widget
 
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
+            // A layout's android:src.
+            if ((attrs as XmlAttributeSet)?.Android("src") is string src)
+            {
+                Drawable = Resources.GetDrawable(Resources.Table.Resolve(src), null);
+            }
         }
 
         public ImageView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)

@@ -19,6 +19,10 @@ namespace Android.Widget
 
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs)
         {
+            if ((attrs as XmlAttributeSet)?.Android("orientation") == "vertical")
+            {
+                Orientation = Orientation.Vertical;
+            }
         }
 
         public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)

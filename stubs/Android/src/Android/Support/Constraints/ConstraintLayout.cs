@@ -6,6 +6,7 @@ using Android.Util;
 
 namespace Android.Support.Constraints
 {
+    [Register("android/support/constraint/ConstraintLayout")]
     public class ConstraintLayout : Android.Views.ViewGroup
     {
         public ConstraintLayout(Context context) : base(context)

@@ -24,6 +24,12 @@ namespace Android.Support.Constraints
         public void Clone(ConstraintLayout constraintLayout) =>
             _connections = new Dictionary<(int, int), (int, int)>(constraintLayout.Connections);
 
+        /// <summary>
+        /// The connections of the constraint layout at the root of a layout resource.
+        /// </summary>
+        public void Clone(Content.Context context, int constraintLayoutId) =>
+            Clone((ConstraintLayout)Views.LayoutInflater.From(context).Inflate(constraintLayoutId, null));
+
         public void Connect(int startID, int startSide, int endID, int endSide) => _connections[(startID, startSide)] = (endID, endSide);
 
         public void Clear(int viewId, int anchor) => _connections.Remove((viewId, anchor));
