@@ -25,7 +25,7 @@ namespace Android.Support.Constraints
             _connections = new Dictionary<(int, int), (int, int)>(constraintLayout.Connections);
 
         /// <summary>
-        /// The connections of the constraint layout at the root of a layout resource.
+        /// The connections of the constraint layout that the layout resource holds.
         /// </summary>
         public void Clone(Content.Context context, int constraintLayoutId) =>
             Clone((ConstraintLayout)Views.LayoutInflater.From(context).Inflate(constraintLayoutId, null));
