@@ -7,6 +7,13 @@ namespace Gandalf
     {
         Undefined = -1,
         Light,
-        Dark
+        Dark,
+        // The Android screens' names: the main screen's dark home tabs and its gray (light) other
+        // tabs, a highlighted button on a light screen, the white-on-brand what's-new pages.
+        light = Light,
+        HomeColors = Dark,
+        GrayColors = Light,
+        Highlighted = Light,
+        TerraPurpleWhite = Dark
     }
 }

@@ -8,6 +8,10 @@ namespace Gandalf
         None,
         NotKnown,
         AuthorizationFailure,
-        NoNetwork
+        NoNetwork,
+        // The names the Android session's error mapping uses.
+        InvalidToken = AuthorizationFailure,
+        ConnectionError = NoNetwork,
+        GeneralError = NotKnown
     }
 }

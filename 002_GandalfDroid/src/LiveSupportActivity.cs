@@ -24,7 +24,6 @@ using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Plugins.Color.Droid;
 using MvvmCross.Plugins.Visibility;
 using MvvmCross.Platform;
-using Tracking.Gandalf;
 using System.Threading.Tasks;
 using Java.Lang;
 using Common.Logging;

@@ -18,7 +18,7 @@ namespace Gandalf.Droid {
 			}
 		}
 		
-		public class Integer {
+		public partial class Integer {
 			
 			public const int abc_config_activityDefaultDur = 2131296256;
 			public const int abc_config_activityShortDur = 2131296257;
@@ -60,7 +60,7 @@ namespace Gandalf.Droid {
 			}
 		}
 		
-		public class Interpolator {
+		public partial class Interpolator {
 			
 			public const int mtrl_fast_out_linear_in = 2131361792;
 			public const int mtrl_fast_out_slow_in = 2131361793;
@@ -75,7 +75,7 @@ namespace Gandalf.Droid {
 			}
 		}
 		
-		public class Layout {
+		public partial class Layout {
 			
 			public const int abc_action_bar_title_item = 2131427328;
 			public const int abc_action_bar_up_container = 2131427329;
@@ -260,7 +260,7 @@ namespace Gandalf.Droid {
 			}
 		}
 		
-		public class Mipmap {
+		public partial class Mipmap {
 			
 			public const int app_icon_back = 2131492864;
 			public const int app_icon_front = 2131492865;
@@ -274,7 +274,7 @@ namespace Gandalf.Droid {
 			}
 		}
 		
-		public class Raw {
+		public partial class Raw {
 			
 			public const int notification = 2131558400;
 			public const int startsound = 2131558401;
@@ -287,7 +287,7 @@ namespace Gandalf.Droid {
 			}
 		}
 		
-		public class String {
+		public partial class String {
 			
 			public const int abc_action_bar_home_description = 2131623936;
 			public const int abc_action_bar_up_description = 2131623937;

@@ -12,7 +12,7 @@ namespace Gandalf.Classes
         /// <summary>
         /// extras may be null; playSound is on by default.
         /// </summary>
-        void SendLocalNotification(string title, string subtitle, string body, LocalNotificationIdentifier identifier, bool playSound = true, Dictionary<string,string> extras = null);
+        void SendLocalNotification(string title, string subtitle, string body, LocalNotificationIdentifier identifier, bool playSound = true, Dictionary<string,string> extras = null, double? delay = null);
 
         event LocalNotificationTapped OnLiveAssistanceChatMessageLocalNotificationTapped;
         void RaiseLiveAssistanceChatMessageLocalNotificationTappedEvent();

@@ -11,7 +11,6 @@ namespace Gandalf.Droid.Extensions
     using MvvmCross.Platform;
     using MvvmCross.Platform.Platform;
 
-    using Resources.Smart;
 
     public static class ContextExtensions
     {

@@ -8,9 +8,8 @@ namespace Gandalf.Droid.Extensions
     using Android.Text;
     using Android.Util;
 
-    using Common.Logging;
+    using global::Common.Logging;
 
-    using Resources.Smart;
 
     public static class TextPaintExtensions
     {

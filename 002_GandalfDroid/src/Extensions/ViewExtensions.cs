@@ -9,7 +9,7 @@ namespace Gandalf.Droid.Extensions
 
     using Gandalf.Helpers;
 
-    using Common.Logging;
+    using global::Common.Logging;
 
     using Java.Lang;
     using Java.Lang.Reflect;

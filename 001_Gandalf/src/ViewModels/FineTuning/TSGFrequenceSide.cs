@@ -7,6 +7,8 @@ namespace Gandalf.ViewModels.FineTuning
     {
         Left,
         Right,
-        Both
+        Both,
+        // The tinnitus noise view's name for both sides.
+        AllSides = Both
     }
 }

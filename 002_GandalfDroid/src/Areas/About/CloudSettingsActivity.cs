@@ -6,7 +6,6 @@ using Android.Widget;
 using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.Activities;
 using Gandalf.Droid.Shared.ViewControls;
-using Gandalf.Droid.Shared.ViewControls.Sections;
 using Gandalf.ViewModels.More;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;

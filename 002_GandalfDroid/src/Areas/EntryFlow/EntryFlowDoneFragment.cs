@@ -2,7 +2,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Gandalf.Droid.Areas.Progress;
 using Gandalf.Droid.Shared.Base;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.ViewModels.EntryFlow;

@@ -10,15 +10,10 @@ using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Core.ViewModels;
 using Gandalf.Droid.Shared.ViewControls;
-using Gandalf.Droid.Model;
 using System;
 using Gandalf.Droid.Shared.Activities;
 using Gandalf.ViewModels.EntryFlow;
-using Gandalf.Droid.Shared.Views;
 using Gandalf.Droid.Extensions;
-using Gandalf.ViewModels.Support;
-using Gandalf.ViewModels.Support.Factory;
-using Gandalf.ViewModels.Support.Contracts;
 
 namespace Gandalf.Droid.Areas.EntryFlow
 {

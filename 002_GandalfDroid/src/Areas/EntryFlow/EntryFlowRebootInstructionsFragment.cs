@@ -1,6 +1,5 @@
 using Android.Runtime;
 using Android.Views;
-using Gandalf.Droid.Areas.Progress;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.ViewModels.EntryFlow;
 using MvvmCross.Binding.BindingContext;

@@ -9,7 +9,6 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using Gandalf.Classes;
 using Gandalf.Droid.Extensions;
-using Gandalf.Droid.Resources;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.Droid.Shared.ViewControls.SegmentedControl;
 using Gandalf.ViewModels;

@@ -2,7 +2,6 @@ using Android.Runtime;
 using Android.Views;
 using MvvmCross.Droid.Shared.Attributes;
 using MvvmCross.Droid.Support.V4;
-using Gandalf.Droid.Areas.BottomMenu;
 using Gandalf.ViewModels;
 
 namespace Gandalf.Droid.Areas.Home

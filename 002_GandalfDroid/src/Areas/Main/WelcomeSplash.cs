@@ -12,7 +12,6 @@ using Android.Views;
 using Resources;
 using Gandalf.Droid.Extensions;
 using Java.Util;
-using CyveZo.XPlatform.CloudCommonData.Models.ProgramRecipe;
 using Android.Icu.Lang;
 using Android.Support.Percent;
 using FFImageLoading.Work;

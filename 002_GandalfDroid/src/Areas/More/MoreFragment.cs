@@ -18,7 +18,6 @@ using Gandalf.ViewModels;
 using Gandalf.Droid.Shared.Base;
 using Gandalf.Droid.Shared.ViewControls.MenuList;
 using Gandalf.Droid.Shared.ViewControls;
-using Gandalf.Droid.Shared.Listeners;
 using Gandalf.Classes;
 using Gandalf.ViewModels.More;
 using Gandalf.ViewModels.Terms;

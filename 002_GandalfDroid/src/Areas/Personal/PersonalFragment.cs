@@ -17,7 +17,7 @@ namespace Gandalf.Droid.Areas.Personal
     [Android.Runtime.Register("gandalf.droid.areas.personal.PersonalFragment")]
     public class PersonalFragment : BaseSlideInOutFragment<PersonalViewModel>
     {
-        private Common.INetworkMonitor _networkMonitor;
+        private global::Common.INetworkMonitor _networkMonitor;
 
         /// <summary>
         /// The network monitor is fetched once as a singleton when the fragment is constructed, so
@@ -25,7 +25,7 @@ namespace Gandalf.Droid.Areas.Personal
         /// </summary>
         public PersonalFragment()
         {
-            _networkMonitor = Mvx.GetSingleton<Common.INetworkMonitor>();
+            _networkMonitor = Mvx.GetSingleton<global::Common.INetworkMonitor>();
         }
 
         public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Android.OS.Bundle savedInstanceState)

@@ -2,12 +2,10 @@ using Android.Content;
 using Android.Content.Res;
 using Android.Views;
 using Android.Widget;
-using Gandalf.Droid.Presentation;
 using Gandalf.Droid.Shared.TalriVia;
 using Gandalf.Droid.Shared.Graphics;
 using Gandalf.ViewModels.TestPage;
 using MvvmCross.Binding.BindingContext;
-using CyveZo.App.Common.Localization;
 using Color = Android.Graphics.Color;
 
 namespace Gandalf.Droid.Areas.TestPage

@@ -6,7 +6,6 @@ using Gandalf.Droid.Shared;
 using Gandalf.Droid.Shared.TalriVia.ViewPager;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.Droid.Shared.ViewPagerTransformers;
-using Gandalf.Shared;
 using Gandalf.ViewModels.WhatsNew;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.ExtensionMethods;

@@ -7,7 +7,7 @@ namespace Gandalf.Droid.Cross.Android10Fix
     /// Typed view-model access for FixedMvxActivity. The getter casts, so a base view model of
     /// another type throws InvalidCastException.
     /// </summary>
-    public abstract class FixedMvxActivity<TViewModel> : FixedMvxActivity, IMvxAndroidView<TViewModel>
+    public abstract class FixedMvxActivity<TViewModel> : FixedMvxFragmentActivity, IMvxAndroidView<TViewModel>
         where TViewModel : class, IMvxViewModel
     {
         public new TViewModel ViewModel

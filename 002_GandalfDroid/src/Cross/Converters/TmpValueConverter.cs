@@ -4,7 +4,6 @@ using MvvmCross.Platform.Converters;
 using Android.Graphics.Drawables;
 using Android.App;
 using Gandalf.ViewModels.Common;
-using Gandalf.Droid.Configuration;
 using Gandalf.Droid.Shared.Graphics;
 
 namespace Gandalf.Droid.Cross.Converters

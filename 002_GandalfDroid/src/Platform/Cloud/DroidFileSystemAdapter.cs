@@ -8,7 +8,7 @@ namespace Gandalf.Droid.Platform.Cloud
     /// an absolute path is not confined, because Path.Combine returns an absolute second argument
     /// unchanged.
     /// </summary>
-    public class DroidFileSystemAdapter : global::Cloud.IFileSystemAdapter
+    public class DroidFileSystemAdapter : global::Persistence.IFileSystemAdapter
     {
         public void WriteText(string fileName, string text)
         {
@@ -27,6 +27,32 @@ namespace Gandalf.Droid.Platform.Cloud
             }
 
             return File.ReadAllText(filePath);
+        }
+
+        public void WriteAllBytes(string fileName, byte[] data)
+        {
+            File.WriteAllBytes(GetFilePath(fileName), data);
+        }
+
+        public byte[] ReadAllBytes(string fileName)
+        {
+            var filePath = GetFilePath(fileName);
+            return File.Exists(filePath) ? File.ReadAllBytes(filePath) : null;
+        }
+
+        public bool Exists(string fileName)
+        {
+            return File.Exists(GetFilePath(fileName));
+        }
+
+        public void Delete(string fileName)
+        {
+            File.Delete(GetFilePath(fileName));
+        }
+
+        public string GetFullPath(string fileName)
+        {
+            return GetFilePath(fileName);
         }
 
         private static string GetFilePath(string fileName)

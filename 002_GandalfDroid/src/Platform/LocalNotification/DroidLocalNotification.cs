@@ -12,7 +12,6 @@ using Gandalf.Droid.Extensions;
 using Android.Support.V4.App;
 using Plugin.CurrentActivity;
 using Gandalf.Droid.Areas.Personal.LiveSupport;
-using Model.Enums;
 
 namespace Gandalf.Droid.Platform.LocalNotification
 {

@@ -1,4 +1,4 @@
-using Common.Logging;
+using global::Common.Logging;
 using NLog;
 using Persistence;
 
@@ -10,18 +10,18 @@ namespace Gandalf.Droid.Platform.Logging
         /// Maps the shared log level onto NLog. All maps to Off here, because ConfigureLog treats
         /// All as the switch that disables logging. Unknown values also fall back to Off.
         /// </summary>
-        public static NLog.LogLevel ToNLogLevel(this Common.Logging.LogLevel level)
+        public static NLog.LogLevel ToNLogLevel(this global::Common.Logging.LogLevel level)
         {
             switch (level)
             {
                 // All means "no logging" in this app, not "log everything".
-                case Common.Logging.LogLevel.All: return NLog.LogLevel.Off;
-                case Common.Logging.LogLevel.Trace: return NLog.LogLevel.Trace;
-                case Common.Logging.LogLevel.Debug: return NLog.LogLevel.Debug;
-                case Common.Logging.LogLevel.Info: return NLog.LogLevel.Info;
-                case Common.Logging.LogLevel.Warn: return NLog.LogLevel.Warn;
-                case Common.Logging.LogLevel.Error: return NLog.LogLevel.Error;
-                case Common.Logging.LogLevel.Fatal: return NLog.LogLevel.Fatal;
+                case global::Common.Logging.LogLevel.All: return NLog.LogLevel.Off;
+                case global::Common.Logging.LogLevel.Trace: return NLog.LogLevel.Trace;
+                case global::Common.Logging.LogLevel.Debug: return NLog.LogLevel.Debug;
+                case global::Common.Logging.LogLevel.Info: return NLog.LogLevel.Info;
+                case global::Common.Logging.LogLevel.Warn: return NLog.LogLevel.Warn;
+                case global::Common.Logging.LogLevel.Error: return NLog.LogLevel.Error;
+                case global::Common.Logging.LogLevel.Fatal: return NLog.LogLevel.Fatal;
                 default: return NLog.LogLevel.Off;
             }
         }

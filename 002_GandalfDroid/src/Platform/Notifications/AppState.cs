@@ -10,7 +10,7 @@ namespace Gandalf.Droid.Platform.Notifications
     /// </summary>
     public static class AppState
     {
-        static readonly Common.Logging.ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger(typeof(AppState));
+        static readonly global::Common.Logging.ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger(typeof(AppState));
 
         public static bool IsInForeground(Context context)
         {

@@ -12,7 +12,7 @@ namespace Gandalf.Droid.Platform.Notifications
     /// </summary>
     public class DroidROSIntentNotification : IApplicationStateReporter
     {
-        static readonly Common.Logging.ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger<DroidROSIntentNotification>();
+        static readonly global::Common.Logging.ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger<DroidROSIntentNotification>();
 
         private bool _didReceiveIntentNotification = false;
 

@@ -20,7 +20,6 @@ using OSBuild = Android.OS.Build;
 using Gandalf.Droid.Platform.VoIP;
 using System.Globalization;
 
-using TracingMvxExtensions = CyveZo.App.Tracing.MvxExtensions;
 
 namespace Gandalf.Droid.Platform.Notifications
 {
@@ -33,7 +32,7 @@ namespace Gandalf.Droid.Platform.Notifications
     [IntentFilter(new[] { "com.google.firebase.MESSAGING_EVENT" })]
     public class NotificationFirebaseListenerService : FirebaseMessagingService, IApplicationStateReporter
     {
-        static readonly Common.Logging.ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger<NotificationFirebaseListenerService>();
+        static readonly global::Common.Logging.ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger<NotificationFirebaseListenerService>();
         // Resolved once when the type is first touched, so the service type must not be loaded
         // before the Mvx container is set up.
         static readonly global::Persistence.IPersistenceManager _persistenceManager = Mvx.Resolve<global::Persistence.IPersistenceManager>();
@@ -193,7 +192,7 @@ namespace Gandalf.Droid.Platform.Notifications
             || string.IsNullOrEmpty(voipNotificationInfo.CallerName)
             || string.IsNullOrEmpty(voipNotificationInfo.ApiKey))
             {
-                TracingMvxExtensions.GetEvent<CyveZo.App.Tracking.Gandalf.Events.ILiveAssistanceEvent>(Mvx.Resolve<CyveZo.App.Tracking.ITracker>()).InvalidNotificationReceived(
+                Mvx.Resolve<CyveZo.App.Tracking.ITracker>().GetEvent<CyveZo.App.Tracking.Gandalf.Events.ILiveAssistanceEvent>().InvalidNotificationReceived(
                                     sessionIdIsNull: voipNotificationInfo.SessionId == null,
                                     tokenIdIsNull: voipNotificationInfo.TokenId == null,
                                     hasVideoIsNull: voipNotificationInfo.HasVideoObj == null,
@@ -450,7 +449,7 @@ namespace Gandalf.Droid.Platform.Notifications
 
                             TrackRejectedCall(CyveZo.XPlatform.CloudCommonData.TAAppRejectedReasonCode.TAAppRejectedReasonNoAnswer);
 
-                            TracingMvxExtensions.GetEvent<CyveZo.App.Tracking.Gandalf.Events.ILiveAssistanceEvent>(tracker).SessionStarted(successful: false,
+                            tracker.GetEvent<CyveZo.App.Tracking.Gandalf.Events.ILiveAssistanceEvent>().SessionStarted(successful: false,
                                                          resultDescription: "TimedOut",
                                                          servicePackageId: null,
                                                          rating: null,
@@ -537,12 +536,12 @@ namespace Gandalf.Droid.Platform.Notifications
             switch (reasonCode)
             {
                 case CyveZo.XPlatform.CloudCommonData.TAAppRejectedReasonCode.TAAppRejectedReasonNoAnswer:
-                    TracingMvxExtensions.GetEvent<CyveZo.App.Tracking.Gandalf.Events.ILiveAssistanceEvent>(_tracker).SessionNotAnswered();
+                    _tracker.GetEvent<CyveZo.App.Tracking.Gandalf.Events.ILiveAssistanceEvent>().SessionNotAnswered();
                     break;
                 case CyveZo.XPlatform.CloudCommonData.TAAppRejectedReasonCode.TAAppRejectedReasonSystemPermission:
                     // Each flag is true when that permission is not granted at the moment this
                     // runs.
-                    TracingMvxExtensions.GetEvent<CyveZo.App.Tracking.Gandalf.Events.ILiveAssistanceEvent>(_tracker).CallRejectedDueToPermissions(
+                    _tracker.GetEvent<CyveZo.App.Tracking.Gandalf.Events.ILiveAssistanceEvent>().CallRejectedDueToPermissions(
                                             ((int)Android.App.Application.Context.CheckSelfPermission(Android.Manifest.Permission.RecordAudio)) != (int)Android.Content.PM.Permission.Granted,
                                             ((int)Android.App.Application.Context.CheckSelfPermission(Android.Manifest.Permission.Camera)) != (int)Android.Content.PM.Permission.Granted,
                                             ((int)Android.App.Application.Context.CheckSelfPermission(Android.Manifest.Permission.ManageOwnCalls)) != (int)Android.Content.PM.Permission.Granted);

@@ -4,7 +4,6 @@ using Android.Content;
 using Android.Util;
 using Firebase.Iid;
 using Gandalf.Droid.Platform.Cloud;
-using Model.HearingInstrumentCheckerJSON;
 
 namespace Gandalf.Droid.Platform.Notifications
 {

@@ -9,7 +9,6 @@ using Firebase.Iid;
 using Gandalf.Extensions;
 
 using Cloud;
-using Cloud.Classes;
 
 
 namespace Gandalf.Droid.Platform.Notifications
@@ -21,7 +20,7 @@ namespace Gandalf.Droid.Platform.Notifications
     [Service(Permission = "android.permission.BIND_JOB_SERVICE", Exported = true)]
     public class RegistrationScheduler : Android.Support.V4.App.JobIntentService
     {
-        static readonly Common.Logging.ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger<RegistrationScheduler>();
+        static readonly global::Common.Logging.ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger<RegistrationScheduler>();
 
         const int RegistrationJobId = 1000;
 

@@ -8,7 +8,7 @@ using Common.Logging;
 using Gandalf.Helpers;
 using Gandalf.Managers.VoipManager;
 using MvvmCross.Platform;
-using CyveZo.App.Common;
+using Common;
 using CyveZo.App.Tracking;
 using CyveZo.App.Tracking.Gandalf.Events;
 using Application = Android.App.Application;

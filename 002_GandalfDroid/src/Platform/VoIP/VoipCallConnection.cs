@@ -10,8 +10,8 @@ using Gandalf.Droid.Platform.Notifications;
 
 using MvvmCross.Platform;
 
-using CyveZo.App.Common;
-using CyveZo.App.Model;
+using Common;
+using Model;
 
 namespace Gandalf.Droid.Platform.VoIP
 {

@@ -6,7 +6,6 @@ using MvvmCross.Core.ViewModels;
 using MvvmCross.Droid.Support.V4;
 using Gandalf.Droid.Extensions;
 using MvvmCross.Droid.Shared.Presenter;
-using Resource = Gandalf.Droid.Resources.Resource;
 
 
 namespace Gandalf.Droid.Shared.Base

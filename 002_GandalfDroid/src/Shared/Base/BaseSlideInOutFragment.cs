@@ -3,7 +3,6 @@ using Android.Support.V4.View;
 using Android.Views;
 using Android.Views.Animations;
 using Gandalf.Droid.Extensions;
-using Gandalf.Droid.Resources;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Droid.Support.V4;
 using MvvmCross.Droid.Shared.Presenter;

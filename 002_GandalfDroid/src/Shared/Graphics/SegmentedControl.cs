@@ -10,8 +10,6 @@ using Android.Widget;
 using A = Android;
 using Common;
 using Gandalf.Classes;
-using Gandalf.Core;
-using Gandalf.Core.Extensions;
 using Gandalf.Droid.Extensions;
 using Gandalf.ViewModels.Common;
 using MvvmCross.Binding.Attributes;

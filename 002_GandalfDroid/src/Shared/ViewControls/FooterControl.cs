@@ -9,7 +9,6 @@ using Gandalf.Droid.Cross.Bindings;
 using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.Factories;
 using Gandalf.Droid.Shared.ViewControls.Base;
-using Gandalf.Droid.Shared.ViewControls.Container;
 using Gandalf.ViewModels.Common;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Platform.WeakSubscription;

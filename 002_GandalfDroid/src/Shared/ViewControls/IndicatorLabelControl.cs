@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Runtime;
 using Android.Util;
 using Android.Views;
-using Gandalf.Droid.Resources;
 using Gandalf.Droid.Shared.ViewControls.Base;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Core.ViewModels;

@@ -8,6 +8,9 @@ namespace Gandalf.ViewModels.Common.Pages
     {
         Hidden,
         Shrinked,
-        Expanded
+        Expanded,
+        // The Android card's names: at rest, and shrunk while dragged open.
+        Normal = Hidden,
+        Drag = Shrinked
     }
 }

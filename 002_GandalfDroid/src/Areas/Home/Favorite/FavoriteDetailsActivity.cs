@@ -7,7 +7,6 @@ using Android.Runtime;
 using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
-using Gandalf.Areas.Favorites;
 using Gandalf.Droid.Platform.PlayService;
 using Gandalf.Droid.Shared.TalriVia;
 using Gandalf.Droid.Shared.TalriVia.ExpandCollapse;

@@ -3,12 +3,10 @@ using Android.OS;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using Gandalf.Droid.Adapters;
 using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.TalriVia;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.ViewModels.Common;
-using Gandalf.XPlatform.Shared.Adapters;
 using MvvmCross.Binding.BindingContext;
 
 namespace Gandalf.Droid.Areas.Home.Favorite

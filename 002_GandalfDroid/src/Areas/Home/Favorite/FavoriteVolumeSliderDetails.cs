@@ -4,7 +4,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Gandalf.Droid.Extensions;
-using Gandalf.Droid.Resources;
 using Gandalf.Droid.Shared.TalriVia;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.ViewModels.Favorites;

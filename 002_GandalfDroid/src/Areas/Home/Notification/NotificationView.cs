@@ -10,7 +10,6 @@ using Android.Support.Design.Widget;
 using Gandalf.ViewModels.Common;
 using MvvmCross.Platform;
 using MvvmCross.Platform.Platform;
-using Gandalf.Droid.VersionSpecific;
 using Gandalf.Droid.Extensions;
 using MvvmCross.Droid.Shared.Attributes;
 using MvvmCross.Binding.BindingContext;
@@ -18,7 +17,6 @@ using MvvmCross.Binding.Droid.BindingContext;
 using Gandalf.Droid.Shared.ViewControls.Base;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.Droid.Shared.TalriVia;
-using Gandalf.ViewModels.Common.Transitions;
 
 namespace Gandalf.Droid.Areas.Home.Notification
 {

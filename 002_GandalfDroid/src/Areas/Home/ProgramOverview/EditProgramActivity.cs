@@ -3,7 +3,6 @@ using Android.OS;
 using Android.Widget;
 using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared;
-using Gandalf.Droid.Shared.Activites;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.ViewModels;
 using MvvmCross.Binding.BindingContext;

@@ -2,7 +2,6 @@ using System.Linq;
 using Android.App;
 using Android.OS;
 using Android.Support.V4.App;
-using Gandalf.Classes.Droid;
 using Gandalf.Cross.ViewModel;
 using Gandalf.Droid.Platform.PlayService;
 using Gandalf.ViewModels;

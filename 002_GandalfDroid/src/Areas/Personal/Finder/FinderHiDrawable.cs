@@ -6,7 +6,6 @@ using Android.Graphics.Drawables;
 using Android.Util;
 using Android.Widget;
 using Gandalf.Droid.Extensions;
-using Gandalf.Droid.Shared.ViewControls.ListControls;
 using Gandalf.ViewModels.Finder;
 using MvvmCross.Binding.Droid.Views;
 using Typeface = Android.Graphics.Typeface;
@@ -25,7 +24,7 @@ namespace Gandalf.Droid.Areas.Personal.Finder {
 		private readonly int TriangleWidth;
 		private readonly int BorderWidth;
 		private readonly int ShadowRadius;
-		private static readonly Common.Logging.ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger<FinderHiDrawable>();
+		private static readonly global::Common.Logging.ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger<FinderHiDrawable>();
 
 		private Paint paintBackground = new Paint();
 		private Paint paintBackgroundBorder = new Paint();

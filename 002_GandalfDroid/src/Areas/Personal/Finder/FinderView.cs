@@ -10,7 +10,6 @@ using MvvmCross.Binding.Attributes;
 using Android.Runtime;
 using Android.Widget;
 
-using Gandalf.Droid.Areas.Common.ViewControls;
 using Android.Graphics;
 using Gandalf.ViewModels;
 

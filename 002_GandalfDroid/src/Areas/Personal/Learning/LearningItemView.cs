@@ -4,7 +4,6 @@ using Android.Util;
 using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.TalriVia;
 using Gandalf.Droid.Shared.ViewControls;
-using Gandalf.ViewModels.Device;
 using Gandalf.ViewModels.Help;
 using MvvmCross.Binding.BindingContext;
 

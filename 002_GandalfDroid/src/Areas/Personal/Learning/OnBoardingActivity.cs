@@ -12,20 +12,15 @@ using MvvmCross.Binding.BindingContext;
 using MvvmCross.Droid.Shared.Fragments;
 using Gandalf.Droid.Shared.ViewPagerTransformers;
 using Gandalf.Droid.Shared.ViewControls;
-using Gandalf.ViewModels.Learning;
-using Gandalf.Contracts.User;
-using Gandalf.Contracts.Learning;
 using static Android.Views.View;
 using Android.Support.Design.Widget;
 using Android.Graphics;
 using MvvmCross.Plugins.Color;
-using Gandalf.ViewModels.Main;
 using TabLayout = Android.Support.Design.Widget.TabLayout;
 using Gandalf.ViewModels.OnBoarding;
 using MvvmCross.Droid.Shared.Attributes;
 using Gandalf.Droid.Shared.TalriVia.ViewPager;
 using MvvmCross.Binding.ExtensionMethods;
-using Gandalf.Droid.Helpers;
 
 namespace Gandalf.Droid.Areas.Personal.Learning
 {

@@ -4,7 +4,6 @@ using Android.Runtime;
 using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
-using Gandalf.Droid.Areas.Personal.LiveSupport.ViewControls;
 using Gandalf.Droid.Shared.Extensions;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.ViewModels.OpenTok;

@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using Gandalf.Droid.Shared.Base;
 using Gandalf.ViewModels.Nudging;
-using Gandalf.Shared;
 using MvvmCross.Droid.Shared.Attributes;
 
 namespace Gandalf.Droid.Areas.Personal.Nudging

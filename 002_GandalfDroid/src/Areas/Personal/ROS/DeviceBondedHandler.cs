@@ -1,6 +1,5 @@
 using Android.Content;
 using Gandalf.ROS.Common;
-using Gandalf.ROS.Layouts;
 
 namespace Gandalf.Droid.Areas.Personal.ROS
 {

@@ -10,7 +10,6 @@ using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.ViewControls.Base;
 using Gandalf.Droid.Shared.ViewControls.GraphicsControl;
 using Gandalf.ViewModels.Common;
-using Gandalf.ViewModels.Connectivity;
 using MvvmCross.Binding.BindingContext;
 
 namespace Gandalf.Droid.Shared.ViewControls.Connectivity

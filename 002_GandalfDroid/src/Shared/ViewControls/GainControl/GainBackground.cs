@@ -8,7 +8,6 @@ using Android.Graphics.Drawables.Shapes;
 using Android.Content.Res;
 using Android.Util;
 using Android.Runtime;
-using Gandalf.Cross.Extensions;
 using Gandalf.Droid.Extensions;
 
 namespace Gandalf.Droid.Shared.ViewControls.GainControl

@@ -31,7 +31,7 @@ namespace Gandalf.Droid.Shared.ViewControls.MapControl
     {
         protected MapFragment _mapFragment;
         protected GoogleMap _googleMap;
-        protected SegmentedControl _segmentedControl;
+        protected Graphics.SegmentedControl _segmentedControl;
         protected FrameLayout _mapFragmentContainer;
         protected TextView _locationAddress;
         protected FrameLayout _locationAddressContainer;
@@ -103,7 +103,7 @@ namespace Gandalf.Droid.Shared.ViewControls.MapControl
             SetupMapFragment();
             GetGoogleMaps();
 
-            _segmentedControl = new SegmentedControl(Context);
+            _segmentedControl = new Graphics.SegmentedControl(Context);
             _segmentedControl.LeftPressed += ShowNormalMapType;
             _segmentedControl.RightPressed += ShowSatelliteMapType;
             AddView(_segmentedControl);

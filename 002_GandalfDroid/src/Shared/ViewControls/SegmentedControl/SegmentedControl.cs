@@ -16,7 +16,6 @@ using ScaleType = Android.Widget.ImageView.ScaleType;
 using Paint = Android.Graphics.Paint;
 using Path = Android.Graphics.Path;
 using GravityFlags = Android.Views.GravityFlags;
-using PelnoDor = Gandalf.Classes.Color;
 using StringBuilder = System.Text.StringBuilder;
 using System.Linq.Expressions;
 using Gandalf.Extensions;

@@ -14,7 +14,6 @@ using Android.Views;
 using Android.Graphics.Drawables;
 using Gandalf.Droid.Shared;
 using Gandalf.Views.SoundEnhancer;
-using Gandalf.Themes.DefaultTheme;
 
 namespace Gandalf.Droid.Shared.ViewControls.SoundEnhancer
 {

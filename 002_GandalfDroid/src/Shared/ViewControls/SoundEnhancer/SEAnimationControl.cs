@@ -13,7 +13,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Gandalf.Views.SoundEnhancer;
-using Gandalf.Themes.DefaultTheme;
 
 namespace Gandalf.Droid.Shared.ViewControls.SoundEnhancer
 {

@@ -5,7 +5,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views.Animations;
 using Android.Widget;
-using Gandalf.Droid.Controls.View;
 using Gandalf.Droid.Shared.ViewControls.Base;
 using Gandalf.ViewModels.FineTuning;
 using Gandalf.Views.SoundEnhancer;

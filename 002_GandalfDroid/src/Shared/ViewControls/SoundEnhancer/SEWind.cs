@@ -7,9 +7,7 @@ using Android.Util;
 using Gandalf.Droid.Extensions;
 using Gandalf.Views.SoundEnhancer;
 
-using CyveZo.App.Common.Platform;
 
-using Resources.Smart;
 
 namespace Gandalf.Droid.Shared.ViewControls.SoundEnhancer
 {

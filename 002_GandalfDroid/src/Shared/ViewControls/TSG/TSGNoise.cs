@@ -19,7 +19,7 @@ using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Droid.Views;
 using MvvmCross.Platform;
-using CyveZo.App.Common;
+using Common;
 
 namespace Gandalf.Droid.Shared.ViewControls.TSG
 {

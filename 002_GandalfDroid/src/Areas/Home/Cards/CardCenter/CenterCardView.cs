@@ -16,8 +16,7 @@ using Java.Lang;
 using Gandalf.Droid.Cross.Bindings;
 using MvvmCross.Core.ViewModels;
 using Gandalf.Droid.Areas.Home.Cards.SmartButtons;
-using CyveZo.App.Persistence.Themes;
-using CyveZo.App.Common.Extensions;
+using Common.Extensions;
 using Android.Graphics;
 using Gandalf.Classes;
 

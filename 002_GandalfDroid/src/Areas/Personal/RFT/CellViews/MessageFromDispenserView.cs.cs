@@ -1,10 +1,7 @@
 using Android.Content;
 using Android.Graphics;
 using Android.Widget;
-using Gandalf.Core.Common.Enums.AudiologicalCare;
 using Gandalf.Droid.Extensions;
-using Gandalf.Droid.Utilities.Attributes.Fonts;
-using Gandalf.Droid.Utilities.Metrics;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.Droid.Shared.ViewControls.Base;
 using Gandalf.ViewModels.Common.Pages;

@@ -6,7 +6,6 @@ using Gandalf.ViewModels.Common.Pages;
 using Gandalf.ViewModels.EntryFlow;
 using MvvmCross.Binding.BindingContext;
 
-using SR = Resources.Smart.Resources;
 
 namespace Gandalf.Droid.Areas.Personal.RFT.CellViews
 {

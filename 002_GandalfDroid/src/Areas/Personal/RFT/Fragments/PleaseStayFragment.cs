@@ -7,7 +7,7 @@ using Gandalf.ROS.InstallRfx;
 using Gandalf.ViewModels.Droid;
 using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Droid.Shared.Attributes;
-using CyveZo.App.Common;
+using Common;
 
 namespace Gandalf.Droid.Areas.Personal.RFT.Fragments
 {

@@ -4,7 +4,6 @@ using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Gandalf.Classes.Android.TestIdentifier;
 using Gandalf.Droid.Areas.Personal.RFT.CellViews;
 using Gandalf.Droid.Cross.Bindings;
 using Gandalf.Droid.Extensions;

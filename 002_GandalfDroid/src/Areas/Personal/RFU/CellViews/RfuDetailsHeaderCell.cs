@@ -2,18 +2,14 @@ using Android.Content;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Com.OpenTok.Util;
 using Gandalf.Classes;
 using Gandalf.Droid.Cross.Bindings;
 using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.TalriVia;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.ROS.RFU;
-using Gandalf.Themes.Styles;
 using Gandalf.ViewModels.Common;
-using GP.Core;
 using MvvmCross.Binding.BindingContext;
-using CyveZo.XPlatform.CloudCommonData.Model;
 
 namespace Gandalf.Droid.Areas.Personal.RFU.CellViews
 {

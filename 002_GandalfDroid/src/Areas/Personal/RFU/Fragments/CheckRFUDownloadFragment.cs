@@ -7,7 +7,6 @@ using Gandalf.ROS.RFU;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Droid.Support.V4;
-using Gandalf.Droid.Shared.Controls;
 
 namespace Gandalf.Droid.Areas.Personal.RFU.Fragments
 {

@@ -7,8 +7,6 @@ using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.Base;
 using Gandalf.ROS.RFU;
 using MvvmCross.Droid.Shared.Attributes;
-using Gandalf.Droid.Shared.Interfaces.Views;
-using Gandalf.ViewModels.KeyValuePairs;
 using MvvmCross.Droid.Support.V4;
 
 namespace Gandalf.Droid.Areas.Personal.RFU.Fragments

@@ -2,7 +2,6 @@ using System;
 using Android.Content;
 using Android.Graphics;
 using Android.Util;
-using CyveZo.App.Model.Page.ROS;
 using Android.Widget;
 using Gandalf.ViewModels.Common.Pages;
 using MvvmCross.Binding.Attributes;

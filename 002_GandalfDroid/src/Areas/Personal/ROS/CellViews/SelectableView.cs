@@ -1,13 +1,10 @@
 using System;
 using Android.Content;
 using Gandalf.Droid.Shared.TalriVia;
-using GN.Localization;
-using CyveZo.App.Model.Page.ROS;
 using Android.Widget;
 using Android.Graphics.Drawables;
 using Android.Util;
 using Android.Views;
-using CyveZo.App.Common.Models;
 using Gandalf.Droid.Shared.ViewControls;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;

@@ -11,12 +11,10 @@ using Gandalf.ViewModels.Common.Pages;
 using System.Collections.Generic;
 using Android.Widget;
 using Gandalf.Classes;
-using Gandalf.Droid.ViewMappers;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.Droid;
 using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Droid.Shared.Attributes;
-using Gandalf.Droid.Areas.Personal.ROS.Views;
 using MvvmCross.Binding.BindingContext;
 
 namespace Gandalf.Droid.Areas.Personal.ROS.Fragments

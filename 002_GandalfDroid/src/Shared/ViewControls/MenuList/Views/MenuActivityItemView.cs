@@ -7,8 +7,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Gandalf.Droid.Extensions;
-using Gandalf.Droid.Shared.ViewControls.MenuList.ViewModels;
-using Gandalf.Droid.Views;
 using MvvmCross.Binding.BindingContext;
 
 namespace Gandalf.Droid.Shared.ViewControls.MenuList.Views

@@ -9,7 +9,6 @@ using Gandalf;
 using Gandalf.Droid;
 using Gandalf.Droid.Cross.Bindings;
 using Gandalf.Droid.Extensions;
-using Gandalf.XPlatform.Resources.Themes;
 using MvvmCross.Binding.Attributes;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Droid.Shared.Attributes;
