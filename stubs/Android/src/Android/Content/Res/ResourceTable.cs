@@ -28,6 +28,7 @@ namespace Android.Content.Res
 
         private static readonly object Gate = new object();
         private static ResourceTable _app;
+        private static int _assembliesSeen;
 
         private readonly Assembly _assembly;
         private readonly Type _resource;
@@ -83,8 +84,10 @@ namespace Android.Content.Res
             {
                 lock (Gate)
                 {
-                    if (_app == null || _app._assembly == null)
+                    var loaded = AppDomain.CurrentDomain.GetAssemblies().Length;
+                    if (_app == null || (_app._assembly == null && loaded != _assembliesSeen))
                     {
+                        _assembliesSeen = loaded;
                         var assemblies = new[] { global::Android.App.Application.Current?.GetType().Assembly }.Where(a => a != null).Concat(AppDomain.CurrentDomain.GetAssemblies());
                         var assembly = assemblies.FirstOrDefault(a => !a.IsDynamic && a.GetManifestResourceNames().Any(n => n.StartsWith("res/", StringComparison.Ordinal)));
                         _app = new ResourceTable(assembly, assembly?.GetTypes().FirstOrDefault(t => t.Name == "Resource" && t.GetNestedType("Layout") != null));
@@ -111,6 +114,11 @@ namespace Android.Content.Res
 
         public (string Type, string Name) NameOf(int id) =>
             _names.TryGetValue(id, out var name) ? name : throw new Resources.NotFoundException(id);
+
+        /// <summary>
+        /// The type and name of an id; nulls for an id the app does not hold.
+        /// </summary>
+        public (string Type, string Name) TryNameOf(int id) => _names.TryGetValue(id, out var name) ? name : (null, null);
 
         /// <summary>
         /// The id behind a reference: "@type/name", "@+id/name", "@android:type/name" (the

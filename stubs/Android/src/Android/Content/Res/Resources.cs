@@ -137,11 +137,16 @@ namespace Android.Content.Res
                 }
 
                 var styles = new[] { set?.StyleAttribute ?? 0, defStyleRes }
-                    .Where(id => id != 0 && table.NameOf(id).Type == "style").ToList();
+                    .Where(id => table.TryNameOf(id).Type == "style").ToList();
                 var values = new string[attrs.Length];
                 for (var i = 0; i < attrs.Length; i++)
                 {
-                    var name = names[i] ?? table.NameOf(attrs[i]).Name;
+                    var name = names[i] ?? table.TryNameOf(attrs[i]).Name;
+                    if (name == null)
+                    {
+                        continue;
+                    }
+
                     var android = name.StartsWith("android_", StringComparison.Ordinal);
                     name = android ? name.Substring(8) : name;
                     values[i] = set?.GetAttributeValue(android ? ResourceTable.AndroidNamespace : null, name)

@@ -9,6 +9,7 @@ namespace Android.Gms.Maps
     /// Its view is a plain frame; its one map is handed to each caller of GetMapAsync on the main
     /// thread.
     /// </summary>
+    [Android.Runtime.Register("com/google/android/gms/maps/MapFragment")]
     public class MapFragment : Android.App.Fragment
     {
         private readonly GoogleMap _map = new GoogleMap();
