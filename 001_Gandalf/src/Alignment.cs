@@ -10,6 +10,11 @@ namespace Gandalf
         Center,
         Right,
         Bottom,
-        Top
+        Top,
+        // Fills the width.
+        Stretch,
+        // The Android views' names for these.
+        End = Right,
+        Trailing = Right
     }
 }

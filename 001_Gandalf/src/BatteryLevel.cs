@@ -18,6 +18,8 @@ namespace Gandalf
         Level7 = 7,
         Level8 = 8,
         Level9 = 9,
-        Full = 10
+        Full = 10,
+        // The level at or below which the charge shows as critical (a quarter).
+        CriticalPerc25 = Level2
     }
 }

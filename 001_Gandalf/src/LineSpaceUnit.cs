@@ -7,6 +7,9 @@ namespace Gandalf
     {
         Default,
         Points,
-        Lines
+        Lines,
+        // The Android text style's names: a fixed spacing (Em), or a multiple of the line (Px).
+        Em = Points,
+        Px = Lines
     }
 }

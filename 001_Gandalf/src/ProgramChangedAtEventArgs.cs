@@ -17,7 +17,9 @@ namespace Gandalf
     {
         User,
         Location,
-        Unknown
+        Unknown,
+        // A geofence is a location trigger.
+        Geofence = Location
     }
 
 }

@@ -4,8 +4,12 @@ using Android.OS;
 using Android.Support.V4.App;
 using Android.Views;
 using Gandalf.Droid.Extensions;
+using Gandalf.Droid.Shared.Dialogs.ConnectionStatusDialogFragment;
 using Gandalf.ViewModels;
+using Gandalf.ViewModels.Common.Reconnect;
 using MvvmCross.Core.ViewModels;
+using MvvmCross.Core.Views;
+using MvvmCross.Droid.Shared.Fragments;
 using MvvmCross.Droid.Support.V4;
 using MvvmCross.Droid.Support.V7.AppCompat;
 using MvvmCross.Droid.Views;
@@ -52,15 +56,7 @@ namespace Gandalf.Droid
         /// </summary>
         public void ShowDialogFragment(MvxViewModelRequest request, Type viewType)
         {
-            var tag = viewType.FullName;
-            if (SupportFragmentManager.FindFragmentByTag(tag) != null)
-            {
-                return;
-            }
-
-            var dialog = (MvxDialogFragment)Activator.CreateInstance(viewType);
-            dialog.ViewModel = Mvx.Resolve<IMvxViewModelLoader>().LoadViewModel(request, null);
-            dialog.Show(SupportFragmentManager, tag);
+            ShowDialog(viewType, () => Mvx.Resolve<IMvxViewModelLoader>().LoadViewModel(request, null));
         }
 
         /// <summary>
@@ -70,6 +66,28 @@ namespace Gandalf.Droid
         {
             var dialog = SupportFragmentManager.Fragments.OfType<MvxDialogFragment>().FirstOrDefault(f => f.ViewModel == viewModel);
             dialog?.Dismiss();
+        }
+
+        /// <summary>
+        /// Shows the connection-status dialog over this screen for the view model, unless it
+        /// shows already.
+        /// </summary>
+        public void ShowConnectionFragment(ConnectionStatusViewModel viewModel)
+        {
+            ShowDialog(typeof(ConnectionStatusDialogFragment), () => viewModel);
+        }
+
+        private void ShowDialog(Type viewType, Func<IMvxViewModel> viewModel)
+        {
+            var tag = viewType.FullName;
+            if (SupportFragmentManager.FindFragmentByTag(tag) != null)
+            {
+                return;
+            }
+
+            var dialog = (MvxDialogFragment)Activator.CreateInstance(viewType);
+            dialog.ViewModel = viewModel();
+            dialog.Show(SupportFragmentManager, tag);
         }
 
         /// <summary>

@@ -10,6 +10,9 @@ namespace Gandalf.Classes
         LocationWhenInUse,
         Camera,
         Microphone,
-        AnswerPhoneCall
+        AnswerPhoneCall,
+        // The Android views' names for these.
+        Location = LocationWhenInUse,
+        BackgroundLocation = LocationAlways
     }
 }

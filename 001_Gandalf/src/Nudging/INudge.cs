@@ -7,7 +7,9 @@ namespace Gandalf.Nudging
 	{
 		NoTip = 0,
 		MotivationalTip,
-		FunctionalTip
+		FunctionalTip,
+		// The Android views' names for these.
+		Motivational = MotivationalTip
 	}
 
 	/// <summary>

@@ -27,6 +27,14 @@ namespace Gandalf.Nudging
         , Mixin
         , NonRechargeableBatteryPresent
         , RechargeableBatteryPresent
-        , UltraFocusProgram
+        , UltraFocusProgram,
+		 // Items the Android screens place tips on.
+		 PersonalTabs_CustomOption,
+		 PersonalCelebration,
+		 FineTuneOverlay,
+		 DragOptionHandle,
+		 CardSmartButtons,
+		 CardCenter,
+		 BottomMenu_Personal
     }
 }

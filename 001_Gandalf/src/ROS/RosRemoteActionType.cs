@@ -7,5 +7,7 @@ namespace Gandalf.ROS
     {
         Now,
         Later,
+        // Open the rating of a fitting.
+        Rate
     }
 }

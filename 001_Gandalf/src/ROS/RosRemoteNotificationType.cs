@@ -11,6 +11,11 @@ namespace Gandalf.ROS
         CloseRSR,
         RFTRating,
         RFTRatingReminder,
-        RFTRatingFinal
+        RFTRatingFinal,
+        // The push payload's names for the fitting rating requests.
+        FPRRatingRequest = RFTRating,
+        FPRRatingRequestReminder = RFTRatingReminder,
+        FPRRatingRequestFinal = RFTRatingFinal,
+        Default = NotSupported
     }
 }

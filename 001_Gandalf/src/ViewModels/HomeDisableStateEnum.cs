@@ -11,6 +11,11 @@ namespace Gandalf.ViewModels
         WaitForBoot,
         DisabledIssue,
         DisabledBatteriesCharging,
-        DisabledBatteriesFull
+        DisabledBatteriesFull,
+        // Instruments busy with an update.
+        Installing,
+        // The Android views' names for these.
+        Idle = NotSet,
+        Enable = Enabled
     }
 }

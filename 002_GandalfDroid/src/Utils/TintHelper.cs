@@ -24,7 +24,7 @@ namespace Gandalf.Droid.Utils
                 Imv.Selected = Selected;
 
                 var Tint =
-                    ColorStateListFactory.CreateSelectedList(CyveZo.Common.Theme.SharedThemeManager.LightTheme.Brand, CyveZo.Common.Theme.SharedThemeManager.LightTheme.Background3);
+                    ColorStateListFactory.CreateSelectedList(SharedThemeManager.LightTheme.Brand, SharedThemeManager.LightTheme.Background3);
                 
                 // The drawable is wrapped without Mutate, so the tint may reach other users of the
                 // same drawable state.

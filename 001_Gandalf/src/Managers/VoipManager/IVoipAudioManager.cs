@@ -8,7 +8,9 @@ namespace Gandalf.Managers.VoipManager
     public enum VoipAudioRoute
     {
         Speaker = 0,
-        HI
+        HI,
+        // The hearing instruments are the Bluetooth route.
+        Bluetooth = HI
     }
 
     public interface IVoipAudioManager

@@ -13,6 +13,9 @@ namespace Gandalf.OpenTok.SignalProtocol
         ActionInfoMessage,
         RemoteFittingData,
         DS,
-        Pairing
+        Pairing,
+        // The Android views' names for these.
+        Chat = ChatMessage,
+        Unknown = Undefined
     }
 }

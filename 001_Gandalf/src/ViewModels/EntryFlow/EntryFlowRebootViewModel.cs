@@ -247,7 +247,9 @@ namespace Gandalf.ViewModels.EntryFlow
             Rebooting,
             Disconnected,
             Failed,
-            Succeeded
+            Succeeded,
+            // The Android views' names for these.
+            Rebooted = Succeeded
         }
     }
 }

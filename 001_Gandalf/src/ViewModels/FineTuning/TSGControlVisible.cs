@@ -14,6 +14,14 @@ namespace Gandalf.ViewModels.FineTuning
         HighFrequence = 4,
         NatucyveZos = 8,
         AmplitudeModulation = 16,
-        VolumeControl = 32
+        VolumeControl = 32,
+        // The Android views' names for these.
+        LowFrequency = LowFrequence,
+        HighFrequency = HighFrequence,
+        NaturalSounds = NatucyveZos,
+        NatucyveZo = NatucyveZos,
+        VolumeSliderPair = VolumeControl,
+        // The level slider of the natural sounds.
+        NaturalSoundLevel = 64
     }
 }

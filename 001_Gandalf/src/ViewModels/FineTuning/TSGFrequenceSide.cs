@@ -9,6 +9,9 @@ namespace Gandalf.ViewModels.FineTuning
         Right,
         Both,
         // The tinnitus noise view's name for both sides.
-        AllSides = Both
+        AllSides = Both,
+        // The Android views' names for these.
+        LeftSide = Left,
+        RightSide = Right
     }
 }

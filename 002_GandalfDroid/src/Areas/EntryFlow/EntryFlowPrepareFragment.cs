@@ -35,13 +35,13 @@ namespace Gandalf.Droid.Areas.EntryFlow
         {
             var bindingSet = this.CreateBindingSet<EntryFlowPrepareFragment, EntryFlowPrepareViewModel>();
 
-            var titleControl = view.FindViewById<UI.DisplayControl>(Resource.Id.Prepare_DisplayControl_Title);
-            var checkListHeading = view.FindViewById<UI.DisplayControl>(Resource.Id.Prepare_DisplayControl_CheckListHeading);
+            var titleControl = view.FindViewById<UI::DisplayControl>(Resource.Id.Prepare_DisplayControl_Title);
+            var checkListHeading = view.FindViewById<UI::DisplayControl>(Resource.Id.Prepare_DisplayControl_CheckListHeading);
 
             bindingSet.Bind(titleControl.Title).To(vm => vm.TitleLabelModel);
             bindingSet.Bind(titleControl.Text).To(vm => vm.GreetingLabelModel);
 
-            var connectionStatusControl = view.FindViewById<UI.ConnectionStatusControl>(Resource.Id.Prepare_ConnectionStatusControl);
+            var connectionStatusControl = view.FindViewById<UI::ConnectionStatusControl>(Resource.Id.Prepare_ConnectionStatusControl);
             // The whole view model is bound, so the control reads whichever connection properties
             // it needs.
             bindingSet.Bind(connectionStatusControl).To(vm => vm);
@@ -50,9 +50,9 @@ namespace Gandalf.Droid.Areas.EntryFlow
 
             // Each checklist row takes its indicator image from a child view model and its text
             // from a label model on this page's view model.
-            var bluetoothStatus = view.FindViewById<UI.IndicatorLabelControl>(Resource.Id.CheckList_IndicatorLabelControl_Item1);
-            var chargeStatus = view.FindViewById<UI.IndicatorLabelControl>(Resource.Id.CheckList_IndicatorLabelControl_Item2);
-            var hearingInstruments = view.FindViewById<UI.IndicatorLabelControl>(Resource.Id.CheckList_IndicatorLabelControl_Item3);
+            var bluetoothStatus = view.FindViewById<UI::IndicatorLabelControl>(Resource.Id.CheckList_IndicatorLabelControl_Item1);
+            var chargeStatus = view.FindViewById<UI::IndicatorLabelControl>(Resource.Id.CheckList_IndicatorLabelControl_Item2);
+            var hearingInstruments = view.FindViewById<UI::IndicatorLabelControl>(Resource.Id.CheckList_IndicatorLabelControl_Item3);
 
             bindingSet.Bind(bluetoothStatus.Image).To(vm => vm.BluetoothEnabledViewModel.RadioButtonImageModel);
             bindingSet.Bind(bluetoothStatus.Title).To(vm => vm.CheckListItem1LabelModel);

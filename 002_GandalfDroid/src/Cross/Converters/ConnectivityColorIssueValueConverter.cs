@@ -13,9 +13,9 @@ namespace Gandalf.Droid.Cross.Converters
             // True maps to the light theme's brand color, false to its Background3 color; the dark
             // theme is never consulted.
             if (value)
-                return CyveZo.Common.Theme.SharedThemeManager.LightTheme.Brand.ToDroidColor();
+                return SharedThemeManager.LightTheme.Brand.ToDroidColor();
 
-            return CyveZo.Common.Theme.SharedThemeManager.LightTheme.Background3.ToDroidColor();
+            return SharedThemeManager.LightTheme.Background3.ToDroidColor();
         }
     }
 }

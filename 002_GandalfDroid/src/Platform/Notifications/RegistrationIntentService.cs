@@ -4,6 +4,7 @@ using Android.Content;
 using Android.Util;
 using Firebase.Iid;
 using Gandalf.Droid.Platform.Cloud;
+using static Model.HearingInstrumentCheckerJSON;
 
 namespace Gandalf.Droid.Platform.Notifications
 {

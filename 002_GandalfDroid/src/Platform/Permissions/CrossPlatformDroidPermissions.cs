@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Gandalf.Classes;
 using Gandalf.CommonPermissions;
@@ -65,7 +66,7 @@ namespace Gandalf.Droid.Platform.Permissions
             {
                 // The aggregate event is raised once per refresh, and only when at least one
                 // status changed; per-permission events have already fired by then.
-                LocationPermissionsChanged(_locationPermissions);
+                LocationPermissionsChanged(_locationPermissions.ToDictionary(p => p.Permission, p => p.Status));
             }
         }
 

@@ -27,7 +27,7 @@ namespace Gandalf.Droid.Shared.Activities
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
-            Window.DecorView.SetBackgroundColor(CyveZo.Common.Theme.SharedThemeManager.LightTheme.Background.ToDroidColor());
+            Window.DecorView.SetBackgroundColor(SharedThemeManager.LightTheme.Background.ToDroidColor());
 
             // The page view is built only once; later calls reuse the existing header, footer and
             // injected content.

@@ -4,7 +4,7 @@ using System.Linq;
 using Android.Content;
 using Android.Support.V4.App;
 using MvvmCross.Core.ViewModels;
-using MvvmCross.Droid.Support.V4;
+using MvvmCross.Droid.Shared.Fragments;
 
 namespace Gandalf.Droid.Shared.Adapters
 {

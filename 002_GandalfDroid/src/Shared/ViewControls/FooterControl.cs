@@ -237,7 +237,7 @@ namespace Gandalf.Droid.Shared.ViewControls
             get { return _buttonList; }
             set
             {
-                SetProperty(ref _buttonList, value, ConfigureBindingAndEvents);
+                this.SetProperty(ref _buttonList, value, ConfigureBindingAndEvents);
             }
         }
 
@@ -256,7 +256,7 @@ namespace Gandalf.Droid.Shared.ViewControls
             }
             set
             {
-                SetProperty(ref _paginatorViewModel, value, (model) => _pagination.DataContext = model?.PaginatorLabel);
+                this.SetProperty(ref _paginatorViewModel, value, (model) => _pagination.DataContext = model?.PaginatorLabel);
             }
         }
 

@@ -84,6 +84,11 @@ namespace Gandalf.Droid.Shared.ViewControls.Base
 
         protected abstract void OnPrepareControl(MvxFluentBindingDescriptionSet<TControl, TViewModel> set);
 
+        /// <summary>
+        /// The data context as the control's view model; null before one is set.
+        /// </summary>
+        protected TViewModel ViewModel => DataContext as TViewModel;
+
         public IMvxBindingContext BindingContext { get; set; }
 
         protected override void Dispose(bool disposing)

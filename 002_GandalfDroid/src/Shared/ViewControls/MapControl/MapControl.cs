@@ -284,7 +284,7 @@ namespace Gandalf.Droid.Shared.ViewControls.MapControl
 
             if (!string.IsNullOrWhiteSpace(message))
             {
-                message = $"{global::Resources.Strings.FinderLocationLabelLastSeen} {timeStr}\n_________________\n\n{message}";
+                message = $"{(global::Resources.Strings.FinderLocationLabelLastSeen)} {timeStr}\n_________________\n\n{message}";
                 _locationAddress.Text = message;
 
                 // This re-measure uses two margins, not the three used in OnMeasure, so the height

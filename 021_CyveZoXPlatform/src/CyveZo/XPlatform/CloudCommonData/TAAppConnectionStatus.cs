@@ -8,5 +8,7 @@ namespace CyveZo.XPlatform.CloudCommonData
         NotifyReceived,
         UserAccepted,
         UserRejected,
+        // The rendezvous service lacks a permission it needs.
+        TAConnectionStatusRendezvousServiceMissingPermission
     }
 }

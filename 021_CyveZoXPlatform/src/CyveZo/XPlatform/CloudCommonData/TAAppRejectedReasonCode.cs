@@ -6,5 +6,12 @@ namespace CyveZo.XPlatform.CloudCommonData
     public enum TAAppRejectedReasonCode
     {
         NIL,
+        // Why the app turned a call down, as the Android call handling reports it.
+        TAAppRejectedReasonSystemPermission,
+        TAAppRejectedReasonNoAnswer,
+        TAAppRejectedReasonDemoMode,
+        TAAppRejectedReasonClientBusy,
+        HcpRejected,
+        DoNotDisturb
     }
 }

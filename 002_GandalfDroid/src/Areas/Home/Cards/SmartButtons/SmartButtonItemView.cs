@@ -115,7 +115,7 @@ namespace Gandalf.Droid.Areas.Home.Cards.SmartButtons
             set.Bind(this).For(t => t.Selected).To(vm => vm.Selected);
             set.Bind(this).For(t => t.SelectedColor).To(vm => vm.SelectedColor);
             set.Bind(this).For(t => t.Text).To(vm => vm.Title);
-            set.Bind(this).For(nameof(TextColor)).To(vm => vm.TitleColor);
+            set.Bind(this).For("TextColor").To(vm => vm.TitleColor);
             set.Bind(this).For(nameof(Click)).To(vm => vm.OnSelect);
             set.Bind(this).For(t => t.Enabled).To(vm => vm.Enabled);
             set.Bind(this).For(t => t.NudgeTag).To(vm => vm.NudgeTag);

@@ -2,6 +2,7 @@ using Android.Content;
 using Android.Graphics;
 using Android.Widget;
 using Gandalf.Droid.Extensions;
+using Gandalf.Droid.Utilities.Metrics;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.Droid.Shared.ViewControls.Base;
 using Gandalf.ViewModels.Common.Pages;

@@ -1,4 +1,5 @@
 using System;
+using Android.Views;
 using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.Droid.Shared.ViewControls.Base;

@@ -129,7 +129,7 @@ namespace Gandalf.Droid.Areas.Personal.RFT.Layouts
 		public bool ShowBadge
 		{
 			get => _showBadge;
-			set => SetProperty(ref _showBadge, value, UpdateBagde);
+			set => this.SetProperty(ref _showBadge, value, UpdateBagde);
 		}
 
 		protected override void Dispose(bool disposing)

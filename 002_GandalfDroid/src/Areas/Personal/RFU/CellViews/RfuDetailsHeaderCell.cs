@@ -38,7 +38,7 @@ namespace Gandalf.Droid.Areas.Personal.RFU.CellViews
         void Initialize()
         {
             Orientation = Orientation.Vertical;
-            this.AddLinearLayoutParams(LayoutFlags.MatchParent, LayoutFlags.AutoFit);
+            this.AddLinearLayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.WrapContent);
             // Padding is converted to pixels for this screen: 40 on the left and right, 5 on the
             // top and bottom.
             SetPadding(base.Context.GetPxValue(40), base.Context.GetPxValue(5), base.Context.GetPxValue(40), base.Context.GetPxValue(5));

@@ -10,6 +10,7 @@ using Gandalf.Droid.Shared.TalriVia;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.ViewModels.Common.Pages;
 using MvvmCross.Binding.BindingContext;
+using static Android.Views.ViewGroup.LayoutParams;
 
 namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
 {
@@ -24,15 +25,15 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
 		public LoadingView(Context context) : base(context)
 		{
 			this.Orientation = Orientation.Vertical;
-			this.AddLinearLayoutParams(GNMatchParent, WrapContent);
+			this.AddLinearLayoutParams(MatchParent, WrapContent);
 
 			var leftRightPadding = this.GetROSLeftRightPadding();
 			var topBottomPadding = Context.GetPxValue(4);
 			this.SetPadding(leftRightPadding, topBottomPadding, leftRightPadding, topBottomPadding);
 
 			// Children are added in this order, so the label sits above the spinner.
-			Label = this.InitAndAdd<LabelControl>(GNMatchParent);
-			Spinner = this.InitAndAdd<GNIndeterminateProgress>(GNMatchParent);
+			Label = this.InitAndAdd<LabelControl>(MatchParent);
+			Spinner = this.InitAndAdd<GNIndeterminateProgress>(MatchParent);
 
 			SetupLayouts();
 			SetupBindings();
@@ -40,7 +41,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
 
 		private void SetupLayouts()
 		{
-			Label.AddLinearLayoutParams(GNMatchParent, WrapContent);
+			Label.AddLinearLayoutParams(MatchParent, WrapContent);
 			// The spinner keeps its natural size and is centred under the label, with a gap above
 			// it.
 			Spinner.AddLinearLayoutParams(WrapContent, WrapContent).AppendGravity(GravityFlags.Center).AppendMargins(0, Context.GetPxValue(8), 0, 0);

@@ -10,6 +10,7 @@ using Gandalf.Droid.Shared.TalriVia;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.ROS;
 using MvvmCross.Binding.BindingContext;
+using static Android.Views.ViewGroup.LayoutParams;
 
 namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
 {
@@ -25,14 +26,14 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
 		public ROSDetailsExceptionView(Context context) : base(context)
 		{
 			this.Orientation = Orientation.Horizontal;
-			this.AddLinearLayoutParams(GNMatchParent, WrapContent);
+			this.AddLinearLayoutParams(MatchParent, WrapContent);
 			var leftRightPadding = this.GetROSLeftRightPadding();
 			var topBottomPadding = Context.GetPxValue(4);
 			this.SetPadding(leftRightPadding, topBottomPadding, leftRightPadding, topBottomPadding);
 
 			// The image is added first, so the icon sits to the left of the label.
-			Image = this.InitAndAdd<ImageControl>(GNMatchParent);
-			Label = this.InitAndAdd<TextView>(GNMatchParent);
+			Image = this.InitAndAdd<ImageControl>(MatchParent);
+			Label = this.InitAndAdd<TextView>(MatchParent);
 
 			SetupLayouts();
 			SetupBindings();
@@ -42,7 +43,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
 		{
 			// The right margin on the icon is what separates it from the message text.
 			Image.AddLinearLayoutParams(WrapContent, WrapContent).AppendGravity(GravityFlags.CenterVertical).AppendMargins(0, 0, Context.GetPxValue(4), 0);
-			Label.AddLinearLayoutParams(GNMatchParent, WrapContent).AppendGravity(GravityFlags.CenterVertical);
+			Label.AddLinearLayoutParams(MatchParent, WrapContent).AppendGravity(GravityFlags.CenterVertical);
 		}
 
 		private void SetupBindings()

@@ -9,6 +9,7 @@ using Gandalf.Droid.Shared.ViewControls.Base;
 using Gandalf.ViewModels.Common.Pages;
 using CyveZo.App.Tracing;
 using MvvmCross.Binding.BindingContext;
+using static Android.Views.ViewGroup.LayoutParams;
 
 namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
 {
@@ -32,16 +33,16 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
             // screen density.
             LeftRightMargin = Context.GetPxValue(20);
             TopBottomMargin = Context.GetPxValue(10);
-            this.AddFrameLayoutParams(GNMatchParent, WrapContent);
+            this.AddFrameLayoutParams(MatchParent, WrapContent);
             this.SetPadding(LeftRightMargin, TopBottomMargin, LeftRightMargin, TopBottomMargin);
             Initialize();
         }
 
         void Initialize()
         {
-            _textInput = this.InitAndAdd<EditText>(GNMatchParent);
+            _textInput = this.InitAndAdd<EditText>(MatchParent);
             _textInput.SetSingleLine(true);
-            _textInput.AddFrameLayoutParams(GNMatchParent, WrapContent).AppendGravity(GravityFlags.CenterVertical);
+            _textInput.AddFrameLayoutParams(MatchParent, WrapContent).AppendGravity(GravityFlags.CenterVertical);
             // The cursor drawable is set through a private TextView field over JNI. If the field
             // is missing or the write fails, the input keeps the platform default cursor.
             try
