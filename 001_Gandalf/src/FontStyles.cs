@@ -642,6 +642,38 @@ namespace Gandalf
                 TextColor = theme.Background,
             };
 
+            // The welcome screen's brand name, question and demo button, on the same backdrop.
+            WelcomeBrandName = new FontStyle
+            {
+                Name = FontName,
+                HorizontalAlignment = Alignment.Left,
+                Weight = "Bold",
+                Tracking = -20,
+                Size = 24f,
+                TextColor = theme.Background
+            };
+
+            WelcomeHIQuestion = new FontStyle
+            {
+                Name = FontName,
+                HorizontalAlignment = Alignment.Center,
+                Weight = "Light",
+                Tracking = -20,
+                Size = 17f,
+                TextColor = theme.Background
+            };
+
+            WelcomeDemoButton = new FontStyle
+            {
+                Name = FontName,
+                HorizontalAlignment = Alignment.Center,
+                Weight = "",
+                Tracking = -20,
+                Size = 15f,
+                TextColor = theme.Background,
+                ForceToUpperCase = true
+            };
+
             LegalDisclaimerSmallBody = new FontStyle
             {
                 Name = FontName,
@@ -771,6 +803,9 @@ namespace Gandalf
         public FontStyle WelcomeTitle { get; }
         public FontStyle WelcomeHeader { get; }
         public FontStyle WelcomeBrandSlogan { get; }
+        public FontStyle WelcomeBrandName { get; }
+        public FontStyle WelcomeHIQuestion { get; }
+        public FontStyle WelcomeDemoButton { get; }
 
         public FontStyle LegalDisclaimerSmallBody { get; }
 

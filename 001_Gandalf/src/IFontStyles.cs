@@ -144,6 +144,12 @@ namespace Gandalf
 
         FontStyle WelcomeBrandSlogan { get; }
 
+        FontStyle WelcomeBrandName { get; }
+
+        FontStyle WelcomeHIQuestion { get; }
+
+        FontStyle WelcomeDemoButton { get; }
+
         FontStyle LegalDisclaimerSmallBody { get; }
 
         FontStyle HomeChargingTitle { get; }

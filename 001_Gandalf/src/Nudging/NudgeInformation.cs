@@ -36,6 +36,27 @@ namespace Gandalf.Nudging
 		/// </summary>
 		public event EventHandler ShownComplete;
 
+		/// <summary>
+		/// Whether the tip is about the quick buttons, which sit on the selected program card.
+		/// </summary>
+		public bool IsQuickButtonNudge()
+		{
+			switch (NudgeItem)
+			{
+				case NudgeItem.QuickButtonsAll:
+				case NudgeItem.QuickButtonNoiseFilter:
+				case NudgeItem.QuickButtonSpeechClarity:
+				case NudgeItem.QuickButtonHearEveryone:
+				case NudgeItem.QuickButtonNoiseFilterWind:
+				case NudgeItem.QuickButtonTrebleAndBass:
+				case NudgeItem.QuickButtonSpeechFocus:
+				case NudgeItem.CardSmartButtons:
+					return true;
+				default:
+					return false;
+			}
+		}
+
 		public bool Shown
 		{
 			get { return shown; }

@@ -21,7 +21,9 @@ namespace Gandalf.Nudging
 		Vertical = 0,
 		Horizontical = 1,
 		Down = Vertical,
-		Right = Horizontical
+		Right = Horizontical,
+		// The Android tip's name for the sideways direction.
+		Left_Right = Horizontical
 	}
 
 	public enum GuidingTipGroup

@@ -10,7 +10,7 @@ namespace Gandalf.Droid.Extensions
         /// Resolves a color resource to a Color through ContextCompat, which works on every API
         /// level.
         /// </summary>
-        public static Color GetColorObject(Context context, int colorId)
+        public static Color GetColorObject(this Context context, int colorId)
         {
             int rgbColor = ContextCompat.GetColor(context, colorId);
             return new Color(rgbColor);

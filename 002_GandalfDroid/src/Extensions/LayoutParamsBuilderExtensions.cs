@@ -9,7 +9,7 @@ namespace Gandalf.Droid.Extensions
         /// Creates new params, assigns them to the view and returns them so rules and margins can
         /// be chained. Any params the view already had are replaced.
         /// </summary>
-        public static RelativeLayout.LayoutParams AddRelativeLayoutParams(this View view, int width, int height)
+        public static RelativeLayout.LayoutParams AddRelativeLayoutParams(this View view, int width = ViewGroup.LayoutParams.WrapContent, int height = ViewGroup.LayoutParams.WrapContent)
         {
             var layoutParams = new RelativeLayout.LayoutParams(width, height);
             view.LayoutParameters = layoutParams;
@@ -38,7 +38,7 @@ namespace Gandalf.Droid.Extensions
         /// Start and end margins follow layout direction, so in a right-to-left layout start is the
         /// right side.
         /// </summary>
-        public static RelativeLayout.LayoutParams AppendMargins(this RelativeLayout.LayoutParams layoutParams, int start, int top, int end, int bottom)
+        public static RelativeLayout.LayoutParams AppendMargins(this RelativeLayout.LayoutParams layoutParams, int start = 0, int top = 0, int end = 0, int bottom = 0)
         {
             layoutParams.MarginStart = start;
             layoutParams.TopMargin = top;
@@ -48,7 +48,7 @@ namespace Gandalf.Droid.Extensions
             return layoutParams;
         }
 
-        public static LinearLayout.LayoutParams AddLinearLayoutParams(this View view, int width, int height)
+        public static LinearLayout.LayoutParams AddLinearLayoutParams(this View view, int width = ViewGroup.LayoutParams.WrapContent, int height = ViewGroup.LayoutParams.WrapContent)
         {
             var layoutParams = new LinearLayout.LayoutParams(width, height);
             view.LayoutParameters = layoutParams;
@@ -67,7 +67,7 @@ namespace Gandalf.Droid.Extensions
             return layoutParams;
         }
 
-        public static LinearLayout.LayoutParams AppendMargins(this LinearLayout.LayoutParams layoutParams, int start, int top, int end, int bottom)
+        public static LinearLayout.LayoutParams AppendMargins(this LinearLayout.LayoutParams layoutParams, int start = 0, int top = 0, int end = 0, int bottom = 0)
         {
             layoutParams.MarginStart = start;
             layoutParams.TopMargin = top;
@@ -80,7 +80,7 @@ namespace Gandalf.Droid.Extensions
         /// This gravity positions the child inside its LinearLayout parent, not the child's own
         /// content.
         /// </summary>
-        public static LinearLayout.LayoutParams AppendGravity(this LinearLayout.LayoutParams layoutParams, GravityFlags gravity)
+        public static LinearLayout.LayoutParams AppendGravity(this LinearLayout.LayoutParams layoutParams, GravityFlags gravity = GravityFlags.Center)
         {
             layoutParams.Gravity = gravity;
 
@@ -95,7 +95,7 @@ namespace Gandalf.Droid.Extensions
             return layoutParams;
         }
 
-        public static global::Android.Widget.FrameLayout.LayoutParams AppendMargins(this global::Android.Widget.FrameLayout.LayoutParams layoutParams, int start, int top, int end, int bottom)
+        public static global::Android.Widget.FrameLayout.LayoutParams AppendMargins(this global::Android.Widget.FrameLayout.LayoutParams layoutParams, int start = 0, int top = 0, int end = 0, int bottom = 0)
         {
             layoutParams.MarginStart = start;
             layoutParams.TopMargin = top;

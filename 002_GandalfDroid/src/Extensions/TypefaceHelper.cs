@@ -18,12 +18,12 @@ namespace Gandalf.Droid.Extensions
         /// Resolves a font name to a Typeface and falls back to Typeface.Default on blank names,
         /// Arial or any failure.
         /// </summary>
-        public static Typeface GetTypeface(FontStyle fontstyle)
+        public static Typeface GetTypeface(this FontStyle fontstyle)
         {
             return GetTypefaceFromString(fontstyle.FullName);
         }
 
-        public static Typeface GetTypefaceFromString(string fontName)
+        public static Typeface GetTypefaceFromString(this string fontName)
         {
             try
             {

@@ -36,7 +36,7 @@ namespace Gandalf.Droid.Utils
             }
         }
 
-        public static void TintImageDrawableWithStates(ImageView imageView, ColorStateList colorStateList)
+        public static void TintImageDrawableWithStates(this ImageView imageView, ColorStateList colorStateList)
         {
             if (imageView != null)
                 imageView.SetImageDrawable(TintDrawable(imageView.Drawable, colorStateList));
@@ -60,7 +60,7 @@ namespace Gandalf.Droid.Utils
         /// <summary>
         /// Wrap and set appropriate properties of drawable and return wrapped drawable
         /// </summary>
-        public static Drawable TintDrawable(Drawable drawable, Color color)
+        public static Drawable TintDrawable(this Drawable drawable, Color color)
         {
             Drawable tintableDrawable = null;
             // Any exception is swallowed, so the method returns null if wrapping failed.
@@ -76,7 +76,7 @@ namespace Gandalf.Droid.Utils
         /// <summary>
         /// Wrap and set appropriate properties of drawable and return wrapped drawable
         /// </summary>
-        public static Drawable TintDrawable(Drawable drawable, ColorStateList colorStateList)
+        public static Drawable TintDrawable(this Drawable drawable, ColorStateList colorStateList)
         {
             // Mutate gives the wrapped drawable its own state, so this tint does not affect other
             // uses of the resource.

@@ -8,7 +8,9 @@ namespace Cloud
         Unknown = 0,
         Tablet = 1,
         Phone  = 2,
-        Desktop = 3
+        Desktop = 3,
+        // The Android app registers the phone it runs on.
+        Android = Phone
     };
 
     // The properties of a mobile device.

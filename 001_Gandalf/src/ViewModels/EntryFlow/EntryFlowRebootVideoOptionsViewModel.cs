@@ -72,7 +72,7 @@ namespace Gandalf.ViewModels.EntryFlow
         }
        
         /// <summary>
-        /// Unlike PlayRHI, this setter is public, so a view can reset it directly.
+        /// The setter is public, as PlayRHI's, so the view resets it when the video ends.
         /// </summary>
         public bool PlayHI
         {
@@ -93,7 +93,7 @@ namespace Gandalf.ViewModels.EntryFlow
             {
                 return _playRHI;
             }
-            private set
+            set
             {
                 SetProperty(ref _playRHI, value);
             }

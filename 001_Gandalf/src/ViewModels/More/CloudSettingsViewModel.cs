@@ -281,6 +281,33 @@ namespace Gandalf.ViewModels.More
             set { SetProperty(ref _caption, value, "Caption"); }
         }
 
+        /// <summary>
+        /// The settings shown read-only beside their labels: debug mode and the log outputs as
+        /// True/False, the cloud environment by the name of the selected one.
+        /// </summary>
+        public LabelViewModel DebugModeValue => CreateValueLabel(DebugMode.ToString());
+
+        public LabelViewModel LogToConsoleValue => CreateValueLabel(LogToConsole.ToString());
+
+        public LabelViewModel LogToFileValue => CreateValueLabel(LogToFile.ToString());
+
+        public LabelViewModel CloudEnvironmentLabel { get; } = new LabelViewModel
+        {
+            FontStyle = SharedThemeManager.LightTheme.FontStyles.CaptionLeft,
+            Text = new Classes.StringsIds(UITestIDs.CloudSettingsInternal, "Cloud Environment"),
+        };
+
+        public LabelViewModel CloudEnvironmentValue => CreateValueLabel(_cloudSettings?.FirstOrDefault(s => s.Selected)?.Name?.Text?.Text);
+
+        private static LabelViewModel CreateValueLabel(string text)
+        {
+            return new LabelViewModel
+            {
+                FontStyle = SharedThemeManager.LightTheme.FontStyles.BodyRight,
+                Text = new Classes.StringsIds(UITestIDs.CloudSettingsInternal, text),
+            };
+        }
+
         public MvvmCross.Core.ViewModels.IMvxCommand ItemSelected
         {
             get { return _itemSelected; }
@@ -340,6 +367,7 @@ namespace Gandalf.ViewModels.More
                 {
                     model.Selected = model == item;
                 }
+                RaisePropertyChanged(nameof(CloudEnvironmentValue));
             }
         }
     }

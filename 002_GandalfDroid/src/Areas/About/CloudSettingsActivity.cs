@@ -224,7 +224,7 @@ namespace Gandalf.Droid.Areas.About
             set.Bind(_logToFileLabel).To(m => m.LogToFileLabel);
             set.Bind(_logToFileValue).To(m => m.LogToFileValue);
 
-            set.Bind(_logLevelLabel).To(m => m.LogLevelLabel);
+            set.Bind(_logLevelLabel).To(m => m.LogLevel);
             set.Bind(_logLevelValue).To(m => m.LogLevelValue);
 
             set.Bind(_cloudEnvironmentLabel).To(m => m.CloudEnvironmentLabel);

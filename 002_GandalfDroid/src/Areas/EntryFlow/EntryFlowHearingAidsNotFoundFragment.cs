@@ -127,12 +127,12 @@ namespace Gandalf.Droid.Areas.EntryFlow
         public int GetScreenWidth()
         {
             // These values come from the system display metrics, not from the activity's window.
-            return Resources.System.DisplayMetrics.WidthPixels;
+            return Android.Content.Res.Resources.System.DisplayMetrics.WidthPixels;
         }
 
         public int GetScreenHeight()
         {
-            return Resources.System.DisplayMetrics.HeightPixels;
+            return Android.Content.Res.Resources.System.DisplayMetrics.HeightPixels;
         }
 
         /// <summary>

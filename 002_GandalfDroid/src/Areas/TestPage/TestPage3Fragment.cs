@@ -1,12 +1,9 @@
-using System;
-using System.Linq.Expressions;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Gandalf.ViewModels;
 using MvvmCross.Binding.BindingContext;
-using MvvmCross.Core.ViewModels;
 using MvvmCross.Droid.Support.V4;
 
 namespace Gandalf.Droid.Areas.TestPage
@@ -30,25 +27,25 @@ namespace Gandalf.Droid.Areas.TestPage
             scroll.AddView(_rows);
 
             _set = this.CreateBindingSet<TestPage3Fragment, TestPage3ViewModel>();
-            AddSwitch("Entry flow completed", vm => vm.EntryFlowCompleted, vm => vm.EntryFlowCompletedToggleAllowed, vm => vm.OnEntryFlowCompletedToggleCommand);
-            AddSwitch("Terms of use accepted", vm => vm.TermsOfUseAccepted, vm => vm.TermsOfUseAcceptedToggleAllowed, vm => vm.OnTermsOfUseAcceptedToggleCommand);
-            AddSwitch("Hide demo label", vm => vm.HideDemoLabel, vm => vm.HideDemoLabelToggleAllowed, vm => vm.OnHideDemoLabelToggleCommand);
-            AddSwitch("Finder first time dialog shown", vm => vm.FinderFirstTimeDialogShown, vm => vm.FinderFirstTimeDialogShownToggleAllowed, vm => vm.OnFinderFirstTimeDialogShownToggleCommand);
-            AddSwitch("Auto program change dialog shown", vm => vm.AutoProgramChangeDialogShown, vm => vm.AutoProgramChangeDialogShownToggleAllowed, vm => vm.OnAutoProgramChangeDialogShownToggleCommand);
-            AddSwitch("Ongoing satisfy", vm => vm.OngoingSatisfy, vm => vm.OngoingSatisfyToggleAllowed, vm => vm.OnOngoingSatisfyToggleCommand);
-            AddSwitch("Nudging accelerated mode", vm => vm.NudgingAcceleratedMode, vm => vm.NudgingAcceleratedModeAllowed, vm => vm.OnNudgingAccelaratedModeToggleCommand);
-            AddSwitch("Nudging in demo mode", vm => vm.NudgingInDemoMode, vm => vm.NudgingInDemoModeAllowed, vm => vm.OnNudgingInDemoModeToggleCommand);
-            AddSwitch("Restart intro screen", vm => vm.RestartIntroScreenMode, vm => vm.RestartIntroScreenModeAllowed, vm => vm.OnRestartIntroScreenForTestToggleCommand);
-            AddButton("Launch consent", vm => vm.OnConsentForceLaunchCommand);
-            AddButton("Launch entry flow", vm => vm.OnEntryFlowForceLaunchCommand);
-            AddText(vm => vm.LeftLastFittedId);
-            AddText(vm => vm.RightLastFittedId);
+            AddSwitch("Entry flow completed", nameof(TestPage3ViewModel.EntryFlowCompleted), nameof(TestPage3ViewModel.EntryFlowCompletedToggleAllowed), nameof(TestPage3ViewModel.OnEntryFlowCompletedToggleCommand));
+            AddSwitch("Terms of use accepted", nameof(TestPage3ViewModel.TermsOfUseAccepted), nameof(TestPage3ViewModel.TermsOfUseAcceptedToggleAllowed), nameof(TestPage3ViewModel.OnTermsOfUseAcceptedToggleCommand));
+            AddSwitch("Hide demo label", nameof(TestPage3ViewModel.HideDemoLabel), nameof(TestPage3ViewModel.HideDemoLabelToggleAllowed), nameof(TestPage3ViewModel.OnHideDemoLabelToggleCommand));
+            AddSwitch("Finder first time dialog shown", nameof(TestPage3ViewModel.FinderFirstTimeDialogShown), nameof(TestPage3ViewModel.FinderFirstTimeDialogShownToggleAllowed), nameof(TestPage3ViewModel.OnFinderFirstTimeDialogShownToggleCommand));
+            AddSwitch("Auto program change dialog shown", nameof(TestPage3ViewModel.AutoProgramChangeDialogShown), nameof(TestPage3ViewModel.AutoProgramChangeDialogShownToggleAllowed), nameof(TestPage3ViewModel.OnAutoProgramChangeDialogShownToggleCommand));
+            AddSwitch("Ongoing satisfy", nameof(TestPage3ViewModel.OngoingSatisfy), nameof(TestPage3ViewModel.OngoingSatisfyToggleAllowed), nameof(TestPage3ViewModel.OnOngoingSatisfyToggleCommand));
+            AddSwitch("Nudging accelerated mode", nameof(TestPage3ViewModel.NudgingAcceleratedMode), nameof(TestPage3ViewModel.NudgingAcceleratedModeAllowed), nameof(TestPage3ViewModel.OnNudgingAccelaratedModeToggleCommand));
+            AddSwitch("Nudging in demo mode", nameof(TestPage3ViewModel.NudgingInDemoMode), nameof(TestPage3ViewModel.NudgingInDemoModeAllowed), nameof(TestPage3ViewModel.OnNudgingInDemoModeToggleCommand));
+            AddSwitch("Restart intro screen", nameof(TestPage3ViewModel.RestartIntroScreenMode), nameof(TestPage3ViewModel.RestartIntroScreenModeAllowed), nameof(TestPage3ViewModel.OnRestartIntroScreenForTestToggleCommand));
+            AddButton("Launch consent", nameof(TestPage3ViewModel.OnConsentForceLaunchCommand));
+            AddButton("Launch entry flow", nameof(TestPage3ViewModel.OnEntryFlowForceLaunchCommand));
+            AddText(nameof(TestPage3ViewModel.LeftLastFittedId));
+            AddText(nameof(TestPage3ViewModel.RightLastFittedId));
             _set.Apply();
 
             return scroll;
         }
 
-        private void AddSwitch(string title, Expression<Func<TestPage3ViewModel, bool>> value, Expression<Func<TestPage3ViewModel, bool>> allowed, Expression<Func<TestPage3ViewModel, MvxCommand>> toggle)
+        private void AddSwitch(string title, string value, string allowed, string toggle)
         {
             var view = new Switch(Context) { Text = title };
             _rows.AddView(view);
@@ -57,14 +54,14 @@ namespace Gandalf.Droid.Areas.TestPage
             _set.Bind(view).For("Click").To(toggle);
         }
 
-        private void AddButton(string title, Expression<Func<TestPage3ViewModel, MvxCommand>> command)
+        private void AddButton(string title, string command)
         {
             var view = new Button(Context) { Text = title };
             _rows.AddView(view);
             _set.Bind(view).For("Click").To(command);
         }
 
-        private void AddText(Expression<Func<TestPage3ViewModel, string>> text)
+        private void AddText(string text)
         {
             var view = new TextView(Context);
             _rows.AddView(view);

@@ -11,7 +11,7 @@ using Environment = System.Environment;
 
 namespace Gandalf.Droid.Platform.OpenUrl
 {
-    public class DroidOpenUrlService : IDroidOpenUrlService
+    public class DroidOpenUrlService : IDroidOpenUrlService, IOpenUrlService
     {
         /// <summary>
         /// Opens this app's system details page, where permissions can be granted.

@@ -41,7 +41,7 @@ namespace Gandalf.Droid.Shared.Base
             // The factory header supplies the title and colors; when the page has its own wizard
             // status or header view model, only those values are copied across so that the page's
             // own instance stays bound.
-            var header = HeaderViewModelFactory.CreateHeader(ViewModel.Title.Text);
+            var header = HeaderViewModelFactory.CreateHeader(ViewModel.Title.Text, ColorStyles.Light);
             if (ViewModel.WizardStatusViewModel != null)
             {
                 var headerViewModel = ViewModel.WizardStatusViewModel;
@@ -78,7 +78,7 @@ namespace Gandalf.Droid.Shared.Base
 
         protected override View GetFirstContentViewToInject()
         {
-            return RosListHelper.GenerateListView(this, BindingContext, ViewModel, GetViewModelToViewMapper());
+            return RosListHelper.GenerateListView(this, (IMvxAndroidBindingContext)BindingContext, ViewModel, GetViewModelToViewMapper());
         }
 
         public ObservableCollection<ToolbarButtonViewModel> ButtonList
@@ -339,7 +339,7 @@ namespace Gandalf.Droid.Shared.Base
             // generated list.
             base.OnCreateView(inflater, container, savedInstanceState);
 
-            return RosListHelper.GenerateListView(Context, BindingContext, ViewModel, GetViewModelToViewMapper());
+            return RosListHelper.GenerateListView(Context, (IMvxAndroidBindingContext)BindingContext, ViewModel, GetViewModelToViewMapper());
         }
 
         protected virtual Dictionary<Type, Type> GetViewModelToViewMapper()

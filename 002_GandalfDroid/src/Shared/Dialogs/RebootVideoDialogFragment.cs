@@ -185,12 +185,12 @@ namespace Gandalf.Droid.Shared.Dialogs
 
         public int GetScreenWidth()
         {
-            return Resources.System.DisplayMetrics.WidthPixels;
+            return Android.Content.Res.Resources.System.DisplayMetrics.WidthPixels;
         }
 
         public int GetScreenHeight()
         {
-            return Resources.System.DisplayMetrics.HeightPixels;
+            return Android.Content.Res.Resources.System.DisplayMetrics.HeightPixels;
         }
 
         private int GetNavigationBarHeight()

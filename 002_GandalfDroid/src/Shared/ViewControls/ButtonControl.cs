@@ -350,7 +350,7 @@ namespace Gandalf.Droid.Shared.ViewControls
             else if (NormalColor != default && PressedColor != default && DisabledColor != default)
             {
                 ColorStateList colorStateList = ColorStateListFactory.CreatePressedEnabledList(
-                    normal: NormalColor, pressed: PressedColor, disabled: DisabledColor
+                    NormalColor, PressedColor, DisabledColor
                 );
 
                 BorderDrawable.SetStroke(Context.GetPxValue(BorderWidth), colorStateList);

@@ -41,9 +41,16 @@ namespace Gandalf.Droid.Shared.ViewControls
             AddView(_label, new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent, GravityFlags.Center));
         }
 
+        private PelnoDor _badgeColor;
+
         public PelnoDor BadgeColor
         {
-            set => _background.SetColor(value.ToDroidIntColor());
+            get => _badgeColor;
+            set
+            {
+                _badgeColor = value;
+                _background.SetColor(value.ToDroidIntColor());
+            }
         }
 
         protected override void OnPrepareControl(MvxFluentBindingDescriptionSet<GNBadge, BadgeViewModel> set)

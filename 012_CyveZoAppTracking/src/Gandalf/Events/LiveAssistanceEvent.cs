@@ -24,6 +24,10 @@ namespace CyveZo.App.Tracking.Gandalf.Events
         void FittingEnded(bool failed);
         void SessionWillEnd(string reason);
         void SessionEnded(string sessionEndedState, bool errorHappened);
+        void InvalidNotificationReceived(bool sessionIdIsNull, bool tokenIdIsNull, bool hasVideoIsNull, bool callerNameIsNull, bool apiKeyIsNull);
+        void SessionNotAnswered();
+        void CallRejectedDueToPermissions(bool microphoneDenied, bool cameraDenied, bool manageOwnCallsDenied);
+        void AudioRouteWasChanged(string oldRoute, string newRoute, bool isAshaSystem);
     }
 
     public class LiveAssistanceEvent : GandalfEvent, ILiveAssistanceEvent
@@ -80,5 +84,17 @@ namespace CyveZo.App.Tracking.Gandalf.Events
 
         public void SessionEnded(string sessionEndedState, bool errorHappened)
             => Send(MethodBase.GetCurrentMethod(), sessionEndedState, errorHappened);
+
+        public void InvalidNotificationReceived(bool sessionIdIsNull, bool tokenIdIsNull, bool hasVideoIsNull, bool callerNameIsNull, bool apiKeyIsNull)
+            => Send(MethodBase.GetCurrentMethod(), sessionIdIsNull, tokenIdIsNull, hasVideoIsNull, callerNameIsNull, apiKeyIsNull);
+
+        public void SessionNotAnswered()
+            => Send(MethodBase.GetCurrentMethod());
+
+        public void CallRejectedDueToPermissions(bool microphoneDenied, bool cameraDenied, bool manageOwnCallsDenied)
+            => Send(MethodBase.GetCurrentMethod(), microphoneDenied, cameraDenied, manageOwnCallsDenied);
+
+        public void AudioRouteWasChanged(string oldRoute, string newRoute, bool isAshaSystem)
+            => Send(MethodBase.GetCurrentMethod(), oldRoute, newRoute, isAshaSystem);
     }
 }

@@ -8,6 +8,7 @@ namespace CyveZo.App.Tracking.Gandalf.Extensions
     public static class TrackerExtensions
     {
         public static INavigationEvent NavigationEvent(this ITracker tracker) => tracker.GetEvent<INavigationEvent>();
+        public static IMobileDeviceSupportsStreamingEvent MobileDeviceSupportsStreamingEvent(this ITracker tracker) => tracker.GetEvent<IMobileDeviceSupportsStreamingEvent>();
         public static IRSREvent RSREvent(this ITracker tracker) => tracker.GetEvent<IRSREvent>();
         public static IVolumeEvent VolumeEvent(this ITracker tracker) => tracker.GetEvent<IVolumeEvent>();
         public static ICustomDimensionEvent CustomDimensionEvent(this ITracker tracker) => tracker.GetEvent<ICustomDimensionEvent>();

@@ -2,6 +2,7 @@ using Android.Content;
 using Android.Runtime;
 using Android.Util;
 using Android.Widget;
+using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.TalriVia;
 using Gandalf.ViewModels.Favorites;
 using MvvmCross.Binding.BindingContext;

@@ -33,7 +33,7 @@ namespace Gandalf.Droid.Areas.Home.Favorite
     [Register("favorite.details.LocationView")]
     public class LocationView : GNRelativeLayout<SectionLocationViewModel>
 	{
-        private static readonly ILogger logger = Common.Logging.LogProvider.LogManager.GetLogger<LocationView>();
+        private static readonly ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger<LocationView>();
         
         private bool _connectionProblems;
         

@@ -55,7 +55,7 @@ namespace Gandalf.Droid.Areas.Home.Favorite
             _topBorder = FindViewById<View>(Resource.Id.top_border);
             _topBorder.SetBackgroundColor(SharedThemeManager.LightTheme.Divider.ToDroidColor());
             _summaryContainer = FindViewById<LinearLayout>(Resource.Id.summaries_container);
-            _summaryContainer.SetDividerDrawable(new ListDividerDrawable(Context, Context.GetPxValue(18)));
+            _summaryContainer.SetDividerDrawable(new ListDividerDrawable(Context, Context.GetPxValue(18), 0, 0, 0));
             _summaryContainer.ShowDividers = ShowDividers.Middle;
             _basedOnTitle = FindViewById<LabelControl>(Resource.Id.favorite_base_header);
             _basedOnIcon = FindViewById<ImageControl>(Resource.Id.favorite_base_icon);

@@ -58,8 +58,8 @@ namespace Gandalf.Droid.Areas.Home.ProgramOverview
         /// </summary>
         protected override void OnMeasure(MeasureSpecContainer measureSpecContainer)
         {
-            _headerControl.MeasureWithSpec(measureSpecContainer, MeasureSpecMode.Exactly);
-            _footerControl.MeasureWithSpec(measureSpecContainer, MeasureSpecMode.Exactly);
+            _headerControl.MeasureWithSpec(measureSpecContainer, MeasureSpecMode.Exactly, MeasureSpecMode.Unspecified);
+            _footerControl.MeasureWithSpec(measureSpecContainer, MeasureSpecMode.Exactly, MeasureSpecMode.Unspecified);
             _background.MeasureWithSpec(measureSpecContainer, MeasureSpecMode.Unspecified, MeasureSpecMode.Exactly);
             // For example, a 1920 px tall container with a 200 px header and 150 px footer gives
             // the list exactly 1570 px.

@@ -111,7 +111,7 @@ namespace Gandalf.Droid.Areas.Home.Sliders
 
             // The same context is passed as both the Android context and the layout inflater
             // holder. Binding starts with no data context.
-            BindingContext = new MvxAndroidBindingContext(context, context, null);
+            BindingContext = new MvxAndroidBindingContext(context, (MvvmCross.Binding.Droid.Views.IMvxLayoutInflaterHolder)context, null);
 
             // The bindings are applied once a data context is set, so the view model types are
             // resolved only at that point.

@@ -81,12 +81,12 @@ namespace Gandalf.Droid.Areas.Home.TopCarousel
                 if (!_isMoving)
                 {
                     _isMoving = true;
-                    ViewModel.TouchDown.Execute();
+                    ViewModel.TouchDown.Execute(null);
                 }
             }
             else if (eventAction == MotionEventActions.Up)
             {
-                ViewModel.TouchUp.Execute();
+                ViewModel.TouchUp.Execute(null);
                 _isMoving = false;
             }
 

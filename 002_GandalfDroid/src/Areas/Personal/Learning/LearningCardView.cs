@@ -92,7 +92,7 @@ namespace Gandalf.Droid.Areas.Personal.Learning
 
             // Binds through a custom target name; the video name must be set before the surface
             // becomes available, or the player is never created.
-            bindingSet.Bind(video).For("VideoViewTextureSrc").To(vm => vm.HelpVideo.VideoName);
+            bindingSet.Bind(video).For("VideoViewTextureSrc").To(vm => vm.HelpVideo);
 
             bindingSet.Apply();
         }

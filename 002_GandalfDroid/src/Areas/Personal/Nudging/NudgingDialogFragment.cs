@@ -184,7 +184,7 @@ namespace Gandalf.Droid.Areas.Personal.Nudging
 
                             if (arrow_top.Height > 0)
                             {
-                                int arrowTopPosY = NudgeRectangles[0].NudgeWindowY + NudgeRectangles[0].NudgeWindowHeight;
+                                int arrowTopPosY = (int)(NudgeRectangles[0].NudgeWindowY + NudgeRectangles[0].NudgeWindowHeight);
                                 arrow_top.SetX(NudgeRectangles[0].NudgeWindowX + (NudgeRectangles[0].NudgeWindowWidth - arrow_top.Width) / 2);
                                 arrow_top.SetY(arrowTopPosY + arrow_top.Height / 4);
 

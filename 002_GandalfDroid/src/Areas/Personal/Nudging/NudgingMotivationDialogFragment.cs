@@ -75,8 +75,8 @@ namespace Gandalf.Droid.Areas.Personal.Nudging
             var bindingSet = this.CreateBindingSet<NudgingMotivationDialogFragment, NudgingMotivationalDialogViewModel>();
             bindingSet.Bind(title).To(vm => vm.TitleViewModel);
             bindingSet.Bind(message).To(vm => vm.MessageViewModel);
-            bindingSet.Bind(imagectrl).For(v => v.ImageSrc).To(vm => vm.NudgingImage);
-            bindingSet.Bind(buttonsContainer).For(v => v.BackgroundColor).To(vm => vm.ButtonBackgroundColor);
+            bindingSet.Bind(imagectrl).For("ImageSrc").To(vm => vm.NudgingImage);
+            bindingSet.Bind(buttonsContainer).For("BackgroundColor").To(vm => vm.ButtonBackgroundColor);
             bindingSet.Bind(dlg).For(v => v.CardBackgroundColor).To(vm => vm.BackgroundColor);
             // ItemsSource is bound last, after the container's background color binding.
             bindingSet.Bind(buttonsContainer).For(v => v.ItemsSource).To(vm => vm.Buttons);

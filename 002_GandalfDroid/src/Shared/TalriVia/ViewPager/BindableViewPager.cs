@@ -32,7 +32,7 @@ namespace Gandalf.Droid.Shared.TalriVia.ViewPager
             if (adapter != null)
             {
                 adapter.ItemTemplateId = MvxAttributeHelpers.ReadListItemTemplateId(context, attrs);
-                Adapter = adapter;
+                base.Adapter = adapter;
             }
 
             PageSelected += (sender, e) =>
@@ -42,19 +42,23 @@ namespace Gandalf.Droid.Shared.TalriVia.ViewPager
             };
         }
 
-        public MvxBindablePagerAdapter BindableAdapter => Adapter as MvxBindablePagerAdapter;
+        public new MvxBindablePagerAdapter Adapter
+        {
+            get => base.Adapter as MvxBindablePagerAdapter;
+            set => base.Adapter = value;
+        }
 
         [MvxSetToNullAfterBinding]
         public IEnumerable ItemsSource
         {
-            get => BindableAdapter.ItemsSource;
-            set => BindableAdapter.ItemsSource = value;
+            get => Adapter.ItemsSource;
+            set => Adapter.ItemsSource = value;
         }
 
         public int ItemTemplateId
         {
-            get => BindableAdapter.ItemTemplateId;
-            set => BindableAdapter.ItemTemplateId = value;
+            get => Adapter.ItemTemplateId;
+            set => Adapter.ItemTemplateId = value;
         }
 
         public ICommand ItemPageSelected { get; set; }
@@ -83,7 +87,7 @@ namespace Gandalf.Droid.Shared.TalriVia.ViewPager
                 return;
             }
 
-            var item = BindableAdapter?.GetRawItem(position);
+            var item = Adapter?.GetRawItem(position);
             if (item == null || !command.CanExecute(item))
             {
                 return;

@@ -31,12 +31,13 @@ namespace Gandalf.Droid.Shared.ViewControls.Thumb
 
         public int DefaultStep { get; set; } = -1;
 
-        public override int Opacity => (int)Format.Translucent;
+        // PixelFormat.TRANSLUCENT: the track leaves what lies around it visible.
+        public override int Opacity => -3;
 
         public override void Draw(Canvas canvas)
         {
             var bounds = Bounds;
-            var centerY = bounds.ExactCenterY();
+            var centerY = (bounds.Top + bounds.Bottom) / 2f;
             var left = bounds.Left + ThumbSize / 2f;
             var right = bounds.Right - ThumbSize / 2f;
             var lineHalf = 2f * _density;

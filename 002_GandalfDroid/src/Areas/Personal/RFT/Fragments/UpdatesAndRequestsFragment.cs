@@ -35,7 +35,7 @@ namespace Gandalf.Droid.Areas.Personal.RFT.Fragments
 			{
 				// Reload on every resume so changes made on other screens appear when the user
 				// comes back.
-				ViewModel.UpdateItems(getNewData: true, notifyClients: true);
+				ViewModel.UpdateItems(true, true);
 			}
 		}
 
