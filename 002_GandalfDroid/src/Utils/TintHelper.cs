@@ -24,7 +24,7 @@ namespace Gandalf.Droid.Utils
                 Imv.Selected = Selected;
 
                 var Tint =
-                    ColorStateListFactory.CreateSelectedList(CyveZo.Common.Theme.SharedThemeManager.LightTheme.Brand, CyveZo.Common.Theme.SharedThemeManager.LightTheme.Background3);
+                    ColorStateListFactory.CreateSelectedList(SharedThemeManager.LightTheme.Brand, SharedThemeManager.LightTheme.Background3);
                 
                 // The drawable is wrapped without Mutate, so the tint may reach other users of the
                 // same drawable state.
@@ -46,7 +46,7 @@ namespace Gandalf.Droid.Utils
         /// Draws the decoded resource onto a new bitmap of equal size and config, applying the
         /// color filter in Multiply mode.
         /// </summary>
-        public static Bitmap TintBitMapFromDrawableRes(Resources resources, int resDrawableId, PelnoDor color)
+        public static Bitmap TintBitMapFromDrawableRes(Android.Content.Res.Resources resources, int resDrawableId, PelnoDor color)
         {
             var bitmap = BitmapFactory.DecodeResource(resources, resDrawableId);
             var tintedBitmap = Bitmap.CreateBitmap(bitmap.Width, bitmap.Height, bitmap.GetConfig());

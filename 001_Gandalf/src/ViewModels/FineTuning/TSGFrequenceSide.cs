@@ -7,6 +7,11 @@ namespace Gandalf.ViewModels.FineTuning
     {
         Left,
         Right,
-        Both
+        Both,
+        // The tinnitus noise view's name for both sides.
+        AllSides = Both,
+        // The Android views' names for these.
+        LeftSide = Left,
+        RightSide = Right
     }
 }

@@ -4,7 +4,7 @@ using Android.Content;
 using Android.Util;
 using Firebase.Iid;
 using Gandalf.Droid.Platform.Cloud;
-using Model.HearingInstrumentCheckerJSON;
+using static Model.HearingInstrumentCheckerJSON;
 
 namespace Gandalf.Droid.Platform.Notifications
 {

@@ -9,7 +9,6 @@ using Gandalf.Droid.Cross.Bindings;
 using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.Factories;
 using Gandalf.Droid.Shared.ViewControls.Base;
-using Gandalf.Droid.Shared.ViewControls.Container;
 using Gandalf.ViewModels.Common;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Platform.WeakSubscription;
@@ -238,7 +237,7 @@ namespace Gandalf.Droid.Shared.ViewControls
             get { return _buttonList; }
             set
             {
-                SetProperty(ref _buttonList, value, ConfigureBindingAndEvents);
+                this.SetProperty(ref _buttonList, value, ConfigureBindingAndEvents);
             }
         }
 
@@ -257,7 +256,7 @@ namespace Gandalf.Droid.Shared.ViewControls
             }
             set
             {
-                SetProperty(ref _paginatorViewModel, value, (model) => _pagination.DataContext = model?.PaginatorLabel);
+                this.SetProperty(ref _paginatorViewModel, value, (model) => _pagination.DataContext = model?.PaginatorLabel);
             }
         }
 

@@ -31,7 +31,7 @@ namespace Gandalf.Droid.Shared.ViewControls.MapControl
     {
         protected MapFragment _mapFragment;
         protected GoogleMap _googleMap;
-        protected SegmentedControl _segmentedControl;
+        protected Graphics.SegmentedControl _segmentedControl;
         protected FrameLayout _mapFragmentContainer;
         protected TextView _locationAddress;
         protected FrameLayout _locationAddressContainer;
@@ -103,7 +103,7 @@ namespace Gandalf.Droid.Shared.ViewControls.MapControl
             SetupMapFragment();
             GetGoogleMaps();
 
-            _segmentedControl = new SegmentedControl(Context);
+            _segmentedControl = new Graphics.SegmentedControl(Context);
             _segmentedControl.LeftPressed += ShowNormalMapType;
             _segmentedControl.RightPressed += ShowSatelliteMapType;
             AddView(_segmentedControl);
@@ -284,7 +284,7 @@ namespace Gandalf.Droid.Shared.ViewControls.MapControl
 
             if (!string.IsNullOrWhiteSpace(message))
             {
-                message = $"{global::Resources.Strings.FinderLocationLabelLastSeen} {timeStr}\n_________________\n\n{message}";
+                message = $"{(global::Resources.Strings.FinderLocationLabelLastSeen)} {timeStr}\n_________________\n\n{message}";
                 _locationAddress.Text = message;
 
                 // This re-measure uses two margins, not the three used in OnMeasure, so the height

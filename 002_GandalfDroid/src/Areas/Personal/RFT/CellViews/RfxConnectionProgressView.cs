@@ -1,4 +1,5 @@
 using System;
+using Android.Views;
 using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.Droid.Shared.ViewControls.Base;
@@ -6,7 +7,6 @@ using Gandalf.ViewModels.Common.Pages;
 using Gandalf.ViewModels.EntryFlow;
 using MvvmCross.Binding.BindingContext;
 
-using SR = Resources.Smart.Resources;
 
 namespace Gandalf.Droid.Areas.Personal.RFT.CellViews
 {

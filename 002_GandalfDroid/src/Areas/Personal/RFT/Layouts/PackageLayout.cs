@@ -4,7 +4,6 @@ using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Gandalf.Classes.Android.TestIdentifier;
 using Gandalf.Droid.Areas.Personal.RFT.CellViews;
 using Gandalf.Droid.Cross.Bindings;
 using Gandalf.Droid.Extensions;
@@ -130,7 +129,7 @@ namespace Gandalf.Droid.Areas.Personal.RFT.Layouts
 		public bool ShowBadge
 		{
 			get => _showBadge;
-			set => SetProperty(ref _showBadge, value, UpdateBagde);
+			set => this.SetProperty(ref _showBadge, value, UpdateBagde);
 		}
 
 		protected override void Dispose(bool disposing)

@@ -2,18 +2,14 @@ using Android.Content;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Com.OpenTok.Util;
 using Gandalf.Classes;
 using Gandalf.Droid.Cross.Bindings;
 using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.TalriVia;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.ROS.RFU;
-using Gandalf.Themes.Styles;
 using Gandalf.ViewModels.Common;
-using GP.Core;
 using MvvmCross.Binding.BindingContext;
-using CyveZo.XPlatform.CloudCommonData.Model;
 
 namespace Gandalf.Droid.Areas.Personal.RFU.CellViews
 {
@@ -42,7 +38,7 @@ namespace Gandalf.Droid.Areas.Personal.RFU.CellViews
         void Initialize()
         {
             Orientation = Orientation.Vertical;
-            this.AddLinearLayoutParams(LayoutFlags.MatchParent, LayoutFlags.AutoFit);
+            this.AddLinearLayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.WrapContent);
             // Padding is converted to pixels for this screen: 40 on the left and right, 5 on the
             // top and bottom.
             SetPadding(base.Context.GetPxValue(40), base.Context.GetPxValue(5), base.Context.GetPxValue(40), base.Context.GetPxValue(5));
