@@ -8,7 +8,7 @@ namespace Gandalf.Droid
     /// The launcher: shows the splash layout while the setup runs, then starts the app through
     /// its IMvxAppStart.
     /// </summary>
-    [Activity(MainLauncher = true, Theme = "@style/DarkTheme", ScreenOrientation = ScreenOrientation.Portrait)]
+    [Activity(MainLauncher = true, NoHistory = true, Theme = "@style/DarkTheme", ScreenOrientation = ScreenOrientation.Portrait)]
     public class SplashScreen : MvxSplashScreenActivity
     {
         public SplashScreen() : base(Resource.Layout.splash_screen)

@@ -2,6 +2,7 @@ using Gandalf.Droid.Shared.Base;
 using Gandalf.Droid.Shared.Fragments;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.Droid.Shared.ViewControls.MenuList;
+using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Droid.Shared.Attributes;
 using MvvmCross.Platform;
