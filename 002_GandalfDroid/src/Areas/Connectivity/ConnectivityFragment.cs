@@ -11,7 +11,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
-using FFImageLoading.Views;
 using Gandalf.Classes;
 using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.ViewControls;

@@ -5,16 +5,13 @@ using Android.Widget;
 using Android.Graphics.Drawables;
 using MvvmCross.Binding.Droid.Views;
 using FFImageLoading;
-using FFImageLoading.Views;
 using Android.Graphics.Drawables.Shapes;
 using Android.Graphics;
 using Android.Views;
 using Resources;
 using Gandalf.Droid.Extensions;
 using Java.Util;
-using Android.Icu.Lang;
 using Android.Support.Percent;
-using FFImageLoading.Work;
 using Gandalf.Droid.Shared.ViewControls.Base;
 
 namespace Gandalf.Droid.Areas.Main

@@ -5,14 +5,12 @@ using Android.Widget;
 using Android.Graphics.Drawables;
 using MvvmCross.Binding.Droid.Views;
 using FFImageLoading;
-using FFImageLoading.Views;
 using Android.Graphics.Drawables.Shapes;
 using Android.Graphics;
 using Android.Views;
 using Resources;
 using Gandalf.Droid.Extensions;
 using Java.Util;
-using Android.Icu.Lang;
 using Gandalf.Classes;
 
 namespace Gandalf.Droid.Areas.Main

@@ -11,7 +11,6 @@ using MvvmCross.Core.Views;
 using MvvmCross.Droid.Shared.Caching;
 using MvvmCross.Droid.Support.V4.EventSource;
 using MvvmCross.Droid.Views;
-using MvvmCross.Droid.Views.Attributes;
 using MvvmCross.Platform;
 using MvvmCross.Platform.Core;
 using MvvmCross.Platform.Droid.Platform;

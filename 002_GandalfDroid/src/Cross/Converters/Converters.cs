@@ -5,7 +5,6 @@ using Android.Graphics;
 using Android.Util;
 using Android.Views;
 using Gandalf.Droid.Extensions;
-using MvvmCross.Binding.Converters;
 using MvvmCross.Platform.Converters;
 
 namespace Gandalf.Droid.Cross.Converters

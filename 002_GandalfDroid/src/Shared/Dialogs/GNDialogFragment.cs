@@ -8,8 +8,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using FFImageLoading.Extensions;
-using FFImageLoading.Views;
 using Gandalf;
 using Gandalf.Droid;
 using Gandalf.Droid.Cross.Bindings;
@@ -21,7 +19,6 @@ using Gandalf.ViewModels;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Binding.Droid.Views;
-using MvvmCross.Droid.Shared.V4Fragging;
 using MvvmCross.Droid.Support.V4;
 using Newtonsoft.Json.Linq;
 

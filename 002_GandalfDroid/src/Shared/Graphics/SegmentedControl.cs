@@ -15,7 +15,7 @@ using Gandalf.ViewModels.Common;
 using MvvmCross.Binding.Attributes;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;
-using MvvmCross.Binding.Views;
+using MvvmCross.Binding.Droid.Views;
 using Color = Android.Graphics.Color;
 
 namespace Gandalf.Droid.Shared.Graphics

@@ -6,7 +6,6 @@ using Gandalf.Cross.ViewModel;
 using Gandalf.Droid.Platform.PlayService;
 using Gandalf.ViewModels;
 using MvvmCross.Binding.BindingContext;
-using MvvmCross.Droid.Support.Fragment;
 using MvvmCross.Droid.Views;
 
 namespace Gandalf.Droid.Areas.Personal.Finder

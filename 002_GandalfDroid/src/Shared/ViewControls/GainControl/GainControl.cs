@@ -10,7 +10,6 @@ using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Util;
 using Android.Views;
-using Android.Views.Accessibility;
 using Android.Widget;
 using Gandalf.Droid.Shared.ViewControls.Base;
 using Gandalf.ViewModels.FineTuning;

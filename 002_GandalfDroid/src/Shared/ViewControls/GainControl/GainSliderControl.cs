@@ -8,7 +8,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Util;
 using Android.Views;
-using Android.Views.Accessibility;
 using Android.Widget;
 using Gandalf.Droid.Shared.ViewControls.Base;
 using Gandalf.Droid.Shared.ViewControls.Thumb;

@@ -22,7 +22,6 @@ using Gandalf.Extensions;
 using Java.Util;
 using Android.Graphics.Drawables;
 using Android.Support.V4.Graphics;
-using Android.Text.Format;
 using Gandalf.Classes;
 using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.ViewControls.Base;

@@ -8,7 +8,6 @@ using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.ROS.UpdatesAndRequests;
 using Gandalf.ViewModels.Common.Pages;
 using MvvmCross.Binding.BindingContext;
-using MvvmCross.Droid.Support.V7.AppCompat.Widget;
 using MvvmCross.Platform.WeakSubscription;
 using Common;
 using System;
