@@ -71,15 +71,7 @@ namespace Com.Opentok.Android
         {
         }
 
-        public void Unpublish(Publisher publisher)
-        {
-        }
-
         public void Subscribe(Subscriber subscriber)
-        {
-        }
-
-        public void Unsubscribe(Subscriber subscriber)
         {
         }
 
@@ -122,20 +114,14 @@ namespace Com.Opentok.Android
     }
 
     /// <summary>
-    /// A stream of another party in a session.
+    /// A stream of another party in a session; streams come only through a connected session,
+    /// which the host never has.
     /// </summary>
     public class Stream : Java.Lang.Object
     {
-        public Stream(string streamId, bool hasAudio, bool hasVideo)
+        private Stream()
         {
-            StreamId = streamId;
-            HasAudio = hasAudio;
-            HasVideo = hasVideo;
         }
-
-        public string StreamId { get; }
-
-        public bool HasAudio { get; }
 
         public bool HasVideo { get; }
     }
