@@ -171,9 +171,7 @@ namespace Android.Views
                 if (!ViewTypes.TryGetValue(name, out var type))
                 {
                     type = name.Contains('.')
-                        ? AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(Types)
-                            .FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase)
-                                || string.Equals(t.GetCustomAttribute<RegisterAttribute>(false)?.Name.Replace('/', '.'), name, StringComparison.Ordinal))
+                        ? FindType(name) ?? (LoadReferences() ? FindType(name) : null)
                         : new[] { "Android.Widget.", "Android.Views.", "Android.Webkit." }
                             .Select(n => typeof(View).Assembly.GetType(n + name)).FirstOrDefault(t => t != null);
                     ViewTypes[name] = type ?? throw new InflateException("Binary XML: Error inflating class " + name);
@@ -181,6 +179,33 @@ namespace Android.Views
 
                 return type;
             }
+        }
+
+        private static Type FindType(string name) => AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(Types)
+            .FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(t.GetCustomAttribute<RegisterAttribute>(false)?.Name.Replace('/', '.'), name, StringComparison.Ordinal));
+
+        /// <summary>
+        /// Loads the assemblies the loaded ones reference and that are not loaded yet (a class
+        /// loader finds the app's classes without their being used first); true when it loaded any.
+        /// </summary>
+        private static bool LoadReferences()
+        {
+            var loaded = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name));
+            var missing = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a => a.GetReferencedAssemblies())
+                .Where(r => loaded.Add(r.Name)).ToList();
+            foreach (var reference in missing)
+            {
+                try
+                {
+                    Assembly.Load(reference);
+                }
+                catch (System.IO.IOException)
+                {
+                }
+            }
+
+            return missing.Count > 0;
         }
 
         private static IEnumerable<Type> Types(Assembly assembly)
