@@ -110,24 +110,10 @@ namespace Com.Opentok.Android
             Send(new JsonObject { ["Op"] = "publish", ["HasAudio"] = publisher.PublishAudio, ["HasVideo"] = publisher.PublishVideo });
         }
 
-        public void Unpublish(Publisher publisher)
-        {
-            if (_publisher == publisher)
-            {
-                _publisher = null;
-                Send(new JsonObject { ["Op"] = "unpublish" });
-            }
-        }
-
         public void Subscribe(Subscriber subscriber)
         {
             _subscribers.Add(subscriber);
             Send(new JsonObject { ["Op"] = "subscribe", ["StreamId"] = subscriber.Stream?.StreamId });
-        }
-
-        public void Unsubscribe(Subscriber subscriber)
-        {
-            _subscribers.Remove(subscriber);
         }
 
         public void SendSignal(string type, string data)
@@ -222,7 +208,7 @@ namespace Com.Opentok.Android
                     _main.Post(() => Error?.Invoke(this, new ErrorEventArgs(new OpentokError(code, (string)message["Message"]))));
                     break;
                 case "streamCreated":
-                    var stream = new Stream(streamId, (bool)message["HasAudio"], (bool)message["HasVideo"]);
+                    var stream = new Stream(streamId, (bool)message["HasVideo"]);
                     _main.Post(() =>
                     {
                         _streams[streamId] = stream;
@@ -290,16 +276,13 @@ namespace Com.Opentok.Android
     /// </summary>
     public class Stream : Java.Lang.Object
     {
-        public Stream(string streamId, bool hasAudio, bool hasVideo)
+        internal Stream(string streamId, bool hasVideo)
         {
             StreamId = streamId;
-            HasAudio = hasAudio;
             HasVideo = hasVideo;
         }
 
         public string StreamId { get; }
-
-        public bool HasAudio { get; }
 
         public bool HasVideo { get; }
     }

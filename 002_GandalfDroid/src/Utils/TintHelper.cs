@@ -24,7 +24,7 @@ namespace Gandalf.Droid.Utils
                 Imv.Selected = Selected;
 
                 var Tint =
-                    ColorStateListFactory.CreateSelectedList(CyveZo.Common.Theme.SharedThemeManager.LightTheme.Brand, CyveZo.Common.Theme.SharedThemeManager.LightTheme.Background3);
+                    ColorStateListFactory.CreateSelectedList(SharedThemeManager.LightTheme.Brand, SharedThemeManager.LightTheme.Background3);
                 
                 // The drawable is wrapped without Mutate, so the tint may reach other users of the
                 // same drawable state.
@@ -36,7 +36,7 @@ namespace Gandalf.Droid.Utils
             }
         }
 
-        public static void TintImageDrawableWithStates(ImageView imageView, ColorStateList colorStateList)
+        public static void TintImageDrawableWithStates(this ImageView imageView, ColorStateList colorStateList)
         {
             if (imageView != null)
                 imageView.SetImageDrawable(TintDrawable(imageView.Drawable, colorStateList));
@@ -46,7 +46,7 @@ namespace Gandalf.Droid.Utils
         /// Draws the decoded resource onto a new bitmap of equal size and config, applying the
         /// color filter in Multiply mode.
         /// </summary>
-        public static Bitmap TintBitMapFromDrawableRes(Resources resources, int resDrawableId, PelnoDor color)
+        public static Bitmap TintBitMapFromDrawableRes(Android.Content.Res.Resources resources, int resDrawableId, PelnoDor color)
         {
             var bitmap = BitmapFactory.DecodeResource(resources, resDrawableId);
             var tintedBitmap = Bitmap.CreateBitmap(bitmap.Width, bitmap.Height, bitmap.GetConfig());
@@ -60,7 +60,7 @@ namespace Gandalf.Droid.Utils
         /// <summary>
         /// Wrap and set appropriate properties of drawable and return wrapped drawable
         /// </summary>
-        public static Drawable TintDrawable(Drawable drawable, Color color)
+        public static Drawable TintDrawable(this Drawable drawable, Color color)
         {
             Drawable tintableDrawable = null;
             // Any exception is swallowed, so the method returns null if wrapping failed.
@@ -76,7 +76,7 @@ namespace Gandalf.Droid.Utils
         /// <summary>
         /// Wrap and set appropriate properties of drawable and return wrapped drawable
         /// </summary>
-        public static Drawable TintDrawable(Drawable drawable, ColorStateList colorStateList)
+        public static Drawable TintDrawable(this Drawable drawable, ColorStateList colorStateList)
         {
             // Mutate gives the wrapped drawable its own state, so this tint does not affect other
             // uses of the resource.

@@ -6,7 +6,6 @@ using Android.Widget;
 using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.Activities;
 using Gandalf.Droid.Shared.ViewControls;
-using Gandalf.Droid.Shared.ViewControls.Sections;
 using Gandalf.ViewModels.More;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;
@@ -225,7 +224,7 @@ namespace Gandalf.Droid.Areas.About
             set.Bind(_logToFileLabel).To(m => m.LogToFileLabel);
             set.Bind(_logToFileValue).To(m => m.LogToFileValue);
 
-            set.Bind(_logLevelLabel).To(m => m.LogLevelLabel);
+            set.Bind(_logLevelLabel).To(m => m.LogLevel);
             set.Bind(_logLevelValue).To(m => m.LogLevelValue);
 
             set.Bind(_cloudEnvironmentLabel).To(m => m.CloudEnvironmentLabel);

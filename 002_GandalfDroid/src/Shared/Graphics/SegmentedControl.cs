@@ -10,14 +10,12 @@ using Android.Widget;
 using A = Android;
 using Common;
 using Gandalf.Classes;
-using Gandalf.Core;
-using Gandalf.Core.Extensions;
 using Gandalf.Droid.Extensions;
 using Gandalf.ViewModels.Common;
 using MvvmCross.Binding.Attributes;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;
-using MvvmCross.Binding.Views;
+using MvvmCross.Binding.Droid.Views;
 using Color = Android.Graphics.Color;
 
 namespace Gandalf.Droid.Shared.Graphics

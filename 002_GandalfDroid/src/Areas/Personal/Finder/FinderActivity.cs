@@ -2,12 +2,10 @@ using System.Linq;
 using Android.App;
 using Android.OS;
 using Android.Support.V4.App;
-using Gandalf.Classes.Droid;
 using Gandalf.Cross.ViewModel;
 using Gandalf.Droid.Platform.PlayService;
 using Gandalf.ViewModels;
 using MvvmCross.Binding.BindingContext;
-using MvvmCross.Droid.Support.Fragment;
 using MvvmCross.Droid.Views;
 
 namespace Gandalf.Droid.Areas.Personal.Finder
