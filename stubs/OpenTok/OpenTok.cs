@@ -71,7 +71,15 @@ namespace Com.Opentok.Android
         {
         }
 
+        public void Unpublish(Publisher publisher)
+        {
+        }
+
         public void Subscribe(Subscriber subscriber)
+        {
+        }
+
+        public void Unsubscribe(Subscriber subscriber)
         {
         }
 
@@ -114,14 +122,20 @@ namespace Com.Opentok.Android
     }
 
     /// <summary>
-    /// A stream of another party in a session; streams come only through a connected session,
-    /// which the host never has.
+    /// A stream of another party in a session.
     /// </summary>
     public class Stream : Java.Lang.Object
     {
-        private Stream()
+        public Stream(string streamId, bool hasAudio, bool hasVideo)
         {
+            StreamId = streamId;
+            HasAudio = hasAudio;
+            HasVideo = hasVideo;
         }
+
+        public string StreamId { get; }
+
+        public bool HasAudio { get; }
 
         public bool HasVideo { get; }
     }

@@ -88,6 +88,17 @@ namespace MvvmCross.Binding.Droid.Views
             view.Dispose();
         }
 
+        /// <summary>
+        /// The page shown: the one the pager last made its primary item.
+        /// </summary>
+        public View SelectedView { get; private set; }
+
+        public override void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object @object)
+        {
+            base.SetPrimaryItem(container, position, @object);
+            SelectedView = @object as View;
+        }
+
         protected virtual View GetView(int position, View convertView, ViewGroup parent, int templateId)
         {
             return new MvxListItemView(Context, BindingContext.LayoutInflaterHolder, GetRawItem(position), parent, templateId);
