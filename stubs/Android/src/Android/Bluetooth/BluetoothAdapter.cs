@@ -1,4 +1,5 @@
 // Stand-in for Mono.Android (not served): Android.Bluetooth.BluetoothAdapter, the host's Bluetooth adapter.
+using System.Collections.Generic;
 using System.Threading;
 using Android.Bluetooth.LE;
 
@@ -39,5 +40,29 @@ namespace Android.Bluetooth
         public BluetoothDevice GetRemoteDevice(string address) => new BluetoothDevice(address);
 
         public BluetoothServerSocket ListenUsingL2capChannel() => new BluetoothServerSocket(Interlocked.Increment(ref _lastPsm));
+
+        /// <summary>
+        /// The host offers the hearing-aid profile only. Its proxy comes to the listener on the main
+        /// thread; with no radio, no hearing aid is connected through it.
+        /// </summary>
+        public bool GetProfileProxy(Content.Context context, IBluetoothProfileServiceListener listener, ProfileType profile)
+        {
+            if (profile != ProfileType.HearingAid)
+            {
+                return false;
+            }
+
+            new OS.Handler(OS.Looper.MainLooper).Post(() => listener.OnServiceConnected(profile, new ProfileProxy()));
+            return true;
+        }
+
+        public void CloseProfileProxy(ProfileType profile, IBluetoothProfile proxy)
+        {
+        }
+
+        private sealed class ProfileProxy : Java.Lang.Object, IBluetoothProfile
+        {
+            public IList<BluetoothDevice> ConnectedDevices { get; } = new List<BluetoothDevice>();
+        }
     }
 }

@@ -4,5 +4,7 @@ namespace Android.Bluetooth
     public enum ProfileType
     {
         Gatt = 7,
+
+        HearingAid = 21,
     }
 }
