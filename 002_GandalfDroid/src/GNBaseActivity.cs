@@ -115,6 +115,15 @@ namespace Gandalf.Droid
         }
 
         /// <summary>
+        /// The options (such as the animations) the activity a request starts from this one opens
+        /// with; none unless a screen gives its own.
+        /// </summary>
+        public virtual Bundle GetBundleAnimationOption(MvxViewModelRequest mvxViewModelRequest)
+        {
+            return null;
+        }
+
+        /// <summary>
         /// The test pages go through the presenter like any other dialog.
         /// </summary>
         public void ShowTestPages()

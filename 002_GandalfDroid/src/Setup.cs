@@ -48,6 +48,8 @@ using Gandalf.Droid.Areas.Personal.ROS;
 using Gandalf.Droid.Platform.Location;
 using Gandalf.Droid.Platform.VoIP;
 using Gandalf.Droid.Platform.Cloud;
+using Gandalf.Droid.Platform.DataAccess;
+using Gandalf.Favorites;
 using Gandalf.Droid.Platform.DirectStreaming;
 using Gandalf.Features.WhatsNew.Data;
 using Gandalf.Features.WhatsNew.Data.Implementations;
@@ -198,6 +200,8 @@ namespace Gandalf.Droid
 
             
             Singleton.Set<IFileSystemAdapter>(new LazySingletonFactory(() => Mvx.IocConstruct<FileSystemAdapter>()));
+            // Where the favorites database lives; the favorites data access asks for it.
+            Singleton.Set<ISqlitePath>(new LazySingletonFactory(() => new DataAccessPaths()));
 
             // Plugin.Geofence
             CrossGeofence.Initialize<CrossGeofenceListener>(GeofencePriority.BalancedPower, 50f, true, false);

@@ -4,6 +4,7 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Common;
+using Common.Extensions;
 using Gandalf.Classes;
 using Gandalf.Common;
 using Gandalf.Droid.Extensions;
