@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Android.App;
+using Common;
+using CyveZo.App.Persistence;
+using Gandalf.Classes;
+using Gandalf.Managers.AIAssistantManager;
+using Gandalf.Managers.NotificationPermission;
+using Gandalf.Managers.NotificationPermission.Implementation;
+using Gandalf.Tests.Model;
+using MvvmCross.Core.ViewModels;
+using MvvmCross.Core.Views;
+using MvvmCross.Platform;
+using MvvmCross.Platform.Core;
+using MvvmCross.Platform.IoC;
+using Persistence;
+using Xunit;
+
+namespace Gandalf.Tests.App
+{
+    /// <summary>
+    /// The app's own start (App.Initialize) after the Android app's Setup has registered the
+    /// platform's services (pairing, network, calls, VoIP, permissions, notifications, location,
+    /// ...), with a temporary folder for files, the screens kept by Screens in place of the
+    /// Android presenter and view dispatcher (which need activities the host brings up; their
+    /// choices are tested in Droid/DroidPresenterTests), and no what's-new pages.
+    /// </summary>
+    internal sealed class AppRig
+    {
+        public Screens Screens { get; } = new Screens();
+        public IPersistenceManager Settings { get; } = new global::Persistence.Droid.PersistenceManager(new Application());
+        public CountingNotificationPermissions NotificationPermissions { get; private set; }
+
+        /// <param name="onDevice">false: an emulator, where the hearing model runs in demo mode.</param>
+        public AppRig(bool onDevice)
+        {
+            MvxSimpleIoCContainer.Initialize();
+            Singleton.SetSingleton(Settings);
+            Singleton.SetSingleton(new global::Common.ErrorHandling.LogManager(null));
+            new PlatformServices(Application.Context).Initialize();
+            Both<IFileSystemAdapter>(new Folder(Directory.CreateTempSubdirectory().FullName));
+            Mvx.RegisterSingleton<IGNPresenter>(Screens);
+            Mvx.RegisterSingleton<INotificationPermissionManager>(() => NotificationPermissions = Mvx.IocConstruct<CountingNotificationPermissions>());
+            var whatsNew = Fake<IWhatsNewRepository>.Create();
+            whatsNew.Fake.Returns["Get"] = new WhatsNewData();
+            Mvx.RegisterSingleton(whatsNew.Object);
+
+            new global::Gandalf.App(onDevice, true).Initialize();
+            AIAssistantFactory.Create(false).RegisterIAIAssistantManager<AIAssistantManager>();
+        }
+
+        private static void Both<T>(T instance) where T : class
+        {
+            Mvx.RegisterSingleton(instance);
+            Singleton.SetSingleton(instance);
+        }
+
+        private static void Host<T>() where T : class => Both(Fake<T>.Create().Object);
+
+        /// <summary>
+        /// The Android app's Setup, as far as it registers the platform's services.
+        /// </summary>
+        private sealed class PlatformServices : global::Gandalf.Droid.Setup
+        {
+            public PlatformServices(Android.Content.Context context) : base(context) { }
+
+            public void Initialize() => InitializePlatformServices();
+        }
+
+        private sealed class Folder : CoreFileSystemAdapter
+        {
+            private readonly string _path;
+            public Folder(string path) => _path = path;
+            public override string LibraryPath => _path;
+        }
+    }
+
+    /// <summary>
+    /// The Android notification permission manager, counting requests.
+    /// </summary>
+    internal sealed class CountingNotificationPermissions : global::Gandalf.Droid.Platform.Notifications.DroidNotificationPermissionManager
+    {
+        public CountingNotificationPermissions(IPersistenceManager persistenceManager) : base(persistenceManager) { }
+
+        public int Requests { get; private set; }
+
+        public override Task<bool> RequestAuthentication()
+        {
+            Requests++;
+            return base.RequestAuthentication();
+        }
+    }
+
+    /// <summary>
+    /// The screen, as the Android app's presenter and view dispatcher keep it: each requested view
+    /// model goes on top (an instance of its type, not built) and a close takes it off.
+    /// </summary>
+    internal sealed class Screens : MvxMainThreadDispatcher, IMvxViewDispatcher, IGNViewDispatcher, IGNPresenter
+    {
+        private readonly List<IMvxViewModel> _stack = new List<IMvxViewModel>();
+
+        public List<string> Shown { get; } = new List<string>();
+        public IMvxViewModel CurrentShownViewModel { get { lock (_stack) return _stack.LastOrDefault(); } }
+
+        public event EventHandler<ViewModelEventArgs> ShowViewModelCalled;
+        public event EventHandler<ViewModelEventArgs> CloseCalled;
+        public event EventHandler<ViewModelEventArgs> RefreshViewModelCalled;
+        public event EventHandler<ViewShowingEventArgs> OnViewShowing;
+
+        public override bool RequestMainThreadAction(Action action, bool maskExceptions = true)
+        {
+            action();
+            return true;
+        }
+
+        public bool ShowViewModel(MvxViewModelRequest request)
+        {
+            var viewModel = (IMvxViewModel)RuntimeHelpers.GetUninitializedObject(request.ViewModelType);
+            lock (_stack)
+            {
+                _stack.Add(viewModel);
+                Shown.Add(request.ViewModelType.Name);
+            }
+            ShowViewModelCalled?.Invoke(this, new ViewModelEventArgs(viewModel));
+            return true;
+        }
+
+        public void Close(string name)
+        {
+            IMvxViewModel viewModel;
+            lock (_stack)
+            {
+                viewModel = _stack.Last(v => v.GetType().Name == name);
+                _stack.Remove(viewModel);
+            }
+            CloseCalled?.Invoke(this, new ViewModelEventArgs(viewModel));
+        }
+
+        /// <summary>
+        /// Waits (10 s at most) until the screen has been shown count times in all.
+        /// </summary>
+        public async Task WaitFor(string name, int count = 1)
+        {
+            for (var i = 0; i < 200 && Count(name) < count; i++)
+            {
+                await Task.Delay(50);
+            }
+            Assert.True(Count(name) >= count, name + " not shown; shown: " + string.Join(", ", Shown));
+        }
+
+        public int Count(string name)
+        {
+            lock (_stack) return Shown.Count(n => n == name);
+        }
+
+        public bool ChangePresentation(MvxPresentationHint hint) => true;
+        public void OnDroidBackPressed(IMvxViewModel viewModel, Type viewModelType = null) { }
+        public void OnDroidNextPressed(IMvxViewModel viewModel, Type viewModelType = null) { }
+    }
+}
