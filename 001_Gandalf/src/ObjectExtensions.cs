@@ -9,14 +9,6 @@ namespace Gandalf
     public static class ObjectExtensions
     {
         /// <summary>
-        /// Disposes the object when it is disposable; anything else is left as it is.
-        /// </summary>
-        public static void DisposeIfDisposable(this object obj)
-        {
-            (obj as IDisposable)?.Dispose();
-        }
-
-        /// <summary>
         /// Determines whether a PropertyChange Event should be send and raised
         /// </summary>
         /// <param name="obj">the sender of the PropertyChange-Event</param>
