@@ -32,8 +32,6 @@ namespace Android.Graphics
 
         public int CenterY() => (Top + Bottom) / 2;
 
-        public float ExactCenterY() => (Top + Bottom) * 0.5f;
-
         public bool IsEmpty => Left >= Right || Top >= Bottom;
 
         public void Set(int left, int top, int right, int bottom)
