@@ -23,11 +23,11 @@ using Xunit;
 namespace Gandalf.Tests.App
 {
     /// <summary>
-    /// The app's own start (App.Initialize) with what the Android app's Setup registers before it:
-    /// the built classes where they exist (009's preferences, 015's BLE manager, 017's app state
-    /// and mobile device managers, 001's consent and notification permission managers), and the
-    /// Android app's own pieces, which are not built, as fakes (Screens for its presenter and view
-    /// dispatcher).
+    /// The app's own start (App.Initialize) after the Android app's Setup has registered the
+    /// platform's services (pairing, network, calls, VoIP, permissions, notifications, location,
+    /// ...), with a temporary folder for files, the screens kept by Screens in place of the
+    /// Android presenter and view dispatcher (which need activities the host brings up; their
+    /// choices are tested in Droid/DroidPresenterTests), and no what's-new pages.
     /// </summary>
     internal sealed class AppRig
     {
@@ -41,32 +41,13 @@ namespace Gandalf.Tests.App
             MvxSimpleIoCContainer.Initialize();
             Singleton.SetSingleton(Settings);
             Singleton.SetSingleton(new global::Common.ErrorHandling.LogManager(null));
-            Mvx.ConstructAndRegisterSingleton<global::Model.Managers.IAppStateManager, global::Model.Managers.AppStateManager>();
-            Both(Resources.Droid.StringsOS.ResourceManager);
+            new PlatformServices(Application.Context).Initialize();
             Both<IFileSystemAdapter>(new Folder(Directory.CreateTempSubdirectory().FullName));
             Mvx.RegisterSingleton<IGNPresenter>(Screens);
             Mvx.RegisterSingleton<INotificationPermissionManager>(() => NotificationPermissions = Mvx.IocConstruct<CountingNotificationPermissions>());
-            Singleton.Set<global::Model.Consent.IConsentManager>(new LazySingletonFactory(() => Mvx.IocConstruct<global::Gandalf.Consent.ConsentManager>()));
-            Singleton.Set<global::Model.MobileDevice.IMobileDeviceCapabilities>(new LazySingletonFactory(() => new global::Model.MobileDevice.MobileDeviceManager(Xamarin.Essentials.DeviceInfo.Manufacturer)));
-            Singleton.Set<global::BLE.IBLEManager>(new global::BLE.Droid.BLEDroidManagerFactory(Application.Context));
-            var pairing = Fake<global::Model.IPairingProvider>.Create();
-            pairing.Fake.Returns["Configuration"] = global::Model.PairingConfiguration.FullyPaired;
-            Singleton.SetSingleton(pairing.Object);
             var whatsNew = Fake<IWhatsNewRepository>.Create();
             whatsNew.Fake.Returns["Get"] = new WhatsNewData();
             Mvx.RegisterSingleton(whatsNew.Object);
-            Host<CyveZo.App.Tracing.ITracer>();
-            Host<IAppInfo>();
-            Host<INetworkMonitor>();
-            Host<INotificationCreationManager>();
-            Host<global::Gandalf.Location.ILocationManager>();
-            Host<IPermissionManager>();
-            Host<ICrossPlatformPermissions>();
-            Host<global::Gandalf.Managers.CallManager.ICallManager>();
-            Host<global::Gandalf.Managers.VoipManager.IVoipManager>();
-            Host<global::Gandalf.Managers.IRosNotificationChecker>();
-            Host<global::Gandalf.Favorites.ISqlitePath>();
-            Host<ILocalNotification>();
 
             new global::Gandalf.App(onDevice, true).Initialize();
             AIAssistantFactory.Create(false).RegisterIAIAssistantManager<AIAssistantManager>();
@@ -80,6 +61,16 @@ namespace Gandalf.Tests.App
 
         private static void Host<T>() where T : class => Both(Fake<T>.Create().Object);
 
+        /// <summary>
+        /// The Android app's Setup, as far as it registers the platform's services.
+        /// </summary>
+        private sealed class PlatformServices : global::Gandalf.Droid.Setup
+        {
+            public PlatformServices(Android.Content.Context context) : base(context) { }
+
+            public void Initialize() => InitializePlatformServices();
+        }
+
         private sealed class Folder : CoreFileSystemAdapter
         {
             private readonly string _path;
@@ -89,9 +80,9 @@ namespace Gandalf.Tests.App
     }
 
     /// <summary>
-    /// 001's notification permission manager (the Android one adds nothing), counting requests.
+    /// The Android notification permission manager, counting requests.
     /// </summary>
-    internal sealed class CountingNotificationPermissions : NotificationPermissionManager
+    internal sealed class CountingNotificationPermissions : global::Gandalf.Droid.Platform.Notifications.DroidNotificationPermissionManager
     {
         public CountingNotificationPermissions(IPersistenceManager persistenceManager) : base(persistenceManager) { }
 
