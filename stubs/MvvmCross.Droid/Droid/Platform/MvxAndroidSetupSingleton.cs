@@ -2,6 +2,7 @@
 using System;
 using System.Linq;
 using Android.Content;
+using MvvmCross.Platform.Core;
 using MvvmCross.Platform.Exceptions;
 
 namespace MvvmCross.Droid.Platform
@@ -9,12 +10,12 @@ namespace MvvmCross.Droid.Platform
     /// <summary>
     /// Made for the application context: its Setup is the MvxAndroidSetup class of the
     /// application's assembly (else of another loaded assembly), made with the context. EnsureInitialized runs the setup once; a
-    /// later call (from any thread) returns when that run is over.
+    /// later call (from any thread) returns when that run is over. MvxSingleton.ClearAllSingletons
+    /// forgets it, so that a new start of the app in the same process runs a new setup.
     /// </summary>
-    public class MvxAndroidSetupSingleton
+    public class MvxAndroidSetupSingleton : MvxSingleton<MvxAndroidSetupSingleton>
     {
         private static readonly object Lock = new object();
-        private static MvxAndroidSetupSingleton _instance;
 
         private readonly MvxAndroidSetup _setup;
         private bool _initialized;
@@ -28,7 +29,7 @@ namespace MvvmCross.Droid.Platform
         {
             lock (Lock)
             {
-                return _instance ??= new MvxAndroidSetupSingleton(CreateSetup(applicationContext));
+                return Instance ?? new MvxAndroidSetupSingleton(CreateSetup(applicationContext));
             }
         }
 

@@ -113,7 +113,14 @@ namespace Android.App
         /// <summary>
         /// Marks the activity finishing; the host destroys it.
         /// </summary>
-        public virtual void Finish() => IsFinishing = true;
+        public virtual void Finish()
+        {
+            if (!IsFinishing)
+            {
+                IsFinishing = true;
+                Application.Instrumentation?.Finished(this);
+            }
+        }
 
         public void FinishAffinity() => Finish();
 

@@ -22,6 +22,7 @@ namespace Android.App
     public class Application : ContextWrapper
     {
         private static Application _context;
+        private static Instrumentation _instrumentation;
         private static string _dataFolder;
 
         private readonly Dictionary<string, ISharedPreferences> _preferences = new Dictionary<string, ISharedPreferences>();
@@ -107,6 +108,18 @@ namespace Android.App
         /// The application made so far, if any (Context makes a plain one when there is none).
         /// </summary>
         internal static Application Current => _context;
+
+        /// <summary>
+        /// The host's instrumentation makes the application the process's, and from then on
+        /// brings up the activities it starts; null for both forgets them.
+        /// </summary>
+        internal static void Attach(Application application, Instrumentation instrumentation)
+        {
+            _context = application;
+            _instrumentation = instrumentation;
+        }
+
+        internal static Instrumentation Instrumentation => _instrumentation;
 
         public override Context ApplicationContext => this;
 
@@ -215,6 +228,8 @@ namespace Android.App
             {
                 _startedActivities.Add(intent);
             }
+
+            _instrumentation?.Started(intent);
         }
 
         public override ComponentName StartService(Intent intent)

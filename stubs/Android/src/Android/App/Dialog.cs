@@ -1,15 +1,20 @@
 // Stand-in for Mono.Android (not served): Android.App.Dialog, a small window over an activity.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Views;
 
 namespace Android.App
 {
     /// <summary>
-    /// Keeps whether it is showing and what it holds; nothing reaches a screen.
+    /// Keeps whether it is showing and what it holds; nothing reaches a screen. The host sees the
+    /// dialogs showing (Instrumentation.Dialogs).
     /// </summary>
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
+        private static readonly List<Dialog> ShowingDialogs = new List<Dialog>();
+
         private IDialogInterfaceOnDismissListener _onDismissListener;
         private IDialogInterfaceOnCancelListener _onCancelListener;
         private bool _dismissed;
@@ -78,14 +83,38 @@ namespace Android.App
 
             IsShowing = true;
             _dismissed = false;
+            lock (ShowingDialogs)
+            {
+                ShowingDialogs.Add(this);
+            }
+
             Window.DecorView.DispatchAttachedToWindow();
             ShowEvent?.Invoke(this, EventArgs.Empty);
         }
 
-        public virtual void Hide()
+        public virtual void Hide() => Unlist();
+
+        private void Unlist()
         {
             IsShowing = false;
+            lock (ShowingDialogs)
+            {
+                ShowingDialogs.Remove(this);
+            }
         }
+
+        internal static IReadOnlyList<Dialog> Showing
+        {
+            get
+            {
+                lock (ShowingDialogs)
+                {
+                    return ShowingDialogs.ToList();
+                }
+            }
+        }
+
+        internal static void DismissAll() => Showing.ToList().ForEach(d => d.Dismiss());
 
         public virtual void Dismiss()
         {
@@ -100,7 +129,7 @@ namespace Android.App
                 Window.DecorView.DispatchDetachedFromWindow();
             }
 
-            IsShowing = false;
+            Unlist();
             DismissEvent?.Invoke(this, EventArgs.Empty);
             _onDismissListener?.OnDismiss(this);
         }

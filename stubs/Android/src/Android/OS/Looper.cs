@@ -18,6 +18,7 @@ namespace Android.OS
 
         private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
         private readonly Thread _thread;
+        private volatile bool _busy;
 
         private Looper(string name)
         {
@@ -36,13 +37,22 @@ namespace Android.OS
 
         internal void Enqueue(Action action) => _queue.Add(action);
 
+        /// <summary>
+        /// Whether the looper is waiting for work: none queued and none running.
+        /// </summary>
+        internal bool IsIdle => _queue.Count == 0 && !_busy;
+
+        public MessageQueue Queue => new MessageQueue(this);
+
         private void Loop()
         {
             _current = this;
             SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
             foreach (var action in _queue.GetConsumingEnumerable())
             {
+                _busy = true;
                 action();
+                _busy = _queue.Count > 0;
             }
         }
 
@@ -57,5 +67,20 @@ namespace Android.OS
 
             public override void Post(SendOrPostCallback d, object state) => _looper.Enqueue(() => d(state));
         }
+    }
+
+    /// <summary>
+    /// The work queue of a looper, as far as the host asks about it.
+    /// </summary>
+    public sealed class MessageQueue : Java.Lang.Object
+    {
+        private readonly Looper _looper;
+
+        internal MessageQueue(Looper looper)
+        {
+            _looper = looper;
+        }
+
+        public bool IsIdle => _looper.IsIdle;
     }
 }

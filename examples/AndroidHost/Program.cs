@@ -1,0 +1,276 @@
+// The example: plays the Android host for the app on the Android stand-in. It makes the app's
+// [Application] class on a data folder, calls OnCreate, starts the MainLauncher activity, and
+// between turns of the main looper turns typed lines into what a user or the phone does.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+using Newtonsoft.Json;
+
+namespace AndroidHost
+{
+    public static class Program
+    {
+        private static readonly Instrumentation Host = new Instrumentation();
+        private static Application _application;
+        private static Service _messaging;
+
+        public static int Main(string[] args)
+        {
+            var options = Options(args);
+            var app = Assembly.Load("Gandalf.Droid");
+            var applicationType = app.GetTypes().Single(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
+            var launcher = app.GetTypes().Single(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+
+            Application.DataFolder = options.GetValueOrDefault("--data")
+                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "AndroidHost", app.GetName().Name);
+            _application = Host.NewApplication(applicationType);
+            Console.WriteLine("data folder {0}", Application.DataFolder);
+
+            if (options.TryGetValue("--cloud", out var cloud))
+            {
+                // The app's own stored configuration, as its cloud settings screen keeps it, and the
+                // video service's address for the OpenTok stand-in.
+                new Persistence.Droid.PersistenceManager(_application).SetUserSetting("Model.Configuration.ConfigurationManager.Data",
+                    JsonConvert.SerializeObject(new Model.Configuration.ConfigurationData
+                    {
+                        CloudUrl = cloud, SubscriptionKey = "local", AdlSendInterval = 1440, NudgingSpeedFactor = 1.0,
+                        IsTestViewEnabled = false, PersistentConfiguration = true,
+                    }));
+                Environment.SetEnvironmentVariable("OPENTOK_API_URL", cloud);
+            }
+
+            if (options.ContainsKey("--instruments"))
+            {
+                // The simulated instruments behind the Bluetooth stand-in attach here.
+                Console.WriteLine("--instruments: no simulated instruments in this build");
+            }
+
+            Host.CallApplicationOnCreate(_application);
+            _application.StartActivity(new Intent(_application, launcher).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).AddFlags(ActivityFlags.NewTask));
+
+            while (true)
+            {
+                Settle();
+                Console.Write("> ");
+                var line = Console.ReadLine();
+                if (line == null || line.Trim() == "quit")
+                {
+                    return 0;
+                }
+
+                try
+                {
+                    Run(line.Trim());
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("{0}: {1}", e.GetType().Name, e.Message);
+                }
+            }
+        }
+
+        private static Dictionary<string, string> Options(string[] args)
+        {
+            var options = new Dictionary<string, string>();
+            for (var i = 0; i < args.Length; i++)
+            {
+                options[args[i]] = i + 1 < args.Length && !args[i + 1].StartsWith("--") ? args[++i] : "";
+            }
+
+            return options;
+        }
+
+        private static void Run(string line)
+        {
+            var words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            switch (words.FirstOrDefault())
+            {
+                case null:
+                    return;
+                case "screen":
+                    Screen();
+                    return;
+                case "tap":
+                    Host.RunOnMainSync(() => Find(words[1]).PerformClick());
+                    return;
+                case "type":
+                    Host.RunOnMainSync(() => ((TextView)Find(words[1])).Text = words.Length > 2 ? words[2] : "");
+                    return;
+                case "check":
+                    Host.RunOnMainSync(() => ((CompoundButton)Find(words[1])).PerformClick());
+                    return;
+                case "back":
+                    Host.SendKeyDownUpSync(Keycode.Back);
+                    return;
+                case "wait":
+                    Thread.Sleep(int.Parse(words[1]));
+                    return;
+                case "push":
+                    Push(line.Substring(4).Trim());
+                    return;
+                case "location":
+                    Location(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
+                    return;
+                default:
+                    Console.WriteLine("screen | tap ID | type ID TEXT | check ID | back | wait MS | push JSON | location LAT LON | quit");
+                    return;
+            }
+        }
+
+        /// <summary>
+        /// Waits until the main thread has had nothing to do for a moment (at most ten seconds).
+        /// </summary>
+        private static void Settle()
+        {
+            for (int quiet = 0, turns = 0; quiet < 3 && turns < 100; turns++)
+            {
+                Host.WaitForIdleSync();
+                Thread.Sleep(100);
+                quiet = Android.OS.Looper.MainLooper.Queue.IsIdle ? quiet + 1 : 0;
+            }
+        }
+
+        /// <summary>
+        /// The view with that id name: in the newest dialog that holds one, else in the top activity.
+        /// </summary>
+        private static View Find(string name)
+        {
+            var id = _application.Resources.GetIdentifier(name, "id", _application.PackageName);
+            var view = Host.Dialogs.Reverse().Select(d => d.FindViewById(id)).FirstOrDefault(v => v != null)
+                ?? Host.TopActivity?.FindViewById(id);
+            return view ?? throw new ArgumentException("no view " + name + " on the screen");
+        }
+
+        private static void Screen()
+        {
+            Host.RunOnMainSync(() =>
+            {
+                var activity = Host.TopActivity;
+                Console.WriteLine("activity {0}", activity?.GetType().Name ?? "none");
+                if (activity is Android.Support.V4.App.FragmentActivity fragments)
+                {
+                    Fragments(fragments.SupportFragmentManager, "  ");
+                }
+
+                foreach (var fragment in activity?.FragmentManager.Fragments ?? new List<Fragment>())
+                {
+                    Console.WriteLine("  fragment {0} in {1}", fragment.GetType().Name, Name(fragment.Id));
+                }
+
+                if (activity != null)
+                {
+                    Tree(activity.Window.DecorView, "  ");
+                }
+
+                foreach (var dialog in Host.Dialogs)
+                {
+                    Console.WriteLine("dialog {0}", dialog.GetType().Name);
+                    Tree(dialog.Window.DecorView, "  ");
+                }
+            });
+        }
+
+        private static void Fragments(Android.Support.V4.App.FragmentManager manager, string indent)
+        {
+            foreach (var fragment in manager.Fragments.Where(f => !f.IsHidden))
+            {
+                Console.WriteLine("{0}fragment {1} in {2}", indent, fragment.GetType().Name, Name(fragment.Id));
+                Fragments(fragment.ChildFragmentManager, indent + "  ");
+            }
+        }
+
+        /// <summary>
+        /// One line a view: type, id name, text, checked, disabled, hidden; a gone view's children
+        /// are left out.
+        /// </summary>
+        private static void Tree(View view, string indent)
+        {
+            var line = indent + view.GetType().Name;
+            if (view.Id != View.NoId && view.Id != 0)
+            {
+                line += " #" + Name(view.Id);
+            }
+
+            if (view is TextView text && !string.IsNullOrEmpty(text.Text))
+            {
+                line += " \"" + text.Text.Replace("\n", "\\n") + "\"";
+            }
+
+            if (view is CompoundButton button)
+            {
+                line += button.Checked ? " checked" : " unchecked";
+            }
+
+            line += view.Enabled ? "" : " disabled";
+            line += view.Visibility == ViewStates.Visible ? "" : " " + view.Visibility.ToString().ToLowerInvariant();
+            Console.WriteLine(line);
+            if (view is ViewGroup group && view.Visibility != ViewStates.Gone)
+            {
+                for (var i = 0; i < group.ChildCount; i++)
+                {
+                    Tree(group.GetChildAt(i), indent + "  ");
+                }
+            }
+        }
+
+        private static string Name(int id)
+        {
+            try
+            {
+                return _application.Resources.GetResourceEntryName(id);
+            }
+            catch (Android.Content.Res.Resources.NotFoundException)
+            {
+                return id.ToString();
+            }
+        }
+
+        /// <summary>
+        /// A Firebase message, as the phone hands it to the app's messaging service: the service
+        /// that answers MESSAGING_EVENT is made once and started with the message's data.
+        /// </summary>
+        private static void Push(string json)
+        {
+            var data = JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
+            var intent = new Intent(Firebase.Messaging.FirebaseMessagingService.MessagingEvent);
+            foreach (var pair in data)
+            {
+                intent.PutExtra(pair.Key, pair.Value);
+            }
+
+            Host.RunOnMainSync(() =>
+            {
+                if (_messaging == null)
+                {
+                    var type = _application.GetType().Assembly.GetTypes().Single(t => t.GetCustomAttributes<IntentFilterAttribute>()
+                        .Any(f => f.Actions.Contains(Firebase.Messaging.FirebaseMessagingService.MessagingEvent)));
+                    _messaging = (Service)Activator.CreateInstance(type);
+                    _messaging.OnCreate();
+                }
+
+                _messaging.OnStartCommand(intent, 0, 1);
+            });
+        }
+
+        /// <summary>
+        /// A position fix, reported by each location stand-in the app listens to.
+        /// </summary>
+        private static void Location(double latitude, double longitude)
+        {
+            Xamarin.Essentials.Geolocation.SetFix(new Xamarin.Essentials.Location { Latitude = latitude, Longitude = longitude, Timestamp = DateTimeOffset.Now });
+            (Plugin.Geolocator.CrossGeolocator.Current as Plugin.Geolocator.GeolocatorImplementation)?.SetPosition(
+                new Plugin.Geolocator.Abstractions.Position { Latitude = latitude, Longitude = longitude, Timestamp = DateTimeOffset.Now });
+            if (Plugin.Geofence.CrossGeofence.IsInitialized)
+            {
+                ((Plugin.Geofence.GeofenceImplementation)Plugin.Geofence.CrossGeofence.Current).SetLocation(new Plugin.Geofence.Abstractions.GeofenceLocation { Latitude = latitude, Longitude = longitude });
+            }
+        }
+    }
+}
