@@ -98,13 +98,11 @@ namespace AndroidHost
                     Screen();
                     return;
                 case "tap":
-                    Host.RunOnMainSync(() => Find(words[1]).PerformClick());
+                case "check":
+                    Host.RunOnMainSync(() => Tap(Find(line.Substring(words[0].Length).Trim())));
                     return;
                 case "type":
                     Host.RunOnMainSync(() => ((TextView)Find(words[1])).Text = words.Length > 2 ? words[2] : "");
-                    return;
-                case "check":
-                    Host.RunOnMainSync(() => ((CompoundButton)Find(words[1])).PerformClick());
                     return;
                 case "back":
                     Host.SendKeyDownUpSync(Keycode.Back);
@@ -119,7 +117,7 @@ namespace AndroidHost
                     Location(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
                     return;
                 default:
-                    Console.WriteLine("screen | tap ID | type ID TEXT | check ID | back | wait MS | push JSON | location LAT LON | quit");
+                    Console.WriteLine("screen | tap ID (or text) | type ID TEXT | check ID | back | wait MS | push JSON | location LAT LON | quit");
                     return;
             }
         }
@@ -138,14 +136,54 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// The view with that id name: in the newest dialog that holds one, else in the top activity.
+        /// The shown view with that id name, else with that text, else of that type: in the newest
+        /// dialog that holds one, else in the top activity.
         /// </summary>
         private static View Find(string name)
         {
-            var id = _application.Resources.GetIdentifier(name, "id", _application.PackageName);
-            var view = Host.Dialogs.Reverse().Select(d => d.FindViewById(id)).FirstOrDefault(v => v != null)
-                ?? Host.TopActivity?.FindViewById(id);
-            return view ?? throw new ArgumentException("no view " + name + " on the screen");
+            var roots = Host.Dialogs.Reverse().Select(d => d.Window.DecorView).Concat(new[] { Host.TopActivity?.Window.DecorView }).Where(v => v != null);
+            return roots.Select(root => Find(root, v => v.Id > 0 && Name(v.Id) == name) ?? Find(root, v => (v as TextView)?.Text == name)
+                    ?? Find(root, v => v.GetType().Name == name)).FirstOrDefault(v => v != null)
+                ?? throw new ArgumentException("no view " + name + " on the screen");
+        }
+
+        private static View Find(View view, Func<View, bool> match)
+        {
+            if (view.Visibility != ViewStates.Visible)
+            {
+                return null;
+            }
+
+            if (match(view))
+            {
+                return view;
+            }
+
+            var group = view as ViewGroup;
+            return Enumerable.Range(0, group?.ChildCount ?? 0).Select(i => Find(group.GetChildAt(i), match)).FirstOrDefault(v => v != null);
+        }
+
+        /// <summary>
+        /// A finger down and up on the view: the first view from it up to the window that takes the
+        /// touch gets it; an item of a list is clicked by its list.
+        /// </summary>
+        private static void Tap(View view)
+        {
+            var now = Environment.TickCount64;
+            for (var v = view; v != null; v = v.Parent as View)
+            {
+                if (v.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, 0, 0, 0)))
+                {
+                    v.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Up, 0, 0, 0));
+                    return;
+                }
+
+                if (v.Parent is AdapterView list)
+                {
+                    list.PerformItemClick(v, list.IndexOfChild(v), 0);
+                    return;
+                }
+            }
         }
 
         private static void Screen()

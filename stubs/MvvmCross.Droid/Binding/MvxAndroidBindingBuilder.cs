@@ -18,6 +18,7 @@ namespace MvvmCross.Binding.Droid
         protected override void FillTargetFactories(IMvxTargetBindingFactoryRegistry registry)
         {
             base.FillTargetFactories(registry);
+            registry.RegisterFactory(new MvxCustomBindingFactory<View>("Click", view => new MvxViewClickBinding(view)));
             registry.RegisterFactory(new MvxCustomBindingFactory<View>("Visible", view => new MvxViewVisibleBinding(view)));
             registry.RegisterFactory(new MvxCustomBindingFactory<View>("Hidden", view => new MvxViewVisibleBinding(view, true)));
             registry.RegisterFactory(new MvxCustomBindingFactory<CompoundButton>("Checked", button => new MvxCompoundButtonCheckedTargetBinding(button)));

@@ -16,6 +16,72 @@ namespace MvvmCross.Binding.Droid.Target
     }
 
     /// <summary>
+    /// "Click" of a view: a click runs the command when it can execute; the view is enabled
+    /// while the command can execute (never without a command).
+    /// </summary>
+    public class MvxViewClickBinding : MvxAndroidTargetBinding
+    {
+        private System.Windows.Input.ICommand _command;
+
+        public MvxViewClickBinding(View view)
+            : base(view)
+        {
+            view.Click += OnClick;
+        }
+
+        public override Type TargetType => typeof(System.Windows.Input.ICommand);
+
+        public override MvxBindingMode DefaultMode => MvxBindingMode.OneWay;
+
+        protected override void SetValueImpl(object target, object value)
+        {
+            if (_command != null)
+            {
+                _command.CanExecuteChanged -= OnCanExecuteChanged;
+            }
+            _command = value as System.Windows.Input.ICommand;
+            if (_command != null)
+            {
+                _command.CanExecuteChanged += OnCanExecuteChanged;
+            }
+            OnCanExecuteChanged(this, EventArgs.Empty);
+        }
+
+        private void OnClick(object sender, EventArgs e)
+        {
+            var command = _command;
+            if (command != null && command.CanExecute(null))
+            {
+                command.Execute(null);
+            }
+        }
+
+        private void OnCanExecuteChanged(object sender, EventArgs e)
+        {
+            if (Target is View view)
+            {
+                view.Enabled = _command?.CanExecute(null) == true;
+            }
+        }
+
+        protected override void Dispose(bool isDisposing)
+        {
+            if (isDisposing)
+            {
+                if (Target is View view)
+                {
+                    view.Click -= OnClick;
+                }
+                if (_command != null)
+                {
+                    _command.CanExecuteChanged -= OnCanExecuteChanged;
+                }
+            }
+            base.Dispose(isDisposing);
+        }
+    }
+
+    /// <summary>
     /// "Visible": a true value shows the view, any other makes it Gone; "Hidden" the other way
     /// round.
     /// </summary>

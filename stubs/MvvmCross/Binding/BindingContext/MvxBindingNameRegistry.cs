@@ -15,8 +15,8 @@ namespace MvvmCross.Binding.BindingContext
     }
 
     /// <summary>
-    /// The name registered for the view's type, else for its nearest base type, else for one of
-    /// its interfaces; null when there is none.
+    /// The name registered for the view's type, else for one of its interfaces, else for its
+    /// nearest base type; null when there is none.
     /// </summary>
     public class MvxBindingNameRegistry : IMvxBindingNameLookup, IMvxBindingNameRegistry
     {
@@ -29,16 +29,20 @@ namespace MvvmCross.Binding.BindingContext
 
         public string DefaultFor(Type type)
         {
-            for (var t = type; t != null; t = t.BaseType)
+            if (_names.TryGetValue(type, out var name))
             {
-                if (_names.TryGetValue(t, out var name))
+                return name;
+            }
+            foreach (var face in type.GetInterfaces())
+            {
+                if (_names.TryGetValue(face, out name))
                 {
                     return name;
                 }
             }
-            foreach (var face in type.GetInterfaces())
+            for (var t = type.BaseType; t != null; t = t.BaseType)
             {
-                if (_names.TryGetValue(face, out var name))
+                if (_names.TryGetValue(t, out name))
                 {
                     return name;
                 }

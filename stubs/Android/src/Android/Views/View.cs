@@ -83,7 +83,21 @@ namespace Android.Views
         {
         }
 
-        public event EventHandler Click;
+        private EventHandler _click;
+
+        /// <summary>
+        /// A view that hears clicks is clickable, as with a click listener.
+        /// </summary>
+        public event EventHandler Click
+        {
+            add
+            {
+                Clickable = true;
+                _click += value;
+            }
+
+            remove => _click -= value;
+        }
 
         public event EventHandler<LongClickEventArgs> LongClick;
 
@@ -329,7 +343,7 @@ namespace Android.Views
         /// </summary>
         public virtual bool PerformClick()
         {
-            var handlers = Click;
+            var handlers = _click;
             _onClickListener?.OnClick(this);
             handlers?.Invoke(this, EventArgs.Empty);
             return _onClickListener != null || handlers != null;

@@ -13,6 +13,7 @@ namespace Android.Widget
     public abstract class AbsListView : AdapterView<IListAdapter>
     {
         private IListAdapter _adapter;
+        private IOnScrollListener _scrollListener;
 
         protected AbsListView(Context context) : base(context)
         {
@@ -56,7 +57,15 @@ namespace Android.Widget
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) =>
             LinearStack.Measure(this, true, widthMeasureSpec, heightMeasureSpec, SetMeasuredDimension);
 
-        protected override void OnLayout(bool changed, int l, int t, int r, int b) => LinearStack.Layout(this, true);
+        /// <summary>
+        /// Each layout tells the scroll listener where the list stands, as a list does when it
+        /// lays out its children.
+        /// </summary>
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            LinearStack.Layout(this, true);
+            _scrollListener?.OnScroll(this, 0, ChildCount, _adapter?.Count ?? 0);
+        }
 
         public interface IOnScrollListener
         {
@@ -73,9 +82,14 @@ namespace Android.Widget
         public bool CanScrollList(int direction) => false;
 
         /// <summary>
-        /// The listener hears where the list stands: all its items in view, from the first.
+        /// The listener hears where the list stands, now and after each layout: all its items in
+        /// view, from the first.
         /// </summary>
-        public void SetOnScrollListener(IOnScrollListener l) => l?.OnScroll(this, 0, ChildCount, _adapter?.Count ?? 0);
+        public void SetOnScrollListener(IOnScrollListener l)
+        {
+            _scrollListener = l;
+            l?.OnScroll(this, 0, ChildCount, _adapter?.Count ?? 0);
+        }
 
         /// <summary>
         /// Every item is in view already (see CanScrollList), so there is nowhere to scroll.
