@@ -199,7 +199,7 @@ namespace AndroidHost
 
                 foreach (var fragment in activity?.FragmentManager.Fragments ?? new List<Fragment>())
                 {
-                    Console.WriteLine("  fragment {0} in {1}", fragment.GetType().Name, Name(fragment.Id));
+                    Console.WriteLine("  fragment {0}{1}", fragment.GetType().Name, fragment.Id == 0 ? "" : " in " + Name(fragment.Id));
                 }
 
                 if (activity != null)
@@ -219,7 +219,7 @@ namespace AndroidHost
         {
             foreach (var fragment in manager.Fragments.Where(f => !f.IsHidden))
             {
-                Console.WriteLine("{0}fragment {1} in {2}", indent, fragment.GetType().Name, Name(fragment.Id));
+                Console.WriteLine("{0}fragment {1}{2}", indent, fragment.GetType().Name, fragment.Id == 0 ? "" : " in " + Name(fragment.Id));
                 Fragments(fragment.ChildFragmentManager, indent + "  ");
             }
         }
@@ -266,7 +266,8 @@ namespace AndroidHost
             }
             catch (Android.Content.Res.Resources.NotFoundException)
             {
-                return id.ToString();
+                var platform = typeof(Android.Resource.Id).GetFields().FirstOrDefault(f => f.GetValue(null) is int value && value == id);
+                return platform != null ? "android:" + platform.Name.ToLowerInvariant() : id.ToString();
             }
         }
 

@@ -15,7 +15,8 @@ namespace Android.App
     /// Makes the process's application and plays the system's part for it: the activities the
     /// app starts are brought through their lives on the main thread, in one task (the one below
     /// is paused and stopped, a finished one is destroyed and the one below resumed; the
-    /// activity's launch mode, NoHistory and the ClearTop/ClearTask/SingleTop flags are kept).
+    /// activity's launch mode, NoHistory and the ClearTop/ClearTask/SingleTop flags are kept; an
+    /// intent for another app's screen opens nothing).
     /// The host waits for the main thread with WaitForIdleSync and RunOnMainSync.
     /// </summary>
     public class Instrumentation
@@ -166,6 +167,12 @@ namespace Android.App
 
         private void Launch(Intent intent)
         {
+            if (intent.Component == null)
+            {
+                // Another app's screen (settings, browser, share sheet): no other app runs here.
+                return;
+            }
+
             var type = Java.Lang.Class.ForName(intent.Component.ClassName).Type;
             var attribute = type.GetCustomAttribute<ActivityAttribute>() ?? new ActivityAttribute();
             var singleTop = attribute.LaunchMode != LaunchMode.Multiple || intent.Flags.HasFlag(ActivityFlags.SingleTop);

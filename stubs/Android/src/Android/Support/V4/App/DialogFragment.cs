@@ -52,18 +52,22 @@ namespace Android.Support.V4.App
         {
         }
 
+        /// <summary>
+        /// The dialog is made before the fragment's view (as its layout inflater is), so
+        /// OnCreateView finds it.
+        /// </summary>
         internal override View PerformCreateView(LayoutInflater inflater, ViewGroup container)
         {
-            var view = base.PerformCreateView(inflater, container);
             if (!ShowsDialog)
             {
-                return view;
+                return base.PerformCreateView(inflater, container);
             }
 
             Dialog = OnCreateDialog(null);
             Dialog.SetCancelable(Cancelable);
             Dialog.SetOnDismissListener(this);
             Dialog.SetOnCancelListener(this);
+            var view = base.PerformCreateView(inflater, container);
             if (view != null)
             {
                 Dialog.SetContentView(view);
