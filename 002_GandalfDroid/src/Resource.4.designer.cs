@@ -52,6 +52,9 @@ namespace Gandalf.Droid
             public const int shape_divider_card = 2131166054;
             public const int smallTriangle = 2131166055;
             public const int spinDisableState = 2131166056;
+            public const int brand_logo = 2131166057;
+            public const int progress_small = 2131166058;
+            public const int spinner_medium = 2131166059;
         }
 
         public partial class Id

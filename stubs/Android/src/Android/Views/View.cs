@@ -532,8 +532,18 @@ namespace Android.Views
         {
         }
 
+        /// <summary>
+        /// The listeners a view gathered on its own tree observer before it joined a window go to
+        /// the window's observer.
+        /// </summary>
         internal virtual void DispatchAttachedToWindow()
         {
+            if (_treeObserver != null && Parent is View parent)
+            {
+                parent.ViewTreeObserver.Merge(_treeObserver);
+                _treeObserver = null;
+            }
+
             IsAttachedToWindow = true;
             OnAttachedToWindow();
         }

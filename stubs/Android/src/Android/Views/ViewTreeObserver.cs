@@ -31,6 +31,12 @@ namespace Android.Views
 
         public void RemoveGlobalOnLayoutListener(IOnGlobalLayoutListener victim) => RemoveOnGlobalLayoutListener(victim);
 
+        internal void Merge(ViewTreeObserver other)
+        {
+            _listeners.AddRange(other._listeners);
+            GlobalLayout += other.GlobalLayout;
+        }
+
         internal void DispatchOnGlobalLayout()
         {
             _listeners.ToList().ForEach(l => l.OnGlobalLayout());
