@@ -31,8 +31,9 @@ namespace Gandalf.Tests.Droid
         {
             var home = Environment.GetEnvironmentVariable("HOME");
             var host = new Instrumentation();
+            var data = Directory.CreateTempSubdirectory().FullName;
             MvxSingleton.ClearAllSingletons();
-            Application.DataFolder = Directory.CreateTempSubdirectory().FullName;
+            Application.DataFolder = data;
             try
             {
                 var application = host.NewApplication(typeof(GandalfApplication));
@@ -59,6 +60,7 @@ namespace Gandalf.Tests.Droid
                 MvxSingleton.ClearAllSingletons();
                 Application.DataFolder = null;
                 Environment.SetEnvironmentVariable("HOME", home);
+                Directory.Delete(data, true);
             }
         }
 
