@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android (not served): Android.Bluetooth.BluetoothManager, the host's Bluetooth service.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Android.Bluetooth
 {
@@ -12,10 +13,15 @@ namespace Android.Bluetooth
         public BluetoothAdapter Adapter { get; } = new BluetoothAdapter();
 
         /// <summary>
-        /// The adapter has no radio, so it knows no device in any state.
+        /// As Android's GATT service: the bonded devices and those with a link, in the states
+        /// asked for.
         /// </summary>
         public IList<BluetoothDevice> GetDevicesMatchingConnectionStates(ProfileType profile, int[] states) =>
-            new List<BluetoothDevice>();
+            BluetoothPeripheral.All()
+                .Where(p => p.BondState == Bond.Bonded || p.ConnectionState == ProfileState.Connected)
+                .Where(p => states.Contains((int)p.ConnectionState))
+                .Select(p => Adapter.GetRemoteDevice(p.Address))
+                .ToList();
 
         public ProfileState GetConnectionState(BluetoothDevice device, ProfileType profile) => device.ConnectionState;
     }

@@ -6,6 +6,8 @@ namespace Android.Bluetooth
     [Flags]
     public enum GattProperty
     {
+        Read = 0x02,
+        Write = 0x08,
         Notify = 0x10,
     }
 }

@@ -4,6 +4,8 @@ namespace Android.Bluetooth
     public enum GattStatus
     {
         Success = 0,
+        ReadNotPermitted = 2,
+        WriteNotPermitted = 3,
         ConnectionTimedOut = 147,
     }
 }
