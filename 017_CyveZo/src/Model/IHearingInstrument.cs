@@ -93,7 +93,7 @@ namespace Model
         CuffIn = ChargerConnectedReady
     }
 
-    public enum ActiveVentState
+    public enum ActiveVentState : byte
     {
         VentClosed = 0,
         VentOpen = 1

@@ -14,8 +14,8 @@ namespace BLE.GATT
     public class GATTDescriptionManager : IGATTDescriptionManager
     {
         /// <summary>
-        /// One cached description per platform. There is no locking, so concurrent first loads can
-        /// race on Add.
+        /// One cached description per platform; instruments connecting side by side load at the
+        /// same time, so the cache is taken under its lock and the last load is kept.
         /// </summary>
         private readonly Dictionary<GATTDescriptionPlatform, GATTServerDescription> _commonDescription = new Dictionary<GATTDescriptionPlatform, GATTServerDescription>();
 
@@ -39,8 +39,9 @@ namespace BLE.GATT
         public virtual async Task<GATTServerDescription> GetDescription(GATTDescriptionPlatform platform)
         {
             GATTServerDescription result;
-            if (_commonDescription.TryGetValue(platform, out result))
-                return result;
+            lock (_commonDescription)
+                if (_commonDescription.TryGetValue(platform, out result))
+                    return result;
 
             var assembly = typeof(GATTServerDescription).GetTypeInfo().Assembly;
             switch(platform){
@@ -62,7 +63,8 @@ namespace BLE.GATT
                     result = await Load(assembly.GetManifestResourceStream("CommonServiceDescription.xml"));
                     break;
             }
-            _commonDescription.Add(platform, result);
+            lock (_commonDescription)
+                _commonDescription[platform] = result;
             return result;
         }
     }

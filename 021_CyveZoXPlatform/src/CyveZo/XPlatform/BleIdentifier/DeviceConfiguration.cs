@@ -4,7 +4,7 @@ namespace CyveZo.XPlatform.BleIdentifier
     /// The receiver power level and dome a device is calibrated for, as the second byte of its
     /// brand property reports it.
     /// </summary>
-    public enum DeviceConfiguration
+    public enum DeviceConfiguration : byte
     {
         NotSet = 0,
         HighClosed = 1,

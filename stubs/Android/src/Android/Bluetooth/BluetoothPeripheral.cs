@@ -1,7 +1,9 @@
 // Stand-in for Mono.Android (not served): the far side of the Bluetooth radio, a remote LE device in range (no Android type; the host puts devices here).
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
@@ -12,16 +14,16 @@ namespace Android.Bluetooth
     /// <summary>
     /// A device that the stand-in's radio reaches by its address once the host attaches it: it
     /// advertises, takes GATT links and answers their operations from its own state. Everything
-    /// it sends (the answers and notifications of all its links, link changes) goes out one after
-    /// the other on its own thread, as Android's Bluetooth thread delivers GATT callbacks.
+    /// the devices send (answers, notifications, link changes) goes out in order on the radio's
+    /// own thread, as Android's Bluetooth thread delivers GATT callbacks.
     /// </summary>
     public abstract class BluetoothPeripheral
     {
         private static readonly Dictionary<string, BluetoothPeripheral> Attached = new Dictionary<string, BluetoothPeripheral>(StringComparer.OrdinalIgnoreCase);
         private static readonly Guid ClientConfiguration = Guid.Parse("00002902-0000-1000-8000-00805f9b34fb");
+        private static readonly Lazy<BlockingCollection<Action>> Air = new Lazy<BlockingCollection<Action>>(Radio);
 
         private readonly List<BluetoothGatt> _links = new List<BluetoothGatt>();
-        private Task _air = Task.CompletedTask;
         private bool _onAir;
 
         protected BluetoothPeripheral(string address)
@@ -295,11 +297,14 @@ namespace Android.Bluetooth
             Send(() => waiting.ForEach(l => l.Callback?.OnConnectionStateChange(l, GattStatus.Success, ProfileState.Connected)));
         }
 
-        private void Send(Action action)
+        private static void Send(Action action) => Air.Value.Add(action);
+
+        private static BlockingCollection<Action> Radio()
         {
-            lock (_links)
-            {
-                _air = _air.ContinueWith(_ => {
+            var air = new BlockingCollection<Action>();
+            new Thread(() => {
+                foreach (var action in air.GetConsumingEnumerable())
+                {
                     try
                     {
                         action();
@@ -308,8 +313,9 @@ namespace Android.Bluetooth
                     {
                         Console.Error.WriteLine("Bluetooth: " + e);
                     }
-                }, TaskScheduler.Default);
-            }
+                }
+            }) { IsBackground = true, Name = "bluetooth" }.Start();
+            return air;
         }
     }
 }

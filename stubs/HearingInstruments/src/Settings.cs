@@ -1,0 +1,131 @@
+// Stand-in for a hearing instrument (a device): the values it keeps behind its command channel, by handle, and what a write or its own change does to them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace HearingInstruments
+{
+    /// <summary>
+    /// One value per handle, as the GATT description lists them: a write keeps what is written.
+    /// Some follow the programs: the program name and category are those of the program the
+    /// name selector points at, the microphone and stream attenuations are <c>[program,
+    /// attenuation]</c> of the current program (a write sets the named program's), and a change of
+    /// program changes them too.
+    /// </summary>
+    internal sealed class Settings
+    {
+        public const string CurrentProgram = "Current active program";
+        public const string MicrophoneAttenuation = "Microphone attenuation";
+        public const string StreamAttenuation = "Stream attenuation";
+        public const string ProgramSelector = "Program name selector";
+        public const string ProgramName = "Program name";
+        public const string ProgramCategory = "Program category";
+        public const string BatteryLevel = "Battery level";
+
+        private const int Programs = 11;
+
+        private readonly Dictionary<int, Value> _handles;
+        private readonly string[] _names = new string[Programs];
+        private readonly byte[] _categories = Enumerable.Repeat((byte)1, Programs).ToArray();
+        private readonly byte[] _microphone = Enumerable.Repeat((byte)170, Programs).ToArray();
+        private readonly byte[] _stream = Enumerable.Repeat((byte)170, Programs).ToArray();
+        private byte _selector;
+        private byte _program;
+
+        public Settings(IEnumerable<Value> values, params string[] programNames)
+        {
+            _handles = values.ToDictionary(v => v.Handle);
+            programNames.CopyTo(_names, 0);
+        }
+
+        public byte Program => _program;
+
+        public byte Microphone => _microphone[_program];
+
+        public Value this[int handle] => _handles.TryGetValue(handle, out var value) ? value : null;
+
+        public Value this[string name] => _handles.Values.Single(v => v.Name == name);
+
+        public byte[] Read(Value value)
+        {
+            switch (value.Name)
+            {
+                case CurrentProgram:
+                    return new[] { _program };
+                case MicrophoneAttenuation:
+                    return new[] { _program, _microphone[_program] };
+                case StreamAttenuation:
+                    return new[] { _program, _stream[_program] };
+                case ProgramName:
+                    return Encoding.UTF8.GetBytes((_names[_selector] ?? "") + "\0");
+                case ProgramCategory:
+                    return new[] { _categories[_selector] };
+                default:
+                    return value.Data;
+            }
+        }
+
+        /// <summary>
+        /// Keeps a write; the values it changed (the written one first) are returned.
+        /// </summary>
+        public IEnumerable<Value> Write(Value value, byte[] data)
+        {
+            switch (value.Name)
+            {
+                case CurrentProgram:
+                    return SelectProgram(data[0]);
+                case MicrophoneAttenuation:
+                    Attenuate(_microphone, data);
+                    break;
+                case StreamAttenuation:
+                    Attenuate(_stream, data);
+                    break;
+                case ProgramSelector:
+                    _selector = (byte)(data[0] % Programs);
+                    break;
+                case ProgramName:
+                    _names[_selector] = Encoding.UTF8.GetString(data).TrimEnd('\0');
+                    break;
+            }
+            value.Data = data;
+            return new[] { value };
+        }
+
+        public IEnumerable<Value> SelectProgram(byte program)
+        {
+            _program = (byte)(program % Programs);
+            return new[] { this[CurrentProgram], this[MicrophoneAttenuation], this[StreamAttenuation] };
+        }
+
+        private void Attenuate(byte[] programs, byte[] data)
+        {
+            if (data.Length == 2)
+            {
+                programs[data[0] % Programs] = data[1];
+            }
+            else if (data.Length == 1)
+            {
+                programs[_program] = data[0];
+            }
+        }
+
+        /// <summary>
+        /// A value behind the command channel: its handle, name, what it allows and its bytes.
+        /// </summary>
+        internal sealed class Value
+        {
+            public int Handle { get; set; }
+
+            public string Name { get; set; }
+
+            public bool Readable { get; set; }
+
+            public bool Writable { get; set; }
+
+            public bool Notifying { get; set; }
+
+            public byte[] Data { get; set; }
+        }
+    }
+}
