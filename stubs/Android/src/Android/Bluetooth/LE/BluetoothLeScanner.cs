@@ -26,7 +26,7 @@ namespace Android.Bluetooth.LE
                 StopScan(callback);
                 _scans[callback] = scan;
             }
-            Hear(callback, scan.Token);
+            Task.Run(() => Hear(callback, scan.Token));
         }
 
         public void StopScan(ScanCallback callback)
@@ -40,7 +40,7 @@ namespace Android.Bluetooth.LE
             }
         }
 
-        private static async void Hear(ScanCallback callback, CancellationToken scan)
+        private static async Task Hear(ScanCallback callback, CancellationToken scan)
         {
             var main = new Handler(Looper.MainLooper);
             while (!scan.IsCancellationRequested)
