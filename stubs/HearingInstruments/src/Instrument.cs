@@ -185,13 +185,18 @@ namespace HearingInstruments
             Drop(500);
         }
 
+        /// <summary>
+        /// Flags, the GN service, the name, and the GN service data: fitting data to read, and the
+        /// short device id.
+        /// </summary>
         protected override byte[] ScanRecord
         {
             get
             {
                 var name = Text(Name);
+                var id = BitConverter.GetBytes(DeviceId);
                 return new byte[] { 2, 0x01, 0x06, 3, 0x03, 0xFE, 0xFE, (byte)(name.Length + 1), 0x09 }.Concat(name)
-                    .Concat(new byte[] { 5, 0x16, 0xFE, 0xFE, 1, 0x10 }).ToArray();
+                    .Concat(new byte[] { 10, 0x16, 0xFE, 0xFE, 1, 0x10, 4, 0x11, id[2], id[1], id[0] }).ToArray();
             }
         }
 
