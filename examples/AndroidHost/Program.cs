@@ -20,6 +20,7 @@ namespace AndroidHost
         private static readonly Instrumentation Host = new Instrumentation();
         private static Application _application;
         private static Service _messaging;
+        private static HearingInstruments.InstrumentPair _instruments;
 
         public static int Main(string[] args)
         {
@@ -48,8 +49,9 @@ namespace AndroidHost
 
             if (options.ContainsKey("--instruments"))
             {
-                // The simulated instruments behind the Bluetooth stand-in attach here.
-                Console.WriteLine("--instruments: no simulated instruments in this build");
+                // The simulated pair, in range and paired in the phone's Bluetooth settings.
+                _instruments = HearingInstruments.InstrumentPair.Attach();
+                Console.WriteLine("instruments {0} (left), {1} (right)", _instruments.Left.Address, _instruments.Right.Address);
             }
 
             Host.CallApplicationOnCreate(_application);
@@ -113,12 +115,37 @@ namespace AndroidHost
                 case "push":
                     Push(line.Substring(4).Trim());
                     return;
+                case "device":
+                    Device(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+                    return;
                 case "location":
                     Location(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
                     return;
                 default:
-                    Console.WriteLine("screen | tap ID (or text) | type ID TEXT | check ID | back | wait MS | push JSON | location LAT LON | quit");
+                    Console.WriteLine("screen | tap ID (or text) | type ID TEXT | check ID | back | wait MS | push JSON | location LAT LON | device left|right program|battery N | quit");
                     return;
+            }
+        }
+
+        /// <summary>
+        /// What the wearer does on an instrument: steps its program button to program N (1 is the
+        /// first), or the battery running down to level N (1-10).
+        /// </summary>
+        private static void Device(string[] words)
+        {
+            var instrument = _instruments == null ? throw new InvalidOperationException("start with --instruments")
+                : words[1] == "left" ? _instruments.Left : words[1] == "right" ? _instruments.Right : throw new ArgumentException("left or right");
+            if (words[2] == "program")
+            {
+                instrument.SelectProgram(int.Parse(words[3]));
+            }
+            else if (words[2] == "battery")
+            {
+                instrument.SetBatteryLevel(int.Parse(words[3]));
+            }
+            else
+            {
+                throw new ArgumentException("program or battery");
             }
         }
 
