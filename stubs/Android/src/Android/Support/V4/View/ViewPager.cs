@@ -13,8 +13,9 @@ namespace Android.Support.V4.View
     using View = Android.Views.View;
 
     /// <summary>
-    /// Keeps the current page and the pages within OffscreenPageLimit of it made by its adapter;
-    /// every page lies in the pager's frame. A smooth move runs the pager's scroller.
+    /// Keeps the current page and the pages within OffscreenPageLimit of it made by its adapter,
+    /// once it is in a window (its first measure makes them); every page lies in the pager's
+    /// frame. A smooth move runs the pager's scroller.
     /// </summary>
     [Register("android/support/v4/view/ViewPager")]
     public class ViewPager : ViewGroup
@@ -159,7 +160,7 @@ namespace Android.Support.V4.View
 
         private void Populate()
         {
-            if (_adapter == null)
+            if (_adapter == null || !IsAttachedToWindow)
             {
                 return;
             }
@@ -214,8 +215,11 @@ namespace Android.Support.V4.View
 
         protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams();
 
-        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) =>
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            Populate();
             global::Android.Widget.OverlayLayout.Measure(this, widthMeasureSpec, heightMeasureSpec, SetMeasuredDimension);
+        }
 
         protected override void OnLayout(bool changed, int l, int t, int r, int b) => global::Android.Widget.OverlayLayout.Layout(this);
 
