@@ -101,7 +101,8 @@ namespace Gandalf.Droid
 
         /// <summary>
         /// Puts a fragment of fragmentType with the given view model into the container
-        /// containerId.
+        /// containerId, on the back stack (the main screen's back pops only what lies above its
+        /// two injected tab roots).
         /// </summary>
         public void InjectFragment(int containerId, Type fragmentType, IMvxViewModel viewModel)
         {
@@ -111,7 +112,7 @@ namespace Gandalf.Droid
                 view.ViewModel = viewModel;
             }
 
-            SupportFragmentManager.BeginTransaction().Replace(containerId, fragment, fragmentType.FullName).Commit();
+            SupportFragmentManager.BeginTransaction().Replace(containerId, fragment, fragmentType.FullName).AddToBackStack(fragmentType.FullName).Commit();
         }
 
         /// <summary>

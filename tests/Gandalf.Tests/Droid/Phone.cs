@@ -24,6 +24,9 @@ namespace Gandalf.Tests.Droid
         public Phone(Action<Application> beforeStart = null)
         {
             MvxSingleton.ClearAllSingletons();
+            // A new process's statics: the platform singletons (persistence, logging) are made again for this application.
+            typeof(GandalfApplication).Assembly.GetType("Gandalf.Droid.Platform.PlatformSingletons")
+                .GetField("_initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
             Application.DataFolder = _data;
             Application = Host.NewApplication(typeof(GandalfApplication));
             beforeStart?.Invoke(Application);

@@ -10,8 +10,8 @@ using Android.Views;
 namespace Android.Support.V7.Widget
 {
     /// <summary>
-    /// Holds one child per item of its adapter, made and bound by the adapter; when the adapter's
-    /// data change, the children are made again. Nothing is recycled. Scrolling moves the scroll
+    /// Holds one child per item of its adapter, made and bound by the adapter at its next measure;
+    /// when the adapter's data change, the children are made again then. Nothing is recycled. Scrolling moves the scroll
     /// position at once; a smooth scroll goes through the settling state to idle.
     /// </summary>
     public class RecyclerView : ViewGroup
@@ -24,6 +24,7 @@ namespace Android.Support.V7.Widget
         private readonly State _state = new State();
         private Adapter _adapter;
         private LayoutManager _layoutManager;
+        private bool _stale;
 
         public RecyclerView(Context context) : base(context)
         {
@@ -100,11 +101,18 @@ namespace Android.Support.V7.Widget
             }
         }
 
+        internal void Populate()
+        {
+            _stale = true;
+            RequestLayout();
+        }
+
         /// <summary>
         /// Makes and binds a child for each item of the adapter.
         /// </summary>
-        internal void Populate()
+        private void Fill()
         {
+            _stale = false;
             RemoveAllViews();
             if (_adapter == null)
             {
@@ -152,8 +160,15 @@ namespace Android.Support.V7.Widget
 
         protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p);
 
-        protected override void OnMeasure(int widthSpec, int heightSpec) =>
+        protected override void OnMeasure(int widthSpec, int heightSpec)
+        {
+            if (_stale)
+            {
+                Fill();
+            }
+
             global::Android.Widget.LinearStack.Measure(this, _layoutManager?.IsVertical ?? true, widthSpec, heightSpec, SetMeasuredDimension);
+        }
 
         protected override void OnLayout(bool changed, int l, int t, int r, int b) => global::Android.Widget.LinearStack.Layout(this, _layoutManager?.IsVertical ?? true);
 
