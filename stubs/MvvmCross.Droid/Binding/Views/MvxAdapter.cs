@@ -57,7 +57,27 @@ namespace MvvmCross.Binding.Droid.Views
 
         protected IMvxAndroidBindingContext BindingContext { get; }
 
-        public int ItemTemplateId { get; set; }
+        private int _itemTemplateId;
+
+        /// <summary>
+        /// A new template shows the items again.
+        /// </summary>
+        public int ItemTemplateId
+        {
+            get => _itemTemplateId;
+            set
+            {
+                if (_itemTemplateId == value)
+                {
+                    return;
+                }
+                _itemTemplateId = value;
+                if (_itemsSource != null)
+                {
+                    NotifyDataSetChanged();
+                }
+            }
+        }
 
         [MvxSetToNullAfterBinding]
         public virtual IEnumerable ItemsSource

@@ -49,7 +49,7 @@ namespace Gandalf.Droid.Areas.Personal.Learning
             bindingSet.Apply();
 
             // Each item of HelpGroups is shown with the learning_card layout, whose root is a
-            // LearningCardView bound to that item.
+            // LearningItemView bound to that item.
             devices.ItemTemplateId = Resource.Layout.learning_card;
 
             return view;
