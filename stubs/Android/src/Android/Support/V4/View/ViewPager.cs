@@ -13,9 +13,9 @@ namespace Android.Support.V4.View
     using View = Android.Views.View;
 
     /// <summary>
-    /// Keeps the current page and the pages within OffscreenPageLimit of it made by its adapter,
-    /// once it is in a window (its first measure makes them); every page lies in the pager's
-    /// frame. A smooth move runs the pager's scroller.
+    /// Keeps the current page and the pages within OffscreenPageLimit of it made by its adapter;
+    /// every page lies in the pager's frame. As Android's, it makes its first pages when first
+    /// measured, and pages at once from then on. A smooth move runs the pager's scroller.
     /// </summary>
     [Register("android/support/v4/view/ViewPager")]
     public class ViewPager : ViewGroup
@@ -29,6 +29,7 @@ namespace Android.Support.V4.View
         private int _offscreenPageLimit = 1;
         private Scroller mScroller;
         private IPageTransformer _pageTransformer;
+        private bool _firstLayout = true;
 
         public ViewPager(Context context) : base(context)
         {
@@ -86,7 +87,14 @@ namespace Android.Support.V4.View
                 if (_adapter != null)
                 {
                     _adapter.DataSetChanged += OnDataSetChanged;
-                    Populate();
+                    if (_firstLayout)
+                    {
+                        RequestLayout();
+                    }
+                    else
+                    {
+                        Populate();
+                    }
                 }
             }
         }
@@ -160,7 +168,7 @@ namespace Android.Support.V4.View
 
         private void Populate()
         {
-            if (_adapter == null || !IsAttachedToWindow)
+            if (_adapter == null)
             {
                 return;
             }
@@ -221,7 +229,11 @@ namespace Android.Support.V4.View
             global::Android.Widget.OverlayLayout.Measure(this, widthMeasureSpec, heightMeasureSpec, SetMeasuredDimension);
         }
 
-        protected override void OnLayout(bool changed, int l, int t, int r, int b) => global::Android.Widget.OverlayLayout.Layout(this);
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            _firstLayout = false;
+            global::Android.Widget.OverlayLayout.Layout(this);
+        }
 
         /// <summary>
         /// Every child fills the pager; a decor child (a title strip) is not a page.
