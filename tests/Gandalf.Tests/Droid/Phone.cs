@@ -69,5 +69,43 @@ namespace Gandalf.Tests.Droid
             Environment.SetEnvironmentVariable("HOME", _home);
             Directory.Delete(_data, true);
         }
+
+        /// <summary>
+        /// The shown view with that text (a view none of whose parents is hidden), in the newest
+        /// dialog that holds one, else in the top activity: waited for as <see cref="WaitFor"/>.
+        /// </summary>
+        public Task<View> Shown(string text) => WaitFor(() => Host.Dialogs.Reverse().Select(d => d.Window.DecorView)
+            .Concat(new[] { Host.TopActivity?.Window.DecorView }).Where(root => root != null)
+            .Select(root => ShownViews(root).FirstOrDefault(v => (v as Android.Widget.TextView)?.Text == text)).FirstOrDefault(v => v != null));
+
+        /// <summary>
+        /// A finger down and up on the shown view with that text.
+        /// </summary>
+        public async Task Tap(string text) => Touch(await Shown(text));
+
+        /// <summary>
+        /// A finger down and up on the view, on the main thread: the first view from it up to the
+        /// window that takes the touch gets it; an item of a list is clicked by its list.
+        /// </summary>
+        public void Touch(View view) => Host.RunOnMainSync(() =>
+        {
+            for (var v = view; v != null; v = v.Parent as View)
+            {
+                if (v.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0)))
+                {
+                    v.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0));
+                    return;
+                }
+
+                if (v.Parent is Android.Widget.AdapterView list)
+                {
+                    list.PerformItemClick(v, list.IndexOfChild(v), 0);
+                    return;
+                }
+            }
+        });
+
+        private static IEnumerable<View> ShownViews(View view) => view.Visibility != ViewStates.Visible ? Enumerable.Empty<View>()
+            : new[] { view }.Concat(view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).SelectMany(i => ShownViews(group.GetChildAt(i))) : Enumerable.Empty<View>());
     }
 }
