@@ -118,11 +118,16 @@ namespace AndroidHost
                 case "device":
                     Device(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
                     return;
+                case "allow":
+                case "deny":
+                    // The user's answer at the system's permission prompt.
+                    Host.AnswerPermissionRequest(words[0] == "allow");
+                    return;
                 case "location":
                     Location(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
                     return;
                 default:
-                    Console.WriteLine("screen | tap ID (or text) | type ID TEXT | check ID | back | wait MS | push JSON | location LAT LON | device left|right program|battery N | quit");
+                    Console.WriteLine("screen | tap ID (or text) | type ID TEXT | check ID | back | wait MS | push JSON | allow | deny | location LAT LON | device left|right program|battery N | quit");
                     return;
             }
         }
@@ -238,6 +243,11 @@ namespace AndroidHost
                 {
                     Console.WriteLine("dialog {0}", dialog.GetType().Name);
                     Tree(dialog.Window.DecorView, "  ");
+                }
+
+                if (Host.PermissionRequest != null)
+                {
+                    Console.WriteLine("permission request {0} (allow | deny)", string.Join(", ", Host.PermissionRequest));
                 }
             });
         }

@@ -1,7 +1,10 @@
 // Stand-in for Xamarin.Essentials (served 1.8.1 throws on this platform): runtime permissions.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+
+[assembly: InternalsVisibleTo("Xamarin.Essentials.Droid")]
 
 namespace Xamarin.Essentials
 {
@@ -15,40 +18,27 @@ namespace Xamarin.Essentials
     }
 
     /// <summary>
-    /// A plain phone: no permission is granted until the host answers a request with SetStatus;
-    /// a request is not shown to anyone, so it answers the status the permission has.
+    /// A permission is what the platform's part (Platform.Init) says of it: granted when the app
+    /// holds it, and a request asks the user through the platform. Without a platform each is
+    /// denied.
     /// </summary>
     public static class Permissions
     {
-        private static readonly Dictionary<Type, PermissionStatus> Statuses = new Dictionary<Type, PermissionStatus>();
+        /// <summary>
+        /// The platform's check and request of a permission, by its type.
+        /// </summary>
+        internal static Func<Type, PermissionStatus> Check;
+
+        internal static Func<Type, Task<PermissionStatus>> Request;
 
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new()
         {
-            return Task.FromResult(StatusOf(typeof(TPermission)));
+            return Task.FromResult(Check?.Invoke(typeof(TPermission)) ?? PermissionStatus.Denied);
         }
 
         public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new()
         {
-            return Task.FromResult(StatusOf(typeof(TPermission)));
-        }
-
-        /// <summary>
-        /// The host's (the user's) answer for a permission.
-        /// </summary>
-        public static void SetStatus<TPermission>(PermissionStatus status) where TPermission : BasePermission, new()
-        {
-            lock (Statuses)
-            {
-                Statuses[typeof(TPermission)] = status;
-            }
-        }
-
-        private static PermissionStatus StatusOf(Type permission)
-        {
-            lock (Statuses)
-            {
-                return Statuses.TryGetValue(permission, out var status) ? status : PermissionStatus.Denied;
-            }
+            return Request?.Invoke(typeof(TPermission)) ?? Task.FromResult(PermissionStatus.Denied);
         }
 
         public abstract class BasePermission

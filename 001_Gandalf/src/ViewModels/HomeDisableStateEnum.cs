@@ -14,8 +14,8 @@ namespace Gandalf.ViewModels
         DisabledBatteriesFull,
         // Instruments busy with an update.
         Installing,
-        // The Android views' names for these.
-        Idle = NotSet,
+        // The Android views' names for these (Idle: home usable, the overlay hidden).
+        Idle = Enabled,
         Enable = Enabled
     }
 }

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Views;
+using Android.Widget;
 using Gandalf.Droid;
 using MvvmCross.Platform.Core;
 
@@ -24,6 +25,9 @@ namespace Gandalf.Tests.Droid
         public Phone(Action<Application> beforeStart = null)
         {
             MvxSingleton.ClearAllSingletons();
+            // A new process: the statics an earlier start in this one set are forgotten.
+            global::Model.DeviceStorage.DestroyInstance();
+            typeof(Gandalf.Droid.Platform.PlatformSingletons).GetField("_initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
             Application.DataFolder = _data;
             Application = Host.NewApplication(typeof(GandalfApplication));
             beforeStart?.Invoke(Application);
@@ -57,6 +61,74 @@ namespace Gandalf.Tests.Droid
 
         public static IEnumerable<View> Views(View view) =>
             new[] { view }.Concat(view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).SelectMany(i => Views(group.GetChildAt(i))) : Enumerable.Empty<View>());
+
+        /// <summary>
+        /// Waits until the newest dialog or the top activity shows a text view with that text (its
+        /// parents shown too).
+        /// </summary>
+        public Task<TextView> Shown(string text) => WaitFor(() =>
+            Host.Dialogs.Reverse().Select(d => d.Window.DecorView).Append(Host.TopActivity?.Window.DecorView).Where(v => v != null)
+                .SelectMany(Views).OfType<TextView>().FirstOrDefault(t => t.Text == text && IsShown(t)));
+
+        /// <summary>
+        /// A finger on the shown text: the first view from it up that takes clicks gets the click.
+        /// </summary>
+        public async Task Tap(string text)
+        {
+            await Shown(text);
+            Host.WaitForIdleSync();
+            var view = await Shown(text);
+            Host.RunOnMainSync(() =>
+            {
+                for (View v = view; v != null; v = v.Parent as View)
+                {
+                    if (v.Clickable && v.Enabled)
+                    {
+                        v.PerformClick();
+                        return;
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// The user's answer at the system's permission prompt, once it shows.
+        /// </summary>
+        public async Task AnswerPermission(bool allow)
+        {
+            await WaitFor(() => Host.PermissionRequest);
+            Host.AnswerPermissionRequest(allow);
+        }
+
+        /// <summary>
+        /// A first start with instruments paired, as a user goes through it: the terms accepted,
+        /// location allowed, the entry flow on to the main screen, the app's background location
+        /// request allowed; returns the main screen once both instruments are connected.
+        /// </summary>
+        public async Task<MainActivity> ToMainScreen()
+        {
+            await Tap(new Gandalf.Classes.StringsIds("ConsentPopupToolbarItemAgree").Text);
+            await Tap(new Gandalf.Classes.StringsIds("GCLocationPermissionAllowButtonLabel").Text);
+            await AnswerPermission(true);
+            await Tap(new Gandalf.Classes.StringsIds("EntryflowButtonContinue").Text);
+            await AnswerPermission(true);
+            var system = MvvmCross.Platform.Mvx.Resolve<global::Model.IHearingModel>().CurrentHearingSystem;
+            return await WaitFor(() => Host.TopActivity is MainActivity main && system.HILeft.State == global::Model.HearingInstrumentState.Connected
+                && system.HIRight.State == global::Model.HearingInstrumentState.Connected ? main : null);
+        }
+
+        private static bool IsShown(View view)
+        {
+            for (var v = view; v != null; v = v.Parent as View)
+            {
+                if (v.Visibility != ViewStates.Visible)
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
 
         public void Dispose()
         {

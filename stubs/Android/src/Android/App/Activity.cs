@@ -137,13 +137,18 @@ namespace Android.App
         public virtual void StartActivityForResult(Intent intent, int requestCode) => StartActivity(intent);
 
         /// <summary>
-        /// The host has no permission dialog: the request is answered, on the main thread, with
-        /// what the host holds for each permission.
+        /// Asks the user for permissions the app lacks: the host shows the system's prompt (see
+        /// Instrumentation.PermissionRequest), whose answer comes to OnRequestPermissionsResult.
+        /// With all granted, or none the prompt may still ask for, the answer comes at once.
         /// </summary>
         public void RequestPermissions(string[] permissions, int requestCode)
         {
-            var results = Array.ConvertAll(permissions, p => PackageManager.CheckPermission(p, PackageName));
-            new Handler(Looper.MainLooper).Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
+            var ask = permissions.Any(p => PackageManager.CheckPermission(p, PackageName) != Permission.Granted && PackageManager.MayAsk(p));
+            if (!ask || Application.Instrumentation == null || !Application.Instrumentation.Ask(this, permissions, requestCode))
+            {
+                var results = Array.ConvertAll(permissions, p => PackageManager.CheckPermission(p, PackageName));
+                new Handler(Looper.MainLooper).Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
+            }
         }
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)

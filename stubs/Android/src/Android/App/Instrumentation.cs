@@ -17,11 +17,13 @@ namespace Android.App
     /// is paused and stopped, a finished one is destroyed and the one below resumed; the
     /// activity's launch mode, NoHistory and the ClearTop/ClearTask/SingleTop flags are kept; an
     /// intent for another app's screen opens nothing).
+    /// A permission request shows the system's prompt until the host answers it for the user.
     /// The host waits for the main thread with WaitForIdleSync and RunOnMainSync.
     /// </summary>
     public class Instrumentation
     {
         private readonly List<Activity> _task = new List<Activity>();
+        private (Activity Activity, string[] Permissions, int RequestCode)? _prompt;
 
         /// <summary>
         /// The application of the given class, made the process's application (a process has
@@ -153,6 +155,79 @@ namespace Android.App
                 Dialog.DismissAll();
             });
             Application.Attach(null, null);
+        }
+
+        /// <summary>
+        /// The permissions the system's prompt now asks the user for, or null when it shows none.
+        /// </summary>
+        public IReadOnlyList<string> PermissionRequest
+        {
+            get
+            {
+                lock (_task)
+                {
+                    return _prompt?.Permissions;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The user's answer at the system's prompt: each permission it asks for that the app
+        /// lacks is granted, or refused; the activity that asked hears the results, then resumes.
+        /// </summary>
+        public void AnswerPermissionRequest(bool allow)
+        {
+            RunOnMainSync(() =>
+            {
+                var (activity, permissions, requestCode) = _prompt ?? throw new InvalidOperationException("no permission request shows");
+                lock (_task)
+                {
+                    _prompt = null;
+                }
+
+                var manager = activity.PackageManager;
+                foreach (var permission in permissions.Where(p => manager.CheckPermission(p, activity.PackageName) != Permission.Granted))
+                {
+                    manager.Answer(permission, allow);
+                }
+
+                if (activity.IsDestroyed)
+                {
+                    return;
+                }
+
+                activity.OnRequestPermissionsResult(requestCode, permissions, Array.ConvertAll(permissions, p => manager.CheckPermission(p, activity.PackageName)));
+                if (activity.IsStarted && !activity.IsResumed && activity == Activities.LastOrDefault(a => !a.IsFinishing))
+                {
+                    activity.PerformResume();
+                }
+            });
+        }
+
+        /// <summary>
+        /// The system's prompt over the activity, which pauses under it; false while one shows
+        /// already (one request at a time).
+        /// </summary>
+        internal bool Ask(Activity activity, string[] permissions, int requestCode)
+        {
+            lock (_task)
+            {
+                if (_prompt != null)
+                {
+                    return false;
+                }
+
+                _prompt = (activity, permissions, requestCode);
+            }
+
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                if (activity.IsResumed)
+                {
+                    activity.PerformPause();
+                }
+            });
+            return true;
         }
 
         /// <summary>

@@ -1,15 +1,36 @@
 // Stand-in for Mono.Android (not served): Android.Content.PM.PackageManager, what the host knows of installed apps.
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 namespace Android.Content.PM
 {
     /// <summary>
-    /// The app is the only app installed. It holds a permission once the host grants it (there is
-    /// no user to ask); until then each is denied.
+    /// The app is the only app installed. It holds a permission once the user grants it at the
+    /// system's prompt (see Instrumentation.AnswerPermissionRequest); until then each is denied.
+    /// What the user answered is kept in the data folder (permissions.txt), so a later start finds it.
     /// </summary>
     public class PackageManager : Java.Lang.Object
     {
         private readonly HashSet<string> _granted = new HashSet<string>();
+        private readonly Dictionary<string, int> _denials = new Dictionary<string, int>();
+        private readonly string _file = App.Application.DataFolder == null ? null : Path.Combine(App.Application.DataFolder, "permissions.txt");
+
+        public PackageManager()
+        {
+            foreach (var line in _file != null && File.Exists(_file) ? File.ReadAllLines(_file) : new string[0])
+            {
+                var words = line.Split(' ');
+                if (words[0] == "granted")
+                {
+                    _granted.Add(words[1]);
+                }
+                else
+                {
+                    _denials[words[1]] = int.Parse(words[0]);
+                }
+            }
+        }
 
         public Permission CheckPermission(string permName, string packageName)
         {
@@ -39,11 +60,42 @@ namespace Android.Content.PM
         /// <summary>
         /// The host's grant of a permission to the app.
         /// </summary>
-        public void GrantPermission(string permName)
+        public void GrantPermission(string permName) => Answer(permName, true);
+
+        /// <summary>
+        /// The user's answer at the prompt: a grant, or one more refusal.
+        /// </summary>
+        internal void Answer(string permName, bool granted)
         {
             lock (_granted)
             {
-                _granted.Add(permName);
+                if (granted)
+                {
+                    _granted.Add(permName);
+                    _denials.Remove(permName);
+                }
+                else
+                {
+                    _granted.Remove(permName);
+                    _denials[permName] = _denials.GetValueOrDefault(permName) + 1;
+                }
+
+                if (_file != null)
+                {
+                    File.WriteAllLines(_file, _granted.Select(p => "granted " + p).Concat(_denials.Select(d => d.Value + " " + d.Key)));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Whether the system still shows its prompt for the permission: as from Android 11, not
+        /// once the user has refused it twice (then only the app's settings page grants it).
+        /// </summary>
+        internal bool MayAsk(string permName)
+        {
+            lock (_granted)
+            {
+                return _denials.GetValueOrDefault(permName) < 2;
             }
         }
     }

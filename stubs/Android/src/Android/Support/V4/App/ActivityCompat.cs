@@ -9,8 +9,11 @@ namespace Android.Support.V4.App
             activity.RequestPermissions(permissions, requestCode);
 
         /// <summary>
-        /// The host has no user who could have refused before, so there is nothing to explain.
+        /// Whether the system would still show its prompt for a permission the app lacks: until the
+        /// user has refused it twice. (Android says false before the first request too; the
+        /// stand-in's prompt is there to be asked, so it says true.)
         /// </summary>
-        public static bool ShouldShowRequestPermissionRationale(Activity activity, string permission) => false;
+        public static bool ShouldShowRequestPermissionRationale(Activity activity, string permission) =>
+            activity.PackageManager.CheckPermission(permission, activity.PackageName) != global::Android.Content.PM.Permission.Granted && activity.PackageManager.MayAsk(permission);
     }
 }

@@ -14,7 +14,8 @@ namespace Android.Support.V4.View
 
     /// <summary>
     /// Keeps the current page and the pages within OffscreenPageLimit of it made by its adapter;
-    /// every page lies in the pager's frame. A smooth move runs the pager's scroller.
+    /// every page lies in the pager's frame. As Android's, it makes its first pages when first
+    /// measured, and pages at once from then on. A smooth move runs the pager's scroller.
     /// </summary>
     [Register("android/support/v4/view/ViewPager")]
     public class ViewPager : ViewGroup
@@ -28,6 +29,7 @@ namespace Android.Support.V4.View
         private int _offscreenPageLimit = 1;
         private Scroller mScroller;
         private IPageTransformer _pageTransformer;
+        private bool _firstLayout = true;
 
         public ViewPager(Context context) : base(context)
         {
@@ -85,7 +87,14 @@ namespace Android.Support.V4.View
                 if (_adapter != null)
                 {
                     _adapter.DataSetChanged += OnDataSetChanged;
-                    Populate();
+                    if (_firstLayout)
+                    {
+                        RequestLayout();
+                    }
+                    else
+                    {
+                        Populate();
+                    }
                 }
             }
         }
@@ -214,10 +223,17 @@ namespace Android.Support.V4.View
 
         protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams();
 
-        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) =>
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            Populate();
             global::Android.Widget.OverlayLayout.Measure(this, widthMeasureSpec, heightMeasureSpec, SetMeasuredDimension);
+        }
 
-        protected override void OnLayout(bool changed, int l, int t, int r, int b) => global::Android.Widget.OverlayLayout.Layout(this);
+        protected override void OnLayout(bool changed, int l, int t, int r, int b)
+        {
+            _firstLayout = false;
+            global::Android.Widget.OverlayLayout.Layout(this);
+        }
 
         /// <summary>
         /// Every child fills the pager; a decor child (a title strip) is not a page.

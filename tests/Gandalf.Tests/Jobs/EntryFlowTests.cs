@@ -1,0 +1,59 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Common;
+using Gandalf.Droid.Areas.Home;
+using Gandalf.Droid.Areas.EntryFlow;
+using Gandalf.Tests.App;
+using Gandalf.Tests.Droid;
+using HearingInstruments;
+using Model;
+using Xunit;
+
+namespace Gandalf.Tests.Jobs
+{
+    /// <summary>
+    /// The entry flow (pairing) of a first start, with a pair of instruments paired in the
+    /// phone's settings, through the app's own screens.
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class EntryFlowTests
+    {
+        [Fact]
+        public async Task AllowingLocationConnectsThePairAndOpensTheMainScreen()
+        {
+            var pair = InstrumentPair.Attach();
+            using var phone = new Phone();
+            try
+            {
+                var main = await phone.ToMainScreen();
+
+                Assert.True((await Singleton.Get<global::Persistence.IPersistenceManager>()).EntryFlowCompleted());
+                await phone.WaitFor(() => Phone.Views(main.Window.DecorView).OfType<HomeDisableStateView>().SingleOrDefault(v => v.Visibility == Android.Views.ViewStates.Gone));
+                Assert.DoesNotContain(phone.Host.Activities, a => a is EntryFlowFragmentActivity);
+            }
+            finally
+            {
+                await (await Singleton.Get<IConnectionManager>()).DisconnectAsync();
+                pair.Detach();
+            }
+        }
+
+        [Fact]
+        public async Task DenyingLocationKeepsTheFlowOnThePermissionPage()
+        {
+            using var phone = new Phone();
+            var allow = new Gandalf.Classes.StringsIds("GCLocationPermissionAllowButtonLabel").Text;
+            await phone.Tap(new Gandalf.Classes.StringsIds("ConsentPopupToolbarItemAgree").Text);
+            await phone.Tap(allow);
+            await phone.AnswerPermission(false);
+
+            // Asked again once refused, the system prompt shows no more after a second refusal:
+            // the page sends the user to the app's settings instead.
+            await phone.Tap(allow);
+            await phone.AnswerPermission(false);
+            await phone.Shown(new Gandalf.Classes.StringsIds("EntryFlowPairingPrepareBody2Step3IOS").Text);
+            Assert.IsType<EntryFlowFragmentActivity>(phone.Host.TopActivity);
+            Assert.Null(phone.Host.PermissionRequest);
+        }
+    }
+}
