@@ -53,10 +53,12 @@ namespace Plugin.Geolocator
 {
     /// <summary>
     /// A plain phone with GPS switched on but no fix: PositionChanged is raised, while listening,
-    /// only for a position the host sets.
+    /// for each position the host sets, and, when listening starts, for the last one it set.
     /// </summary>
     public class GeolocatorImplementation : IGeolocator
     {
+        private Position _last;
+
         public double DesiredAccuracy { get; set; }
 
         public bool IsListening { get; private set; }
@@ -70,6 +72,11 @@ namespace Plugin.Geolocator
         public Task<bool> StartListeningAsync(TimeSpan minimumTime, double minimumDistance, bool includeHeading = false, ListenerSettings listenerSettings = null)
         {
             IsListening = true;
+            if (_last != null)
+            {
+                ReportLast();
+            }
+
             return Task.FromResult(true);
         }
 
@@ -79,8 +86,21 @@ namespace Plugin.Geolocator
             return Task.FromResult(true);
         }
 
+        /// <summary>
+        /// The listener's first update, once the caller's thread has done what it was doing.
+        /// </summary>
+        private async void ReportLast()
+        {
+            await Task.Yield();
+            if (IsListening)
+            {
+                PositionChanged?.Invoke(this, new PositionEventArgs(_last));
+            }
+        }
+
         public void SetPosition(Position position)
         {
+            _last = position;
             if (IsListening)
             {
                 PositionChanged?.Invoke(this, new PositionEventArgs(position));

@@ -1,37 +1,66 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Common;
 using Gandalf.Favorites;
 using Gandalf.Tests.App;
+using Gandalf.Tests.Droid;
+using HearingInstruments;
+using Model;
 using MvvmCross.Platform;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Gandalf.Tests.Jobs
 {
+    /// <summary>
+    /// Favorites and their location: a favorite added from the program overview with the phone's
+    /// location, and the program it keeps selected again when the wearer comes back there.
+    /// </summary>
     [Collection(AppCollection.Name)]
     public class FavoritesTests
     {
-        private readonly ITestOutputHelper _output;
-
-        public FavoritesTests(ITestOutputHelper output) => _output = output;
-
         [Fact]
-        public async Task AFavoriteSavedWithItsLocationIsActivatedOnComingBackThere()
+        public async Task AFavoriteSavedWithItsLocationIsSelectedAgainOnComingBackThere()
         {
-            using var phone = await MainScreenTests.DemoMainScreen();
-            AndroidHostLocation(55.6761, 12.5683);
-            phone.Touch(await phone.WaitFor(() => phone.Host.TopActivity.FindViewById(Gandalf.Droid.Resource.Id.HomeDragButton)));
-            await phone.Tap("Add");
-            phone.Touch(await phone.WaitFor(() => phone.Host.TopActivity.FindViewById(Gandalf.Droid.Resource.Id.locationSwitch)));
-            await phone.Tap("OK");
-            await phone.Tap("Save");
-            var favorites = Mvx.GetSingleton<FavoriteManager>();
-            var favorite = await phone.WaitFor(() => favorites.Favorites.FirstOrDefault());
-            _output.WriteLine($"fav {favorite.FriendlyName} {favorite.Latitude} {favorite.Longitude} {favorite.LocationEnabled} sel {favorite.IsSelected}");
-            _output.WriteLine("regions " + string.Join(",", Plugin.Geofence.CrossGeofence.Current.Regions.Keys));
+            var pair = InstrumentPair.Attach();
+            using var phone = new Phone();
+            try
+            {
+                var main = await phone.ToMainScreen();
+                await phone.Tap("No, thanks");
+                Location(55.6761, 12.5683);
+                phone.Touch(main.FindViewById(Gandalf.Droid.Resource.Id.HomeDragButton));
+                await phone.Tap("Add");
+                await phone.Shown("Add location");
+                phone.Touch(phone.Host.TopActivity.FindViewById(Gandalf.Droid.Resource.Id.locationSwitch));
+                await phone.Tap("OK");
+                await phone.Tap("Save");
+
+                var favorites = Mvx.GetSingleton<FavoriteManager>();
+                var favorite = await phone.WaitFor(() => favorites.Favorites.SingleOrDefault());
+                Assert.Equal((55.6761, 12.5683), (favorite.Latitude, favorite.Longitude));
+                Assert.True(Plugin.Geofence.CrossGeofence.Current.Regions.ContainsKey(favorite.Id.ToString()));
+
+                // The wearer steps to the second program on the instrument, walks away and back.
+                pair.Left.SelectProgram(2);
+                await phone.WaitFor(() => favorites.Favorites.Single().IsSelected ? null : favorites);
+                Location(55.70, 12.60);
+                Location(55.6761, 12.5683);
+
+                await phone.WaitFor(() => favorites.Favorites.Single().IsSelected ? favorites : null);
+                await phone.WaitFor(() => pair.Left.Program == favorite.ProgramIndex + 1 ? pair : null);
+            }
+            finally
+            {
+                await (await Singleton.Get<IConnectionManager>()).DisconnectAsync();
+                pair.Detach();
+            }
         }
 
-        private static void AndroidHostLocation(double latitude, double longitude)
+        /// <summary>
+        /// A position fix, as the example host reports it to each location stand-in the app
+        /// listens to.
+        /// </summary>
+        internal static void Location(double latitude, double longitude)
         {
             Xamarin.Essentials.Geolocation.SetFix(new Xamarin.Essentials.Location { Latitude = latitude, Longitude = longitude, Timestamp = System.DateTimeOffset.Now });
             (Plugin.Geolocator.CrossGeolocator.Current as Plugin.Geolocator.GeolocatorImplementation)?.SetPosition(

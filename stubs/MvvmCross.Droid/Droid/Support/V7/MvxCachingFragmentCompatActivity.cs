@@ -23,10 +23,13 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
 {
     /// <summary>
     /// An app-compat activity bound to its view model; its layout is inflated by its binding
-    /// context.
+    /// context. The view model hears the view's life: created, appearing (attached to the
+    /// window), appeared (the layout's first layout), disappearing and disappeared (detached).
     /// </summary>
-    public abstract class MvxFragmentCompatActivity : MvxEventSourceAppCompatActivity, IMvxAndroidView
+    public abstract class MvxFragmentCompatActivity : MvxEventSourceAppCompatActivity, IMvxAndroidView, Android.Views.ViewTreeObserver.IOnGlobalLayoutListener
     {
+        private Android.Views.View _layout;
+
         protected MvxFragmentCompatActivity()
         {
             BindingContext = new MvxAndroidBindingContext(this, this);
@@ -69,7 +72,38 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
 
         public override void SetContentView(int layoutResID)
         {
-            SetContentView(this.BindingInflate(layoutResID, null));
+            _layout = this.BindingInflate(layoutResID, null);
+            _layout.ViewTreeObserver.AddOnGlobalLayoutListener(this);
+            SetContentView(_layout);
+        }
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            ViewModel?.ViewCreated();
+        }
+
+        public override void OnAttachedToWindow()
+        {
+            base.OnAttachedToWindow();
+            ViewModel?.ViewAppearing();
+        }
+
+        public override void OnDetachedFromWindow()
+        {
+            base.OnDetachedFromWindow();
+            ViewModel?.ViewDisappearing();
+            ViewModel?.ViewDisappeared();
+        }
+
+        public void OnGlobalLayout()
+        {
+            if (_layout != null)
+            {
+                _layout.ViewTreeObserver.RemoveOnGlobalLayoutListener(this);
+                _layout = null;
+                ViewModel?.ViewAppeared();
+            }
         }
     }
 
