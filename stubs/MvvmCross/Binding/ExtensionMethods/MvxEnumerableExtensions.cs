@@ -5,8 +5,15 @@ namespace MvvmCross.Binding.ExtensionMethods
 {
     public static class MvxEnumerableExtensions
     {
+        /// <summary>
+        /// The number of items; none in a list that is not there.
+        /// </summary>
         public static int Count(this IEnumerable items)
         {
+            if (items == null)
+            {
+                return 0;
+            }
             if (items is ICollection collection)
             {
                 return collection.Count;
