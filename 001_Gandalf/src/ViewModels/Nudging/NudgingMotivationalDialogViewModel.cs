@@ -21,11 +21,11 @@ namespace Gandalf.ViewModels.Nudging
 
         public static void ShowDialog(Guid id)
         {
-            // The anonymous object's property name "id" becomes the navigation parameter key, so
-            // it must match the parameter the view model reads.
+            // The anonymous object's property name becomes the navigation parameter key, so it
+            // must match the parameter Init reads (argumentsId).
             NavigationHelper.ShowViewModel<NudgingMotivationalDialogViewModel>(new
             {
-                id
+                argumentsId = id
             });
         }
     }
