@@ -1,12 +1,15 @@
 using System.Linq;
+using System.Reflection;
 using Android.OS;
 using Android.Support.V4.App;
 using Android.Transitions;
 using Android.Views;
+using Android.Widget;
 using Gandalf.Droid.Extensions;
 using Gandalf.Droid.Shared.Base;
 using Gandalf.Droid.Shared.ViewControls;
 using MvvmCross.Core.ViewModels;
+using MvvmCross.Droid.Shared.Attributes;
 using MvvmCross.Droid.Shared.Caching;
 using MvvmCross.Platform.Core;
 
@@ -39,7 +42,25 @@ namespace Gandalf.Droid.Shared.Activities
                 _pageView.Frame.AddView(GetFirstContentViewToInject());
             }
 
+            AddFragmentContainers();
             SetContentView(_pageView);
+        }
+
+        /// <summary>
+        /// Each container that the fragments shown in this activity name (their MvxFragment
+        /// attributes for its view model) and no view of the page holds, as a frame over the
+        /// injected content.
+        /// </summary>
+        private void AddFragmentContainers()
+        {
+            var ids = typeof(NavigationActivity<>).Assembly.GetTypes()
+                .SelectMany(t => t.GetCustomAttributes<MvxFragmentAttribute>(false))
+                .Where(a => a.ParentActivityViewModelType.IsAssignableFrom(typeof(TViewModel)))
+                .Select(a => a.FragmentContentId).Distinct();
+            foreach (var id in ids.Where(id => _pageView.FindViewById(id) == null).ToList())
+            {
+                _pageView.Frame.AddView(new FrameLayout(this) { Id = id });
+            }
         }
 
         public override void OnBackPressed()
@@ -86,6 +107,8 @@ namespace Gandalf.Droid.Shared.Activities
             }
             else if (currentFragmentsInfo != null && currentFragmentsInfo.Count >= 1)
             {
+                // The page now on top comes over the others again.
+                FindViewById(currentFragmentsInfo[currentFragmentsInfo.Count - 1].ContentId)?.BringToFront();
                 UpdateFooterButtonsFromFragment(currentFragmentsInfo[currentFragmentsInfo.Count - 1]);
             }
         }
@@ -113,6 +136,9 @@ namespace Gandalf.Droid.Shared.Activities
             base.OnFragmentChanging(fragmentInfo, transaction);
             if (fragmentInfo == null)
                 return;
+
+            // The page shown comes over the pages of the other containers.
+            FindViewById(fragmentInfo.ContentId)?.BringToFront();
 
             // Slide-in-out fragments keep the transitions they set themselves.
             if (fragmentInfo.CachedFragment is BaseSlideInOutFragment)

@@ -484,6 +484,8 @@ namespace Android.Views
         {
         }
 
+        public virtual void BringToFront() => (Parent as ViewGroup)?.BringChildToFront(this);
+
         public virtual void RequestLayout()
         {
             IsLayoutRequested = true;

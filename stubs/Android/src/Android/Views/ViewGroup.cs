@@ -148,6 +148,18 @@ namespace Android.Views
             }
         }
 
+        /// <summary>
+        /// The child moves to the end of the children, drawn over its siblings.
+        /// </summary>
+        public virtual void BringChildToFront(View child)
+        {
+            if (_children.Remove(child))
+            {
+                _children.Add(child);
+                RequestLayout();
+            }
+        }
+
         public virtual void OnViewAdded(View child)
         {
         }

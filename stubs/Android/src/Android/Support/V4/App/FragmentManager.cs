@@ -180,6 +180,12 @@ namespace Android.Support.V4.App
         private void CreateView(Fragment fragment)
         {
             var container = FindContainer(fragment.Id);
+            if (container == null && fragment.Id != 0)
+            {
+                // As Android: a fragment is shown only in a view its host holds.
+                throw new Java.Lang.IllegalArgumentException($"No view found for id 0x{fragment.Id:x} for fragment {fragment.GetType().Name}");
+            }
+
             fragment.View = fragment.PerformCreateView(LayoutInflater.From(_activity), container);
             if (fragment.View != null)
             {
