@@ -88,7 +88,8 @@ namespace Android.App
         /// <summary>
         /// The app's data folder on this host (files/, cache/, shared_prefs/), set by the host
         /// before it makes the application. As on Xamarin.Android, HOME then names the files
-        /// folder, which .NET's personal folder is.
+        /// folder, and so does .NET's personal folder (on this host the XDG documents folder, set
+        /// in a user-dirs.dirs of the data folder).
         /// </summary>
         public static string DataFolder
         {
@@ -98,8 +99,11 @@ namespace Android.App
                 _dataFolder = value;
                 if (value != null)
                 {
-                    Directory.CreateDirectory(Path.Combine(value, "files"));
-                    Environment.SetEnvironmentVariable("HOME", Path.Combine(value, "files"));
+                    var files = Path.Combine(value, "files");
+                    Directory.CreateDirectory(files);
+                    Environment.SetEnvironmentVariable("HOME", files);
+                    File.WriteAllText(Path.Combine(value, "user-dirs.dirs"), $"XDG_DOCUMENTS_DIR=\"{files}\"\n");
+                    Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", value);
                 }
             }
         }
