@@ -101,7 +101,10 @@ namespace AndroidHost
                     return;
                 case "tap":
                 case "check":
-                    Host.RunOnMainSync(() => Tap(Find(line.Substring(words[0].Length).Trim())));
+                    var target = line.Substring(words[0].Length).Trim();
+                    var at = target.EndsWith('%') && target.LastIndexOf(' ') > 0 ? target.Substring(target.LastIndexOf(' ') + 1) : null;
+                    target = at == null ? target : target.Substring(0, target.LastIndexOf(' '));
+                    Host.RunOnMainSync(() => Tap(Find(target), at == null ? 0 : float.Parse(at.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture) / 100));
                     return;
                 case "type":
                     Host.RunOnMainSync(() => ((TextView)Find(words[1])).Text = words.Length > 2 ? words[2] : "");
@@ -127,19 +130,35 @@ namespace AndroidHost
                     Location(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
                     return;
                 default:
-                    Console.WriteLine("screen | tap ID (or text) | type ID TEXT | check ID | back | wait MS | push JSON | allow | deny | location LAT LON | device left|right program|battery N | quit");
+                    Console.WriteLine("screen | tap ID (or text) [in ID] [X%] | type ID TEXT | check ID | back | wait MS | push JSON | allow | deny | location LAT LON | device [left|right program|battery N] | quit");
                     return;
             }
         }
 
         /// <summary>
         /// What the wearer does on an instrument: steps its program button to program N (1 is the
-        /// first), or the battery running down to level N (1-10).
+        /// first), or the battery running down to level N (1-10); alone, each one's state.
         /// </summary>
         private static void Device(string[] words)
         {
-            var instrument = _instruments == null ? throw new InvalidOperationException("start with --instruments")
-                : words[1] == "left" ? _instruments.Left : words[1] == "right" ? _instruments.Right : throw new ArgumentException("left or right");
+            if (_instruments == null)
+            {
+                throw new InvalidOperationException("start with --instruments");
+            }
+
+            if (words.Length == 1)
+            {
+                // What the wearer hears and sees on each instrument.
+                foreach (var side in new[] { _instruments.Left, _instruments.Right })
+                {
+                    Console.WriteLine("{0}: program {1}, microphone {2}, battery {3}", side.IsLeft ? "left" : "right", side.Program,
+                        side.MicrophoneAttenuation == 0 ? "muted" : side.MicrophoneAttenuation.ToString(), side.BatteryLevel);
+                }
+
+                return;
+            }
+
+            var instrument = words[1] == "left" ? _instruments.Left : words[1] == "right" ? _instruments.Right : throw new ArgumentException("left or right");
             if (words[2] == "program")
             {
                 instrument.SelectProgram(int.Parse(words[3]));
@@ -169,11 +188,15 @@ namespace AndroidHost
 
         /// <summary>
         /// The shown view with that id name, else with that text, else of that type: in the newest
-        /// dialog that holds one, else in the top activity.
+        /// dialog that holds one, else in the top activity; "NAME in OUTER" looks inside the view
+        /// OUTER names (one of several with the same text).
         /// </summary>
         private static View Find(string name)
         {
-            var roots = Host.Dialogs.Reverse().Select(d => d.Window.DecorView).Concat(new[] { Host.TopActivity?.Window.DecorView }).Where(v => v != null);
+            var inside = name.LastIndexOf(" in ", StringComparison.Ordinal);
+            var roots = inside > 0 ? new[] { Find(name.Substring(inside + 4)) }
+                : Host.Dialogs.Reverse().Select(d => d.Window.DecorView).Concat(new[] { Host.TopActivity?.Window.DecorView }).Where(v => v != null);
+            name = inside > 0 ? name.Substring(0, inside) : name;
             return roots.Select(root => Find(root, v => v.Id > 0 && Name(v.Id) == name) ?? Find(root, v => (v as TextView)?.Text == name)
                     ?? Find(root, v => v.GetType().Name == name)).FirstOrDefault(v => v != null)
                 ?? throw new ArgumentException("no view " + name + " on the screen");
@@ -196,17 +219,19 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// A finger down and up on the view: the first view from it up to the window that takes the
-        /// touch gets it; an item of a list is clicked by its list.
+        /// A finger down and up on the view (at its left edge, or at that fraction of its width,
+        /// as on a slider): the first view from it up to the window that takes the touch gets it;
+        /// an item of a list is clicked by its list.
         /// </summary>
-        private static void Tap(View view)
+        private static void Tap(View view, float across)
         {
             var now = Environment.TickCount64;
-            for (var v = view; v != null; v = v.Parent as View)
+            var x = across * view.Width;
+            for (var v = view; v != null; x += v.Left, v = v.Parent as View)
             {
-                if (v.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, 0, 0, 0)))
+                if (v.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, x, view.Height / 2f, 0)))
                 {
-                    v.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Up, 0, 0, 0));
+                    v.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Up, x, view.Height / 2f, 0));
                     return;
                 }
 
@@ -262,7 +287,8 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// One line a view: type, id name, text, checked, disabled, hidden; a gone view's children
+        /// One line a view: type, id name, text, checked, a pager's page, a dot gauge's filled dots,
+        /// disabled, hidden; a gone view's children
         /// are left out.
         /// </summary>
         private static void Tree(View view, string indent)
@@ -281,6 +307,18 @@ namespace AndroidHost
             if (view is CompoundButton button)
             {
                 line += button.Checked ? " checked" : " unchecked";
+            }
+
+            if (view is Android.Support.V4.View.ViewPager pager && pager.Adapter != null)
+            {
+                // The page it shows (a program's card, a tab).
+                line += " page " + (pager.CurrentItem + 1) + " of " + pager.Adapter.Count;
+            }
+
+            if (view.GetType().GetProperty("FilledCount")?.GetValue(view) is int filled && view.GetType().GetProperty("ItemCount")?.GetValue(view) is int dots)
+            {
+                // A drawn gauge of dots (a battery's charge): how many are filled.
+                line += " " + filled + " of " + dots + " filled";
             }
 
             line += view.Enabled ? "" : " disabled";

@@ -27,10 +27,10 @@ namespace HearingInstruments
         private static readonly Guid FitService = Vendor(0xB200), FitProtocolConfig = Vendor(0xB201);
 
         /// <summary>
-        /// The product: P6, top price point, Be project, RIE, size 13 battery, two microphones,
+        /// The product: P6, top price point, Be project, RIE, rechargeable (size 45) battery, two microphones,
         /// wireless; brand CyveZo (1), receiver configuration high power open (2).
         /// </summary>
-        private const uint DeviceId = 0x1D3250;
+        private const uint DeviceId = 0x1D5250;
 
         private const byte ReadHandles = 4, WriteHandle = 3, ReadBlob = 5, SetNotify = 1, GetNotify = 2;
         private const byte HandleReadout = 3, HandleNotification = 4, BlobReadout = 5, NotificationBitfield = 2, ErrorCode = 8;
@@ -69,7 +69,7 @@ namespace HearingInstruments
                 [Settings.BatteryLevel] = new byte[] { 8 },
                 ["HI state"] = new byte[] { 0x80 },
                 ["Device options"] = new byte[] { 0xC0, 0 },
-                ["Product ID"] = Text("BeRIE13DW"),
+                ["Product ID"] = Text("BeRIE45DW"),
                 ["Family name"] = Text("Be"),
             };
             var values = new List<Settings.Value>();

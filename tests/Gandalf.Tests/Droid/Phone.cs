@@ -71,25 +71,29 @@ namespace Gandalf.Tests.Droid
                 .SelectMany(Views).OfType<TextView>().FirstOrDefault(t => t.Text == text && IsShown(t)));
 
         /// <summary>
-        /// A finger on the shown text: the first view from it up that takes clicks gets the click.
+        /// A finger on the shown text, once the main thread has settled.
         /// </summary>
         public async Task Tap(string text)
         {
             await Shown(text);
             Host.WaitForIdleSync();
-            var view = await Shown(text);
-            Host.RunOnMainSync(() =>
-            {
-                for (View v = view; v != null; v = v.Parent as View)
-                {
-                    if (v.Clickable && v.Enabled)
-                    {
-                        v.PerformClick();
-                        return;
-                    }
-                }
-            });
+            Click(await Shown(text));
         }
+
+        /// <summary>
+        /// A finger on the view: the first view from it up that takes clicks gets the click.
+        /// </summary>
+        public void Click(View view) => Host.RunOnMainSync(() =>
+        {
+            for (var v = view; v != null; v = v.Parent as View)
+            {
+                if (v.Clickable && v.Enabled)
+                {
+                    v.PerformClick();
+                    return;
+                }
+            }
+        });
 
         /// <summary>
         /// The user's answer at the system's permission prompt, once it shows.

@@ -24,6 +24,7 @@ namespace Android.Support.V7.Widget
         private readonly State _state = new State();
         private Adapter _adapter;
         private LayoutManager _layoutManager;
+        private bool _itemsChanged;
 
         public RecyclerView(Context context) : base(context)
         {
@@ -52,7 +53,7 @@ namespace Android.Support.V7.Widget
             _adapter?.Detach(this);
             _adapter = adapter;
             _adapter?.Attach(this);
-            Populate();
+            ItemsChanged();
         }
 
         public LayoutManager GetLayoutManager() => _layoutManager;
@@ -101,10 +102,21 @@ namespace Android.Support.V7.Widget
         }
 
         /// <summary>
+        /// As Android's, the children follow a new adapter or a change of its items at the next
+        /// layout.
+        /// </summary>
+        internal void ItemsChanged()
+        {
+            _itemsChanged = true;
+            RequestLayout();
+        }
+
+        /// <summary>
         /// Makes and binds a child for each item of the adapter.
         /// </summary>
-        internal void Populate()
+        private void Populate()
         {
+            _itemsChanged = false;
             RemoveAllViews();
             if (_adapter == null)
             {
@@ -152,8 +164,15 @@ namespace Android.Support.V7.Widget
 
         protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p);
 
-        protected override void OnMeasure(int widthSpec, int heightSpec) =>
+        protected override void OnMeasure(int widthSpec, int heightSpec)
+        {
+            if (_itemsChanged)
+            {
+                Populate();
+            }
+
             global::Android.Widget.LinearStack.Measure(this, _layoutManager?.IsVertical ?? true, widthSpec, heightSpec, SetMeasuredDimension);
+        }
 
         protected override void OnLayout(bool changed, int l, int t, int r, int b) => global::Android.Widget.LinearStack.Layout(this, _layoutManager?.IsVertical ?? true);
 
@@ -216,7 +235,7 @@ namespace Android.Support.V7.Widget
 
             public virtual long GetItemId(int position) => -1;
 
-            public void NotifyDataSetChanged() => _recyclerView?.Populate();
+            public void NotifyDataSetChanged() => _recyclerView?.ItemsChanged();
 
             /// <summary>
             /// The holder's view has been attached to the window with the recycler view.

@@ -1,0 +1,64 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Widget;
+using Gandalf.Droid;
+using Gandalf.Droid.Areas.Home.Cards;
+using Gandalf.Droid.Shared.HorizontalSlider;
+using Gandalf.Droid.Shared.ViewControls.Connectivity;
+using Gandalf.Droid.Shared.ViewControls.GraphicsControl;
+using Gandalf.Tests.App;
+using Xunit;
+
+namespace Gandalf.Tests.Jobs
+{
+    /// <summary>
+    /// The main screen's jobs on a pair of instruments, each from a first start through the
+    /// entry flow: what the user does on the screen reaches the instruments, and what the
+    /// wearer does on them shows on the screen.
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class HearingJobsTests
+    {
+        [Fact]
+        public async Task TheVolumeSliderAndMuteButtonReachBothInstruments()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            var slider = await paired.View<HorizontalAnimSlider>(Resource.Id.VolumeBottom);
+
+            paired.Touch(slider, 0.8f);
+            await PairedPhone.Until(() => paired.Pair.Left.MicrophoneAttenuation == 204 && paired.Pair.Right.MicrophoneAttenuation == 204);
+
+            var mute = await paired.View<ImageView>(Resource.Id.MutedButton_Bottom);
+            paired.Phone.Host.RunOnMainSync(() => mute.PerformClick());
+            await PairedPhone.Until(() => paired.Pair.Left.MicrophoneAttenuation == 0 && paired.Pair.Right.MicrophoneAttenuation == 0);
+        }
+
+        [Fact]
+        public async Task AProgramChosenInTheAppOrOnAnInstrumentShowsOnBoth()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            var carousel = await paired.View<Android.Views.View>(Resource.Id.HomeTopCarouselLayout);
+            var restaurant = Droid.Phone.Views(carousel).OfType<TextView>().First(t => t.Text == "Restaurant");
+
+            paired.Phone.Click(restaurant);
+            await PairedPhone.Until(() => paired.Pair.Left.Program == 2 && paired.Pair.Right.Program == 2);
+
+            paired.Pair.Left.SelectProgram(3);
+            var cards = Droid.Phone.Views(paired.Main.Window.DecorView).OfType<CardsViewPager>().Single();
+            await PairedPhone.Until(() => cards.CurrentItem == 2);
+        }
+
+        [Fact]
+        public async Task ABatteryRunningDownShowsOnTheStatusTab()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            var gauge = await paired.View<GNCharging>(Resource.Id.left_battery_rechargeable);
+            var dots = Droid.Phone.Views(gauge).OfType<MultiCircleView>().Single();
+            Assert.Equal(4, dots.FilledCount);
+
+            paired.Pair.Left.SetBatteryLevel(2);
+
+            await PairedPhone.Until(() => dots.FilledCount == 1);
+        }
+    }
+}

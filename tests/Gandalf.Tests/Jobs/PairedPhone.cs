@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Views;
+using Common;
+using Gandalf.Droid;
+using Gandalf.Tests.Droid;
+using HearingInstruments;
+using Model;
+
+namespace Gandalf.Tests.Jobs
+{
+    /// <summary>
+    /// A phone with a pair of instruments paired in its settings, started afresh and taken
+    /// through the entry flow to the main screen; disposing ends the app and takes the pair away.
+    /// </summary>
+    internal sealed class PairedPhone : IDisposable
+    {
+        private PairedPhone(InstrumentPair pair, Phone phone)
+        {
+            Pair = pair;
+            Phone = phone;
+        }
+
+        public InstrumentPair Pair { get; }
+
+        public Phone Phone { get; }
+
+        public MainActivity Main { get; private set; }
+
+        public static async Task<PairedPhone> AtMainScreen()
+        {
+            var paired = new PairedPhone(InstrumentPair.Attach(), new Phone());
+            try
+            {
+                paired.Main = await paired.Phone.ToMainScreen();
+                return paired;
+            }
+            catch
+            {
+                paired.Dispose();
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// The shown view of that type with that id on the main screen.
+        /// </summary>
+        public Task<T> View<T>(int id) where T : View =>
+            Phone.WaitFor(() => Droid.Phone.Views(Main.Window.DecorView).OfType<T>().FirstOrDefault(v => v.Id == id));
+
+        /// <summary>
+        /// A finger down and up at that fraction of the view's width, as on a slider.
+        /// </summary>
+        public void Touch(View view, float across)
+        {
+            var now = Environment.TickCount64;
+            Phone.Host.RunOnMainSync(() =>
+            {
+                view.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, across * view.Width, view.Height / 2f, 0));
+                view.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Up, across * view.Width, view.Height / 2f, 0));
+            });
+        }
+
+        /// <summary>
+        /// Waits (20 s at most) until the condition holds.
+        /// </summary>
+        public static async Task Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 200 && !condition(); i++)
+            {
+                await Task.Delay(100);
+            }
+
+            Xunit.Assert.True(condition());
+        }
+
+        public void Dispose()
+        {
+            Singleton.Get<IConnectionManager>().Result.DisconnectAsync().Wait();
+            Phone.Dispose();
+            Pair.Detach();
+        }
+    }
+}
