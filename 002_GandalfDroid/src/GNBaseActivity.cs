@@ -70,7 +70,7 @@ namespace Gandalf.Droid
 
         /// <summary>
         /// Shows the connection-status dialog over this screen for the view model, unless it
-        /// shows already.
+        /// shows already (a dialog of another view model shows over the one before).
         /// </summary>
         public void ShowConnectionFragment(ConnectionStatusViewModel viewModel)
         {
@@ -80,13 +80,14 @@ namespace Gandalf.Droid
         private void ShowDialog(Type viewType, Func<IMvxViewModel> viewModel)
         {
             var tag = viewType.FullName;
-            if (SupportFragmentManager.FindFragmentByTag(tag) != null)
+            var model = viewModel();
+            if ((SupportFragmentManager.FindFragmentByTag(tag) as MvxDialogFragment)?.ViewModel == model)
             {
                 return;
             }
 
             var dialog = (MvxDialogFragment)Activator.CreateInstance(viewType);
-            dialog.ViewModel = viewModel();
+            dialog.ViewModel = model;
             dialog.Show(SupportFragmentManager, tag);
         }
 

@@ -130,14 +130,15 @@ namespace AndroidHost
                     Location(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
                     return;
                 default:
-                    Console.WriteLine("screen | tap ID (or text) [in ID] [X%] | type ID TEXT | check ID | back | wait MS | push JSON | allow | deny | location LAT LON | device [left|right program|battery N] | quit");
+                    Console.WriteLine("screen | tap ID (or text) [in ID] [X%] | type ID TEXT | check ID | back | wait MS | push JSON | allow | deny | location LAT LON | device [left|right program|battery N|charger in|out] | quit");
                     return;
             }
         }
 
         /// <summary>
         /// What the wearer does on an instrument: steps its program button to program N (1 is the
-        /// first), or the battery running down to level N (1-10); alone, each one's state.
+        /// first), the battery running down to level N (1-10), the instrument put in its charger or
+        /// taken out; alone, each one's state.
         /// </summary>
         private static void Device(string[] words)
         {
@@ -151,8 +152,9 @@ namespace AndroidHost
                 // What the wearer hears and sees on each instrument.
                 foreach (var side in new[] { _instruments.Left, _instruments.Right })
                 {
-                    Console.WriteLine("{0}: program {1}, microphone {2}, battery {3}", side.IsLeft ? "left" : "right", side.Program,
-                        side.MicrophoneAttenuation == 0 ? "muted" : side.MicrophoneAttenuation.ToString(), side.BatteryLevel);
+                    Console.WriteLine("{0}: program {1}, microphone {2}, stream {3}, battery {4}", side.IsLeft ? "left" : "right", side.Program,
+                        side.MicrophoneAttenuation == 0 ? "muted" : side.MicrophoneAttenuation.ToString(),
+                        side.StreamAttenuation == 0 ? "muted" : side.StreamAttenuation.ToString(), side.BatteryLevel);
                 }
 
                 return;
@@ -167,9 +169,13 @@ namespace AndroidHost
             {
                 instrument.SetBatteryLevel(int.Parse(words[3]));
             }
+            else if (words[2] == "charger")
+            {
+                instrument.SetInCharger(words[3] == "in");
+            }
             else
             {
-                throw new ArgumentException("program or battery");
+                throw new ArgumentException("program, battery or charger");
             }
         }
 

@@ -62,8 +62,8 @@ namespace HearingInstruments
                 ["Device ID"] = BitConverter.GetBytes(DeviceId),
                 ["Brand ID"] = new byte[] { 1, 2 },
                 ["Last fitted ID"] = BitConverter.GetBytes(0x5F3A1C00UL + (ulong)pair),
-                ["Fitted programs"] = new byte[] { 0xE0, 0, 0, 0 },
-                ["Available programs"] = new byte[] { 0xE0, 0, 0, 0 },
+                ["Fitted programs"] = new byte[] { 0xF0, 0, 0, 0 },
+                ["Available programs"] = new byte[] { 0xF0, 0, 0, 0 },
                 ["Available programs version"] = BitConverter.GetBytes(1),
                 ["Attenuation defaults"] = new byte[] { 170, 170 },
                 [Settings.BatteryLevel] = new byte[] { 8 },
@@ -90,7 +90,7 @@ namespace HearingInstruments
                     }
                 }
             }
-            _settings = new Settings(values, "Everyday", "Restaurant", "Music");
+            _settings = new Settings(values, ("Everyday", 1), ("Restaurant", 1), ("Music", 1), ("Telecoil", 200));
             _trust = new TrustedLink(Text("HIID" + serial).Concat(new byte[6]).ToArray(), Address.Split(':').Reverse().Select(b => Convert.ToByte(b, 16)).ToArray());
             Add(GNService, Command, null, GattProperty.Write);
             Add(GNService, NotifyChannel, null, GattProperty.Notify);
@@ -123,6 +123,14 @@ namespace HearingInstruments
         public int MicrophoneAttenuation
         {
             get { lock (_sync) return _settings.Microphone; }
+        }
+
+        /// <summary>
+        /// The stream (device input) attenuation of the current program; 0 is muted.
+        /// </summary>
+        public int StreamAttenuation
+        {
+            get { lock (_sync) return _settings.Stream; }
         }
 
         /// <summary>
@@ -166,6 +174,20 @@ namespace HearingInstruments
                 var battery = _settings[Settings.BatteryLevel];
                 Changed(_settings.Write(battery, new[] { (byte)Math.Max(1, Math.Min(10, level)) }));
                 Notify(LeaService, LeaBattery, LeaBatteryStatus());
+            }
+        }
+
+        /// <summary>
+        /// The wearer puts the instrument in its charger (it charges there) or takes it out: the
+        /// state's in-charger and charging bits (first bit first: host connected, charging, ..., in charger).
+        /// </summary>
+        public void SetInCharger(bool inCharger)
+        {
+            lock (_sync)
+            {
+                var state = _settings["HI state"];
+                var bits = inCharger ? state.Data[0] | 0x44 : state.Data[0] & ~0x44;
+                Changed(_settings.Write(state, new[] { (byte)bits }));
             }
         }
 

@@ -33,15 +33,24 @@ namespace HearingInstruments
         private byte _selector;
         private byte _program;
 
-        public Settings(IEnumerable<Value> values, params string[] programNames)
+        /// <summary>
+        /// The values, and the fitted programs' names and categories (1: no device; 200: the
+        /// telecoil, a device input with a volume of its own).
+        /// </summary>
+        public Settings(IEnumerable<Value> values, params (string Name, byte Category)[] programs)
         {
             _handles = values.ToDictionary(v => v.Handle);
-            programNames.CopyTo(_names, 0);
+            for (var i = 0; i < programs.Length; i++)
+            {
+                (_names[i], _categories[i]) = programs[i];
+            }
         }
 
         public byte Program => _program;
 
         public byte Microphone => _microphone[_program];
+
+        public byte Stream => _stream[_program];
 
         public Value this[int handle] => _handles.TryGetValue(handle, out var value) ? value : null;
 

@@ -33,11 +33,28 @@ namespace Gandalf.Tests.Droid
             beforeStart?.Invoke(Application);
             Host.CallApplicationOnCreate(Application);
             Application.StartActivity(new Intent(Application, typeof(SplashScreen)).AddFlags(ActivityFlags.NewTask));
+            Host.RunOnMainSync(NewDemoModeHelper);
         }
 
         public Instrumentation Host { get; } = new Instrumentation();
 
         public Application Application { get; }
+
+        /// <summary>
+        /// The demo mode helper took the process's hearing model and settings when first used (by
+        /// an earlier start in this process): it takes this start's, and hears from them.
+        /// </summary>
+        private static void NewDemoModeHelper()
+        {
+            var type = typeof(Gandalf.Classes.DemoModeHelper);
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            var model = MvvmCross.Platform.Mvx.Resolve<global::Model.IHearingModel>();
+            type.GetField("hearingModel", flags).SetValue(null, model);
+            type.GetField("persistenceManager", flags).SetValue(null, MvvmCross.Platform.Mvx.Resolve<global::Persistence.IPersistenceManager>());
+            model.PropertyChanged += (System.ComponentModel.PropertyChangedEventHandler)type.GetMethod("Hm_PropertyChanged", flags).CreateDelegate(typeof(System.ComponentModel.PropertyChangedEventHandler));
+            Gandalf.Classes.DemoModeHelper.Refresh();
+        }
 
         /// <summary>
         /// Asks on the main thread until there is an answer (20 s at most).

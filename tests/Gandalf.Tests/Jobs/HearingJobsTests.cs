@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Android.Widget;
 using Gandalf.Droid;
+using Gandalf.Droid.Areas.Home;
 using Gandalf.Droid.Areas.Home.Cards;
 using Gandalf.Droid.Shared.HorizontalSlider;
 using Gandalf.Droid.Shared.ViewControls.Connectivity;
@@ -24,6 +25,7 @@ namespace Gandalf.Tests.Jobs
         {
             using var paired = await PairedPhone.AtMainScreen();
             var slider = await paired.View<HorizontalAnimSlider>(Resource.Id.VolumeBottom);
+            await PairedPhone.Until(() => slider.IsEnabled && slider.Width > 0);
 
             paired.Touch(slider, 0.8f);
             await PairedPhone.Until(() => paired.Pair.Left.MicrophoneAttenuation == 204 && paired.Pair.Right.MicrophoneAttenuation == 204);
@@ -31,6 +33,20 @@ namespace Gandalf.Tests.Jobs
             var mute = await paired.View<ImageView>(Resource.Id.MutedButton_Bottom);
             paired.Phone.Host.RunOnMainSync(() => mute.PerformClick());
             await PairedPhone.Until(() => paired.Pair.Left.MicrophoneAttenuation == 0 && paired.Pair.Right.MicrophoneAttenuation == 0);
+        }
+
+        [Fact]
+        public async Task TheStreamerSliderSetsTheTelecoilProgramsVolume()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            paired.Pair.Left.SelectProgram(4);
+            var slider = await paired.View<HorizontalAnimSlider>(Resource.Id.StreamerBottom);
+            await PairedPhone.Until(() => slider.IsEnabled && slider.Width > 0);
+
+            paired.Touch(slider, 0.3f);
+
+            await PairedPhone.Until(() => paired.Pair.Left.StreamAttenuation == 77 && paired.Pair.Right.StreamAttenuation == 77);
+            Assert.Equal(170, paired.Pair.Left.MicrophoneAttenuation);
         }
 
         [Fact]
@@ -59,6 +75,18 @@ namespace Gandalf.Tests.Jobs
             paired.Pair.Left.SetBatteryLevel(2);
 
             await PairedPhone.Until(() => dots.FilledCount == 1);
+        }
+
+        [Fact]
+        public async Task BothInstrumentsInTheirChargerDisableTheHomeScreen()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+
+            paired.Pair.Left.SetInCharger(true);
+            paired.Pair.Right.SetInCharger(true);
+
+            await paired.Phone.Shown(new Gandalf.Classes.StringsIds("HomeBatteryChargeText").Text);
+            Assert.Equal(1, paired.Main.ViewModel.SelectedIndex);
         }
     }
 }

@@ -44,10 +44,12 @@ namespace Gandalf.Tests.Jobs
         }
 
         /// <summary>
-        /// The shown view of that type with that id on the main screen.
+        /// The shown view of that type with that id on the main screen (its parents shown too).
         /// </summary>
         public Task<T> View<T>(int id) where T : View =>
-            Phone.WaitFor(() => Droid.Phone.Views(Main.Window.DecorView).OfType<T>().FirstOrDefault(v => v.Id == id));
+            Phone.WaitFor(() => Droid.Phone.Views(Main.Window.DecorView).OfType<T>().FirstOrDefault(v => v.Id == id && Shown(v)));
+
+        private static bool Shown(View view) => view == null || (view.Visibility == ViewStates.Visible && Shown(view.Parent as View));
 
         /// <summary>
         /// A finger down and up at that fraction of the view's width, as on a slider.
