@@ -159,5 +159,27 @@ namespace Gandalf.Tests.Droid
             Environment.SetEnvironmentVariable("HOME", _home);
             Directory.Delete(_data, true);
         }
+
+        /// <summary>
+        /// A finger down and up on the view, on the main thread: the first view from it up to the
+        /// window that takes the touch gets it; an item of a list is clicked by its list.
+        /// </summary>
+        public void Touch(View view) => Host.RunOnMainSync(() =>
+        {
+            for (var v = view; v != null; v = v.Parent as View)
+            {
+                if (v.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0)))
+                {
+                    v.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0));
+                    return;
+                }
+
+                if (v.Parent is Android.Widget.AdapterView list)
+                {
+                    list.PerformItemClick(v, list.IndexOfChild(v), 0);
+                    return;
+                }
+            }
+        });
     }
 }

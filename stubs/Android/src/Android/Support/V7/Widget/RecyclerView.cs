@@ -10,8 +10,8 @@ using Android.Views;
 namespace Android.Support.V7.Widget
 {
     /// <summary>
-    /// Holds one child per item of its adapter, made and bound by the adapter; when the adapter's
-    /// data change, the children are made again. Nothing is recycled. Scrolling moves the scroll
+    /// Holds one child per item of its adapter, made and bound by the adapter at its next measure;
+    /// when the adapter's data change, the children are made again then. Nothing is recycled. Scrolling moves the scroll
     /// position at once; a smooth scroll goes through the settling state to idle.
     /// </summary>
     public class RecyclerView : ViewGroup
@@ -24,7 +24,7 @@ namespace Android.Support.V7.Widget
         private readonly State _state = new State();
         private Adapter _adapter;
         private LayoutManager _layoutManager;
-        private bool _itemsChanged;
+        private bool _stale;
 
         public RecyclerView(Context context) : base(context)
         {
@@ -53,7 +53,7 @@ namespace Android.Support.V7.Widget
             _adapter?.Detach(this);
             _adapter = adapter;
             _adapter?.Attach(this);
-            ItemsChanged();
+            Populate();
         }
 
         public LayoutManager GetLayoutManager() => _layoutManager;
@@ -101,22 +101,18 @@ namespace Android.Support.V7.Widget
             }
         }
 
-        /// <summary>
-        /// As Android's, the children follow a new adapter or a change of its items at the next
-        /// layout.
-        /// </summary>
-        internal void ItemsChanged()
+        internal void Populate()
         {
-            _itemsChanged = true;
+            _stale = true;
             RequestLayout();
         }
 
         /// <summary>
         /// Makes and binds a child for each item of the adapter.
         /// </summary>
-        private void Populate()
+        private void Fill()
         {
-            _itemsChanged = false;
+            _stale = false;
             RemoveAllViews();
             if (_adapter == null)
             {
@@ -166,9 +162,9 @@ namespace Android.Support.V7.Widget
 
         protected override void OnMeasure(int widthSpec, int heightSpec)
         {
-            if (_itemsChanged)
+            if (_stale)
             {
-                Populate();
+                Fill();
             }
 
             global::Android.Widget.LinearStack.Measure(this, _layoutManager?.IsVertical ?? true, widthSpec, heightSpec, SetMeasuredDimension);
@@ -235,7 +231,7 @@ namespace Android.Support.V7.Widget
 
             public virtual long GetItemId(int position) => -1;
 
-            public void NotifyDataSetChanged() => _recyclerView?.ItemsChanged();
+            public void NotifyDataSetChanged() => _recyclerView?.Populate();
 
             /// <summary>
             /// The holder's view has been attached to the window with the recycler view.
