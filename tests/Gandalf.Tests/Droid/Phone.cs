@@ -46,11 +46,28 @@ namespace Gandalf.Tests.Droid
                 Gandalf.Classes.DemoModeHelper.Refresh();
             });
             Application.StartActivity(new Intent(Application, typeof(SplashScreen)).AddFlags(ActivityFlags.NewTask));
+            Host.RunOnMainSync(NewDemoModeHelper);
         }
 
         public Instrumentation Host { get; } = new Instrumentation();
 
         public Application Application { get; }
+
+        /// <summary>
+        /// The demo mode helper took the process's hearing model and settings when first used (by
+        /// an earlier start in this process): it takes this start's, and hears from them.
+        /// </summary>
+        private static void NewDemoModeHelper()
+        {
+            var type = typeof(Gandalf.Classes.DemoModeHelper);
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            var model = MvvmCross.Platform.Mvx.Resolve<global::Model.IHearingModel>();
+            type.GetField("hearingModel", flags).SetValue(null, model);
+            type.GetField("persistenceManager", flags).SetValue(null, MvvmCross.Platform.Mvx.Resolve<global::Persistence.IPersistenceManager>());
+            model.PropertyChanged += (System.ComponentModel.PropertyChangedEventHandler)type.GetMethod("Hm_PropertyChanged", flags).CreateDelegate(typeof(System.ComponentModel.PropertyChangedEventHandler));
+            Gandalf.Classes.DemoModeHelper.Refresh();
+        }
 
         /// <summary>
         /// Asks on the main thread until there is an answer (20 s at most).
@@ -84,25 +101,29 @@ namespace Gandalf.Tests.Droid
                 .SelectMany(Views).OfType<TextView>().FirstOrDefault(t => t.Text == text && IsShown(t)));
 
         /// <summary>
-        /// A finger on the shown text: the first view from it up that takes clicks gets the click.
+        /// A finger on the shown text, once the main thread has settled.
         /// </summary>
         public async Task Tap(string text)
         {
             await Shown(text);
             Host.WaitForIdleSync();
-            var view = await Shown(text);
-            Host.RunOnMainSync(() =>
-            {
-                for (View v = view; v != null; v = v.Parent as View)
-                {
-                    if (v.Clickable && v.Enabled)
-                    {
-                        v.PerformClick();
-                        return;
-                    }
-                }
-            });
+            Click(await Shown(text));
         }
+
+        /// <summary>
+        /// A finger on the view: the first view from it up that takes clicks gets the click.
+        /// </summary>
+        public void Click(View view) => Host.RunOnMainSync(() =>
+        {
+            for (var v = view; v != null; v = v.Parent as View)
+            {
+                if (v.Clickable && v.Enabled)
+                {
+                    v.PerformClick();
+                    return;
+                }
+            }
+        });
 
         /// <summary>
         /// The user's answer at the system's permission prompt, once it shows.
