@@ -28,23 +28,16 @@ namespace Gandalf.Tests.Droid
             // A new process: the statics an earlier start in this one set are forgotten.
             global::Model.DeviceStorage.DestroyInstance();
             typeof(Gandalf.Droid.Platform.PlatformSingletons).GetField("_initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            var geolocator = Plugin.Geolocator.CrossGeolocator.Current;
+            foreach (var field in geolocator.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
+            {
+                field.SetValue(geolocator, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+            }
+
             Application.DataFolder = _data;
             Application = Host.NewApplication(typeof(GandalfApplication));
             beforeStart?.Invoke(Application);
             Host.CallApplicationOnCreate(Application);
-            // The demo mode helper follows the hearing model and settings it found on its first
-            // use in the process: this start's.
-            Host.RunOnMainSync(() =>
-            {
-                const System.Reflection.BindingFlags statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-                var helper = typeof(Gandalf.Classes.DemoModeHelper);
-                var model = MvvmCross.Platform.Mvx.Resolve<global::Model.IHearingModel>();
-                helper.GetField("hearingModel", statics).SetValue(null, model);
-                helper.GetField("persistenceManager", statics).SetValue(null, MvvmCross.Platform.Mvx.Resolve<global::Persistence.IPersistenceManager>());
-                model.PropertyChanged += (System.ComponentModel.PropertyChangedEventHandler)Delegate.CreateDelegate(
-                    typeof(System.ComponentModel.PropertyChangedEventHandler), helper.GetMethod("Hm_PropertyChanged", statics));
-                Gandalf.Classes.DemoModeHelper.Refresh();
-            });
             Application.StartActivity(new Intent(Application, typeof(SplashScreen)).AddFlags(ActivityFlags.NewTask));
             Host.RunOnMainSync(NewDemoModeHelper);
         }

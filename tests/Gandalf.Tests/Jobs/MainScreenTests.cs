@@ -9,7 +9,7 @@ namespace Gandalf.Tests.Jobs
 {
     /// <summary>
     /// The main screen as a first start reaches it in demo mode: the terms declined, the demo
-    /// mode notice confirmed.
+    /// mode notice confirmed, the app tour declined.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class MainScreenTests
@@ -22,6 +22,7 @@ namespace Gandalf.Tests.Jobs
             var phone = new Phone();
             await phone.Tap("Decline");
             await phone.Tap("OK");
+            await phone.Tap("No, thanks");
             await phone.WaitFor(() => phone.Host.TopActivity is MainActivity && !phone.Host.Dialogs.Any() ? phone.Host.TopActivity : null);
             return phone;
         }
