@@ -244,6 +244,8 @@ namespace Gandalf.Droid
             BottomMenu.PersonalTab.Tag = NudgeItem.PersonalCelebration.ToNudgeItemTag();
 
             BottomMenu.TabItemClickedEvent += BottomMenuTabItemClickedEvent;
+            // A long press on the status tab opens the test pages.
+            BottomMenu.SetupShowTestPages(ShowTestPages);
 
             // The pager follows the bottom menu, not the other way around.
             _viewPager.SetupTabBarListener(BottomMenu);

@@ -106,6 +106,15 @@ namespace AndroidHost
                     target = at == null ? target : target.Substring(0, target.LastIndexOf(' '));
                     Host.RunOnMainSync(() => Tap(Find(target), at == null ? 0 : float.Parse(at.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture) / 100));
                     return;
+                case "hold":
+                    // A finger held on the view: the first view from it up that takes a long press.
+                    Host.RunOnMainSync(() =>
+                    {
+                        for (var v = Find(line.Substring(words[0].Length).Trim()); v != null && !v.PerformLongClick(); v = v.Parent as View)
+                        {
+                        }
+                    });
+                    return;
                 case "type":
                     Host.RunOnMainSync(() => ((TextView)Find(words[1])).Text = words.Length > 2 ? words[2] : "");
                     return;
@@ -130,7 +139,7 @@ namespace AndroidHost
                     Location(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
                     return;
                 default:
-                    Console.WriteLine("screen | tap ID (or text) [in ID] [X%] | type ID TEXT | check ID | back | wait MS | push JSON | allow | deny | location LAT LON | device [left|right program|battery N|charger in|out] | quit");
+                    Console.WriteLine("screen | tap ID (or text) [in ID] [X%] | hold ID (or text) | type ID TEXT | check ID | back | wait MS | push JSON | allow | deny | location LAT LON | device [left|right program|battery N|charger in|out] | quit");
                     return;
             }
         }

@@ -163,9 +163,9 @@ namespace Gandalf.ViewModels
         private void InsertStoredValuesInTextfields()
         {
             var str = _persistenceManager.GetUserSettingAsString(_keyVoipPayload);
-            // With nothing stored yet, the Default 1 values are loaded. They are also saved, so
-            // every later construction takes the stored branch.
-            if (str != null)
+            // With nothing stored yet (an empty setting), the Default 1 values are loaded. They are
+            // also saved, so every later construction takes the stored branch.
+            if (!string.IsNullOrEmpty(str))
             {
                 // The stored text is the indented JSON that StoreValuesInTextfields writes from a
                 // VoipPayload, so both sides must keep the same shape.

@@ -166,9 +166,12 @@ namespace Android.Support.V4.View
             Populate();
         }
 
+        /// <summary>
+        /// As Android's, makes no pages until the pager is in a window.
+        /// </summary>
         private void Populate()
         {
-            if (_adapter == null)
+            if (_adapter == null || !IsAttachedToWindow)
             {
                 return;
             }

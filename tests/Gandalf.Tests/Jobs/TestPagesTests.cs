@@ -1,0 +1,54 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Widget;
+using Gandalf.Droid;
+using Gandalf.Droid.Areas.About;
+using Gandalf.Droid.Areas.TestPage;
+using Gandalf.Droid.Shared.ViewControls;
+using Gandalf.Tests.App;
+using Gandalf.Tests.Droid;
+using MvvmCross.Platform;
+using Xunit;
+
+namespace Gandalf.Tests.Jobs
+{
+    /// <summary>
+    /// The hidden pages: the test pages behind a long press on the status tab, the cloud settings
+    /// behind six quick taps on About's header.
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class TestPagesTests
+    {
+        [Fact]
+        public async Task ALongPressOnTheStatusTabOpensTheTestPages()
+        {
+            using var phone = await MainScreenTests.DemoMainScreen();
+            phone.Host.RunOnMainSync(() => phone.Host.TopActivity.FindViewById(Resource.Id.connectivityTab).PerformLongClick());
+
+            var pages = await phone.WaitFor(() => ((MainActivity)phone.Host.TopActivity).SupportFragmentManager.Fragments.OfType<TestPageDialogFragment>().FirstOrDefault());
+            await phone.Shown("Hearing Instruments");
+            Assert.Equal(7, pages.ChildFragmentManager.Fragments.Count);
+        }
+
+        [Fact]
+        public async Task TheCloudSettingsSaveTheUploadInterval()
+        {
+            using var phone = await MainScreenTests.DemoMainScreen();
+            await phone.Tap("More");
+            await phone.Tap("About");
+            var header = (HeaderControl)(await phone.Shown("About")).Parent;
+            for (var i = 0; i < 6; i++)
+            {
+                phone.Host.RunOnMainSync(() => header.PerformClick());
+            }
+
+            var settings = await phone.WaitFor(() => phone.Host.TopActivity as CloudSettingsActivity);
+            var interval = (EditText)((LinearLayout)(await phone.Shown("ADL Interval")).Parent).GetChildAt(1);
+            phone.Host.RunOnMainSync(() => interval.Text = "60");
+            await phone.Tap("Save");
+
+            var configuration = Mvx.Resolve<global::Model.Configuration.ConfigurationManager>();
+            await phone.WaitFor(() => configuration.Configuration.AdlSendInterval == 60 ? configuration : null);
+        }
+    }
+}
