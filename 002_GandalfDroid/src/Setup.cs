@@ -169,6 +169,7 @@ namespace Gandalf.Droid
             Mvx.RegisterSingleton<IEntryFlowInterface>(() => new EntryFlowAppLauncher(ApplicationContext));
             Mvx.RegisterSingleton<INetworkMonitor>(() => new DroidNetworkMonitor(ApplicationContext));
             Mvx.RegisterSingleton<IDeviceBondedHandler>(() => new DeviceBondedHandler(ApplicationContext));
+            Mvx.RegisterSingleton<IOpenUrlManager>(() => new Platform.OpenUrl.DroidOpenUrlManager());
             Mvx.RegisterSingleton<HomeNotificationData>(new HomeNotificationData());
             Mvx.RegisterSingleton<ICallManager>(new DroidCallManager(ApplicationContext));
             Mvx.RegisterSingleton<IWebRTCFactory>(() => Mvx.IocConstruct<OpenTokDroidFactory>());

@@ -25,6 +25,7 @@ namespace HearingInstruments
         private static readonly Guid Command = Vendor(0xB301), NotifyChannel = Vendor(0xB302), Version = Vendor(0xB303), Challenge = Vendor(0xB304), SecurityCapabilities = Vendor(0xB305), PublicKey = Vendor(0xB306);
         private static readonly Guid LeaService = Vendor(0xB000), LeaBattery = Short(0x2A19), LeaSide = Guid.Parse("8D17AC2F-1D54-4742-A49A-EF4B20784EB3");
         private static readonly Guid FitService = Vendor(0xB200), FitProtocolConfig = Vendor(0xB201);
+        private static readonly Guid AshaService = Short(0xFDF0), AshaProperties = Guid.Parse("6333651E-C481-4A3E-9169-7C902AAD37BB");
 
         /// <summary>
         /// The product: P6, top price point, Be project, RIE, rechargeable (size 45) battery, two microphones,
@@ -101,6 +102,8 @@ namespace HearingInstruments
             Add(LeaService, LeaBattery, null, GattProperty.Read | GattProperty.Notify);
             Add(LeaService, LeaSide, new[] { (byte)(left ? 0 : 1) }, GattProperty.Read);
             Add(FitService, FitProtocolConfig, new byte[] { 0 }, GattProperty.Read);
+            // Android's hearing-aid streaming (ASHA): its service, with the read-only properties.
+            Add(AshaService, AshaProperties, new byte[17], GattProperty.Read);
         }
 
         public override string Name { get; }
