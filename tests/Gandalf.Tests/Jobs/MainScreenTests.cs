@@ -41,6 +41,32 @@ namespace Gandalf.Tests.Jobs
             await phone.WaitFor(() => main.SupportFragmentManager.Fragments.OfType<Gandalf.Droid.Areas.More.MoreFragment>().FirstOrDefault());
             Assert.Same(main, phone.Host.TopActivity);
             await phone.Shown("Legal information");
+
+            // Watch settings are the iPhone app's, and the voice assistant is off on Android.
+            phone.Host.RunOnMainSync(() => Assert.DoesNotContain(Phone.Views(main.Window.DecorView).OfType<Android.Widget.TextView>(),
+                t => t.Text == Resources.Strings.MoreWatchText || t.Text == Resources.Strings.MoreApplicationSiriText));
+        }
+
+        [Fact]
+        public async Task WithLoggingToFileMoreSharesTheAppsDiagnostics()
+        {
+            // A phone where logging to file was switched on (the internal settings keep it).
+            using var phone = new Phone(app =>
+            {
+                var settings = new global::Persistence.Droid.PersistenceManager(app);
+                settings.SetUserSetting("settings.loggingToFile", true);
+                settings.SetUserSetting("settings.loggingLevel", "Info");
+            });
+            await phone.Tap("Decline");
+            await phone.Tap("OK");
+            await phone.Tap("No, thanks");
+            await phone.Tap("More");
+            await phone.Tap("Share App Diagnostics");
+
+            var zip = System.IO.Path.Combine(phone.Application.CacheDir.AbsolutePath, "zips", "logs.zip");
+            await phone.WaitFor(() => System.IO.File.Exists(zip) ? zip : null);
+            using var logs = System.IO.Compression.ZipFile.OpenRead(zip);
+            Assert.NotEmpty(logs.Entries);
         }
     }
 }
