@@ -22,5 +22,25 @@ namespace Gandalf.Tests.Jobs
             await phone.Tap(Resources.Strings.NudgingTipConfirmButton);
             await phone.WaitFor(() => phone.Host.Dialogs.Count == 0 ? phone : null);
         }
+
+        [Fact]
+        public async Task ChoosingHowOftenInTheIntroShowsTheFirstTipAtItsProgram()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            var phone = paired.Phone;
+            await phone.Tap(Resources.Strings.ConsentPopupButtonNoThanks);
+
+            // The test pages' accelerated mode: tips are due at once.
+            phone.Host.RunOnMainSync(() => paired.Main.FindViewById(Gandalf.Droid.Resource.Id.connectivityTab).PerformLongClick());
+            await phone.Tap("Nudging accelerated mode");
+            phone.Host.SendKeyDownUpSync(Android.Views.Keycode.Back);
+            await phone.Tap("My hearing");
+            await phone.Tap("Home");
+
+            await phone.Tap(Resources.Strings.EntryflowButtonNext);
+            await phone.Tap(Resources.Strings.NudgingIntro2Option2);
+            await phone.Tap(Resources.Strings.NudgingIntroGoButton);
+            await phone.Shown(Resources.Strings.NudgingFunctionalTip1Week0);
+        }
     }
 }
