@@ -22,6 +22,7 @@ namespace Gandalf.Tests.Jobs
             var phone = new Phone();
             await phone.Tap("Decline");
             await phone.Tap("OK");
+            await phone.Tap("No, thanks");
             await phone.WaitFor(() => phone.Host.TopActivity is MainActivity && !phone.Host.Dialogs.Any() ? phone.Host.TopActivity : null);
             return phone;
         }
