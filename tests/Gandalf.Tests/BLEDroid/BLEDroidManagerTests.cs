@@ -40,6 +40,7 @@ namespace Gandalf.Tests.BLEDroid
 
             var first = characteristics[0].Write(() => { started.Add("first"); return new byte[] { 1 }; });
             var second = characteristics[1].Write(() => { started.Add("second"); return new byte[] { 2 }; });
+            await MainLooperDone();
             Assert.Equal(new[] { "first" }, started);
 
             _manager.OnCharacteristicWrite(_gatt, GattCharacteristic(0), GattStatus.Success);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
@@ -163,7 +164,11 @@ namespace Gandalf.Tests.Droid
             MvxSingleton.ClearAllSingletons();
             Application.DataFolder = null;
             Environment.SetEnvironmentVariable("HOME", _home);
-            Directory.Delete(_data, true);
+            for (var attempt = 0; Directory.Exists(_data); attempt++)
+            {
+                try { Directory.Delete(_data, true); }
+                catch (IOException) when (attempt < 20) { Thread.Sleep(50); }
+            }
         }
 
         /// <summary>
