@@ -282,6 +282,11 @@ namespace Gandalf
 
 		private void ResetTimer(Timer oldTimer, TimeSpan interval)
 		{
+			oldTimer?.StopTimer();
+			sendAdlTimer?.StopTimer();
+			sendAdlTimer = new Timer(interval);
+			sendAdlTimer.timerExpired += SendAdlTimer_timerExpired;
+			sendAdlTimer.StartTimer();
 		}
 
 		private void CloudAvailabilityChangedHandler(ICloudManager cm)

@@ -22,6 +22,8 @@ namespace HearingInstruments
         public const string ProgramName = "Program name";
         public const string ProgramCategory = "Program category";
         public const string BatteryLevel = "Battery level";
+        public const string ActivityLog = "Activity data log";
+        public const string HistoryRecord = "Device history record";
 
         private const int Programs = 11;
 
@@ -30,6 +32,9 @@ namespace HearingInstruments
         private readonly byte[] _categories = Enumerable.Repeat((byte)1, Programs).ToArray();
         private readonly byte[] _microphone = Enumerable.Repeat((byte)170, Programs).ToArray();
         private readonly byte[] _stream = Enumerable.Repeat((byte)170, Programs).ToArray();
+        private readonly TimeSpan[] _worn = new TimeSpan[Programs];
+        private readonly DateTime _on = DateTime.UtcNow;
+        private DateTime _since = DateTime.UtcNow;
         private byte _selector;
         private byte _program;
 
@@ -96,6 +101,25 @@ namespace HearingInstruments
                 case ProgramName:
                     _names[_selector] = Encoding.UTF8.GetString(data).TrimEnd('\0');
                     break;
+                case ActivityLog:
+                    // 1 starts the log's transfer, told as a notification: its length, the minutes
+                    // the instrument has been on, and the minutes worn in each program.
+                    if (data.Length == 0 || data[0] != 1)
+                    {
+                        return Enumerable.Empty<Value>();
+                    }
+                    _worn[_program] += DateTime.UtcNow - _since;
+                    _since = DateTime.UtcNow;
+                    var minutes = new[] { Math.Max(1, (DateTime.UtcNow - _on).TotalMinutes) }.Concat(_worn.Select(w => w.TotalMinutes));
+                    var log = minutes.SelectMany(m => BitConverter.GetBytes((ushort)Math.Min(ushort.MaxValue, m))).ToArray();
+                    data = BitConverter.GetBytes((ushort)log.Length).Concat(log).ToArray();
+                    break;
+                case HistoryRecord:
+                    // The record for the cloud's challenge: a header, a digest of the challenge
+                    // with the fitting, then the fitting, product and programs it is of.
+                    var fitting = this["Last fitted ID"].Data.Concat(this["Product ID"].Data.Concat(new byte[20]).Take(20)).Concat(this["Fitted programs"].Data).Concat(this["Available programs version"].Data).ToArray();
+                    data = new byte[] { 1 }.Concat(System.Security.Cryptography.SHA256.HashData(data.Concat(fitting).ToArray())).Concat(fitting).ToArray();
+                    break;
             }
             value.Data = data;
             return new[] { value };
@@ -103,6 +127,8 @@ namespace HearingInstruments
 
         public IEnumerable<Value> SelectProgram(byte program)
         {
+            _worn[_program] += DateTime.UtcNow - _since;
+            _since = DateTime.UtcNow;
             _program = (byte)(program % Programs);
             return new[] { this[CurrentProgram], this[MicrophoneAttenuation], this[StreamAttenuation] };
         }

@@ -107,7 +107,23 @@ namespace Gandalf.ROS.RFU
 
 		protected override async System.Threading.Tasks.Task<PageElementViewModel[]> CreateItems()
 		{
-			return await CreateItemsAsync(CancelToken);		
+			try
+			{
+				return await CreateItemsAsync(CancelToken);
+			}
+			catch (RFUCertificateException e)
+			{
+				// The package failed the app's own certificate and signature check: nothing to retry.
+				logger.Error(e, "RFU package refused");
+				ShowErrorDialog(new StringsIds("RFUInstallationFailedTitle"), new StringsIds("RFUInstallationFailedText"), UITestIDs.DialogBoxRFUInstallationError, allowRetry: false);
+			}
+			catch (Exception e) when (!(e is OperationCanceledException))
+			{
+				logger.Error(e, "Loading the firmware updates failed");
+				ShowErrorDialog(new StringsIds("CloudManagerExceptionTitleGetListItems"), new StringsIds("ROSExceptionAlertMessageRetrieveData"), UITestIDs.DialogBoxNetworkIssue);
+			}
+
+			return new PageElementViewModel[0];
 		}
 
 		async System.Threading.Tasks.Task<PageElementViewModel[]> CreateItemsAsync(CancellationToken cancelToken)
