@@ -153,7 +153,7 @@ namespace CloudService
                 var known = _store.Instruments.TryGetValue(hi.HIID, out var instrument);
                 hi.IsRFTEnabled = known && instrument.Model.IsRFTEnabled;
                 // A firmware release the clinic published for the instrument enables RFU for it.
-                hi.IsRFUEnabled = known && (instrument.Model.IsRFUEnabled || _clinic.Rfus().Any(r => Clinic.Names(r.HearingInstruments, new[] { hi.HIID })));
+                hi.IsRFUEnabled = (known && instrument.Model.IsRFUEnabled) || _clinic.Rfus().Any(r => Clinic.Names(r.HearingInstruments, new[] { hi.HIID }));
             }
 
             var patient = _store.PatientOf(Named.HIIDs(instruments));
