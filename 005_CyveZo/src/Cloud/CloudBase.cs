@@ -122,6 +122,9 @@ namespace Cloud {
         case ConsentResult.NotAvailable:
         case ConsentResult.PersonalInfoNotEdited:
         case ConsentResult.UserAborted:
+        case ConsentResult.NotStarted:
+        case ConsentResult.RemoveImplicitMissing:
+        case ConsentResult.RemoveImplicitExisting:
           logger.Trace("Request for consent ended with result '{0}'. Disabling all ROS features.", consentResult);
           // A refusal, an abort or a failure switches availability off, so later calls fail the
           // consent checks until consent is given again.
@@ -130,6 +133,12 @@ namespace Cloud {
         case ConsentResult.Accepted:
         case ConsentResult.AcceptCached:
         case ConsentResult.PersonalInfoEditedAndAccepted:
+        case ConsentResult.AcceptImplicitMissing:
+        case ConsentResult.AcceptDeliberateMissing:
+        case ConsentResult.AcceptImplicitExisting:
+        case ConsentResult.AcceptDeliberateWithdrawnNoRegistration:
+        case ConsentResult.ConsentRenewedAndRegistered:
+        case ConsentResult.RegisteredConsentRenewal:
           logger.Trace("Request for consent ended with result '{0}'. Enabling RFU feature.", consentResult);
           _manager._cloudConsent.UpdateCloudAvailability(true, ConsentOrigin.User);
           // The call is retried once. A second ConsentException from the retry goes to the caller

@@ -46,10 +46,7 @@ namespace Model.Consent
         RemoveImplicitMissing,
         RequestSkippedWithdrawn,
         Unknown,
-        NotSet = Unhandled,
-        UserAborted = Aborted,
         Accepted,
-        Accept = Accepted,
         AcceptCached,
         NotAvailable,
         InProcess,
@@ -64,6 +61,9 @@ namespace Model.Consent
         Pending,
         TermsUpdated,
         AnonymousAccessGranted,
-        AccessRestored
+        AccessRestored,
+        NotSet = Unhandled,
+        UserAborted = Aborted,
+        Accept = Accepted
     }
 }

@@ -20,20 +20,20 @@ namespace Model.Consent
         DisplayTerms,
         ExistingAgreement,
         Given,
-        MissingConsent,
         NeedRegistration,
         NoConsent,
         None,
         NotAsked,
         OptedOut,
         Renewal,
-        RenewalNeeded,
         Renewed,
         ResetAcceptNotification,
         ResetDisplayMenu,
         Start,
         Uninformed,
         Updated,
-        WithdrawnNoRegistration
+        WithdrawnNoRegistration = WidthdrawnNoRegistration,
+        MissingConsent = NotFound,
+        RenewalNeeded = NewVersionAvailable
     }
 }
