@@ -125,7 +125,7 @@ namespace MvvmCross.Binding.BindingContext
             _applied = true;
             if (Description.TargetName == null && Mvx.TryResolve(out IMvxBindingNameLookup names))
             {
-                Description.TargetName = names.DefaultFor(Target.GetType());
+                Description.TargetName = names.DefaultFor(Target?.GetType() ?? typeof(TTarget));
             }
             var context = _owner.BindingContext;
             context.RegisterBinding(Target, new MvxFullBinding(Target, Description, context.DataContext));

@@ -32,6 +32,7 @@ namespace Android.App
         private readonly List<Intent> _startedActivities = new List<Intent>();
         private readonly List<Activity> _liveActivities = new List<Activity>();
         private readonly List<Intent> _startedServices = new List<Intent>();
+        private readonly Dictionary<Type, Service> _runningServices = new Dictionary<Type, Service>();
         private readonly Lazy<Resources> _resources = new Lazy<Resources>(() => new Resources());
         private readonly Dictionary<string, Java.Lang.Object> _services = new Dictionary<string, Java.Lang.Object>();
         private readonly Lazy<ApplicationInfo> _applicationInfo;
@@ -236,6 +237,10 @@ namespace Android.App
             _instrumentation?.Started(intent);
         }
 
+        /// <summary>
+        /// The system brings the app's service up on the main thread: made and created at its
+        /// first start, then each start is a command.
+        /// </summary>
         public override ComponentName StartService(Intent intent)
         {
             lock (_startedServices)
@@ -243,11 +248,34 @@ namespace Android.App
                 _startedServices.Add(intent);
             }
 
+            var type = intent.Component == null ? null : Java.Lang.Class.ForName(intent.Component.ClassName).Type;
+            if (typeof(Service).IsAssignableFrom(type))
+            {
+                new Handler(Looper.MainLooper).Post(() =>
+                {
+                    if (!_runningServices.TryGetValue(type, out var service))
+                    {
+                        _runningServices[type] = service = (Service)Activator.CreateInstance(type, true);
+                        service.OnCreate();
+                    }
+
+                    service.OnStartCommand(intent, 0, _runningServices.Count);
+                });
+            }
+
             return intent.Component;
         }
 
         public override bool StopService(Intent intent)
         {
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                var type = _runningServices.Keys.FirstOrDefault(t => Java.Lang.Class.FromType(t).Name == intent.Component?.ClassName);
+                if (type != null && _runningServices.Remove(type, out var service))
+                {
+                    service.OnDestroy();
+                }
+            });
             lock (_startedServices)
             {
                 return _startedServices.RemoveAll(i => Equals(i.Component?.ClassName, intent.Component?.ClassName)) > 0;

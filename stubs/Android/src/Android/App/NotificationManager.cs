@@ -49,12 +49,18 @@ namespace Android.App
             }
         }
 
+        /// <summary>
+        /// A notification with a full-screen intent opens its screen, as on a phone whose screen
+        /// is off (an incoming call).
+        /// </summary>
         public void Notify(int id, Notification notification)
         {
             lock (_active)
             {
                 _active[id] = notification;
             }
+
+            notification.FullScreenIntent?.Send();
         }
 
         public void Cancel(int id)
