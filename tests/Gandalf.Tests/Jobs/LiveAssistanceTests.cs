@@ -1,0 +1,63 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Views;
+using CloudService;
+using Gandalf.Droid;
+using Gandalf.Droid.Areas.Personal.LiveSupport;
+using Gandalf.Droid.Platform.Notifications;
+using Gandalf.Tests.App;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Gandalf.Tests.Jobs
+{
+    /// <summary>
+    /// Live assistance with the instruments: a call of a session the clinic offers (the cloud
+    /// service's stand-in, the clinician at its far end) reaches the phone as a push.
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class LiveAssistanceTests
+    {
+        [Fact]
+        public async Task AnAnsweredCallShowsTheClinicianCarriesChatAndEndsAtHangUp()
+        {
+            using var cloud = new CloudPhone();
+            Directory.CreateDirectory(Path.Combine(cloud.Server.DataFolder, "la"));
+            File.WriteAllText(Path.Combine(cloud.Server.DataFolder, "la", "la-1.json"),
+                "{\"SessionID\": \"la-1\", \"Token\": \"T1==token\", \"ApiKey\": \"46000000\", \"CallerName\": \"Anna\", \"HasVideo\": true, \"ChatLines\": [\"Hello, can you hear me?\"]}");
+            using var paired = await PairedPhone.AtMainScreen(cloud.Configure);
+            var phone = paired.Phone;
+
+            // The push service hands the call to the app's messaging service.
+            var push = new Intent(Firebase.Messaging.FirebaseMessagingService.MessagingEvent);
+            push.PutExtra("gn-type", "LiveAssistance").PutExtra("type", "StartCall").PutExtra("sessionid", "la-1").PutExtra("tokenid", "T1==token")
+                .PutExtra("apikey", "46000000").PutExtra("hasvideo", "1").PutExtra("callername", "Anna");
+            phone.Host.RunOnMainSync(() => new NotificationFirebaseListenerService().OnStartCommand(push, 0, 1));
+
+            var ringing = await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportCallActivity);
+            phone.Click(ringing.FindViewById(Resource.Id.btnAnwserCall));
+            for (var i = 0; i < 3; i++)
+            {
+                await phone.AnswerPermission(true);
+            }
+
+            // The clinician's stream is subscribed and shown.
+            var call = await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportActivity);
+            await phone.WaitFor(() => call.FindViewById<ViewGroup>(Resource.Id.remoteVideoContainer).ChildCount > 0 ? call : null);
+
+            phone.Click(call.FindViewById(Resource.Id.chatBtn));
+            var chat = await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportChatActivity);
+            await phone.WaitFor(() => chat.ViewModel.ChatMessages.FirstOrDefault(m => m.Message == "Hello, can you hear me?"));
+
+            phone.Host.SendKeyDownUpSync(Keycode.Back);
+            await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportActivity);
+            phone.Click(call.FindViewById(Resource.Id.callEndBtn));
+            await phone.Tap(new Gandalf.Classes.StringsIds("LiveAssistanceMessageHangUp").Text);
+            await PairedPhone.Until(() => JsonConvert.DeserializeObject<Store>(File.ReadAllText(Path.Combine(cloud.Server.DataFolder, "store.json"))).LiveSessions["la-1"].Ended != null);
+            await phone.Tap(new Gandalf.Classes.StringsIds("ToolbarItemClose").Text);
+            await phone.WaitFor(() => phone.Host.TopActivity as MainActivity);
+        }
+    }
+}
