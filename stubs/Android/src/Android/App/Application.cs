@@ -238,7 +238,7 @@ namespace Android.App
         }
 
         /// <summary>
-        /// The system brings the app's service up on the main thread: made and created at its
+        /// The system brings a service of the app up on the main thread: made and created at its
         /// first start, then each start is a command.
         /// </summary>
         public override ComponentName StartService(Intent intent)
@@ -248,7 +248,7 @@ namespace Android.App
                 _startedServices.Add(intent);
             }
 
-            var type = intent.Component == null ? null : Java.Lang.Class.ForName(intent.Component.ClassName).Type;
+            var type = intent.Component?.PackageName != PackageName ? null : Java.Lang.Class.ForName(intent.Component.ClassName).Type;
             if (typeof(Service).IsAssignableFrom(type))
             {
                 new Handler(Looper.MainLooper).Post(() =>
