@@ -139,7 +139,7 @@ namespace AndroidHost
                     Location(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
                     return;
                 default:
-                    Console.WriteLine("screen | tap ID (or text) [in ID] [X%] | hold ID (or text) | type ID TEXT | check ID | back | wait MS | push JSON | allow | deny | location LAT LON | device [left|right program|battery N|charger in|out] | quit");
+                    Console.WriteLine("screen | tap ID (or text) [in ID] [X%] | hold ID (or text) | type ID TEXT | check ID | back | wait MS | push JSON | allow | deny | location LAT LON | device [left|right program|battery|receiver N|charger in|out] | quit");
                     return;
             }
         }
@@ -147,7 +147,7 @@ namespace AndroidHost
         /// <summary>
         /// What the wearer does on an instrument: steps its program button to program N (1 is the
         /// first), the battery running down to level N (1-10), the instrument put in its charger or
-        /// taken out; alone, each one's state.
+        /// taken out, receiver N put on it (0: taken off); alone, each one's state.
         /// </summary>
         private static void Device(string[] words)
         {
@@ -182,9 +182,13 @@ namespace AndroidHost
             {
                 instrument.SetInCharger(words[3] == "in");
             }
+            else if (words[2] == "receiver")
+            {
+                instrument.SetReceiver(int.Parse(words[3]));
+            }
             else
             {
-                throw new ArgumentException("program, battery or charger");
+                throw new ArgumentException("program, battery, charger or receiver");
             }
         }
 

@@ -90,7 +90,7 @@ namespace Model
         NotInCharger = NotCharging,
         Off = NotCharging,
         On = Charging,
-        CuffIn = ChargerConnectedReady
+        CuffIn = Charging
     }
 
     public enum ActiveVentState : byte

@@ -19,7 +19,7 @@ namespace HearingInstruments
     /// capabilities and public key characteristics, the LEA service's battery and side, and the
     /// FIT service's protocol configuration (no message integrity check).
     /// </summary>
-    public sealed class Instrument : BluetoothPeripheral
+    public sealed partial class Instrument : BluetoothPeripheral
     {
         private static readonly Guid GNService = Short(0xFEFE);
         private static readonly Guid Command = Vendor(0xB301), NotifyChannel = Vendor(0xB302), Version = Vendor(0xB303), Challenge = Vendor(0xB304), SecurityCapabilities = Vendor(0xB305), PublicKey = Vendor(0xB306);
@@ -66,12 +66,14 @@ namespace HearingInstruments
                 ["Fitted programs"] = new byte[] { 0xF0, 0, 0, 0 },
                 ["Available programs"] = new byte[] { 0xF0, 0, 0, 0 },
                 ["Available programs version"] = BitConverter.GetBytes(1),
+                ["Program environment IDs"] = new uint[] { 0, 15, 0, 0, 0, 0, 0 }.SelectMany(BitConverter.GetBytes).ToArray(),
                 ["Attenuation defaults"] = new byte[] { 170, 170 },
                 [Settings.BatteryLevel] = new byte[] { 8 },
                 ["HI state"] = new byte[] { 0x80 },
                 ["Device options"] = new byte[] { 0xC0, 0 },
                 ["Product ID"] = Text("BeRIE45DW"),
                 ["Family name"] = Text("Be"),
+                [ReceiverDetection] = ReceiverDetectionData(left, FittedReceiver),
             };
             var values = new List<Settings.Value>();
             foreach (var service in Description().Elements("service"))
