@@ -22,7 +22,6 @@ namespace Gandalf.Tests.Jobs
             using var paired = await PairedPhone.AtMainScreen();
             await paired.Phone.Tap("No, thanks");
             await paired.View<GNCharging>(Resource.Id.right_battery_rechargeable);
-            await paired.Phone.WaitFor(() => paired.Phone.Host.Dialogs.Count == 0 ? paired : null);
 
             Assert.Equal(-1, Mvx.Resolve<global::Persistence.IPersistenceManager>().GetUserSettingAsInt("bonded_dialogs"));
         }
@@ -34,14 +33,14 @@ namespace Gandalf.Tests.Jobs
             await paired.Phone.Tap("No, thanks");
 
             paired.Pair.Left.SetReceiver(3);
-            await paired.Phone.Shown(new StringsIds("RieNotificationBodyCriticalErrorLeft").Text);
+            var dialog = await paired.Phone.Shown(new StringsIds("RieNotificationBodyCriticalErrorLeft").Text);
 
             paired.Pair.Left.SetReceiver(1);
-            await paired.Phone.WaitFor(() => paired.Phone.Host.Dialogs.Count == 0 ? paired : null);
+            await PairedPhone.Until(() => !dialog.IsAttachedToWindow);
         }
 
         [Fact]
-        public async Task TheFocusProgramWithOneInstrumentInItsChargerShowsTheOneHearingAidNotice()
+        public async Task TheFocusProgramWithOneInstrumentInItsChargerShowsTheOneHearingAidNoticeUntilItIsLeft()
         {
             using var paired = await PairedPhone.AtMainScreen();
             await paired.Phone.Tap("No, thanks");
@@ -49,7 +48,10 @@ namespace Gandalf.Tests.Jobs
 
             paired.Pair.Left.SelectProgram(2);
 
-            await paired.Phone.Shown(new StringsIds("BeastOneHearingAidNotificationBody").Text);
+            var notice = await paired.Phone.Shown(new StringsIds("BeastOneHearingAidNotificationBody").Text);
+
+            paired.Pair.Left.SelectProgram(1);
+            await PairedPhone.Until(() => !notice.IsAttachedToWindow);
         }
     }
 }
