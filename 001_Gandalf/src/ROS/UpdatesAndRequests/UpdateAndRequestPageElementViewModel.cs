@@ -610,7 +610,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
                                 // saved before navigating, so the badge stays gone after a reload.
                                 IsNew = rfxInfo.IsNew = false;
                                 ROSCacheHelper.RftCache.Save();
-                                ShowViewModel<RFTDetailsViewModel>(new { RftId = rfxInfo.RFTID });
+                                ShowViewModel<RFTDetailsViewModel>(new { rftId = rfxInfo.RFTID });
                             });
             var btnText = new StringsIds(uiTestID: "ROSGeneralInstallActionButtonTitle");
             Action = CreateAction(installAction, btnText, isHot);
@@ -622,7 +622,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
             {
                 IsNew = rfxInfo.IsNew = false;
                 ROSCacheHelper.RftCache.Save();
-                ShowViewModel<RFTDetailsViewModel>(new { RftId = rfxInfo.RFTID });
+                ShowViewModel<RFTDetailsViewModel>(new { rftId = rfxInfo.RFTID });
             });
             var btnText = new StringsIds(uiTestID: "ROSGeneralReadActionButtonTitle");
             Action = CreateAction(installAction, btnText, isHot);

@@ -87,7 +87,7 @@ namespace MvvmCross.Binding.BindingContext
         }
 
         /// <summary>
-        /// "A.B" for x => x.A.B; empty for x => x.
+        /// "A.B" for x => x.A.B, "A[0].B" for x => x.A[0].B; empty for x => x.
         /// </summary>
         protected static string PathOf(LambdaExpression lambda)
         {
@@ -143,16 +143,25 @@ namespace MvvmCross.Binding.BindingContext
         private static string PathOf(Expression body, LambdaExpression lambda)
         {
             var names = new List<string>();
-            while (body is MemberExpression member)
+            while (body is MemberExpression || (body is MethodCallExpression call && call.Method.Name == "get_Item" && call.Arguments.Count == 1 && call.Arguments[0] is ConstantExpression))
             {
-                names.Insert(0, member.Member.Name);
-                body = Unwrap(member.Expression);
+                if (body is MemberExpression member)
+                {
+                    names.Insert(0, member.Member.Name);
+                    body = Unwrap(member.Expression);
+                }
+                else
+                {
+                    var item = (MethodCallExpression)body;
+                    names.Insert(0, "[" + ((ConstantExpression)item.Arguments[0]).Value + "]");
+                    body = Unwrap(item.Object);
+                }
             }
             if (body != lambda.Parameters[0])
             {
                 throw new ArgumentException("Binding expression must be a property path: " + lambda);
             }
-            return string.Join(".", names);
+            return string.Join(".", names).Replace(".[", "[");
         }
     }
 

@@ -9,7 +9,7 @@ namespace MvvmCross.Binding.Bindings
 {
     /// <summary>
     /// Listens to PropertyChanged of each object along the path ("A.B": the data context for A,
-    /// the value of A for B), follows a new object when one along the path is replaced, and
+    /// the value of A for B; "A[0].B": item 0 of A's indexer), follows a new object when one along the path is replaced, and
     /// reports every change of the path's value. Subscriptions are weak: the path does not keep
     /// the view alive through the view model.
     /// </summary>
@@ -21,7 +21,7 @@ namespace MvvmCross.Binding.Bindings
 
         public MvxSourcePath(string path, Action changed)
         {
-            _names = string.IsNullOrEmpty(path) ? new string[0] : path.Split('.');
+            _names = string.IsNullOrEmpty(path) ? new string[0] : path.Replace("[", ".[").Split('.');
             _steps = new Step[_names.Length];
             for (var i = 0; i < _steps.Length; i++)
             {
@@ -49,14 +49,14 @@ namespace MvvmCross.Binding.Bindings
             ValueType = Root?.GetType();
             foreach (var name in _names)
             {
-                var property = value == null ? null : MvxTargetBindingFactoryRegistry.FindProperty(value.GetType(), name);
+                var property = Find(value, name, out var index);
                 if (property == null || !property.CanRead)
                 {
                     value = null;
                     return false;
                 }
                 ValueType = property.PropertyType;
-                value = property.GetValue(value);
+                value = Get(property, value, index);
             }
             return true;
         }
@@ -71,12 +71,12 @@ namespace MvvmCross.Binding.Bindings
                 return false;
             }
             var owner = _steps[_names.Length - 1].Owner;
-            var property = owner == null ? null : MvxTargetBindingFactoryRegistry.FindProperty(owner.GetType(), _names[_names.Length - 1]);
+            var property = Find(owner, _names[_names.Length - 1], out var index);
             if (property == null || !property.CanWrite)
             {
                 return false;
             }
-            property.SetValue(owner, property.PropertyType.MakeSafeValue(value));
+            property.SetValue(owner, property.PropertyType.MakeSafeValue(value), index);
             return true;
         }
 
@@ -85,8 +85,8 @@ namespace MvvmCross.Binding.Bindings
             for (var i = index; i < _steps.Length; i++)
             {
                 _steps[i].Attach(owner);
-                var property = owner == null ? null : MvxTargetBindingFactoryRegistry.FindProperty(owner.GetType(), _names[i]);
-                owner = property != null && property.CanRead ? property.GetValue(owner) : null;
+                var property = Find(owner, _names[i], out var key);
+                owner = property != null && property.CanRead ? Get(property, owner, key) : null;
             }
         }
 
@@ -97,9 +97,42 @@ namespace MvvmCross.Binding.Bindings
                 return;
             }
             var owner = _steps[index].Owner;
-            var property = owner == null ? null : MvxTargetBindingFactoryRegistry.FindProperty(owner.GetType(), _names[index]);
-            AttachFrom(index + 1, property != null && property.CanRead ? property.GetValue(owner) : null);
+            var property = Find(owner, _names[index], out var key);
+            AttachFrom(index + 1, property != null && property.CanRead ? Get(property, owner, key) : null);
             _changed();
+        }
+
+        /// <summary>
+        /// The owner's property of that name, or for "[key]" its indexer with the key.
+        /// </summary>
+        private static System.Reflection.PropertyInfo Find(object owner, string name, out object[] index)
+        {
+            index = null;
+            if (owner == null || !name.StartsWith("["))
+            {
+                return owner == null ? null : MvxTargetBindingFactoryRegistry.FindProperty(owner.GetType(), name);
+            }
+            var indexer = Array.Find(owner.GetType().GetProperties(), p => p.GetIndexParameters().Length == 1);
+            if (indexer != null)
+            {
+                index = new[] { Convert.ChangeType(name.Trim('[', ']'), indexer.GetIndexParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
+            }
+            return indexer;
+        }
+
+        /// <summary>
+        /// The property's value; an item the indexer does not hold (yet) is none.
+        /// </summary>
+        private static object Get(System.Reflection.PropertyInfo property, object owner, object[] index)
+        {
+            try
+            {
+                return property.GetValue(owner, index);
+            }
+            catch (System.Reflection.TargetInvocationException) when (index != null)
+            {
+                return null;
+            }
         }
 
         public void Dispose()
