@@ -36,20 +36,21 @@ namespace Gandalf.ROS
             }
 
             logger.Trace("HandleNotification {0}, action {1}, active {2}", info.NotificationType, action, isApplicationActive);
-            CountUp(info.NotificationType);
-
             if (!isApplicationActive)
             {
+                CountUp(info.NotificationType);
                 receivedWhileInactive = true;
                 return;
             }
 
+            // A tapped notification was counted when it came.
             if (reporter != null && !reporter.IsApplicationActive)
             {
                 Show(info.NotificationType, action);
             }
             else
             {
+                CountUp(info.NotificationType);
                 ReloadUpdatesList();
             }
         }

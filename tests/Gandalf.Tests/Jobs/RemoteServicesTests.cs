@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Gandalf.Classes;
+using Gandalf.Droid;
+using Gandalf.Droid.Areas.Personal.RFT.Fragments;
+using Gandalf.ROS.Common;
+using Gandalf.Tests.App;
+using Gandalf.Tests.Droid;
+using MvvmCross.Platform;
+using Xunit;
+
+namespace Gandalf.Tests.Jobs
+{
+    /// <summary>
+    /// The remote services of the cloud: a fine tuning the clinic publishes, and the pushes that
+    /// tell of one.
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class RemoteServicesTests
+    {
+        [Fact]
+        public async Task APublishedFineTuningIsListedAndItsUnsignedPackageIsRefused()
+        {
+            using var cloud = await CloudPhone.Registered(c =>
+            {
+                Directory.CreateDirectory(Path.Combine(c.Data, "rft"));
+                File.WriteAllText(Path.Combine(c.Data, "rft", "rft-1.json"), "{\"RFTID\": \"rft-1\", \"Description\": \"Softer in noisy places\", \"HearingInstruments\": [{\"HIID\": \"" + CloudPhone.HIID(c.Pair.Left) + "\"}]," +
+                    "\"PackageData\": {\"Metadata\": {\"PayloadAssignments\": [{\"ContainerIndex\": 0, \"PayLoadType\": 3}]}, \"PayloadDataCollection\": [{\"ContainerIndex\": 0, \"RawData\": \"\\\"AQID\\\"\", \"RFTInitialAuthenticationPackage\": \"AAAA\", \"RFTFinalAuthenticationPackage\": \"AAAA\"}]}}");
+            });
+            var phone = cloud.Phone;
+            await phone.Tap("My hearing");
+            await phone.Tap("Settings and requests");
+            await phone.Shown("Softer in noisy places");
+            await phone.Tap("Install");
+
+            // The details fetch the package, whose signature no key verifies: the fine tuning
+            // fails, and its details offer nothing to install.
+            await phone.WaitFor(() => ROSCacheHelper.RftCache.GetByRftId("rft-1").RFTStatus == global::Cloud.RFTStatus.Failed ? phone : null);
+            var details = await phone.WaitFor(() => (phone.Host.TopActivity as Android.Support.V4.App.FragmentActivity)?.SupportFragmentManager.Fragments.OfType<RFTDetailsFragment>().FirstOrDefault());
+            phone.Host.WaitForIdleSync();
+            Assert.DoesNotContain(Phone.Views(phone.Host.TopActivity.Window.DecorView).OfType<Android.Widget.TextView>(), t => t.Text == new StringsIds("ROSRftDetailsContinueButton").Text);
+        }
+
+        [Fact]
+        public async Task AFineTuningPushCountsUpItsBadgeAndItsTappedNotificationOpensTheUpdates()
+        {
+            using var phone = new Phone();
+            await phone.Shown(new StringsIds("ConsentPopupToolbarItemAgree").Text);
+            var badges = Mvx.GetSingleton<IBadgeManager>();
+
+            var push = new Intent(Firebase.Messaging.FirebaseMessagingService.MessagingEvent).PutExtra("gn-type", "RFT").PutExtra("message", "New settings");
+            phone.Host.RunOnMainSync(() =>
+            {
+                var service = new Gandalf.Droid.Platform.Notifications.NotificationFirebaseListenerService();
+                service.OnCreate();
+                service.OnStartCommand(push, 0, 1);
+            });
+            await phone.WaitFor(() => badges.GetTotal(BadgeManager.RftPushCountKey) == 1 ? badges : null);
+
+            // The notification's tap starts the main screen with the message's type.
+            phone.Host.RunOnMainSync(() => phone.Application.StartActivity(new Intent(phone.Application, typeof(MainActivity))
+                .AddFlags(ActivityFlags.NewTask).PutExtra("gn-type", "RFT").PutExtra("message", "New settings")));
+            await phone.WaitFor(() => (phone.Host.TopActivity as Android.Support.V4.App.FragmentActivity)?.SupportFragmentManager.Fragments.OfType<UpdatesAndRequestsFragment>().FirstOrDefault());
+            Assert.Equal(1, badges.GetTotal(BadgeManager.RftPushCountKey));
+        }
+    }
+}
