@@ -483,8 +483,8 @@ namespace Gandalf
                     var consentStatus = (ConsentResult)_persistenceManager.GetUserSettingAsInt("settings.cloud.latestUserConsent");
 
                     // The bond check comes before every cloud state. On Android with a bonded,
-                    // ready instrument whose bond state is not correct, the group holds only the
-                    // bond-warning item and no cloud items at all.
+                    // ready instrument in the wrong bond state, the group holds only the
+                    // bond-warning item.
                     if (CrossDeviceInfo.Current.Platform == Platform.Android && IsHearingInstrumentBonded() && !Mvx.GetSingleton<IBondingManager>().IsBondStateCorrect())
                     {
                         menuGroup.Items.Add(new MenuItemViewModel(typeof(BondedDeviceDialogViewModel))
