@@ -483,21 +483,16 @@ namespace Gandalf
                     var consentStatus = (ConsentResult)_persistenceManager.GetUserSettingAsInt("settings.cloud.latestUserConsent");
 
                     // The bond check comes before every cloud state. On Android with a bonded,
-                    // ready instrument, the group holds at most the bond-warning item and no cloud
-                    // items at all, even when the cloud is available.
-                    if (CrossDeviceInfo.Current.Platform == Platform.Android && IsHearingInstrumentBonded())
+                    // ready instrument whose bond state is wrong, the group holds only the
+                    // bond-warning item.
+                    if (CrossDeviceInfo.Current.Platform == Platform.Android && IsHearingInstrumentBonded() && !Mvx.GetSingleton<IBondingManager>().IsBondStateCorrect())
                     {
-                        // When the bond state is correct, this branch adds nothing. The later
-                        // else-if chain is still skipped, so the group stays empty of cloud items.
-                        if (!Mvx.GetSingleton<IBondingManager>().IsBondStateCorrect())
+                        menuGroup.Items.Add(new MenuItemViewModel(typeof(BondedDeviceDialogViewModel))
                         {
-                            menuGroup.Items.Add(new MenuItemViewModel(typeof(BondedDeviceDialogViewModel))
-                            {
-                                Text = new StringsIds(nameof(Strings.MyCyveZoAssistDisabledText)),
-                                ImageSource = ImageSourceNames.MyCyvezo_UpdatesBondedHearingAids,
-                                ImageSourceRight = ImageSourceNames.MyCyvezo_UpdatesBondedHearingAidsAlert
-                            });
-                        }
+                            Text = new StringsIds(nameof(Strings.MyCyveZoAssistDisabledText)),
+                            ImageSource = ImageSourceNames.MyCyvezo_UpdatesBondedHearingAids,
+                            ImageSourceRight = ImageSourceNames.MyCyvezo_UpdatesBondedHearingAidsAlert
+                        });
                     }
                     else if (cloudAvailability == CloudAvailabilityInfo.Unknown)
                     {

@@ -11,7 +11,7 @@ namespace HearingInstruments
     /// Some follow the programs: the program name and category are those of the program the
     /// name selector points at, the microphone and stream attenuations are <c>[program,
     /// attenuation]</c> of the current program (a write sets the named program's), and a change of
-    /// program changes them too.
+    /// program changes them too; a challenge written to the cloud login is answered there.
     /// </summary>
     internal sealed class Settings
     {
@@ -22,6 +22,7 @@ namespace HearingInstruments
         public const string ProgramName = "Program name";
         public const string ProgramCategory = "Program category";
         public const string BatteryLevel = "Battery level";
+        public const string CloudLogin = "Cloud login";
 
         private const int Programs = 11;
 
@@ -95,6 +96,11 @@ namespace HearingInstruments
                     break;
                 case ProgramName:
                     _names[_selector] = Encoding.UTF8.GetString(data).TrimEnd('\0');
+                    break;
+                case CloudLogin:
+                    // The answer to the cloud's challenge written here: a status byte (0, done)
+                    // and the challenge's SHA-256 digest, which the cloud stand-in takes unchecked.
+                    data = new byte[] { 0 }.Concat(System.Security.Cryptography.SHA256.HashData(data)).ToArray();
                     break;
             }
             value.Data = data;
