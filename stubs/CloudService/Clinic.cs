@@ -52,6 +52,7 @@ namespace CloudService
         private const string PlainConsent =
             "<consent version=\"1\">\n" +
             "  <body><![CDATA[<p>My hearing care professional may receive the settings and usage data of my hearing instruments, answer my requests and send me new settings and firmware.</p>]]></body>\n" +
+            "  <checkbox required=\"true\" id=\"services\" title=\"Remote services\"><content><![CDATA[<p>Let my hearing care professional answer my requests and send me new settings and firmware.</p>]]></content></checkbox>\n" +
             "  <checkbox required=\"false\" id=\"analytics\" title=\"Product improvement\"><content><![CDATA[<p>Share how the app is used, to improve it.</p>]]></content></checkbox>\n" +
             "</consent>\n";
 

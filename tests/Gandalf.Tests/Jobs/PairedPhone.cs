@@ -28,9 +28,9 @@ namespace Gandalf.Tests.Jobs
 
         public MainActivity Main { get; private set; }
 
-        public static async Task<PairedPhone> AtMainScreen()
+        public static async Task<PairedPhone> AtMainScreen(Action<Android.App.Application> beforeStart = null)
         {
-            var paired = new PairedPhone(InstrumentPair.Attach(), new Phone());
+            var paired = new PairedPhone(InstrumentPair.Attach(), new Phone(beforeStart));
             try
             {
                 paired.Main = await paired.Phone.ToMainScreen();
