@@ -11,7 +11,7 @@ namespace HearingInstruments
     /// Some follow the programs: the program name and category are those of the program the
     /// name selector points at, the microphone and stream attenuations are <c>[program,
     /// attenuation]</c> of the current program (a write sets the named program's), and a change of
-    /// program changes them too.
+    /// program changes them too; a challenge written to the cloud login is answered there.
     /// </summary>
     internal sealed class Settings
     {
@@ -24,6 +24,7 @@ namespace HearingInstruments
         public const string BatteryLevel = "Battery level";
         public const string ActivityLog = "Activity data log";
         public const string HistoryRecord = "Device history record";
+        public const string CloudLogin = "Cloud login";
 
         private const int Programs = 11;
 
@@ -119,6 +120,11 @@ namespace HearingInstruments
                     // with the fitting, then the fitting, product and programs it is of.
                     var fitting = this["Last fitted ID"].Data.Concat(this["Product ID"].Data.Concat(new byte[20]).Take(20)).Concat(this["Fitted programs"].Data).Concat(this["Available programs version"].Data).ToArray();
                     data = new byte[] { 1 }.Concat(System.Security.Cryptography.SHA256.HashData(data.Concat(fitting).ToArray())).Concat(fitting).ToArray();
+                    break;
+                case CloudLogin:
+                    // The answer to the cloud's challenge written here: a status byte (0, done)
+                    // and the challenge's SHA-256 digest, which the cloud stand-in takes unchecked.
+                    data = new byte[] { 0 }.Concat(System.Security.Cryptography.SHA256.HashData(data)).ToArray();
                     break;
             }
             value.Data = data;
