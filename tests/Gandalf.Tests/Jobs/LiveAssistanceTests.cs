@@ -3,12 +3,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Views;
-using CloudService;
 using Gandalf.Droid;
 using Gandalf.Droid.Areas.Personal.LiveSupport;
 using Gandalf.Droid.Platform.Notifications;
 using Gandalf.Tests.App;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace Gandalf.Tests.Jobs
@@ -23,12 +21,11 @@ namespace Gandalf.Tests.Jobs
         [Fact]
         public async Task AnAnsweredCallShowsTheClinicianCarriesChatAndEndsAtHangUp()
         {
-            using var cloud = new CloudPhone();
-            Directory.CreateDirectory(Path.Combine(cloud.Server.DataFolder, "la"));
-            File.WriteAllText(Path.Combine(cloud.Server.DataFolder, "la", "la-1.json"),
+            using var cloud = await CloudPhone.AtMainScreen();
+            var phone = cloud.Phone;
+            Directory.CreateDirectory(Path.Combine(cloud.Cloud.DataFolder, "la"));
+            File.WriteAllText(Path.Combine(cloud.Cloud.DataFolder, "la", "la-1.json"),
                 "{\"SessionID\": \"la-1\", \"Token\": \"T1==token\", \"ApiKey\": \"46000000\", \"CallerName\": \"Anna\", \"HasVideo\": true, \"ChatLines\": [\"Hello, can you hear me?\"]}");
-            using var paired = await PairedPhone.AtMainScreen(cloud.Configure);
-            var phone = paired.Phone;
 
             // The push service hands the call to the app's messaging service.
             var push = new Intent(Firebase.Messaging.FirebaseMessagingService.MessagingEvent);
@@ -55,7 +52,7 @@ namespace Gandalf.Tests.Jobs
             await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportActivity);
             phone.Click(call.FindViewById(Resource.Id.callEndBtn));
             await phone.Tap(new Gandalf.Classes.StringsIds("LiveAssistanceMessageHangUp").Text);
-            await PairedPhone.Until(() => JsonConvert.DeserializeObject<Store>(File.ReadAllText(Path.Combine(cloud.Server.DataFolder, "store.json"))).LiveSessions["la-1"].Ended != null);
+            await PairedPhone.Until(() => cloud.Stored().LiveSessions["la-1"].Ended != null);
             await phone.Tap(new Gandalf.Classes.StringsIds("ToolbarItemClose").Text);
             await phone.WaitFor(() => phone.Host.TopActivity as MainActivity);
         }
