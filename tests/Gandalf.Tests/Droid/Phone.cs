@@ -29,6 +29,9 @@ namespace Gandalf.Tests.Droid
             // A new process: the statics an earlier start in this one set are forgotten.
             global::Model.DeviceStorage.DestroyInstance();
             typeof(Gandalf.Droid.Platform.PlatformSingletons).GetField("_initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            var statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            typeof(CyveZo.XPlatform.CloudAgentMobile.CloudAgent).GetField("_Token", statics).SetValue(null, null);
+            typeof(CyveZo.XPlatform.CloudAgentMobile.CloudAgent).Assembly.GetType("CyveZo.XPlatform.CloudAgentMobile.CloudAgentMobile").GetField("_Token", statics).SetValue(null, null);
             var geolocator = Plugin.Geolocator.CrossGeolocator.Current;
             foreach (var field in geolocator.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
             {
@@ -41,11 +44,32 @@ namespace Gandalf.Tests.Droid
             Host.CallApplicationOnCreate(Application);
             Application.StartActivity(new Intent(Application, typeof(SplashScreen)).AddFlags(ActivityFlags.NewTask));
             Host.RunOnMainSync(NewDemoModeHelper);
+            Host.RunOnMainSync(NewRosCaches);
         }
 
         public Instrumentation Host { get; } = new Instrumentation();
 
         public Application Application { get; }
+
+        /// <summary>
+        /// The remote services' caches took the process's cloud manager and hearing system when
+        /// first used (by an earlier start in this process): they take this start's.
+        /// </summary>
+        private static void NewRosCaches()
+        {
+            var type = typeof(Gandalf.ROS.Common.ROSCacheHelper);
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            var cloudManager = MvvmCross.Platform.Mvx.Resolve<global::Cloud.ICloudManager>();
+            var property = type.GetProperty("CloudManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            if (property.GetValue(null) != cloudManager)
+            {
+                property.SetValue(null, cloudManager);
+                var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+                var system = MvvmCross.Platform.Mvx.Resolve<global::Model.IHearingModel>().LiveHearingSystem;
+                system.HearingSystemConfigurationChanged += (global::Model.HearingSystemConfigurationChanged)type.GetMethod("LiveHearingSystem_HearingSystemConfigurationChanged", flags).CreateDelegate(typeof(global::Model.HearingSystemConfigurationChanged));
+                system.HearingSystemFittingChanged += (global::Model.HearingSystemFittingChanged)type.GetMethod("LiveHearingSystem_HearingSystemFittingChanged", flags).CreateDelegate(typeof(global::Model.HearingSystemFittingChanged));
+            }
+        }
 
         /// <summary>
         /// The demo mode helper took the process's hearing model and settings when first used (by
@@ -135,14 +159,22 @@ namespace Gandalf.Tests.Droid
         /// </summary>
         public async Task<MainActivity> ToMainScreen()
         {
-            await Tap(new Gandalf.Classes.StringsIds("ConsentPopupToolbarItemAgree").Text);
-            await Tap(new Gandalf.Classes.StringsIds("GCLocationPermissionAllowButtonLabel").Text);
-            await AnswerPermission(true);
-            await Tap(new Gandalf.Classes.StringsIds("EntryflowButtonContinue").Text);
+            await ThroughEntryFlow();
             await AnswerPermission(true);
             var system = MvvmCross.Platform.Mvx.Resolve<global::Model.IHearingModel>().CurrentHearingSystem;
             return await WaitFor(() => Host.TopActivity is MainActivity main && system.HILeft.State == global::Model.HearingInstrumentState.Connected
                 && system.HIRight.State == global::Model.HearingInstrumentState.Connected ? main : null);
+        }
+
+        /// <summary>
+        /// The terms accepted, location allowed, and the entry flow's last page left.
+        /// </summary>
+        public async Task ThroughEntryFlow()
+        {
+            await Tap(new Gandalf.Classes.StringsIds("ConsentPopupToolbarItemAgree").Text);
+            await Tap(new Gandalf.Classes.StringsIds("GCLocationPermissionAllowButtonLabel").Text);
+            await AnswerPermission(true);
+            await Tap(new Gandalf.Classes.StringsIds("EntryflowButtonContinue").Text);
         }
 
         private static bool IsShown(View view)

@@ -31,11 +31,19 @@ namespace Gandalf.Tests.Jobs
 
         public global::Cloud.ICloudManager CloudManager => Mvx.Resolve<global::Cloud.ICloudManager>();
 
-        public static async Task<CloudPhone> AtMainScreen()
+        public static async Task<CloudPhone> AtMainScreen(HearingInstruments.InstrumentPair pair = null, string store = null, bool entryFlowOnly = false, Action<string, string[]> published = null)
         {
             var port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
-            var cloud = new CloudService.CloudServer(((IPEndPoint)port.LocalEndpoint).Port, Directory.CreateTempSubdirectory().FullName);
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            if (store != null)
+            {
+                File.WriteAllText(Path.Combine(folder, "store.json"), store);
+            }
+
+            published?.Invoke(folder, new[] { HIID(pair.Left), HIID(pair.Right) });
+
+            var cloud = new CloudService.CloudServer(((IPEndPoint)port.LocalEndpoint).Port, folder);
             port.Stop();
             cloud.Start();
             var phone = new CloudPhone(cloud);
@@ -50,7 +58,8 @@ namespace Gandalf.Tests.Jobs
                             IsTestViewEnabled = false, PersistentConfiguration = true,
                         }));
                     Environment.SetEnvironmentVariable("OPENTOK_API_URL", cloud.Url);
-                });
+                }, pair, entryFlowOnly);
+                NewStatics();
                 return phone;
             }
             catch
@@ -68,25 +77,35 @@ namespace Gandalf.Tests.Jobs
         /// </summary>
         public static async Task<CloudPhone> Registered()
         {
-            var phone = await AtMainScreen();
+            var phone = await AtMainScreen(entryFlowOnly: true);
             try
             {
-                var first = await phone.Phone.WaitFor(() => phone.Find("No, thanks") ?? phone.Find("Start"));
-                var tourFirst = first.Text == "No, thanks";
-                if (tourFirst)
+                for (var consented = false; !consented;)
                 {
-                    await phone.Phone.Tap("No, thanks");
+                    // The main screen's location request, the tour and the consent come in the
+                    // order the app's start and the registration take.
+                    var next = await phone.Phone.WaitFor(() => phone.Phone.Host.PermissionRequest != null ? new Android.Widget.TextView(null) : phone.Find("No, thanks") ?? phone.Find("Start"));
+                    if (phone.Phone.Host.PermissionRequest != null)
+                    {
+                        phone.Phone.Host.AnswerPermissionRequest(true);
+                        continue;
+                    }
+
+                    await phone.Phone.Tap(next.Text);
+                    if (next.Text == "Start")
+                    {
+                        await phone.Phone.Tap("Next");
+                        await phone.Phone.Tap("Agree");
+                        await phone.Phone.Shown("Product improvement");
+                        await phone.Phone.Tap("Agree");
+                        await phone.Phone.Tap("OK");
+                        consented = true;
+                    }
                 }
 
-                await phone.Phone.Tap("Start");
-                await phone.Phone.Tap("Next");
-                await phone.Phone.Tap("Agree");
-                await phone.Phone.Shown("Product improvement");
-                await phone.Phone.Tap("Agree");
-                await phone.Phone.Tap("OK");
-                if (!tourFirst)
+                if (await Task.WhenAny(phone.Phone.Shown("No, thanks"), Task.Delay(3000)) is Task<Android.Widget.TextView> tour)
                 {
-                    await phone.Phone.Tap("No, thanks");
+                    await phone.Phone.Tap(tour.Result.Text);
                 }
 
                 await phone.Phone.WaitFor(() => phone.CloudManager.Consent.CloudAvailability.IsRosAvailable == true && !string.IsNullOrEmpty(phone.CloudManager.MobileDeviceId) ? phone : null);
@@ -96,6 +115,56 @@ namespace Gandalf.Tests.Jobs
             {
                 phone.Dispose();
                 throw;
+            }
+        }
+
+        /// <summary>
+        /// At the main screen of a wearer who gave the consent before (on an earlier phone, so
+        /// the service holds it for the instruments); returns once the phone is registered.
+        /// published puts what the clinic has published in the service's folder (with the
+        /// instruments' HIIDs) before the start.
+        /// </summary>
+        public static async Task<CloudPhone> Consented(Action<string, string[]> published = null)
+        {
+            var pair = HearingInstruments.InstrumentPair.Attach();
+            var hiids = new[] { HIID(pair.Left), HIID(pair.Right) };
+            var patient = new { PatientID = "patient-1", HIIDs = hiids, ConsentID = "1", Status = "Approved", ExpirationDate = DateTimeOffset.UtcNow.AddYears(1) };
+            var phone = await AtMainScreen(pair, JsonConvert.SerializeObject(new { Patients = new { patient_1 = patient } }).Replace("patient_1", "patient-1"), published: published);
+            try
+            {
+                await phone.Phone.WaitFor(() => phone.CloudManager.Consent.CloudAvailability.IsRosAvailable == true && !string.IsNullOrEmpty(phone.CloudManager.MobileDeviceId) ? phone : null);
+                return phone;
+            }
+            catch
+            {
+                phone.Dispose();
+                throw;
+            }
+        }
+
+        /// <summary>The instrument's HIID as the app sends it (its serial, from its address).</summary>
+        public static string HIID(HearingInstruments.Instrument instrument)
+        {
+            var address = instrument.Address.Split(':');
+            return Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes($"HIID12{Convert.ToInt32(address[4], 16):D6}{address[5]}").Concat(new byte[6]).ToArray());
+        }
+
+        /// <summary>
+        /// A new process: the remote services' pages took an earlier start's cloud manager once
+        /// per process (per page type); they take this start's.
+        /// </summary>
+        private static void NewStatics()
+        {
+            var cloudManager = Mvx.Resolve<global::Cloud.ICloudManager>();
+            foreach (var page in typeof(Gandalf.App).Assembly.GetTypes().Select(t => t.BaseType).Where(t => t != null && t.IsConstructedGenericType && !t.ContainsGenericParameters))
+            {
+                for (var type = page; type != null; type = type.BaseType)
+                {
+                    if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Gandalf.ROS.Common.ROSPageViewModel<,>))
+                    {
+                        type.GetProperty("CloudManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetSetMethod(true).Invoke(null, new object[] { cloudManager });
+                    }
+                }
             }
         }
 

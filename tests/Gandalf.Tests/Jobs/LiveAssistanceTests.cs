@@ -21,7 +21,7 @@ namespace Gandalf.Tests.Jobs
         [Fact]
         public async Task AnAnsweredCallShowsTheClinicianCarriesChatAndEndsAtHangUp()
         {
-            using var cloud = await CloudPhone.AtMainScreen();
+            using var cloud = await CloudPhone.Consented();
             var phone = cloud.Phone;
             Directory.CreateDirectory(Path.Combine(cloud.Cloud.DataFolder, "la"));
             File.WriteAllText(Path.Combine(cloud.Cloud.DataFolder, "la", "la-1.json"),

@@ -28,11 +28,17 @@ namespace Gandalf.Tests.Jobs
 
         public MainActivity Main { get; private set; }
 
-        public static async Task<PairedPhone> AtMainScreen(Action<Android.App.Application> beforeStart = null)
+        public static async Task<PairedPhone> AtMainScreen(Action<Android.App.Application> beforeStart = null, InstrumentPair pair = null, bool entryFlowOnly = false)
         {
-            var paired = new PairedPhone(InstrumentPair.Attach(), new Phone(beforeStart));
+            var paired = new PairedPhone(pair ?? InstrumentPair.Attach(), new Phone(beforeStart));
             try
             {
+                if (entryFlowOnly)
+                {
+                    await paired.Phone.ThroughEntryFlow();
+                    return paired;
+                }
+
                 paired.Main = await paired.Phone.ToMainScreen();
                 return paired;
             }

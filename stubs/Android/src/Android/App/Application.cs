@@ -22,6 +22,7 @@ namespace Android.App
     public class Application : ContextWrapper
     {
         private static Application _context;
+        private bool _ended;
         private static Instrumentation _instrumentation;
         private static string _dataFolder;
 
@@ -120,6 +121,11 @@ namespace Android.App
         /// </summary>
         internal static void Attach(Application application, Instrumentation instrumentation)
         {
+            if (_context != null && _context != application)
+            {
+                _context._ended = true;
+            }
+
             _context = application;
             _instrumentation = instrumentation;
         }
@@ -299,6 +305,13 @@ namespace Android.App
 
         public override ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
         {
+            if (_ended && _context is Application current)
+            {
+                // A process holds one application: a context an earlier start left behind (in a
+                // static of the app) reaches the preferences of the one the host made since.
+                return current.GetSharedPreferences(name, mode);
+            }
+
             lock (_preferences)
             {
                 if (!_preferences.TryGetValue(name, out var preferences))

@@ -23,6 +23,7 @@ namespace Android.App
     public class Instrumentation
     {
         private readonly List<Activity> _task = new List<Activity>();
+        private volatile bool _finished;
         private (Activity Activity, string[] Permissions, int RequestCode)? _prompt;
 
         /// <summary>
@@ -144,6 +145,7 @@ namespace Android.App
         /// </summary>
         public void Finish()
         {
+            _finished = true;
             RunOnMainSync(() =>
             {
                 foreach (var activity in Activities.AsEnumerable().Reverse())
@@ -242,9 +244,10 @@ namespace Android.App
 
         private void Launch(Intent intent)
         {
-            if (intent.Component == null)
+            if (intent.Component == null || _finished)
             {
-                // Another app's screen (settings, browser, share sheet): no other app runs here.
+                // Another app's screen (settings, browser, share sheet): no other app runs here; nor does
+                // an app that has ended.
                 return;
             }
 
