@@ -49,16 +49,7 @@ namespace Gandalf.Tests.Jobs
             var phone = new CloudPhone(cloud);
             try
             {
-                phone.Paired = await PairedPhone.AtMainScreen(app =>
-                {
-                    new global::Persistence.Droid.PersistenceManager(app).SetUserSetting("Model.Configuration.ConfigurationManager.Data",
-                        JsonConvert.SerializeObject(new global::Model.Configuration.ConfigurationData
-                        {
-                            CloudUrl = cloud.Url, SubscriptionKey = "local", AdlSendInterval = 1440, NudgingSpeedFactor = 1.0,
-                            IsTestViewEnabled = false, PersistentConfiguration = true,
-                        }));
-                    Environment.SetEnvironmentVariable("OPENTOK_API_URL", cloud.Url);
-                }, pair, entryFlowOnly);
+                phone.Paired = await PairedPhone.AtMainScreen(phone.Configure, pair, entryFlowOnly);
                 NewStatics();
                 return phone;
             }
@@ -67,6 +58,30 @@ namespace Gandalf.Tests.Jobs
                 phone.Dispose();
                 throw;
             }
+        }
+
+        /// <summary>The app's configuration points at the service before the start.</summary>
+        private void Configure(Android.App.Application app)
+        {
+            new global::Persistence.Droid.PersistenceManager(app).SetUserSetting("Model.Configuration.ConfigurationManager.Data",
+                JsonConvert.SerializeObject(new global::Model.Configuration.ConfigurationData
+                {
+                    CloudUrl = Cloud.Url, SubscriptionKey = "local", AdlSendInterval = 1440, NudgingSpeedFactor = 1.0,
+                    IsTestViewEnabled = false, PersistentConfiguration = true,
+                }));
+            Environment.SetEnvironmentVariable("OPENTOK_API_URL", Cloud.Url);
+        }
+
+        /// <summary>
+        /// The app is ended and set up afresh (a new data folder) with the same instruments and
+        /// service, through the entry flow to the main screen.
+        /// </summary>
+        public async Task Reinstalled()
+        {
+            var pair = Paired.Pair;
+            Paired.Phone.Dispose();
+            Paired = await PairedPhone.AtMainScreen(Configure, pair);
+            NewStatics();
         }
 
         /// <summary>

@@ -48,6 +48,33 @@ namespace Gandalf.Tests.Jobs
         }
 
         [Fact]
+        public async Task TheWearerRatesTheFittingOnceTheInstrumentsActivityHasComeIn()
+        {
+            // The fitting awaits the wearer's activity until the instruments' activity log has
+            // reached the cloud (sent when due, as the phone's network changes); a running app
+            // fetches the rating at its registration only, so the next start asks for it.
+            using var cloud = await CloudPhone.Consented();
+            var networkChanged = new Intent(Android.Net.ConnectivityManager.ConnectivityAction);
+            for (var i = 0; i < 20 && !cloud.Stored().Uploads.Any(u => u.Kind == "adl"); i++)
+            {
+                cloud.Phone.Host.RunOnMainSync(() => cloud.Phone.Application.SendBroadcast(networkChanged));
+                await Task.Delay(1000);
+            }
+
+            Assert.DoesNotContain(Phone.Views(cloud.Phone.Host.TopActivity.Window.DecorView).OfType<Android.Widget.TextView>(), t => t.Text == new StringsIds("FPRHeader").Text);
+            await cloud.Reinstalled();
+            var phone = cloud.Phone;
+            await phone.Tap("My hearing");
+            await phone.Tap(new StringsIds("FPRHeader").Text);
+            await phone.Tap(new StringsIds("FPRSatisfactionAnswerGood").Text);
+
+            // The first fitting is not compared with another: the rating is sent and kept.
+            await phone.Shown(new StringsIds("FPRSuccessfullySentBody").Text);
+            var rating = cloud.Stored().Ratings.Values.Single();
+            Assert.Equal((global::CyveZo.XPlatform.CloudCommonData.Models.RFTRatingsStatus.Rated, global::CyveZo.XPlatform.CloudCommonData.RFTRatingsValue.Good), (rating.Status, rating.Value));
+        }
+
+        [Fact]
         public async Task AFineTuningPushCountsUpItsBadgeAndItsTappedNotificationOpensTheUpdates()
         {
             using var phone = new Phone();
