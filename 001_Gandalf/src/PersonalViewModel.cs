@@ -483,7 +483,7 @@ namespace Gandalf
                     var consentStatus = (ConsentResult)_persistenceManager.GetUserSettingAsInt("settings.cloud.latestUserConsent");
 
                     // The bond check comes before every cloud state. On Android with a bonded,
-                    // ready instrument in the wrong bond state, the group holds only the
+                    // ready instrument whose bond state is wrong, the group holds only the
                     // bond-warning item.
                     if (CrossDeviceInfo.Current.Platform == Platform.Android && IsHearingInstrumentBonded() && !Mvx.GetSingleton<IBondingManager>().IsBondStateCorrect())
                     {
