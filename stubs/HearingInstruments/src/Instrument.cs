@@ -69,6 +69,7 @@ namespace HearingInstruments
                 ["Attenuation defaults"] = new byte[] { 170, 170 },
                 [Settings.BatteryLevel] = new byte[] { 8 },
                 ["HI state"] = new byte[] { 0x80 },
+                ["Remote control"] = new byte[] { 1, 1 },
                 ["Device options"] = new byte[] { 0xC0, 0 },
                 ["Product ID"] = Text("BeRIE45DW"),
                 ["Family name"] = Text("Be"),

@@ -139,9 +139,16 @@ namespace Gandalf.Tests.Droid
             await Tap(new Gandalf.Classes.StringsIds("GCLocationPermissionAllowButtonLabel").Text);
             await AnswerPermission(true);
             await Tap(new Gandalf.Classes.StringsIds("EntryflowButtonContinue").Text);
-            await AnswerPermission(true);
+            // With a cloud, the consent the app asks for may come before the background location
+            // request (whoever takes the consent answers the request after it).
+            await WaitFor(() => Host.PermissionRequest ?? (object)Host.Activities.OfType<Gandalf.Droid.Areas.Consent.LaunchConsentActivity>().FirstOrDefault());
+            if (Host.PermissionRequest != null)
+            {
+                Host.AnswerPermissionRequest(true);
+            }
+
             var system = MvvmCross.Platform.Mvx.Resolve<global::Model.IHearingModel>().CurrentHearingSystem;
-            return await WaitFor(() => Host.TopActivity is MainActivity main && system.HILeft.State == global::Model.HearingInstrumentState.Connected
+            return await WaitFor(() => Host.Activities.OfType<MainActivity>().FirstOrDefault() is MainActivity main && system.HILeft.State == global::Model.HearingInstrumentState.Connected
                 && system.HIRight.State == global::Model.HearingInstrumentState.Connected ? main : null);
         }
 

@@ -64,13 +64,14 @@ namespace Gandalf.Tests.Jobs
         /// At the main screen, the wearer accepts the consent the app asks for on its first
         /// registration (Start, Next, Agree to each step, OK), and declines the app tour, which
         /// the startup rules offer before or after it; returns once the phone is registered and
-        /// the cloud services are available.
+        /// the cloud services are available. atMainScreen runs before the consent is accepted.
         /// </summary>
-        public static async Task<CloudPhone> Registered()
+        public static async Task<CloudPhone> Registered(Action<CloudPhone> atMainScreen = null)
         {
             var phone = await AtMainScreen();
             try
             {
+                atMainScreen?.Invoke(phone);
                 var first = await phone.Phone.WaitFor(() => phone.Find("No, thanks") ?? phone.Find("Start"));
                 var tourFirst = first.Text == "No, thanks";
                 if (tourFirst)
@@ -86,6 +87,12 @@ namespace Gandalf.Tests.Jobs
                 await phone.Phone.Tap("OK");
                 if (!tourFirst)
                 {
+                    await phone.Phone.WaitFor(() => (object)phone.Phone.Host.PermissionRequest ?? phone.Find("No, thanks"));
+                    if (phone.Phone.Host.PermissionRequest != null)
+                    {
+                        phone.Phone.Host.AnswerPermissionRequest(true);
+                    }
+
                     await phone.Phone.Tap("No, thanks");
                 }
 

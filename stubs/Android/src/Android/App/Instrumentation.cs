@@ -23,6 +23,7 @@ namespace Android.App
     public class Instrumentation
     {
         private readonly List<Activity> _task = new List<Activity>();
+        private bool _finished;
         private (Activity Activity, string[] Permissions, int RequestCode)? _prompt;
 
         /// <summary>
@@ -139,13 +140,14 @@ namespace Android.App
         }
 
         /// <summary>
-        /// Ends the process as far as the host can: every activity is destroyed and the
-        /// application is no longer the process's.
+        /// Ends the process as far as the host can: every activity is destroyed, none starts
+        /// any more, and the application is no longer the process's.
         /// </summary>
         public void Finish()
         {
             RunOnMainSync(() =>
             {
+                _finished = true;
                 foreach (var activity in Activities.AsEnumerable().Reverse())
                 {
                     activity.Finish();
@@ -242,7 +244,7 @@ namespace Android.App
 
         private void Launch(Intent intent)
         {
-            if (intent.Component == null)
+            if (intent.Component == null || _finished)
             {
                 // Another app's screen (settings, browser, share sheet): no other app runs here.
                 return;
