@@ -41,6 +41,10 @@ namespace Gandalf.Tests.Droid
             Host.CallApplicationOnCreate(Application);
             Application.StartActivity(new Intent(Application, typeof(SplashScreen)).AddFlags(ActivityFlags.NewTask));
             Host.RunOnMainSync(NewDemoModeHelper);
+            // The cloud's availability keeps the settings (analytics allowed, the last consent)
+            // of the start that first used it: it keeps this start's.
+            typeof(global::Cloud.CloudAvailabilityInfo).GetField("_persistenceManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .SetValue(null, MvvmCross.Platform.Mvx.Resolve<global::Persistence.IPersistenceManager>());
         }
 
         public Instrumentation Host { get; } = new Instrumentation();
