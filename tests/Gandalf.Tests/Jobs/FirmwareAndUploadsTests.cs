@@ -11,9 +11,9 @@ using Xunit;
 namespace Gandalf.Tests.Jobs
 {
     /// <summary>
-    /// One phone registered at the cloud stand-in, whose clinic published a firmware release for
-    /// the left instrument before the wearer's consent: the release the app refuses, and the
-    /// uploads and tracking the started app does on its own.
+    /// One phone registered at the cloud stand-in, with the wearer's consent (product improvement
+    /// too) on file and a firmware release published for the left instrument: the release the
+    /// app refuses, and the uploads and tracking the started app does on its own.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class FirmwareAndUploadsTests : IClassFixture<FirmwareAndUploadsTests.Registered>
@@ -59,12 +59,11 @@ namespace Gandalf.Tests.Jobs
 
             public async Task InitializeAsync()
             {
-                Phone = await CloudPhone.Registered(p =>
+                Phone = await CloudPhone.Consented((folder, hiids) =>
                 {
-                    var left = Convert.ToBase64String(p.CloudManager.CurrentRegistrationInfo.HILeftInfo.HIID);
-                    Directory.CreateDirectory(Path.Combine(p.Cloud.DataFolder, "rfu"));
-                    File.WriteAllText(Path.Combine(p.Cloud.DataFolder, "rfu", "rfu-1.json"),
-                        "{\"RFUID\": \"rfu-1\", \"FirmwareVersion\": \"1.03.100\", \"HearingInstruments\": [{\"HIID\": \"" + left + "\"}], \"ReleaseNotes\": {\"en\": \"Better sound in wind.\"}," +
+                    Directory.CreateDirectory(Path.Combine(folder, "rfu"));
+                    File.WriteAllText(Path.Combine(folder, "rfu", "rfu-1.json"),
+                        "{\"RFUID\": \"rfu-1\", \"FirmwareVersion\": \"1.03.100\", \"HearingInstruments\": [{\"HIID\": \"" + hiids[0] + "\"}], \"ReleaseNotes\": {\"en\": \"Better sound in wind.\"}," +
                         " \"PackageData\": {\"Metadata\": {\"PayloadAssignments\": [{\"ContainerIndex\": 0, \"PayLoadType\": 0}]}, \"PayloadDataCollection\": [{\"ContainerIndex\": 0, \"RawData\": \"{}\"}]}}");
                 });
             }
