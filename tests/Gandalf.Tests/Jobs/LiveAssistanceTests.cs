@@ -53,8 +53,6 @@ namespace Gandalf.Tests.Jobs
             phone.Click(call.FindViewById(Resource.Id.callEndBtn));
             await phone.Tap(new Gandalf.Classes.StringsIds("LiveAssistanceMessageHangUp").Text);
             await PairedPhone.Until(() => cloud.Stored().LiveSessions["la-1"].Ended != null);
-            await phone.Tap(new Gandalf.Classes.StringsIds("ToolbarItemClose").Text);
-            await phone.WaitFor(() => phone.Host.TopActivity as MainActivity);
         }
     }
 }

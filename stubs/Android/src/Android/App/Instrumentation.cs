@@ -24,6 +24,7 @@ namespace Android.App
     {
         private readonly List<Activity> _task = new List<Activity>();
         private (Activity Activity, string[] Permissions, int RequestCode)? _prompt;
+        private bool _finished;
 
         /// <summary>
         /// The application of the given class, made the process's application (a process has
@@ -144,6 +145,7 @@ namespace Android.App
         /// </summary>
         public void Finish()
         {
+            _finished = true;
             RunOnMainSync(() =>
             {
                 foreach (var activity in Activities.AsEnumerable().Reverse())
@@ -242,9 +244,10 @@ namespace Android.App
 
         private void Launch(Intent intent)
         {
-            if (intent.Component == null)
+            if (intent.Component == null || _finished)
             {
-                // Another app's screen (settings, browser, share sheet): no other app runs here.
+                // Another app's screen (settings, browser, share sheet): no other app runs here; nor
+                // does one started as the process ended.
                 return;
             }
 
