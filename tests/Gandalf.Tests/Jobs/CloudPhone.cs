@@ -14,16 +14,21 @@ namespace Gandalf.Tests.Jobs
     /// A phone with its instruments that talks to the cloud service stand-in, started in this
     /// process on a free port and a fresh data folder: the app's stored configuration points at
     /// it before the start (as the example host's --cloud does), and the phone goes through the
-    /// entry flow to the main screen. Disposing ends the app and the service.
+    /// entry flow to the main screen; made alone, the service, whose Configure a test's own
+    /// phone takes before its start. Disposing ends the app and the service.
     /// </summary>
     internal sealed class CloudPhone : IDisposable
     {
-        private CloudPhone(CloudService.CloudServer cloud)
+        public CloudPhone()
         {
-            Cloud = cloud;
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            Server = new CloudService.CloudServer(((IPEndPoint)port.LocalEndpoint).Port, Directory.CreateTempSubdirectory().FullName);
+            port.Stop();
+            Server.Start();
         }
 
-        public CloudService.CloudServer Cloud { get; }
+        public CloudService.CloudServer Server { get; }
 
         public PairedPhone Paired { get; private set; }
 
@@ -33,24 +38,10 @@ namespace Gandalf.Tests.Jobs
 
         public static async Task<CloudPhone> AtMainScreen()
         {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            var cloud = new CloudService.CloudServer(((IPEndPoint)port.LocalEndpoint).Port, Directory.CreateTempSubdirectory().FullName);
-            port.Stop();
-            cloud.Start();
-            var phone = new CloudPhone(cloud);
+            var phone = new CloudPhone();
             try
             {
-                phone.Paired = await PairedPhone.AtMainScreen(app =>
-                {
-                    new global::Persistence.Droid.PersistenceManager(app).SetUserSetting("Model.Configuration.ConfigurationManager.Data",
-                        JsonConvert.SerializeObject(new global::Model.Configuration.ConfigurationData
-                        {
-                            CloudUrl = cloud.Url, SubscriptionKey = "local", AdlSendInterval = 1440, NudgingSpeedFactor = 1.0,
-                            IsTestViewEnabled = false, PersistentConfiguration = true,
-                        }));
-                    Environment.SetEnvironmentVariable("OPENTOK_API_URL", cloud.Url);
-                });
+                phone.Paired = await PairedPhone.AtMainScreen(phone.Configure);
                 return phone;
             }
             catch
@@ -58,6 +49,21 @@ namespace Gandalf.Tests.Jobs
                 phone.Dispose();
                 throw;
             }
+        }
+
+        /// <summary>
+        /// A phone's beforeStart: its stored configuration points at the service, and the OpenTok
+        /// stand-in at its video service.
+        /// </summary>
+        public void Configure(Android.App.Application app)
+        {
+            new global::Persistence.Droid.PersistenceManager(app).SetUserSetting("Model.Configuration.ConfigurationManager.Data",
+                JsonConvert.SerializeObject(new global::Model.Configuration.ConfigurationData
+                {
+                    CloudUrl = Server.Url, SubscriptionKey = "local", AdlSendInterval = 1440, NudgingSpeedFactor = 1.0,
+                    IsTestViewEnabled = false, PersistentConfiguration = true,
+                }));
+            Environment.SetEnvironmentVariable("OPENTOK_API_URL", Server.Url);
         }
 
         /// <summary>
@@ -107,17 +113,36 @@ namespace Gandalf.Tests.Jobs
                 .SelectMany(Phone.Views).OfType<Android.Widget.TextView>().FirstOrDefault(t => t.Text == text && t.IsShown);
 
         /// <summary>
+        /// The wearer's consent for the pair on file in the service (given before, as on an
+        /// earlier phone), so a phone registers without asking; returns the instruments' HIIDs.
+        /// </summary>
+        public string[] ConsentOnFile(HearingInstruments.InstrumentPair pair)
+        {
+            var hiids = new[] { HIID(pair.Left), HIID(pair.Right) };
+            var store = (CloudService.Store)typeof(CloudService.CloudServer).GetField("_store", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Server);
+            store.Patients["patient"] = new CloudService.Patient { PatientID = "patient", HIIDs = hiids.ToList(), ConsentID = "1", Status = CyveZo.XPlatform.CloudCommonData.ConsentStatus.Approved, ExpirationDate = DateTimeOffset.UtcNow.AddYears(1) };
+            return hiids;
+        }
+
+        /// <summary>The instrument's HIID as the app sends it (its serial, from its address).</summary>
+        private static string HIID(HearingInstruments.Instrument instrument)
+        {
+            var address = instrument.Address.Split(':');
+            return Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes($"HIID12{Convert.ToInt32(address[4], 16):D6}{address[5]}").Concat(new byte[6]).ToArray());
+        }
+
+        /// <summary>
         /// What the service keeps now (its store.json), read without touching it.
         /// </summary>
         public CloudService.Store Stored() =>
-            JsonConvert.DeserializeObject<CloudService.Store>(File.ReadAllText(Path.Combine(Cloud.DataFolder, "store.json")));
+            JsonConvert.DeserializeObject<CloudService.Store>(File.ReadAllText(Path.Combine(Server.DataFolder, "store.json")));
 
         public void Dispose()
         {
             Paired?.Dispose();
-            Cloud.Dispose();
+            Server.Dispose();
             Environment.SetEnvironmentVariable("OPENTOK_API_URL", null);
-            Directory.Delete(Cloud.DataFolder, true);
+            Directory.Delete(Server.DataFolder, true);
         }
     }
 }

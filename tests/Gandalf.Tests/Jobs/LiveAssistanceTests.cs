@@ -3,10 +3,15 @@ using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Views;
+using Common;
+using Gandalf.Classes;
 using Gandalf.Droid;
 using Gandalf.Droid.Areas.Personal.LiveSupport;
 using Gandalf.Droid.Platform.Notifications;
 using Gandalf.Tests.App;
+using Gandalf.Tests.Droid;
+using HearingInstruments;
+using Model;
 using Xunit;
 
 namespace Gandalf.Tests.Jobs
@@ -21,38 +26,50 @@ namespace Gandalf.Tests.Jobs
         [Fact]
         public async Task AnAnsweredCallShowsTheClinicianCarriesChatAndEndsAtHangUp()
         {
-            using var cloud = await CloudPhone.AtMainScreen();
-            var phone = cloud.Phone;
-            Directory.CreateDirectory(Path.Combine(cloud.Cloud.DataFolder, "la"));
-            File.WriteAllText(Path.Combine(cloud.Cloud.DataFolder, "la", "la-1.json"),
+            // The wearer's consent is on file, and the clinic offers a session.
+            using var cloud = new CloudPhone();
+            var pair = InstrumentPair.Attach();
+            cloud.ConsentOnFile(pair);
+            Directory.CreateDirectory(Path.Combine(cloud.Server.DataFolder, "la"));
+            File.WriteAllText(Path.Combine(cloud.Server.DataFolder, "la", "la-1.json"),
                 "{\"SessionID\": \"la-1\", \"Token\": \"T1==token\", \"ApiKey\": \"46000000\", \"CallerName\": \"Anna\", \"HasVideo\": true, \"ChatLines\": [\"Hello, can you hear me?\"]}");
-
-            // The push service hands the call to the app's messaging service.
-            var push = new Intent(Firebase.Messaging.FirebaseMessagingService.MessagingEvent);
-            push.PutExtra("gn-type", "LiveAssistance").PutExtra("type", "StartCall").PutExtra("sessionid", "la-1").PutExtra("tokenid", "T1==token")
-                .PutExtra("apikey", "46000000").PutExtra("hasvideo", "1").PutExtra("callername", "Anna");
-            phone.Host.RunOnMainSync(() => new NotificationFirebaseListenerService().OnStartCommand(push, 0, 1));
-
-            var ringing = await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportCallActivity);
-            phone.Click(ringing.FindViewById(Resource.Id.btnAnwserCall));
-            for (var i = 0; i < 3; i++)
+            using var phone = new Phone(cloud.Configure);
+            try
             {
-                await phone.AnswerPermission(true);
+                await phone.ToMainScreen();
+
+                // The push service hands the call to the app's messaging service.
+                var push = new Intent(Firebase.Messaging.FirebaseMessagingService.MessagingEvent);
+                push.PutExtra("gn-type", "LiveAssistance").PutExtra("type", "StartCall").PutExtra("sessionid", "la-1").PutExtra("tokenid", "T1==token")
+                    .PutExtra("apikey", "46000000").PutExtra("hasvideo", "1").PutExtra("callername", "Anna");
+                phone.Host.RunOnMainSync(() => new NotificationFirebaseListenerService().OnStartCommand(push, 0, 1));
+
+                var ringing = await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportCallActivity);
+                phone.Click(ringing.FindViewById(Resource.Id.btnAnwserCall));
+                for (var i = 0; i < 3; i++)
+                {
+                    await phone.AnswerPermission(true);
+                }
+
+                // The clinician's stream is subscribed and shown.
+                var call = await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportActivity);
+                await phone.WaitFor(() => call.FindViewById<ViewGroup>(Resource.Id.remoteVideoContainer).ChildCount > 0 ? call : null);
+
+                phone.Click(call.FindViewById(Resource.Id.chatBtn));
+                var chat = await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportChatActivity);
+                await phone.WaitFor(() => chat.ViewModel.ChatMessages.FirstOrDefault(m => m.Message == "Hello, can you hear me?"));
+
+                phone.Host.SendKeyDownUpSync(Keycode.Back);
+                await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportActivity);
+                phone.Click(call.FindViewById(Resource.Id.callEndBtn));
+                await phone.Tap(new StringsIds("LiveAssistanceMessageHangUp").Text);
+                await PairedPhone.Until(() => cloud.Stored().LiveSessions["la-1"].Ended != null);
             }
-
-            // The clinician's stream is subscribed and shown.
-            var call = await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportActivity);
-            await phone.WaitFor(() => call.FindViewById<ViewGroup>(Resource.Id.remoteVideoContainer).ChildCount > 0 ? call : null);
-
-            phone.Click(call.FindViewById(Resource.Id.chatBtn));
-            var chat = await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportChatActivity);
-            await phone.WaitFor(() => chat.ViewModel.ChatMessages.FirstOrDefault(m => m.Message == "Hello, can you hear me?"));
-
-            phone.Host.SendKeyDownUpSync(Keycode.Back);
-            await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportActivity);
-            phone.Click(call.FindViewById(Resource.Id.callEndBtn));
-            await phone.Tap(new Gandalf.Classes.StringsIds("LiveAssistanceMessageHangUp").Text);
-            await PairedPhone.Until(() => cloud.Stored().LiveSessions["la-1"].Ended != null);
+            finally
+            {
+                await (await Singleton.Get<IConnectionManager>()).DisconnectAsync();
+                pair.Detach();
+            }
         }
     }
 }

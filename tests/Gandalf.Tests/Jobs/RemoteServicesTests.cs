@@ -41,9 +41,7 @@ namespace Gandalf.Tests.Jobs
         {
             // The wearer's consent is on file (given before, as on an earlier phone), and the
             // clinic publishes a fine tuning for the instruments.
-            var hiids = new[] { HIID(pair.Left), HIID(pair.Right) };
-            var store = (CloudService.Store)typeof(CloudService.CloudServer).GetField("_store", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(cloud.Server);
-            store.Patients["patient"] = new CloudService.Patient { PatientID = "patient", HIIDs = hiids.ToList(), ConsentID = "1", Status = CyveZo.XPlatform.CloudCommonData.ConsentStatus.Approved, ExpirationDate = System.DateTimeOffset.UtcNow.AddYears(1) };
+            var hiids = cloud.ConsentOnFile(pair);
             Directory.CreateDirectory(Path.Combine(cloud.Server.DataFolder, "rft"));
             File.WriteAllText(Path.Combine(cloud.Server.DataFolder, "rft", "rft-1.json"), "{\"RFTID\": \"rft-1\", \"Description\": \"Softer in noisy places\", \"HearingInstruments\": [{\"HIID\": \"" + hiids[0] + "\"}]," +
                 "\"PackageData\": {\"Metadata\": {\"PayloadAssignments\": [{\"ContainerIndex\": 0, \"PayLoadType\": 3}]}, \"PayloadDataCollection\": [{\"ContainerIndex\": 0, \"RawData\": \"\\\"AQID\\\"\", \"RFTInitialAuthenticationPackage\": \"AAAA\", \"RFTFinalAuthenticationPackage\": \"AAAA\"}]}}");
@@ -66,13 +64,6 @@ namespace Gandalf.Tests.Jobs
             var details = await phone.WaitFor(() => (phone.Host.TopActivity as Android.Support.V4.App.FragmentActivity)?.SupportFragmentManager.Fragments.OfType<RFTDetailsFragment>().FirstOrDefault());
             phone.Host.WaitForIdleSync();
             Assert.DoesNotContain(Phone.Views(phone.Host.TopActivity.Window.DecorView).OfType<Android.Widget.TextView>(), t => t.Text == new StringsIds("ROSRftDetailsContinueButton").Text);
-        }
-
-        /// <summary>The instrument's HIID as the app sends it (its serial, from its address).</summary>
-        private static string HIID(HearingInstruments.Instrument instrument)
-        {
-            var address = instrument.Address.Split(':');
-            return System.Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes($"HIID12{System.Convert.ToInt32(address[4], 16):D6}{address[5]}").Concat(new byte[6]).ToArray());
         }
 
         [Fact]
