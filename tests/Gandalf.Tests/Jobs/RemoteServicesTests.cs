@@ -25,35 +25,16 @@ namespace Gandalf.Tests.Jobs
         [Fact]
         public async Task APublishedFineTuningIsListedAndItsUnsignedPackageIsRefused()
         {
-            using var cloud = new CloudPhone();
-            var pair = HearingInstruments.InstrumentPair.Attach();
-            try
+            // The wearer has consented, and the clinic publishes a fine tuning for the instruments.
+            using var cloud = await CloudPhone.Consented((folder, hiids) =>
             {
-                await FineTuningListedAndRefused(cloud, pair);
-            }
-            finally
-            {
-                pair.Detach();
-            }
-        }
-
-        private static async Task FineTuningListedAndRefused(CloudPhone cloud, HearingInstruments.InstrumentPair pair)
-        {
-            // The wearer's consent is on file (given before, as on an earlier phone), and the
-            // clinic publishes a fine tuning for the instruments.
-            var hiids = cloud.ConsentOnFile(pair);
-            Directory.CreateDirectory(Path.Combine(cloud.Server.DataFolder, "rft"));
-            File.WriteAllText(Path.Combine(cloud.Server.DataFolder, "rft", "rft-1.json"), "{\"RFTID\": \"rft-1\", \"Description\": \"Softer in noisy places\", \"HearingInstruments\": [{\"HIID\": \"" + hiids[0] + "\"}]," +
-                "\"PackageData\": {\"Metadata\": {\"PayloadAssignments\": [{\"ContainerIndex\": 0, \"PayLoadType\": 3}]}, \"PayloadDataCollection\": [{\"ContainerIndex\": 0, \"RawData\": \"\\\"AQID\\\"\", \"RFTInitialAuthenticationPackage\": \"AAAA\", \"RFTFinalAuthenticationPackage\": \"AAAA\"}]}}");
-            using var phone = new Phone(cloud.Configure);
-            await phone.ToMainScreen();
-            var cloudManager = Mvx.Resolve<global::Cloud.ICloudManager>();
-            for (var i = 0; i < 120 && !await cloudManager.Register.IsRemoteOptimizationServiceAvailableAsync(); i++)
-            {
-                await Task.Delay(500);
-            }
-
+                Directory.CreateDirectory(Path.Combine(folder, "rft"));
+                File.WriteAllText(Path.Combine(folder, "rft", "rft-1.json"), "{\"RFTID\": \"rft-1\", \"Description\": \"Softer in noisy places\", \"HearingInstruments\": [{\"HIID\": \"" + hiids[0] + "\"}]," +
+                    "\"PackageData\": {\"Metadata\": {\"PayloadAssignments\": [{\"ContainerIndex\": 0, \"PayLoadType\": 3}]}, \"PayloadDataCollection\": [{\"ContainerIndex\": 0, \"RawData\": \"\\\"AQID\\\"\", \"RFTInitialAuthenticationPackage\": \"AAAA\", \"RFTFinalAuthenticationPackage\": \"AAAA\"}]}}");
+            });
+            var phone = cloud.Phone;
             await phone.Tap("My hearing");
+            await phone.Shown("Request new settings");
             await phone.Tap("Settings and requests");
             await phone.Shown("Softer in noisy places");
             await phone.Tap("Install");

@@ -23,8 +23,8 @@ namespace Android.App
     public class Instrumentation
     {
         private readonly List<Activity> _task = new List<Activity>();
+        private volatile bool _finished;
         private (Activity Activity, string[] Permissions, int RequestCode)? _prompt;
-        private bool _finished;
 
         /// <summary>
         /// The application of the given class, made the process's application (a process has
@@ -246,8 +246,8 @@ namespace Android.App
         {
             if (intent.Component == null || _finished)
             {
-                // Another app's screen (settings, browser, share sheet): no other app runs here; nor
-                // does one started as the process ended.
+                // Another app's screen (settings, browser, share sheet): no other app runs here; nor does
+                // an app that has ended.
                 return;
             }
 
