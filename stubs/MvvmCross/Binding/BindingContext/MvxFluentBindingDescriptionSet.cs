@@ -87,7 +87,7 @@ namespace MvvmCross.Binding.BindingContext
         }
 
         /// <summary>
-        /// "A.B" for x => x.A.B; empty for x => x.
+        /// "A.B" for x => x.A.B, "A[0].B" for x => x.A[0].B; empty for x => x.
         /// </summary>
         protected static string PathOf(LambdaExpression lambda)
         {
@@ -142,17 +142,30 @@ namespace MvvmCross.Binding.BindingContext
 
         private static string PathOf(Expression body, LambdaExpression lambda)
         {
-            var names = new List<string>();
-            while (body is MemberExpression member)
+            var path = "";
+            while (true)
             {
-                names.Insert(0, member.Member.Name);
-                body = Unwrap(member.Expression);
+                if (body is MemberExpression member)
+                {
+                    path = "." + member.Member.Name + path;
+                    body = Unwrap(member.Expression);
+                }
+                else if (body is MethodCallExpression call && call.Method.Name == "get_Item" && call.Arguments.Count == 1 && call.Arguments[0] is ConstantExpression index)
+                {
+                    // An indexer with a constant, as in x => x.Items[0].Title: "Items[0].Title".
+                    path = "[" + index.Value + "]" + path;
+                    body = Unwrap(call.Object);
+                }
+                else
+                {
+                    break;
+                }
             }
             if (body != lambda.Parameters[0])
             {
                 throw new ArgumentException("Binding expression must be a property path: " + lambda);
             }
-            return string.Join(".", names);
+            return path.TrimStart('.');
         }
     }
 

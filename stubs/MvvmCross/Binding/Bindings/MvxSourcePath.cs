@@ -49,16 +49,32 @@ namespace MvvmCross.Binding.Bindings
             ValueType = Root?.GetType();
             foreach (var name in _names)
             {
-                var property = value == null ? null : MvxTargetBindingFactoryRegistry.FindProperty(value.GetType(), name);
-                if (property == null || !property.CanRead)
+                if (!TryRead(value, name, out value, out var type))
                 {
-                    value = null;
                     return false;
                 }
-                ValueType = property.PropertyType;
-                value = property.GetValue(value);
+                ValueType = type;
             }
             return true;
+        }
+
+        /// <summary>
+        /// The named property of the owner; "Items[0]" is the item at 0 of its Items list (null
+        /// while the list is shorter).
+        /// </summary>
+        private static bool TryRead(object owner, string name, out object value, out Type type)
+        {
+            var bracket = name.IndexOf('[');
+            var property = owner == null ? null : MvxTargetBindingFactoryRegistry.FindProperty(owner.GetType(), bracket < 0 ? name : name.Substring(0, bracket));
+            value = property != null && property.CanRead ? property.GetValue(owner) : null;
+            type = property?.PropertyType;
+            if (bracket >= 0 && value is System.Collections.IList list)
+            {
+                var index = int.Parse(name.Substring(bracket + 1, name.Length - bracket - 2));
+                value = index < list.Count ? list[index] : null;
+                type = value?.GetType() ?? typeof(object);
+            }
+            return property != null && property.CanRead;
         }
 
         /// <summary>
@@ -85,20 +101,18 @@ namespace MvvmCross.Binding.Bindings
             for (var i = index; i < _steps.Length; i++)
             {
                 _steps[i].Attach(owner);
-                var property = owner == null ? null : MvxTargetBindingFactoryRegistry.FindProperty(owner.GetType(), _names[i]);
-                owner = property != null && property.CanRead ? property.GetValue(owner) : null;
+                TryRead(owner, _names[i], out owner, out _);
             }
         }
 
         private void OnChanged(int index, string propertyName)
         {
-            if (!string.IsNullOrEmpty(propertyName) && propertyName != _names[index])
+            if (!string.IsNullOrEmpty(propertyName) && propertyName != _names[index].Split('[')[0])
             {
                 return;
             }
-            var owner = _steps[index].Owner;
-            var property = owner == null ? null : MvxTargetBindingFactoryRegistry.FindProperty(owner.GetType(), _names[index]);
-            AttachFrom(index + 1, property != null && property.CanRead ? property.GetValue(owner) : null);
+            TryRead(_steps[index].Owner, _names[index], out var value, out _);
+            AttachFrom(index + 1, value);
             _changed();
         }
 

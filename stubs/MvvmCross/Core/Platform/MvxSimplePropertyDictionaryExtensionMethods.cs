@@ -37,6 +37,8 @@ namespace MvvmCross.Core.Platform
         /// </summary>
         public static object Read(this IDictionary<string, string> data, Type type, string name, object fallback)
         {
+            // Names match whatever their case (the app hands Init(rsrId, …) an "RsrId").
+            data = new Dictionary<string, string>(data.GroupBy(e => e.Key, StringComparer.OrdinalIgnoreCase).Select(g => g.First()), StringComparer.OrdinalIgnoreCase);
             if (IsSimple(type))
             {
                 return data.TryGetValue(name, out var text) ? Parse(text, type, name, fallback) : fallback;
