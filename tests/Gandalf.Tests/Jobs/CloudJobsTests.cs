@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using CyveZo.XPlatform.CloudCommonData;
@@ -25,6 +27,42 @@ namespace Gandalf.Tests.Jobs
 
             await phone.Phone.Tap("My hearing");
             await phone.Phone.Shown("Request new settings");
+        }
+
+        [Fact]
+        public async Task ARequestForNewSettingsReachesTheCloudAndItsAnswerShows()
+        {
+            using var phone = await CloudPhone.Registered();
+            var p = phone.Phone;
+
+            await p.Tap("My hearing");
+            await p.Tap("Request new settings");
+            await p.Tap("Start");
+            await p.Shown("Before we begin");
+            await p.Tap("Next");
+            await p.Tap("Too loud");
+            await p.Tap("Next");
+            await p.Tap("All the time");
+            await p.Tap("Next");
+            await p.Tap("Annoying");
+            await p.Tap("Both");
+            await p.Tap("Restaurant");
+            await p.Tap("Next");
+            await p.Tap("Send to your hearing care professional");
+
+            var rsr = await p.WaitFor(() => phone.Stored().Rsrs.GetValueOrDefault("rsr-1")?.Model);
+            Assert.Equal("Too loud", rsr.Description);
+            await p.Shown(rsr.AutoReplyMsg);
+
+            // The clinic answers; the request shows closed with the answer.
+            Directory.CreateDirectory(Path.Combine(phone.Cloud.DataFolder, "rsr"));
+            File.WriteAllText(Path.Combine(phone.Cloud.DataFolder, "rsr", "rsr-1.json"), "{\"RSRID\": \"rsr-1\", \"DispenserMsg\": \"Softer settings are on their way.\"}");
+            await p.Tap("You can close the app when the installation is done.");
+            await p.Tap("Settings and requests");
+            phone.Paired.Touch(await p.WaitFor(() => p.Host.TopActivity.FindViewById(Gandalf.Droid.Resource.Id.titleSegmentedControl) is { Width: > 0 } requests ? requests : null), 0.75f);
+            await p.Shown("Closed");
+            await p.Tap("Read");
+            await p.Shown("Softer settings are on their way.");
         }
     }
 }

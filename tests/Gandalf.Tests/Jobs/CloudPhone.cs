@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
+using Gandalf.Droid;
 using Gandalf.Tests.Droid;
 using MvvmCross.Platform;
 using Newtonsoft.Json;
@@ -31,7 +32,14 @@ namespace Gandalf.Tests.Jobs
 
         public global::Cloud.ICloudManager CloudManager => Mvx.Resolve<global::Cloud.ICloudManager>();
 
-        public static async Task<CloudPhone> AtMainScreen()
+        /// <summary>
+        /// A first start, as Phone.ToMainScreen goes through it, on to the main screen; there the
+        /// wearer accepts the consent the app asks for on its first registration (Start, Next,
+        /// Agree to each step, OK), allows the background location and declines the app tour,
+        /// which the startup rules offer in an order that depends on when the consent is asked
+        /// for; returns once the phone is registered and the cloud services are available.
+        /// </summary>
+        public static async Task<CloudPhone> Registered()
         {
             var port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
@@ -41,7 +49,7 @@ namespace Gandalf.Tests.Jobs
             var phone = new CloudPhone(cloud);
             try
             {
-                phone.Paired = await PairedPhone.AtMainScreen(app =>
+                var started = new PairedPhone(HearingInstruments.InstrumentPair.Attach(), new Phone(app =>
                 {
                     new global::Persistence.Droid.PersistenceManager(app).SetUserSetting("Model.Configuration.ConfigurationManager.Data",
                         JsonConvert.SerializeObject(new global::Model.Configuration.ConfigurationData
@@ -50,7 +58,8 @@ namespace Gandalf.Tests.Jobs
                             IsTestViewEnabled = false, PersistentConfiguration = true,
                         }));
                     Environment.SetEnvironmentVariable("OPENTOK_API_URL", cloud.Url);
-                });
+                }));
+                phone.Paired = await PairedPhone.AtMainScreen(started, phone.ToRegistered);
                 return phone;
             }
             catch
@@ -60,50 +69,82 @@ namespace Gandalf.Tests.Jobs
             }
         }
 
-        /// <summary>
-        /// At the main screen, the wearer accepts the consent the app asks for on its first
-        /// registration (Start, Next, Agree to each step, OK), and declines the app tour, which
-        /// the startup rules offer before or after it; returns once the phone is registered and
-        /// the cloud services are available.
-        /// </summary>
-        public static async Task<CloudPhone> Registered()
+        private async Task<MainActivity> ToRegistered(PairedPhone paired)
         {
-            var phone = await AtMainScreen();
-            try
+            var p = paired.Phone;
+            await p.Tap(new Gandalf.Classes.StringsIds("ConsentPopupToolbarItemAgree").Text);
+            await p.Tap(new Gandalf.Classes.StringsIds("GCLocationPermissionAllowButtonLabel").Text);
+            await p.AnswerPermission(true);
+            await p.Tap(new Gandalf.Classes.StringsIds("EntryflowButtonContinue").Text);
+            bool consented = false, located = false, toured = false;
+            while (!(consented && located && toured))
             {
-                var first = await phone.Phone.WaitFor(() => phone.Find("No, thanks") ?? phone.Find("Start"));
-                var tourFirst = first.Text == "No, thanks";
-                if (tourFirst)
+                var next = await p.WaitFor(() => p.Host.PermissionRequest != null ? "allow" : (Find(p, "No, thanks") ?? Find(p, "Start"))?.Text);
+                if (next == "allow")
                 {
-                    await phone.Phone.Tap("No, thanks");
+                    p.Host.AnswerPermissionRequest(true);
+                    located = true;
+                }
+                else if (next == "No, thanks")
+                {
+                    await p.Tap(next);
+                    toured = true;
+                }
+                else
+                {
+                    NewConsentStatics();
+                    await p.Tap("Start");
+                    await p.Tap("Next");
+                    await p.Tap("Agree");
+                    await p.Shown("Product improvement");
+                    await p.Tap("Agree");
+                    await p.Tap("OK");
+                    consented = true;
                 }
 
-                await phone.Phone.Tap("Start");
-                await phone.Phone.Tap("Next");
-                await phone.Phone.Tap("Agree");
-                await phone.Phone.Shown("Product improvement");
-                await phone.Phone.Tap("Agree");
-                await phone.Phone.Tap("OK");
-                if (!tourFirst)
-                {
-                    await phone.Phone.Tap("No, thanks");
-                }
-
-                await phone.Phone.WaitFor(() => phone.CloudManager.Consent.CloudAvailability.IsRosAvailable == true && !string.IsNullOrEmpty(phone.CloudManager.MobileDeviceId) ? phone : null);
-                return phone;
+                await p.WaitFor(() => Find(p, next) == null ? p : null);
             }
-            catch
+
+            return await p.WaitFor(() => CloudManager.Consent.CloudAvailability.IsRosAvailable == true && !string.IsNullOrEmpty(CloudManager.MobileDeviceId)
+                ? p.Host.TopActivity as MainActivity : null);
+        }
+
+        /// <summary>
+        /// The consent pages and the missing-consent handler took the process's consent and
+        /// persistence managers once (static readonly): as in a new process, they take this
+        /// start's.
+        /// </summary>
+        private static void NewConsentStatics()
+        {
+            var consent = Mvx.Resolve<global::Model.Consent.IConsentManager>();
+            var persistence = Mvx.Resolve<global::Persistence.IPersistenceManager>();
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            var pages = typeof(Gandalf.Consent.ViewModels.ConsentPageViewModel<Gandalf.Consent.ConsentFlowManager, Gandalf.Consent.ConsentFlow>);
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(pages.TypeHandle);
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Gandalf.Consent.ConsentHandlerForMissingConsent).TypeHandle);
+            foreach (var (field, value) in new (System.Reflection.FieldInfo, object)[]
             {
-                phone.Dispose();
-                throw;
+                (pages.GetField("_consentManager", flags), consent),
+                (pages.GetField("_persistenceManager", flags), persistence),
+                (typeof(Gandalf.Consent.ConsentHandlerForMissingConsent).GetField("<PersistenceManager>k__BackingField", flags), persistence),
+            })
+            {
+                // A static readonly field is set by code that stores it, as reflection refuses to.
+                var store = new System.Reflection.Emit.DynamicMethod("Set" + field.Name, null, new[] { typeof(object) }, typeof(CloudPhone).Module, true);
+                var il = store.GetILGenerator();
+                il.Emit(System.Reflection.Emit.OpCodes.Ldarg_0);
+                il.Emit(System.Reflection.Emit.OpCodes.Castclass, field.FieldType);
+                il.Emit(System.Reflection.Emit.OpCodes.Stsfld, field);
+                il.Emit(System.Reflection.Emit.OpCodes.Ret);
+                store.Invoke(null, new[] { value });
             }
         }
 
         /// <summary>
         /// The shown text view with that text in the newest dialog or the top activity, if any.
         /// </summary>
-        private Android.Widget.TextView Find(string text) =>
-            Phone.Host.Dialogs.Reverse().Select(d => d.Window.DecorView).Append(Phone.Host.TopActivity?.Window.DecorView).Where(v => v != null)
+        private static Android.Widget.TextView Find(Phone phone, string text) =>
+            phone.Host.Dialogs.Reverse().Select(d => d.Window.DecorView).Append(phone.Host.TopActivity?.Window.DecorView).Where(v => v != null)
                 .SelectMany(Phone.Views).OfType<Android.Widget.TextView>().FirstOrDefault(t => t.Text == text && t.IsShown);
 
         /// <summary>

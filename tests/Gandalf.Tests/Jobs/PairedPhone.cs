@@ -16,7 +16,7 @@ namespace Gandalf.Tests.Jobs
     /// </summary>
     internal sealed class PairedPhone : IDisposable
     {
-        private PairedPhone(InstrumentPair pair, Phone phone)
+        internal PairedPhone(InstrumentPair pair, Phone phone)
         {
             Pair = pair;
             Phone = phone;
@@ -28,12 +28,16 @@ namespace Gandalf.Tests.Jobs
 
         public MainActivity Main { get; private set; }
 
-        public static async Task<PairedPhone> AtMainScreen(Action<Android.App.Application> beforeStart = null)
+        public static Task<PairedPhone> AtMainScreen() => AtMainScreen(new PairedPhone(InstrumentPair.Attach(), new Phone()), p => p.Phone.ToMainScreen());
+
+        /// <summary>
+        /// Started with what is set before the start, and taken to the main screen by toMain.
+        /// </summary>
+        public static async Task<PairedPhone> AtMainScreen(PairedPhone paired, Func<PairedPhone, Task<MainActivity>> toMain)
         {
-            var paired = new PairedPhone(InstrumentPair.Attach(), new Phone(beforeStart));
             try
             {
-                paired.Main = await paired.Phone.ToMainScreen();
+                paired.Main = await toMain(paired);
                 return paired;
             }
             catch

@@ -23,6 +23,7 @@ namespace Android.App
     public class Instrumentation
     {
         private readonly List<Activity> _task = new List<Activity>();
+        private bool _finished;
         private (Activity Activity, string[] Permissions, int RequestCode)? _prompt;
 
         /// <summary>
@@ -146,6 +147,7 @@ namespace Android.App
         {
             RunOnMainSync(() =>
             {
+                _finished = true;
                 foreach (var activity in Activities.AsEnumerable().Reverse())
                 {
                     activity.Finish();
@@ -231,9 +233,16 @@ namespace Android.App
         }
 
         /// <summary>
-        /// An activity the app started: brought up on the main thread.
+        /// An activity the app started: brought up on the main thread, unless the host has ended
+        /// the app meanwhile.
         /// </summary>
-        internal void Started(Intent intent) => new Handler(Looper.MainLooper).Post(() => Launch(intent));
+        internal void Started(Intent intent) => new Handler(Looper.MainLooper).Post(() =>
+        {
+            if (!_finished)
+            {
+                Launch(intent);
+            }
+        });
 
         /// <summary>
         /// An activity that finished: destroyed on the main thread.
