@@ -32,7 +32,7 @@ namespace Gandalf.Tests.Jobs
         [Fact]
         public async Task ARequestForNewSettingsReachesTheCloudAndItsAnswerShows()
         {
-            using var phone = await CloudPhone.Registered();
+            using var phone = await CloudPhone.Consented();
             var p = phone.Phone;
 
             await p.Tap("My hearing");

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
-using Gandalf.Droid;
 using Gandalf.Tests.Droid;
 using MvvmCross.Platform;
 using Newtonsoft.Json;
@@ -32,24 +31,25 @@ namespace Gandalf.Tests.Jobs
 
         public global::Cloud.ICloudManager CloudManager => Mvx.Resolve<global::Cloud.ICloudManager>();
 
-        /// <summary>
-        /// A first start, as Phone.ToMainScreen goes through it, on to the main screen; there the
-        /// wearer accepts the consent the app asks for on its first registration (Start, Next,
-        /// Agree to each step, OK), allows the background location and declines the app tour,
-        /// which the startup rules offer in an order that depends on when the consent is asked
-        /// for; returns once the phone is registered and the cloud services are available.
-        /// </summary>
-        public static async Task<CloudPhone> Registered()
+        public static async Task<CloudPhone> AtMainScreen(HearingInstruments.InstrumentPair pair = null, string store = null, bool entryFlowOnly = false, Action<string, string[]> published = null)
         {
             var port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
-            var cloud = new CloudService.CloudServer(((IPEndPoint)port.LocalEndpoint).Port, Directory.CreateTempSubdirectory().FullName);
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            if (store != null)
+            {
+                File.WriteAllText(Path.Combine(folder, "store.json"), store);
+            }
+
+            published?.Invoke(folder, new[] { HIID(pair.Left), HIID(pair.Right) });
+
+            var cloud = new CloudService.CloudServer(((IPEndPoint)port.LocalEndpoint).Port, folder);
             port.Stop();
             cloud.Start();
             var phone = new CloudPhone(cloud);
             try
             {
-                var started = new PairedPhone(HearingInstruments.InstrumentPair.Attach(), new Phone(app =>
+                phone.Paired = await PairedPhone.AtMainScreen(app =>
                 {
                     new global::Persistence.Droid.PersistenceManager(app).SetUserSetting("Model.Configuration.ConfigurationManager.Data",
                         JsonConvert.SerializeObject(new global::Model.Configuration.ConfigurationData
@@ -58,8 +58,8 @@ namespace Gandalf.Tests.Jobs
                             IsTestViewEnabled = false, PersistentConfiguration = true,
                         }));
                     Environment.SetEnvironmentVariable("OPENTOK_API_URL", cloud.Url);
-                }));
-                phone.Paired = await PairedPhone.AtMainScreen(started, phone.ToRegistered);
+                }, pair, entryFlowOnly);
+                NewStatics();
                 return phone;
             }
             catch
@@ -69,82 +69,110 @@ namespace Gandalf.Tests.Jobs
             }
         }
 
-        private async Task<MainActivity> ToRegistered(PairedPhone paired)
+        /// <summary>
+        /// At the main screen, the wearer accepts the consent the app asks for on its first
+        /// registration (Start, Next, Agree to each step, OK), and declines the app tour, which
+        /// the startup rules offer before or after it; returns once the phone is registered and
+        /// the cloud services are available.
+        /// </summary>
+        public static async Task<CloudPhone> Registered()
         {
-            var p = paired.Phone;
-            await p.Tap(new Gandalf.Classes.StringsIds("ConsentPopupToolbarItemAgree").Text);
-            await p.Tap(new Gandalf.Classes.StringsIds("GCLocationPermissionAllowButtonLabel").Text);
-            await p.AnswerPermission(true);
-            await p.Tap(new Gandalf.Classes.StringsIds("EntryflowButtonContinue").Text);
-            bool consented = false, located = false, toured = false;
-            while (!(consented && located && toured))
+            var phone = await AtMainScreen(entryFlowOnly: true);
+            try
             {
-                var next = await p.WaitFor(() => p.Host.PermissionRequest != null ? "allow" : (Find(p, "No, thanks") ?? Find(p, "Start"))?.Text);
-                if (next == "allow")
+                for (var consented = false; !consented;)
                 {
-                    p.Host.AnswerPermissionRequest(true);
-                    located = true;
-                }
-                else if (next == "No, thanks")
-                {
-                    await p.Tap(next);
-                    toured = true;
-                }
-                else
-                {
-                    NewConsentStatics();
-                    await p.Tap("Start");
-                    await p.Tap("Next");
-                    await p.Tap("Agree");
-                    await p.Shown("Product improvement");
-                    await p.Tap("Agree");
-                    await p.Tap("OK");
-                    consented = true;
+                    // The main screen's location request, the tour and the consent come in the
+                    // order the app's start and the registration take.
+                    var next = await phone.Phone.WaitFor(() => phone.Phone.Host.PermissionRequest != null ? new Android.Widget.TextView(null) : phone.Find("No, thanks") ?? phone.Find("Start"));
+                    if (phone.Phone.Host.PermissionRequest != null)
+                    {
+                        phone.Phone.Host.AnswerPermissionRequest(true);
+                        continue;
+                    }
+
+                    await phone.Phone.Tap(next.Text);
+                    if (next.Text == "Start")
+                    {
+                        await phone.Phone.Tap("Next");
+                        await phone.Phone.Tap("Agree");
+                        await phone.Phone.Shown("Product improvement");
+                        await phone.Phone.Tap("Agree");
+                        await phone.Phone.Tap("OK");
+                        consented = true;
+                    }
                 }
 
-                await p.WaitFor(() => Find(p, next) == null ? p : null);
+                if (await Task.WhenAny(phone.Phone.Shown("No, thanks"), Task.Delay(3000)) is Task<Android.Widget.TextView> tour)
+                {
+                    await phone.Phone.Tap(tour.Result.Text);
+                }
+
+                await phone.Phone.WaitFor(() => phone.CloudManager.Consent.CloudAvailability.IsRosAvailable == true && !string.IsNullOrEmpty(phone.CloudManager.MobileDeviceId) ? phone : null);
+                return phone;
             }
-
-            return await p.WaitFor(() => CloudManager.Consent.CloudAvailability.IsRosAvailable == true && !string.IsNullOrEmpty(CloudManager.MobileDeviceId)
-                ? p.Host.TopActivity as MainActivity : null);
+            catch
+            {
+                phone.Dispose();
+                throw;
+            }
         }
 
         /// <summary>
-        /// The consent pages and the missing-consent handler took the process's consent and
-        /// persistence managers once (static readonly): as in a new process, they take this
-        /// start's.
+        /// At the main screen of a wearer who gave the consent before (on an earlier phone, so
+        /// the service holds it for the instruments); returns once the phone is registered.
+        /// published puts what the clinic has published in the service's folder (with the
+        /// instruments' HIIDs) before the start.
         /// </summary>
-        private static void NewConsentStatics()
+        public static async Task<CloudPhone> Consented(Action<string, string[]> published = null)
         {
-            var consent = Mvx.Resolve<global::Model.Consent.IConsentManager>();
-            var persistence = Mvx.Resolve<global::Persistence.IPersistenceManager>();
-            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
-            var pages = typeof(Gandalf.Consent.ViewModels.ConsentPageViewModel<Gandalf.Consent.ConsentFlowManager, Gandalf.Consent.ConsentFlow>);
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(pages.TypeHandle);
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Gandalf.Consent.ConsentHandlerForMissingConsent).TypeHandle);
-            foreach (var (field, value) in new (System.Reflection.FieldInfo, object)[]
+            var pair = HearingInstruments.InstrumentPair.Attach();
+            var hiids = new[] { HIID(pair.Left), HIID(pair.Right) };
+            var patient = new { PatientID = "patient-1", HIIDs = hiids, ConsentID = "1", Status = "Approved", ExpirationDate = DateTimeOffset.UtcNow.AddYears(1) };
+            var phone = await AtMainScreen(pair, JsonConvert.SerializeObject(new { Patients = new { patient_1 = patient } }).Replace("patient_1", "patient-1"), published: published);
+            try
             {
-                (pages.GetField("_consentManager", flags), consent),
-                (pages.GetField("_persistenceManager", flags), persistence),
-                (typeof(Gandalf.Consent.ConsentHandlerForMissingConsent).GetField("<PersistenceManager>k__BackingField", flags), persistence),
-            })
+                await phone.Phone.WaitFor(() => phone.CloudManager.Consent.CloudAvailability.IsRosAvailable == true && !string.IsNullOrEmpty(phone.CloudManager.MobileDeviceId) ? phone : null);
+                return phone;
+            }
+            catch
             {
-                // A static readonly field is set by code that stores it, as reflection refuses to.
-                var store = new System.Reflection.Emit.DynamicMethod("Set" + field.Name, null, new[] { typeof(object) }, typeof(CloudPhone).Module, true);
-                var il = store.GetILGenerator();
-                il.Emit(System.Reflection.Emit.OpCodes.Ldarg_0);
-                il.Emit(System.Reflection.Emit.OpCodes.Castclass, field.FieldType);
-                il.Emit(System.Reflection.Emit.OpCodes.Stsfld, field);
-                il.Emit(System.Reflection.Emit.OpCodes.Ret);
-                store.Invoke(null, new[] { value });
+                phone.Dispose();
+                throw;
+            }
+        }
+
+        /// <summary>The instrument's HIID as the app sends it (its serial, from its address).</summary>
+        public static string HIID(HearingInstruments.Instrument instrument)
+        {
+            var address = instrument.Address.Split(':');
+            return Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes($"HIID12{Convert.ToInt32(address[4], 16):D6}{address[5]}").Concat(new byte[6]).ToArray());
+        }
+
+        /// <summary>
+        /// A new process: the remote services' pages took an earlier start's cloud manager once
+        /// per process (per page type); they take this start's.
+        /// </summary>
+        private static void NewStatics()
+        {
+            var cloudManager = Mvx.Resolve<global::Cloud.ICloudManager>();
+            foreach (var page in typeof(Gandalf.App).Assembly.GetTypes().Select(t => t.BaseType).Where(t => t != null && t.IsConstructedGenericType && !t.ContainsGenericParameters))
+            {
+                for (var type = page; type != null; type = type.BaseType)
+                {
+                    if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Gandalf.ROS.Common.ROSPageViewModel<,>))
+                    {
+                        type.GetProperty("CloudManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetSetMethod(true).Invoke(null, new object[] { cloudManager });
+                    }
+                }
             }
         }
 
         /// <summary>
         /// The shown text view with that text in the newest dialog or the top activity, if any.
         /// </summary>
-        private static Android.Widget.TextView Find(Phone phone, string text) =>
-            phone.Host.Dialogs.Reverse().Select(d => d.Window.DecorView).Append(phone.Host.TopActivity?.Window.DecorView).Where(v => v != null)
+        private Android.Widget.TextView Find(string text) =>
+            Phone.Host.Dialogs.Reverse().Select(d => d.Window.DecorView).Append(Phone.Host.TopActivity?.Window.DecorView).Where(v => v != null)
                 .SelectMany(Phone.Views).OfType<Android.Widget.TextView>().FirstOrDefault(t => t.Text == text && t.IsShown);
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace Gandalf.Tests.Jobs
     /// </summary>
     internal sealed class PairedPhone : IDisposable
     {
-        internal PairedPhone(InstrumentPair pair, Phone phone)
+        private PairedPhone(InstrumentPair pair, Phone phone)
         {
             Pair = pair;
             Phone = phone;
@@ -28,16 +28,18 @@ namespace Gandalf.Tests.Jobs
 
         public MainActivity Main { get; private set; }
 
-        public static Task<PairedPhone> AtMainScreen() => AtMainScreen(new PairedPhone(InstrumentPair.Attach(), new Phone()), p => p.Phone.ToMainScreen());
-
-        /// <summary>
-        /// Started with what is set before the start, and taken to the main screen by toMain.
-        /// </summary>
-        public static async Task<PairedPhone> AtMainScreen(PairedPhone paired, Func<PairedPhone, Task<MainActivity>> toMain)
+        public static async Task<PairedPhone> AtMainScreen(Action<Android.App.Application> beforeStart = null, InstrumentPair pair = null, bool entryFlowOnly = false)
         {
+            var paired = new PairedPhone(pair ?? InstrumentPair.Attach(), new Phone(beforeStart));
             try
             {
-                paired.Main = await toMain(paired);
+                if (entryFlowOnly)
+                {
+                    await paired.Phone.ThroughEntryFlow();
+                    return paired;
+                }
+
+                paired.Main = await paired.Phone.ToMainScreen();
                 return paired;
             }
             catch

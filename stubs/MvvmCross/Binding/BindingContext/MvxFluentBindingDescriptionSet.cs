@@ -125,7 +125,7 @@ namespace MvvmCross.Binding.BindingContext
             _applied = true;
             if (Description.TargetName == null && Mvx.TryResolve(out IMvxBindingNameLookup names))
             {
-                Description.TargetName = names.DefaultFor(Target.GetType());
+                Description.TargetName = names.DefaultFor(Target?.GetType() ?? typeof(TTarget));
             }
             var context = _owner.BindingContext;
             context.RegisterBinding(Target, new MvxFullBinding(Target, Description, context.DataContext));
@@ -142,30 +142,26 @@ namespace MvvmCross.Binding.BindingContext
 
         private static string PathOf(Expression body, LambdaExpression lambda)
         {
-            var path = "";
-            while (true)
+            var names = new List<string>();
+            while (body is MemberExpression || (body is MethodCallExpression call && call.Method.Name == "get_Item" && call.Arguments.Count == 1 && call.Arguments[0] is ConstantExpression))
             {
                 if (body is MemberExpression member)
                 {
-                    path = "." + member.Member.Name + path;
+                    names.Insert(0, member.Member.Name);
                     body = Unwrap(member.Expression);
-                }
-                else if (body is MethodCallExpression call && call.Method.Name == "get_Item" && call.Arguments.Count == 1 && call.Arguments[0] is ConstantExpression index)
-                {
-                    // An indexer with a constant, as in x => x.Items[0].Title: "Items[0].Title".
-                    path = "[" + index.Value + "]" + path;
-                    body = Unwrap(call.Object);
                 }
                 else
                 {
-                    break;
+                    var item = (MethodCallExpression)body;
+                    names.Insert(0, "[" + ((ConstantExpression)item.Arguments[0]).Value + "]");
+                    body = Unwrap(item.Object);
                 }
             }
             if (body != lambda.Parameters[0])
             {
                 throw new ArgumentException("Binding expression must be a property path: " + lambda);
             }
-            return path.TrimStart('.');
+            return string.Join(".", names).Replace(".[", "[");
         }
     }
 

@@ -9,7 +9,7 @@ namespace MvvmCross.Binding.Bindings
 {
     /// <summary>
     /// Listens to PropertyChanged of each object along the path ("A.B": the data context for A,
-    /// the value of A for B), follows a new object when one along the path is replaced, and
+    /// the value of A for B; "A[0].B": item 0 of A's indexer), follows a new object when one along the path is replaced, and
     /// reports every change of the path's value. Subscriptions are weak: the path does not keep
     /// the view alive through the view model.
     /// </summary>
@@ -21,7 +21,7 @@ namespace MvvmCross.Binding.Bindings
 
         public MvxSourcePath(string path, Action changed)
         {
-            _names = string.IsNullOrEmpty(path) ? new string[0] : path.Split('.');
+            _names = string.IsNullOrEmpty(path) ? new string[0] : path.Replace("[", ".[").Split('.');
             _steps = new Step[_names.Length];
             for (var i = 0; i < _steps.Length; i++)
             {
@@ -49,32 +49,16 @@ namespace MvvmCross.Binding.Bindings
             ValueType = Root?.GetType();
             foreach (var name in _names)
             {
-                if (!TryRead(value, name, out value, out var type))
+                var property = Find(value, name, out var index);
+                if (property == null || !property.CanRead)
                 {
+                    value = null;
                     return false;
                 }
-                ValueType = type;
+                ValueType = property.PropertyType;
+                value = Get(property, value, index);
             }
             return true;
-        }
-
-        /// <summary>
-        /// The named property of the owner; "Items[0]" is the item at 0 of its Items list (null
-        /// while the list is shorter).
-        /// </summary>
-        private static bool TryRead(object owner, string name, out object value, out Type type)
-        {
-            var bracket = name.IndexOf('[');
-            var property = owner == null ? null : MvxTargetBindingFactoryRegistry.FindProperty(owner.GetType(), bracket < 0 ? name : name.Substring(0, bracket));
-            value = property != null && property.CanRead ? property.GetValue(owner) : null;
-            type = property?.PropertyType;
-            if (bracket >= 0 && value is System.Collections.IList list)
-            {
-                var index = int.Parse(name.Substring(bracket + 1, name.Length - bracket - 2));
-                value = index < list.Count ? list[index] : null;
-                type = value?.GetType() ?? typeof(object);
-            }
-            return property != null && property.CanRead;
         }
 
         /// <summary>
@@ -87,12 +71,12 @@ namespace MvvmCross.Binding.Bindings
                 return false;
             }
             var owner = _steps[_names.Length - 1].Owner;
-            var property = owner == null ? null : MvxTargetBindingFactoryRegistry.FindProperty(owner.GetType(), _names[_names.Length - 1]);
+            var property = Find(owner, _names[_names.Length - 1], out var index);
             if (property == null || !property.CanWrite)
             {
                 return false;
             }
-            property.SetValue(owner, property.PropertyType.MakeSafeValue(value));
+            property.SetValue(owner, property.PropertyType.MakeSafeValue(value), index);
             return true;
         }
 
@@ -101,19 +85,54 @@ namespace MvvmCross.Binding.Bindings
             for (var i = index; i < _steps.Length; i++)
             {
                 _steps[i].Attach(owner);
-                TryRead(owner, _names[i], out owner, out _);
+                var property = Find(owner, _names[i], out var key);
+                owner = property != null && property.CanRead ? Get(property, owner, key) : null;
             }
         }
 
         private void OnChanged(int index, string propertyName)
         {
-            if (!string.IsNullOrEmpty(propertyName) && propertyName != _names[index].Split('[')[0])
+            if (!string.IsNullOrEmpty(propertyName) && propertyName != _names[index])
             {
                 return;
             }
-            TryRead(_steps[index].Owner, _names[index], out var value, out _);
-            AttachFrom(index + 1, value);
+            var owner = _steps[index].Owner;
+            var property = Find(owner, _names[index], out var key);
+            AttachFrom(index + 1, property != null && property.CanRead ? Get(property, owner, key) : null);
             _changed();
+        }
+
+        /// <summary>
+        /// The owner's property of that name, or for "[key]" its indexer with the key.
+        /// </summary>
+        private static System.Reflection.PropertyInfo Find(object owner, string name, out object[] index)
+        {
+            index = null;
+            if (owner == null || !name.StartsWith("["))
+            {
+                return owner == null ? null : MvxTargetBindingFactoryRegistry.FindProperty(owner.GetType(), name);
+            }
+            var indexer = Array.Find(owner.GetType().GetProperties(), p => p.GetIndexParameters().Length == 1);
+            if (indexer != null)
+            {
+                index = new[] { Convert.ChangeType(name.Trim('[', ']'), indexer.GetIndexParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
+            }
+            return indexer;
+        }
+
+        /// <summary>
+        /// The property's value; an item the indexer does not hold (yet) is none.
+        /// </summary>
+        private static object Get(System.Reflection.PropertyInfo property, object owner, object[] index)
+        {
+            try
+            {
+                return property.GetValue(owner, index);
+            }
+            catch (System.Reflection.TargetInvocationException) when (index != null)
+            {
+                return null;
+            }
         }
 
         public void Dispose()

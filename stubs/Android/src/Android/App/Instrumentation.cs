@@ -23,7 +23,7 @@ namespace Android.App
     public class Instrumentation
     {
         private readonly List<Activity> _task = new List<Activity>();
-        private bool _finished;
+        private volatile bool _finished;
         private (Activity Activity, string[] Permissions, int RequestCode)? _prompt;
 
         /// <summary>
@@ -145,9 +145,9 @@ namespace Android.App
         /// </summary>
         public void Finish()
         {
+            _finished = true;
             RunOnMainSync(() =>
             {
-                _finished = true;
                 foreach (var activity in Activities.AsEnumerable().Reverse())
                 {
                     activity.Finish();
@@ -233,16 +233,9 @@ namespace Android.App
         }
 
         /// <summary>
-        /// An activity the app started: brought up on the main thread, unless the host has ended
-        /// the app meanwhile.
+        /// An activity the app started: brought up on the main thread.
         /// </summary>
-        internal void Started(Intent intent) => new Handler(Looper.MainLooper).Post(() =>
-        {
-            if (!_finished)
-            {
-                Launch(intent);
-            }
-        });
+        internal void Started(Intent intent) => new Handler(Looper.MainLooper).Post(() => Launch(intent));
 
         /// <summary>
         /// An activity that finished: destroyed on the main thread.
@@ -251,9 +244,10 @@ namespace Android.App
 
         private void Launch(Intent intent)
         {
-            if (intent.Component == null)
+            if (intent.Component == null || _finished)
             {
-                // Another app's screen (settings, browser, share sheet): no other app runs here.
+                // Another app's screen (settings, browser, share sheet): no other app runs here; nor does
+                // an app that has ended.
                 return;
             }
 
