@@ -640,9 +640,9 @@ namespace Gandalf.ROS.UpdatesAndRequests
                 ROSCacheHelper.RsrCache.Save();
                 ShowViewModel<RSRDetailsViewModel>(new
                 {
-                    RsrId = rsrId,
-                    HiId = hiId,
-                    BTAddress = btAddress
+                    rsrId,
+                    hiId,
+                    btAddress
                 });
             });
 
