@@ -43,9 +43,10 @@ namespace Gandalf.Tests.Jobs
         [Fact]
         public async Task TheStartedAppUploadsUsageAndHistoryAndKeepsItsEventsUnsent()
         {
-            // The activity log of both instruments in one upload, a history record for each.
+            // The activity log of both instruments in one upload, a history record and the
+            // receiver (transducer) for each.
             await PairedPhone.Until(() => _phone.Stored().Uploads.Count(u => u.Kind == "adl" && u.Fittings.Count == 2) == 1
-                && _phone.Stored().Uploads.Count(u => u.Kind == "dhr") == 2);
+                && _phone.Stored().Uploads.Count(u => u.Kind == "dhr") == 2 && _phone.Stored().Uploads.Count(u => u.Kind == "transducer") == 2);
 
             // The wearer accepted product improvement: the app's events are kept for App Center.
             var logged = Analytics.UnsentLogs.Count;
