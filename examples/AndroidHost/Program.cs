@@ -104,7 +104,7 @@ namespace AndroidHost
                     var target = line.Substring(words[0].Length).Trim();
                     var at = target.EndsWith('%') && target.LastIndexOf(' ') > 0 ? target.Substring(target.LastIndexOf(' ') + 1) : null;
                     target = at == null ? target : target.Substring(0, target.LastIndexOf(' '));
-                    Host.RunOnMainSync(() => Tap(Find(target), at == null ? 0 : float.Parse(at.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture) / 100));
+                    Host.RunOnMainSync(() => Tap(Find(target), at == null ? null : float.Parse(at.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture) / 100));
                     return;
                 case "hold":
                     // A finger held on the view: the first view from it up that takes a long press.
@@ -139,7 +139,7 @@ namespace AndroidHost
                     Location(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
                     return;
                 default:
-                    Console.WriteLine("screen | tap ID (or text) [in ID] [X%] | hold ID (or text) | type ID TEXT | check ID | back | wait MS | push JSON | allow | deny | location LAT LON | device [left|right program|battery N|charger in|out] | quit");
+                    Console.WriteLine("screen | tap ID (or text) [in ID] [X%] | hold ID (or text) | type ID TEXT | check ID | back | wait MS | push JSON | allow | deny | location LAT LON | device [left|right [program|battery N|charger in|out]] | quit");
                     return;
             }
         }
@@ -147,7 +147,7 @@ namespace AndroidHost
         /// <summary>
         /// What the wearer does on an instrument: steps its program button to program N (1 is the
         /// first), the battery running down to level N (1-10), the instrument put in its charger or
-        /// taken out; alone, each one's state.
+        /// taken out; alone, each one's state; with a side alone, what that one's programs hold.
         /// </summary>
         private static void Device(string[] words)
         {
@@ -170,6 +170,18 @@ namespace AndroidHost
             }
 
             var instrument = words[1] == "left" ? _instruments.Left : words[1] == "right" ? _instruments.Right : throw new ArgumentException("left or right");
+            if (words.Length == 2)
+            {
+                // What each program of the instrument holds: name, standard features, gain data.
+                for (var program = 1; program <= 4; program++)
+                {
+                    Console.WriteLine("{0} \"{1}\": features {2}, gain {3}", program, instrument.ProgramName(program),
+                        string.Join(' ', instrument.StandardFeatures(program)), string.Join(' ', instrument.GainData(program)));
+                }
+
+                return;
+            }
+
             if (words[2] == "program")
             {
                 instrument.SelectProgram(int.Parse(words[3]));
@@ -238,15 +250,18 @@ namespace AndroidHost
         /// as on a slider): the first view from it up to the window that takes the touch gets it;
         /// an item of a list is clicked by its list.
         /// </summary>
-        private static void Tap(View view, float across)
+        private static void Tap(View view, float? at)
         {
             var now = Environment.TickCount64;
-            var x = across * view.Width;
-            for (var v = view; v != null; x += v.Left, v = v.Parent as View)
+            // At a fraction of the view's length: across it, or down it when it stands taller than wide.
+            var down = at.HasValue && view.Height > view.Width;
+            var x = down ? view.Width / 2f : (at ?? 0) * view.Width;
+            var y = down ? at.Value * view.Height : view.Height / 2f;
+            for (var v = view; v != null; x += v.Left, y += v.Top, v = v.Parent as View)
             {
-                if (v.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, x, view.Height / 2f, 0)))
+                if (v.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, x, y, 0)))
                 {
-                    v.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Up, x, view.Height / 2f, 0));
+                    v.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Up, x, y, 0));
                     return;
                 }
 

@@ -19,7 +19,7 @@ namespace HearingInstruments
     /// capabilities and public key characteristics, the LEA service's battery and side, and the
     /// FIT service's protocol configuration (no message integrity check).
     /// </summary>
-    public sealed class Instrument : BluetoothPeripheral
+    public sealed partial class Instrument : BluetoothPeripheral
     {
         private static readonly Guid GNService = Short(0xFEFE);
         private static readonly Guid Command = Vendor(0xB301), NotifyChannel = Vendor(0xB302), Version = Vendor(0xB303), Challenge = Vendor(0xB304), SecurityCapabilities = Vendor(0xB305), PublicKey = Vendor(0xB306);
@@ -72,6 +72,13 @@ namespace HearingInstruments
                 ["Device options"] = new byte[] { 0xC0, 0 },
                 ["Product ID"] = Text("BeRIE45DW"),
                 ["Family name"] = Text("Be"),
+                // Sound enhancer (noise, speech focus's beam width and band split, wind) in the first three
+                // programs with adaptive directionality, the third with the tinnitus sound generator too
+                // (nature sound off, so white noise with amplitude modulation, and its high and low pass),
+                // by the command ids of the Palpatine 5/6 feature table; none in the telecoil program.
+                ["Input mode"] = new byte[] { 10, 10, 10, 0, 0, 0, 0, 0, 0, 0, 0 },
+                ["Critical algorithm status"] = new byte[] { 0, 0, 0, 0, 0x80, 0 }.Concat(new byte[16]).ToArray(),
+                [Settings.AllStandardFeatures] = new byte[] { 29, 13, 5, 67, 255, 255, 255, 255, 29, 13, 5, 67, 255, 255, 255, 255, 29, 13, 5, 67, 52, 34, 41, 51 }.Concat(Enumerable.Repeat((byte)255, 8)).ToArray(),
             };
             var values = new List<Settings.Value>();
             foreach (var service in Description().Elements("service"))
@@ -91,7 +98,7 @@ namespace HearingInstruments
                     }
                 }
             }
-            _settings = new Settings(values, ("Everyday", 1), ("Restaurant", 1), ("Music", 1), ("Telecoil", 200));
+            _settings = new Settings(values, ("Everyday", 1), ("Restaurant", 1), ("Tinnitus", 1), ("Telecoil", 200));
             _trust = new TrustedLink(Text("HIID" + serial).Concat(new byte[6]).ToArray(), Address.Split(':').Reverse().Select(b => Convert.ToByte(b, 16)).ToArray());
             Add(GNService, Command, null, GattProperty.Write);
             Add(GNService, NotifyChannel, null, GattProperty.Notify);

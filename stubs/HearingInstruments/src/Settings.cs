@@ -11,7 +11,8 @@ namespace HearingInstruments
     /// Some follow the programs: the program name and category are those of the program the
     /// name selector points at, the microphone and stream attenuations are <c>[program,
     /// attenuation]</c> of the current program (a write sets the named program's), and a change of
-    /// program changes them too.
+    /// program changes them too. The standard features and the gain data are those of the current
+    /// program, kept in its part of all programs' standard features and gain data.
     /// </summary>
     internal sealed class Settings
     {
@@ -22,6 +23,18 @@ namespace HearingInstruments
         public const string ProgramName = "Program name";
         public const string ProgramCategory = "Program category";
         public const string BatteryLevel = "Battery level";
+        public const string AllStandardFeatures = "All standard features";
+        public const string AllGainData = "All gain data";
+
+        /// <summary>
+        /// The values of the current program, by the name of all programs' value and the size of
+        /// each program's part in it.
+        /// </summary>
+        private static readonly Dictionary<string, (string All, int Size)> ProgramParts = new Dictionary<string, (string, int)>
+        {
+            ["Standard features"] = (AllStandardFeatures, 8),
+            ["Gain data"] = (AllGainData, 12),
+        };
 
         private const int Programs = 11;
 
@@ -71,7 +84,7 @@ namespace HearingInstruments
                 case ProgramCategory:
                     return new[] { _categories[_selector] };
                 default:
-                    return value.Data;
+                    return ProgramParts.TryGetValue(value.Name, out var part) ? Part(part.All, part.Size).ToArray() : value.Data;
             }
         }
 
@@ -96,6 +109,12 @@ namespace HearingInstruments
                 case ProgramName:
                     _names[_selector] = Encoding.UTF8.GetString(data).TrimEnd('\0');
                     break;
+                default:
+                    if (ProgramParts.TryGetValue(value.Name, out var part) && data.Length == Part(part.All, part.Size).Length)
+                    {
+                        data.CopyTo(Part(part.All, part.Size));
+                    }
+                    break;
             }
             value.Data = data;
             return new[] { value };
@@ -105,6 +124,21 @@ namespace HearingInstruments
         {
             _program = (byte)(program % Programs);
             return new[] { this[CurrentProgram], this[MicrophoneAttenuation], this[StreamAttenuation] };
+        }
+
+        /// <summary>
+        /// The program's name as the app last wrote it (or as fitted); 1 for the first.
+        /// </summary>
+        public string Name(int program) => _names[program - 1];
+
+        /// <summary>
+        /// The program's part of all programs' value; empty for a program it holds none for.
+        /// </summary>
+        public Span<byte> Part(string all, int size, int program = -1)
+        {
+            var data = this[all].Data;
+            var start = (program < 0 ? _program : program) * size;
+            return start + size <= data.Length ? data.AsSpan(start, size) : Span<byte>.Empty;
         }
 
         private void Attenuate(byte[] programs, byte[] data)

@@ -88,7 +88,7 @@ namespace Gandalf.Droid.Shared.ViewControls.GainControl
         protected override void OnPrepareControl(MvxFluentBindingDescriptionSet<GainSliderCompoundControl, GainSliderViewModel> set)
         {
             set.Bind(title).For(mn => mn.DataContext).To(m => m.Title);
-            set.Bind(level).For(mn => mn.Text).To(m => m.VolumeText.Text);
+            set.Bind(level).For(mn => mn.Text).To(m => m.VolumeText.Text.Text);
 
 			set.Bind(level).For(v => v.BindTestIdentifier()).To(vm => vm.VolumeText.UITestID);
 

@@ -6,12 +6,13 @@ using System.Reflection;
 namespace Android.Animation
 {
     /// <summary>
-    /// Each frame sets the named properties of the target (Java's camelCase names are matched to
-    /// the .NET properties without regard to case).
+    /// Each frame sets the named properties of the target through the setters it exports to Java,
+    /// else its .NET properties (Java's camelCase names matched without regard to case).
     /// </summary>
     public sealed class ObjectAnimator : ValueAnimator
     {
         private PropertyValuesHolder[] _holders;
+        private float[] _starts;
 
         private ObjectAnimator(Java.Lang.Object target, params PropertyValuesHolder[] holders)
         {
@@ -46,23 +47,43 @@ namespace Android.Animation
             return this;
         }
 
+        public override void Start()
+        {
+            _starts = null;
+            base.Start();
+        }
+
+        /// <summary>
+        /// A property given one value moves from where it stood at the animation's first frame.
+        /// </summary>
         internal override void AnimateValue(float fraction)
         {
-            foreach (var holder in _holders)
+            _starts ??= Array.ConvertAll(_holders, h => h.Values.Length == 1 ? Get(h.PropertyName) : h.Values[0]);
+            for (var i = 0; i < _holders.Length; i++)
             {
-                var start = holder.Values.Length == 1 ? Get(holder.PropertyName) : holder.Values[0];
-                var values = holder.Values.Length == 1 ? new[] { start, holder.Values[0] } : holder.Values;
-                Set(holder.PropertyName, Evaluate(values, fraction));
+                var values = _holders[i].Values.Length == 1 ? new[] { _starts[i], _holders[i].Values[0] } : _holders[i].Values;
+                Set(_holders[i].PropertyName, Evaluate(values, fraction));
             }
         }
 
         private PropertyInfo Property(string name) =>
             Target?.GetType().GetProperties().FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase) && p.CanWrite);
 
-        private float Get(string name) => Convert.ToSingle(Property(name)?.GetValue(Target) ?? 0f);
+        /// <summary>
+        /// The getter or setter the target exports to Java (getName, setName), as Java's animator calls them.
+        /// </summary>
+        private MethodInfo Exported(string prefix, string name) =>
+            Target?.GetType().GetMethods().FirstOrDefault(m => string.Equals(m.Name, prefix + name, StringComparison.OrdinalIgnoreCase) && m.IsDefined(typeof(Java.Interop.ExportAttribute)));
+
+        private float Get(string name) => Convert.ToSingle((Exported("get", name) is MethodInfo getter ? getter.Invoke(Target, null) : Property(name)?.GetValue(Target)) ?? 0f);
 
         private void Set(string name, float value)
         {
+            if (Exported("set", name) is MethodInfo setter)
+            {
+                setter.Invoke(Target, new object[] { value });
+                return;
+            }
             var property = Property(name);
             property?.SetValue(Target, Convert.ChangeType(value, property.PropertyType));
         }

@@ -1,0 +1,103 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Views;
+using Android.Widget;
+using BLE.HI.BaseTypes;
+using Gandalf.Droid;
+using Gandalf.Droid.Shared.ViewControls.GainControl;
+using Gandalf.Droid.Shared.ViewControls.SliderControl;
+using Gandalf.Droid.Shared.ViewControls.TSG;
+using Gandalf.Tests.App;
+using Model;
+using Xunit;
+
+namespace Gandalf.Tests.Jobs
+{
+    /// <summary>
+    /// The programs' overview and editor, and the fine tuning screen (sound enhancer, bass,
+    /// middle and treble, tinnitus sound generator) on a pair of instruments: what is changed
+    /// there is kept by both instruments.
+    /// </summary>
+    [Collection(AppCollection.Name)]
+    public class ProgramsAndSoundTests
+    {
+        [Fact]
+        public async Task AProgramRenamedInTheOverviewIsKeptByTheInstrumentsAndShownInTheCarousel()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            paired.Phone.Touch(paired.Main.FindViewById(Resource.Id.HomeDragButton));
+            await paired.Phone.Tap("Edit");
+            var grid = await paired.View<View>(Resource.Id.programOverview_section_grid);
+            paired.Phone.Click(Droid.Phone.Views(grid).OfType<TextView>().First(t => t.Text == "Restaurant"));
+
+            var name = await paired.Phone.WaitFor(() => paired.Phone.Host.TopActivity.FindViewById<EditText>(Resource.Id.nameEditText));
+            paired.Phone.Host.RunOnMainSync(() => name.Text = "Jazz club");
+            await paired.Phone.Tap("Save");
+
+            await PairedPhone.Until(() => paired.Pair.Left.ProgramName(2) == "Jazz club" && paired.Pair.Right.ProgramName(2) == "Jazz club");
+            var carousel = await paired.View<View>(Resource.Id.HomeTopCarouselLayout);
+            await paired.Phone.WaitFor(() => Droid.Phone.Views(carousel).OfType<TextView>().FirstOrDefault(t => t.Text == "Jazz club"));
+        }
+
+        [Fact]
+        public async Task TheNoiseReductionAndTheBassSetOnTheFineTuningScreenReachBothInstruments()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            await paired.Phone.Tap("Fine tune");
+            var sliders = await paired.Phone.WaitFor(() => paired.Phone.Host.TopActivity.FindViewById(Resource.Id.ghc_sliderContainer));
+            var noise = Droid.Phone.Views(sliders).OfType<SliderControl>().First();
+            var bass = Droid.Phone.Views(paired.Phone.Host.TopActivity.Window.DecorView).OfType<GainSliderControl>().First();
+            await PairedPhone.Until(() => noise.Enabled && noise.Width > 0);
+
+            paired.Touch(noise, 1f);
+            paired.Phone.Host.RunOnMainSync(() =>
+            {
+                bass.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, bass.Width / 2f, 0, 0));
+                bass.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, bass.Width / 2f, 0, 0));
+            });
+
+            var strong = CommandId("Pnr.Mode", "Strong");
+            await PairedPhone.Until(() => paired.Pair.Left.StandardFeatures(1).Contains(strong) && paired.Pair.Right.StandardFeatures(1).Contains(strong));
+            await PairedPhone.Until(() => new[] { paired.Pair.Left, paired.Pair.Right }.All(i => GainDataUtility.CreateGainInfoFromGainDataP6(i.GainData(1)).ToModel().Bass < 0));
+            await BackToMainScreen(paired);
+        }
+
+        [Fact]
+        public async Task TheTinnitusProgramsWhiteNoiseModulationTurnedOffReachesBothInstruments()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            paired.Pair.Left.SelectProgram(3);
+            await paired.Phone.Shown("Tinnitus");
+            await paired.Phone.Tap("Fine tune");
+            await paired.Phone.Tap("Tinnitus manager");
+            var off = await paired.Phone.WaitFor(() => Droid.Phone.Views(paired.Phone.Host.TopActivity.Window.DecorView).OfType<TSGAmplitudeButton>().FirstOrDefault(b => b.Enabled));
+
+            paired.Phone.Click(off);
+
+            var modulationOff = CommandId("Tsg.AmplitudeModulationAttenuation", "Off");
+            await PairedPhone.Until(() => paired.Pair.Left.StandardFeatures(3).Contains(modulationOff) && paired.Pair.Right.StandardFeatures(3).Contains(modulationOff));
+            await BackToMainScreen(paired);
+        }
+
+        /// <summary>
+        /// Leaves the fine tuning screen (the main screen that comes back would otherwise resume
+        /// after the app has ended).
+        /// </summary>
+        private static Task BackToMainScreen(PairedPhone paired)
+        {
+            paired.Phone.Host.SendKeyDownUpSync(Keycode.Back);
+            return paired.Phone.WaitFor(() => paired.Phone.Host.TopActivity as MainActivity);
+        }
+
+        /// <summary>
+        /// The command id of a feature's value in the app's feature table of the instruments' platform.
+        /// </summary>
+        private static byte CommandId(string feature, string value)
+        {
+            var table = new FeatureDatabaseSession();
+            table.PerformQueryForPlatform(ProductInformationPlatform.Palpatine6, ProductInformationFormFactor.RIE, new List<uint> { 0 });
+            return table.GetFeatureValueCommandIdForFeatureName(ProductInformationPlatform.Palpatine6, feature, value, 0);
+        }
+    }
+}
