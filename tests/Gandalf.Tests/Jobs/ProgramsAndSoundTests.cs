@@ -60,7 +60,6 @@ namespace Gandalf.Tests.Jobs
             var strong = CommandId("Pnr.Mode", "Strong");
             await PairedPhone.Until(() => paired.Pair.Left.StandardFeatures(1).Contains(strong) && paired.Pair.Right.StandardFeatures(1).Contains(strong));
             await PairedPhone.Until(() => new[] { paired.Pair.Left, paired.Pair.Right }.All(i => GainDataUtility.CreateGainInfoFromGainDataP6(i.GainData(1)).ToModel().Bass < 0));
-            await BackToMainScreen(paired);
         }
 
         [Fact]
@@ -77,17 +76,6 @@ namespace Gandalf.Tests.Jobs
 
             var modulationOff = CommandId("Tsg.AmplitudeModulationAttenuation", "Off");
             await PairedPhone.Until(() => paired.Pair.Left.StandardFeatures(3).Contains(modulationOff) && paired.Pair.Right.StandardFeatures(3).Contains(modulationOff));
-            await BackToMainScreen(paired);
-        }
-
-        /// <summary>
-        /// Leaves the fine tuning screen (the main screen that comes back would otherwise resume
-        /// after the app has ended).
-        /// </summary>
-        private static Task BackToMainScreen(PairedPhone paired)
-        {
-            paired.Phone.Host.SendKeyDownUpSync(Keycode.Back);
-            return paired.Phone.WaitFor(() => paired.Phone.Host.TopActivity as MainActivity);
         }
 
         /// <summary>

@@ -146,11 +146,10 @@ namespace Android.App
         {
             RunOnMainSync(() =>
             {
-                foreach (var activity in Activities.AsEnumerable().Reverse())
-                {
-                    activity.Finish();
-                    Remove(activity);
-                }
+                // All finish at once: none beneath the top comes back to the front as the app ends.
+                var activities = Activities.AsEnumerable().Reverse().ToList();
+                activities.ForEach(a => a.Finish());
+                activities.ForEach(Remove);
 
                 Dialog.DismissAll();
             });
