@@ -66,12 +66,14 @@ namespace HearingInstruments
                 ["Fitted programs"] = new byte[] { 0xF0, 0, 0, 0 },
                 ["Available programs"] = new byte[] { 0xF0, 0, 0, 0 },
                 ["Available programs version"] = BitConverter.GetBytes(1),
+                ["Program environment IDs"] = new uint[] { 0, 15, 0, 0, 0, 0, 0 }.SelectMany(BitConverter.GetBytes).ToArray(),
                 ["Attenuation defaults"] = new byte[] { 170, 170 },
                 [Settings.BatteryLevel] = new byte[] { 8 },
                 ["HI state"] = new byte[] { 0x80 },
                 ["Device options"] = new byte[] { 0xC0, 0 },
                 ["Product ID"] = Text("BeRIE45DW"),
                 ["Family name"] = Text("Be"),
+                [ReceiverDetection] = ReceiverDetectionData(left, FittedReceiver),
                 // Sound enhancer (noise, speech focus's beam width and band split, wind) in the first three
                 // programs with adaptive directionality, the third with the tinnitus sound generator too
                 // (nature sound off, so white noise with amplitude modulation, and its high and low pass),
