@@ -11,8 +11,9 @@ namespace HearingInstruments
     /// Some follow the programs: the program name and category are those of the program the
     /// name selector points at, the microphone and stream attenuations are <c>[program,
     /// attenuation]</c> of the current program (a write sets the named program's), and a change of
-    /// program changes them too. The standard features and the gain data are those of the current
-    /// program, kept in its part of all programs' standard features and gain data.
+    /// program changes them too; a challenge written to the cloud login is answered there. The
+    /// standard features and the gain data are those of the current program, kept in its part
+    /// of all programs' standard features and gain data.
     /// </summary>
     internal sealed class Settings
     {
@@ -25,6 +26,7 @@ namespace HearingInstruments
         public const string BatteryLevel = "Battery level";
         public const string ActivityLog = "Activity data log";
         public const string HistoryRecord = "Device history record";
+        public const string CloudLogin = "Cloud login";
         public const string AllStandardFeatures = "All standard features";
         public const string AllGainData = "All gain data";
 
@@ -132,6 +134,11 @@ namespace HearingInstruments
                     // with the fitting, then the fitting, product and programs it is of.
                     var fitting = this["Last fitted ID"].Data.Concat(this["Product ID"].Data.Concat(new byte[20]).Take(20)).Concat(this["Fitted programs"].Data).Concat(this["Available programs version"].Data).ToArray();
                     data = new byte[] { 1 }.Concat(System.Security.Cryptography.SHA256.HashData(data.Concat(fitting).ToArray())).Concat(fitting).ToArray();
+                    break;
+                case CloudLogin:
+                    // The answer to the cloud's challenge written here: a status byte (0, done)
+                    // and the challenge's SHA-256 digest, which the cloud stand-in takes unchecked.
+                    data = new byte[] { 0 }.Concat(System.Security.Cryptography.SHA256.HashData(data)).ToArray();
                     break;
                 default:
                     if (ProgramParts.TryGetValue(value.Name, out var part) && data.Length == Part(part.All, part.Size).Length)
