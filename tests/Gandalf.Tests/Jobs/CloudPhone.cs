@@ -143,7 +143,7 @@ namespace Gandalf.Tests.Jobs
         {
             var pair = HearingInstruments.InstrumentPair.Attach();
             var hiids = new[] { HIID(pair.Left), HIID(pair.Right) };
-            var patient = new { PatientID = "patient-1", HIIDs = hiids, ConsentID = "1", Status = "Approved", ExpirationDate = DateTimeOffset.UtcNow.AddYears(1) };
+            var patient = new { PatientID = "patient-1", HIIDs = hiids, ConsentID = "1", Status = "Approved", OptionalConsents = "analytics=True", ExpirationDate = DateTimeOffset.UtcNow.AddYears(1) };
             var phone = await AtMainScreen(pair, JsonConvert.SerializeObject(new { Patients = new { patient_1 = patient } }).Replace("patient_1", "patient-1"), published: published);
             try
             {
