@@ -17,7 +17,7 @@ namespace HearingInstruments
         /// </summary>
         public byte[] StandardFeatures(int program)
         {
-            lock (_sync) return _settings.Part(Settings.AllStandardFeatures, 8, program - 1).ToArray();
+            lock (_sync) return _settings.Part("Standard features", program - 1).ToArray();
         }
 
         /// <summary>
@@ -25,7 +25,7 @@ namespace HearingInstruments
         /// </summary>
         public byte[] GainData(int program)
         {
-            lock (_sync) return _settings.Part(Settings.AllGainData, 12, program - 1).ToArray();
+            lock (_sync) return _settings.Part("Gain data", program - 1).ToArray();
         }
     }
 }

@@ -91,7 +91,7 @@ namespace HearingInstruments
                 case ProgramCategory:
                     return new[] { _categories[_selector] };
                 default:
-                    return ProgramParts.TryGetValue(value.Name, out var part) ? Part(part.All, part.Size).ToArray() : value.Data;
+                    return ProgramParts.ContainsKey(value.Name) ? Part(value.Name).ToArray() : value.Data;
             }
         }
 
@@ -123,8 +123,7 @@ namespace HearingInstruments
                     {
                         return Enumerable.Empty<Value>();
                     }
-                    _worn[_program] += DateTime.UtcNow - _since;
-                    _since = DateTime.UtcNow;
+                    Worn();
                     var minutes = new[] { Math.Max(1, (DateTime.UtcNow - _on).TotalMinutes) }.Concat(_worn.Select(w => w.TotalMinutes));
                     var log = minutes.SelectMany(m => BitConverter.GetBytes((ushort)Math.Min(ushort.MaxValue, m))).ToArray();
                     data = BitConverter.GetBytes((ushort)log.Length).Concat(log).ToArray();
@@ -141,9 +140,9 @@ namespace HearingInstruments
                     data = new byte[] { 0 }.Concat(System.Security.Cryptography.SHA256.HashData(data)).ToArray();
                     break;
                 default:
-                    if (ProgramParts.TryGetValue(value.Name, out var part) && data.Length == Part(part.All, part.Size).Length)
+                    if (ProgramParts.ContainsKey(value.Name) && data.Length == Part(value.Name).Length)
                     {
-                        data.CopyTo(Part(part.All, part.Size));
+                        data.CopyTo(Part(value.Name));
                     }
                     break;
             }
@@ -153,8 +152,7 @@ namespace HearingInstruments
 
         public IEnumerable<Value> SelectProgram(byte program)
         {
-            _worn[_program] += DateTime.UtcNow - _since;
-            _since = DateTime.UtcNow;
+            Worn();
             _program = (byte)(program % Programs);
             return new[] { this[CurrentProgram], this[MicrophoneAttenuation], this[StreamAttenuation] };
         }
@@ -165,13 +163,24 @@ namespace HearingInstruments
         public string Name(int program) => _names[program - 1];
 
         /// <summary>
-        /// The program's part of all programs' value; empty for a program it holds none for.
+        /// A program's value of that name (the current program's unless one is given), its part of
+        /// all programs' value; empty for a program it holds none for.
         /// </summary>
-        public Span<byte> Part(string all, int size, int program = -1)
+        public Span<byte> Part(string name, int program = -1)
         {
+            var (all, size) = ProgramParts[name];
             var data = this[all].Data;
             var start = (program < 0 ? _program : program) * size;
             return start + size <= data.Length ? data.AsSpan(start, size) : Span<byte>.Empty;
+        }
+
+        /// <summary>
+        /// The time since the last program change counts as worn in the current program.
+        /// </summary>
+        private void Worn()
+        {
+            _worn[_program] += DateTime.UtcNow - _since;
+            _since = DateTime.UtcNow;
         }
 
         private void Attenuate(byte[] programs, byte[] data)

@@ -45,6 +45,7 @@ namespace Gandalf.Tests.Droid
             Application.StartActivity(new Intent(Application, typeof(SplashScreen)).AddFlags(ActivityFlags.NewTask));
             Host.RunOnMainSync(NewDemoModeHelper);
             Host.RunOnMainSync(NewRosCaches);
+            NewRosPages();
             // The cloud's availability keeps the settings (analytics allowed, the last consent)
             // of the start that first used it: it keeps this start's.
             typeof(global::Cloud.CloudAvailabilityInfo).GetField("_persistenceManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
@@ -72,6 +73,25 @@ namespace Gandalf.Tests.Droid
                 var system = MvvmCross.Platform.Mvx.Resolve<global::Model.IHearingModel>().LiveHearingSystem;
                 system.HearingSystemConfigurationChanged += (global::Model.HearingSystemConfigurationChanged)type.GetMethod("LiveHearingSystem_HearingSystemConfigurationChanged", flags).CreateDelegate(typeof(global::Model.HearingSystemConfigurationChanged));
                 system.HearingSystemFittingChanged += (global::Model.HearingSystemFittingChanged)type.GetMethod("LiveHearingSystem_HearingSystemFittingChanged", flags).CreateDelegate(typeof(global::Model.HearingSystemFittingChanged));
+            }
+        }
+
+        /// <summary>
+        /// The remote services' pages took the process's cloud manager once per page type (when
+        /// an earlier start in this process first showed one): they take this start's.
+        /// </summary>
+        private static void NewRosPages()
+        {
+            var cloudManager = MvvmCross.Platform.Mvx.Resolve<global::Cloud.ICloudManager>();
+            foreach (var page in typeof(Gandalf.App).Assembly.GetTypes().Select(t => t.BaseType).Where(t => t != null && t.IsConstructedGenericType && !t.ContainsGenericParameters))
+            {
+                for (var type = page; type != null; type = type.BaseType)
+                {
+                    if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Gandalf.ROS.Common.ROSPageViewModel<,>))
+                    {
+                        type.GetProperty("CloudManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetSetMethod(true).Invoke(null, new object[] { cloudManager });
+                    }
+                }
             }
         }
 

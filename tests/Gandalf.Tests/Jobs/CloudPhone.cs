@@ -50,7 +50,6 @@ namespace Gandalf.Tests.Jobs
             try
             {
                 phone.Paired = await PairedPhone.AtMainScreen(phone.Configure, pair, entryFlowOnly);
-                NewStatics();
                 return phone;
             }
             catch
@@ -81,7 +80,6 @@ namespace Gandalf.Tests.Jobs
             var pair = Paired.Pair;
             Paired.Phone.Dispose();
             Paired = await PairedPhone.AtMainScreen(Configure, pair);
-            NewStatics();
         }
 
         /// <summary>
@@ -99,15 +97,15 @@ namespace Gandalf.Tests.Jobs
                 {
                     // The main screen's location request, the tour and the consent come in the
                     // order the app's start and the registration take.
-                    var next = await phone.Phone.WaitFor(() => phone.Phone.Host.PermissionRequest != null ? new Android.Widget.TextView(null) : phone.Find("No, thanks") ?? phone.Find("Start"));
-                    if (phone.Phone.Host.PermissionRequest != null)
+                    var next = await phone.Phone.WaitFor(() => (object)phone.Phone.Host.PermissionRequest ?? phone.Find("No, thanks") ?? phone.Find("Start"));
+                    if (!(next is Android.Widget.TextView label))
                     {
                         phone.Phone.Host.AnswerPermissionRequest(true);
                         continue;
                     }
 
-                    await phone.Phone.Tap(next.Text);
-                    if (next.Text == "Start")
+                    await phone.Phone.Tap(label.Text);
+                    if (label.Text == "Start")
                     {
                         await phone.Phone.Tap("Next");
                         await phone.Phone.Tap("Agree");
@@ -144,7 +142,7 @@ namespace Gandalf.Tests.Jobs
             var pair = HearingInstruments.InstrumentPair.Attach();
             var hiids = new[] { HIID(pair.Left), HIID(pair.Right) };
             var patient = new { PatientID = "patient-1", HIIDs = hiids, ConsentID = "1", Status = "Approved", OptionalConsents = "analytics=True", ExpirationDate = DateTimeOffset.UtcNow.AddYears(1) };
-            var phone = await AtMainScreen(pair, JsonConvert.SerializeObject(new { Patients = new { patient_1 = patient } }).Replace("patient_1", "patient-1"), published: published);
+            var phone = await AtMainScreen(pair, JsonConvert.SerializeObject(new { Patients = new System.Collections.Generic.Dictionary<string, object> { ["patient-1"] = patient } }), published: published);
             try
             {
                 await phone.Phone.WaitFor(() => phone.CloudManager.Consent.CloudAvailability.IsRosAvailable == true && !string.IsNullOrEmpty(phone.CloudManager.MobileDeviceId) ? phone : null);
@@ -162,25 +160,6 @@ namespace Gandalf.Tests.Jobs
         {
             var address = instrument.Address.Split(':');
             return Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes($"HIID12{Convert.ToInt32(address[4], 16):D6}{address[5]}").Concat(new byte[6]).ToArray());
-        }
-
-        /// <summary>
-        /// A new process: the remote services' pages took an earlier start's cloud manager once
-        /// per process (per page type); they take this start's.
-        /// </summary>
-        private static void NewStatics()
-        {
-            var cloudManager = Mvx.Resolve<global::Cloud.ICloudManager>();
-            foreach (var page in typeof(Gandalf.App).Assembly.GetTypes().Select(t => t.BaseType).Where(t => t != null && t.IsConstructedGenericType && !t.ContainsGenericParameters))
-            {
-                for (var type = page; type != null; type = type.BaseType)
-                {
-                    if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Gandalf.ROS.Common.ROSPageViewModel<,>))
-                    {
-                        type.GetProperty("CloudManager", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetSetMethod(true).Invoke(null, new object[] { cloudManager });
-                    }
-                }
-            }
         }
 
         /// <summary>
