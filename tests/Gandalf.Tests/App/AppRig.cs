@@ -15,7 +15,7 @@ using Gandalf.Tests.Model;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Core.Views;
 using MvvmCross.Platform;
-using MvvmCross.Platform.Core;
+using MvvmCross.Droid.Views;
 using MvvmCross.Platform.IoC;
 using Persistence;
 using Xunit;
@@ -25,9 +25,9 @@ namespace Gandalf.Tests.App
     /// <summary>
     /// The app's own start (App.Initialize) after the Android app's Setup has registered the
     /// platform's services (pairing, network, calls, VoIP, permissions, notifications, location,
-    /// ...), with a temporary folder for files, the screens kept by Screens in place of the
-    /// Android presenter and view dispatcher (which need activities the host brings up; their
-    /// choices are tested in Droid/DroidPresenterTests), and no what's-new pages.
+    /// ...), with a temporary folder for files, the Android view dispatcher over Screens in place
+    /// of the Android presenter (which needs activities the host brings up; its choices are
+    /// tested in Droid/DroidPresenterTests), and no what's-new pages.
     /// </summary>
     internal sealed class AppRig
     {
@@ -44,6 +44,7 @@ namespace Gandalf.Tests.App
             new PlatformServices(Application.Context).Initialize();
             Both<IFileSystemAdapter>(new Folder(Directory.CreateTempSubdirectory().FullName));
             Mvx.RegisterSingleton<IGNPresenter>(Screens);
+            Mvx.RegisterSingleton<IMvxViewDispatcher>(new global::Gandalf.Droid.Cross.DroidViewDispatcher(Screens));
             Mvx.RegisterSingleton<INotificationPermissionManager>(() => NotificationPermissions = Mvx.IocConstruct<CountingNotificationPermissions>());
             var whatsNew = Fake<IWhatsNewRepository>.Create();
             whatsNew.Fake.Returns["Get"] = new WhatsNewData();
@@ -58,8 +59,6 @@ namespace Gandalf.Tests.App
             Mvx.RegisterSingleton(instance);
             Singleton.SetSingleton(instance);
         }
-
-        private static void Host<T>() where T : class => Both(Fake<T>.Create().Object);
 
         /// <summary>
         /// The Android app's Setup, as far as it registers the platform's services.
@@ -96,28 +95,19 @@ namespace Gandalf.Tests.App
     }
 
     /// <summary>
-    /// The screen, as the Android app's presenter and view dispatcher keep it: each requested view
-    /// model goes on top (an instance of its type, not built) and a close takes it off.
+    /// The screen, as the Android app's presenter keeps it: each requested view model goes on top
+    /// (an instance of its type, not built) and a close takes it off.
     /// </summary>
-    internal sealed class Screens : MvxMainThreadDispatcher, IMvxViewDispatcher, IGNViewDispatcher, IGNPresenter
+    internal sealed class Screens : IMvxAndroidViewPresenter, IGNPresenter
     {
         private readonly List<IMvxViewModel> _stack = new List<IMvxViewModel>();
 
         public List<string> Shown { get; } = new List<string>();
         public IMvxViewModel CurrentShownViewModel { get { lock (_stack) return _stack.LastOrDefault(); } }
 
-        public event EventHandler<ViewModelEventArgs> ShowViewModelCalled;
-        public event EventHandler<ViewModelEventArgs> CloseCalled;
-        public event EventHandler<ViewModelEventArgs> RefreshViewModelCalled;
         public event EventHandler<ViewShowingEventArgs> OnViewShowing;
 
-        public override bool RequestMainThreadAction(Action action, bool maskExceptions = true)
-        {
-            action();
-            return true;
-        }
-
-        public bool ShowViewModel(MvxViewModelRequest request)
+        public void Show(MvxViewModelRequest request)
         {
             var viewModel = (IMvxViewModel)RuntimeHelpers.GetUninitializedObject(request.ViewModelType);
             lock (_stack)
@@ -125,19 +115,25 @@ namespace Gandalf.Tests.App
                 _stack.Add(viewModel);
                 Shown.Add(request.ViewModelType.Name);
             }
-            ShowViewModelCalled?.Invoke(this, new ViewModelEventArgs(viewModel));
-            return true;
+            OnViewShowing?.Invoke(this, new ViewShowingEventArgs(viewModel));
         }
 
+        /// <summary>
+        /// The user closes the screen: its view model is closed through the view dispatcher.
+        /// </summary>
         public void Close(string name)
         {
             IMvxViewModel viewModel;
-            lock (_stack)
+            lock (_stack) viewModel = _stack.Last(v => v.GetType().Name == name);
+            Mvx.Resolve<IMvxViewDispatcher>().ChangePresentation(new MvxClosePresentationHint(viewModel));
+        }
+
+        public void ChangePresentation(MvxPresentationHint hint)
+        {
+            if (hint is MvxClosePresentationHint close)
             {
-                viewModel = _stack.Last(v => v.GetType().Name == name);
-                _stack.Remove(viewModel);
+                lock (_stack) _stack.Remove(close.ViewModelToClose);
             }
-            CloseCalled?.Invoke(this, new ViewModelEventArgs(viewModel));
         }
 
         /// <summary>
@@ -156,9 +152,5 @@ namespace Gandalf.Tests.App
         {
             lock (_stack) return Shown.Count(n => n == name);
         }
-
-        public bool ChangePresentation(MvxPresentationHint hint) => true;
-        public void OnDroidBackPressed(IMvxViewModel viewModel, Type viewModelType = null) { }
-        public void OnDroidNextPressed(IMvxViewModel viewModel, Type viewModelType = null) { }
     }
 }
