@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
@@ -78,6 +80,29 @@ namespace Gandalf.Tests.Droid
             Assert.True(intent.Flags.HasFlag(ActivityFlags.ClearTop));
             var page = Mvx.Resolve<IMvxNavigationSerializer>().Serializer.DeserializeObject<MvxViewModelRequest>(intent.GetStringExtra("MvxLaunchData"));
             Assert.Equal(typeof(EntryFlowPrepareViewModel), page.ViewModelType);
+        }
+
+        [Fact]
+        public void AnotherEntryFlowPageStartsTheEntryFlowActivityWithThePagesParameters()
+        {
+            _views.Add(typeof(EntryFlowViewModel), typeof(EntryFlowFragmentActivity));
+            _views.Add(typeof(EntryFlowRebootViewModel), typeof(EntryFlowRebootFragment));
+
+            _presenter.Show(new MvxViewModelRequest(typeof(EntryFlowRebootViewModel), new MvxBundle(new Dictionary<string, string> { ["side"] = "left" }), null));
+
+            var activity = Mvx.Resolve<IMvxNavigationSerializer>().Serializer.DeserializeObject<MvxViewModelRequest>(Started.Last().GetStringExtra("MvxLaunchData"));
+            Assert.Equal(typeof(EntryFlowViewModel), activity.ViewModelType);
+            Assert.Equal("left", activity.ParameterValues["side"]);
+        }
+
+        [Fact]
+        public void ClosingAnEntryFlowPageFinishesItsActivity()
+        {
+            _views.Add(typeof(EntryFlowRebootViewModel), typeof(EntryFlowRebootFragment));
+
+            _presenter.Close((EntryFlowRebootViewModel)RuntimeHelpers.GetUninitializedObject(typeof(EntryFlowRebootViewModel)));
+
+            Assert.True(_top.IsFinishing);
         }
 
         [Fact]
