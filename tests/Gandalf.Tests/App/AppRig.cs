@@ -23,6 +23,15 @@ using Xunit;
 namespace Gandalf.Tests.App
 {
     /// <summary>
+    /// The app's container and the Singleton registry are process-wide, so these tests run alone.
+    /// </summary>
+    [CollectionDefinition(Name, DisableParallelization = true)]
+    public class AppCollection
+    {
+        public const string Name = "App";
+    }
+
+    /// <summary>
     /// The app's own start (App.Initialize) after the Android app's Setup has registered the
     /// platform's services (pairing, network, calls, VoIP, permissions, notifications, location,
     /// ...), with a temporary folder for files, the screens kept by Screens in place of the

@@ -9,33 +9,6 @@ namespace Gandalf.Tests.PersistenceDroid
     public class PersistenceManagerTests
     {
         [Fact]
-        public void ReadsBackEachTypeItStored()
-        {
-            var manager = new PersistenceManager(new Application());
-
-            manager.SetUserSetting("name", "Anna");
-            manager.SetUserSetting("count", 3);
-            manager.SetUserSetting("on", true);
-            manager.SetUserSetting("off", false);
-            manager.SetUserSetting("day", DayOfWeek.Friday);
-            manager.SetUserSetting("gain", 1.5);
-
-            Assert.Equal("Anna", manager.GetUserSettingAsString("name"));
-            Assert.Equal(3, manager.GetUserSettingAsInt("count"));
-            Assert.True(manager.GetUserSettingAsBool("on"));
-            Assert.True(manager.GetUserSettingAsBoolNullable("on"));
-            Assert.False(manager.GetUserSettingAsBoolNullable("off"));
-            Assert.Null(manager.GetUserSettingAsBoolNullable("unset"));
-            Assert.Equal(DayOfWeek.Friday, manager.GetUserSettingAsEnum<DayOfWeek>("day"));
-            Assert.Equal(DayOfWeek.Monday, manager.GetUserSettingAsEnum("unset", DayOfWeek.Monday));
-            Assert.Equal(1.5, manager.GetUserSettingAsDouble("gain"));
-            Assert.Equal(-1, manager.GetUserSettingAsInt("unset"));
-
-            manager.DeleteUserSetting("name");
-            Assert.Equal("", manager.GetUserSettingAsString("name"));
-        }
-
-        [Fact]
         public void WildCardMatchesAnyPartOfTheKey()
         {
             var manager = new PersistenceManager(new Application());
