@@ -1,11 +1,8 @@
 using System.Linq;
 using System.Threading.Tasks;
-using Common;
 using Gandalf.Favorites;
 using Gandalf.Tests.App;
 using Gandalf.Tests.Droid;
-using HearingInstruments;
-using Model;
 using MvvmCross.Platform;
 using Xunit;
 
@@ -21,39 +18,30 @@ namespace Gandalf.Tests.Jobs
         [Fact]
         public async Task AFavoriteSavedWithItsLocationIsSelectedAgainOnComingBackThere()
         {
-            var pair = InstrumentPair.Attach();
-            using var phone = new Phone();
-            try
-            {
-                var main = await phone.ToMainScreen();
-                await phone.Tap("No, thanks");
-                Location(55.6761, 12.5683);
-                phone.Touch(main.FindViewById(Gandalf.Droid.Resource.Id.HomeDragButton));
-                await phone.Tap("Add");
-                await phone.Shown("Add location");
-                phone.Touch(phone.Host.TopActivity.FindViewById(Gandalf.Droid.Resource.Id.locationSwitch));
-                await phone.Tap("OK");
-                await phone.Tap("Save");
+            using var paired = await PairedPhone.AtMainScreen();
+            var (phone, pair) = (paired.Phone, paired.Pair);
+            await phone.Tap("No, thanks");
+            Location(55.6761, 12.5683);
+            phone.Touch(paired.Main.FindViewById(Gandalf.Droid.Resource.Id.HomeDragButton));
+            await phone.Tap("Add");
+            await phone.Shown("Add location");
+            phone.Touch(phone.Host.TopActivity.FindViewById(Gandalf.Droid.Resource.Id.locationSwitch));
+            await phone.Tap("OK");
+            await phone.Tap("Save");
 
-                var favorites = Mvx.GetSingleton<FavoriteManager>();
-                var favorite = await phone.WaitFor(() => favorites.Favorites.SingleOrDefault());
-                Assert.Equal((55.6761, 12.5683), (favorite.Latitude, favorite.Longitude));
-                Assert.True(Plugin.Geofence.CrossGeofence.Current.Regions.ContainsKey(favorite.Id.ToString()));
+            var favorites = Mvx.GetSingleton<FavoriteManager>();
+            var favorite = await phone.WaitFor(() => favorites.Favorites.SingleOrDefault());
+            Assert.Equal((55.6761, 12.5683), (favorite.Latitude, favorite.Longitude));
+            Assert.True(Plugin.Geofence.CrossGeofence.Current.Regions.ContainsKey(favorite.Id.ToString()));
 
-                // The wearer steps to the second program on the instrument, walks away and back.
-                pair.Left.SelectProgram(2);
-                await phone.WaitFor(() => favorites.Favorites.Single().IsSelected ? null : favorites);
-                Location(55.70, 12.60);
-                Location(55.6761, 12.5683);
+            // The wearer steps to the second program on the instrument, walks away and back.
+            pair.Left.SelectProgram(2);
+            await phone.WaitFor(() => favorites.Favorites.Single().IsSelected ? null : favorites);
+            Location(55.70, 12.60);
+            Location(55.6761, 12.5683);
 
-                await phone.WaitFor(() => favorites.Favorites.Single().IsSelected ? favorites : null);
-                await phone.WaitFor(() => pair.Left.Program == favorite.ProgramIndex + 1 ? pair : null);
-            }
-            finally
-            {
-                await (await Singleton.Get<IConnectionManager>()).DisconnectAsync();
-                pair.Detach();
-            }
+            await phone.WaitFor(() => favorites.Favorites.Single().IsSelected ? favorites : null);
+            await phone.WaitFor(() => pair.Left.Program == favorite.ProgramIndex + 1 ? pair : null);
         }
 
         /// <summary>

@@ -1,11 +1,8 @@
 using System.Linq;
 using System.Threading.Tasks;
-using Common;
 using Gandalf.Droid.Areas.Personal.Finder;
 using Gandalf.Tests.App;
 using Gandalf.Tests.Droid;
-using HearingInstruments;
-using Model;
 using Xunit;
 
 namespace Gandalf.Tests.Jobs
@@ -19,25 +16,16 @@ namespace Gandalf.Tests.Jobs
         [Fact]
         public async Task TheFinderShowsTheSignalOfEachConnectedInstrument()
         {
-            var pair = InstrumentPair.Attach();
-            using var phone = new Phone();
-            try
-            {
-                await phone.ToMainScreen();
-                await phone.Tap("No, thanks");
-                await phone.Tap("My hearing");
-                await phone.Tap("Find my hearing aids");
-                var finder = await phone.WaitFor(() => phone.Host.TopActivity as FinderActivity);
-                await phone.Tap("OK");
+            using var paired = await PairedPhone.AtMainScreen();
+            var phone = paired.Phone;
+            await phone.Tap("No, thanks");
+            await phone.Tap("My hearing");
+            await phone.Tap("Find my hearing aids");
+            var finder = await phone.WaitFor(() => phone.Host.TopActivity as FinderActivity);
+            await phone.Tap("OK");
 
-                // The instruments' signal, read over the Bluetooth link, fills both bars.
-                await phone.WaitFor(() => Phone.Views(finder.Window.DecorView).OfType<FinderProgress>().Count(p => p.ProgressBarValue > 0) == 2 ? finder : null);
-            }
-            finally
-            {
-                await (await Singleton.Get<IConnectionManager>()).DisconnectAsync();
-                pair.Detach();
-            }
+            // The instruments' signal, read over the Bluetooth link, fills both bars.
+            await phone.WaitFor(() => Phone.Views(finder.Window.DecorView).OfType<FinderProgress>().Count(p => p.ProgressBarValue > 0) == 2 ? finder : null);
         }
     }
 }
