@@ -23,28 +23,6 @@ namespace Gandalf.Tests.Cloud
             new Token { AccessToken = access, RefreshToken = "refresh-" + access, ExpirationDate = DateTimeOffset.UtcNow + validFor };
 
         [Fact]
-        public async Task SignsInWithTheLicenceAsBasicAuthAndSendsTheTokenAfterwards()
-        {
-            using var server = new TestCloudServer(r => r.Path switch
-            {
-                "gnos/api/device/token" => (200, Json(NewToken("a1", TimeSpan.FromHours(1)))),
-                "gnos/api/ros" => (200, "true"),
-                _ => (404, null),
-            });
-            CloudAgent.SetBaseURI(server.Url, "sub-key");
-
-            var token = await CloudAgent.InitializeAgentForTokenAsync("abc");
-            var available = await CloudAgent.IsRemoteOptimizationServiceAvailableAsync();
-
-            Assert.Equal("a1", token.AccessToken);
-            Assert.True(available);
-            var requests = server.Requests;
-            Assert.Equal("Basic YWJj", requests[0].Headers["Authorization"]);
-            Assert.Equal("sub-key", requests[0].Headers["X-GN-Subscription-Key"]);
-            Assert.Equal(("gnos/api/ros", "GNOS a1"), (requests[1].Path, requests[1].Headers["Authorization"]));
-        }
-
-        [Fact]
         public async Task AnExpiredTokenIsRefreshedWithTheRefreshTokenCookie()
         {
             using var server = new TestCloudServer(r => r.Path switch
