@@ -121,7 +121,7 @@ namespace Gandalf.Tests.Jobs
                     await phone.Phone.Tap(tour.Result.Text);
                 }
 
-                await phone.Phone.WaitFor(() => phone.CloudManager.Consent.CloudAvailability.IsRosAvailable == true && !string.IsNullOrEmpty(phone.CloudManager.MobileDeviceId) ? phone : null);
+                await phone.WhenRegistered();
                 return phone;
             }
             catch
@@ -145,7 +145,7 @@ namespace Gandalf.Tests.Jobs
             var phone = await AtMainScreen(pair, JsonConvert.SerializeObject(new { Patients = new System.Collections.Generic.Dictionary<string, object> { ["patient-1"] = patient } }), published: published);
             try
             {
-                await phone.Phone.WaitFor(() => phone.CloudManager.Consent.CloudAvailability.IsRosAvailable == true && !string.IsNullOrEmpty(phone.CloudManager.MobileDeviceId) ? phone : null);
+                await phone.WhenRegistered();
                 return phone;
             }
             catch
@@ -154,6 +154,10 @@ namespace Gandalf.Tests.Jobs
                 throw;
             }
         }
+
+        /// <summary>Once the phone is registered and the cloud services are available.</summary>
+        private Task<CloudPhone> WhenRegistered() =>
+            Phone.WaitFor(() => CloudManager.Consent.CloudAvailability.IsRosAvailable == true && !string.IsNullOrEmpty(CloudManager.MobileDeviceId) ? this : null);
 
         /// <summary>The instrument's HIID as the app sends it (its serial, from its address).</summary>
         public static string HIID(HearingInstruments.Instrument instrument)
