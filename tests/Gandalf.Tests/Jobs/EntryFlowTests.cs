@@ -39,6 +39,16 @@ namespace Gandalf.Tests.Jobs
         }
 
         [Fact]
+        public async Task ThePermissionPageShowsWhyTheAppAsksForLocation()
+        {
+            using var phone = new Phone();
+            await phone.Tap(new Gandalf.Classes.StringsIds("ConsentPopupToolbarItemAgree").Text);
+
+            await phone.Shown(Resources.Strings.GCLocationPermissionBody);
+            Assert.IsType<EntryFlowFragmentActivity>(phone.Host.TopActivity);
+        }
+
+        [Fact]
         public async Task DenyingLocationKeepsTheFlowOnThePermissionPage()
         {
             using var phone = new Phone();

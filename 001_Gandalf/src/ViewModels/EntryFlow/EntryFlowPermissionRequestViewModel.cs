@@ -47,18 +47,6 @@ namespace Gandalf.ViewModels.EntryFlow
 
         private LabelViewModel _titleLabelModel;
 
-        public LabelViewModel DescribtionLabelModel
-        {
-            get { return _descriptionLabelViewModel; }
-            private set
-            {
-                _descriptionLabelViewModel = value;
-                RaisePropertyChanged(() => DescribtionLabelModel);
-            }
-        }
-
-        private LabelViewModel _descriptionLabelViewModel;
-
         public IconViewModel HiImage
         {
             get { return _hiImage; }
@@ -170,7 +158,7 @@ namespace Gandalf.ViewModels.EntryFlow
 
         private void ConfigureInitialUI()
         {
-            DescribtionLabelModel = new LabelViewModel
+            DescriptionLabelModel = new LabelViewModel
             {
                 Text = new StringsIds("GCLocationPermissionBody"),
                 FontStyle = SharedThemeManager.LightTheme.FontStyles.CaptionCentered
@@ -228,7 +216,7 @@ namespace Gandalf.ViewModels.EntryFlow
 
         private void ConfigureLocationServiceUI()
         {
-            DescribtionLabelModel = new LabelViewModel
+            DescriptionLabelModel = new LabelViewModel
             {
                 Text = new StringsIds("GCgpsPermissionBody"),
                 FontStyle = SharedThemeManager.LightTheme.FontStyles.CaptionCentered
@@ -247,7 +235,7 @@ namespace Gandalf.ViewModels.EntryFlow
 
         private void ConfigureBluetoothEnableUI()
         {
-            DescribtionLabelModel = new LabelViewModel
+            DescriptionLabelModel = new LabelViewModel
             {
                 Text = new StringsIds("GCbluetoothPermissionBody"),
                 FontStyle = SharedThemeManager.LightTheme.FontStyles.CaptionCentered
