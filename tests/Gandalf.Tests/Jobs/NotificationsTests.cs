@@ -12,7 +12,8 @@ using Xunit;
 namespace Gandalf.Tests.Jobs
 {
     /// <summary>
-    /// The home screen's notice (new settings installed) and its dismissal.
+    /// The home screen's notice (new settings installed, or the previous ones restored) and its
+    /// dismissal.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class NotificationsTests
@@ -32,6 +33,22 @@ namespace Gandalf.Tests.Jobs
 
             await phone.WaitFor(() => view.Visibility == ViewStates.Gone ? view : null);
             Assert.False(notice.ShowNotification);
+        }
+
+        [Fact]
+        public async Task TheNoticeOfRestoredSettingsSaysSo()
+        {
+            using var phone = await MainScreenTests.DemoMainScreen();
+            var notice = Mvx.GetSingleton<HomeNotificationData>();
+
+            // As a rolled back fine tuning leaves it for the home screen.
+            phone.Host.RunOnMainSync(() =>
+            {
+                notice.NotificationType = HomeNotificationType.Rollback;
+                notice.ShowNotification = true;
+            });
+            await phone.Shown("Previous settings restored");
+            await phone.Shown("Your hearing aids have their previous settings again.");
         }
     }
 }
