@@ -30,6 +30,22 @@ namespace Gandalf.Tests.Jobs
         }
 
         [Fact]
+        public async Task AnItemOfTheConsentOnFileOpensItsText()
+        {
+            using var phone = await CloudPhone.Consented();
+            var p = phone.Phone;
+
+            await p.Tap("More");
+            await p.Tap("Legal information");
+            await p.Tap("Consent");
+            await p.Tap("Remote services");
+
+            // The service's consent text for that item.
+            await p.WaitFor(() => Droid.Phone.Views(p.Host.TopActivity.Window.DecorView).OfType<Gandalf.Droid.Areas.Personal.ROS.CellViews.HtmlMessageControl>()
+                .FirstOrDefault(h => h.Data?.Contains("Let my hearing care professional answer my requests") == true));
+        }
+
+        [Fact]
         public async Task ARequestForNewSettingsReachesTheCloudAndItsAnswerShows()
         {
             using var phone = await CloudPhone.Consented();
