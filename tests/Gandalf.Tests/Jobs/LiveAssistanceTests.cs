@@ -56,5 +56,25 @@ namespace Gandalf.Tests.Jobs
             await phone.Tap(new Gandalf.Classes.StringsIds("ToolbarItemClose").Text);
             await phone.WaitFor(() => phone.Host.TopActivity as MainActivity);
         }
+
+        [Fact]
+        public async Task MyHearingOpensTheChecklistOfALiveSession()
+        {
+            // The clinic offers a session for the instruments: My hearing offers live assistance.
+            using var cloud = await CloudPhone.Consented((folder, hiids) =>
+            {
+                Directory.CreateDirectory(Path.Combine(folder, "la"));
+                File.WriteAllText(Path.Combine(folder, "la", "la-1.json"), "{\"SessionID\": \"la-1\", \"Token\": \"T1==token\", \"ApiKey\": \"46000000\", \"HearingInstruments\": [{\"HIID\": \"" + hiids[0] + "\"}]}");
+            });
+            var phone = cloud.Phone;
+
+            // The app asks once for the camera and microphone a call needs; the wearer says no.
+            await phone.Tap(new Gandalf.Classes.StringsIds("ROSNewRsrLabelBeforeWeBeginLabelNo").Text);
+            await phone.Tap("My hearing");
+            await phone.Tap(Resources.Strings.LiveAssistanceFeatureNameHeader);
+
+            await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportChecklistActivity);
+            await phone.Shown(Resources.Strings.LiveAssistanceCheckboxMicTitle);
+        }
     }
 }
