@@ -47,6 +47,18 @@ namespace Gandalf.ViewModels.EntryFlow
 
         private LabelViewModel _titleLabelModel;
 
+        public LabelViewModel DescribtionLabelModel
+        {
+            get { return _descriptionLabelViewModel; }
+            private set
+            {
+                _descriptionLabelViewModel = value;
+                RaisePropertyChanged(() => DescribtionLabelModel);
+            }
+        }
+
+        private LabelViewModel _descriptionLabelViewModel;
+
         public IconViewModel HiImage
         {
             get { return _hiImage; }
