@@ -28,11 +28,32 @@ namespace Gandalf.Tests.Jobs
             await PairedPhone.Until(() => slider.IsEnabled && slider.Width > 0);
 
             paired.Touch(slider, 0.8f);
-            await PairedPhone.Until(() => paired.Pair.Left.MicrophoneAttenuation == 204 && paired.Pair.Right.MicrophoneAttenuation == 204);
+            await PairedPhone.Until(() => paired.Pair.Left.MicrophoneAttenuation == 226 && paired.Pair.Right.MicrophoneAttenuation == 226);
 
             var mute = await paired.View<ImageView>(Resource.Id.MutedButton_Bottom);
             paired.Phone.Host.RunOnMainSync(() => mute.PerformClick());
             await PairedPhone.Until(() => paired.Pair.Left.MicrophoneAttenuation == 0 && paired.Pair.Right.MicrophoneAttenuation == 0);
+        }
+
+        [Fact]
+        public async Task SplitTheUpperSliderSetsTheRightSideAndTheLowerTheLeftAndBothStay()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            var top = await paired.View<HorizontalAnimSlider>(Resource.Id.VolumeTop);
+            var bottom = await paired.View<HorizontalAnimSlider>(Resource.Id.VolumeBottom);
+            await PairedPhone.Until(() => bottom.IsEnabled && bottom.Width > 0);
+
+            paired.Phone.Click(await paired.View<ImageView>(Resource.Id.splitButton));
+            await PairedPhone.Until(() => top.IsEnabled);
+            paired.Touch(top, 0.8f);
+            await PairedPhone.Until(() => paired.Pair.Right.MicrophoneAttenuation == 226);
+            Assert.Equal(170, paired.Pair.Left.MicrophoneAttenuation);
+            paired.Touch(bottom, 0.2f);
+            await PairedPhone.Until(() => paired.Pair.Left.MicrophoneAttenuation == 29);
+
+            // The split is kept: neither side takes the other's volume later.
+            await Task.Delay(2000);
+            Assert.Equal((29, 226), (paired.Pair.Left.MicrophoneAttenuation, paired.Pair.Right.MicrophoneAttenuation));
         }
 
         [Fact]
@@ -45,7 +66,7 @@ namespace Gandalf.Tests.Jobs
 
             paired.Touch(slider, 0.3f);
 
-            await PairedPhone.Until(() => paired.Pair.Left.StreamAttenuation == 77 && paired.Pair.Right.StreamAttenuation == 77);
+            await PairedPhone.Until(() => paired.Pair.Left.StreamAttenuation == 62 && paired.Pair.Right.StreamAttenuation == 62);
             Assert.Equal(170, paired.Pair.Left.MicrophoneAttenuation);
         }
 

@@ -51,16 +51,29 @@ namespace Gandalf.Tests.Jobs
             await PairedPhone.Until(() => noise.Enabled && noise.Width > 0);
 
             paired.Touch(noise, 1f);
-            paired.Phone.Host.RunOnMainSync(() =>
-            {
-                bass.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, bass.Width / 2f, 0, 0));
-                bass.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, bass.Width / 2f, 0, 0));
-            });
+            // The bass where it is touched: a third down its height raises it 3 dB, two thirds lowers it 3 dB.
+            Touch(paired, bass, 0.3f);
 
             var strong = CommandId("Pnr.Mode", "Strong");
             await PairedPhone.Until(() => paired.Pair.Left.StandardFeatures(1).Contains(strong) && paired.Pair.Right.StandardFeatures(1).Contains(strong));
-            await PairedPhone.Until(() => new[] { paired.Pair.Left, paired.Pair.Right }.All(i => GainDataUtility.CreateGainInfoFromGainDataP6(i.GainData(1)).ToModel().Bass < 0));
+            await PairedPhone.Until(() => Bass(paired.Pair.Left) == 12 && Bass(paired.Pair.Right) == 12);
+            Touch(paired, bass, 0.7f);
+            await PairedPhone.Until(() => Bass(paired.Pair.Left) == -12 && Bass(paired.Pair.Right) == -12);
         }
+
+        /// <summary>
+        /// A finger down and up at that fraction of the upright slider's height.
+        /// </summary>
+        private static void Touch(PairedPhone paired, View slider, float down) => paired.Phone.Host.RunOnMainSync(() =>
+        {
+            slider.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, slider.Width / 2f, down * slider.Height, 0));
+            slider.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, slider.Width / 2f, down * slider.Height, 0));
+        });
+
+        /// <summary>
+        /// The first program's bass on the instrument, in quarter dB.
+        /// </summary>
+        private static int Bass(HearingInstruments.Instrument instrument) => GainDataUtility.CreateGainInfoFromGainDataP6(instrument.GainData(1)).ToModel().Bass;
 
         [Fact]
         public async Task TheTinnitusProgramsWhiteNoiseModulationTurnedOffReachesBothInstruments()

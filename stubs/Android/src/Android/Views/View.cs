@@ -236,17 +236,18 @@ namespace Android.Views
 
         public int Height => Bottom - Top;
 
-        public int MeasuredWidth { get; private set; }
-
-        public int MeasuredHeight { get; private set; }
-
         /// <summary>
-        /// The measured size with the state bits; the host's measures are never too small, so
-        /// there are none.
+        /// The measured size: what OnMeasure set, without the state bits above the size's 24 bits.
         /// </summary>
-        public int MeasuredWidthAndState => MeasuredWidth;
+        public int MeasuredWidth => MeasuredWidthAndState & MeasuredSizeMask;
 
-        public int MeasuredHeightAndState => MeasuredHeight;
+        public int MeasuredHeight => MeasuredHeightAndState & MeasuredSizeMask;
+
+        private const int MeasuredSizeMask = 0x00ffffff;
+
+        public int MeasuredWidthAndState { get; private set; }
+
+        public int MeasuredHeightAndState { get; private set; }
 
         public int PaddingLeft { get; private set; }
 
@@ -422,8 +423,8 @@ namespace Android.Views
 
         protected void SetMeasuredDimension(int measuredWidth, int measuredHeight)
         {
-            MeasuredWidth = measuredWidth;
-            MeasuredHeight = measuredHeight;
+            MeasuredWidthAndState = measuredWidth;
+            MeasuredHeightAndState = measuredHeight;
         }
 
         public static int GetDefaultSize(int size, int measureSpec)

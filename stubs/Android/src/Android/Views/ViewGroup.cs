@@ -207,7 +207,9 @@ namespace Android.Views
 
         /// <summary>
         /// The spec a child gets from its parent's spec, the space already used and the size the
-        /// child asks for (a size, MatchParent or WrapContent).
+        /// child asks for (a size, MatchParent or WrapContent): its own size exactly, the parent's
+        /// room as the parent has it (MatchParent) or at most that room (WrapContent); with no
+        /// limit from the parent, the room goes along as a hint, as from Android 6.
         /// </summary>
         public static int GetChildMeasureSpec(int spec, int padding, int childDimension)
         {
@@ -218,12 +220,8 @@ namespace Android.Views
                 return MeasureSpec.MakeMeasureSpec(childDimension, MeasureSpecMode.Exactly);
             }
 
-            if (specMode == MeasureSpecMode.Unspecified)
-            {
-                return MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified);
-            }
-
-            var mode = childDimension == LayoutParams.MatchParent ? specMode : MeasureSpecMode.AtMost;
+            var mode = specMode == MeasureSpecMode.Unspecified ? specMode
+                : childDimension == LayoutParams.MatchParent ? specMode : MeasureSpecMode.AtMost;
             return MeasureSpec.MakeMeasureSpec(size, mode);
         }
 

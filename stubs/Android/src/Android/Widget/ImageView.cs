@@ -53,6 +53,19 @@ namespace Android.Widget
 
         protected override void OnDraw(Canvas canvas) => Drawable?.Draw(canvas);
 
+        /// <summary>
+        /// As big as its drawable (a pixel for one of no size of its own; nothing without one),
+        /// inside the padding.
+        /// </summary>
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            var width = Drawable == null ? 0 : Math.Max(1, Drawable.IntrinsicWidth);
+            var height = Drawable == null ? 0 : Math.Max(1, Drawable.IntrinsicHeight);
+            SetMeasuredDimension(
+                ResolveSize(Math.Max(width + PaddingLeft + PaddingRight, MinimumWidth), widthMeasureSpec),
+                ResolveSize(Math.Max(height + PaddingTop + PaddingBottom, MinimumHeight), heightMeasureSpec));
+        }
+
         public ScaleType GetScaleType() => _scaleType;
 
         private ScaleType _scaleType = ScaleType.FitCenter;

@@ -81,8 +81,15 @@ namespace Android.Widget
                 }
             }
 
+            /// <summary>
+            /// A layout's android:layout_weight too.
+            /// </summary>
             public LayoutParams(Context c, IAttributeSet attrs) : base(c, attrs)
             {
+                if ((attrs as XmlAttributeSet)?.Android("layout_weight") is string weight)
+                {
+                    Weight = float.Parse(weight, System.Globalization.CultureInfo.InvariantCulture);
+                }
             }
 
             public float Weight { get; set; }

@@ -223,5 +223,33 @@ namespace Android.Widget
         protected virtual void OnTextChanged(string text, int start, int lengthBefore, int lengthAfter)
         {
         }
+
+        /// <summary>
+        /// As big as its text (the hint when there is none) in the paint's font: as wide as its
+        /// longest line, its lines wrapped to the width it may take, each as high as the font
+        /// (between the minimum and maximum lines), inside the padding.
+        /// </summary>
+        protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+        {
+            var lines = (string.IsNullOrEmpty(Text) ? Hint ?? string.Empty : Text).Split('\n');
+            var textWidth = 0;
+            foreach (var line in lines)
+            {
+                textWidth = Math.Max(textWidth, (int)Math.Ceiling(Paint.MeasureText(line)));
+            }
+
+            var width = ResolveSize(Math.Max(textWidth + PaddingLeft + PaddingRight, MinimumWidth), widthMeasureSpec);
+            var room = Math.Max(1, width - PaddingLeft - PaddingRight);
+            var count = 0;
+            foreach (var line in lines)
+            {
+                count += Math.Max(1, (int)Math.Ceiling(Paint.MeasureText(line) / room));
+            }
+
+            var metrics = Paint.GetFontMetrics();
+            var lineHeight = (int)Math.Ceiling(metrics.Bottom - metrics.Top);
+            var height = Math.Min(Math.Max(count, MinLines), MaxLines) * lineHeight + PaddingTop + PaddingBottom;
+            SetMeasuredDimension(width, ResolveSize(Math.Max(height, MinimumHeight), heightMeasureSpec));
+        }
     }
 }
