@@ -14,7 +14,8 @@ namespace MvvmCross.Droid.Support.V4
     /// <summary>
     /// Its binding context inflates with the inflater OnCreateView is given. When created
     /// without a view model it gets one (see MvxFragmentViewModels); saving its state keeps the
-    /// view model for the remade fragment.
+    /// view model for the remade fragment. It tells its view model its life: created, appearing
+    /// (started), appeared (resumed), disappearing (paused), disappeared (stopped), destroyed.
     /// </summary>
     public abstract class MvxFragment : Android.Support.V4.App.Fragment, IMvxFragmentView, IMvxLayoutInflaterHolder
     {
@@ -59,6 +60,37 @@ namespace MvvmCross.Droid.Support.V4
         {
             base.OnCreate(savedInstanceState);
             MvxFragmentViewModels.EnsureViewModel(this, Arguments);
+            ViewModel?.ViewCreated();
+        }
+
+        public override void OnStart()
+        {
+            base.OnStart();
+            ViewModel?.ViewAppearing();
+        }
+
+        public override void OnResume()
+        {
+            base.OnResume();
+            ViewModel?.ViewAppeared();
+        }
+
+        public override void OnPause()
+        {
+            base.OnPause();
+            ViewModel?.ViewDisappearing();
+        }
+
+        public override void OnStop()
+        {
+            base.OnStop();
+            ViewModel?.ViewDisappeared();
+        }
+
+        public override void OnDestroy()
+        {
+            base.OnDestroy();
+            ViewModel?.ViewDestroy();
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
