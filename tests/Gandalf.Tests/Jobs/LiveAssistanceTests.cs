@@ -19,19 +19,12 @@ namespace Gandalf.Tests.Jobs
     public class LiveAssistanceTests
     {
         [Fact]
-        public async Task AnAnsweredCallShowsTheClinicianCarriesChatAndEndsAtHangUp()
+        public async Task AnAnsweredCallShowsTheClinicianCarriesChatAndEndsAtHangUpAndTheNextCallRingsToo()
         {
             using var cloud = await CloudPhone.Consented();
             var phone = cloud.Phone;
             Directory.CreateDirectory(Path.Combine(cloud.Cloud.DataFolder, "la"));
-            File.WriteAllText(Path.Combine(cloud.Cloud.DataFolder, "la", "la-1.json"),
-                "{\"SessionID\": \"la-1\", \"Token\": \"T1==token\", \"ApiKey\": \"46000000\", \"CallerName\": \"Anna\", \"HasVideo\": true, \"ChatLines\": [\"Hello, can you hear me?\"]}");
-
-            // The push service hands the call to the app's messaging service.
-            var push = new Intent(Firebase.Messaging.FirebaseMessagingService.MessagingEvent);
-            push.PutExtra("gn-type", "LiveAssistance").PutExtra("type", "StartCall").PutExtra("sessionid", "la-1").PutExtra("tokenid", "T1==token")
-                .PutExtra("apikey", "46000000").PutExtra("hasvideo", "1").PutExtra("callername", "Anna");
-            phone.Host.RunOnMainSync(() => new NotificationFirebaseListenerService().OnStartCommand(push, 0, 1));
+            Call(cloud, "la-1");
 
             var ringing = await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportCallActivity);
             phone.Click(ringing.FindViewById(Resource.Id.btnAnwserCall));
@@ -55,6 +48,26 @@ namespace Gandalf.Tests.Jobs
             await PairedPhone.Until(() => cloud.Stored().LiveSessions["la-1"].Ended != null);
             await phone.Tap(new Gandalf.Classes.StringsIds("ToolbarItemClose").Text);
             await phone.WaitFor(() => phone.Host.TopActivity as MainActivity);
+
+            // A session after that rings as well, and is answered with the permissions given.
+            Call(cloud, "la-2");
+            phone.Click((await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportCallActivity)).FindViewById(Resource.Id.btnAnwserCall));
+            var next = await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportActivity);
+            await phone.WaitFor(() => next.FindViewById<ViewGroup>(Resource.Id.remoteVideoContainer).ChildCount > 0 ? next : null);
+        }
+
+        /// <summary>
+        /// The clinic offers the session, and the push service hands its call to the app's
+        /// messaging service.
+        /// </summary>
+        private static void Call(CloudPhone cloud, string session)
+        {
+            File.WriteAllText(Path.Combine(cloud.Cloud.DataFolder, "la", session + ".json"),
+                "{\"SessionID\": \"" + session + "\", \"Token\": \"T1==token\", \"ApiKey\": \"46000000\", \"CallerName\": \"Anna\", \"HasVideo\": true, \"ChatLines\": [\"Hello, can you hear me?\"]}");
+            var push = new Intent(Firebase.Messaging.FirebaseMessagingService.MessagingEvent);
+            push.PutExtra("gn-type", "LiveAssistance").PutExtra("type", "StartCall").PutExtra("sessionid", session).PutExtra("tokenid", "T1==token")
+                .PutExtra("apikey", "46000000").PutExtra("hasvideo", "1").PutExtra("callername", "Anna");
+            cloud.Phone.Host.RunOnMainSync(() => new NotificationFirebaseListenerService().OnStartCommand(push, 0, 1));
         }
     }
 }

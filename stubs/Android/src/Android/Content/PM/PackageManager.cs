@@ -6,12 +6,23 @@ using System.Linq;
 namespace Android.Content.PM
 {
     /// <summary>
-    /// The app is the only app installed. It holds a permission once the user grants it at the
-    /// system's prompt (see Instrumentation.AnswerPermissionRequest); until then each is denied.
-    /// What the user answered is kept in the data folder (permissions.txt), so a later start finds it.
+    /// The app is the only app installed. It holds the permissions its manifest asks for that are
+    /// not dangerous ones (normal permissions, granted at install); a dangerous one once the user
+    /// grants it at the system's prompt (see Instrumentation.AnswerPermissionRequest), until then
+    /// it is denied. What the user answered is kept in the data folder (permissions.txt), so a
+    /// later start finds it.
     /// </summary>
     public class PackageManager : Java.Lang.Object
     {
+        /// <summary>
+        /// Android's dangerous permissions among those the app names, which only the user grants.
+        /// </summary>
+        private static readonly string[] Dangerous =
+        {
+            Manifest.Permission.AccessFineLocation, Manifest.Permission.AccessCoarseLocation, Manifest.Permission.AccessBackgroundLocation,
+            Manifest.Permission.Camera, Manifest.Permission.RecordAudio, Manifest.Permission.AnswerPhoneCalls,
+        };
+
         private readonly HashSet<string> _granted = new HashSet<string>();
         private readonly Dictionary<string, int> _denials = new Dictionary<string, int>();
         private readonly string _file = App.Application.DataFolder == null ? null : Path.Combine(App.Application.DataFolder, "permissions.txt");
@@ -36,7 +47,8 @@ namespace Android.Content.PM
         {
             lock (_granted)
             {
-                return _granted.Contains(permName) ? Permission.Granted : Permission.Denied;
+                var installed = !Dangerous.Contains(permName) && Res.ResourceTable.App.Permissions.Contains(permName);
+                return installed || _granted.Contains(permName) ? Permission.Granted : Permission.Denied;
             }
         }
 

@@ -72,6 +72,7 @@ namespace Android.Content.Res
 
             var manifest = _files.ContainsKey("AndroidManifest.xml") ? Load("AndroidManifest.xml").Root : null;
             PackageName = (string)manifest?.Attribute("package");
+            Permissions = manifest?.Elements("uses-permission").Select(p => (string)p.Attribute(XName.Get("name", AndroidNamespace))).ToList() ?? new List<string>();
         }
 
         /// <summary>
@@ -102,6 +103,11 @@ namespace Android.Content.Res
         /// The package the manifest names; null without one.
         /// </summary>
         public string PackageName { get; }
+
+        /// <summary>
+        /// The permissions the manifest asks for (uses-permission).
+        /// </summary>
+        public IReadOnlyList<string> Permissions { get; }
 
         public Type ResourceClass => _resource;
 
