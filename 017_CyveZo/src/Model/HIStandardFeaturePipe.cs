@@ -36,14 +36,15 @@ namespace Model
 		}
 
 		/// <summary>
-		/// Looks the active program up in the all-features array; null when its index is past the
-		/// end.
+		/// Looks the active program up in the all-features array, read fresh (the cached copy is
+		/// that of the last fitting); null when its index is past the end.
 		/// </summary>
 		private async Task<StandardFeaturesBLE?> GetCurrentSetOfStandardFeatures(GNStdFeatures property)
 		{
 			var platform = property.Platform;
 			var currentProgram = await platform.Get<GNCurrentActiveProgram>();
 			var allStdFeatures = await platform.Get<GNAllStdFeatures>();
+			await allStdFeatures.Read();
 			var idx = currentProgram.GetCurrentActiveProgram();
 			var array = allStdFeatures.GetAllStdFeatures();
 			return idx < array.Length ? (StandardFeaturesBLE?) array[idx] : null;

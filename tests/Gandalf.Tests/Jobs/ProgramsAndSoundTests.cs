@@ -63,6 +63,24 @@ namespace Gandalf.Tests.Jobs
         }
 
         [Fact]
+        public async Task ResetOnTheFineTuningScreenBringsTheNoiseReductionBackOnBothInstruments()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            var fitted = paired.Pair.Left.StandardFeatures(1);
+            await paired.Phone.Tap("Fine tune");
+            var sliders = await paired.Phone.WaitFor(() => paired.Phone.Host.TopActivity.FindViewById(Resource.Id.ghc_sliderContainer));
+            var noise = Droid.Phone.Views(sliders).OfType<SliderControl>().First();
+            await PairedPhone.Until(() => noise.Enabled && noise.Width > 0);
+            paired.Touch(noise, 1f);
+            var strong = CommandId("Pnr.Mode", "Strong");
+            await PairedPhone.Until(() => paired.Pair.Left.StandardFeatures(1).Contains(strong) && paired.Pair.Right.StandardFeatures(1).Contains(strong));
+
+            await paired.Phone.Tap("Reset");
+
+            await PairedPhone.Until(() => paired.Pair.Left.StandardFeatures(1).SequenceEqual(fitted) && paired.Pair.Right.StandardFeatures(1).SequenceEqual(fitted));
+        }
+
+        [Fact]
         public async Task TheTinnitusProgramsWhiteNoiseModulationTurnedOffReachesBothInstruments()
         {
             using var paired = await PairedPhone.AtMainScreen();
