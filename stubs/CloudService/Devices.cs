@@ -148,8 +148,19 @@ namespace CloudService
         private object Initialize(Call call)
         {
             var instruments = Named.Sided(call);
+            var fittedBy = new FittedBy { HcpUserId = call.Cookie("hcpUserId"), StoreId = call.Cookie("storeId"), FswPatientGuid = call.Cookie("fswPatientGuid") };
             foreach (var hi in instruments)
             {
+                if (fittedBy.HcpUserId != null || fittedBy.StoreId != null || fittedBy.FswPatientGuid != null)
+                {
+                    if (!_store.FittedBy.ContainsKey(hi.HIID))
+                    {
+                        Console.WriteLine("Instrument {0}: fitted by HCP user {1}, store {2}, for patient {3}", hi.HIID, fittedBy.HcpUserId, fittedBy.StoreId, fittedBy.FswPatientGuid);
+                    }
+
+                    _store.FittedBy[hi.HIID] = fittedBy;
+                }
+
                 var known = _store.Instruments.TryGetValue(hi.HIID, out var instrument);
                 hi.IsRFTEnabled = known && instrument.Model.IsRFTEnabled;
                 // A firmware release the clinic published for the instrument enables RFU for it.

@@ -77,6 +77,16 @@ namespace CloudService
         public CochlearPairingInfoModel Pairing { get; set; }
     }
 
+    /// <summary>Who fitted an instrument, by the fitting software's ids, as its phone sent them.</summary>
+    internal sealed class FittedBy
+    {
+        public string HcpUserId { get; set; }
+
+        public string StoreId { get; set; }
+
+        public string FswPatientGuid { get; set; }
+    }
+
     /// <summary>The wearer of a set of instruments, with the consent they gave.</summary>
     internal sealed class Patient
     {
@@ -145,6 +155,9 @@ namespace CloudService
         public Dictionary<string, Instrument> Instruments { get; set; } = new Dictionary<string, Instrument>();
 
         public Dictionary<string, Patient> Patients { get; set; } = new Dictionary<string, Patient>();
+
+        /// <summary>The fitting software's ids a phone sent with its instruments at its initialisation, by HIID.</summary>
+        public Dictionary<string, FittedBy> FittedBy { get; set; } = new Dictionary<string, FittedBy>();
 
         /// <summary>Each consent text the service offered, by its version (the consent id).</summary>
         public Dictionary<string, string> ConsentTexts { get; set; } = new Dictionary<string, string>();

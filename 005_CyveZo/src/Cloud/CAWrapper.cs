@@ -474,8 +474,8 @@ namespace Cloud
         public async Task<bool> UpdatePNSHandleAsync(MobileDevice mobileDevice) =>
             await HandleCloudCall(() => CloudAgent.UpdatePNSHandleAsync(mobileDevice));
 
-        public async Task<MobileInitializationInfo> GetInitializationInfoAsync(HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft, string deviceId) =>
-            await HandleCloudCall(() => CloudAgent.GetInitializationInfoAsync(hiModelRight, hiModelLeft, deviceId, null, null, null));
+        public async Task<MobileInitializationInfo> GetInitializationInfoAsync(HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft, string deviceId, string hcpUserId, string storeId, string fswPatientGuid) =>
+            await HandleCloudCall(() => CloudAgent.GetInitializationInfoAsync(hiModelRight, hiModelLeft, deviceId, hcpUserId, storeId, fswPatientGuid));
 
         //Consent
         public async Task<ConsentModel> GetLatestConsentAsync(string language, HearingInstrumentDataModel hiRight, HearingInstrumentDataModel hiLeft, string deviceId) =>

@@ -37,7 +37,7 @@ namespace Cloud
 
         Task<string> RenewClientLicenseAsync(string licenseString);
 
-        Task<MobileInitializationInfo> GetInitializationInfoAsync(HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft, string deviceId);
+        Task<MobileInitializationInfo> GetInitializationInfoAsync(HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft, string deviceId, string hcpUserId, string storeId, string fswPatientGuid);
 
         Task<bool> UpdateLanguageAsync(string deviceId, string language);
 

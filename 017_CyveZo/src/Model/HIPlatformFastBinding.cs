@@ -381,6 +381,17 @@ namespace Model
 			}
 		}
 
+		private async Task ReadPatientConsentData()
+		{
+			GNWordRecognition wordRecognition = await hiPlatform.Get<GNWordRecognition>();
+			GNAudiograms audiograms = await hiPlatform.Get<GNAudiograms>();
+			await hiPlatform.Read(new IHIProperty[2] { wordRecognition, audiograms });
+			if (wordRecognition?.Data != null && audiograms?.Data != null)
+			{
+				hearingInstrument.PatientConsentData = wordRecognition.Data.Concat(audiograms.Data).ToArray();
+			}
+		}
+
 		public async Task ReadProperties(IHIProperty[] toRead, HIProgressReading progress)
 		{
 			await hiPlatform.Read(toRead, progress);
@@ -444,6 +455,7 @@ namespace Model
 						// ReadAndHandlePrograms uses the remaining 0.25.
 						hearingInstrument.ConnectingProgress = 0.5 + 0.25 * (float)c / (float)t;
 					});
+					await ReadPatientConsentData();
 					await ReadAndHandlePrograms(all: true, 0.25f);
 					fullAccessoryRead = true;
 					hearingInstrument.LastFittedId = (ulong)lfidnew;

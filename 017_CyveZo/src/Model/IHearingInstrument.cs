@@ -408,6 +408,11 @@ namespace Model
 
         byte[] ReceiverInEar { get; set; }
 
+        /// <summary>
+        /// Gets or sets the data for the patient consent signal
+        /// </summary>
+        byte[] PatientConsentData { get; set; }
+
         ActiveVentState ActiveVent { get; set; }
 
         /// <summary>

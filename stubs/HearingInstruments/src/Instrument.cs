@@ -49,6 +49,8 @@ namespace HearingInstruments
             IsLeft = left;
             Name = "RS Be " + (left ? "L" : "R");
             var serial = $"12{pair:D6}{(left ? 1 : 2):D2}";
+            FittedBy = (Guid.Parse("a11ce000-0000-4000-8000-000000000001"), Guid.Parse("5704e000-0000-4000-8000-000000000001"), Guid.Parse($"00000000-0000-4000-8000-{pair:D12}"));
+            var consent = FittedBy.HcpUser.ToByteArray().Concat(FittedBy.Store.ToByteArray()).Concat(FittedBy.Patient.ToByteArray()).Concat(new byte[24]).ToArray();
             var named = new Dictionary<string, byte[]>
             {
                 ["Device name"] = Text(Name),
@@ -75,6 +77,10 @@ namespace HearingInstruments
                 ["Product ID"] = Text("BeRIE45DW"),
                 ["Family name"] = Text("Be"),
                 [ReceiverDetection] = ReceiverDetectionData(left, FittedReceiver),
+                // The fitting software's ids for the wearer's consent, in the word recognition's and
+                // audiograms' storage.
+                ["Word recognition"] = consent.Take(8).ToArray(),
+                ["Audiograms"] = consent.Skip(8).ToArray(),
                 // Sound enhancer (noise, speech focus's beam width and band split, wind) in the first three
                 // programs with adaptive directionality, the third with the tinnitus sound generator too
                 // (nature sound off, so white noise with amplitude modulation, and its high and low pass),
@@ -119,6 +125,12 @@ namespace HearingInstruments
         public override string Name { get; }
 
         public bool IsLeft { get; }
+
+        /// <summary>
+        /// The fitting software's ids the instrument keeps for the wearer's consent: the HCP user
+        /// and the store that fitted it, and the wearer (one a pair).
+        /// </summary>
+        public (Guid HcpUser, Guid Store, Guid Patient) FittedBy { get; }
 
         internal Instrument Partner { get; set; }
 

@@ -10,7 +10,8 @@ namespace Gandalf.Tests.Jobs
 {
     /// <summary>
     /// The cloud jobs against the cloud service stand-in: the consent that lets the phone and its
-    /// instruments register, and a request for new settings with the clinic's answer.
+    /// instruments register (with the fitting software's ids they hold), and a request for new
+    /// settings with the clinic's answer.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class CloudJobsTests
@@ -27,6 +28,16 @@ namespace Gandalf.Tests.Jobs
 
             await phone.Phone.Tap("My hearing");
             await phone.Phone.Shown("Request new settings");
+        }
+
+        [Fact]
+        public async Task TheRegistrationSendsTheFittingSoftwaresIdsTheInstrumentsHold()
+        {
+            using var phone = await CloudPhone.Consented();
+
+            var left = phone.Paired.Pair.Left;
+            var kept = phone.Stored().FittedBy[CloudPhone.HIID(left)];
+            Assert.Equal((left.FittedBy.HcpUser.ToString(), left.FittedBy.Store.ToString(), left.FittedBy.Patient.ToString()), (kept.HcpUserId, kept.StoreId, kept.FswPatientGuid));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using GN.Fitting.DeviceStorage.PatientConsentSpace;
 using Model;
 using CyveZo.XPlatform.CloudCommonData.Models;
 
@@ -47,6 +48,18 @@ namespace Cloud.Extensions
                 default:
                     throw new System.IndexOutOfRangeException();
             }
+        }
+
+        public static PatientConsentStorageSpace GetPatientConsentData(this IHearingInstrument hearingInstrument)
+        {
+            // With no consent data on the instrument the storage space stays empty.
+            var storageSpace = new PatientConsentStorageSpace();
+            if (hearingInstrument.PatientConsentData != null)
+            {
+                storageSpace.LoadPatientConsentData(hearingInstrument.PatientConsentData);
+            }
+
+            return storageSpace;
         }
 	}
 }

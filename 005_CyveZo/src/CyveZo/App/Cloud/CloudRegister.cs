@@ -458,7 +458,9 @@ namespace Cloud
             var leftHiAsHiDataModel = CurrentRegistrationInfo.HearingInstrumentInfos.FirstOrDefault(hi => hi.EarSide == Earside.Left)?.ToHIDataModel();
             var rightHiAsHiDataModel = CurrentRegistrationInfo.HearingInstrumentInfos.FirstOrDefault(hi => hi.EarSide == Earside.Right)?.ToHIDataModel();
 
-            return await (await GetCloudAgent()).GetInitializationInfoAsync(rightHiAsHiDataModel, leftHiAsHiDataModel, MobileDeviceId);
+            var consentDataStoredInHi = HearingModel.CurrentHearingSystem.GetHearingInstrumentWithBestAvailableState().GetPatientConsentData();
+
+            return await (await GetCloudAgent()).GetInitializationInfoAsync(rightHiAsHiDataModel, leftHiAsHiDataModel, MobileDeviceId, consentDataStoredInHi.HcpId, consentDataStoredInHi.StoreId, consentDataStoredInHi.PatientGuid);
         }
 
         private async Task HandleRegisterOtherIdChanged()
