@@ -194,8 +194,15 @@ namespace Gandalf
                 // failing.
                 var environmentData = CloudConstants.GetCloudEnvironmentData(Settings.Environment);
                 // The environment data is read once, outside the lambda, so the lazy factory only
-                // captures the URL and key that were resolved at startup.
-                Singleton.Set<ConfigurationManager>(new LazySingletonFactory(() => new ConfigurationManager(environmentData.CloudUrl, environmentData.SubscriptionKey)));
+                // captures the URL and key that were resolved at startup. The loaded configuration's
+                // logging settings are applied.
+                Singleton.Set<ConfigurationManager>(new LazySingletonFactory(() =>
+                {
+                    var configurationManager = new ConfigurationManager(environmentData.CloudUrl, environmentData.SubscriptionKey);
+                    var configuration = configurationManager.Configuration;
+                    Mvx.Resolve<Managers.LoggingManager.ILoggingManager>().UpdateLoggingState(configuration.LogToConsole, configuration.LogToFile, configuration.LogLevel);
+                    return configurationManager;
+                }));
             }
             catch (Exception)
             {

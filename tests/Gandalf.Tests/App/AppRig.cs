@@ -48,6 +48,8 @@ namespace Gandalf.Tests.App
         public AppRig(bool onDevice)
         {
             MvxSimpleIoCContainer.Initialize();
+            // The Android app makes its platform singletons (persistence, logging) before its Setup.
+            global::Gandalf.Droid.Platform.PlatformSingletons.Init();
             Singleton.SetSingleton(Settings);
             Singleton.SetSingleton(new global::Common.ErrorHandling.LogManager(null));
             new PlatformServices(Application.Context).Initialize();

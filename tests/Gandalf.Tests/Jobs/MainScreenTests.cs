@@ -68,5 +68,18 @@ namespace Gandalf.Tests.Jobs
             using var logs = System.IO.Compression.ZipFile.OpenRead(zip);
             Assert.NotEmpty(logs.Entries);
         }
+
+        [Fact]
+        public async Task AStoredConfigurationThatLogsToFileOffersTheAppsDiagnostics()
+        {
+            using var phone = new Phone(app => new global::Persistence.Droid.PersistenceManager(app).SetUserSetting("Model.Configuration.ConfigurationManager.Data",
+                "{\"CloudUrl\":\"http://127.0.0.1:9/\",\"SubscriptionKey\":\"local\",\"AdlSendInterval\":1440,\"PersistentConfiguration\":true,\"LogToFile\":true,\"LogLevel\":\"Info\"}"));
+            await phone.Tap("Decline");
+            await phone.Tap("OK");
+            await phone.Tap("No, thanks");
+            await phone.Tap("More");
+
+            await phone.Shown("Share App Diagnostics");
+        }
     }
 }

@@ -351,7 +351,8 @@ namespace Gandalf.ViewModels.More
                 }
             }
             configuration.PersistentConfiguration = true;
-            confMan.Load(JsonConvert.SerializeObject(configuration));
+            configuration = confMan.Load(JsonConvert.SerializeObject(configuration));
+            _loggingManager.UpdateLoggingState(configuration.LogToConsole, configuration.LogToFile, configuration.LogLevel);
         }
 
         private void CancelCommand()
