@@ -56,8 +56,8 @@ namespace Gandalf.Droid
         private void OnConnected(object sender, EventArgs e)
         {
             ConnectStatus?.Invoke(this, new SubscriberConnectionStatusEventArgs(true));
-            // The remote audio plays from the moment the stream is connected.
-            AudioStatusChanged?.Invoke(this, new SubscriberAudioStatusEventArgs(AudioStatus.DefinitelyUnmuted));
+            // The remote audio plays from the moment the stream is connected, if the stream carries any.
+            AudioStatusChanged?.Invoke(this, new SubscriberAudioStatusEventArgs(Subscriber.Stream.HasAudio ? AudioStatus.DefinitelyUnmuted : AudioStatus.Unknown));
         }
 
         private void OnDisconnected(object sender, EventArgs e)

@@ -208,7 +208,7 @@ namespace Com.Opentok.Android
                     _main.Post(() => Error?.Invoke(this, new ErrorEventArgs(new OpentokError(code, (string)message["Message"]))));
                     break;
                 case "streamCreated":
-                    var stream = new Stream(streamId, (bool)message["HasVideo"]);
+                    var stream = new Stream(streamId, (bool)message["HasAudio"], (bool)message["HasVideo"]);
                     _main.Post(() =>
                     {
                         _streams[streamId] = stream;
@@ -276,13 +276,16 @@ namespace Com.Opentok.Android
     /// </summary>
     public class Stream : Java.Lang.Object
     {
-        internal Stream(string streamId, bool hasVideo)
+        internal Stream(string streamId, bool hasAudio, bool hasVideo)
         {
             StreamId = streamId;
+            HasAudio = hasAudio;
             HasVideo = hasVideo;
         }
 
         public string StreamId { get; }
+
+        public bool HasAudio { get; }
 
         public bool HasVideo { get; }
     }
