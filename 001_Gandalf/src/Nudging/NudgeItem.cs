@@ -28,13 +28,15 @@ namespace Gandalf.Nudging
         , NonRechargeableBatteryPresent
         , RechargeableBatteryPresent
         , UltraFocusProgram,
-		 // Items the Android screens place tips on.
+		 // Items the Android screens place tips on; the last three are the items above by the
+		 // names of their Android views (the fine tuning's button, the program overview's drag
+		 // handle, the tab that holds the remote services).
 		 PersonalTabs_CustomOption,
 		 PersonalCelebration,
-		 FineTuneOverlay,
-		 DragOptionHandle,
 		 CardSmartButtons,
 		 CardCenter,
-		 BottomMenu_Personal
+		 FineTuneOverlay = SoundEnhancer,
+		 DragOptionHandle = ProgramOverViewThumb,
+		 BottomMenu_Personal = AssistAndRemoteTab
     }
 }

@@ -5,7 +5,8 @@ using Xunit;
 namespace Gandalf.Tests.Jobs
 {
     /// <summary>
-    /// Tips (nudging): the archive under My hearing, and a tip opened from it.
+    /// Tips (nudging): the archive under My hearing, a tip opened from it, and the tips the intro's
+    /// choice brings one after another.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class NudgingTests
@@ -26,12 +27,47 @@ namespace Gandalf.Tests.Jobs
         [Fact]
         public async Task ChoosingHowOftenInTheIntroShowsTheFirstTipAtItsProgram()
         {
-            using var paired = await PairedPhone.AtMainScreen();
+            using var paired = await FirstTip();
+        }
+
+        [Fact]
+        public async Task AfterTheFirstTipTheNextOneShowsAtItsItem()
+        {
+            using var paired = await FirstTip();
             var phone = paired.Phone;
+            await phone.Tap(Resources.Strings.NudgingTipConfirmButton);
+            await phone.WaitFor(() => phone.Host.Dialogs.Count == 0 ? phone : null);
+
+            await phone.Tap("My hearing");
+            await phone.Tap("Home");
+            await phone.Shown(Resources.Strings.NudgingFunctionalTip1Week1);
+        }
+
+        /// <summary>
+        /// The test pages' accelerated mode makes tips due at once; the intro, with a choice of how
+        /// often, then shows the first tip at the everyday program.
+        /// </summary>
+        private static async Task<PairedPhone> FirstTip()
+        {
+            var paired = await PairedPhone.AtMainScreen();
+            try
+            {
+                await ToFirstTip(paired.Phone, paired.Main);
+                return paired;
+            }
+            catch
+            {
+                paired.Dispose();
+                throw;
+            }
+        }
+
+        private static async Task ToFirstTip(Droid.Phone phone, Gandalf.Droid.MainActivity main)
+        {
             await phone.Tap(Resources.Strings.ConsentPopupButtonNoThanks);
 
             // The test pages' accelerated mode: tips are due at once.
-            phone.Host.RunOnMainSync(() => paired.Main.FindViewById(Gandalf.Droid.Resource.Id.connectivityTab).PerformLongClick());
+            phone.Host.RunOnMainSync(() => main.FindViewById(Gandalf.Droid.Resource.Id.connectivityTab).PerformLongClick());
             await phone.Tap("Nudging accelerated mode");
             phone.Host.SendKeyDownUpSync(Android.Views.Keycode.Back);
             await phone.Tap("My hearing");
