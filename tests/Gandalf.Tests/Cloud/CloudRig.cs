@@ -62,6 +62,7 @@ namespace Gandalf.Tests.Cloud
             systemFake.Returns["GetConnectedHearingInstruments"] = new List<IHearingInstrument> { Left.Object, Right.Object };
             systemFake.Returns["GetPairedHearingInstruments"] = new List<IHearingInstrument> { Left.Object, Right.Object };
             systemFake.Returns["HearingSystemFullyConnected"] = true;
+            systemFake.Returns["GetHearingInstrumentWithBestAvailableState"] = Left.Object;
             var (model, modelFake) = Fake<IHearingModel>.Create();
             modelFake.Returns["CurrentHearingSystem"] = system;
             modelFake.Returns["LiveHearingSystem"] = system;
