@@ -10,7 +10,8 @@ namespace Gandalf.Tests.Jobs
 {
     /// <summary>
     /// The cloud jobs against the cloud service stand-in: the consent that lets the phone and its
-    /// instruments register, and a request for new settings with the clinic's answer.
+    /// instruments register (with the fitting software's ids they hold), and a request for new
+    /// settings with the clinic's answer.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class CloudJobsTests
@@ -43,6 +44,16 @@ namespace Gandalf.Tests.Jobs
             // The service's consent text for that item.
             await p.WaitFor(() => Droid.Phone.Views(p.Host.TopActivity.Window.DecorView).OfType<Gandalf.Droid.Areas.Personal.ROS.CellViews.HtmlMessageControl>()
                 .FirstOrDefault(h => h.Data?.Contains("Let my hearing care professional answer my requests") == true));
+        }
+
+        [Fact]
+        public async Task TheRegistrationSendsTheFittingSoftwaresIdsTheInstrumentsHold()
+        {
+            using var phone = await CloudPhone.Consented();
+
+            var left = phone.Paired.Pair.Left;
+            var kept = phone.Stored().FittedBy[CloudPhone.HIID(left)];
+            Assert.Equal((left.FittedBy.HcpUser.ToString(), left.FittedBy.Store.ToString(), left.FittedBy.Patient.ToString()), (kept.HcpUserId, kept.StoreId, kept.FswPatientGuid));
         }
 
         [Fact]
