@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Android.App;
 using Android.Content;
@@ -47,10 +48,12 @@ namespace AndroidHost
                 Environment.SetEnvironmentVariable("OPENTOK_API_URL", cloud);
             }
 
-            if (options.ContainsKey("--instruments"))
+            if (options.TryGetValue("--instruments", out var instruments))
             {
-                // The simulated pair, in range and paired in the phone's Bluetooth settings.
-                _instruments = HearingInstruments.InstrumentPair.Attach();
+                // The simulated pair, in range and paired in the phone's Bluetooth settings; what
+                // it holds is kept in its file (by default in the data folder), so a second start
+                // finds it as it was left.
+                _instruments = HearingInstruments.InstrumentPair.Attach(instruments != "" ? instruments : Path.Combine(Application.DataFolder, "instruments.json"));
                 Console.WriteLine("instruments {0} (left), {1} (right)", _instruments.Left.Address, _instruments.Right.Address);
             }
 
@@ -104,7 +107,7 @@ namespace AndroidHost
                     var target = line.Substring(words[0].Length).Trim();
                     var at = target.EndsWith('%') && target.LastIndexOf(' ') > 0 ? target.Substring(target.LastIndexOf(' ') + 1) : null;
                     target = at == null ? target : target.Substring(0, target.LastIndexOf(' '));
-                    Host.RunOnMainSync(() => Tap(Find(target), at == null ? null : float.Parse(at.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture) / 100));
+                    Host.RunOnMainSync(() => Tap(words[0] == "check" ? Switch(Find(target)) : Find(target), at == null ? null : float.Parse(at.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture) / 100));
                     return;
                 case "hold":
                     // A finger held on the view: the first view from it up that takes a long press.
@@ -139,7 +142,7 @@ namespace AndroidHost
                     Location(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
                     return;
                 default:
-                    Console.WriteLine("screen | tap ID (or text) [in ID] [X%] | hold ID (or text) | type ID TEXT | check ID | back | wait MS | push JSON | allow | deny | location LAT LON | device [left|right [program|battery|receiver N|charger in|out]] | quit");
+                    Console.WriteLine("screen | tap ID (or text) [in ID] [X%] | hold ID (or text) | type ID TEXT | check ID (or text) [in ID] | back | wait MS | push JSON | allow | deny | location LAT LON | device [fit | left|right [program|battery|receiver|signal N | charger in|out | away | near]] | quit");
                     return;
             }
         }
@@ -147,8 +150,9 @@ namespace AndroidHost
         /// <summary>
         /// What the wearer does on an instrument: steps its program button to program N (1 is the
         /// first), the battery running down to level N (1-10), the instrument put in its charger or
-        /// taken out, receiver N put on it (0: taken off); alone, each one's state; with a side alone,
-        /// what that one's programs hold.
+        /// taken out, receiver N put on it (0: taken off), its signal at the phone N dBm (the
+        /// finder's input), taken out of range and back; alone, each one's state; with a side alone,
+        /// what that one's programs hold. "fit": the clinic fits the pair anew.
         /// </summary>
         private static void Device(string[] words)
         {
@@ -167,6 +171,12 @@ namespace AndroidHost
                         side.StreamAttenuation == 0 ? "muted" : side.StreamAttenuation.ToString(), side.BatteryLevel);
                 }
 
+                return;
+            }
+
+            if (words[1] == "fit")
+            {
+                _instruments.Fit();
                 return;
             }
 
@@ -199,9 +209,17 @@ namespace AndroidHost
             {
                 instrument.SetReceiver(int.Parse(words[3]));
             }
+            else if (words[2] == "signal")
+            {
+                instrument.Rssi = int.Parse(words[3]);
+            }
+            else if (words[2] == "away" || words[2] == "near")
+            {
+                instrument.InRange = words[2] == "near";
+            }
             else
             {
-                throw new ArgumentException("program, battery, charger or receiver");
+                throw new ArgumentException("program, battery, charger, receiver, signal, away or near");
             }
         }
 
@@ -248,6 +266,24 @@ namespace AndroidHost
 
             var group = view as ViewGroup;
             return Enumerable.Range(0, group?.ChildCount ?? 0).Select(i => Find(group.GetChildAt(i), match)).FirstOrDefault(v => v != null);
+        }
+
+        /// <summary>
+        /// The switch to check: the view itself, else the one beside it (the first in the nearest
+        /// view around it that holds one), as in a settings row of a label and its switch.
+        /// </summary>
+        private static View Switch(View view)
+        {
+            for (var around = view; around != null; around = around.Parent as View)
+            {
+                var found = Find(around, v => v is CompoundButton);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+
+            return view;
         }
 
         /// <summary>
@@ -322,9 +358,9 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// One line a view: type, id name, text, checked, a pager's page, a dot gauge's filled dots,
-        /// disabled, hidden; a gone view's children
-        /// are left out.
+        /// One line a view: type, id name, text (a web view's page text, trimmed), checked, a pager's
+        /// page, a progress bar's progress, a dot gauge's filled dots, disabled, hidden; a gone view's
+        /// children are left out.
         /// </summary>
         private static void Tree(View view, string indent)
         {
@@ -337,6 +373,19 @@ namespace AndroidHost
             if (view is TextView text && !string.IsNullOrEmpty(text.Text))
             {
                 line += " \"" + text.Text.Replace("\n", "\\n") + "\"";
+            }
+
+            if (view is Android.Webkit.WebView web && web.Data != null)
+            {
+                // The page's text without its markup, styles and scripts, its spaces collapsed.
+                var page = Regex.Replace(web.Data, "<(style|script)[^>]*>.*?</\\1>|<[^>]*>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+                page = Regex.Replace(System.Net.WebUtility.HtmlDecode(page), "\\s+", " ").Trim();
+                line += " \"" + (page.Length > 300 ? page.Substring(0, 300) + "..." : page) + "\"";
+            }
+
+            if (view is ProgressBar progress)
+            {
+                line += " " + progress.Progress + " of " + progress.Max;
             }
 
             if (view is CompoundButton button)

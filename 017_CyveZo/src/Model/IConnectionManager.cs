@@ -18,9 +18,13 @@ namespace Model
         DiscoverKnownHIs,
         DiscoverUnknownHIs,
         Idle,
+        /// <summary>
+        /// Discovery given up (the entry flow's reboot instructions start on it); a state of its
+        /// own, which this model never sets: its Idle ends every discovery, a successful one too.
+        /// </summary>
+        IdleEnded,
         ConnectedToSystem = Idle,
         DiscoverSuccess = Idle,
-        IdleEnded = Idle,
         DISCOVERING = DiscoverKnownHIs,
         Discovering = DiscoverKnownHIs,
         Scanning = DiscoverUnknownHIs,

@@ -160,6 +160,34 @@ namespace HearingInstruments
         }
 
         /// <summary>
+        /// Told what the instrument holds (its settings and bonds) each time that changes.
+        /// </summary>
+        internal Action<Instrument, Held> Kept { get; set; }
+
+        /// <summary>
+        /// The instrument holds again what it held before a restart.
+        /// </summary>
+        internal void TakeFrom(Held held)
+        {
+            lock (_sync)
+            {
+                _settings.TakeFrom(held);
+                _trust.TakeFrom(held);
+            }
+        }
+
+        internal void Keep()
+        {
+            lock (_sync)
+            {
+                var held = new Held();
+                _settings.KeepIn(held);
+                _trust.KeepIn(held);
+                Kept?.Invoke(this, held);
+            }
+        }
+
+        /// <summary>
         /// The wearer steps to a program (1 for the first) on this instrument; the other one of the
         /// pair follows, as the two keep their programs in step.
         /// </summary>
@@ -205,6 +233,19 @@ namespace HearingInstruments
         }
 
         /// <summary>
+        /// Fitting software wrote a new fitting (its last fitted id) to the instrument, which then
+        /// restarts.
+        /// </summary>
+        internal void Fit(ulong lastFittedId)
+        {
+            lock (_sync)
+            {
+                Changed(_settings.Write(_settings["Last fitted ID"], BitConverter.GetBytes(lastFittedId)));
+            }
+            Restart(false);
+        }
+
+        /// <summary>
         /// The instrument restarts; forgetApps: it was reset, and no app holds a bond with it any
         /// more.
         /// </summary>
@@ -215,6 +256,7 @@ namespace HearingInstruments
                 if (forgetApps)
                 {
                     _trust.Forget();
+                    Keep();
                 }
             }
             Drop(500);
@@ -262,6 +304,7 @@ namespace HearingInstruments
                 else if (characteristic == Challenge)
                 {
                     Notify(GNService, NotifyChannel, _trust.Authenticate(value ?? new byte[0], out bool restart));
+                    Keep();
                     if (restart)
                     {
                         Task.Delay(300).ContinueWith(_ => Drop(500));
@@ -339,6 +382,7 @@ namespace HearingInstruments
         private void Changed(IEnumerable<Settings.Value> values)
         {
             Send(HandleNotification, values.Where(v => v.Notifying && Subscribed(v.Handle)).Select(Record).ToArray());
+            Keep();
         }
 
         private bool Subscribed(int handle) => (_subscribed[(handle - 1) / 8] & (0x80 >> ((handle - 1) % 8))) != 0;

@@ -136,7 +136,7 @@ namespace HearingInstruments
                     break;
                 case CloudLogin:
                     // The answer to the cloud's challenge written here: a status byte (0, done)
-                    // and the challenge's SHA-256 digest, which the cloud stand-in takes unchecked.
+                    // and the challenge's SHA-256 digest, which the cloud checks.
                     data = new byte[] { 0 }.Concat(System.Security.Cryptography.SHA256.HashData(data)).ToArray();
                     break;
                 default:
@@ -172,6 +172,33 @@ namespace HearingInstruments
             var data = this[all].Data;
             var start = (program < 0 ? _program : program) * size;
             return start + size <= data.Length ? data.AsSpan(start, size) : Span<byte>.Empty;
+        }
+
+        /// <summary>
+        /// What the values hold now, kept through a restart: each handle's bytes and the programs'
+        /// names, categories and attenuations, the current program and the name selector.
+        /// </summary>
+        public void KeepIn(Held held)
+        {
+            held.Values = _handles.ToDictionary(h => h.Key, h => h.Value.Data.ToArray());
+            (held.Names, held.Categories, held.Microphone, held.Stream) = (_names.ToArray(), _categories.ToArray(), _microphone.ToArray(), _stream.ToArray());
+            (held.Program, held.Selector) = (_program, _selector);
+        }
+
+        /// <summary>
+        /// Takes back what was kept before a restart.
+        /// </summary>
+        public void TakeFrom(Held held)
+        {
+            foreach (var value in held.Values.Where(v => _handles.ContainsKey(v.Key)))
+            {
+                _handles[value.Key].Data = value.Value;
+            }
+            held.Names.CopyTo(_names, 0);
+            held.Categories.CopyTo(_categories, 0);
+            held.Microphone.CopyTo(_microphone, 0);
+            held.Stream.CopyTo(_stream, 0);
+            (_program, _selector) = (held.Program, held.Selector);
         }
 
         /// <summary>

@@ -89,6 +89,24 @@ namespace HearingInstruments
             _pendingBond = null;
         }
 
+        /// <summary>
+        /// The bonds by app index, kept through a restart.
+        /// </summary>
+        public void KeepIn(Held held)
+        {
+            held.Bonds = new Dictionary<byte, byte[]>(_apps);
+            held.LastBond = _lastIndex;
+        }
+
+        public void TakeFrom(Held held)
+        {
+            foreach (var bond in held.Bonds)
+            {
+                _apps[bond.Key] = bond.Value;
+            }
+            _lastIndex = held.LastBond;
+        }
+
         public byte[] Decrypt(byte[] data) => _fromApp.Apply(data);
 
         public byte[] Encrypt(byte[] data) => _toApp.Apply(data);

@@ -15,15 +15,16 @@ namespace Gandalf.Tests.Droid
 {
     /// <summary>
     /// The app's own start on the Android stand-in, as a phone starts it: the application on a
-    /// fresh data folder, its OnCreate (Setup, App.Initialize), the launcher (SplashScreen, then
-    /// AppStart and the startup rules). Disposing ends the app and clears what the start set.
+    /// fresh data folder (or on the one given, which stays for a later start), its OnCreate
+    /// (Setup, App.Initialize), the launcher (SplashScreen, then AppStart and the startup
+    /// rules). Disposing ends the app and clears what the start set.
     /// </summary>
     internal sealed class Phone : IDisposable
     {
         private readonly string _home = Environment.GetEnvironmentVariable("HOME");
         private readonly string _data = Directory.CreateTempSubdirectory().FullName;
 
-        public Phone(Action<Application> beforeStart = null)
+        public Phone(Action<Application> beforeStart = null, string data = null)
         {
             MvxSingleton.ClearAllSingletons();
             // A new process: the statics an earlier start in this one set are forgotten.
@@ -38,7 +39,7 @@ namespace Gandalf.Tests.Droid
                 field.SetValue(geolocator, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
             }
 
-            Application.DataFolder = _data;
+            Application.DataFolder = data ?? _data;
             Application = Host.NewApplication(typeof(GandalfApplication));
             beforeStart?.Invoke(Application);
             Host.CallApplicationOnCreate(Application);

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Common;
+using Gandalf.Droid;
 using Gandalf.Droid.Areas.Home;
 using Gandalf.Droid.Areas.EntryFlow;
 using Gandalf.Tests.App;
@@ -13,7 +14,7 @@ namespace Gandalf.Tests.Jobs
 {
     /// <summary>
     /// The entry flow (pairing) of a first start, with a pair of instruments paired in the
-    /// phone's settings, through the app's own screens.
+    /// phone's settings, through the app's own screens; a second start with that pair skips it.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class EntryFlowTests
@@ -35,6 +36,52 @@ namespace Gandalf.Tests.Jobs
             {
                 await (await Singleton.Get<IConnectionManager>()).DisconnectAsync();
                 pair.Detach();
+            }
+        }
+
+        [Fact]
+        public async Task ASecondStartWithThePairAsItWasLeftGoesToTheMainScreen()
+        {
+            var data = System.IO.Directory.CreateTempSubdirectory().FullName;
+            var file = System.IO.Path.Combine(data, "instruments.json");
+            var pair = InstrumentPair.Attach(file);
+            try
+            {
+                using (var first = new Phone(data: data))
+                {
+                    try
+                    {
+                        await first.ToMainScreen();
+                    }
+                    finally
+                    {
+                        await (await Singleton.Get<IConnectionManager>()).DisconnectAsync();
+                    }
+                }
+
+                // The instruments restart too: what they hold comes back from their file.
+                pair.Detach();
+                pair = InstrumentPair.Attach(file);
+                using var second = new Phone(data: data);
+                try
+                {
+                    var system = MvvmCross.Platform.Mvx.Resolve<IHearingModel>().CurrentHearingSystem;
+                    await second.WaitFor(() => second.Host.TopActivity as MainActivity);
+                    await PairedPhone.Until(() => system.HILeft.State == HearingInstrumentState.Connected && system.HIRight.State == HearingInstrumentState.Connected);
+                    Assert.DoesNotContain(second.Host.Activities, a => a is EntryFlowFragmentActivity);
+
+                    // The start goes on to the main screen's offers (the tour), where it waits.
+                    await second.Shown("No, thanks");
+                }
+                finally
+                {
+                    await (await Singleton.Get<IConnectionManager>()).DisconnectAsync();
+                }
+            }
+            finally
+            {
+                pair.Detach();
+                System.IO.Directory.Delete(data, true);
             }
         }
 

@@ -606,8 +606,8 @@ namespace Model
                 if (!OwnerHI.Info.IsAtLeastDooku || Index != ProgramIndex.IPhone && Index != ProgramIndex.BTB)
                     return false;
             }
-            // A program whose category is NoDevice fails the check.
-            if (category == ProgramCategory.NoDevice)
+            // A program whose category was never set fails the check.
+            if (category == default(ProgramCategory))
                 return false;
             if (defaultStandardFeatures != (StandardFeatures)null && !defaultStandardFeatures.SanityCheck())
                 return false;

@@ -47,6 +47,26 @@ namespace Android.Bluetooth
 
         public int Rssi { get; set; } = -50;
 
+        /// <summary>
+        /// Whether the device is in range: taken out, its links drop and scans no longer hear it
+        /// (as when the wearer walks off); put back, the links that wait come up.
+        /// </summary>
+        public bool InRange
+        {
+            get { lock (_links) return _onAir; }
+            set
+            {
+                if (value)
+                {
+                    OnAir(true);
+                }
+                else
+                {
+                    Drop();
+                }
+            }
+        }
+
         public Bond BondState { get; private set; } = Bond.None;
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace Android.Bluetooth.LE
                 foreach (var peripheral in BluetoothPeripheral.All())
                 {
                     var record = peripheral.ScanRecord;
-                    if (peripheral.ConnectionState != ProfileState.Connected && record != null)
+                    if (peripheral.InRange && peripheral.ConnectionState != ProfileState.Connected && record != null)
                     {
                         var result = new ScanResult(new BluetoothDevice(peripheral.Address), peripheral.Rssi, new ScanRecord(record, Flags(record)));
                         main.Post(() => {
