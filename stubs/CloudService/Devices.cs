@@ -82,7 +82,7 @@ namespace CloudService
         public void Map(CloudServer server)
         {
             server.Map("GET", "gnos/api/device/initialize", Initialize);
-            server.Map("GET", "gnos/api/device/challenge", call => new HiChallengeModel { Challenge = Convert.ToBase64String(RandomNumberGenerator.GetBytes(16)) });
+            server.Map("GET", "gnos/api/device/challenge", Challenge);
             server.Map("POST", "gnos/api/device/register", Register);
             server.Map("PUT", "gnos/api/device/register", Update);
             server.Map("POST", "gnos/api/device/hi", RegisterInstruments);
@@ -166,6 +166,40 @@ namespace CloudService
             };
         }
 
+        /// <summary>
+        /// A new challenge for the phone's instruments, kept with the phone's licence (an hour) so
+        /// their answers can be checked.
+        /// </summary>
+        private object Challenge(Call call)
+        {
+            var challenge = Convert.ToBase64String(RandomNumberGenerator.GetBytes(16));
+            var given = _store.Licences[call.Session.Licence].Challenges;
+            foreach (var old in given.Where(c => c.Value < DateTimeOffset.UtcNow.AddHours(-1)).ToList())
+            {
+                given.Remove(old.Key);
+            }
+
+            given[challenge] = DateTimeOffset.UtcNow;
+            return new HiChallengeModel { Challenge = challenge };
+        }
+
+        /// <summary>
+        /// Refuses instruments that did not answer a challenge given to the phone: an instrument
+        /// answers with a status byte and the challenge's SHA-256 digest, which the app passes on
+        /// without the status byte.
+        /// </summary>
+        private void CheckAnswers(Call call, IEnumerable<HearingInstrumentDataModel> instruments)
+        {
+            var answers = _store.Licences[call.Session.Licence].Challenges.Keys
+                .Select(c => Convert.ToBase64String(SHA256.HashData(Convert.FromBase64String(c))));
+            var wrong = instruments.FirstOrDefault(h => h?.HIID != null && !answers.Contains(h.Challenge));
+            if (wrong != null)
+            {
+                Console.WriteLine("Instrument {0} answered the challenge wrongly: {1}", wrong.HIID, wrong.Challenge ?? "no answer");
+                throw new CloudError(HttpStatusCode.Forbidden, "Challenge", "The instrument's answer to the challenge is wrong");
+            }
+        }
+
         private object Register(Call call)
         {
             var request = call.Read<MobileDeviceWithHearingInstruments>();
@@ -174,6 +208,7 @@ namespace CloudService
                 throw CloudError.BadRequest("A phone is registered with its hearing instruments");
             }
 
+            CheckAnswers(call, request.HearingInstruments);
             var id = request.DeviceID != null && _store.Devices.ContainsKey(request.DeviceID) ? request.DeviceID : _store.NewId("device");
             var info = JsonConvert.DeserializeObject<MobileDevice>(call.Body);
             info.DeviceID = id;
@@ -188,6 +223,7 @@ namespace CloudService
         {
             var request = call.Read<MobileDeviceWithHearingInstruments>();
             var device = DeviceOf(request.DeviceID);
+            CheckAnswers(call, request.HearingInstruments ?? new List<HearingInstrumentDataModel>());
             JsonConvert.PopulateObject(call.Body, device.Info, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
             if (request.HearingInstruments?.Count > 0)
             {
@@ -201,7 +237,8 @@ namespace CloudService
         {
             var request = call.Read<MobileDeviceWithHearingInstruments>();
             DeviceOf(request.DeviceID);
-            KeepInstruments(request.DeviceID, request.HearingInstruments ?? throw CloudError.BadRequest("No hearing instruments"));
+            CheckAnswers(call, request.HearingInstruments ?? throw CloudError.BadRequest("No hearing instruments"));
+            KeepInstruments(request.DeviceID, request.HearingInstruments);
             return Ok();
         }
 

@@ -80,6 +80,7 @@ namespace CloudService
                 Issued = DateTimeOffset.UtcNow,
                 Expires = DateTimeOffset.UtcNow.AddDays(_store.Settings.LicenceDays),
                 HIIDs = licence.HIIDs,
+                Challenges = licence.Challenges,
             };
             licence.State = LicenceState.Renewed;
             foreach (var session in _store.Tokens.Values.Where(s => s.Licence == old))

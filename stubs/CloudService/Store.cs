@@ -44,6 +44,9 @@ namespace CloudService
         public LicenceState State { get; set; }
 
         public List<string> HIIDs { get; set; } = new List<string>();
+
+        /// <summary>The challenges given to the phone for its instruments, with when.</summary>
+        public Dictionary<string, DateTimeOffset> Challenges { get; set; } = new Dictionary<string, DateTimeOffset>();
     }
 
     /// <summary>A sign-in: the access token's licence, expiry and refresh cookie.</summary>
