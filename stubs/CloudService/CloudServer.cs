@@ -199,9 +199,16 @@ namespace CloudService
             context.Response.Close();
         }
 
+        /// <summary>
+        /// Ends the service: calls and sessions still under way write nothing more to its folder.
+        /// </summary>
         public void Dispose()
         {
             _listener.Close();
+            lock (_store)
+            {
+                _store.Close();
+            }
         }
     }
 }

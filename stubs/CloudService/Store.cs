@@ -128,6 +128,7 @@ namespace CloudService
     internal sealed class Store
     {
         private string _folder;
+        private bool _closed;
 
         public Settings Settings { get; set; } = new Settings();
 
@@ -178,10 +179,18 @@ namespace CloudService
 
         public void Save()
         {
+            if (_closed)
+            {
+                return;
+            }
+
             var temporary = StorePath + ".new";
             File.WriteAllText(temporary, JsonConvert.SerializeObject(this, Formatting.Indented));
             File.Move(temporary, StorePath, true);
         }
+
+        /// <summary>The service has ended (under the store's lock): nothing more is written to its folder.</summary>
+        public void Close() => _closed = true;
 
         public string NewId(string kind) => kind + "-" + (LastIds[kind] = LastIds.GetValueOrDefault(kind) + 1);
 
@@ -191,6 +200,11 @@ namespace CloudService
         public Upload KeepUpload(string kind, string body)
         {
             var upload = new Upload { Kind = kind, File = Path.Combine("uploads", NewId(kind) + ".json"), Received = DateTimeOffset.UtcNow };
+            if (_closed)
+            {
+                return upload;
+            }
+
             Directory.CreateDirectory(Path.Combine(_folder, "uploads"));
             File.WriteAllText(Path.Combine(_folder, upload.File), body);
             Uploads.Add(upload);

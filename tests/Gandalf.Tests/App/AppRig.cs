@@ -47,6 +47,8 @@ namespace Gandalf.Tests.App
         /// <param name="onDevice">false: an emulator, where the hearing model runs in demo mode.</param>
         public AppRig(bool onDevice)
         {
+            // A start of its own: the main thread of an earlier start has ended with it.
+            Android.OS.Looper.PrepareMainLooper();
             MvxSimpleIoCContainer.Initialize();
             Singleton.SetSingleton(Settings);
             Singleton.SetSingleton(new global::Common.ErrorHandling.LogManager(null));

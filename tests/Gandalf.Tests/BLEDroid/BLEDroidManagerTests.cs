@@ -16,8 +16,11 @@ namespace Gandalf.Tests.BLEDroid
 {
     /// <summary>
     /// The tests play the remote device: they bring its link up, give its gatt a service and
-    /// answer the GATT operations through the manager's callbacks, as Android's stack does.
+    /// answer the GATT operations through the manager's callbacks, as Android's stack does. The
+    /// manager works on the process's main looper, which an app's start in this process
+    /// replaces and its end quits: these run apart from the app's tests, on a looper of their own.
     /// </summary>
+    [Collection(Gandalf.Tests.App.AppCollection.Name)]
     public class BLEDroidManagerTests
     {
         private static readonly Guid ServiceUuid = Guid.Parse("0000fefe-0000-1000-8000-00805f9b34fb");
@@ -29,6 +32,7 @@ namespace Gandalf.Tests.BLEDroid
 
         public BLEDroidManagerTests()
         {
+            Looper.PrepareMainLooper();
             _manager.Initialize();
         }
 

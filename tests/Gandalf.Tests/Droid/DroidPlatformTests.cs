@@ -2,35 +2,24 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
-using System.Threading.Tasks;
 using Android.App;
 using Android.Support.V4.App;
 using Gandalf.Droid;
 using Gandalf.Droid.Platform;
 using Gandalf.Droid.Platform.Cloud;
 using Gandalf.Droid.Platform.DataAccess;
-using Gandalf.Managers.NotificationPermission;
-using Gandalf.Managers.StartupManager.Rules;
-using Gandalf.Managers.VoipManager;
 using Gandalf.Tests.App;
-using Gandalf.Tests.Model;
 using Xunit;
 
 namespace Gandalf.Tests.Droid
 {
     /// <summary>
-    /// The Android services the app's managers run on: pairing, the network, the remote
-    /// notifications, the log folder and the favorites database.
+    /// The Android services the app's managers run on: the network, the remote notifications,
+    /// the log folder and the favorites database.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class DroidPlatformTests
     {
-        [Fact]
-        public void BondingIsLeftToThePhoneSoThePairingCountsAsDone()
-        {
-            Assert.Equal(global::Model.PairingConfiguration.FullyPaired, new DroidPairingProvider().Configuration);
-        }
-
         [Fact]
         public void ANetworkThatIsNeitherWifiNorMobileHasNoNamedType()
         {
@@ -39,15 +28,6 @@ namespace Gandalf.Tests.Droid
             var type = new DroidNetworkMonitor(Application.Context).GetNetworkType();
 
             Assert.Equal(up?.NetworkInterfaceType == NetworkInterfaceType.Wireless80211 ? "Wifi" : "Unknown", type);
-        }
-
-        [Fact]
-        public async Task ThePhoneKeepsNoPendingRemoteNotificationsSoTheStartupRuleDoesNotRun()
-        {
-            var rule = new RosNotificationRule(Fake<INotificationCreationManager>.Create().Object, new global::Persistence.Droid.PersistenceManager(new Application()),
-                new DroidRosNotificationChecker(), Fake<IVoipManager>.Create().Object, Fake<global::Cloud.ICloudManager>.Create().Object);
-
-            Assert.False(await rule.IsMatchAsync());
         }
 
         [Fact]

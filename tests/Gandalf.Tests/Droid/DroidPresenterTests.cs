@@ -39,6 +39,8 @@ namespace Gandalf.Tests.Droid
 
         public DroidPresenterTests()
         {
+            // A main thread of their own: an app's start in this process ends its own with it.
+            Looper.PrepareMainLooper();
             MvxSimpleIoCContainer.Initialize();
             Mvx.RegisterSingleton<IMvxViewsContainer>(_views);
             Mvx.RegisterSingleton<IMvxNavigationSerializer>(new MvxNavigationSerializer());

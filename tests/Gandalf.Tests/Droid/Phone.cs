@@ -216,6 +216,16 @@ namespace Gandalf.Tests.Droid
 
         public void Dispose()
         {
+            // What the app keeps running off its main thread ends with it, as with its process:
+            // the connection to its instruments, and the activity log's retry timer (left on,
+            // it would send a later start's log).
+            global::Common.Singleton.GetSingleton<global::Model.IConnectionManager>()?.DisconnectAsync().Wait();
+            if (MvvmCross.Platform.Mvx.CanResolve<Gandalf.ADLManager>())
+            {
+                var adl = typeof(Gandalf.ADLManager).GetField("sendAdlTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                (adl.GetValue(MvvmCross.Platform.Mvx.GetSingleton<Gandalf.ADLManager>()) as global::Common.Timer)?.StopTimer();
+            }
+
             Host.Finish();
             MvxSingleton.ClearAllSingletons();
             Application.DataFolder = null;

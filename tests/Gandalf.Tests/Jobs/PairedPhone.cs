@@ -2,11 +2,9 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Views;
-using Common;
 using Gandalf.Droid;
 using Gandalf.Tests.Droid;
 using HearingInstruments;
-using Model;
 
 namespace Gandalf.Tests.Jobs
 {
@@ -85,7 +83,6 @@ namespace Gandalf.Tests.Jobs
 
         public void Dispose()
         {
-            Singleton.Get<IConnectionManager>().Result.DisconnectAsync().Wait();
             Phone.Dispose();
             Pair.Detach();
         }

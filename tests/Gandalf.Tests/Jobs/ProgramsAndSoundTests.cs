@@ -5,6 +5,7 @@ using Android.Views;
 using Android.Widget;
 using BLE.HI.BaseTypes;
 using Gandalf.Droid;
+using Gandalf.Droid.Areas.Home.Cards;
 using Gandalf.Droid.Shared.ViewControls.GainControl;
 using Gandalf.Droid.Shared.ViewControls.SliderControl;
 using Gandalf.Droid.Shared.ViewControls.TSG;
@@ -67,7 +68,10 @@ namespace Gandalf.Tests.Jobs
         {
             using var paired = await PairedPhone.AtMainScreen();
             paired.Pair.Left.SelectProgram(3);
-            await paired.Phone.Shown("Tinnitus");
+            // The wearer sees the home screen turn to the third program's card (the carousel
+            // names every program all along) before opening its fine tuning.
+            var cards = Droid.Phone.Views(paired.Main.Window.DecorView).OfType<CardsViewPager>().Single();
+            await PairedPhone.Until(() => cards.CurrentItem == 2);
             await paired.Phone.Tap("Fine tune");
             await paired.Phone.Tap("Tinnitus manager");
             var off = await paired.Phone.WaitFor(() => Droid.Phone.Views(paired.Phone.Host.TopActivity.Window.DecorView).OfType<TSGAmplitudeButton>().FirstOrDefault(b => b.Enabled));

@@ -18,13 +18,22 @@ namespace Android.App
     /// activity's launch mode, NoHistory and the ClearTop/ClearTask/SingleTop flags are kept; an
     /// intent for another app's screen opens nothing).
     /// A permission request shows the system's prompt until the host answers it for the user.
-    /// The host waits for the main thread with WaitForIdleSync and RunOnMainSync.
+    /// The host waits for the main thread with WaitForIdleSync and RunOnMainSync. Each
+    /// instrumentation is a start of the app's process, with a main looper of its own that quits
+    /// when the host ends the process.
     /// </summary>
     public class Instrumentation
     {
+        private readonly Looper _main;
         private readonly List<Activity> _task = new List<Activity>();
         private volatile bool _finished;
         private (Activity Activity, string[] Permissions, int RequestCode)? _prompt;
+
+        public Instrumentation()
+        {
+            Looper.PrepareMainLooper();
+            _main = Looper.MainLooper;
+        }
 
         /// <summary>
         /// The application of the given class, made the process's application (a process has
@@ -65,11 +74,11 @@ namespace Android.App
 
         /// <summary>
         /// Runs the action on the main thread and returns when it is done; what it throws is
-        /// thrown here.
+        /// thrown here. Once the process has ended there is no main thread to run it.
         /// </summary>
         public void RunOnMainSync(Action action)
         {
-            if (Looper.MainLooper.IsCurrentThread)
+            if (_main.IsCurrentThread)
             {
                 action();
                 return;
@@ -78,7 +87,7 @@ namespace Android.App
             ExceptionDispatchInfo error = null;
             using (var done = new ManualResetEventSlim())
             {
-                new Handler(Looper.MainLooper).Post(() =>
+                var posted = new Handler(_main).Post(() =>
                 {
                     try
                     {
@@ -93,6 +102,11 @@ namespace Android.App
                         done.Set();
                     }
                 });
+                if (!posted)
+                {
+                    throw new InvalidOperationException("the app's process has ended");
+                }
+
                 done.Wait();
             }
 
@@ -105,7 +119,7 @@ namespace Android.App
         /// </summary>
         public void WaitForIdleSync()
         {
-            while (!Looper.MainLooper.Queue.IsIdle)
+            while (!_main.Queue.IsIdle)
             {
                 RunOnMainSync(() => { });
             }
@@ -140,8 +154,9 @@ namespace Android.App
         }
 
         /// <summary>
-        /// Ends the process as far as the host can: every activity is destroyed and the
-        /// application is no longer the process's.
+        /// Ends the process as far as the host can: every activity is destroyed, the main looper
+        /// quits (what the app's work posts to it from then on is dropped) and the application is
+        /// no longer the process's.
         /// </summary>
         public void Finish()
         {
@@ -155,6 +170,7 @@ namespace Android.App
 
                 Dialog.DismissAll();
             });
+            _main.Quit();
             Application.Attach(null, null);
         }
 
@@ -221,7 +237,7 @@ namespace Android.App
                 _prompt = (activity, permissions, requestCode);
             }
 
-            new Handler(Looper.MainLooper).Post(() =>
+            new Handler(_main).Post(() =>
             {
                 if (activity.IsResumed)
                 {
@@ -234,12 +250,12 @@ namespace Android.App
         /// <summary>
         /// An activity the app started: brought up on the main thread.
         /// </summary>
-        internal void Started(Intent intent) => new Handler(Looper.MainLooper).Post(() => Launch(intent));
+        internal void Started(Intent intent) => new Handler(_main).Post(() => Launch(intent));
 
         /// <summary>
         /// An activity that finished: destroyed on the main thread.
         /// </summary>
-        internal void Finished(Activity activity) => new Handler(Looper.MainLooper).Post(() => Remove(activity));
+        internal void Finished(Activity activity) => new Handler(_main).Post(() => Remove(activity));
 
         private void Launch(Intent intent)
         {

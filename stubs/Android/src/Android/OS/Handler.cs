@@ -7,7 +7,7 @@ namespace Android.OS
 {
     /// <summary>
     /// Work posted with a delay joins the looper's queue when the delay is over, unless it was
-    /// removed before.
+    /// removed before. A looper that has quit takes no more work: posting to it returns false.
     /// </summary>
     public class Handler : Java.Lang.Object
     {
@@ -40,14 +40,11 @@ namespace Android.OS
 
             if (delayMillis <= 0)
             {
-                _looper.Enqueue(() => Run(pending));
-            }
-            else
-            {
-                Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ => _looper.Enqueue(() => Run(pending)));
+                return _looper.Enqueue(() => Run(pending));
             }
 
-            return true;
+            Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ => _looper.Enqueue(() => Run(pending)));
+            return !_looper.HasQuit;
         }
 
         public void RemoveCallbacks(Action action)

@@ -6,12 +6,17 @@ using System.Threading;
 namespace Android.OS
 {
     /// <summary>
-    /// The main looper owns the host's main thread. Work it runs that awaits comes back to it, as
-    /// on the Android UI thread; an exception thrown there ends the process, as a crash does.
+    /// The main looper owns the main thread of the app's process. Work it runs that awaits comes
+    /// back to it, as on the Android UI thread; an exception thrown there ends the process, as a
+    /// crash does. A host that starts the app anew in the same process prepares a main looper for
+    /// each start and quits it when the start ends: what the ended start's work posts to the main
+    /// thread from then on (its handlers, awaits, delayed work) is dropped, as a process that has
+    /// died runs nothing more, until the host prepares the next one.
     /// </summary>
     public sealed class Looper : Java.Lang.Object
     {
-        private static readonly Lazy<Looper> Main = new Lazy<Looper>(() => new Looper("main"));
+        private static readonly object Sync = new object();
+        private static Looper _main;
 
         [ThreadStatic]
         private static Looper _current;
@@ -19,6 +24,7 @@ namespace Android.OS
         private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
         private readonly Thread _thread;
         private volatile bool _busy;
+        private volatile bool _quit;
 
         private Looper(string name)
         {
@@ -26,7 +32,30 @@ namespace Android.OS
             _thread.Start();
         }
 
-        public static Looper MainLooper => Main.Value;
+        /// <summary>
+        /// The main looper the host prepared last; made on first use when it prepared none.
+        /// </summary>
+        public static Looper MainLooper
+        {
+            get
+            {
+                lock (Sync)
+                {
+                    return _main ??= new Looper("main");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The host starts the app's process: a new main looper, the process's from now on.
+        /// </summary>
+        public static void PrepareMainLooper()
+        {
+            lock (Sync)
+            {
+                _main = new Looper("main");
+            }
+        }
 
         /// <summary>
         /// The looper of the calling thread, or null when it has none.
@@ -35,14 +64,43 @@ namespace Android.OS
 
         public bool IsCurrentThread => Thread.CurrentThread == _thread;
 
-        internal void Enqueue(Action action) => _queue.Add(action);
+        public MessageQueue Queue => new MessageQueue(this);
 
         /// <summary>
-        /// Whether the looper is waiting for work: none queued and none running.
+        /// Whether the looper is waiting for work (none queued and none running) or has quit.
         /// </summary>
-        internal bool IsIdle => _queue.Count == 0 && !_busy;
+        internal bool IsIdle => _quit || (_queue.Count == 0 && !_busy);
 
-        public MessageQueue Queue => new MessageQueue(this);
+        internal bool HasQuit => _quit;
+
+        /// <summary>
+        /// Ends the looper: the work still queued is dropped, and so is what is posted later.
+        /// Called from another thread, it returns once the work running now is done.
+        /// </summary>
+        public void Quit()
+        {
+            _quit = true;
+            _queue.CompleteAdding();
+            if (!IsCurrentThread)
+            {
+                _thread.Join();
+            }
+        }
+
+        /// <summary>
+        /// False, the work dropped, once the looper has quit.
+        /// </summary>
+        internal bool Enqueue(Action action)
+        {
+            try
+            {
+                return !_quit && _queue.TryAdd(action);
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
+        }
 
         private void Loop()
         {
@@ -50,6 +108,11 @@ namespace Android.OS
             SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
             foreach (var action in _queue.GetConsumingEnumerable())
             {
+                if (_quit)
+                {
+                    break;
+                }
+
                 _busy = true;
                 action();
                 _busy = _queue.Count > 0;
