@@ -47,6 +47,8 @@ namespace Gandalf.Tests.App
         /// <param name="onDevice">false: an emulator, where the hearing model runs in demo mode.</param>
         public AppRig(bool onDevice)
         {
+            // A start of its own: the main thread of an earlier start has ended with it.
+            Android.OS.Looper.PrepareMainLooper();
             MvxSimpleIoCContainer.Initialize();
             // The Android app makes its platform singletons (persistence, logging) before its Setup.
             global::Gandalf.Droid.Platform.PlatformSingletons.Init();
