@@ -17,7 +17,7 @@ namespace Gandalf.Tests.Jobs
     public class CloudJobsTests
     {
         [Fact]
-        public async Task AConsentAcceptedReachesTheCloudAndMyHearingOffersItsServices()
+        public async Task AConsentAcceptedReachesTheCloudMyHearingOffersItsServicesAndAnItemOfItOpensItsText()
         {
             using var phone = await CloudPhone.Registered();
 
@@ -28,14 +28,10 @@ namespace Gandalf.Tests.Jobs
 
             await phone.Phone.Tap("My hearing");
             await phone.Phone.Shown("Request new settings");
-        }
 
-        [Fact]
-        public async Task AnItemOfTheConsentOnFileOpensItsText()
-        {
-            using var phone = await CloudPhone.Consented();
+            // The consent pages keep the first start's consent manager in statics, so the one
+            // test that walks them also opens an item of the consent on file.
             var p = phone.Phone;
-
             await p.Tap("More");
             await p.Tap("Legal information");
             await p.Tap("Consent");
