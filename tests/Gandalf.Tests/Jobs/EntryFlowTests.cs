@@ -59,34 +59,20 @@ namespace Gandalf.Tests.Jobs
             {
                 using (var first = new Phone(data: data))
                 {
-                    try
-                    {
-                        await first.ToMainScreen();
-                    }
-                    finally
-                    {
-                        await (await Singleton.Get<IConnectionManager>()).DisconnectAsync();
-                    }
+                    await first.ToMainScreen();
                 }
 
                 // The instruments restart too: what they hold comes back from their file.
                 pair.Detach();
                 pair = InstrumentPair.Attach(file);
                 using var second = new Phone(data: data);
-                try
-                {
-                    var system = MvvmCross.Platform.Mvx.Resolve<IHearingModel>().CurrentHearingSystem;
-                    await second.WaitFor(() => second.Host.TopActivity as MainActivity);
-                    await PairedPhone.Until(() => system.HILeft.State == HearingInstrumentState.Connected && system.HIRight.State == HearingInstrumentState.Connected);
-                    Assert.DoesNotContain(second.Host.Activities, a => a is EntryFlowFragmentActivity);
+                var system = MvvmCross.Platform.Mvx.Resolve<IHearingModel>().CurrentHearingSystem;
+                await second.WaitFor(() => second.Host.TopActivity as MainActivity);
+                await PairedPhone.Until(() => system.HILeft.State == HearingInstrumentState.Connected && system.HIRight.State == HearingInstrumentState.Connected);
+                Assert.DoesNotContain(second.Host.Activities, a => a is EntryFlowFragmentActivity);
 
-                    // The start goes on to the main screen's offers (the tour), where it waits.
-                    await second.Shown("No, thanks");
-                }
-                finally
-                {
-                    await (await Singleton.Get<IConnectionManager>()).DisconnectAsync();
-                }
+                // The start goes on to the main screen's offers (the tour), where it waits.
+                await second.Shown("No, thanks");
             }
             finally
             {
