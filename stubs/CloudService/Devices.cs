@@ -202,7 +202,7 @@ namespace CloudService
         private void CheckAnswers(Call call, IEnumerable<HearingInstrumentDataModel> instruments)
         {
             var answers = _store.Licences[call.Session.Licence].Challenges.Keys
-                .Select(c => Convert.ToBase64String(SHA256.HashData(Convert.FromBase64String(c))));
+                .Select(c => Convert.ToBase64String(SHA256.HashData(Convert.FromBase64String(c)))).ToHashSet();
             var wrong = instruments.FirstOrDefault(h => h?.HIID != null && !answers.Contains(h.Challenge));
             if (wrong != null)
             {

@@ -28,7 +28,7 @@ namespace Android.Widget
                     continue;
                 }
 
-                var weight = (child.LayoutParameters as LinearLayout.LayoutParams)?.Weight ?? 0;
+                var weight = Weight(child);
                 totalWeight += weight;
                 if (exactly && weight > 0 && Length(child, vertical) == 0)
                 {
@@ -51,7 +51,7 @@ namespace Android.Widget
                 for (var i = 0; i < parent.ChildCount; i++)
                 {
                     var child = parent.GetChildAt(i);
-                    var weight = (child.LayoutParameters as LinearLayout.LayoutParams)?.Weight ?? 0;
+                    var weight = Weight(child);
                     if (child.Visibility == ViewStates.Gone)
                     {
                         continue;
@@ -85,11 +85,8 @@ namespace Android.Widget
         /// </summary>
         private static void Measure(ViewGroup parent, View child, bool vertical, int widthMeasureSpec, int heightMeasureSpec, int used, int? length)
         {
-            var lp = child.LayoutParameters as ViewGroup.MarginLayoutParams;
-            var horizontalMargins = (lp?.LeftMargin ?? 0) + (lp?.RightMargin ?? 0);
-            var verticalMargins = (lp?.TopMargin ?? 0) + (lp?.BottomMargin ?? 0);
-            var width = ViewGroup.GetChildMeasureSpec(widthMeasureSpec, parent.PaddingLeft + parent.PaddingRight + horizontalMargins + (vertical ? 0 : used), Size(child, false));
-            var height = ViewGroup.GetChildMeasureSpec(heightMeasureSpec, parent.PaddingTop + parent.PaddingBottom + verticalMargins + (vertical ? used : 0), Size(child, true));
+            var width = ViewGroup.GetChildMeasureSpec(widthMeasureSpec, parent.PaddingLeft + parent.PaddingRight + Margins(child, false) + (vertical ? 0 : used), Size(child, false));
+            var height = ViewGroup.GetChildMeasureSpec(heightMeasureSpec, parent.PaddingTop + parent.PaddingBottom + Margins(child, true) + (vertical ? used : 0), Size(child, true));
             if (length.HasValue)
             {
                 var exact = View.MeasureSpec.MakeMeasureSpec(length.Value, MeasureSpecMode.Exactly);
@@ -105,9 +102,11 @@ namespace Android.Widget
         /// </summary>
         private static int Size(View child, bool vertical)
         {
-            var size = (vertical ? child.LayoutParameters?.Height : child.LayoutParameters?.Width) ?? ViewGroup.LayoutParams.WrapContent;
-            return size == 0 && ((child.LayoutParameters as LinearLayout.LayoutParams)?.Weight ?? 0) > 0 ? ViewGroup.LayoutParams.WrapContent : size;
+            var size = Length(child, vertical);
+            return size == 0 && Weight(child) > 0 ? ViewGroup.LayoutParams.WrapContent : size;
         }
+
+        private static float Weight(View child) => (child.LayoutParameters as LinearLayout.LayoutParams)?.Weight ?? 0;
 
         private static int Length(View child, bool vertical) =>
             (vertical ? child.LayoutParameters?.Height : child.LayoutParameters?.Width) ?? ViewGroup.LayoutParams.WrapContent;

@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android (not served): Android.Widget.TextView, a view that shows text.
 using System;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Content.Res;
@@ -231,20 +232,11 @@ namespace Android.Widget
         /// </summary>
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
-            var lines = (string.IsNullOrEmpty(Text) ? Hint ?? string.Empty : Text).Split('\n');
-            var textWidth = 0;
-            foreach (var line in lines)
-            {
-                textWidth = Math.Max(textWidth, (int)Math.Ceiling(Paint.MeasureText(line)));
-            }
-
+            var lines = (string.IsNullOrEmpty(Text) ? Hint ?? string.Empty : Text).Split('\n').Select(line => Paint.MeasureText(line)).ToList();
+            var textWidth = (int)Math.Ceiling(lines.Max());
             var width = ResolveSize(Math.Max(textWidth + PaddingLeft + PaddingRight, MinimumWidth), widthMeasureSpec);
             var room = Math.Max(1, width - PaddingLeft - PaddingRight);
-            var count = 0;
-            foreach (var line in lines)
-            {
-                count += Math.Max(1, (int)Math.Ceiling(Paint.MeasureText(line) / room));
-            }
+            var count = lines.Sum(line => Math.Max(1, (int)Math.Ceiling(line / room)));
 
             var metrics = Paint.GetFontMetrics();
             var lineHeight = (int)Math.Ceiling(metrics.Bottom - metrics.Top);
