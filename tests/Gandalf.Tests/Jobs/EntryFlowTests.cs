@@ -50,6 +50,21 @@ namespace Gandalf.Tests.Jobs
         }
 
         [Fact]
+        public async Task OpenSettingsOnThePermissionPageShowsTheRebootVideosUntilClosed()
+        {
+            using var phone = new Phone();
+            await phone.Tap(new Gandalf.Classes.StringsIds("ConsentPopupToolbarItemAgree").Text);
+            await phone.Shown(Resources.Strings.GCLocationPermissionBody);
+
+            phone.Click(phone.Host.TopActivity.FindViewById(Resource.Id.show_hi_reboot_link));
+            // The dialog opens its two videos, packed with the app, and its close leaves them.
+            phone.Click(await phone.WaitFor(() => phone.Host.Dialogs.LastOrDefault()?.FindViewById(Resource.Id.reboot_close_button)));
+
+            await phone.WaitFor(() => phone.Host.Dialogs.Count == 0 ? phone.Host.TopActivity as EntryFlowFragmentActivity : null);
+            await phone.Shown(Resources.Strings.GCLocationPermissionBody);
+        }
+
+        [Fact]
         public async Task ASecondStartWithThePairAsItWasLeftGoesToTheMainScreen()
         {
             var data = System.IO.Directory.CreateTempSubdirectory().FullName;

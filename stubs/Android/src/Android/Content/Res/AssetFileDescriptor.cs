@@ -3,8 +3,9 @@ namespace Android.Content.Res
 {
     public sealed class AssetFileDescriptor : Java.Lang.Object
     {
-        internal AssetFileDescriptor()
+        internal AssetFileDescriptor(long length)
         {
+            Length = length;
         }
 
         public Java.IO.FileDescriptor FileDescriptor { get; } = new Java.IO.FileDescriptor();

@@ -2,7 +2,7 @@
 namespace Android.Content.Res
 {
     /// <summary>
-    /// The host packs no asset files with the app.
+    /// The assets packed with the app, as its resource table holds them.
     /// </summary>
     public sealed class AssetManager : Java.Lang.Object
     {
@@ -11,8 +11,14 @@ namespace Android.Content.Res
         }
 
         /// <summary>
-        /// No asset is packed, so none is found.
+        /// The packed asset of that name; one the app does not pack is not found.
         /// </summary>
-        public AssetFileDescriptor OpenFd(string fileName) => throw new Java.IO.FileNotFoundException(fileName);
+        public AssetFileDescriptor OpenFd(string fileName)
+        {
+            using (var asset = ResourceTable.App.Asset(fileName) ?? throw new Java.IO.FileNotFoundException(fileName))
+            {
+                return new AssetFileDescriptor(asset.Length);
+            }
+        }
     }
 }

@@ -11,7 +11,8 @@ namespace Android.Content.Res
     /// <summary>
     /// The app's resources as the build packs them here: the ids of the generated Resource class
     /// (one nested class per resource type) and the resource files embedded in the same assembly
-    /// under "res/" (res/layout/name.xml, res/values/*.xml, ...), with the manifest beside them.
+    /// under "res/" (res/layout/name.xml, res/values/*.xml, ...), with the manifest and the
+    /// assets (assets/name) beside them.
     /// </summary>
     internal sealed class ResourceTable
     {
@@ -188,6 +189,11 @@ namespace Android.Content.Res
 
             return value;
         }
+
+        /// <summary>
+        /// An asset packed with the app (assets/name), open; null for a name the app does not pack.
+        /// </summary>
+        public Stream Asset(string name) => _files.TryGetValue("assets/" + name, out var file) ? _assembly.GetManifestResourceStream(file) : null;
 
         private XDocument Load(string file)
         {
