@@ -239,6 +239,22 @@ namespace Gandalf.Tests.Droid
         }
 
         /// <summary>
+        /// A finger put down on the view at x (half way down it), moved in steps to toX and lifted
+        /// there, on the main thread.
+        /// </summary>
+        public void Drag(View view, float x, float toX) => Host.RunOnMainSync(() =>
+        {
+            var y = view.Height / 2f;
+            view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, x, y, 0));
+            for (var step = 1; step <= 4; step++)
+            {
+                view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Move, x + (toX - x) * step / 4, y, 0));
+            }
+
+            view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, toX, y, 0));
+        });
+
+        /// <summary>
         /// A finger down and up on the view, on the main thread: the first view from it up to the
         /// window that takes the touch gets it; an item of a list is clicked by its list.
         /// </summary>

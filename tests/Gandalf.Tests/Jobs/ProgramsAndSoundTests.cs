@@ -113,6 +113,50 @@ namespace Gandalf.Tests.Jobs
             await PairedPhone.Until(() => paired.Pair.Left.StandardFeatures(3).Contains(modulationOff) && paired.Pair.Right.StandardFeatures(3).Contains(modulationOff));
         }
 
+        [Fact]
+        public async Task TheTinnitusNoiseHandlesDraggedSetTheNoiseBandOnBothInstruments()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            paired.Pair.Left.SelectProgram(3);
+            var cards = Droid.Phone.Views(paired.Main.Window.DecorView).OfType<CardsViewPager>().Single();
+            await PairedPhone.Until(() => cards.CurrentItem == 2);
+            await paired.Phone.Tap("Fine tune");
+            await paired.Phone.Tap("Tinnitus manager");
+            var noise = await paired.Phone.WaitFor(() => Droid.Phone.Views(paired.Phone.Host.TopActivity.Window.DecorView).OfType<TSGNoise>().FirstOrDefault(n => n.Enabled && n.Width > 0));
+
+            // Each handle sets its own end of the band where it is let go, one after the other.
+            foreach (var (low, high) in new[] { ("1000Hz", "4000Hz"), ("1500Hz", "6000Hz") })
+            {
+                var band = new[] { CommandId("Tsg.HighpassCutoffFrequency", low), CommandId("Tsg.LowpassCutoffFrequency", high) };
+                Drag(paired, noise, 0, low);
+                await PairedPhone.Until(() => Holds(paired, band.Take(1)));
+                Drag(paired, noise, 1, high);
+                await PairedPhone.Until(() => Holds(paired, band));
+            }
+        }
+
+        /// <summary>
+        /// The noise view's handle (0 the band's low end, 1 its high end) taken at its centre and
+        /// let go where the view shows that frequency.
+        /// </summary>
+        private static void Drag(PairedPhone paired, TSGNoise noise, int end, string frequency)
+        {
+            float from = 0, to = 0;
+            paired.Phone.Host.RunOnMainSync(() =>
+            {
+                var handles = Droid.Phone.Views(noise).OfType<TSGNoiseSlider>().ToList();
+                from = handles[end].Left + handles[end].TranslationX + handles[end].Width / 2f;
+                to = noise.FrequencyValues.Single(v => v.Value == frequency).Position * (handles[1].Left - handles[0].Left) + handles[end].Width / 2f;
+            });
+            paired.Phone.Drag(noise, from, to);
+        }
+
+        /// <summary>
+        /// Both instruments' third program holds these feature values.
+        /// </summary>
+        private static bool Holds(PairedPhone paired, IEnumerable<byte> values) =>
+            values.All(v => paired.Pair.Left.StandardFeatures(3).Contains(v) && paired.Pair.Right.StandardFeatures(3).Contains(v));
+
         /// <summary>
         /// The command id of a feature's value in the app's feature table of the instruments' platform.
         /// </summary>

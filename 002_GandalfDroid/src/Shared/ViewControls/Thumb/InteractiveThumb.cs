@@ -59,8 +59,10 @@ namespace Gandalf.Droid.Shared.ViewControls.Thumb
 
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
+            // Its own size whatever room it is handed: the tinnitus handles measure it with their
+            // parent's exact specs and take its width as theirs.
             var size = (int)(ThumbSizeDp * Resources.DisplayMetrics.Density);
-            SetMeasuredDimension(ResolveSize(size, widthMeasureSpec), ResolveSize(size, heightMeasureSpec));
+            SetMeasuredDimension(size, size);
         }
 
         protected override void OnDraw(Canvas canvas)
