@@ -38,6 +38,11 @@ namespace BLE.Droid.Peripheral
 		/// The gatt whose discovery filled Services; another gatt (a new link) needs a new one.
 		/// </summary>
 		BluetoothGatt _servicesOf;
+		/// <summary>
+		/// The state with no gatt: Discovered (known, as one made from a stored address) until a
+		/// gatt of it is closed.
+		/// </summary>
+		BLEDeviceState _stateWithoutGatt = BLEDeviceState.Discovered;
 		BLEDeviceState _reportedState = BLEDeviceState.Disconnected;
 		TaskCompletionSource<bool> _discovery;
 		TaskCompletionSource<BLEDeviceState> _connected;
@@ -87,7 +92,7 @@ namespace BLE.Droid.Peripheral
 
 		/// <summary>
 		/// Connected when the system reports the GATT link up; Connecting while a gatt waits for
-		/// it; Disconnected with no gatt.
+		/// it; with no gatt Discovered, or Disconnected once a gatt was closed.
 		/// </summary>
 		public BLEDeviceState State
 		{
@@ -95,7 +100,7 @@ namespace BLE.Droid.Peripheral
 			{
 				if (gattDevice == null)
 				{
-					return BLEDeviceState.Disconnected;
+					return _stateWithoutGatt;
 				}
 				return _manager._bluetoothManager?.GetConnectionState(device, ProfileType.Gatt) == ProfileState.Connected
 					? BLEDeviceState.Connected : BLEDeviceState.Connecting;
@@ -160,6 +165,7 @@ namespace BLE.Droid.Peripheral
 			_manager.EmptyQueue(this);
 			var gatt = gattDevice;
 			gattDevice = null;
+			_stateWithoutGatt = BLEDeviceState.Disconnected;
 			gatt?.Disconnect();
 			gatt?.Close();
 
