@@ -1,8 +1,10 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Android.Widget;
 using Common;
 using Gandalf.Droid;
 using Gandalf.Droid.Areas.Home;
+using Gandalf.Droid.Areas.Home.Cards;
 using Gandalf.Droid.Areas.EntryFlow;
 using Gandalf.Tests.App;
 using Gandalf.Tests.Droid;
@@ -59,7 +61,10 @@ namespace Gandalf.Tests.Jobs
             {
                 using (var first = new Phone(data: data))
                 {
-                    await first.ToMainScreen();
+                    var main = await first.ToMainScreen();
+                    var carousel = main.FindViewById(Resource.Id.HomeTopCarouselLayout);
+                    first.Click(await first.WaitFor(() => Phone.Views(carousel).OfType<TextView>().FirstOrDefault(t => t.Text == "Restaurant")));
+                    await PairedPhone.Until(() => pair.Left.Program == 2 && pair.Right.Program == 2);
                 }
 
                 // The instruments restart too: what they hold comes back from their file.
@@ -67,9 +72,14 @@ namespace Gandalf.Tests.Jobs
                 pair = InstrumentPair.Attach(file);
                 using var second = new Phone(data: data);
                 var system = MvvmCross.Platform.Mvx.Resolve<IHearingModel>().CurrentHearingSystem;
-                await second.WaitFor(() => second.Host.TopActivity as MainActivity);
+                var home = await second.WaitFor(() => second.Host.TopActivity as MainActivity);
                 await PairedPhone.Until(() => system.HILeft.State == HearingInstrumentState.Connected && system.HIRight.State == HearingInstrumentState.Connected);
                 Assert.DoesNotContain(second.Host.Activities, a => a is EntryFlowFragmentActivity);
+
+                // Every program by its own name, the one chosen before the phone ended selected.
+                await PairedPhone.Until(() => Phone.Views(home.Window.DecorView).OfType<CardsViewPager>().Single().CurrentItem == 1);
+                var names = Phone.Views(home.FindViewById(Resource.Id.HomeTopCarouselLayout)).Where(v => v.Id == Resource.Id.preset_item_control_text);
+                Assert.Equal(new[] { "Everyday", "Restaurant", "Tinnitus", "Telecoil" }, names.Cast<TextView>().Select(t => t.Text));
 
                 // The start goes on to the main screen's offers (the tour), where it waits.
                 await second.Shown("No, thanks");

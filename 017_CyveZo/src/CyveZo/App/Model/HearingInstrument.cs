@@ -682,6 +682,7 @@ namespace Model
             return allPrograms[(byte)programIndex];
         }
 
+        [JsonIgnore]
         public IProgram SelectedProgram
         {
             get { return allPrograms[(byte)SelectedProgramIndex]; }
