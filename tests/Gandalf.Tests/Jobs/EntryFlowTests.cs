@@ -85,9 +85,16 @@ namespace Gandalf.Tests.Jobs
                 // The instruments restart too: what they hold comes back from their file.
                 pair.Detach();
                 pair = InstrumentPair.Attach(file);
+                // Switched off at the start, the known pair is still the phone's hearing system
+                // once the app tries to connect it, so a later pass of the startup rules keeps it.
+                pair.Left.InRange = pair.Right.InRange = false;
                 using var second = new Phone(data: data);
                 var system = MvvmCross.Platform.Mvx.Resolve<IHearingModel>().CurrentHearingSystem;
                 var home = await second.WaitFor(() => second.Host.TopActivity as MainActivity);
+                var ble = await Singleton.Get<global::BLE.IBLEManager>();
+                await PairedPhone.Until(() => new[] { system.HILeft, system.HIRight }.All(hi => ble.CreateDevice(System.Guid.Parse(hi.UUID)).State == global::BLE.BLEDeviceState.Connecting));
+                Assert.False(MvvmCross.Platform.Mvx.Resolve<Gandalf.Classes.IEntryFlowManager>().ShouldStartEntryFlow(null));
+                pair.Left.InRange = pair.Right.InRange = true;
                 await PairedPhone.Until(() => system.HILeft.State == HearingInstrumentState.Connected && system.HIRight.State == HearingInstrumentState.Connected);
                 Assert.DoesNotContain(second.Host.Activities, a => a is EntryFlowFragmentActivity);
 
