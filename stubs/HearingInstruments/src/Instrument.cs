@@ -233,6 +233,7 @@ namespace HearingInstruments
         /// <summary>
         /// The wearer puts the instrument in its charger (it charges there) or takes it out: the
         /// state's in-charger and charging bits (first bit first: host connected, charging, ..., in charger).
+        /// Taken out, it restarts, as a rechargeable instrument starts up when it leaves its charger.
         /// </summary>
         public void SetInCharger(bool inCharger)
         {
@@ -241,6 +242,10 @@ namespace HearingInstruments
                 var state = _settings["HI state"];
                 var bits = inCharger ? state.Data[0] | 0x44 : state.Data[0] & ~0x44;
                 Changed(_settings.Write(state, new[] { (byte)bits }));
+            }
+            if (!inCharger)
+            {
+                Restart(false);
             }
         }
 

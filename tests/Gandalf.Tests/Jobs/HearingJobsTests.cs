@@ -99,7 +99,7 @@ namespace Gandalf.Tests.Jobs
         }
 
         [Fact]
-        public async Task BothInstrumentsInTheirChargerDisableTheHomeScreen()
+        public async Task BothInstrumentsInTheirChargerDisableTheHomeScreenUntilTheyLeaveIt()
         {
             using var paired = await PairedPhone.AtMainScreen();
 
@@ -108,6 +108,13 @@ namespace Gandalf.Tests.Jobs
 
             await paired.Phone.Shown(new Gandalf.Classes.StringsIds("HomeBatteryChargeText").Text);
             Assert.Equal(1, paired.Main.ViewModel.SelectedIndex);
+
+            // Out of the charger they start up again, and the app meets them as started.
+            paired.Pair.Left.SetInCharger(false);
+            paired.Pair.Right.SetInCharger(false);
+            var home = MvvmCross.Platform.Mvx.GetSingleton<Gandalf.ViewModels.HomeViewModel>().DisableStateModel;
+            var system = MvvmCross.Platform.Mvx.Resolve<global::Model.IHearingModel>().CurrentHearingSystem;
+            await PairedPhone.Until(() => home.HomeDisableState == Gandalf.ViewModels.HomeDisableStateEnum.Enabled && system.GetConnectedHearingInstruments().Count == 2);
         }
     }
 }
