@@ -327,7 +327,10 @@ namespace AndroidHost
 
                 foreach (var fragment in activity?.FragmentManager.Fragments ?? new List<Fragment>())
                 {
-                    Console.WriteLine("  fragment {0}{1}", fragment.GetType().Name, fragment.Id == 0 ? "" : " in " + Name(fragment.Id));
+                    // A map's camera: where it is centred.
+                    var map = (fragment as Android.Gms.Maps.MapFragment)?.Map.CameraPosition.Target;
+                    Console.WriteLine("  fragment {0}{1}{2}", fragment.GetType().Name, fragment.Id == 0 ? "" : " in " + Name(fragment.Id),
+                        map == null ? "" : FormattableString.Invariant($", centred on {map.Latitude} {map.Longitude}"));
                 }
 
                 if (activity != null)
@@ -458,7 +461,8 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// A position fix, reported by each location stand-in the app listens to.
+        /// A position fix, reported by each location stand-in the app listens to and by the
+        /// my-location layer of each map the app shows.
         /// </summary>
         private static void Location(double latitude, double longitude)
         {
@@ -469,6 +473,15 @@ namespace AndroidHost
             {
                 ((Plugin.Geofence.GeofenceImplementation)Plugin.Geofence.CrossGeofence.Current).SetLocation(new Plugin.Geofence.Abstractions.GeofenceLocation { Latitude = latitude, Longitude = longitude });
             }
+
+            var fix = new Android.Locations.Location("gps") { Latitude = latitude, Longitude = longitude };
+            Host.RunOnMainSync(() =>
+            {
+                foreach (var map in Host.Activities.SelectMany(a => a.FragmentManager.Fragments).OfType<Android.Gms.Maps.MapFragment>())
+                {
+                    map.Map.PerformMyLocationChange(fix);
+                }
+            });
         }
     }
 }

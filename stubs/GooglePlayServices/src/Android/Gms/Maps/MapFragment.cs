@@ -17,5 +17,10 @@ namespace Android.Gms.Maps
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => new FrameLayout(inflater.Context);
 
         public void GetMapAsync(IOnMapReadyCallback callback) => new Handler(Looper.MainLooper).Post(() => callback.OnMapReady(_map));
+
+        /// <summary>
+        /// The map it shows, as the host sees it (its camera, its my-location layer).
+        /// </summary>
+        public GoogleMap Map => _map;
     }
 }
