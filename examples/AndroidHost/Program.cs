@@ -107,7 +107,12 @@ namespace AndroidHost
                     var target = line.Substring(words[0].Length).Trim();
                     var at = target.EndsWith('%') && target.LastIndexOf(' ') > 0 ? target.Substring(target.LastIndexOf(' ') + 1) : null;
                     target = at == null ? target : target.Substring(0, target.LastIndexOf(' '));
-                    Host.RunOnMainSync(() => Tap(words[0] == "check" ? Switch(Find(target)) : Find(target), at == null ? null : float.Parse(at.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture) / 100));
+                    Host.RunOnMainSync(() => Tap(words[0] == "check" ? Switch(Find(target)) : Find(target), at));
+                    return;
+                case "drag":
+                    // A finger put down at one place of the view, moved to the other, lifted.
+                    var places = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    Host.RunOnMainSync(() => Tap(Find(string.Join(' ', places[1..^2])), places[^2], places[^1]));
                     return;
                 case "hold":
                     // A finger held on the view: the first view from it up that takes a long press.
@@ -142,7 +147,7 @@ namespace AndroidHost
                     Location(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture), double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture));
                     return;
                 default:
-                    Console.WriteLine("screen | tap ID (or text) [in ID] [X%] | hold ID (or text) | type ID TEXT | check ID (or text) [in ID] | back | wait MS | push JSON | allow | deny | location LAT LON | device [fit | left|right [program|battery|receiver|signal N | charger in|out | away | near]] | quit");
+                    Console.WriteLine("screen | tap ID (or text) [in ID] [X% | X%,Y%] | drag ID FROM TO (X% or X%,Y% each) | hold ID (or text) | type ID TEXT | check ID (or text) [in ID] | back | wait MS | push JSON | allow | deny | location LAT LON | device [fit | left|right [program|battery|receiver|signal N | charger in|out | away | near]] | quit");
                     return;
             }
         }
@@ -239,7 +244,7 @@ namespace AndroidHost
         /// <summary>
         /// The shown view with that id name, else with that text, else of that type: in the newest
         /// dialog that holds one, else in the top activity; "NAME in OUTER" looks inside the view
-        /// OUTER names (one of several with the same text).
+        /// OUTER names (one of several with the same text); "NAME[N]" is the Nth of them (1 the first).
         /// </summary>
         private static View Find(string name)
         {
@@ -247,25 +252,33 @@ namespace AndroidHost
             var roots = inside > 0 ? new[] { Find(name.Substring(inside + 4)) }
                 : Host.Dialogs.Reverse().Select(d => d.Window.DecorView).Concat(new[] { Host.TopActivity?.Window.DecorView }).Where(v => v != null);
             name = inside > 0 ? name.Substring(0, inside) : name;
-            return roots.Select(root => Find(root, v => v.Id > 0 && Name(v.Id) == name) ?? Find(root, v => (v as TextView)?.Text == name)
-                    ?? Find(root, v => v.GetType().Name == name)).FirstOrDefault(v => v != null)
+            var nth = Regex.Match(name, @"^(.+)\[(\d+)\]$");
+            var skip = nth.Success ? int.Parse(nth.Groups[2].Value) - 1 : 0;
+            name = nth.Success ? nth.Groups[1].Value : name;
+            return roots.Select(root => Find(root, v => v.Id > 0 && Name(v.Id) == name, skip) ?? Find(root, v => (v as TextView)?.Text == name, skip)
+                    ?? Find(root, v => v.GetType().Name == name, skip)).FirstOrDefault(v => v != null)
                 ?? throw new ArgumentException("no view " + name + " on the screen");
         }
 
-        private static View Find(View view, Func<View, bool> match)
+        private static View Find(View view, Func<View, bool> match, int skip = 0) => All(view, match).Skip(skip).FirstOrDefault();
+
+        /// <summary>
+        /// The shown views that match, in the order of the tree (not those inside one that matches).
+        /// </summary>
+        private static IEnumerable<View> All(View view, Func<View, bool> match)
         {
             if (view.Visibility != ViewStates.Visible)
             {
-                return null;
+                return Enumerable.Empty<View>();
             }
 
             if (match(view))
             {
-                return view;
+                return new[] { view };
             }
 
             var group = view as ViewGroup;
-            return Enumerable.Range(0, group?.ChildCount ?? 0).Select(i => Find(group.GetChildAt(i), match)).FirstOrDefault(v => v != null);
+            return Enumerable.Range(0, group?.ChildCount ?? 0).SelectMany(i => All(group.GetChildAt(i), match));
         }
 
         /// <summary>
@@ -287,22 +300,25 @@ namespace AndroidHost
         }
 
         /// <summary>
-        /// A finger down and up on the view (at its left edge, or at that fraction of its width,
-        /// as on a slider): the first view from it up to the window that takes the touch gets it;
-        /// an item of a list is clicked by its list.
+        /// A finger down and up on the view (at its left edge, or at a place of it, as on a slider;
+        /// with "to", moved to that place in ten steps before it is lifted): the first view from it
+        /// up to the window that takes the touch gets it; an item of a list is clicked by its list.
         /// </summary>
-        private static void Tap(View view, float? at)
+        private static void Tap(View view, string at, string to = null)
         {
             var now = Environment.TickCount64;
-            // At a fraction of the view's length: across it, or down it when it stands taller than wide.
-            var down = at.HasValue && view.Height > view.Width;
-            var x = down ? view.Width / 2f : (at ?? 0) * view.Width;
-            var y = down ? at.Value * view.Height : view.Height / 2f;
-            for (var v = view; v != null; x += v.Left, y += v.Top, v = v.Parent as View)
+            var (x, y) = Place(view, at);
+            var (toX, toY) = Place(view, to ?? at);
+            for (var v = view; v != null; x += v.Left, y += v.Top, toX += v.Left, toY += v.Top, v = v.Parent as View)
             {
                 if (v.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Down, x, y, 0)))
                 {
-                    v.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Up, x, y, 0));
+                    for (var i = 1; to != null && i <= 10; i++)
+                    {
+                        v.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Move, x + (toX - x) * i / 10, y + (toY - y) * i / 10, 0));
+                    }
+
+                    v.DispatchTouchEvent(MotionEvent.Obtain(now, now, MotionEventActions.Up, toX, toY, 0));
                     return;
                 }
 
@@ -312,6 +328,17 @@ namespace AndroidHost
                     return;
                 }
             }
+        }
+
+        /// <summary>
+        /// A place of the view: "X%,Y%" that far across and down it; "N%" that fraction of its
+        /// length, across it, or down it when it stands taller than wide; none its left edge.
+        /// </summary>
+        private static (float X, float Y) Place(View view, string at)
+        {
+            var part = (at ?? "0%").Split(',').Select(p => float.Parse(p.TrimEnd('%'), System.Globalization.CultureInfo.InvariantCulture) / 100).ToList();
+            return part.Count == 2 ? (part[0] * view.Width, part[1] * view.Height)
+                : at != null && view.Height > view.Width ? (view.Width / 2f, part[0] * view.Height) : (part[0] * view.Width, view.Height / 2f);
         }
 
         private static void Screen()
