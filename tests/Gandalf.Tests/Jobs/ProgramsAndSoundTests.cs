@@ -98,13 +98,7 @@ namespace Gandalf.Tests.Jobs
         public async Task TheTinnitusProgramsWhiteNoiseModulationTurnedOffReachesBothInstruments()
         {
             using var paired = await PairedPhone.AtMainScreen();
-            paired.Pair.Left.SelectProgram(3);
-            // The wearer sees the home screen turn to the third program's card (the carousel
-            // names every program all along) before opening its fine tuning.
-            var cards = Droid.Phone.Views(paired.Main.Window.DecorView).OfType<CardsViewPager>().Single();
-            await PairedPhone.Until(() => cards.CurrentItem == 2);
-            await paired.Phone.Tap("Fine tune");
-            await paired.Phone.Tap("Tinnitus manager");
+            await OpenTheTinnitusManager(paired);
             var off = await paired.Phone.WaitFor(() => Droid.Phone.Views(paired.Phone.Host.TopActivity.Window.DecorView).OfType<TSGAmplitudeButton>().FirstOrDefault(b => b.Enabled));
 
             paired.Phone.Click(off);
@@ -117,11 +111,7 @@ namespace Gandalf.Tests.Jobs
         public async Task TheTinnitusNoiseHandlesDraggedSetTheNoiseBandOnBothInstruments()
         {
             using var paired = await PairedPhone.AtMainScreen();
-            paired.Pair.Left.SelectProgram(3);
-            var cards = Droid.Phone.Views(paired.Main.Window.DecorView).OfType<CardsViewPager>().Single();
-            await PairedPhone.Until(() => cards.CurrentItem == 2);
-            await paired.Phone.Tap("Fine tune");
-            await paired.Phone.Tap("Tinnitus manager");
+            await OpenTheTinnitusManager(paired);
             var noise = await paired.Phone.WaitFor(() => Droid.Phone.Views(paired.Phone.Host.TopActivity.Window.DecorView).OfType<TSGNoise>().FirstOrDefault(n => n.Enabled && n.Width > 0));
 
             // Each handle sets its own end of the band where it is let go, one after the other.
@@ -133,6 +123,19 @@ namespace Gandalf.Tests.Jobs
                 Drag(paired, noise, 1, high);
                 await PairedPhone.Until(() => Holds(paired, band));
             }
+        }
+
+        /// <summary>
+        /// The wearer switches to the third program, "Tinnitus", and opens its tinnitus manager
+        /// once the home screen shows its card (the carousel names every program all along).
+        /// </summary>
+        private static async Task OpenTheTinnitusManager(PairedPhone paired)
+        {
+            paired.Pair.Left.SelectProgram(3);
+            var cards = Droid.Phone.Views(paired.Main.Window.DecorView).OfType<CardsViewPager>().Single();
+            await PairedPhone.Until(() => cards.CurrentItem == 2);
+            await paired.Phone.Tap("Fine tune");
+            await paired.Phone.Tap("Tinnitus manager");
         }
 
         /// <summary>
