@@ -39,7 +39,7 @@ namespace Gandalf
         public virtual void SaveChanges()
         {
             var json = JsonConvert.SerializeObject(this.Model);
-            JsonConvert.PopulateObject(json, OriginalModel);
+            JsonConvert.PopulateObject(json, OriginalModel, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
         }
 
         public void Rollback()
