@@ -17,6 +17,7 @@ namespace Gandalf.Classes
         /// </summary>
         public static async Task<T> Run<T>(Task<T> task, TimeSpan timeout, CancellationTokenSource cts = null, bool requiresNetwork = false)
         {
+            var pollStop = new CancellationTokenSource();
             try
             {
                 Task winner = null;
@@ -33,9 +34,10 @@ namespace Gandalf.Classes
                         {
                             await Task.Delay(200);
                         }
-                        while (cm.IsCloudAvailable);
+                        while (cm.IsCloudAvailable && !pollStop.IsCancellationRequested);
 
-                        logger.Warn($"Bailing out, no network");
+                        if (!pollStop.IsCancellationRequested)
+                            logger.Warn($"Bailing out, no network");
                     });
 
                     winner = await Task.WhenAny(task, Task.Delay(timeout), networkTask);
@@ -71,6 +73,10 @@ namespace Gandalf.Classes
             catch (OperationCanceledException)
             {
                 throw new TimeoutException();
+            }
+            finally
+            {
+                pollStop.Cancel();
             }
         }
     }
