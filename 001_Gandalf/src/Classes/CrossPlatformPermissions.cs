@@ -41,11 +41,11 @@ namespace Gandalf.Classes
             {
                 var droidCallingPrepManager = Mvx.Resolve<IDroidVoipCallingPrepManager>();
 
-                // If registration fails, the method returns and the completion handler is never
-                // invoked.
+                // If registration fails, the completion handler gets Denied and the method returns.
                 if (!droidCallingPrepManager.RegisterPhoneAccount())
                 {
                     Logger.Error("Error in Registering Phone Account. App will not be able to start LA calls.");
+                    completionHandler?.Invoke(PermissionStatus.Denied);
                     return;
                 }
 
