@@ -220,7 +220,15 @@ namespace Gandalf.Classes
             }
             else
             {
-                await _connectionManager.Reset(true, true);
+                try
+                {
+                    await _connectionManager.Reset(true, true);
+                }
+                catch
+                {
+                    this.IsEntryFlowActive = false;
+                    throw;
+                }
                 // The system is forgotten only when discovery hasn't ended idle and pairing is not
                 // to be kept.
                 if (_connectionManager.DiscoverState != ConnectionManagerDiscoverState.IdleEnded)
