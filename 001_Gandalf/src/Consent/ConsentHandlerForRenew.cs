@@ -82,6 +82,8 @@ namespace Gandalf.Consent
 
                 mgr.ConsentContextInstance = new ConsentContext(consent);
 
+                consentCloudHasResponseSignal.Reset();
+
                 NavigationHelper.ShowViewModel<ConsentLaunchViewModel>(new ConsentPageViewModelInitArguments() { State = state });
 
                 // Blocks a pool thread, not the caller, until UserConsentRegistered or
