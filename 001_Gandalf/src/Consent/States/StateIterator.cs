@@ -68,6 +68,8 @@ namespace Gandalf.Consent.States
             foreach (var key in keys)
             {
                 _consentSteps[key] = ConsentStepState.NotAnswered;
+                key.StepState = ConsentStepState.NotAnswered;
+                key.IsChecked = false;
             }
 
             // With no current-step check skipped, CurrentStep (if set) is stamped NotAnswered
