@@ -43,11 +43,34 @@ namespace Gandalf.Consent.ViewModels
             _persistenceManager = persistenceManager;
             _cloudManager = cloudManager;
             // Availability changes rebuild the menu so the Consent entry appears or disappears;
-            // the finalizer detaches this handler again.
+            // the handler is detached when the view disappears and attached again, with a rebuild,
+            // when it appears again.
             _cloudManager.Consent.CloudAvailabilityChanged += CloudAvailabilityChanged;
             Header = HeaderViewModelFactory.CreateHeader(new StringsIds(LocalizedStrings_Auto.LegalinfoHeaderTitle), ColorStyles.Light);
             Header.AddBackButton(this);
             _tracker.NavigationEvent().NavigatedTo(ViewType.LegalInfo);
+        }
+
+        bool _availabilityDetached;
+
+        public override void ViewAppearing()
+        {
+            base.ViewAppearing();
+            if (!_availabilityDetached)
+                return;
+            _availabilityDetached = false;
+            _cloudManager.Consent.CloudAvailabilityChanged += CloudAvailabilityChanged;
+            // A change while the view was away was missed, so the menu is rebuilt.
+            UpdateMenu();
+        }
+
+        public override void ViewDisappeared()
+        {
+            base.ViewDisappeared();
+            if (_availabilityDetached)
+                return;
+            _availabilityDetached = true;
+            _cloudManager.Consent.CloudAvailabilityChanged -= CloudAvailabilityChanged;
         }
 
         ~ConsentLegalViewModel()
