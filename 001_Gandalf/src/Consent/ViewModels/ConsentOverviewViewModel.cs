@@ -60,14 +60,39 @@ namespace Gandalf.Consent.ViewModels
             _cloudManager = cloudManager;
             _badgeManager = badgeManager;
             _tracker = tracker;
-            // Three sources trigger a full menu rebuild; all are detached in the finalizer, which
-            // only runs once nothing else references this instance.
+            // Three sources trigger a full menu rebuild; all are detached when the view disappears
+            // and attached again, with a rebuild, when it appears again.
             _cloudManager.Consent.CloudAvailabilityChanged += CloudAvailabilityChanged;
             _badgeManager.TotalChanged += BadgeManagerTotalChanged;
             DemoModeHelper.IsInDemoModeChanged += IsInDemoModeChanged;
 
             _editConsentCommandButton = new SimplePageButtonCommand(m => StartConsent(), m => CanStartConsent);
             Tracker.NavigationEvent().NavigatedTo(ViewType.Legal);
+        }
+
+        bool _eventsDetached;
+
+        public override void ViewAppeared()
+        {
+            base.ViewAppeared();
+            if (!_eventsDetached)
+                return;
+            _eventsDetached = false;
+            _cloudManager.Consent.CloudAvailabilityChanged += CloudAvailabilityChanged;
+            _badgeManager.TotalChanged += BadgeManagerTotalChanged;
+            DemoModeHelper.IsInDemoModeChanged += IsInDemoModeChanged;
+            UpdateMenu();
+        }
+
+        public override void ViewDisappeared()
+        {
+            base.ViewDisappeared();
+            if (_eventsDetached)
+                return;
+            _eventsDetached = true;
+            _cloudManager.Consent.CloudAvailabilityChanged -= CloudAvailabilityChanged;
+            _badgeManager.TotalChanged -= BadgeManagerTotalChanged;
+            DemoModeHelper.IsInDemoModeChanged -= IsInDemoModeChanged;
         }
 
         ~ConsentOverviewViewModel()
