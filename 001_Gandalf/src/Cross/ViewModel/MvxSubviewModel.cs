@@ -114,12 +114,18 @@ namespace Gandalf.Cross.ViewModel
         }
 
         /// <summary>
-        /// This hides the base method rather than overriding it, so it runs only when called
-        /// through an MvxSubviewModel reference. The same applies to ReloadState and SaveState.
+        /// This hides the base method rather than overriding it; children receive the parameters
+        /// through InitFromBundle, which the base calls on every path. The same applies to
+        /// ReloadState and SaveState.
         /// </summary>
         public void Init(IMvxBundle parameters)
         {
             base.Init(parameters);
+        }
+
+        protected override void InitFromBundle(IMvxBundle parameters)
+        {
+            base.InitFromBundle(parameters);
 
             foreach (var svm in _subviewModels)
             {
@@ -130,6 +136,11 @@ namespace Gandalf.Cross.ViewModel
         public void ReloadState(IMvxBundle state)
         {
             base.ReloadState(state);
+        }
+
+        protected override void ReloadFromBundle(IMvxBundle state)
+        {
+            base.ReloadFromBundle(state);
 
             foreach (var svm in _subviewModels)
             {
@@ -151,6 +162,11 @@ namespace Gandalf.Cross.ViewModel
         public void SaveState(IMvxBundle state)
         {
             base.SaveState(state);
+        }
+
+        protected override void SaveStateToBundle(IMvxBundle state)
+        {
+            base.SaveStateToBundle(state);
 
             foreach (var svm in _subviewModels)
             {
