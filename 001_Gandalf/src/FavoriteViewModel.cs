@@ -235,7 +235,7 @@ namespace Gandalf
 		public bool HasNameChanged
 		{
 			// A change of case alone does not count as a rename.
-			get { return !Name.Equals(OriginalModel.FriendlyName, StringComparison.OrdinalIgnoreCase); }
+			get { return !string.Equals(Name, OriginalModel.FriendlyName, StringComparison.OrdinalIgnoreCase); }
 		}
 
 		public bool HasLocationChanged
