@@ -59,14 +59,14 @@ namespace Gandalf
                     }
                     break;
                 case NotifyCollectionChangedAction.Replace:
-                    foreach (var item in e.NewItems.OfType<Favorite>())
+                    foreach (var pair in e.OldItems.OfType<Favorite>().Zip(e.NewItems.OfType<Favorite>(), (o, n) => new { Old = o, New = n }))
                     {
-                        // A replacement whose Id has no view model here is skipped rather than
+                        // A replaced favourite whose Id has no view model here is skipped rather than
                         // added.
-                        var index = IndexOf(item);
+                        var index = IndexOf(pair.Old);
                         if (index >= 0)
                         {
-                            var vm = new FavoriteViewModel(null, item, _hearingModel, _favoriteManager);
+                            var vm = new FavoriteViewModel(null, pair.New, _hearingModel, _favoriteManager);
                             this.Favorites[index] = vm;
                         }
                     }
