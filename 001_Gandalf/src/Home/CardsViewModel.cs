@@ -189,7 +189,10 @@ namespace Gandalf.Home
         /// </summary>
         internal void VolumeChangedByUser(StringsIds value, bool left, bool right)
         {
-            SelectedCard.CenterVolume = value;
+            if (SelectedCard != null)
+            {
+                SelectedCard.CenterVolume = value;
+            }
             foreach(CardViewModel model in cards)
             {
                 foreach(CenterCardViewModel ccm in model.CenterCards)
@@ -414,7 +417,7 @@ namespace Gandalf.Home
             // the list that UpdateCardInformation iterates.
             if (i > 1 && ProgramManager.IsMixIn) {
                 pis = pis = MixInMap(pis);
-                i = pis.Count();                    
+                i = pis.Count(x => !ProgramManager.IsAutoProgram(x));
             }
           
             if (i != cards.Count)
