@@ -286,7 +286,7 @@ namespace Gandalf.Home
 						GainInfoChanged(instrument);
 						break;
 					case "OngoingProgramChange":
-						if (instrument.OngoingProgramChange)
+						if (!instrument.OngoingProgramChange)
 						{
 							ProgramChangedCompleted(instrument);
 						}
