@@ -289,11 +289,21 @@ namespace Gandalf.Home.TopCarousel
             }
 
             // Surplus items are removed from the end, so the items kept line up by position with
-            // the first program definitions.
+            // the shown program definitions.
             while (Items.Count > itemsNeeded)
             {
                 Items.RemoveAt(Items.Count - 1);
             }
+        }
+
+        IEnumerable<ProgramInformation> ShownDefinitions()
+        {
+            IEnumerable<ProgramInformation> available = ProgramManager.AvailableProgramDefinitions.AsEnumerable();
+            if (!ShowOnlyOneProgram() && ProgramManager.AvailableProgramDefinitions.Count > 1 && ProgramManager.IsMixIn)
+            {
+                available = MixInMap(available);
+            }
+            return available;
         }
 
         bool ShowOnlyOneProgram()
@@ -365,7 +375,7 @@ namespace Gandalf.Home.TopCarousel
             var currentProgramInformationLeft = this.ProgramManager.AvailableProgramInformationLeft;
             var currentProgramInformationRight = this.ProgramManager.AvailableProgramInformationRight;
 
-            foreach (var programInformation in ProgramManager.AvailableProgramDefinitions)
+            foreach (var programInformation in ShownDefinitions())
             {
                 // Items may be fewer than the definitions (one item when disconnected, or mix-in
                 // trimming), so the loop stops once every item is filled.
@@ -460,10 +470,10 @@ namespace Gandalf.Home.TopCarousel
         {
             this.DelayHearingUpdates(() =>
             {
-                // The item's position is used as an index into AvailableProgramDefinitions, which
-                // relies on items mirroring the definitions in order.
+                // The item's position is used as an index into the shown definitions, which
+                // relies on items mirroring those definitions in order.
                 var index = this.Items.IndexOf(program);
-                var programInformation = this.ProgramManager.AvailableProgramDefinitions[index];
+                var programInformation = ShownDefinitions().ElementAt(index);
                 this.ProgramManager.TopCollectionViewItemClickCommand.Execute(programInformation);
                 Tracker.ProgramEvent().ChangedProgram(
                     (int)programInformation.Index,
