@@ -93,16 +93,19 @@ namespace Gandalf.Location
 
 						// Notice: LastKnownLocation will be null when bluetooth state = off
 						var timestampOnLog = System.DateTimeOffset.Now;
-						// Throws if LastKnownLocation is null, which the note above says happens
-						// when Bluetooth is off.
-						hi.LastKnownLocation.Timestamp = timestampOnLog;
+						// LastKnownLocation is null when Bluetooth is off, so its timestamp is
+						// only set when it exists.
+						if (hi.LastKnownLocation != null)
+						{
+							hi.LastKnownLocation.Timestamp = timestampOnLog;
+						}
 
 						if (position != null)
 						{
 							// A new Place is built rather than edited in place, which keeps the
 							// old name but replaces the coordinates and timestamp.
 							var currentPosition = Place.Default();
-							currentPosition.Name = hi.LastKnownLocation.Name;
+							currentPosition.Name = hi.LastKnownLocation?.Name;
 							currentPosition.Latitude = position.Latitude;
 							currentPosition.Longitude = position.Longitude;
 							currentPosition.Timestamp = timestampOnLog;
