@@ -67,9 +67,13 @@ namespace Gandalf.Managers.HearingSystemManager
 				await _delayedAction.CancelAsync();
 			}
 
+			var wasDisconnected = ConnectedState == HearingSystemConnectedState.Disconnected;
 			// Reset so the first evaluation of the new system always counts as a change and raises
 			// an event.
 			ConnectedState = HearingSystemConnectedState.Disconnected;
+
+			if (newHearingSystem == null && oldHearingSystem != null && !wasDisconnected)
+				await OnHearingSystemDisconnected(oldHearingSystem);
 
 			if (newHearingSystem != null)
 			{
@@ -97,7 +101,7 @@ namespace Gandalf.Managers.HearingSystemManager
 
 		/// <summary>
 		/// Events fire only on a state change; fully connected and disconnected return at once,
-		/// while partly connected, or no change, starts or restarts the timeout that reports
+		/// while partly connected, whether changed or not, starts or restarts the timeout that reports
 		/// connected anyway.
 		/// </summary>
 		private async Task WaitForHearingSystemFullyConnectedAsync(Model.IHearingSystem hearingSystem)
@@ -117,6 +121,9 @@ namespace Gandalf.Managers.HearingSystemManager
 						return;
 				}
 			}
+
+			if (ConnectedState != HearingSystemConnectedState.PartialConnected)
+				return;
 
 			_delayedAction.ExecuteDelayed(Timeout, async () =>
 			{
