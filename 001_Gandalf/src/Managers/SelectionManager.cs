@@ -99,8 +99,12 @@ namespace Gandalf.Managers {
                     // other selected item is turned off first.
                     if(!AllowMultiSelect || choice.ClearsSelectionOnSelect)
                     {
-                        foreach(var item in selectedItems)
+                        foreach(var item in selectedItems.ToArray())
+                        {
                             item.IsSelected = false;
+                            foreach(var childElement in item.ChildElements)
+                                owner.Elements.Remove(childElement);
+                        }
                         selectedItems.Clear();
                     }
                     else if(!choice.ClearsSelectionOnSelect)
@@ -111,6 +115,8 @@ namespace Gandalf.Managers {
                         {
                             selectedItems.Remove(x);
                             x.IsSelected = false;
+                            foreach(var childElement in x.ChildElements)
+                                owner.Elements.Remove(childElement);
                         }
                     }
 
