@@ -135,13 +135,14 @@ namespace Gandalf
 	        }
             else if (item.DestinationViewModelType == typeof(BondedDeviceDialogViewModel))
 	        {
-	            // The dialog is shown, then control continues into the chain below, so this item
-	            // also gets the generic navigation or command handling.
+	            // The dialog is shown, then control returns, so this item does not also get the
+	            // generic navigation or command handling.
 	            DialogButtonViewModel button1 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ErrorGettingConnectedIgnoreButtonText"), new MvxCommand(CloseDialog));
 	            DialogButtonViewModel button2 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("ErrorGettingGoToSettingsButtonText"), new MvxCommand(OpenBluetoothSettings));
 	            var title = new StringsIds("ErrorGettingConnectedBluetoothAlreadyConnectedTitle");
                 var body = new StringsIds("ErrorGettingConnectedBluetoothAlreadyConnectedBody");
                 DialogViewModel.ShowDialog(title, body, new[] { button1, button2}, UITestIDs.DialogBoxHiAlreadyConnected);
+                return;
 	        }
 
             if (item is CommandMenuItemViewModel)
