@@ -573,7 +573,9 @@ namespace Gandalf.Nudging
                     logger.Warn(err, "We need to cleanup the Cache and start over again");
                     // We do this to clean up the Caches for backwards compatibility
                     ClearCache(cache);
-                    return LoadNudgingInfoList(cache, jsonlist);
+                    cache.Reload(jsonlist.Select(i => new NudgeInformation(i)).ToList());
+                    cache.Save();
+                    return cache.Items;
                 }
                 catch (Exception err2)
                 {
