@@ -37,10 +37,13 @@ namespace Gandalf
                 else if (obj is INotifyPropertyChanged)
                 {
                     // Reads the compiler-made backing field of a field-like event declared on the
-                    // runtime type; an event declared on a base class is not found, and then
+                    // runtime type or one of its base classes; if no such field is found,
                     // nothing is raised.
+                    FieldInfo eventField = null;
+                    for (var type = obj.GetType(); type != null && eventField == null; type = type.GetTypeInfo().BaseType)
+                        eventField = type.GetTypeInfo().GetDeclaredField("PropertyChanged");
                     PropertyChangedEventHandler propertyEvent =
-                        obj.GetType().GetTypeInfo().GetDeclaredField("PropertyChanged")?.GetValue(obj) as PropertyChangedEventHandler;
+                        eventField?.GetValue(obj) as PropertyChangedEventHandler;
                     propertyEvent?.Invoke(obj, new PropertyChangedEventArgs(propertyName));
                 }
 
