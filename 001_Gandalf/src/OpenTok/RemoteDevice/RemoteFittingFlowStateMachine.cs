@@ -775,10 +775,17 @@ namespace Gandalf.OpenTok.RemoteDevice
 				this.CommandRsMessageReceiver.OnMessageReceived -= this.CommandRsMessageReceiver_MessageReceived;
 			}
 
+			if (this.ActionInfoMessageReceiver != null)
+			{
+				this.ActionInfoMessageReceiver.OnMessageReceived -= this.ActionInfoMessageReceiver_MessageReceived;
+			}
+
 			this.ChatMessageReceiver = null;
 			this.HandShakeInfoMessageReceiver = null;
 			this.RemoteFittingDataMessageReceiver = null;
 			this.CommandRqMessageReceiver = null;
+			this.CommandRsMessageReceiver = null;
+			this.ActionInfoMessageReceiver = null;
 			this.awaitingCommandRqList = null;
 		}
 
