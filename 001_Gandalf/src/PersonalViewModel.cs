@@ -623,9 +623,16 @@ namespace Gandalf
                 && _cloudManager.Consent.IsRFUConsentGiven
                 || _persistenceManager.GetUserSettingAsBool("testSettings.la.testModeVisible"))
             {
-                // This async void call returns at its first await. On the very first build
-                // _liveAssistanceChecklistMenuItem can still be null when it is added, leaving a
-                // null entry in the group; later rebuilds reuse the item that was created once.
+                // This async void call returns at its first await. The item is created once here,
+                // before that call, so the call only sets its badge; later rebuilds reuse it.
+                if (_liveAssistanceChecklistMenuItem == null)
+                {
+                    _liveAssistanceChecklistMenuItem = new MenuItemViewModel(typeof(LiveAssistanceChecklistViewModel))
+                    {
+                        Text = new StringsIds(nameof(Strings.LiveAssistanceFeatureNameHeader)),
+                        ImageSource = ImageSourceNames.MyCyvezo_LiveAssit
+                    };
+                }
                 UpdateLiveAssistanceCheckListMenuItem();
                 menuGroup.Items.Add(_liveAssistanceChecklistMenuItem);
             }
