@@ -74,9 +74,11 @@ namespace Gandalf
 
 		public override int GetHashCode()
 		{
-			// Object identity hash, so programs equal by Equals can still hash differently in sets
+			// Hashes the same fields Equals compares, so equal programs hash alike in sets
 			// and dictionaries.
-			return base.GetHashCode();
+			if (this.Favorite != null)
+				return this.Favorite.Id.GetHashCode();
+			return (this.Index.GetHashCode() * 397) ^ this.EnvironmentId.GetHashCode();
 		}
 	}
 }
