@@ -1522,7 +1522,10 @@ namespace Gandalf
                             var previous = collection[e.NewStartingIndex + 1];
                             var next = AvailableProgramDefinitions.FirstOrDefault(x => x.Favorite?.Id == previous.Id);
                             var iterations = AvailableProgramDefinitions.IndexOf(next);
-                            AvailableProgramDefinitions.Insert(iterations - 1, program);
+                            if (iterations > -1)
+                                AvailableProgramDefinitions.Insert(iterations, program);
+                            else
+                                AvailableProgramDefinitions.Add(program);
                         }
                         if (favorite.IsSelected)
                         {
