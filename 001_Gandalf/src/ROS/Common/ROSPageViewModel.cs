@@ -29,8 +29,8 @@ namespace Gandalf.ROS.Common
 
         /// <summary>
         /// Guards ShowViewModel against double taps; volatile so a write from one thread is seen by
-        /// the next check. It is reset only when the base navigation succeeds, so after a failed
-        /// navigation every later ShowViewModel call returns false.
+        /// the next check. It is reset once the base navigation returns, whether it succeeded or
+        /// failed.
         /// </summary>
         private volatile bool preventShowViewModel;
 
@@ -410,6 +410,7 @@ namespace Gandalf.ROS.Common
                 preventShowViewModel = false;
                 return true;
             }
+            preventShowViewModel = false;
             return false;
         }
 
