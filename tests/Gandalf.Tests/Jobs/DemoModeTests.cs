@@ -39,5 +39,20 @@ namespace Gandalf.Tests.Jobs
             await phone.WaitFor(() => phone.Host.TopActivity as TermsActivity);
             Assert.False(Mvx.Resolve<IHearingModel>().DemoMode);
         }
+
+        [Fact]
+        public async Task InTheDemoARequestForNewSettingsOffersToStayInTheDemoOrLeaveIt()
+        {
+            using var phone = new Phone();
+            await phone.Tap(new StringsIds("ConsentPopupToolbarItemDecline").Text);
+            await phone.Tap(new StringsIds("ConsentPopupButtonOK").Text);
+            await phone.Tap(new StringsIds("ConsentPopupButtonNoThanks").Text);
+            await phone.WaitFor(() => phone.Host.TopActivity as MainActivity);
+
+            await phone.Tap(new StringsIds("TabBarPersonalTitle").Text);
+            await phone.Tap(new StringsIds("MyCyvezoAssistMenuTitleRequestNewFitting").Text);
+            await phone.Shown(new StringsIds("ROSNewRSRLabelDemoYouAreInDemoMode2").Text);
+            await phone.Shown(new StringsIds("ROSNewRSRButtonExitDemoMode").Text);
+        }
     }
 }

@@ -166,9 +166,10 @@ namespace Gandalf.ROS.Common
             var ci = CloudAvailabilityInfo.Get(
                                      isRfuAvailable: persistenceMgr.GetUserSettingAsBool("testSettings.cloud.isRfuAvailable", true),
                                      isRosAvailable: persistenceMgr.GetUserSettingAsBool("testSettings.cloud.isRosAvailable", true)); 
-            // A missing availability value counts as available. In that case the "not enabled"
-            // notice is shown once, and the setting is then stored so it is suppressed afterwards.
-            if (settingValue != DoNotShowDemoModeCheckbox && ci.IsRosAvailable.GetValueOrDefault(true))
+            // A missing availability value counts as available. When the service is not available,
+            // the "not enabled" notice is shown once, and the setting is then stored so it is
+            // suppressed afterwards.
+            if (settingValue != DoNotShowDemoModeCheckbox && !ci.IsRosAvailable.GetValueOrDefault(true))
             {
             DialogViewModel.ShowDialog(
                         title: new StringsIds("ROSNewRsrDialogTitleRosNotEnabled"),
