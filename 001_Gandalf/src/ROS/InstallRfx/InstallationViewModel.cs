@@ -286,11 +286,12 @@ public class InstallationViewModel : RfxPageViewModel {
 
                     // A missing package for either ear ends the whole attempt before any apply
                     // task for the remaining ear is created. Apply tasks already created for an
-                    // earlier ear have started by now and are not awaited.
+                    // earlier ear have started by now; they are cancelled and not awaited.
                     if (pkg != null) {
                         AddApplyPackageTask(hiInfo, pkg, applyRftTasks, installRftCts.Token);
                     } else {
                         logger.Trace("WARNING: No package found for hi {0}", new LogArgumentDeferred(() => JsonConvert.SerializeObject(hiInfo)));
+                        installRftCts.Cancel();
                         ShowException(null, null, new StringsIds(StringsIds.ROSRftInstallationFailedTitleLabel), conDisplayHelper.InstallationFailedPleaseRestart, retryAction, rftId, hiLeft, hiRight, allowRetry: false, allowCancel: true, showErrors: false, debugMessageAppendix: null, reportError: true);
                         AddCloseButton();
                         return;
@@ -309,8 +310,8 @@ public class InstallationViewModel : RfxPageViewModel {
 
 
             // The exception from the await is ignored above. The outcome is read from the task's
-            // Exception instead, so failure handling happens in one place.
-            if (resultTask.Exception != null) {
+            // Exception or cancellation instead, so failure handling happens in one place.
+            if (resultTask.Exception != null || resultTask.IsCanceled) {
                 var showRetryBtn = true;
                 var showCancelButton = true;
 
@@ -321,7 +322,7 @@ public class InstallationViewModel : RfxPageViewModel {
                     var result = VerifyConnectedHIs(hm, hisElements);
                     // Cancel is offered only when the instruments still match the registration and
                     // the failure count equals the number of registered instruments.
-                    showCancelButton = result == null && resultTask.Exception.InnerExceptions.Count == hisElements.Length; // Allow cancel only when all ear tasks have failed
+                    showCancelButton = result == null && (resultTask.Exception?.InnerExceptions.Count ?? 0) == hisElements.Length; // Allow cancel only when all ear tasks have failed
                 }
 
                 ShowException(
@@ -336,7 +337,7 @@ public class InstallationViewModel : RfxPageViewModel {
                    showRetryBtn,
                    showCancelButton,
                     showErrors: false,
-                    debugMessageAppendix: resultTask.Exception.InnerException.Message
+                    debugMessageAppendix: resultTask.Exception?.InnerException?.Message
                    );
                 return;
             }
