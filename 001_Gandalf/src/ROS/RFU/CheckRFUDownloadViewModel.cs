@@ -142,6 +142,7 @@ namespace Gandalf.ROS.RFU
                         // The update's instrument id is matched to the left or the right
                         // registered instrument; match is null when neither has that id.
                         var match = this.GetMatchingHi(fukn, leftModel, rightModel);
+                        if (match == null) continue;
 
                         var downloadedRfu = firmwareUpdateData.HearingInstrument.EarSide;
 
@@ -200,8 +201,7 @@ namespace Gandalf.ROS.RFU
             }
             catch (Exception e)
             {
-                // Any failure, including a null match above, replaces all four labels with the
-                // exception message.
+                // Any failure replaces all four labels with the exception message.
                 logger.Error("Exception in " + this + ": " + e);
                 ExceptioMessage();
             }
