@@ -43,6 +43,7 @@ namespace Gandalf.ROS.RFU
             // The ready check list gets the footer and page elements, and it calls
             // ProceedeToNextView when it decides the flow can go on.
             ErrorReadyCheck = new ReadyCheckListViewModel(Footer, ProceedeToNextView, PageElements);
+            ErrorReadyCheck.OkStateChanged += ReadyCheck_OkStateChanged;
             this.Footer.AddButton(this.cancelButton);
         }
 
