@@ -826,8 +826,8 @@ namespace Gandalf.ROS.RFU.States
             logger.Trace("PerformRetry entered");
             this.ViewModel.Buttons.Clear();
             // The order of checks matters. Retry is tried first, then restore, and "Fail" is
-            // reached only when restore is allowed but no critical error has occurred. If neither
-            // retry nor restore is allowed, no event is evaluated here at all.
+            // reached when restore is allowed but no critical error has occurred, or when neither
+            // retry nor restore is allowed.
             if (!this.CanRetry)
             {
                 if (this.CanRestore)
@@ -854,6 +854,10 @@ namespace Gandalf.ROS.RFU.States
                     {
                         this.Model.Evaluate(this, "Fail");
                     }
+                }
+                else
+                {
+                    this.Model.Evaluate(this, "Fail");
                 }
             }
             else
