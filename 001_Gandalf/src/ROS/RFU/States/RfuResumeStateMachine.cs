@@ -103,6 +103,7 @@ namespace Gandalf.ROS.RFU.States
                 .To(failureNotWorking).When<string>((evt, s) => (evt == "WaitingForRebootCompleted") && (s.RebootFailed));
             waitingForReboot.To(cancellingWaitingForReboot).When<string>((evt) => evt == "RequestCancel");
             cancellingWaitingForReboot.To(waitingForReboot).When<string>((evt) => evt == "AbortCancel");
+            cancellingWaitingForReboot.To(failureNotWorking).When<string>((evt) => evt == "Cancel");
             // This transition is declared on the composite reboot-handling state rather than on
             // one of its substates. It is the way back to the intro once the reboot has been
             // handled.
