@@ -249,7 +249,7 @@ namespace Gandalf.ROS.RSR
                     ROSCacheHelper.RsrRequestCache.Items.Add(StateData);
                     ROSCacheHelper.RsrRequestCache.Save();
                 }
-                else if (itemIndex >= 0)
+                else if (itemIndex >= 0 && StateData.FlowState != RsrFlowState.Failed)
                 {
                     ROSCacheHelper.RsrRequestCache.Items.RemoveAt(itemIndex);
                     ROSCacheHelper.RsrRequestCache.Save();
