@@ -323,6 +323,11 @@ namespace Gandalf.ROS
                 {
                     DetailsInfo = await cm.RFT.GetRFTDataAsync(RftId);
                 }
+                catch (Exception e) when (e is NoNetworkException || e is WebException || e is TaskCanceledException)
+                {
+                    // rethrow exception to show correct error message later
+                    throw;
+                }
                 catch (Exception e)
                 {
                     logger.Error(e, "Failed to GetRFTDataAsync with exception");
