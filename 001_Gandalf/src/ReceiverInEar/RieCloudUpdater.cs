@@ -261,17 +261,20 @@ namespace Gandalf.ReceiverInEar
             }
             catch (NotSupportedException e)
             {
-                // If the parser throws, these handlers never clear the sending flag. That side
-                // then stays marked as sending, and later calls only set pending.
+                // If the parser throws, these handlers clear the sending flag so that later calls
+                // for that side can start a new pass.
                 logger.Warn(e, "NotSupportedException caught in {0}", nameof(UpdateCloudAsync));
+                SetIsSending(hearingInstrument.Side, false);
             }
             catch (CrcVerificationException e)
             {
                 logger.Error(e, "CrcVerificationException caught in {0}", nameof(UpdateCloudAsync));
+                SetIsSending(hearingInstrument.Side, false);
             }
             catch (Exception e)
             {
                 logger.Error(e, "Exception caught in {0}", nameof(UpdateCloudAsync));
+                SetIsSending(hearingInstrument.Side, false);
             }
 
             logger.Debug("{0}: {1}, {2}, {3}, IsPending={4}", nameof(UpdateCloudAsync), hearingInstrument.Side, "Exited", "Done", GetIsPending(hearingInstrument.Side));
