@@ -15,6 +15,7 @@ namespace Gandalf.Services
 
         private TimeSpan elapseCount;
         private bool completed;
+        private int generation;
 
         public CountDownTimer(TimeSpan duration, TimeSpan interval, Action<TimeSpan, bool> elapseAction)
         {
@@ -24,10 +25,11 @@ namespace Gandalf.Services
         }
 
         /// <summary>
-        /// Calling Start again while a run is active starts a second loop alongside the first.
+        /// Calling Start again while a run is active ends the earlier loop and begins a new run.
         /// </summary>
         public void Start()
         {
+            this.generation++;
             this.completed = false;
             this.elapseCount = this.duration;
             this.StartCounter();
@@ -46,9 +48,15 @@ namespace Gandalf.Services
         /// </summary>
         private async void StartCounter()
         {
-            while (!this.completed)
+            var run = this.generation;
+            while (!this.completed && run == this.generation)
             {
                 await Task.Delay(this.interval);
+                if (run != this.generation)
+                {
+                    break;
+                }
+
                 this.OnTimerElapsed();
             }
         }
