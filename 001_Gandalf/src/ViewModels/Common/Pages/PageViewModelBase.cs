@@ -414,15 +414,35 @@ namespace Gandalf.ViewModels.Common.Pages
             // PageElements; otherwise the offset lands inside another subtree.
             int addIndex = index + element.ChildElements.IndexOf(child) + 1;
 
-            // A child added later is only inserted into PageElements; its events and blocking
-            // state are not wired the way SetupElement wires them.
+            // A child added later is inserted into PageElements and its events and blocking
+            // state are wired the way SetupElement wires them.
+            int blockingItemsCount = blockingItems.Count;
+            child.BlocksNavigationChanged += Child_BlocksNavigationChanged;
+            child.ChildAdded += Child_ChildAdded;
+            child.ChildRemoved += Child_ChildRemoved;
+            if (child.BlocksNavigation)
+            {
+                blockingItems.Add(child);
+            }
+            child.Page = this;
             PageElements.Insert(addIndex, child);
+
+            if (blockingItemsCount != blockingItems.Count)
+            {
+                OnNavigationBlockedChanged();
+            }
         }
 
         protected virtual void TearDownElementChild(PageElementViewModel element, PageElementViewModel child)
         {
-            //Keeping absolute logic for removal to maintain symmetry
-            PageElements.Remove(child);
+            // Undoes what SetupElementChild wired, so a removed child no longer blocks navigation.
+            int blockingItemsCount = blockingItems.Count;
+            TearDownElement(child);
+
+            if (blockingItemsCount != blockingItems.Count)
+            {
+                OnNavigationBlockedChanged();
+            }
         }
 
         protected Action<DialogViewModel> CreateDefaultDialogCompletionHandler()
