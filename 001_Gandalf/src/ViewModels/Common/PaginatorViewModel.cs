@@ -58,13 +58,13 @@ namespace Gandalf.ViewModels.Common
         public LabelViewModel PaginatorLabel { get; private set; }
 
         /// <summary>
-        /// This changes only TotalPages; the label text is refreshed on the next CurrentPage
-        /// assignment.
+        /// This changes TotalPages and refreshes the label text.
         /// </summary>
         public void SetTotalPages(int totalPages)
         {
             TotalPages = totalPages;
-            RaisePropertyChanged(() => PaginatorText);
+            PaginatorLabel.Text = PaginatorText;
+            RaisePropertyChanged(() => PaginatorLabel);
         }
     }
 }
