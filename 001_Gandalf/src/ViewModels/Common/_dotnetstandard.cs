@@ -534,7 +534,8 @@ namespace Gandalf.ViewModels.Common.Reconnect
 
         /// <summary>
         /// Repeated calls are no-ops after the first; only explicit disposal unhooks the expiry
-        /// handler, since a finalizer must not touch other managed objects.
+        /// handler and the side models' subscriptions, since a finalizer must not touch other
+        /// managed objects.
         /// </summary>
         protected void Dispose(bool disposing)
         {
@@ -546,6 +547,11 @@ namespace Gandalf.ViewModels.Common.Reconnect
             if (disposing && _WatchDogTimer != null)
             {
                 _WatchDogTimer.timerExpired -= ConnectionStatusTimedOut;
+            }
+            if (disposing)
+            {
+                LeftModel?.ReleaseSubscriptions();
+                RightModel?.ReleaseSubscriptions();
             }
             isDisposed = true;
         }
@@ -703,11 +709,7 @@ namespace Gandalf.ViewModels.Common.Reconnect
             hearingModel = Mvx.GetSingleton<IHearingModel>();
             // When the hearing system is swapped, handlers move from the old system to the new one
             // so events from the old instruments stop reaching this model.
-            hearingModel.CurrentHearingSystemChanged += (oldHearingSystem, newHearingSystem) =>
-            {
-                DetachFromHearingSystem(oldHearingSystem);
-                AttachToHearingSystem(newHearingSystem);
-            };
+            hearingModel.CurrentHearingSystemChanged += OnCurrentHearingSystemChanged;
             AttachToHearingSystem(hearingModel.CurrentHearingSystem);
 
             // Backing fields are set directly so construction raises no colour notifications;
@@ -719,6 +721,19 @@ namespace Gandalf.ViewModels.Common.Reconnect
 
         ~ProgressViewModel()
         {
+            DetachFromHearingSystem(hearingSystem);
+        }
+
+        private void OnCurrentHearingSystemChanged(IHearingSystem oldHearingSystem, IHearingSystem newHearingSystem)
+        {
+            DetachFromHearingSystem(oldHearingSystem);
+            AttachToHearingSystem(newHearingSystem);
+        }
+
+        internal void ReleaseSubscriptions()
+        {
+            _ConnectionManager.DiscoverStateChanged -= OnConnectionManagerDiscoverStateChanged;
+            hearingModel.CurrentHearingSystemChanged -= OnCurrentHearingSystemChanged;
             DetachFromHearingSystem(hearingSystem);
         }
 
