@@ -141,7 +141,15 @@ namespace Gandalf.ViewModels.EntryFlow.Elements
             }
         }
 
-        public bool HideErrors { get => hideErrors; set => this.SetProperty(ref hideErrors, value); }
+        public bool HideErrors
+        {
+            get => hideErrors;
+            set
+            {
+                this.SetProperty(ref hideErrors, value);
+                RaisePropertyChanged(() => ErrorVisible);
+            }
+        }
 
         /// <summary>
         /// The line is rebuilt after the aid icon because its static colour is taken from
