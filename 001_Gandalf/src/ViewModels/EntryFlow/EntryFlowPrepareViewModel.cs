@@ -244,7 +244,7 @@ namespace Gandalf.ViewModels.EntryFlow
         {
             Buttons.Clear();
 
-            if (HiSystemIsReady())
+            if (HiSystemIsReady() && !HasHearingSystemFailed())
             {
                 if (IsHearingSystemOk())
                 {
