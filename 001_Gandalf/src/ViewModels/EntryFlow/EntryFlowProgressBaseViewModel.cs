@@ -197,17 +197,15 @@ namespace Gandalf.ViewModels.EntryFlow
 
         private void UpdateConnectionsStatus()
         {
-            // The "missing" argument is true when this side's connected flag is set or HiFailed
+            // The "missing" argument is true when only the other side is connected or HiFailed
             // holds, and in that case an expected side is shown as ConnectionFailed.
             SetStatusForDeviceModel(ConnectionManager.HearingSystemDescriptor.HearingSystemConfiguration == HearingSystemConfiguration.Left ||
                                     ConnectionManager.HearingSystemDescriptor.HearingSystemConfiguration == HearingSystemConfiguration.Both,
-                                   ConnectionManager.HearingSystemDescriptor.DiscoveredHearingSystemStatus == DiscoveredHearingSystemStatus.LeftConnected ||
-                                   ConnectionManager.HearingSystemDescriptor.DiscoveredHearingSystemStatus == DiscoveredHearingSystemStatus.Connected || HiFailed(),ConnectionSide.Left);
+                                   ConnectionManager.HearingSystemDescriptor.DiscoveredHearingSystemStatus == DiscoveredHearingSystemStatus.RightConnected || HiFailed(),ConnectionSide.Left);
 
             SetStatusForDeviceModel(ConnectionManager.HearingSystemDescriptor.HearingSystemConfiguration == HearingSystemConfiguration.Right ||
                                     ConnectionManager.HearingSystemDescriptor.HearingSystemConfiguration == HearingSystemConfiguration.Both,
-                                   ConnectionManager.HearingSystemDescriptor.DiscoveredHearingSystemStatus == DiscoveredHearingSystemStatus.RightConnected ||
-                                   ConnectionManager.HearingSystemDescriptor.DiscoveredHearingSystemStatus == DiscoveredHearingSystemStatus.Connected || HiFailed(), ConnectionSide.Right);
+                                   ConnectionManager.HearingSystemDescriptor.DiscoveredHearingSystemStatus == DiscoveredHearingSystemStatus.LeftConnected || HiFailed(), ConnectionSide.Right);
         }
 
         /// <summary>
