@@ -109,16 +109,21 @@ namespace Gandalf.ViewModels.EntryFlow
 
         // WARNING: This method is called by entry flow, when
         // flow viewmodel moving to another view.
-        internal override void OnEvent(FlowEventEnum evt)
+        internal override async void OnEvent(FlowEventEnum evt)
         {
             base.OnEvent(evt);
             var multipartEvent = evt as EntryFlowEventEnum;
             if (multipartEvent != null && multipartEvent == EntryFlowEventEnum.Next)
             {
+                bool optIn = abtesting;
+                if (persistenceManager == null)
+                {
+                    persistenceManager = await Singleton.Get<IPersistenceManager>();
+                }
                 // Opting in sets level 2 and stamps the time as an invariant-culture UTC string.
                 // Opting out sets level -1 and status false, and leaves any earlier time stamp
                 // untouched.
-                if(abtesting)
+                if(optIn)
                 {
                     persistenceManager.SetUserSetting("settings.nudging.level", 2);
                     persistenceManager.SetUserSetting("settings.nudging.status", true);
@@ -130,7 +135,7 @@ namespace Gandalf.ViewModels.EntryFlow
                     persistenceManager.SetUserSetting("settings.nudging.status", false);
                 }
 
-                // This throws if Next arrives before Init has resolved persistenceManager.
+                // persistenceManager is resolved above if Next arrives before Init has resolved it.
                 persistenceManager.FlushUserSettings();
 
             }
