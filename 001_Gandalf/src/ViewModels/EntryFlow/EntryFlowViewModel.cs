@@ -429,8 +429,7 @@ namespace Gandalf.ViewModels.EntryFlow
 
         /// <summary>
         /// The cancel button is added to both the wizard list and the footer list only when the
-        /// wizard list lacks it, but hiding removes it only from the wizard list, so it stays in
-        /// Buttons.
+        /// wizard list lacks it, and hiding removes it from both lists.
         /// </summary>
         protected void ConfigureCancelButton(bool show = false)
         {
@@ -445,6 +444,7 @@ namespace Gandalf.ViewModels.EntryFlow
             else
             {
                 WizardStatus.ButtonList.Remove(_cancelButtonViewModel);
+                Buttons.Remove(_cancelButtonViewModel);
             }
         }
 
