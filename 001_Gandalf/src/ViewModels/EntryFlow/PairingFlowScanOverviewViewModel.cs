@@ -195,7 +195,7 @@ namespace Gandalf.ViewModels.EntryFlow
 
         /// <summary>
         /// A powered-on radio while the app is active starts a search, unless one is already
-        /// running or instruments are already paired at OS level, in which case the flow moves on.
+        /// running or instruments are already paired at OS level; the flow moves on only when paired.
         /// Turning the radio off or revoking permission stops a running search.
         /// </summary>
         protected override void OnBleManagerStateChanged(BLEState state)
@@ -206,7 +206,7 @@ namespace Gandalf.ViewModels.EntryFlow
                 // and not already scanning or already paired at OS level...
                 if (!IsScanning && !ConnectionManager.AnyHearingInstrumentsPairedAtOSLevel())
                     StartScanning(); // ...we can begin search.
-                else // else, go to next state.
+                else if (ConnectionManager.AnyHearingInstrumentsPairedAtOSLevel()) // else, if paired, go to next state.
                     StateMachine.OnEvent(EntryFlowEventEnum.Next, this);
             }
             else if (state.IsOffOrUnauthorized() && IsScanning)
