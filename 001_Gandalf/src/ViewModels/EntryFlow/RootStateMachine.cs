@@ -67,9 +67,12 @@ namespace Gandalf.ViewModels.EntryFlow
             logger.Debug("STATE = {0}", state);
             if (modelType == null) return;
 
-            // GetParameterCache is async void and is not awaited. On the first call parameterCache
-            // may still be null when the next line runs.
-            GetParameterCache();
+            // Until the parameter cache has been fetched, showing the view model waits for it.
+            if (parameterCache == null)
+            {
+                ShowViewModelWhenCacheReady(modelType);
+                return;
+            }
             var id = parameterCache.storeParameter(this);
             // The view model receives only the id, and uses it to retrieve this state machine from
             // the cache.
@@ -97,10 +100,12 @@ namespace Gandalf.ViewModels.EntryFlow
             action.Invoke();
         }
 
-        // Invoke from root state to create parameter cache
-        private async void GetParameterCache()
+        // Fetches the parameter cache, then shows the view model of the given type.
+        private async void ShowViewModelWhenCacheReady(Type modelType)
         {
             parameterCache = await Singleton.Get<ParameterCache>();
+            var id = parameterCache.storeParameter(this);
+            modelInvoker.Invoke(modelType, new { parameterId = id });
         }
     }
 }
