@@ -37,6 +37,7 @@ namespace Gandalf.ViewModels.EntryFlow.StateMachine
             {
                 this.discoverProgress = value;
                 this.RaisePropertyChanged(() => this.DiscoverProgress);
+                this.RaisePropertyChanged(() => this.DiscoverProgressFormatted);
             }
         }
 
