@@ -1,8 +1,12 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Android.Widget;
+using Gandalf.Droid.Areas.Home.Favorite;
+using Gandalf.Droid.Areas.Home.ProgramOverview;
 using Gandalf.Favorites;
 using Gandalf.Tests.App;
 using Gandalf.Tests.Droid;
+using Gandalf.ViewModels.Favorites;
 using MvvmCross.Platform;
 using Xunit;
 
@@ -10,7 +14,8 @@ namespace Gandalf.Tests.Jobs
 {
     /// <summary>
     /// Favorites and their location: a favorite added from the program overview with the phone's
-    /// location, and the program it keeps selected again when the wearer comes back there.
+    /// location, the program it keeps selected again when the wearer comes back there, and the
+    /// place it keeps when renamed elsewhere.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class FavoritesTests
@@ -42,6 +47,23 @@ namespace Gandalf.Tests.Jobs
 
             await phone.WaitFor(() => favorites.Favorites.Single().IsSelected ? favorites : null);
             await phone.WaitFor(() => pair.Left.Program == favorite.ProgramIndex + 1 ? pair : null);
+
+            // Away from that place, the wearer opens the favorite from the program overview,
+            // waits for the phone's own position on its map and renames it.
+            await phone.WaitFor(() => phone.Host.TopActivity as Gandalf.Droid.MainActivity);
+            Location(55.70, 12.60);
+            phone.Touch(paired.Main.FindViewById(Gandalf.Droid.Resource.Id.HomeDragButton));
+            await phone.Tap("Edit");
+            var overview = Phone.Views(paired.Main.Window.DecorView).OfType<ProgramOverviewSectionsList>().Single();
+            phone.Click(await phone.WaitFor(() => Phone.Views(overview).OfType<TextView>().LastOrDefault(t => t.Text == "Favorite 1")));
+            var details = await phone.WaitFor(() => phone.Host.TopActivity as FavoriteDetailsActivity);
+            var map = details.ViewModel.Sections.Select(s => s.SectionContentViewModel).OfType<SectionLocationViewModel>().Single().FavoriteMapLocationViewModel;
+            await phone.WaitFor(() => map.CurrentPosition);
+            phone.Host.RunOnMainSync(() => details.FindViewById<EditText>(Gandalf.Droid.Resource.Id.rename_edit_txt).Text = "Work");
+            await phone.Tap("Save");
+
+            var renamed = await phone.WaitFor(() => favorites.Favorites.SingleOrDefault(f => f.FriendlyName == "Work"));
+            Assert.Equal((55.6761, 12.5683), (renamed.Latitude, renamed.Longitude));
         }
 
         /// <summary>

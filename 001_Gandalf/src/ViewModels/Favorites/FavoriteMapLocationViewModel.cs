@@ -445,7 +445,10 @@ namespace Gandalf.ViewModels.Favorites
             {
                 // One fix is enough for the temporary pin, so listening stops right after the
                 // region is created.
-                CurrentRegion = _locationManager.CreateGeoFenceregion(Favoritemodel.Id, e.Position.Latitude, e.Position.Longitude);
+                if (!HasPosition)
+                {
+                    CurrentRegion = _locationManager.CreateGeoFenceregion(Favoritemodel.Id, e.Position.Latitude, e.Position.Longitude);
+                }
 
                 //gotcha we have the position
                 _locationManager.StopListening();
