@@ -517,6 +517,7 @@ namespace Gandalf.ViewModels.Favorites
                 GPSAvailableOverlayTextHeader.Text = new StringsIds("FavoriteDetailsLocationLocationPermissionsHeader");
                 GPSAvailableOverlayText.Text = new StringsIds("FavoriteDetailsLocationLocationPermissionsBody");
                 GPSAvailableOverlay = false;
+                CheckLocationPermissionsWarning(permissionStatus);
             }
             else
             {

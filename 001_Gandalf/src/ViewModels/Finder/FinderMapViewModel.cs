@@ -3,13 +3,12 @@ using Gandalf.Location;
 using Model;
 using Gandalf.ViewModels.Favorites;
 using Plugin.Geolocator.Abstractions;
-using Xamarin.Essentials;
 
 namespace Gandalf.ViewModels.Finder
 {
     /// <summary>
-    /// Map of where the hearing instruments were last located; it adds a permission warning on top
-    /// of the base permission handling.
+    /// Map of where the hearing instruments were last located; the permission warning comes from
+    /// the base permission handling.
     /// </summary>
     public class FinderMapViewModel : MapLocationViewModel
     {
@@ -40,17 +39,5 @@ namespace Gandalf.ViewModels.Finder
         public string ReadableNewTimeString { get; set; }
 
         private HiAnnotationModel _pressedMarkerData;
-
-
-
-
-
-        protected override void UpdateLocationPermissions(PermissionStatus permissionStatus)
-        {
-            base.UpdateLocationPermissions(permissionStatus);
-            // Runs after the base update, so the warning is checked against the permission state
-            // the base has already applied.
-            CheckLocationPermissionsWarning(permissionStatus);
-        }
     }
 }
