@@ -102,10 +102,10 @@ namespace Gandalf.ViewModels.Favorites
 		string defaultValue = baseProgram.GetDefaultFeatureValueNameForFeatureWithName(feature.FeatureName);
 		SEFeatureValueDAO selected = feature.Values.FirstOrDefault(e => e.ValueKeys.Contains(selectedValue));
 		SEFeatureValueDAO defaultV = feature.Values.FirstOrDefault(e => e.ValueKeys.Contains(defaultValue));
-		// The indicator is shown only when both the favorite's value and the program default are
-		// non-null. Step indices are positions in feature.Values whose ValueKeys contain those
-		// names.
-		if (selectedValue != null && defaultValue != null)
+		// The indicator is shown only when the favorite's value is non-null and matches an entry,
+		// and the program default is non-null. Step indices are positions in feature.Values whose
+		// ValueKeys contain those names.
+		if (selectedValue != null && selected != null && defaultValue != null)
 		{
 		    indicator.SelectedStep = feature.Values.IndexOf(selected);
 		    indicator.DefaultStep = feature.Values.IndexOf(defaultV);
