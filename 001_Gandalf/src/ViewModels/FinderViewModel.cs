@@ -636,8 +636,15 @@ namespace Gandalf.ViewModels
         {
             _hearingSystem = newHearingSystem;
 
-            // Assumes a non-null system with both instruments present; a null system would throw
-            // here.
+            if (_hearingSystem == null)
+            {
+                HiLeft = null;
+                HiRight = null;
+                RaiseAllPropertiesChanged();
+                return;
+            }
+
+            // Assumes both instruments are present on a non-null system.
             HiLeft = _hearingSystem.HILeft;
             HiRight = _hearingSystem.HIRight;
 
