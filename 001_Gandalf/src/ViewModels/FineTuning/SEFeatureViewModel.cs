@@ -69,8 +69,8 @@ namespace Gandalf.ViewModels.FineTuning
             {
                 foreach (var value in this.values)
                 {
-                    // Sets DefaultValue on every entry except the matched one.
-                    value.DefaultValue = (value != defaultValueViewModel);
+                    // Sets DefaultValue on the matched entry only.
+                    value.DefaultValue = (value == defaultValueViewModel);
                 }
                 var index = values.IndexOf(defaultValueViewModel);
                 // IndexOf cannot return -1 here because the entry came from the list, so index is
@@ -197,8 +197,8 @@ namespace Gandalf.ViewModels.FineTuning
                         this.values.CollectionChanged += this.ApplyStatesToSlider;
                         this.ApplyStatesToSlider(this.values, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                     }
+                    this.RaisePropertyChanged(() => this.Values);
                 }
-                this.SetProperty(ref this.values, value);
             }
         }
 
