@@ -172,8 +172,23 @@ namespace Gandalf.ViewModels.FineTuning
                 model.SelectedValue = current;
 
                 // Iterates a copy because values are removed from the bound collection inside the
-                // loop. Removal is permanent for this view model, so a later Update with a richer
-                // program cannot restore them.
+                // loop. The collection is refilled from the loaded features first when the program
+                // supports a value it lacks, so a later Update with a richer program shows its
+                // values again.
+                var descriptors = program.GetFeatureDescriptorForFeatureWithName(model.FeatureName).FeatureValueDescriptors;
+                var features = SEFeaturesDAO.Features.First(e => e.FeatureName == model.FeatureName).Values;
+                if (features.Any(f => descriptors.Any(d => d.Name == f.ValueKeys.First()) && !model.Values.Any(v => v.FeatureValues[0] == f.ValueKeys.First())))
+                {
+                    model.Values.Clear();
+                    foreach (var value in features)
+                    {
+                        model.Values.Add(new SEFeatureValueViewModel
+                            {
+                                DisplayValue = new Classes.StringsIds(value.DisplayNameKey),
+                                FeatureValues = value.ValueKeys.ToArray()
+                            });
+                    }
+                }
                 foreach (var value in model.Values.ToArray())
                 {
                     value.Enabled = program.GetFeatureDescriptorForFeatureWithName(model.FeatureName).FeatureValueDescriptors.SingleOrDefault(e => e.Name == value.FeatureValues[0]) != null;
