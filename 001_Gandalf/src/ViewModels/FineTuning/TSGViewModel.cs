@@ -265,8 +265,8 @@ namespace Gandalf.ViewModels.FineTuning
         private TsgSliderPairViewModel tsgVolumeSliderPair;
 
         /// <summary>
-        /// Reads every setting from the selected program of the instrument with the best available
-        /// state. The loop below reassigns that same program, so `program` is the same either way.
+        /// Reads every setting from the selected program of the first connected instrument with TSG
+        /// enabled, falling back to the instrument with the best available state.
         /// </summary>
         public void ReflectUI(Model.IHearingSystem system)
         {
@@ -277,7 +277,7 @@ namespace Gandalf.ViewModels.FineTuning
             {
                 if (((Model.IAdvancedFeatures)hi.GetSelectedProgram()).TSGEnabled)
                 {
-                    program = bestAvailableHI.GetSelectedProgram();
+                    program = hi.GetSelectedProgram();
                     break;
                 }
             }
