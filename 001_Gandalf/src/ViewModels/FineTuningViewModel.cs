@@ -280,7 +280,7 @@ namespace Gandalf.ViewModels
 
             // ButtonList indexes follow the order buttons were added in BuildPageViewModels: 0 is
             // reset and 1 is add/save favourite. Reordering the footer breaks these indexes.
-            FooterViewModel.ButtonList[0].Enabled = TinnitusViewModel.Enabled;
+            FooterViewModel.ButtonList[0].Enabled = true;
 
             // The second button is relabelled here rather than swapped, so its command stays
             // AddOrSaveFavorite in both modes.
