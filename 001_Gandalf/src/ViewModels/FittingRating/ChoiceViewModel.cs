@@ -47,7 +47,7 @@ namespace Gandalf.ViewModels.FittingRating
                 if (SetProperty(ref _isSelected, value) && Icon != null)
                 {
                     Icon.IconName = _isSelected ? SelectedIcon : DefaultIcon;
-                    Icon.Selected = true;
+                    Icon.Selected = _isSelected;
                 }
             }
         }
