@@ -86,8 +86,8 @@ namespace Gandalf.ViewModels.Help
             _directStreamingManager = directStreamingManager ??
                                       throw new ArgumentNullException(nameof(directStreamingManager));
 
-            // The subscription is removed only in the finalizer, so the manager keeps this view
-            // model alive and it can still react after its view has closed.
+            // The subscription is removed when the view disappears and renewed when it appears
+            // again, so a closed screen no longer reacts.
             _directStreamingManager.DirectAudioStreamingMenuItemPreconditionsChanged += DirectAudioStreamingMenuItemPreconditionsChanged;
 
             SetUIElements();
@@ -95,6 +95,19 @@ namespace Gandalf.ViewModels.Help
 
         ~AshaGuideSuccessViewModel()
         {
+            _directStreamingManager.DirectAudioStreamingMenuItemPreconditionsChanged -= DirectAudioStreamingMenuItemPreconditionsChanged;
+        }
+
+        public override void ViewAppeared()
+        {
+            base.ViewAppeared();
+            _directStreamingManager.DirectAudioStreamingMenuItemPreconditionsChanged -= DirectAudioStreamingMenuItemPreconditionsChanged;
+            _directStreamingManager.DirectAudioStreamingMenuItemPreconditionsChanged += DirectAudioStreamingMenuItemPreconditionsChanged;
+        }
+
+        public override void ViewDisappeared()
+        {
+            base.ViewDisappeared();
             _directStreamingManager.DirectAudioStreamingMenuItemPreconditionsChanged -= DirectAudioStreamingMenuItemPreconditionsChanged;
         }
 
@@ -179,6 +192,19 @@ namespace Gandalf.ViewModels.Help
 
         ~AshaGuideFailureViewModel()
         {
+            _directStreamingManager.DirectAudioStreamingMenuItemPreconditionsChanged -= DirectAudioStreamingMenuItemPreconditionsChanged;
+        }
+
+        public override void ViewAppeared()
+        {
+            base.ViewAppeared();
+            _directStreamingManager.DirectAudioStreamingMenuItemPreconditionsChanged -= DirectAudioStreamingMenuItemPreconditionsChanged;
+            _directStreamingManager.DirectAudioStreamingMenuItemPreconditionsChanged += DirectAudioStreamingMenuItemPreconditionsChanged;
+        }
+
+        public override void ViewDisappeared()
+        {
+            base.ViewDisappeared();
             _directStreamingManager.DirectAudioStreamingMenuItemPreconditionsChanged -= DirectAudioStreamingMenuItemPreconditionsChanged;
         }
 
