@@ -59,8 +59,8 @@ namespace Gandalf.ViewModels.Help
                 currentPage = value;
                 FooterViewModel.PaginatorViewModel.CurrentPage = currentPage;
                 RaisePropertyChanged(() => CurrentPage);
-                // Re-evaluates both arrow buttons after each page change; this throws if
-                // CreateFooter has not built them yet.
+                // Re-evaluates both arrow buttons after each page change; buttons that
+                // CreateFooter has not built are skipped.
                 EvaluateExecuteChanged();
             }
         }
@@ -168,8 +168,8 @@ namespace Gandalf.ViewModels.Help
         /// </summary>
         public void EvaluateExecuteChanged()
         {
-            previousButton.RaiseCanExecuteChanged();
-            nextButton.RaiseCanExecuteChanged();
+            previousButton?.RaiseCanExecuteChanged();
+            nextButton?.RaiseCanExecuteChanged();
         }
     }
 }
