@@ -116,6 +116,18 @@ namespace Gandalf.ViewModels.Help
         }
 
         /// <summary>
+        /// The handlers are removed when the view goes, whether the header's back button or the
+        /// phone's closed it.
+        /// </summary>
+        public override void ViewDestroy()
+        {
+            base.ViewDestroy();
+            DetachFromHearingSystem(_hearingSystem);
+            _hearingModel.CurrentHearingSystemChanged -= OnCurrentHearingSystemChanged;
+            CM = null;
+        }
+
+        /// <summary>
         /// The old system is detached before the new one is attached, so handlers never stay on a
         /// system that is no longer current. SetSatisfy then runs before Reload so the rebuilt list
         /// uses the new system's quick button state.
@@ -484,11 +496,11 @@ namespace Gandalf.ViewModels.Help
                     NormalColor = PelnoDor.Empty
                 }
             });
-			// CM is dereferenced here without a null check. In demo mode the group can be built
-			// with CM null, and then this throws if TeleAudiologyEnabled is true. If
+			// CM is checked for null before it is read. In demo mode the group can be built
+			// with CM null, and then the item is not added through the brand condition. If
 			// TeleAudiologyEnabled is false, && short-circuits and CM is not read. The persisted
 			// test setting alone is enough to show the item.
-			if ((Model.CommonCheckerJSON.CommonBrandData.TeleAudiologyEnabled && CM.Register.IsTeleAudiologyEnabled && !DemoModeHelper.IsInDemoMode) || _persistenceManager.GetUserSettingAsBool("testSettings.la.testModeVisible"))
+			if ((Model.CommonCheckerJSON.CommonBrandData.TeleAudiologyEnabled && CM != null && CM.Register.IsTeleAudiologyEnabled && !DemoModeHelper.IsInDemoMode) || _persistenceManager.GetUserSettingAsBool("testSettings.la.testModeVisible"))
 			{
 				helpItems.Add(new HelpItemViewModel()
 				{
