@@ -208,8 +208,7 @@ namespace Gandalf.ViewModels.Home.Cards
         }
 
         /// <summary>
-        /// A disconnected side is drawn with the connected colors too, so CardState reads Connected
-        /// whenever no mute is shown.
+        /// A disconnected side is drawn with the disabled colors, so CardState reads Disabled.
         /// </summary>
         private void SetupColors(ProgramInformation pi)
         {
@@ -226,7 +225,7 @@ namespace Gandalf.ViewModels.Home.Cards
             }
             else
             {
-                Connected();
+                Disabled();
             }
         }
 
