@@ -98,7 +98,8 @@ namespace Gandalf.ViewModels
             {
                 _hearingModel.CurrentHearingSystem.HearingSystemConfigurationChanged -= OnHearingSystemConfigurationChanged;
                 _badgeManager.TotalChanged -= BadgeManagerTotalChanged;
-                _cloudManager.CloudAvailabilityChanged -= CloudAvailabilityChangedHandler;
+                _cloudManager.Consent.CloudAvailabilityChanged -= CloudAvailabilityChangedHandler;
+                ReconnectModel?.Dispose();
             }
 
             isDisposed = true;
