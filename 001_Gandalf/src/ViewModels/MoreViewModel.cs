@@ -123,7 +123,7 @@ namespace Gandalf.ViewModels
 			hearingModel.PropertyChanged += HearingModelPropertyChanged;
 
 			// A pairing change refreshes only the group list. It does not recreate the switches.
-			pairingProvider.OnPairingChanged += (sender, e) => RefreshMenu();
+			pairingProvider.OnPairingChanged += RefreshMenuHandler;
 
 			// The backing field is set directly so that the IsDemoMode setter's side effects do
 			// not run during construction, when the switches do not exist yet.
@@ -142,8 +142,8 @@ namespace Gandalf.ViewModels
 
 			PairNewHiCommand = new MvxCommand(PairNewHi);
 
-			hearingModel.CurrentHearingSystemChanged += (n, o) => UpdateMenu();
-			loggingManager.LogStateChanged += (n, o) => UpdateMenu();
+			hearingModel.CurrentHearingSystemChanged += UpdateMenuHandler;
+			loggingManager.LogStateChanged += UpdateMenuHandler;
 			_nudgingManager.NudgingStateChanged += NudgingStateChanged;
 		}
 
@@ -152,11 +152,21 @@ namespace Gandalf.ViewModels
 			NudgingEnabled = _nudgingManager.NudgingEnabled;
 		}
 
+		private void RefreshMenuHandler(object sender, object e)
+		{
+			RefreshMenu();
+		}
+
+		private void UpdateMenuHandler(object sender, object e)
+		{
+			UpdateMenu();
+		}
+
 		public void InitMenu()
 		{
 			// Each call adds another handler, so calling this more than once rebuilds the menu
 			// several times for every demo-mode change.
-			DemoModeHelper.IsInDemoModeChanged += (sender, e) => UpdateMenu();
+			DemoModeHelper.IsInDemoModeChanged += UpdateMenuHandler;
 			UpdateMenu();
 		}
 
@@ -752,13 +762,14 @@ namespace Gandalf.ViewModels
                 cmc.PropertyChanged -= ConnectionManagerPropertyChanged;
                 hearingModel.PropertyChanged -= HearingModelPropertyChanged;
 
-                pairingProvider.OnPairingChanged -= (sender, e) => RefreshMenu();
+                pairingProvider.OnPairingChanged -= RefreshMenuHandler;
 
-                hearingModel.CurrentHearingSystemChanged -= (n, o) => UpdateMenu();
-                loggingManager.LogStateChanged -= (n, o) => UpdateMenu();
+                hearingModel.CurrentHearingSystemChanged -= UpdateMenuHandler;
+                loggingManager.LogStateChanged -= UpdateMenuHandler;
                 _nudgingManager.NudgingStateChanged -= NudgingStateChanged;
-                DemoModeHelper.IsInDemoModeChanged -= (sender, e) => UpdateMenu();
+                DemoModeHelper.IsInDemoModeChanged -= UpdateMenuHandler;
 
+                if (DemoModeSwitch != null)
                 DemoModeSwitch.SwitchViewModel.PropertyChanged -= (sender, e) =>
                 {
                     var switchViewModel = sender as SwitchViewModel;
@@ -770,6 +781,7 @@ namespace Gandalf.ViewModels
                     }
                 };
 
+                if (GuidingTipsSwitch != null)
                 GuidingTipsSwitch.SwitchViewModel.PropertyChanged -= (sender, e) =>
                 {
                     var switchViewModel = sender as SwitchViewModel;
@@ -786,6 +798,7 @@ namespace Gandalf.ViewModels
                         }
                     }
                 };
+                if (AutoActivateSwitch != null)
                 AutoActivateSwitch.SwitchViewModel.PropertyChanged -= (sender, e) =>
                 {
                     var switchViewModel = sender as SwitchViewModel;
@@ -795,6 +808,7 @@ namespace Gandalf.ViewModels
                     }
                 };
 
+                if (DisconnectInBackgroundSwitch != null)
                 DisconnectInBackgroundSwitch.SwitchViewModel.PropertyChanged -= (sender, e) =>
                 {
                     var switchViewModel = sender as SwitchViewModel;
