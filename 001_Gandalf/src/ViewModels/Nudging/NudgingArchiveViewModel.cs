@@ -135,6 +135,7 @@ namespace Gandalf.ViewModels.Nudging
             // Called before any messages are built, so the current hearing system must already be
             // non-null here.
             AttachToHearingSystem(_hearingModel.CurrentHearingSystem);
+            SetSatisfy(_hearingModel.CurrentHearingSystem);
 
             Title = new StringsIds("MyMenuNudgingTipsText");
 
