@@ -79,6 +79,7 @@ namespace Gandalf.ViewModels.Nudging
                 this.NudgeRectangles = state.NudgeRectangles;
                 this.BackgroundColor = state.BackgroundColor;
                 this.NudgingImage = state.NudgingImage;
+                this.NudgingMessageType = state.NudgingMessageType;
                 this.ButtonBackgroundColor = state.ButtonBackgroundColor;
                 this.ImageTint = state.ImageTintColor;
                 this.CornerRadius = state.CornerRadius;
