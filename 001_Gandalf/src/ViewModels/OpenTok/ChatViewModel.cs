@@ -43,7 +43,7 @@ namespace Gandalf.ViewModels.OpenTok
         public string ChatMessage
         {
             get { return _chatMessage; }
-            set { SetProperty(ref _chatMessage, value); }
+            set { SetProperty(ref _chatMessage, value); SendMessageCommand?.RaiseCanExecuteChanged(); }
         }
 
         public string CallerName
