@@ -447,6 +447,16 @@ namespace Gandalf.ViewModels.OpenTok
             ChargingManager.UpdateChargingStatusChanged -= UpdateChargingStatus;
             DetachFromHearingSystem(hearingSystem);
         }
+
+        public override void ViewDestroy()
+        {
+            connectivity.ConnectivityTypeChanged -= Connectivity_ConnectivityTypeChanged;
+            battery.BatteryChanged -= Battery_BatteryChanged;
+            ChargingManager.UpdateChargingStatusChanged -= UpdateChargingStatus;
+            this.model.CurrentHearingSystemChanged -= OnCurrentHearingSystemChanged;
+            DetachFromHearingSystem(hearingSystem);
+            base.ViewDestroy();
+        }
         bool CanLaunchCam()
         {
             return CameraGranted != PermissionStatus.Granted;
