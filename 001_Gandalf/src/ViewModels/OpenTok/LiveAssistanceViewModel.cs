@@ -250,11 +250,14 @@ namespace Gandalf.ViewModels.OpenTok
         }
 
         /// <summary>
-        /// The finalizer clears the back-reference on the voip manager.
+        /// The finalizer clears the back-reference on the voip manager when it still points to this instance.
         /// </summary>
         ~LiveAssistanceViewModel()
         {
-            _voipManager.LiveAssistanceViewModel = null;
+            if (ReferenceEquals(_voipManager.LiveAssistanceViewModel, this))
+            {
+                _voipManager.LiveAssistanceViewModel = null;
+            }
         }
 
         void VoipCallManager_UserInitiatedEndCall(object sender, EventArgs e)
