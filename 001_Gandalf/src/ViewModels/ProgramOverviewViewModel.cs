@@ -153,8 +153,11 @@ namespace Gandalf.ViewModels
 
         private void ProgramSelectionChangedListener(object sender, System.EventArgs e)
         {
-            ReflectAvailablePrograms();
-            ReflectSelectedItem();
+            InvokeOnMainThread(() =>
+            {
+                ReflectAvailablePrograms();
+                ReflectSelectedItem();
+            });
         }
 
         private void HearingSystemChangedListener(object sender, System.EventArgs e)
@@ -557,7 +560,12 @@ namespace Gandalf.ViewModels
         /// runs. A Full refresh already covers the selected-program update, but the later flags are
         /// still checked independently.
         /// </summary>
-        private async void CurrentHearingSystem_HI_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void CurrentHearingSystem_HI_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            InvokeOnMainThread(() => HandleHearingInstrumentPropertyChanged(e));
+        }
+
+        private async void HandleHearingInstrumentPropertyChanged(PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(IHearingInstrument.SelectedProgramIndex))
             {
