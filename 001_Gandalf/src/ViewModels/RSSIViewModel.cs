@@ -593,9 +593,11 @@ namespace Gandalf.ViewModels
                 inScreenShotMode = value;
                 if (inScreenShotMode)
                 {
-                    // Assumes the demo timer exists; outside demo mode _DemoRSSITimer is null
-                    // here. The fixed values become 0.2 and 0.8.
-                    _DemoRSSITimer.StopTimer();
+                    // Outside demo mode _DemoRSSITimer is null here. The fixed values become 0.2 and 0.8.
+                    if (_DemoRSSITimer != null)
+                    {
+                        _DemoRSSITimer.StopTimer();
+                    }
                     LeftRSSILevelValue = 20;
                     RightRSSILevelValue = 80;
                 }
