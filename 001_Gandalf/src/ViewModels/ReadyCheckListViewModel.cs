@@ -790,9 +790,9 @@ namespace Gandalf.ViewModels
         }
 
         /// <summary>
-        /// Each call counts as one reconnect prompt. Cancel is offered only on the prompt whose
-        /// count equals ReconnectCancelAvailableCount (the third). The earlier prompts and every
-        /// prompt after it show only Retry.
+        /// Each call counts as one reconnect prompt. Cancel is offered once the count reaches
+        /// ReconnectCancelAvailableCount, so from the third prompt on. The earlier prompts show
+        /// only Retry.
         /// </summary>
         public void AskUserToReconnectHIs(Action completion = null)
         {
@@ -809,7 +809,7 @@ namespace Gandalf.ViewModels
             });
 
             var btns = new List<DialogButtonViewModel>();
-            if (this.reconnectDialogCount == ReconnectCancelAvailableCount)
+            if (this.reconnectDialogCount >= ReconnectCancelAvailableCount)
             {
                 btns.Add(DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("CompatibilityButtonCancel"), btnCancel));
             }

@@ -70,8 +70,8 @@ namespace Gandalf.ViewModels
         /// </summary>
         private volatile bool isRefreshing;
         /// <summary>
-        /// Counts reconnect dialogs shown. Cancel is offered only on the one whose count equals
-        /// ReconnectCancelAvailableCount, so with 3 it appears on the third dialog and never again.
+        /// Counts reconnect dialogs shown. Cancel is offered once the count reaches
+        /// ReconnectCancelAvailableCount, so with 3 it appears from the third dialog on.
         /// </summary>
         private int reconnectDialogCount;
 
@@ -457,7 +457,7 @@ namespace Gandalf.ViewModels
                 abortReadyCheck = false;
             });
             var commands = new List<DialogButtonViewModel>();
-            if (reconnectDialogCount == ReconnectCancelAvailableCount)
+            if (reconnectDialogCount >= ReconnectCancelAvailableCount)
                 commands.Add(DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("CompatibilityButtonCancel"), cancelCmd, true));
             // Retry is always added last. The styling below relies on this by using the last
             // index.
