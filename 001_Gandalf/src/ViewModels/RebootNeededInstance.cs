@@ -150,10 +150,10 @@ namespace Gandalf.ViewModels
 
             // The continuation runs on the captured UI context because Evaluate drives page
             // changes. Scheduling from a thread without a synchronization context throws. If the
-            // scan faults, reading Result rethrows inside the continuation.
+            // scan faults, it is reported as not finding the HIs.
             ScanForHIsAsync().ContinueWith(t =>
             {
-                if (t.Result)
+                if (t.Status == TaskStatus.RanToCompletion && t.Result)
                 {
                     logger.Trace("HIs found");
                     SM.Evaluate(this, "ScanningSucceeded", true);
