@@ -467,11 +467,7 @@ namespace Gandalf.ViewModels
             hearingModel = Mvx.GetSingleton<IHearingModel>();
             // Detaches before attaching so that handlers never stay on both the old and the new
             // system at the same time.
-            hearingModel.CurrentHearingSystemChanged += (IHearingSystem oldHearingSystem, IHearingSystem newHearingSystem) =>
-            {
-                DetachFromHearingSystem(oldHearingSystem);
-                AttachToHearingSystem(newHearingSystem);
-            };
+            hearingModel.CurrentHearingSystemChanged += OnCurrentHearingSystemChanged;
 
             // Attaches to the system that is current at construction time. Later swaps are handled
             // by the event above.
@@ -486,6 +482,19 @@ namespace Gandalf.ViewModels
         ~TestAdvancedFeaturesViewModel()
         {
             DetachFromHearingSystem(hearingSystem);
+        }
+
+        private void OnCurrentHearingSystemChanged(IHearingSystem oldHearingSystem, IHearingSystem newHearingSystem)
+        {
+            DetachFromHearingSystem(oldHearingSystem);
+            AttachToHearingSystem(newHearingSystem);
+        }
+
+        public override void ViewDestroy()
+        {
+            hearingModel.CurrentHearingSystemChanged -= OnCurrentHearingSystemChanged;
+            DetachFromHearingSystem(hearingSystem);
+            base.ViewDestroy();
         }
         
 
