@@ -277,7 +277,8 @@ namespace Gandalf.ViewModels
                     return BLE.HI.BaseTypes.GainHandle.Default(); 
 
                 IHearingInstrument hi = hearingSystem.GetConnectedHearingInstrument();
-                if (hi != null && hi.GainInfo.GainHandlesSupported)
+                if (hi != null && hi.GainInfo.GainHandlesSupported
+                    && selectedGainHandleIndex >= 0 && selectedGainHandleIndex < hi.GainInfo.GainHandles.Count)
                     return hi.GainInfo.GainHandles[selectedGainHandleIndex];
 
                 return BLE.HI.BaseTypes.GainHandle.Default(); 
