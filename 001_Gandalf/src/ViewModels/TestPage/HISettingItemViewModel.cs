@@ -57,6 +57,7 @@ namespace Gandalf.ViewModels.TestPage
             set
             {
                 SetProperty(ref _leftSideValue, value);
+                RaisePropertyChanged(() => HasOptionsLeft);
             }
         }
         public string RightSideValue
@@ -65,19 +66,20 @@ namespace Gandalf.ViewModels.TestPage
             set
             {
                 SetProperty(ref _rightSideValue, value);
+                RaisePropertyChanged(() => HasOptionsRight);
             }
         }
 
         public IEnumerable<string> LeftSideValues
         {
             get { return _leftSideValues; }
-            set { SetProperty(ref _leftSideValues, value); }
+            set { SetProperty(ref _leftSideValues, value); RaisePropertyChanged(() => HasOptionsLeft); }
         }
 
         public IEnumerable<string> RightSideValues
         {
             get { return _rightSideValues; }
-            set { SetProperty(ref _rightSideValues, value); }
+            set { SetProperty(ref _rightSideValues, value); RaisePropertyChanged(() => HasOptionsRight); }
         }
 
         public MvxCommand LeftButtonSelectCommand { get; set; }
@@ -93,8 +95,8 @@ namespace Gandalf.ViewModels.TestPage
         {
             get
             {
-                // This is computed and never raised, so a view bound to it sees a change only when
-                // something else raises HasOptionsLeft.
+                // This is computed, so a view bound to it sees a change only when the setters of the
+                // values it reads raise HasOptionsLeft.
                 return _leftSideValues != null && _leftSideValues.Any() && !string.IsNullOrEmpty(_leftSideValue);
             }
         }
