@@ -267,6 +267,7 @@ namespace Gandalf.ViewModels
             {
                 DetachFromHearingSystem(oldHearingSystem);
                 AttachToHearingSystem(newHearingSystem);
+                ReCreateProgramsList();
             };
             // Attaching must come first, because it sets hiLeft and hiRight, which the next line
             // reads.

@@ -254,6 +254,7 @@ namespace Gandalf.ViewModels
                 StopSubscriptions();
                 DetachFromHearingSystem(oldHearingSystem);
                 AttachToHearingSystem(newHearingSystem);
+                ReCreateHISettingLists();
                 // Subscribing again here follows the page being active when the system changes; it
                 // runs whether or not BecomeActive was called.
                 StartSubscriptions();
