@@ -108,7 +108,7 @@ namespace Gandalf.ViewModels
 
         #region CustomBranding
         /// <summary>
-        /// The colour is stored on _customColors before validation. Lengths up to 6 update the
+        /// The colour is stored on _customColors before validation and restored if it is not saved. Lengths up to 6 update the
         /// error text, and the backing field takes the value only when it is valid. Longer input
         /// leaves both the field and the error unchanged.
         /// </summary>
@@ -120,8 +120,13 @@ namespace Gandalf.ViewModels
             }
             set
             {
+                var savedBrand = _customColors.Brand;
                 _customColors.Brand = value;
                 bool isValidHexColor = UpdateBrandColor(value);
+                if (!isValidHexColor || (value.Length != 6 && value.Length != 0))
+                {
+                    _customColors.Brand = savedBrand;
+                }
                 if (value.Length <= 6)
                 {
                     if (!isValidHexColor)
@@ -163,8 +168,13 @@ namespace Gandalf.ViewModels
             }
             set
             {
+                var savedBrandAlternate = _customColors.BrandAlternate;
                 _customColors.BrandAlternate = value;
                 bool isValidHexColor = UpdateBrandColor(value);
+                if (!isValidHexColor || (value.Length != 6 && value.Length != 0))
+                {
+                    _customColors.BrandAlternate = savedBrandAlternate;
+                }
                 if (value.Length <= 6)
                 {
                     if (!isValidHexColor)
