@@ -241,6 +241,11 @@ namespace Gandalf.ViewModels
         {
             DetachFromHearingSystem(oldHearingSystem);
             AttachToHearingSystem(newHearingSystem);
+
+            UpdateCloudValues();
+            GetCRCDataLeft();
+            GetCRCDataRight();
+            GetFWVersion();
         }
 
         private void AttachToHearingSystem(Model.IHearingSystem newHearingSystem)
@@ -281,6 +286,7 @@ namespace Gandalf.ViewModels
             {
                 // Refreshing all properties re-evaluates the computed per-ear getters, which have
                 // no backing fields.
+                GetFWVersion();
                 RaiseAllPropertiesChanged();
             }
         }
