@@ -262,8 +262,8 @@ namespace Gandalf.ViewModels
             // The first system is attached without StartSubscriptions, so RSSI values arrive only
             // after BecomeActive.
             AttachToHearingSystem(hearingModel.CurrentHearingSystem);
-            // The setting rows copy flag values when built and are built only here, so their
-            // selected and enabled states reflect the moment of construction.
+            // The setting rows copy flag values when built, so they are rebuilt whenever a
+            // watched instrument property changes.
             ReCreateHISettingLists();
         }
 
@@ -289,6 +289,7 @@ namespace Gandalf.ViewModels
                 // them, for example State feeds the state flags, the demo-connected flags and RSSI
                 // availability.
                 RaiseAllPropertiesChanged();
+                InvokeOnMainThread(ReCreateHISettingLists);
             }
         }
 
@@ -405,6 +406,7 @@ namespace Gandalf.ViewModels
                 RaisePropertyChanged(() => IsDeviceConnectedLeft);
                 RaisePropertyChanged(() => IsDeviceConnectedRight);
             }
+            ReCreateHISettingLists();
             // If HasDevice did not change, no instrument notification will follow, so the page is
             // refreshed directly to redraw the tapped button.
             if (hearingInstrument.HasDevice == hasDevice)
