@@ -255,7 +255,7 @@ namespace Gandalf.Wearables
 
                 Message message = modelMapper.BuildPartialModelMessageForKey(ModelKey.EntryFlowCompleted);
 
-                this.deviceManager.ConnectionManager.SubmitMessage(message, MessageType.PartialModel);
+                this.deviceManager.ConnectionManager?.SubmitMessage(message, MessageType.PartialModel);
             }
             if (actualWatchSettingsDigitalCrownValue != this.watchSettingsDigitalCrownCachedValue)
             {
@@ -265,7 +265,7 @@ namespace Gandalf.Wearables
 
                 Message message = modelMapper.BuildPartialModelMessageForKey(ModelKey.SettingsCrownUsed);
 
-                this.deviceManager.ConnectionManager.SubmitMessage(message, MessageType.PartialModel);
+                this.deviceManager.ConnectionManager?.SubmitMessage(message, MessageType.PartialModel);
             }
             if (actualWatchSettingsHapticFeedbackValue != this.watchSettingsHapticFeedbackCachedValue)
             {
@@ -275,7 +275,7 @@ namespace Gandalf.Wearables
 
                 Message message = modelMapper.BuildPartialModelMessageForKey(ModelKey.SettingsCrownHapticFeedback);
 
-                this.deviceManager.ConnectionManager.SubmitMessage(message, MessageType.PartialModel);
+                this.deviceManager.ConnectionManager?.SubmitMessage(message, MessageType.PartialModel);
             }
             if (actualWatchSettingsSoundEnhancerValue != this.watchSettingsSoundEnhancerCachedValue)
             {
@@ -285,7 +285,7 @@ namespace Gandalf.Wearables
 
                 Message message = modelMapper.BuildPartialModelMessageForKey(ModelKey.SettingsShowSoundEnhancer);
 
-                this.deviceManager.ConnectionManager.SubmitMessage(message, MessageType.PartialModel);
+                this.deviceManager.ConnectionManager?.SubmitMessage(message, MessageType.PartialModel);
             }
         }
 
@@ -312,14 +312,14 @@ namespace Gandalf.Wearables
 
             Message completeModelMessage = modelMapper.BuildCompleteModelMessage();
 
-            this.deviceManager.ConnectionManager.SubmitMessage(completeModelMessage, MessageType.CompleteModel);
+            this.deviceManager.ConnectionManager?.SubmitMessage(completeModelMessage, MessageType.CompleteModel);
         }
 
         private void OnHearingModelPropertyChanged(
             object sender,
             PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "DemoMode")
+            if (e.PropertyName == "DemoMode" && this.deviceManager.ConnectionManager != null)
             {
                 ModelMapper modelMapper = new ModelMapper(this.hearingModel.CurrentHearingSystem);
 
@@ -361,7 +361,7 @@ namespace Gandalf.Wearables
 
             Message completeModelMessage = modelMapper.BuildCompleteModelMessage();
 
-            this.deviceManager.ConnectionManager.SubmitMessage(completeModelMessage, MessageType.CompleteModel);
+            this.deviceManager.ConnectionManager?.SubmitMessage(completeModelMessage, MessageType.CompleteModel);
         }
 
         /// <summary>
@@ -423,7 +423,7 @@ namespace Gandalf.Wearables
 
         private void OnSmartAdjustmentPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "SelectedDefinition")
+            if (e.PropertyName == "SelectedDefinition" && this.deviceManager.ConnectionManager != null)
             {
                 ModelMapper modelMapper = new ModelMapper(this.hearingModel.CurrentHearingSystem);
 
@@ -440,9 +440,8 @@ namespace Gandalf.Wearables
         }
 
         /// <summary>
-        /// Needs a non-empty program list and programIndex &lt; Count - 1, so the last program
-        /// never passes. With 4 programs, indices 0 to 2 pass. Negative values other than -1 are
-        /// not rejected here.
+        /// Needs a non-empty program list and programIndex &lt; Count. With 4 programs, indices
+        /// 0 to 3 pass. Negative values other than -1 are not rejected here.
         /// </summary>
         private bool CheckHIAndProgramIndex(IHearingInstrument hearingInstrument, int programIndex)
         {
@@ -451,7 +450,7 @@ namespace Gandalf.Wearables
             if (hearingInstrument != null
                 && hearingInstrument.AllPrograms != null
                 && hearingInstrument.AllPrograms.Count > 0
-                && programIndex < (hearingInstrument.AllPrograms.Count - 1))
+                && programIndex < hearingInstrument.AllPrograms.Count)
             {
                 result = true;
             }
@@ -462,7 +461,7 @@ namespace Gandalf.Wearables
 
         private void OnProgramCurrentFeatureValuesChanged()
         {
-            if (this.programManager.GetCurrentSelectedProgram() != null)
+            if (this.programManager.GetCurrentSelectedProgram() != null && this.deviceManager.ConnectionManager != null)
             {
                 ModelMapper modelMapper = new ModelMapper(this.hearingModel.CurrentHearingSystem);
 
@@ -556,7 +555,7 @@ namespace Gandalf.Wearables
 
             // If we are restoring the selected program, we don't want to write
             // change to the hearing instrument (it is already restored)
-            if (writeToHearingsInstrument &&
+            if (writeToHearingsInstrument && this.deviceManager.ConnectionManager != null &&
                 this.programManager.AvailableProgramDefinitions != null &&
                 this.programManager.AvailableProgramDefinitions.Count > 0 &&
                 this.programManager.AvailableIndexLeft < this.programManager.AvailableProgramDefinitions.Count &&
@@ -646,13 +645,13 @@ namespace Gandalf.Wearables
 
             Message completeModelMessage = modelMapper.BuildCompleteModelMessage();
 
-            this.deviceManager.ConnectionManager.SubmitMessage(completeModelMessage, MessageType.CompleteModel);
+            this.deviceManager.ConnectionManager?.SubmitMessage(completeModelMessage, MessageType.CompleteModel);
         }
 
         private void OnHearingInstrumentPropertyChanged(object sender, PropertyChangedEventArgs arguments)
         {
             // DisableUpdateNotifications mutes only this handler.
-            if (!this.sendUpdateNotifications)
+            if (!this.sendUpdateNotifications || this.deviceManager.ConnectionManager == null)
             {
                 return;
             }
