@@ -1191,11 +1191,11 @@ namespace Gandalf.Wearables
                     else if (key == ModelKey.ProgramSmartAdjustmentSelection)
                     {
                         // A selection outside an array carries no program position and is ignored.
-                        // The index addresses AvailableProgramDefinitions, which includes
-                        // favorites, so it must match how the sender numbered the programs.
-                        if (index != -1)
+                        // The index is a position in the list built by GetPrograms, so it is
+                        // resolved with the same numbering.
+                        ProgramInformation pi = index != -1 ? ProgramDefinitionAtPosition(index) : null;
+                        if (pi != null)
                         {
-                            var pi = programManager.AvailableProgramDefinitions[index];
 
                             var selectedAdjustment = message.GetInt(ModelKey.ProgramSmartAdjustmentSelection);
                             int currentAdj = smartAdjustmentDisabled;
@@ -1282,16 +1282,17 @@ namespace Gandalf.Wearables
         }
 
         /// <summary>
-        /// Returns the position among all program definitions, favorites included, or -1 if not
-        /// found. A favorite sharing the program's index can match first.
+        /// Returns the position in the list built by GetPrograms, the numbering that
+        /// ProgramDefinitionAtPosition reads back, or -1 if not found.
         /// </summary>
         int PositionOfProgram(IProgram program)
         {
             if (program != null)
             {
                 var i = 0;
+                ProgramInformation pi;
 
-                foreach (ProgramInformation pi in this.programManager.AvailableProgramDefinitions)
+                while ((pi = this.ProgramDefinitionAtPosition(i)) != null)
                 {
                     if ((ProgramIndex)pi.Index == program.Index)
                     {
@@ -1303,6 +1304,37 @@ namespace Gandalf.Wearables
             }
 
             return -1;
+        }
+
+        /// <summary>
+        /// Returns the definition at the given position using the numbering of GetPrograms, or
+        /// null if there is none.
+        /// </summary>
+        ProgramInformation ProgramDefinitionAtPosition(int position)
+        {
+            var i = 0;
+            var programList = hearingSystem.GetHearingInstrumentWithBestAvailableState().AllPrograms;
+
+            foreach (ProgramInformation pi in this.programManager.AvailableProgramDefinitions)
+            {
+                if (pi.Favorite == null)
+                {
+                    foreach (var program in programList)
+                    {
+                        if ((ProgramIndex)pi.Index == program.Index)
+                        {
+                            if (i == position)
+                            {
+                                return pi;
+                            }
+
+                            i++;
+                        }
+                    }
+                }
+            }
+
+            return null;
         }
 
         int PositionOfFavorite(Favorite favorite)
