@@ -43,6 +43,7 @@ namespace Gandalf
 		ISession _session;
 		IPublisher _publisher;
 		ISubscriber _subscriber;
+		object _subscriberStream;
 
 		protected bool _subscriberConnected;
 		protected bool _sessionTerminationIsInProgress;
@@ -249,7 +250,7 @@ namespace Gandalf
 			lock (_syncRoot)
 			{
 				// Only one remote subscriber is kept at a time. Later streams are ignored until
-				// EndSession clears it.
+				// its stream drops or EndSession clears it.
 				if (_subscriber != null || _session == null)
 				{
 					logger.Trace("WebRTCManager::Subscribe(object stream) exited due to _publisher != null || _session == null");
@@ -257,6 +258,7 @@ namespace Gandalf
 				}
 
 				_subscriber = WebRTCFactory.CreateSubscriber(stream);
+				_subscriberStream = stream;
 				SubscribeForSubscriberEvents(_subscriber);
 
 				if (_subscriber.SubscribeToAudio != IsAudioSubscriptionEnabled)
@@ -426,6 +428,16 @@ namespace Gandalf
 			}
 			else
 			{
+				lock (_syncRoot)
+				{
+					if (_subscriber != null && Equals(e.RemoteStream, _subscriberStream))
+					{
+						SubscribeForSubscriberEvents(_subscriber, false);
+						_subscriber.Dispose();
+						_subscriber = null;
+						_subscriberConnected = false;
+					}
+				}
 				OnLocaleStreamDestroyed.Invoke();
 				OnRemoteStreamDestroyed.Invoke();
 			}
