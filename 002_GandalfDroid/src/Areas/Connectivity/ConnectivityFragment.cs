@@ -277,14 +277,10 @@ namespace Gandalf.Droid.Areas.Connectivity
 
         private void OpenBluetoothSettings()
         {
-            // The intent targets the system Bluetooth settings activity by its explicit component
-            // name. NewTask starts it in its own task, separate from this app.
-            var intent = new Intent(Intent.ActionMain, null);
-            
-            intent.AddCategory(Intent.CategoryLauncher);
+            // The intent opens the system Bluetooth settings through the standard settings action.
+            // NewTask starts it in its own task, separate from this app.
+            var intent = new Intent(global::Android.Provider.Settings.ActionBluetoothSettings);
 
-            var cn = new ComponentName("com.android.settings", "com.android.settings.bluetooth.BluetoothSettings");
-            intent.SetComponent(cn);
             intent.SetFlags(ActivityFlags.NewTask);
 
             StartActivity(intent);
