@@ -35,6 +35,16 @@ namespace Gandalf.Droid.Areas.Consent.Fragments
             return cell;
         }
 
+        public override void OnStart()
+        {
+            base.OnStart();
+            if (ViewModel is BaseConsentViewModel viewModel && View is ListViewWithFab cell)
+            {
+                viewModel.EvaluateViewSize -= cell.ConsentWebViewHelper.OnEvaluateViewSize;
+                viewModel.EvaluateViewSize += cell.ConsentWebViewHelper.OnEvaluateViewSize;
+            }
+        }
+
         public override void OnStop()
         {
             base.OnStop();
