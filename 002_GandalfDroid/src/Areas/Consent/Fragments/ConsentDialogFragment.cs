@@ -122,6 +122,22 @@ namespace Gandalf.Droid.Areas.Consent.Fragments
         if (ViewModel.YOffset.HasValue)
           if (ViewModel.YOffset.HasValue)
             PositionDialogBasedOnVievModel();
+
+      if (closeImg == null && view != null)
+      {
+        closeImg = view.FindViewById<ImageView>(Resource.Id.closeImg);
+        closeImg.Click += CloseImgClick;
+      }
+    }
+
+    public override void OnDestroy()
+    {
+      if (GNDispatcher != null)
+      {
+        GNDispatcher.RefreshViewModelCalled -= OnRefreshViewModelCalled;
+      }
+
+      base.OnDestroy();
     }
 
     public override void OnStop()
