@@ -187,13 +187,9 @@ namespace Gandalf.Droid.Areas.EntryFlow
 
 		private void OpenBluetoothSettings() {
 
-			Intent intent = new Intent(Intent.ActionMain);
-			intent.AddCategory(Intent.CategoryLauncher);
+			// Opens the system Bluetooth settings through the standard settings action.
+			Intent intent = new Intent(Android.Provider.Settings.ActionBluetoothSettings);
 
-			// Targets the stock Settings app's Bluetooth screen by explicit component; this only
-			// resolves on builds that ship that component.
-			ComponentName comp = new ComponentName("com.android.settings", "com.android.settings.bluetooth.BluetoothSettings");
-			intent.SetComponent(comp);
 			// NewTask starts the settings screen as its own task, outside this activity's back
 			// stack.
 			intent.SetFlags(ActivityFlags.NewTask);
