@@ -61,7 +61,7 @@ namespace Gandalf.Droid.Areas.Home.Cards.CardCenter
             }
             // Each card gets an equal share of the width; with two cards on 1080px each measures
             // 540px. The zero check avoids dividing by zero on an empty collection.
-            var cardWidth = CenterCards.Count() != 0 ? width / CenterCards.Count() : 0;
+            var cardWidth = CenterCards.Count() != 0 ? width / System.Math.Min(CenterCards.Count(), 2) : 0;
             _centerCard1.MeasureWithSpec(cardWidth, MeasureSpecMode.Exactly, height, MeasureSpecMode.Exactly);
             // The second card and the divider are measured only when there are two cards, because
             // layout hides them otherwise.
@@ -83,18 +83,18 @@ namespace Gandalf.Droid.Areas.Home.Cards.CardCenter
                 {
                     // Uses Width rather than r - l, so it relies on the measured width already
                     // being applied to this view.
-                    var cardWidth = CenterCards.Count() != 0 ? Width / CenterCards.Count() : 0;
+                    var cardWidth = CenterCards.Count() != 0 ? Width / System.Math.Min(CenterCards.Count(), 2) : 0;
                     if (CenterCards.Count() > 1)
                     {
-                        _centerCard1.Layout(0, t, cardWidth, b);
-                        _centerCard2.Layout(_centerCard1.Right, t, _centerCard1.Right + cardWidth, b);
+                        _centerCard1.Layout(0, 0, cardWidth, b - t);
+                        _centerCard2.Layout(_centerCard1.Right, 0, _centerCard1.Right + cardWidth, b - t);
                         _centerCard2.Visibility = ViewStates.Visible;
                         // Centres the divider on the seam; with Width 1080 and a 3px divider it
                         // spans 539 to 541, since integer halves drop the odd pixel.
-                        _divider.Layout(Width / 2 - _divider.MeasuredWidth / 2, t, Width / 2 + _divider.MeasuredWidth / 2, b);
+                        _divider.Layout(Width / 2 - _divider.MeasuredWidth / 2, 0, Width / 2 + _divider.MeasuredWidth / 2, b - t);
                         return;
                     }
-                    _centerCard1.Layout(0, t, cardWidth, b);
+                    _centerCard1.Layout(0, 0, cardWidth, b - t);
                     _centerCard2.Visibility = ViewStates.Invisible;
                     // A zero-size rectangle parks the divider out of sight in single-card mode.
                     _divider.Layout(0, 0, 0, 0);
@@ -102,7 +102,7 @@ namespace Gandalf.Droid.Areas.Home.Cards.CardCenter
                 else
                 {
                     // No collection at all lets the first card take the full width.
-                    _centerCard1.Layout(0, t, Width, b);
+                    _centerCard1.Layout(0, 0, Width, b - t);
                     _centerCard2.Visibility = ViewStates.Invisible;
                     _divider.Layout(0, 0, 0, 0);
                 }
