@@ -149,7 +149,7 @@ namespace Gandalf.Droid.Areas.Home.Cards
             _smartButtonsContainer.Layout(0, Math.Abs(Height - _smartButtonsContainer.MeasuredHeight), Width, Height);
             // Must run after the button row is laid out, since its Top sets the bottom edge of the
             // centre area.
-            _cardCenterContainer.Layout(0, t, Width, _smartButtonsContainer.Top);
+            _cardCenterContainer.Layout(0, 0, Width, _smartButtonsContainer.Top);
         }
     }
 }
