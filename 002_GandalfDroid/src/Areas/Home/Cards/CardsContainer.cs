@@ -93,6 +93,8 @@ namespace Gandalf.Droid.Areas.Home.Cards
                     break;
             }
 
+            CardsViewPager.OnTouchEvent(e);
+
             // Always consumed so the container keeps receiving the rest of the gesture.
             return true;
         }
