@@ -51,6 +51,7 @@ namespace Gandalf.Droid.Areas.Home.Cards.SmartButtons
 
         private DropShadowDrawable _dropShadowDrawable;
         private bool _hasDrawn;
+        private bool _isBound;
                 
         private BitmapDrawable _selectedPressedBitmap;
         private BitmapDrawable _selectedBitmap;
@@ -88,8 +89,8 @@ namespace Gandalf.Droid.Areas.Home.Cards.SmartButtons
             // The context is cast to IMvxLayoutInflaterHolder, so this view must be created from a
             // context that implements it or construction throws.
             BindingContext = new MvxAndroidBindingContext(Context, (IMvxLayoutInflaterHolder)Context);
-            // Bind can run again from OnFinishInflate, which creates a second binding set on the
-            // same context.
+            // Bind can be called again from OnFinishInflate, but only the first call creates a
+            // binding set.
             Bind();
         }
 
@@ -108,6 +109,11 @@ namespace Gandalf.Droid.Areas.Home.Cards.SmartButtons
 
         private void Bind()
         {
+            if (_isBound)
+            {
+                return;
+            }
+            _isBound = true;
             SetupDropShadow();
             this.SetTextStyle(SharedThemeManager.DarkTheme.FontStyles.SmartButtonActiveCenter);
             
