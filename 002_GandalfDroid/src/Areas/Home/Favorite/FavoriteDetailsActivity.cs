@@ -74,7 +74,7 @@ namespace Gandalf.Droid.Areas.Home.Favorite
 
             // Request code 1 is the one sent by OnLocationHeaderClick; other requests, and any
             // denied permission, leave the section closed.
-            if (requestCode != 1 || grantResults.Any(result => result != Permission.Granted))
+            if (requestCode != 1 || grantResults.Length == 0 || grantResults.Any(result => result != Permission.Granted))
             {
                 return;
             }
