@@ -324,9 +324,9 @@ namespace Gandalf.Droid.Areas.Home.Favorite
                 base.Enabled = value;
                 if (value)
                 {
-                    // This runs off the UI thread. The map, the view model and the view updates
-                    // inside RefreshMapFragments all run from that background task.
-                    Task.Run(RefreshMapFragments);
+                    // This starts on the UI thread. Only the region lookup inside RefreshMapFragments
+                    // runs in a background task, and failures are logged.
+                    RefreshMapFragments().ContinueWith(t => logger.Error(t.Exception, "Problems refreshing the map."), TaskContinuationOptions.OnlyOnFaulted);
                 }
             }
         }
@@ -438,6 +438,7 @@ namespace Gandalf.Droid.Areas.Home.Favorite
                     return;
                 }
                 
+                _marker?.Remove();
                 _markerOptions = new MarkerOptions();
                 _markerOptions.SetPosition(new LatLng(SetAnnotation.Latitude, SetAnnotation.Longitude));
                 _markerOptions.SetIcon(GetGnMarker());
@@ -556,9 +557,13 @@ namespace Gandalf.Droid.Areas.Home.Favorite
                 return;
             }
             
+            LatLng circlePosition = new LatLng(CurrentLocation.Latitude, CurrentLocation.Longitude);
             _outerCircle = _map.AddGroundOverlay(GetOuterCircleOptions());
+            _outerCircle.Position = circlePosition;
             _centralCircle = _map.AddGroundOverlay(GetCentralCircleOptions());
+            _centralCircle.Position = circlePosition;
             _innerCircle = _map.AddGroundOverlay(GetInnerCircleOptions());
+            _innerCircle.Position = circlePosition;
 
             AnimateOuterCircle();
             AnimateInnerCircle();
@@ -571,6 +576,7 @@ namespace Gandalf.Droid.Areas.Home.Favorite
             if (_innerAnimation != null)
             {
                 _innerAnimation.Update -= InnerAnimationOnUpdate;
+                _innerAnimation.Cancel();
                 _innerAnimation.Dispose();
                 _innerAnimation = null;
             }
@@ -578,6 +584,7 @@ namespace Gandalf.Droid.Areas.Home.Favorite
             if (_outerAnimation != null)
             {
                 _outerAnimation.Update -= OuterAnimationOnUpdate;
+                _outerAnimation.Cancel();
                 _outerAnimation.Dispose();
                 _outerAnimation = null;
             }
@@ -590,7 +597,7 @@ namespace Gandalf.Droid.Areas.Home.Favorite
         private GroundOverlayOptions GetInnerCircleOptions()
         {
             // Options are built once and cached, together with the position. Later calls reuse the
-            // first CurrentLocation, even after the location changes.
+            // first CurrentLocation; AddCircleToMap moves each overlay to the current location.
             if (_innerCircleOptions != null)
             {
                 return _innerCircleOptions;
