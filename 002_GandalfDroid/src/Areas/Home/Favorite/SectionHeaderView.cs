@@ -99,9 +99,6 @@ namespace Gandalf.Droid.Areas.Home.Favorite
             set.Bind(_title).To(x => x.Title);
             set.Bind(_icon).To(p => p.Icon);
             set.Bind(_arrow).For(x => x.Color).To(x => x.Icon.CurrentColor);
-            // Clicking the header also runs the toggle command through this binding, alongside the
-            // OnClick handler below.
-            set.Bind().For("Click").To(x => x.ToggleExpandCommand);
             set.Apply();
 
             Click += OnClick;
@@ -179,9 +176,9 @@ namespace Gandalf.Droid.Areas.Home.Favorite
         }
         /// <summary>
         /// Overridden as a plain auto-property, so it keeps its own flag that OnClick checks,
-        /// starting as false.
+        /// starting as true.
         /// </summary>
-        public override bool Enabled { get; set; }
+        public override bool Enabled { get; set; } = true;
         #endregion
 
         #region Events
