@@ -108,8 +108,8 @@ namespace Gandalf.Droid.Areas.Home.Favorite
             if (_sectionContentViewModel == null)
             {
                 _sectionHeaderView.DataContext = null;
-                _sectionHeaderView.Dispose();
                 RemoveView(_sectionHeaderView);
+                _sectionHeaderView.Dispose();
 
                 if (_sectionContent.ChildCount > 0)
                 {
@@ -121,15 +121,22 @@ namespace Gandalf.Droid.Areas.Home.Favorite
                         // the view model.
                         childBinder.BindingContext.DataContext = null;
                     }
-                    child.Dispose();
                     _sectionContent.RemoveView(child);
+                    child.Dispose();
                 }
 
-                _sectionContent.Dispose();
                 RemoveView(_sectionContent);
+                _sectionContent.Dispose();
 
                 return;
             }
+
+            var oldContent = _sectionContent.GetChildAt(0) as IMvxBindingContextOwner;
+            if (oldContent != null && oldContent.BindingContext != null)
+            {
+                oldContent.BindingContext.DataContext = null;
+            }
+            _sectionContent.RemoveAllViews();
 
             // Matching is by exact type, so subclasses of these view models get no content view.
             if (_sectionContentViewModel.GetType() == typeof(SectionRenameViewModel))
