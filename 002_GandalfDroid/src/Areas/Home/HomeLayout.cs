@@ -192,9 +192,9 @@ namespace Gandalf.Droid.Areas.Home
                 cardBottom = _streamers.Visibility == ViewStates.Gone ? _volumes.Top : _streamers.Top;
             }
 
-            // Cards are laid out using cardTop plus cardBottom as the bottom edge, so the
-            // cardBottom computed above acts as a height here rather than a screen position.
-            _cardsContainer?.Layout(0, cardTop, MeasuredWidth, cardTop + cardBottom);
+            // Cards are laid out using cardBottom as the bottom edge, so the cardBottom computed
+            // above acts as a screen position here.
+            _cardsContainer?.Layout(0, cardTop, MeasuredWidth, cardBottom);
             _homeDisableStateView?.Layout(0, Top, MeasuredWidth,  Bottom);
 
             if (_notificationView.Visibility != ViewStates.Gone)
@@ -412,9 +412,9 @@ namespace Gandalf.Droid.Areas.Home
             }
             else
             {
-                // Only the first found view is checked. An empty list from GetNudgedViews would
-                // throw on index 0 here.
-                if (foundViews == null || foundViews[0] == null)
+                // Only the first found view is checked. An empty list from GetNudgedViews is
+                // treated the same as no views.
+                if (foundViews == null || foundViews.Count == 0 || foundViews[0] == null)
                 {
                     if (NudgeMessage.ShowFromArchive)
                     {
