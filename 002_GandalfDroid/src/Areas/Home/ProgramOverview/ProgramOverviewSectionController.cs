@@ -80,8 +80,9 @@ namespace Gandalf.Droid.Areas.Home.ProgramOverview
                     var set = this.CreateBindingSet<ProgramOverviewSectionController, ProgramSectionViewModel>();
                     set.Bind(header).For(t => t.Text).To(s => s.Header.Text.Text);
                     set.Bind(header).For(v => v.BindTestIdentifier()).To(s => s.Header.Text.UITestID);
-                    expGrid.ItemsSource = ViewModel.Programs;
+                    set.Bind(expGrid).For(v => v.ItemsSource).To(s => s.Programs);
                     expGrid.ItemTemplateId = Gandalf.Droid.Resource.Layout.programOverview_section_item;
+                    expGrid.ItemClick = ViewModel.SelectProgramItemCommand;
 
                     set.Apply();
                 });
