@@ -234,12 +234,15 @@ namespace Gandalf.Droid.Areas.Home.Sliders
                     }
                     else
                     {
-                        // Before layout the container has no height to scale, so the command is
-                        // re-sent after a second. It passes !isSplit, the opposite of the value
-                        // just stored, so the view model is asked to flip back.
+                        // Before layout the container has no height to scale. The view model
+                        // already holds the split, so IsSplit is set again after a second, once
+                        // the container has been laid out.
                         new Handler().PostDelayed(() =>
                         {
-                            CollapseSplitCommandInView.Execute(!isSplit);
+                            if (isSplit && SliderContainer.Height > 0)
+                            {
+                                IsSplit = true;
+                            }
                         }, 1000);
                     }
                 }
