@@ -228,12 +228,14 @@ namespace Gandalf.Droid.Areas.Home.Sliders
                         else
                         {
                             // Before layout the container has height 0, so the split height cannot
-                            // be computed. The command is re-run after a second with the inverse
-                            // of the stored value, so IsSplit is set again once the view has been
-                            // measured.
+                            // be computed. The view model already holds the split, so IsSplit is
+                            // set again after a second, once the view has been measured.
                             new Handler().PostDelayed(() =>
                             {
-                                CollapseSplitCommandInView.Execute(!IsSplit);
+                                if (isSplit && SliderContainer.Height > 0)
+                                {
+                                    IsSplit = true;
+                                }
                             }, 1000);
                         }
                     }
