@@ -77,14 +77,14 @@ namespace Gandalf.Droid.Areas.Home.TopCarousel
             if (eventAction == MotionEventActions.Move)
             {
                 // Move events arrive many times per gesture. The flag makes sure TouchDown runs
-                // only once, on the first Move, and Up resets it for the next gesture.
+                // only once, on the first Move, and Up or Cancel resets it for the next gesture.
                 if (!_isMoving)
                 {
                     _isMoving = true;
                     ViewModel.TouchDown.Execute(null);
                 }
             }
-            else if (eventAction == MotionEventActions.Up)
+            else if (eventAction == MotionEventActions.Up || eventAction == MotionEventActions.Cancel)
             {
                 ViewModel.TouchUp.Execute(null);
                 _isMoving = false;
