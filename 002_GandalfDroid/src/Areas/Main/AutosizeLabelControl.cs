@@ -30,7 +30,7 @@ namespace Gandalf.Droid.Areas.Main
             Paint.Color = new Color(TextColors.DefaultColor);
             var s = Text;
             var w = Width;
-            while (Paint.MeasureText(s) > w)
+            while (Paint.MeasureText(s) > w && Paint.TextSize > 5f)
             {
                 Paint.TextSize -= 5f;
                 growing = true;
@@ -41,7 +41,7 @@ namespace Gandalf.Droid.Areas.Main
             {
                 Paint.TextSize += 5f;
             }
-            while (Paint.MeasureText(s) > w)
+            while (Paint.MeasureText(s) > w && Paint.TextSize > 1f)
             {
                 Paint.TextSize -= 1f;
                 growing = true;

@@ -42,14 +42,14 @@ namespace Gandalf.Droid.Areas.Home.Cards.CardCenter
             // Coarse pass in 5-unit steps, then a step back up and a fine pass in 1-unit steps.
             // For example, 40 shrinks to 30, goes back to 35, and then comes down one unit at a
             // time until the text fits.
-            while (Paint.MeasureText(text, 0, text.Length) > w)
+            while (Paint.MeasureText(text, 0, text.Length) > w && Paint.TextSize > 5.0f)
             {
                 Paint.TextSize -= 5.0f;
                 sizeChanged = true;
             }
             if (sizeChanged)
                 Paint.TextSize += 5;
-            while (Paint.MeasureText(text, 0, text.Length) > w)
+            while (Paint.MeasureText(text, 0, text.Length) > w && Paint.TextSize > 1.0f)
             {
                 Paint.TextSize -= 1.0f;
                 sizeChanged = true;
