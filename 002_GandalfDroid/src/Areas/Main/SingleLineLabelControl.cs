@@ -30,8 +30,8 @@ namespace Gandalf.Droid.Areas.Main
             string s = Text.ToUpper();
             float w = Width;
             // Steps down by 1 until the text fits. With zero width and non-empty text this loop
-            // does not end by fitting.
-            while (Paint.MeasureText(s) > w)
+            // does not end by fitting, so it stops once the size cannot step down further.
+            while (Paint.TextSize > 1f && Paint.MeasureText(s) > w)
             {
                 Paint.TextSize -= 1f;
             }
