@@ -58,11 +58,11 @@ namespace Gandalf.Droid.Areas.Personal.Finder
 		public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
 		{
 			// Request code 1 is handled as the location permission request. Permission counts as
-			// granted only if every entry was granted. An empty result array also counts as
-			// granted, because All returns true for an empty sequence.
+			// granted only if every entry was granted. An empty result array counts as not
+			// granted.
 			if (requestCode == 1)
 			{
-				finderView.LocationPermissionsGranted = grantResults.All(a => a == Android.Content.PM.Permission.Granted);
+				finderView.LocationPermissionsGranted = grantResults.Length > 0 && grantResults.All(a => a == Android.Content.PM.Permission.Granted);
 			}
 		}
 	}
