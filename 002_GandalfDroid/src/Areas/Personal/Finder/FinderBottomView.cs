@@ -125,10 +125,17 @@ namespace Gandalf.Droid.Areas.Personal.Finder
         {
             // This part needed to dynamically depend on elemnts visibility. If one element is not visible - expand other one without magic values, 
             // despite of theirs current position which can be fixed in code.
+            var leftParams = _leftSignalsView.LayoutParameters;
+            var rightParams = _rightSignalsView.LayoutParameters;
             if (_leftSignalsView.Visibility == ViewStates.Gone)
-                _rightSignalsView.AddLinearLayoutParams(ViewGroup.LayoutParams.MatchParent, _signalsHeight);
+                rightParams.Height = _signalsHeight;
             else if (_rightSignalsView.Visibility == ViewStates.Gone)
-                _leftSignalsView.AddLinearLayoutParams(ViewGroup.LayoutParams.MatchParent, _signalsHeight);
+                leftParams.Height = _signalsHeight;
+            else
+            {
+                leftParams.Height = _signalsHeight / 2;
+                rightParams.Height = _signalsHeight / 2;
+            }
 
             base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
         }
