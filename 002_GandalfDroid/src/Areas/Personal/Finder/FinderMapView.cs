@@ -90,15 +90,15 @@ namespace Gandalf.Droid.Areas.Personal.Finder {
 			if (_googleMap == null)
 				return;
 
-			// Options are built right away, but the marker is added later on the main thread. A
-			// second call before that runs replaces _markerOptions, so both queued adds may use
-			// the last position.
+			// Options are built right away, but the marker is added later on the main thread. Each
+			// queued add keeps its own options, so a second call does not change its position.
 			_markerOptions = new MarkerOptions();
 			_markerOptions.SetPosition(new LatLng(annotation.Location.Latitude, annotation.Location.Longitude));
 			_markerOptions.Anchor(0.5f, 1f);
+			var markerOptions = _markerOptions;
 
 			MainThread.BeginInvokeOnMainThread(() => {
-				var marker = _googleMap.AddMarker(_markerOptions);
+				var marker = _googleMap.AddMarker(markerOptions);
 				this._markerMappingList.Add(new FinderMarkerMapperModel() {
 					Marker = marker,
 					HiModel = annotation
