@@ -128,14 +128,16 @@ namespace Gandalf.Droid.Areas.Personal.LiveSupport
         {
             if (e.KeyCode == Keycode.Enter)
             {
-                TriggerSendMessageCommand();
+                if (e.Event.Action == KeyEventActions.Down)
+                    TriggerSendMessageCommand();
 
                 return;
             }
 
             if (e.KeyCode == Keycode.Back)
             {
-                ViewModel.CloseViewCommand.Execute();
+                if (e.Event.Action == KeyEventActions.Down)
+                    ViewModel.CloseViewCommand.Execute();
 
                 return;
             }
@@ -145,9 +147,9 @@ namespace Gandalf.Droid.Areas.Personal.LiveSupport
 
         void ChatCollectionChanged_Requested(object sender, EventArgs e)
         {
-            // Unlike the layout handler this has no empty check, so a change that leaves the list
-            // empty passes -1 here.
-            _chatViewRecyclerView.SmoothScrollToPosition(ViewModel.ChatMessages.Count - 1);
+            // As in the layout handler, an empty or null list is skipped so -1 is never passed.
+            if (ViewModel?.ChatMessages?.Count > 0)
+                _chatViewRecyclerView.SmoothScrollToPosition(ViewModel.ChatMessages.Count - 1);
         }
 
         void ChatViewSendMessageButton_Click(object sender, EventArgs e)
