@@ -176,7 +176,7 @@ namespace Gandalf.Droid.Areas.Personal.RFT.Fragments
                          // Haptic feedback fires only once the card has finished appearing.
                          // IgnoreViewSetting makes it fire even if the view has haptics turned
                          // off.
-                         this.View.PerformHapticFeedback(FeedbackConstants.VirtualKey, FeedbackFlags.IgnoreViewSetting);
+                         this.View?.PerformHapticFeedback(FeedbackConstants.VirtualKey, FeedbackFlags.IgnoreViewSetting);
                      }));
 
             // The spinner fades out a little faster than the card comes in, so the two do not

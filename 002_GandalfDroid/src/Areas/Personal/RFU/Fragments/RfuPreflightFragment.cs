@@ -122,7 +122,7 @@ namespace Gandalf.Droid.Areas.Personal.RFU.Fragments
             errorView.Animate().Alpha(1).ScaleX(1).ScaleY(1)
                      .SetDuration(250)
                      .SetInterpolator(new OvershootInterpolator(2))
-                     .WithEndAction(new Java.Lang.Runnable(() => View.PerformHapticFeedback(FeedbackConstants.VirtualKey, FeedbackFlags.IgnoreViewSetting)));
+                     .WithEndAction(new Java.Lang.Runnable(() => View?.PerformHapticFeedback(FeedbackConstants.VirtualKey, FeedbackFlags.IgnoreViewSetting)));
             // The progress fades out while the error grows in, so only one is visible.
             _progress.Animate().Alpha(0).SetDuration(200).SetInterpolator(new AccelerateDecelerateInterpolator());
         }
