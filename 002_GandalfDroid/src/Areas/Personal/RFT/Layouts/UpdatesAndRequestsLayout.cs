@@ -15,7 +15,9 @@ using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Binding.Droid.Views;
 using MvvmCross.Droid.Support.V7.RecyclerView;
+using MvvmCross.Platform.WeakSubscription;
 using System;
+using System.Collections.Specialized;
 
 namespace Gandalf.Droid.Areas.Personal.RFT.Layouts
 {
@@ -29,6 +31,7 @@ namespace Gandalf.Droid.Areas.Personal.RFT.Layouts
 		/// </summary>
 		private readonly SegmentedControl SegmentedControl;
 		private ViewModels.Common.SegmentedViewModel segmentsVM;
+		private MvxNotifyCollectionChangedEventSubscription pageElementsSubscription;
 		private readonly GNTouchHelper TouchHelper;
 		private readonly int SegmentedControlHeight;
 		private readonly int SegmentedControlLeftRightPadding;
@@ -118,9 +121,14 @@ namespace Gandalf.Droid.Areas.Personal.RFT.Layouts
 			SegmentedControl.DataContext = segmentsVM;
 
 			UpdateSegmentsBadges();
-			// Recounts the badges whenever the list contents change. This handler is never removed
-			// in Dispose.
-			ViewModel.PageElements.CollectionChanged += (sender, e) => UpdateSegmentsBadges();
+			// Recounts the badges whenever the list contents change. The subscription is weak, so
+			// the list does not keep this layout alive, and it is disposed in Dispose.
+			pageElementsSubscription = ViewModel.PageElements.WeakSubscribe(OnPageElementsChanged);
+		}
+
+		private void OnPageElementsChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			UpdateSegmentsBadges();
 		}
 
 		private void ShowActiveFilter(object sender, EventArgs e)
@@ -172,6 +180,7 @@ namespace Gandalf.Droid.Areas.Personal.RFT.Layouts
 				SegmentedControl.LeftPressed -= ShowActiveFilter;
 				SegmentedControl.RightPressed -= ShowClosedFilter;
 				Content.Touch -= ShrinkDeleteButtons;
+				pageElementsSubscription?.Dispose();
 			}
 		}
 	}
