@@ -42,8 +42,8 @@ namespace Gandalf.Droid.Areas.Personal.RFU.CellViews
         protected override void OnPrepareControl(MvxFluentBindingDescriptionSet<CardImagePageElementCell, CardImagePageElementViewModel> set)
         {
             set.Bind(_card).For("CardBackgroundColor").To(vm => vm.CardColor);
-            // ImageSrc is bound on the cell itself rather than on _icon.
-            set.Bind().For("ImageSrc").To(vm => vm.Image.IconName);
+            // ImageSrc is bound on _icon.
+            set.Bind(_icon).For("ImageSrc").To(vm => vm.Image.IconName);
         }
     }
 }
