@@ -22,6 +22,8 @@ namespace Gandalf.Droid.Areas.Personal.RFU.CellViews
 
         PelnoDor _iconColor;
 
+        string _iconName;
+
         RotateDrawable _rotateDrawable;
         bool _isExpanded;
 
@@ -101,7 +103,11 @@ namespace Gandalf.Droid.Areas.Personal.RFU.CellViews
 
         #region Properties
 
-        public string IconName { get; set; }
+        public string IconName
+        {
+            get => _iconName;
+            set => this.SetProperty(ref _iconName, value, _ => UpdateDrawable());
+        }
 
         public bool IsExpanded
         {
@@ -114,8 +120,7 @@ namespace Gandalf.Droid.Areas.Personal.RFU.CellViews
         public PelnoDor IconColor
         {
             get => _iconColor;
-            // Only a changed colour reloads and retints the icon; a new IconName alone does not,
-            // so the name must be set before the colour.
+            // A changed colour or a changed IconName reloads and retints the icon.
             set => this.SetProperty(ref _iconColor, value, _ => UpdateDrawable());
         }
 
