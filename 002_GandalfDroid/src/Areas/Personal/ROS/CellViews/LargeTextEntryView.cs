@@ -44,7 +44,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
         {
             _textInput = this.InitAndAdd<EditText>(ViewGroup.LayoutParams.MatchParent, null);
             _textInput.Background = _borderDrawable;
-            _textInput.InputType = InputTypes.TextFlagCapSentences | InputTypes.TextFlagMultiLine;
+            _textInput.InputType = InputTypes.ClassText | InputTypes.TextFlagCapSentences | InputTypes.TextFlagMultiLine;
             _textInput.SetHintTextColor(SharedThemeManager.LightTheme.BackgroundDialog2.ToDroidColor());
             // Without this, long lines would scroll sideways instead of wrapping onto new lines.
             _textInput.SetHorizontallyScrolling(false);
