@@ -98,7 +98,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
             LinePaint.StrokeCap = Paint.Cap.Round;
 
             BindView();
-            SetWillNotDraw(true);
+            SetWillNotDraw(false);
         }
 
         private void BindView()
