@@ -143,7 +143,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS
             // Takes the last non-null fragment in the manager as the current page.
             var mvxFragment = FindCurrentMvxFragment();
 
-            if (IsCurrentMvxFragmentValid(mvxFragment))
+            if (!IsCurrentMvxFragmentValid(mvxFragment))
             {
                 return null;
             }
@@ -158,6 +158,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS
             if (mvxFragment != null)
             {
                 var currentFragmentViewModel = mvxFragment.ViewModel;
+                return currentFragmentViewModel != null;
             }
 
             return false;
