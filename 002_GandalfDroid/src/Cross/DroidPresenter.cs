@@ -82,6 +82,11 @@ namespace Gandalf.Droid.Cross
 				if (viewType.IsSubclassOf(typeof(MvxDialogFragment)))
 				{
 					var gnActivity = this.GNBaseActivity;
+					if (gnActivity == null)
+					{
+						logger.Warn($"Couldn't show dialog fragment {viewType}, because current activity is not of GNBaseActivity.");
+						return;
+					}
 
 					// ***Additional code to work around the bug, when particular dialog fragments do not show as
 					// a modal dialog when the app is shut down and restarted after a period in background longer or
