@@ -22,7 +22,7 @@ namespace Gandalf.Droid.Extensions
 
             //Set LineSpace, if Line space have EM unit - convert from dp to pixels - if PX - leave the value as it is
             if (fontStyle.LineSpaceUnit == LineSpaceUnit.Em)
-                textView.SetLineSpacing(textView.Context.GetPxValue(fontStyle.LineSpace), 0); //NOTE! get the dp size (line space size) and convert it into pixels
+                textView.SetLineSpacing(textView.Context.GetPxValue(fontStyle.LineSpace), 1); //NOTE! get the dp size (line space size) and convert it into pixels
             else if (fontStyle.LineSpaceUnit == LineSpaceUnit.Px)
                 textView.SetLineSpacing(0, fontStyle.LineSpace);
             
@@ -40,7 +40,7 @@ namespace Gandalf.Droid.Extensions
                 var spannable = new SpannableStringBuilder(textView.Text);
 
                 spannable.SetSpan(new LeadingMarginSpanStandard(textView.Context.GetPxValue(fontStyle.FirstLineHeadIndent), textView.Context.GetPxValue(fontStyle.HangingHeadIndent)),
-                0, spannable.Length() - 1, SpanTypes.ExclusiveExclusive);
+                0, spannable.Length(), SpanTypes.ExclusiveExclusive);
 
                 textView.SetText(spannable, BufferType.Spannable);
             }
