@@ -333,6 +333,7 @@ namespace Gandalf.Droid
                     appTasks[0].SetExcludeFromRecents(true);
                 }
             }
+            _pulseAnimation?.Cancel();
             base.OnDestroy();
         }
 
@@ -491,8 +492,9 @@ namespace Gandalf.Droid
         private void StopChatButtonAnimations()
         {
             _chatButtonPulseAnimationRing.Visibility = ViewStates.Gone;
-            // Visibility is set to Gone so the ring disappears even though the animator keeps its
-            // own state.
+            // Visibility is set to Gone so the ring disappears, and the animator is cancelled so
+            // it stops repeating.
+            _pulseAnimation?.Cancel();
             _chatButtonPulseAnimationRing.ClearAnimation();
         }
 
