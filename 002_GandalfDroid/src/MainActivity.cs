@@ -183,6 +183,7 @@ namespace Gandalf.Droid
             base.OnNewIntent(intent);
             // SingleTop launches arrive here instead of OnCreate, so the new intent gets the same
             // handling.
+            _droidROSNotification.HandleIntent(intent, this);
             HandleNotification(intent);
         }
 

@@ -96,5 +96,17 @@ namespace Gandalf.Tests.Jobs
             await phone.WaitFor(() => (phone.Host.TopActivity as Android.Support.V4.App.FragmentActivity)?.SupportFragmentManager.Fragments.OfType<UpdatesAndRequestsFragment>().FirstOrDefault());
             Assert.Equal(1, badges.GetTotal(BadgeManager.RftPushCountKey));
         }
+
+        [Fact]
+        public async Task AFineTuningNotificationTappedWhileTheMainScreenRunsOpensTheUpdates()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            var phone = paired.Phone;
+
+            // The notification's tap reaches the running main screen as a new intent.
+            phone.Host.RunOnMainSync(() => phone.Application.StartActivity(new Intent(phone.Application, typeof(MainActivity))
+                .AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTop).PutExtra("gn-type", "RFT").PutExtra("message", "New settings")));
+            await phone.WaitFor(() => (phone.Host.TopActivity as Android.Support.V4.App.FragmentActivity)?.SupportFragmentManager.Fragments.OfType<UpdatesAndRequestsFragment>().FirstOrDefault());
+        }
     }
 }
