@@ -14,22 +14,22 @@ namespace Gandalf.Droid.Platform
     {
         public Task<RosRemoteNotificationInfo> GetFirstPendingRosRemoteNotificationInfo()
         {
-            return null;
+            return Task.FromResult<RosRemoteNotificationInfo>(null);
         }
 
         public Task<RosRemoteNotificationInfo> GetFirstPendingRosRemoteNotificationInfo(DateTime afterUtcDateTime)
         {
-            return null;
+            return Task.FromResult<RosRemoteNotificationInfo>(null);
         }
 
         public Task<RosRemoteNotificationInfo> GetFirstPendingRosRemoteNotificationInfo(RosRemoteNotificationType rosRemoteNotificationType)
         {
-            return null;
+            return Task.FromResult<RosRemoteNotificationInfo>(null);
         }
 
         public Task<RosRemoteNotificationInfo> GetFirstPendingRosRemoteNotificationInfo(RosRemoteNotificationType rosRemoteNotificationType, DateTime afterUtcDateTime)
         {
-            return null;
+            return Task.FromResult<RosRemoteNotificationInfo>(null);
         }
 
         public void ClearPendingRosNotifications()
@@ -45,12 +45,12 @@ namespace Gandalf.Droid.Platform
 
         public Task<RosRemoteNotificationInfo> GetFirstTappedRosRemoteNotificationInfo()
         {
-            return null;
+            return Task.FromResult<RosRemoteNotificationInfo>(null);
         }
 
         public Task<RosRemoteNotificationInfo> GetFirstTappedRosRemoteNotificationInfo(RosRemoteNotificationType rosRemoteNotificationType)
         {
-            return null;
+            return Task.FromResult<RosRemoteNotificationInfo>(null);
         }
 
         public void ClearTappedNotifications()
@@ -59,12 +59,12 @@ namespace Gandalf.Droid.Platform
 
         public Task<RosRemoteNotificationInfo> GetFirstUnhandledRosRemoteNotificationInfo()
         {
-            return null;
+            return Task.FromResult<RosRemoteNotificationInfo>(null);
         }
 
         public Task<RosRemoteNotificationInfo> GetFirstUnhandledRosRemoteNotificationInfo(RosRemoteNotificationType rosRemoteNotificationType)
         {
-            return null;
+            return Task.FromResult<RosRemoteNotificationInfo>(null);
         }
 
         public void ClearUnhandledNotifications()

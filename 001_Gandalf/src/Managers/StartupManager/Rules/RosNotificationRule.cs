@@ -80,13 +80,13 @@ namespace Gandalf.Managers.StartupManager.Rules
                 return Task.FromResult(false);
             }
 
-		    if (_rosNotificationChecker.GetFirstUnhandledRosRemoteNotificationInfo() != null)
+		    if (_rosNotificationChecker.GetFirstUnhandledRosRemoteNotificationInfo().Result != null)
 		    {
                 logger.Trace("One or more notifications has been received while the app was in foreground or or was tapped by the user.");
 		        return Task.FromResult(true);
 		    }
 
-		    if (_rosNotificationChecker.GetFirstPendingRosRemoteNotificationInfo(GetLatestCheck()) != null)
+		    if (_rosNotificationChecker.GetFirstPendingRosRemoteNotificationInfo(GetLatestCheck()).Result != null)
 		    {
                 logger.Trace("One or more new notifications was found in Control Center.");
                 return Task.FromResult(true);
