@@ -64,15 +64,16 @@ namespace Gandalf.Droid.Platform.LocalNotification
                 }
             }
 
-            // Request code 0 and a fixed notification id mean every new local notification
-            // replaces the previous one and its intent. OneShot lets the tap be used once.
-            PendingIntent intent = PendingIntent.GetActivity(_context, 0, resultIntent, PendingIntentFlags.OneShot);
+            // The identifier is both the request code and the notification id, so a new local
+            // notification replaces the one of its identifier and the intent's extras. OneShot lets
+            // the tap be used once.
+            PendingIntent intent = PendingIntent.GetActivity(_context, (int)identifier, resultIntent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
             builder.SetContentIntent(intent);
 
             var manager = (NotificationManager)_context.GetSystemService(Context.NotificationService);
             // The channel is created before Notify, as Android 8 and later require.
             NotificationChannelHelper.CreateGnChannel (manager, _context);
-            manager.Notify(Resource.String.FittingRating_Notification_ChannelID, builder.Build());
+            manager.Notify((int)identifier, builder.Build());
         }
 
         public event LocalNotificationTapped OnLiveAssistanceChatMessageLocalNotificationTapped;

@@ -2,6 +2,7 @@ using System;
 using Android.App;
 using Android.Content;
 using FFImageLoading;
+using Gandalf.ROS;
 using Gandalf.ViewModels.FittingRating;
 using Common.Logging;
 using MvvmCross.Platform;
@@ -19,9 +20,8 @@ namespace Gandalf.Droid.Platform.Notifications
         {
             // clean the pending notification.
             NotificationManager notificationManager = NotificationManager.FromContext (context);
-            // The notification id is the string resource id, matching the id
-            // DroidLocalNotification posts with.
-            notificationManager.Cancel (Resource.String.FittingRating_Notification_ChannelID);
+            // The rating notification that carries this action is posted under the ROS id.
+            notificationManager.Cancel (RosNotificationHelper.ROSNotificationId);
             notificationManager.Dispose ();
 
             var action = intent.Action;
