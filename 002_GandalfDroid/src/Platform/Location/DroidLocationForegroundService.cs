@@ -166,7 +166,7 @@ namespace Gandalf.Droid.Platform.Location
             }
 
             // Monaural case: only the given instrument's state is used.
-            if (hearingInstrument.State != HearingInstrumentState.Connected)
+            if (hearingInstrument.State == HearingInstrumentState.Connected)
             {
                 return Strings.ServiceNotificationConectedMonaural;
             }
