@@ -208,11 +208,13 @@ namespace Gandalf.Droid.Platform.Location
                 if (context != null && activateFavourite != null)
                 {
                     context.UnregisterReceiver(activateFavourite);
+                    activateFavourite = null;
                 }
 
                 if (context != null && dontActivateFavourite != null)
                 {
                     context.UnregisterReceiver(dontActivateFavourite);
+                    dontActivateFavourite = null;
                 }
 
                 logger.Trace("DroidLocation :  {0}", action);
