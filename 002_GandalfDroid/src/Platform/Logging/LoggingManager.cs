@@ -152,7 +152,7 @@ namespace Gandalf.Droid.Platform.Logging
         {
             var path = GetLogPath() + "/" + GetLogFileName();
 
-            File.Create(path);
+            File.Create(path).Dispose();
 
             return path;
         }
