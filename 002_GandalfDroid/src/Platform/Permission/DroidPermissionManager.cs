@@ -63,7 +63,8 @@ namespace Gandalf.Droid.Platform.Permission
 
             LocationPermissionRequestIsDisabled = !LocationPermissionIsGranted &&
                                                   locationPermission.Any(
-                                                      p => !ActivityCompat.ShouldShowRequestPermissionRationale(act, p));
+                                                      p => ContextCompat.CheckSelfPermission(_context, p) != Android.Content.PM.Permission.Granted &&
+                                                           !ActivityCompat.ShouldShowRequestPermissionRationale(act, p));
         }
     }
 }
