@@ -11,7 +11,7 @@ namespace Gandalf.Droid.Platform
     {
         // Locks the init section to conform with thread safety
         private const string _lockingPrimitive = "";
-        private static bool _initialized = false;
+        private static volatile bool _initialized = false;
 
         public static Managers.LoggingManager.ILoggingManager LoggingManager { get; private set; }
 
@@ -33,8 +33,6 @@ namespace Gandalf.Droid.Platform
                 {
                     if (!_initialized)
                     {
-                        _initialized = true;
-
                         // Persistence needs to be initialized first
                         PersistenceManager =
                            (new PersistenceDroidManagerFactory(Application.Context)
@@ -45,6 +43,8 @@ namespace Gandalf.Droid.Platform
                         Singleton.Set<IPersistenceManager>(new PlatformPersistenceManagerFactory());
                         
                         LoggingManager = new LoggingManager();
+
+                        _initialized = true;
                     }
                 }
             }
