@@ -53,7 +53,7 @@ namespace Gandalf.Droid.Platform.Tracker
 
         /// <summary>
         /// The activityType/attrib pair is merged into eventData only when both are non-null. If
-        /// activityType is already a key in eventData, ToDictionary throws on the duplicate key.
+        /// activityType is already a key in eventData, the attrib value is kept for that key.
         /// </summary>
         public void Event(string eventName, string activityType, string attrib, Dictionary<string, string> eventData = null)
         {
@@ -65,7 +65,7 @@ namespace Gandalf.Droid.Platform.Tracker
                 };
 
                 var combinedEventDataDictionary = activityDictionary.Concat(eventData);
-                eventData = combinedEventDataDictionary.ToDictionary(k => k.Key, v => v.Value);
+                eventData = combinedEventDataDictionary.GroupBy(k => k.Key).ToDictionary(g => g.Key, g => g.First().Value);
             }
             else if (activityType != null && attrib != null)
             {
