@@ -133,8 +133,8 @@ namespace Gandalf.Droid.Platform.VoIP
             //end call
             try
             {
-                // Throws if no connection was ever created; the catch logs it and ending goes on.
-                VoipCallConnectionService.CurrentVoipCallConnection.Destroy();
+                // Skipped if no connection was ever created; ending goes on.
+                VoipCallConnectionService.CurrentVoipCallConnection?.Destroy();
 
                 DeviceStoppedRinging?.Raise(EventArgs.Empty);
 
