@@ -81,13 +81,15 @@ namespace Gandalf.Droid.Platform.VoIP
                 // The callback is kept until the app regains focus, so the account state is read
                 // only after the user returns from the settings screen.
                 _enablePhoneAccountCallback = callback;
+                _appStateManager.AppStateChanged -= _appStateManager_AppStateChanged;
+                _appStateManager.AppStateChanged += _appStateManager_AppStateChanged;
 
                 Intent enablePhoneAccountIntent = new Intent();
                 // This opens a system Telecom settings activity by its component name; it depends
                 // on that activity existing on the device.
                 enablePhoneAccountIntent.SetComponent(new ComponentName("com.android.server.telecom",
                     "com.android.server.telecom.settings.EnableAccountPreferenceActivity"));
-                enablePhoneAccountIntent.SetFlags(ActivityFlags.ClearTop);
+                enablePhoneAccountIntent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.NewTask);
                 Application.Context.StartActivity(enablePhoneAccountIntent);
             }
             else
@@ -130,11 +132,9 @@ namespace Gandalf.Droid.Platform.VoIP
                         {
                             logger.Info("Running on Android below api level 25(Nougat)");
                             // SetCapabilities replaces the flags rather than adding to them, so
-                            // only CAPABILITY_CALL_PROVIDER (2) ends up set; combining them would
-                            // give 2050.
+                            // both are combined into one call, giving 2050.
                             account = new PhoneAccount.Builder(phoneAccountHandle, ACCOUNT_HANDLE_ID)
-                            .SetCapabilities(CAPABILITY_SELF_MANAGED)
-                            .SetCapabilities(CAPABILITY_CALL_PROVIDER)
+                            .SetCapabilities(CAPABILITY_SELF_MANAGED | CAPABILITY_CALL_PROVIDER)
                             .Build();
                         }
                         telecomManager.RegisterPhoneAccount(account);
@@ -168,8 +168,8 @@ namespace Gandalf.Droid.Platform.VoIP
             if (appState.IsAppFocusedChanged && appState.New.IsAppFocused)
             {
                 _enablePhoneAccountCallback?.Invoke(this.IsPhoneAccountEnabledOnNougat());
-                // The handler unsubscribes after the first focus gain, so a second
-                // EnableCallingAccountOnAndroidNougat call will not be told when focus returns.
+                // The handler unsubscribes after a focus gain; each
+                // EnableCallingAccountOnAndroidNougat call subscribes it again.
                 _appStateManager.AppStateChanged -= this._appStateManager_AppStateChanged;
                 _enablePhoneAccountCallback = null;
             }
