@@ -6,6 +6,7 @@ using Android.Views;
 using Gandalf.Droid;
 using Gandalf.Droid.Areas.Personal.LiveSupport;
 using Gandalf.Droid.Platform.Notifications;
+using Gandalf.Droid.Platform.VoIP;
 using Gandalf.Tests.App;
 using Xunit;
 
@@ -54,6 +55,21 @@ namespace Gandalf.Tests.Jobs
             phone.Click((await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportCallActivity)).FindViewById(Resource.Id.btnAnwserCall));
             var next = await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportActivity);
             await phone.WaitFor(() => next.FindViewById<ViewGroup>(Resource.Id.remoteVideoContainer).ChildCount > 0 ? next : null);
+        }
+
+        [Fact]
+        public async Task ACallRejectedByThePhoneStopsRingingInTheApp()
+        {
+            using var cloud = await CloudPhone.Consented();
+            var phone = cloud.Phone;
+            Directory.CreateDirectory(Path.Combine(cloud.Cloud.DataFolder, "la"));
+            Call(cloud, "la-1");
+            await phone.WaitFor(() => phone.Host.TopActivity as LiveSupportCallActivity);
+
+            // The wearer rejects the call on the phone's own call screen (or a watch or car).
+            phone.Host.RunOnMainSync(() => VoipCallConnectionService.CurrentVoipCallConnection.OnReject());
+
+            await phone.WaitFor(() => phone.Host.TopActivity as MainActivity);
         }
 
         /// <summary>

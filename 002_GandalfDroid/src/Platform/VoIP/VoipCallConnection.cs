@@ -108,6 +108,15 @@ namespace Gandalf.Droid.Platform.VoIP
                 var cause = new DisconnectCause(Causes.Rejected);
                 SetDisconnected(cause);
                 Destroy();
+
+                var voipManager = Mvx.Resolve<Gandalf.Managers.VoipManager.IVoipManager>();
+                voipManager?.EndCallAsync(success =>
+                {
+                    if (success)
+                        logger.Info("VoipCallConnection: OnReject : Call ended successfully");
+                    else
+                        logger.Info("VoipCallConnection: OnReject : Failed to end call");
+                });
             }
             catch (ObjectDisposedException)
             {
