@@ -60,6 +60,8 @@ namespace Gandalf.Droid.Shared.Adapters
             return templateIndex;
         }
 
+        public override int ViewTypeCount => Math.Max(1, TemplateIdByType?.Count ?? 1);
+
         protected override View GetBindableView(View convertView, object dataContext, ViewGroup parent, int templateId)
         {
             // The passed templateId is replaced; an unmapped type throws KeyNotFoundException.
