@@ -33,7 +33,7 @@ namespace Gandalf.Droid.Shared.Adapters.SectionList
         {
             var viewHolder = base.OnCreateViewHolder(parent, viewType);
             //Disable item click on Header
-            if (SectionTemplateSelector.IsHeader(viewType))
+            if (SectionTemplateSelector != null && SectionTemplateSelector.IsHeader(viewType))
             {
                 var mvxViewHolder = viewHolder as MvxRecyclerViewHolder;
                 if (mvxViewHolder != null)
