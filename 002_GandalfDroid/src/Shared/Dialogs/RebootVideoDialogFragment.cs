@@ -77,8 +77,8 @@ namespace Gandalf.Droid.Shared.Dialogs
             set.Apply();
             _rebootTitleContainer.SetBackgroundColor(Android.Graphics.Color.White);
             Dialog.Window.SetBackgroundDrawable(new ColorDrawable(Android.Graphics.Color.White));
-            // Handlers are attached on every view creation but detached in OnStop. A stop and
-            // restart without recreating the view leaves the end-of-video reset unwired.
+            // Handlers are attached on every view creation, detached in OnStop and reattached in
+            // OnStart, so a stop and restart without recreating the view keeps the reset wired.
             _hiVideo.VideoFinishedPlaying += HIVideo_VideoFinsihedPlaying;
             _rhiVideo.VideoFinishedPlaying += RHIVideo_VideoFinsihedPlaying;
 
@@ -88,6 +88,17 @@ namespace Gandalf.Droid.Shared.Dialogs
         public override void OnStart()
         {
             base.OnStart();
+
+            if (_hiVideo != null)
+            {
+                _hiVideo.VideoFinishedPlaying -= HIVideo_VideoFinsihedPlaying;
+                _hiVideo.VideoFinishedPlaying += HIVideo_VideoFinsihedPlaying;
+            }
+            if (_rhiVideo != null)
+            {
+                _rhiVideo.VideoFinishedPlaying -= RHIVideo_VideoFinsihedPlaying;
+                _rhiVideo.VideoFinishedPlaying += RHIVideo_VideoFinsihedPlaying;
+            }
 
             RemoveDimAroundDialog();
 
