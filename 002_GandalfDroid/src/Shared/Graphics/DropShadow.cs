@@ -54,9 +54,9 @@ namespace Gandalf.Droid.Shared.Graphics
 
 			// The rectangles extend past the view's own edges so only their blurred shadow shows
 			// inside; the top strip ends at y 0.
-			var topRect = new Rect(-sidepadding, -toppadding, (Right + bottompadding), 0);
-			var rightRect = new Rect(Right, -toppadding, (Right + sidepadding), (Bottom + bottompadding));
-			var leftRect = new Rect(-sidepadding, -toppadding, 0, (Bottom + bottompadding));
+			var topRect = new Rect(-sidepadding, -toppadding, (Width + bottompadding), 0);
+			var rightRect = new Rect(Width, -toppadding, (Width + sidepadding), (Height + bottompadding));
+			var leftRect = new Rect(-sidepadding, -toppadding, 0, (Height + bottompadding));
 
 			Android.Graphics.Path path = new Android.Graphics.Path();
 
