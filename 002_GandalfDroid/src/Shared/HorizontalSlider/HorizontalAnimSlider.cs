@@ -516,9 +516,9 @@ namespace Gandalf.Droid.Shared.HorizontalSlider
                         }));
                 }
 
-                // Reports the preset at the chosen index, not the fraction, so DefaultValues must
-                // hold at least steps entries here.
-                ValueToModel(DefaultValues[indexOfNearest]);
+                // Reports the preset at the chosen index when DefaultValues holds one per step;
+                // otherwise the fraction of the chosen step is reported.
+                ValueToModel(DefaultValues != null && DefaultValues.Length >= steps ? DefaultValues[indexOfNearest] : indexOfNearest / (float)(steps - 1));
             }
         }
         private void ValueToModel(float Value)
@@ -550,7 +550,7 @@ namespace Gandalf.Droid.Shared.HorizontalSlider
                 thumb.Animate().X(thumbx).SetDuration(duration).WithEndAction(
                     new Java.Lang.Runnable(() => {
                         thumb.position.setSelected(true);
-                        thumb.position.MoveX(thumbx);
+                        thumb.position.MoveX(thumbx + canvasHeight / 2);
                         sliderback.SetValue(thumbx,1);
                         sliderback.setDefaultValue(defaultValue);                        
                     })).Start();
@@ -632,7 +632,7 @@ namespace Gandalf.Droid.Shared.HorizontalSlider
             {
                 // BindingContext is only assigned for the known slider styles; for any other style
                 // it is null here.
-                BindingContext.ClearAllBindings();
+                BindingContext?.ClearAllBindings();
             }
             base.Dispose(disposing);
         }
