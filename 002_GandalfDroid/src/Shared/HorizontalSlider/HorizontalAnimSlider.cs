@@ -568,9 +568,9 @@ namespace Gandalf.Droid.Shared.HorizontalSlider
             if (!isInAnimation || sliderback.Height == 0)
             {
                 setInternalValues(actualValueFloat);
-                // The track sits between the two thumb centres and is vertically centred on its
-                // own SliderWidth thickness.
-                sliderback.Layout(canvasHeight / 2, (canvasHeight - (int)sliderback.SliderWidth) / 2, canvasWidth - canvasHeight / 2, (canvasHeight + (int)sliderback.SliderWidth) / 2);
+                // The track sits between the two thumb centres and is vertically centred, three
+                // SliderWidths tall as it measures itself, so its dots and markers fit.
+                sliderback.Layout(canvasHeight / 2, (canvasHeight - 3 * (int)sliderback.SliderWidth) / 2, canvasWidth - canvasHeight / 2, (canvasHeight + 3 * (int)sliderback.SliderWidth) / 2);
                 if (canvasHeight > 0)
                 {
                     thumb.Layout((int)thumb.position.X - canvasHeight / 2, 0, (int)thumb.position.X + canvasHeight / 2, canvasHeight);

@@ -234,15 +234,16 @@ namespace Gandalf.Droid.Shared.HorizontalSlider
         {
             base.OnDraw(canvas);
 
-            // All drawing is centred on this y; the measured height is larger, so there is room
-            // below.
-            float y = SliderWidth / 2;
+            // All drawing is centred on this y, the middle of the measured height.
+            float y = SliderWidth * 1.5f;
             float x = 0;
             // Muted overrides the selected colour on every draw, whatever setEnabled chose.
             if (isMuted)
             {
                 pLineSel.Color = DisabledTrackColor;
             }
+            pLineDef.Color = pLine.Color;
+            pLineSelDef.Color = pLineSel.Color;
 
             // Lines are inset by half a stroke at each end. A circle of that radius caps the right
             // end of the background and the left end of the selected part, which gives round ends.
@@ -270,7 +271,7 @@ namespace Gandalf.Droid.Shared.HorizontalSlider
                     {
                         x = (float)canvasWidth * i / (steps - 1);
                     }
-                    canvas.DrawCircle(x, SliderWidth / 2, DOT_WIDTH,
+                    canvas.DrawCircle(x, y, DOT_WIDTH,
                         (value > x) ? pLineSel : pLine);
                     if (i == defaultStep)
                     {
