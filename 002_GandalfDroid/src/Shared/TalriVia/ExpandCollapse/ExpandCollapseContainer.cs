@@ -5,6 +5,7 @@ using Android.Views;
 using Gandalf.Droid.Areas.Home.Favorite;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;
+using MvvmCross.Binding.Droid.Views;
 
 namespace Gandalf.Droid.Shared.TalriVia.ExpandCollapse
 {
@@ -13,7 +14,9 @@ namespace Gandalf.Droid.Shared.TalriVia.ExpandCollapse
         public ExpandCollapseContainer(Context context, IAttributeSet attrs)
             : base(context, attrs)
         {
-            Adapter = new ExpandCollapseAdapter(context, MvxAndroidBindingContextHelpers.Current());
+            var adapter = new ExpandCollapseAdapter(context, MvxAndroidBindingContextHelpers.Current());
+            adapter.ItemTemplateId = MvxAttributeHelpers.ReadListItemTemplateId(context, attrs);
+            Adapter = adapter;
         }
 
         protected override void OnLayout(bool changed, int l, int t, int r, int b)
