@@ -51,9 +51,9 @@ namespace Gandalf.Droid.Shared.TalriVia
 		{
 			if (disposing)
 			{
-				// Throws if no binding context was created because the Context lacked an inflater
+				// No binding context exists if the Context lacked an inflater
 				// holder.
-				BindingContext.ClearAllBindings();
+				BindingContext?.ClearAllBindings();
 			}
 
 			base.Dispose(disposing);

@@ -105,7 +105,7 @@ namespace Gandalf.Droid.Shared.ViewControls.Base
             if (disposing)
             {
                 // Disposal clears bindings to detach from the view model.
-                BindingContext.ClearAllBindings();
+                BindingContext?.ClearAllBindings();
             }
             base.Dispose(disposing);
         }

@@ -81,7 +81,7 @@ namespace Gandalf.Droid.Shared.ViewControls.Base
             if (disposing)
             {
                 // Clearing bindings on dispose detaches the control from the view model.
-                BindingContext.ClearAllBindings();
+                BindingContext?.ClearAllBindings();
             }
             base.Dispose(disposing);
         }

@@ -103,7 +103,7 @@ namespace Gandalf.Droid.Shared.ViewControls.Base
             if (disposing)
             {
                 // Disposal clears bindings so the view model releases this view.
-                BindingContext.ClearAllBindings();
+                BindingContext?.ClearAllBindings();
             }
             base.Dispose(disposing);
         }

@@ -79,7 +79,7 @@ namespace Gandalf.Droid.Shared.ViewControls.Base
             if (disposing)
             {
                 // Clearing bindings on dispose detaches the view from the view model.
-                BindingContext.ClearAllBindings();
+                BindingContext?.ClearAllBindings();
             }
             base.Dispose(disposing);
         }

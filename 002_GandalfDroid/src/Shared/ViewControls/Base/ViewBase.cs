@@ -73,7 +73,7 @@ namespace Gandalf.Droid.Shared.ViewControls.Base
         {
             if (disposing)
             {
-                this.ClearAllBindings();
+                BindingContext?.ClearAllBindings();
                 _cachedDataContext = null;
             }
             base.Dispose(disposing);

@@ -96,7 +96,7 @@ namespace Gandalf.Droid.Shared.ViewControls.Base
             if (disposing)
             {
                 // Clearing bindings on dispose detaches the view from view-model change events.
-                BindingContext.ClearAllBindings();
+                BindingContext?.ClearAllBindings();
             }
             base.Dispose(disposing);
         }
