@@ -54,7 +54,7 @@ namespace Gandalf.Droid.Shared.TalriVia
 
 			PaintFactory.SetupBorderPaint(DividerPaint, 1);
 
-			// ViewGroups skip OnDraw by default; this enables the divider drawing. The shorter
+			// ViewGroups skip OnDraw by default; this enables it. The shorter
 			// constructors chain here, while the JNI one never calls it.
 			SetWillNotDraw(false);
 		}
@@ -99,9 +99,9 @@ namespace Gandalf.Droid.Shared.TalriVia
 					}
 
 					child.Measure(MeasureSpec.MakeMeasureSpec(childWidth, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(height, mode));
-					// The layout's height comes from the last child only, not the tallest; with no
+					// The layout's height comes from the tallest child; with no
 					// children it is 0.
-					tmpHeight = child.MeasuredHeight;
+					tmpHeight = Math.Max(tmpHeight, child.MeasuredHeight);
 				}
 
 
@@ -126,7 +126,7 @@ namespace Gandalf.Droid.Shared.TalriVia
 			}
 		}
 
-		protected override void OnDraw(Android.Graphics.Canvas canvas)
+		protected override void DispatchDraw(Android.Graphics.Canvas canvas)
 		{
 			// Children are drawn first so the dividers lie on top of them.
 			base.DispatchDraw(canvas);
