@@ -33,11 +33,12 @@ namespace Gandalf.Droid.Shared.ViewControls.Base
         }
 
         /// <summary>
-        /// This constructor skips Initialize, so AndroidBindingContext stays null and DataContext
-        /// access would throw.
+        /// This constructor also runs Initialize, so AndroidBindingContext is created as in the
+        /// other constructors.
         /// </summary>
         public ViewBase(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
         {
+            Initialize();
         }
 
         private void Initialize()
