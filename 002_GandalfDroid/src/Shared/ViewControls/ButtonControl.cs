@@ -190,7 +190,8 @@ namespace Gandalf.Droid.Shared.ViewControls
             MeasureSpecMode modeHeight = MeasureSpec.GetMode(heightMeasureSpec);
             if (modeHeight == MeasureSpecMode.AtMost)
             {
-                measuredHeight = LayoutParameters.Height;
+                if (LayoutParameters != null && LayoutParameters.Height >= 0)
+                    measuredHeight = LayoutParameters.Height;
             }
             else if (modeHeight == MeasureSpecMode.Unspecified)
             {
