@@ -116,9 +116,12 @@ namespace Gandalf.Droid.Shared.ViewControls.GainControl
                 // no new animation.
                 if (System.Math.Abs(value - targetValue) > float.Epsilon)
                 {
+                    targetValue = value;
+
                     // update the value
                     if (animatingValue)
                     {
+                        current?.Cancel();
                         // The "value" property name resolves to the exported getValue/setValue
                         // pair, so each animation frame goes through setValue.
                         current = ObjectAnimator.OfFloat(this, "value", value);
