@@ -12,8 +12,8 @@ namespace Gandalf.Droid.Shared.ViewControls
     public class IndicatorLabelControl : ControlBase<IndicatorLabelControl, MvxViewModel>
     {
         /// <summary>
-        /// These fields stay null until OnInitializeControl runs; Image's setter and ShowSeparator
-        /// depend on them.
+        /// These fields stay null until OnInitializeControl runs; ShowSeparator
+        /// depends on them.
         /// </summary>
         private ImageControl indicatorStateField;
         private LabelControl indicatorTitleField;
@@ -27,8 +27,8 @@ namespace Gandalf.Droid.Shared.ViewControls
         public ImageControl Image
         {
             get { return indicatorStateField; }
-            // Assigns a data context to the existing image field instead of swapping the field.
-            set { indicatorStateField.DataContext = value; }
+            // Replaces the image field with the given control.
+            set { indicatorStateField = value; }
         }
 
         public LabelControl Title
