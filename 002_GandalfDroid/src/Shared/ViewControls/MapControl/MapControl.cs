@@ -166,7 +166,7 @@ namespace Gandalf.Droid.Shared.ViewControls.MapControl
             _segmentedControl.Measure(MeasureSpec.MakeMeasureSpec(width - _leftRightMargin * 2, MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec(_segmentedControlHeight, MeasureSpecMode.AtMost));
 
             _mapFragmentContainer.Measure(MeasureSpec.MakeMeasureSpec(width, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(height, MeasureSpecMode.Exactly));
-            _mapFragment.View.Measure(MeasureSpec.MakeMeasureSpec(width, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(height, MeasureSpecMode.Exactly));
+            _mapFragment.View?.Measure(MeasureSpec.MakeMeasureSpec(width, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(height, MeasureSpecMode.Exactly));
 
             // Measured at width minus three margins, which matches the 1.5 margin inset on each
             // side used in OnLayout.
@@ -183,7 +183,7 @@ namespace Gandalf.Droid.Shared.ViewControls.MapControl
             );
 
             _mapFragmentContainer.Layout(0, 0, Width, Height);
-            _mapFragment.View.Layout(0, 0, Width, Height);
+            _mapFragment.View?.Layout(0, 0, Width, Height);
 
             // Laid out starting at Height, so the panel sits just below the visible area until
             // ShowAddress moves it up.
