@@ -68,10 +68,10 @@ namespace Gandalf.Droid.Shared.ViewControls.SoundEnhancer
 
         public LabelControl Label { get { return label; } }
 
-        bool currentVisible;
+        bool currentVisible = true;
         /// <summary>
-        /// Changes Visibility only on a real change. It starts false, so an initial false call
-        /// changes nothing.
+        /// Changes Visibility only on a real change. It starts true, matching a new view's
+        /// default visibility.
         /// </summary>
         internal void SetVisible(bool visible)
         {
