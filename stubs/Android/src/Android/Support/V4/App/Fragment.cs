@@ -153,6 +153,8 @@ namespace Android.Support.V4.App
 
         internal void DispatchState(FragmentState state) => mChildFragmentManager?.MoveTo(state);
 
+        internal FragmentManager ChildManager => mChildFragmentManager;
+
         internal virtual View PerformCreateView(LayoutInflater inflater, ViewGroup container) => OnCreateView(inflater, container, null);
 
         internal virtual void PerformStart()

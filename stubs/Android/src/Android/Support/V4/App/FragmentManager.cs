@@ -12,13 +12,15 @@ namespace Android.Support.V4.App
     /// <summary>
     /// Keeps the fragments added to its host in order and brings each to the host's state.
     /// Committed transactions run on the main thread, in order; those added to the back stack are
-    /// undone by PopBackStack.
+    /// undone by PopBackStack. As on Android, a fragment that such a transaction takes off loses
+    /// only its view, and gets a new one when it is put back; it is destroyed with its host.
     /// </summary>
     public class FragmentManager : Java.Lang.Object
     {
         private readonly FragmentActivity _activity;
         private readonly Fragment _parent;
         private readonly List<Fragment> _added = new List<Fragment>();
+        private readonly List<Fragment> _inBackStack = new List<Fragment>();
         private readonly List<FragmentTransaction> _pending = new List<FragmentTransaction>();
         private readonly List<FragmentTransaction> _backStack = new List<FragmentTransaction>();
         private FragmentState _state = FragmentState.Created;
@@ -112,16 +114,26 @@ namespace Android.Support.V4.App
             fragment.ParentFragment = _parent;
             fragment.Activity = _activity;
             _added.Add(fragment);
-            fragment.OnAttach(_activity);
-            fragment.OnCreate(null);
+            var fromBackStack = _inBackStack.Remove(fragment);
+            if (!fromBackStack)
+            {
+                fragment.OnAttach(_activity);
+                fragment.OnCreate(null);
+            }
+
             if (_state != FragmentState.Destroyed)
             {
                 CreateView(fragment);
+                if (fromBackStack)
+                {
+                    fragment.ChildManager?.CreateViews();
+                }
+
                 Bring(fragment, FragmentState.Created, _state);
             }
         }
 
-        internal void Remove(Fragment fragment)
+        internal void Remove(Fragment fragment, bool toBackStack = false)
         {
             if (!_added.Remove(fragment))
             {
@@ -130,7 +142,42 @@ namespace Android.Support.V4.App
 
             fragment.IsRemoving = true;
             Bring(fragment, _state, FragmentState.Created);
+            if (toBackStack)
+            {
+                fragment.ChildManager?.DestroyViews();
+                DestroyView(fragment);
+                _inBackStack.Add(fragment);
+                return;
+            }
+
             DestroyView(fragment);
+            Destroy(fragment);
+        }
+
+        /// <summary>
+        /// The views of its fragments and theirs, as their host's view goes to the back stack or
+        /// comes back from it.
+        /// </summary>
+        private void DestroyViews()
+        {
+            foreach (var fragment in _added)
+            {
+                fragment.ChildManager?.DestroyViews();
+                DestroyView(fragment);
+            }
+        }
+
+        private void CreateViews()
+        {
+            foreach (var fragment in _added)
+            {
+                CreateView(fragment);
+                fragment.ChildManager?.CreateViews();
+            }
+        }
+
+        private void Destroy(Fragment fragment)
+        {
             fragment.DispatchState(FragmentState.Destroyed);
             fragment.OnDestroy();
             fragment.OnDetach();
@@ -165,6 +212,9 @@ namespace Android.Support.V4.App
                 {
                     Remove(fragment);
                 }
+
+                _inBackStack.ForEach(Destroy);
+                _inBackStack.Clear();
             }
             else
             {

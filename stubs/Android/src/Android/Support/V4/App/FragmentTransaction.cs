@@ -87,11 +87,11 @@ namespace Android.Support.V4.App
                         break;
                     case OpKind.Replace:
                         op.Replaced = _manager.Fragments.Where(f => f.Id == op.ContainerViewId && f != op.Fragment).ToList();
-                        op.Replaced.ForEach(_manager.Remove);
+                        op.Replaced.ForEach(f => _manager.Remove(f, AddedToBackStack));
                         _manager.Add(op.Fragment, op.ContainerViewId, op.Tag);
                         break;
                     case OpKind.Remove:
-                        _manager.Remove(op.Fragment);
+                        _manager.Remove(op.Fragment, AddedToBackStack);
                         break;
                     case OpKind.Show:
                         _manager.SetHidden(op.Fragment, false);
