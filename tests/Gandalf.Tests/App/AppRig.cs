@@ -49,6 +49,7 @@ namespace Gandalf.Tests.App
         {
             // A start of its own: the main thread of an earlier start has ended with it.
             Android.OS.Looper.PrepareMainLooper();
+            Gandalf.Tests.Droid.Phone.NewModelUpdates();
             MvxSimpleIoCContainer.Initialize();
             // The Android app makes its platform singletons (persistence, logging) before its Setup.
             global::Gandalf.Droid.Platform.PlatformSingletons.Init();

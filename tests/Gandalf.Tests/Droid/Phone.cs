@@ -33,6 +33,7 @@ namespace Gandalf.Tests.Droid
             var statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
             typeof(CyveZo.XPlatform.CloudAgentMobile.CloudAgent).GetField("_Token", statics).SetValue(null, null);
             typeof(CyveZo.XPlatform.CloudAgentMobile.CloudAgent).Assembly.GetType("CyveZo.XPlatform.CloudAgentMobile.CloudAgentMobile").GetField("_Token", statics).SetValue(null, null);
+            NewModelUpdates();
             var geolocator = Plugin.Geolocator.CrossGeolocator.Current;
             foreach (var field in geolocator.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
             {
@@ -56,6 +57,19 @@ namespace Gandalf.Tests.Droid
         public Instrumentation Host { get; } = new Instrumentation();
 
         public Application Application { get; }
+
+        /// <summary>
+        /// The model holds back its changes while an update runs, in statics: an update that an
+        /// earlier start in this process left open (its main thread ended under it) holds back
+        /// none of this start's.
+        /// </summary>
+        internal static void NewModelUpdates()
+        {
+            var type = typeof(global::Common.NotifyPropertyChangedBase);
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            type.GetField("_updating", flags).SetValue(null, 0);
+            ((System.Collections.IList)type.GetField("Pending", flags).GetValue(null)).Clear();
+        }
 
         /// <summary>
         /// The remote services' caches took the process's cloud manager and hearing system when
