@@ -1193,7 +1193,7 @@ namespace Gandalf.Wearables
                         // A selection outside an array carries no program position and is ignored.
                         // The index is a position in the list built by GetPrograms, so it is
                         // resolved with the same numbering.
-                        ProgramInformation pi = index != -1 ? ProgramDefinitionAtPosition(index) : null;
+                        ProgramInformation pi = index != -1 ? ProgramDefinitionsByPosition().ElementAtOrDefault(index) : null;
                         if (pi != null)
                         {
 
@@ -1283,16 +1283,15 @@ namespace Gandalf.Wearables
 
         /// <summary>
         /// Returns the position in the list built by GetPrograms, the numbering that
-        /// ProgramDefinitionAtPosition reads back, or -1 if not found.
+        /// ProgramDefinitionsByPosition follows, or -1 if not found.
         /// </summary>
         int PositionOfProgram(IProgram program)
         {
             if (program != null)
             {
                 var i = 0;
-                ProgramInformation pi;
 
-                while ((pi = this.ProgramDefinitionAtPosition(i)) != null)
+                foreach (ProgramInformation pi in this.ProgramDefinitionsByPosition())
                 {
                     if ((ProgramIndex)pi.Index == program.Index)
                     {
@@ -1307,34 +1306,15 @@ namespace Gandalf.Wearables
         }
 
         /// <summary>
-        /// Returns the definition at the given position using the numbering of GetPrograms, or
-        /// null if there is none.
+        /// The definitions in the order and numbering of GetPrograms: each non-favorite once for
+        /// every program of the instrument in the best available state with its index.
         /// </summary>
-        ProgramInformation ProgramDefinitionAtPosition(int position)
+        IEnumerable<ProgramInformation> ProgramDefinitionsByPosition()
         {
-            var i = 0;
             var programList = hearingSystem.GetHearingInstrumentWithBestAvailableState().AllPrograms;
 
-            foreach (ProgramInformation pi in this.programManager.AvailableProgramDefinitions)
-            {
-                if (pi.Favorite == null)
-                {
-                    foreach (var program in programList)
-                    {
-                        if ((ProgramIndex)pi.Index == program.Index)
-                        {
-                            if (i == position)
-                            {
-                                return pi;
-                            }
-
-                            i++;
-                        }
-                    }
-                }
-            }
-
-            return null;
+            return this.programManager.AvailableProgramDefinitions.Where(pi => pi.Favorite == null)
+                .SelectMany(pi => programList.Where(program => (ProgramIndex)pi.Index == program.Index).Select(program => pi));
         }
 
         int PositionOfFavorite(Favorite favorite)

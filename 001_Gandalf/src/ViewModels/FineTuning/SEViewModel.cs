@@ -103,16 +103,21 @@ namespace Gandalf.ViewModels.FineTuning
 
                 foreach (var value in features.Values)
                 {
-                    values.Add(new SEFeatureValueViewModel
-                        {
-                            DisplayValue = new Classes.StringsIds(value.DisplayNameKey),
-                            FeatureValues = value.ValueKeys.ToArray()
-                        });
+                    values.Add(CreateValue(value));
                 }
 
                 model.Values = values;
             }
             return model;
+        }
+
+        static SEFeatureValueViewModel CreateValue(SEFeatureValueDAO value)
+        {
+            return new SEFeatureValueViewModel
+                {
+                    DisplayValue = new Classes.StringsIds(value.DisplayNameKey),
+                    FeatureValues = value.ValueKeys.ToArray()
+                };
         }
 
         internal void Update(IHearingSystem system, IProgramManager manager, Classes.IChargingManager chargingManager)
@@ -182,16 +187,12 @@ namespace Gandalf.ViewModels.FineTuning
                     model.Values.Clear();
                     foreach (var value in features)
                     {
-                        model.Values.Add(new SEFeatureValueViewModel
-                            {
-                                DisplayValue = new Classes.StringsIds(value.DisplayNameKey),
-                                FeatureValues = value.ValueKeys.ToArray()
-                            });
+                        model.Values.Add(CreateValue(value));
                     }
                 }
                 foreach (var value in model.Values.ToArray())
                 {
-                    value.Enabled = program.GetFeatureDescriptorForFeatureWithName(model.FeatureName).FeatureValueDescriptors.SingleOrDefault(e => e.Name == value.FeatureValues[0]) != null;
+                    value.Enabled = descriptors.SingleOrDefault(e => e.Name == value.FeatureValues[0]) != null;
                     if (!value.Enabled)
                     {
 						model.Values.Remove(value);
