@@ -200,7 +200,7 @@ namespace Gandalf.Droid.Shared.ViewControls.SoundEnhancer
 
             // Before any selection, show the first (lowest) state without animation once the views
             // have a size.
-            if (this.selectedIndex == -1)
+            if (this.selectedIndex == -1 && this.states.Count > 0)
             {
                 this.selectedIndex = 0;
                 this.AdjustAnimations(false);
@@ -211,12 +211,9 @@ namespace Gandalf.Droid.Shared.ViewControls.SoundEnhancer
         {
             if (animate)
             {
-                if (!this.animating)
-                {
-                    this.animating = true;
+                this.animating = true;
 
-                    this.AdjustLabelProperties();
-                }
+                this.AdjustLabelProperties();
             }
             else
             {
