@@ -237,8 +237,8 @@ namespace Gandalf.Droid.Shared.ViewControls.TSG
                 }
 
                 base.Enabled = value;
-                // Re-enabling keeps the current scale. Disabling shrinks the bars to 20%.
-                setBarHeightScale(value ? barHeightScale : 0.2f);
+                // Re-enabling restores full height while running. Disabling shrinks the bars to 20%.
+                setBarHeightScale(value && running ? 1f : 0.2f);
                 InvalidateBitmaps();
             }
         }
@@ -254,7 +254,9 @@ namespace Gandalf.Droid.Shared.ViewControls.TSG
                 if (running != value)
                 {
                     running = value;
-                    if (Enabled)
+                    // The target follows running alone: TSGNoise sets Running before Enabled, and
+                    // the Enabled setter shrinks a disabled view itself.
+                    if (running)
                     {
                         // A view not laid out yet gets the scale set directly instead of animated.
                         if (Width > 0)
