@@ -27,9 +27,9 @@ namespace Gandalf.Droid.Shared.ViewPagerTransformers
 
         public virtual void TransformPage(View view, float position)
         {
-            // The floor uses MinAlpha, not MinScale. With ScaleSpeed 0.5 and position 0.5, the
-            // factor is max(MinAlpha, 0.75).
-            var scaleFactor = System.Math.Max(MinAlpha, 1 - System.Math.Abs(position) * ScaleSpeed);
+            // The floor uses MinScale. With ScaleSpeed 0.5 and position 0.5, the
+            // factor is max(MinScale, 0.75).
+            var scaleFactor = System.Math.Max(MinScale, 1 - System.Math.Abs(position) * ScaleSpeed);
 
             if (-1 <= position && position <= 1)
             {
