@@ -32,9 +32,9 @@ namespace CyveZo.App.Accessory.Device
         private readonly Guid _instanceId = Guid.NewGuid();
 
         /// <summary>
-        /// Auto-reset signal set by every status notification and consumed by WaitForResponse. A
-        /// notification that arrives while no one is waiting leaves it set, so the next wait
-        /// returns at once.
+        /// Auto-reset signal set by every status notification and consumed by WaitForResponse.
+        /// Write clears it before each command, so a notification left from earlier is not taken
+        /// as the reply.
         /// </summary>
         private readonly AutoResetEvent _responseSignal = new AutoResetEvent(false);
         private Stopwatch _firmwareUpdateStopwatch;
@@ -265,8 +265,8 @@ namespace CyveZo.App.Accessory.Device
         }
 
         /// <summary>
-        /// Subscribes without unsubscribing first. Each Detach must therefore pair with one Attach,
-        /// or handlers fire more than once.
+        /// Characteristic handlers are subscribed without unsubscribing first. Each Detach must
+        /// therefore pair with one Attach, or they fire more than once.
         /// </summary>
         private void Attach()
         {
@@ -302,6 +302,7 @@ namespace CyveZo.App.Accessory.Device
 
             if (BleDevice != null)
             {
+                BleDevice.OnDeviceStateChanged -= BleDevice_OnDeviceStateChanged;
                 BleDevice.OnDeviceStateChanged += BleDevice_OnDeviceStateChanged;
             }
         }
@@ -765,6 +766,7 @@ namespace CyveZo.App.Accessory.Device
 
             // This write uses a response (the second argument is true). A non-Success status code
             // or an exception both count as failure.
+            _responseSignal.Reset();
             if (!await WriteToControlPointCharacteristic(operationCode, originalCallerName, parameters))
             {
                 await AutoDisconnect();
@@ -1395,7 +1397,7 @@ namespace CyveZo.App.Accessory.Device
         {
             // An existing connection is reused without running discovery again, so the
             // characteristics found at the first connect stay in use.
-            if (BleDevice.State == BLEDeviceState.Connected)
+            if (BleDevice?.State == BLEDeviceState.Connected)
             {
                 return true;
             }
@@ -1405,7 +1407,7 @@ namespace CyveZo.App.Accessory.Device
             _cancelConnectTokenSource = new CancellationTokenSource(timeout);
             await ConnectToDevice(_cancelConnectTokenSource.Token, timeout);
 
-            if (BleDevice.State != BLEDeviceState.Connected)
+            if (BleDevice?.State != BLEDeviceState.Connected)
             {
                 Logger.Error("[Instance {1}] Failed to connect to device within {0} ms", timeout, _instanceId);
                 return false;
