@@ -197,9 +197,9 @@ namespace CyveZo.App.Accessory.FirmwareUpdate {
                     break;
 
                 default:
-                    // Any unknown status byte throws on the notification callback instead of
-                    // ending the update.
-                    throw new NotImplementedException();
+                    // Any unknown status byte ends the update with an error.
+                    TerminateWithUnexpectedStatusFormatError(msgData);
+                    break;
             }            
         }
         
