@@ -23,7 +23,19 @@ namespace CyveZo.App.Accessory.Scanning
         public int AccessoryBleId { get; set; }
         public byte[] Serialnumber { get; set; }
         public byte[] BroadcastId { get; set; }
+        [XmlIgnore]
         public Version AccessoryFirmwareVersion { get; set; }
+
+        /// <summary>
+        /// Text form of the firmware version, used for XML serialization.
+        /// </summary>
+        [XmlElement("AccessoryFirmwareVersion")]
+        [JsonIgnore]
+        public string AccessoryFirmwareVersionText
+        {
+            get { return AccessoryFirmwareVersion?.ToString(); }
+            set { AccessoryFirmwareVersion = value == null ? null : (value.Length == 0 ? new Version() : Version.Parse(value)); }
+        }
         public int BatteryLevel { get; set; }
         public AccessoryType AccessoryType { get; set; }
         public byte Brand { get; set; }
