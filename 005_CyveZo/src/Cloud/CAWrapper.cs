@@ -142,6 +142,7 @@ namespace Cloud
                 // Marked initialized before the token step. If the token fetch then fails, a later
                 // call returns early and never retries token setup.
                 _cloudAgentInitialized = true;
+                IsCloudAgentInitialized = true;
 
                 // Subscribed before any token fetch so tokens the agent refreshes later are
                 // persisted. Dispose removes the handler.
@@ -244,9 +245,10 @@ namespace Cloud
 
                 // SEC_05 is answered by fetching a fresh token from the stored licence and
                 // retrying the call once. A null token rethrows the original error. The token
-                // fetch itself goes through HandleCloudCall, so a second SEC_05 there would
-                // recurse.
-                if (ex.Errors?.ContainsKey("SEC_05") == true)
+                // fetch itself goes through HandleCloudCall, so a SEC_05 on that fetch is not
+                // handled here.
+                if (ex.Errors?.ContainsKey("SEC_05") == true &&
+                    (action.Body as MethodCallExpression)?.Method.Name != nameof(CloudAgent.InitializeAgentForTokenAsync))
                 {
                     Token = await InitializeAgentAsyncForTokenAsync(_licenseString);
                     if (Token is null)

@@ -210,6 +210,25 @@ namespace Gandalf.Tests.Cloud
         }
 
         [Fact]
+        public async Task ATokenTheServiceRefusesAtSignInIsAskedForOnce()
+        {
+            using var rig = new CloudRig(r => null);
+            using var other = new TestCloudServer(r => r.Path == "gnos/api/license"
+                ? (200, Json(new ClientLicense { License = "other" }))
+                : (400, Json(new { Messages = new { SEC_05 = "Invalid token" } })));
+            var configuration = rig.Configuration.Configuration;
+            configuration.CloudUrl = other.Url;
+            rig.Configuration.Configuration = configuration;
+            var manager = await rig.StartAsync();
+
+            var call = manager.Rendezvous.GetLiveAssistanceStatusAsync("R", "RB", "L", "LB");
+
+            Assert.Same(call, await Task.WhenAny(call, Task.Delay(10000)));
+            await Assert.ThrowsAsync<CloudException>(() => call);
+            Assert.Single(other.Requests, r => r.Path == "gnos/api/device/token");
+        }
+
+        [Fact]
         public async Task TheLatestConsentIsFetchedWithItsPackageRead()
         {
             var consent = new ConsentModel
