@@ -291,15 +291,14 @@ namespace Cloud
         /// <summary>
         /// When a mobile device id is present, the stored models are passed straight through.
         /// Otherwise the models are built from the instruments, and every instrument must be
-        /// connected or a CloudException is thrown. The callback is an Action, so async lambdas
-        /// passed here are not awaited by this method.
+        /// connected or a CloudException is thrown.
         /// </summary>
-        private async Task AttachChallengeToHearingInsturmentBeforeConsentOperation(ICloudAgent agent, string operation, Action<HearingInstrumentDataModel, HearingInstrumentDataModel> actionAfterChallengeAddOperation)
+        private async Task AttachChallengeToHearingInsturmentBeforeConsentOperation(ICloudAgent agent, string operation, Func<HearingInstrumentDataModel, HearingInstrumentDataModel, Task> actionAfterChallengeAddOperation)
         {
             var currentRegistrationInfo = CurrentRegistrationInfo;
             if (!string.IsNullOrWhiteSpace(_manager.MobileDeviceId))
             {
-                actionAfterChallengeAddOperation?.Invoke(currentRegistrationInfo.HILeftModel, currentRegistrationInfo.HIRightModel);
+                await actionAfterChallengeAddOperation(currentRegistrationInfo.HILeftModel, currentRegistrationInfo.HIRightModel);
                 return;
             }
             var hearingInstrumentInfos = currentRegistrationInfo.HearingInstrumentInfos;
@@ -309,7 +308,7 @@ namespace Cloud
 
             if (hearingInstrumentInfos.All(hi => hi.IsInstrumentsConnected(HearingModel.CurrentHearingSystem)))
             {
-                actionAfterChallengeAddOperation?.Invoke(leftHI, rightHI);
+                await actionAfterChallengeAddOperation(leftHI, rightHI);
             }
             else
             {

@@ -252,6 +252,22 @@ namespace Gandalf.Tests.Cloud
         }
 
         [Fact]
+        public async Task AConsentTheServiceRefusesFailsItsSubmission()
+        {
+            using var rig = new CloudRig(r => r.Path == "gnos/api/patient" ? (500, null) : null);
+            rig.SeedRegistration();
+            var manager = await rig.StartAsync();
+            var (iterator, iteratorFake) = Model.Fake<global::Model.IStateIterator>.Create();
+            iteratorFake.Returns["ConsentSteps"] = new Dictionary<global::Model.Consent.ConsentCheckboxInfo, global::Model.ConsentStepState>();
+            var (context, contextFake) = Model.Fake<global::Model.IConsentContext>.Create();
+            contextFake.Returns["ConsentInfo"] = new global::Model.Consent.ConsentInfo { ConsentId = "c1" };
+            contextFake.Returns["Iterator"] = iterator;
+
+            await Assert.ThrowsAsync<ServiceException>(() => manager.Consent.SubmitConsent(new global::Model.ConsentResponse(context)));
+            Assert.Single(rig.Server.Requests, r => r.Path == "gnos/api/patient");
+        }
+
+        [Fact]
         public async Task TheReceiversOfAnInstrumentAreSentAsCurrentAndFitted()
         {
             // format 1; current: AV receiver, serial 0x01020304; fitted: unknown type, serial 7; attached and CRC valid
