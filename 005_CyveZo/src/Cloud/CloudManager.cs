@@ -129,7 +129,7 @@ namespace Cloud
             {
                 using (await _cloudAgentLock.LockAsync())
                 {
-                    logger.Trace("Changing cloud url from '{0}' to '{1}'", _wrapper.CloudBaseURI, Configuration.CloudUrl);
+                    logger.Trace("Changing cloud url from '{0}' to '{1}'", _wrapper?.CloudBaseURI, Configuration.CloudUrl);
                     // Checked again under the lock because another caller may have cleared the
                     // wrapper since the check above.
                     if (_wrapper != null)
