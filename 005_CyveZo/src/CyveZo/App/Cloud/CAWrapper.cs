@@ -71,7 +71,7 @@ namespace CyveZo.App.Cloud
             // not catch it and it reaches the caller.
             _circuitBreakerPolicy = Policy.Handle<ServiceException>(e => e.StatusCode == HttpStatusCode.Unauthorized)
                 .CircuitBreakerAsync(exceptionsAllowedBeforeBreaking: ExceptionsAllowedBeforeBreaking,
-                    durationOfBreak: TimeSpan.FromMilliseconds(DurationOfBreakInSeconds),
+                    durationOfBreak: TimeSpan.FromSeconds(DurationOfBreakInSeconds),
                     onBreak: (exception, @break) =>
                     {
                         Logger.Trace("(onBreak) ---- Exception causing the break: {0} ---- Duration of break: {1}", exception.GetType().Name, @break);
@@ -200,6 +200,7 @@ namespace CyveZo.App.Cloud
                 // The flag is set before the token step. From here on, later calls return early
                 // even if fetching the token below throws.
                 _cloudAgentInitialized = true;
+                IsCloudAgentInitialized = true;
                 // Subscribing before the token request means a token issued during that request is
                 // also saved through CloudAgent_OnTokenChanged.
                 CloudAgent.OnTokenChanged += CloudAgent_OnTokenChanged;
@@ -416,10 +417,11 @@ namespace CyveZo.App.Cloud
                 LogException(action.Body as MethodCallExpression, se);
 
                 // The token is renewed through InitializeAgentAsyncForTokenAsync, which itself
-                // goes through HandleCloudCall. The failed request is then repeated once, under
-                // the lock but outside the breaker, so a second failure propagates as is and the
-                // breaker does not count it.
-                if (se.Errors?.ContainsKey("SEC_05") == true) // Invalid token
+                // goes through HandleCloudCall, so a SEC_05 on that renewal is not handled here.
+                // The failed request is then repeated once, under the lock but outside the
+                // breaker, so a second failure propagates as is and the breaker does not count it.
+                if (se.Errors?.ContainsKey("SEC_05") == true && // Invalid token
+                    (action.Body as MethodCallExpression)?.Method.Name != nameof(CloudAgent.InitializeAgentForTokenAsync))
                 {
                     // Token expired
                     Token = await InitializeAgentAsyncForTokenAsync(_licenseString);
