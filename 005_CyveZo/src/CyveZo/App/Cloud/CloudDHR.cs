@@ -40,6 +40,10 @@ namespace CyveZo.App.Cloud
 				var agent = await GetCloudAgent();
 
 				byte[] dhrFromInstrument = await ReadDeviceHistoryRecordsDataAsync(hearingInstrument);
+				if (dhrFromInstrument == null)
+				{
+					return;
+				}
 
 				Logger.Trace("dhrFromInstrument: {0}", new LogArgumentDeferred(() => JsonConvert.SerializeObject(dhrFromInstrument)));
 
