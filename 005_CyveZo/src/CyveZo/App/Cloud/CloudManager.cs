@@ -312,6 +312,9 @@ namespace CyveZo.App.Cloud
         }
         private void LogWhatWillBeChangedByReInitialize()
         {
+            if (_wrapper == null)
+                return;
+
             if(EndpointDiscoveryServiceUriChanged)
                 Logger.Trace("Changing cloud url from '{0}' to '{1}'", _wrapper.EndpointDiscoveryServiceUri, Configuration.EndpointDiscoveryServiceUrl);
 
@@ -321,6 +324,9 @@ namespace CyveZo.App.Cloud
         private void LogErrorDuringRegistration(Exception ex)
         {
             Logger.Warn(ex, "Error occured during registration");
+
+            if (_wrapper == null)
+                return;
 
             if (EndpointDiscoveryServiceUriChanged)
                 Logger.Warn(ex, "Error changing the cloud url");
