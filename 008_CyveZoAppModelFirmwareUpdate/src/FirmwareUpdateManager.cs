@@ -360,6 +360,10 @@ namespace CyveZo.App.Model.FirmwareUpdate
     {
       _tracer.Log("RFU/DFU", "FirmwareUpdateManager.ApplyFirmwareUpdateAsync start");
       logger.Trace("FirmwareUpdateManager ApplyFirmwareUpdateAsync");
+      // The progress phase, not the manager state, guards against a second update running at
+      // once.
+      if (progressHelper.FirmwareUpdateProgress.Phase != FirmwareUpdateManagerFirmwareUpdatePhase.Idle)
+        throw new InvalidStateException("Firmware update manager can only be activated when it is not already in use");
       try
       {
         #region Preparation
@@ -369,11 +373,6 @@ namespace CyveZo.App.Model.FirmwareUpdate
           throw new ArgumentException(string.Format("Length of {0} must be {1}", nameof(hiid), 20));
         if (firmwareUpdateData == null)
           throw new ArgumentNullException(nameof(firmwareUpdateData));
-
-        // The progress phase, not the manager state, guards against a second update running at
-        // once.
-        if (progressHelper.FirmwareUpdateProgress.Phase != FirmwareUpdateManagerFirmwareUpdatePhase.Idle)
-          throw new InvalidStateException("Firmware update manager can only be activated when it is not already in use");
 
         FirmwareUpdateRecoveryInfo? recoveryInfo = GetFirmwareUpdateRecoveryInfo();
         // Recovery info can only be present while awaiting recovery, and a resumed update must
@@ -387,10 +386,11 @@ namespace CyveZo.App.Model.FirmwareUpdate
         }
 
         FirmwareUpdateManagerState = FirmwareUpdateManagerState.ApplyingFirmwareUpdate;
-        // Stored recovery info is cleared first and rewritten by SetFirmwareUpdateRecoveryInfo
-        // once the bond information is known. This keeps a resumed update from leaving stale flags
-        // behind.
-        ResetFirmwareUpdateRecoveryInfo();
+        // Stored recovery info is cleared first when not resuming, and rewritten by
+        // SetFirmwareUpdateRecoveryInfo once the bond information is known. This keeps a resumed
+        // update from leaving stale flags behind.
+        if (recoveryInfo == null)
+          ResetFirmwareUpdateRecoveryInfo();
         this.firmwareUpdateData = firmwareUpdateData;
         InitTotalNbOfBytesToWrite();
         totalNbOfBytesWritten = 0;
@@ -538,6 +538,10 @@ namespace CyveZo.App.Model.FirmwareUpdate
       {
         await ApplyFirmwareUpdateHandleException(e);
       }
+      catch (Exception e)
+      {
+        await ApplyFirmwareUpdateHandleException(e);
+      }
     }
 
     private async Task ApplyFirmwareUpdateHandleException(Exception exception)
@@ -563,6 +567,8 @@ namespace CyveZo.App.Model.FirmwareUpdate
             FirmwareUpdateIdleStatus = FirmwareUpdateManagerFirmwareUpdateIdleStatus.FailedBluetoothOff;
         }
       }
+      else
+        FirmwareUpdateIdleStatus = FirmwareUpdateManagerFirmwareUpdateIdleStatus.FailedUnexpectedError;
 
       logger.Error("FirmwareUpdateIdleStatus: {0}, IsInDFUMode: {1}, CriticalChangesMade: {2}",
         FirmwareUpdateIdleStatus, IsInDFUMode, CriticalChangesMade);
@@ -1380,15 +1386,15 @@ namespace CyveZo.App.Model.FirmwareUpdate
           logger.Trace("RebootHearingInstrumentsSimultaneouslyAsync: {0} | {1}", side, "StartDFUMode");
           await StartDFUMode(hiPlatformBinding.HIPlatform);
           logger.Trace("RebootHearingInstrumentsSimultaneouslyAsync: {0} | {1}", side, "FindDFUDevice");
+          // The bond is taken per instrument from the connection manager, with no recovery
+          // fallback, before DFU mode is recorded with it in the recovery info.
+          trustedBondInformation = _connectionManager.GetTrustedBondInformation(new Guid(hi.UUID));
           await FindDFUDevice(true);
           logger.Trace("RebootHearingInstrumentsSimultaneouslyAsync: {0} | {1}", side, "ConnectDFUDevice");
           await ConnectDFUDevice();
           logger.Trace("RebootHearingInstrumentsSimultaneouslyAsync: {0} | {1}", side, "CreateAndConnectDFUPlatform");
           await CreateAndConnectDFUPlatform();
           logger.Trace("RebootHearingInstrumentsSimultaneouslyAsync: {0} | {1}", side, "ObtainTrustedBond");
-          // The bond is taken per instrument from the connection manager, with no recovery
-          // fallback.
-          trustedBondInformation = _connectionManager.GetTrustedBondInformation(new Guid(hi.UUID));
           await ObtainTrustedBond();
           logger.Trace("RebootHearingInstrumentsSimultaneouslyAsync: {0} | {1}", side, "DiscoverDFUPlatform");
           await DiscoverDFUPlatform();
@@ -1465,6 +1471,8 @@ namespace CyveZo.App.Model.FirmwareUpdate
           ThrowIfNotConnected(hi);
 
         logger.Trace("RebootHearingInstrumentsSimultaneouslyAsync: Done.");
+        isInDFUMode = false;
+        ResetFirmwareUpdateRecoveryInfo();
       }
       catch (Exception e)
       {
