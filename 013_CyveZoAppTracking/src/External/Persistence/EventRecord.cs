@@ -40,7 +40,7 @@ namespace CyveZo.App.Tracking.External.Persistence
 
         /// <inheritdoc />
         [JsonProperty]
-        public DateTime TimeStamp { get; } = DateTime.UtcNow;
+        public DateTime TimeStamp { get; private set; } = DateTime.UtcNow;
 
         /// <inheritdoc />
         [JsonProperty]
