@@ -69,7 +69,7 @@ namespace BLE.GATT
         /// </summary>
         public void ReadXml(System.Xml.XmlReader reader)
         {
-            HTML = reader.ReadContentAsString();
+            HTML = reader.ReadInnerXml();
         }
 
         public void WriteXml(System.Xml.XmlWriter writer)
