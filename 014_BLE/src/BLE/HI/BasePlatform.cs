@@ -230,9 +230,16 @@ namespace BLE.HI
 					// device was disconnected while initializing
 					logger.Error(e, "Device was disconnected while initializing");
 				}
-				// Runs even when initialization failed with BLEDeviceException, so this request
-				// can itself throw on a disconnected device.
-				await this.device.RequestMTU(GNConstants.NormalMTU);
+				// Runs even when initialization failed with BLEDeviceException; a failure of this
+				// request on a disconnected device is logged.
+				try
+				{
+					await this.device.RequestMTU(GNConstants.NormalMTU);
+				}
+				catch (BLEDeviceException e)
+				{
+					logger.Error(e, "MTU request failed");
+				}
 			}
 			else if (this.enabled && device.State == BLEDeviceState.Disconnected)
 			{
@@ -243,24 +250,31 @@ namespace BLE.HI
 					this.disconnectedWasCalled = true;
 					// Disconnected sets the connected event to wake waiters and sets State to
 					// Disconnected; the Reset right after re-arms the event for the next connect.
+					HIPlatformConnectionState previousState = State;
 					Disconnected ();
 					this.connectedEvent.Reset();
-					if (State != HIPlatformConnectionState.WaitingForBoot) {
+					if (previousState != HIPlatformConnectionState.WaitingForBoot) {
 						State = HIPlatformConnectionState.Disconnected;
+					} else {
+						State = HIPlatformConnectionState.WaitingForBoot;
 					}
 				}
 			}
 			else
 			{
-				// Reached when the platform is disabled or the device is in any other state; after
-				// Disconnected the state is set back to Connecting, not Disconnected.
+				// Reached when the platform is disabled or the device is in any other state (a
+				// dropped link still held reads Connecting); after Disconnected the state is set
+				// back to Connecting, not Disconnected, and WaitingForBoot is kept.
 				if (!this.disconnectedWasCalled)
 				{
 					this.disconnectedWasCalled = true;
+					HIPlatformConnectionState previousState = State;
 					Disconnected();
 					this.connectedEvent.Reset();
-					if(State != HIPlatformConnectionState.WaitingForBoot) {
+					if(previousState != HIPlatformConnectionState.WaitingForBoot) {
 						State = HIPlatformConnectionState.Connecting;
+					} else {
+						State = HIPlatformConnectionState.WaitingForBoot;
 					}
 				}
 			}
@@ -276,7 +290,7 @@ namespace BLE.HI
 				{
 					this.connectedEvent.WaitOne ();
 				}
-				while (this.enabled && this.device.State != BLEDeviceState.Connected);
+				while (this.enabled && !this.disconnectedFromPlatform && this.device.State != BLEDeviceState.Connected);
 			});
 
 			// still valid?
@@ -564,9 +578,10 @@ namespace BLE.HI
 				c.Services.Add(ic);
 				foreach(GATTCharacteristic gc in s.Characteristics)
 				{
-					// Type.GetType returns null for an unresolvable RefName, and GetProperty would
-					// then throw on property.FullName.
-					IHIProperty p = await GetProperty(Type.GetType(gc.RefName));
+					// Type.GetType returns null for an unresolvable RefName; such characteristics
+					// are skipped.
+					Type propertyType = Type.GetType(gc.RefName);
+					IHIProperty p = propertyType != null ? await GetProperty(propertyType) : null;
 					if(p != null)
 					{
 						if(p.Readable) await p.Read();
