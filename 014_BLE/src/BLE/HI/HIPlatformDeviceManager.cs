@@ -33,6 +33,7 @@ namespace BLE.HI
 				private readonly Dictionary<IBLEDevice, IHIPlatform> _devices = new Dictionary<IBLEDevice, IHIPlatform> ();
 				readonly Dictionary<IBLEDevice, AsyncLock> _deviceLocks = new Dictionary<IBLEDevice, AsyncLock> ();
 				readonly AsyncLock _deviceLocksLock = new AsyncLock ();
+				private readonly object _devicesSync = new object ();
 
 				public HIPlatformDeviceManager (byte[] key)
 				{
@@ -52,7 +53,8 @@ namespace BLE.HI
 					// The per-device lock stops two concurrent Connect calls for the same device
 					// from both probing it and both calling Add, where the second Add would throw.
 					using (await ExclusiveDeviceLock(device)) {
-						if (!_devices.TryGetValue (device, out var platform)) {
+						var platform = Get (device);
+						if (platform == null) {
 							logger.Trace("{0} connecting for platform", device.UUID);
 
 							await device.RequestMTU(GNConstants.NormalMTU);
@@ -66,7 +68,7 @@ namespace BLE.HI
 							// throws, nothing is added and the next Connect starts over.
 							if (platform != null) {
 								await platform.InitializePlatform (device, platform.ServerDescription);
-								_devices.Add (device, platform);
+								lock (_devicesSync) _devices.Add (device, platform);
 							}
 						}
 					}
@@ -224,7 +226,7 @@ namespace BLE.HI
 				public IHIPlatform Get (IBLEDevice device)
 				{
 						IHIPlatform platform;
-						return _devices.TryGetValue (device, out platform) ? platform : null;
+						lock (_devicesSync) return _devices.TryGetValue (device, out platform) ? platform : null;
 				}
 
 				/// <summary>
@@ -235,7 +237,7 @@ namespace BLE.HI
 				{
 						BasePlatform p = platform as BasePlatform;
 						if (p != null) {
-							if (_devices.ContainsKey (p.device)) {
+							lock (_devicesSync) if (_devices.ContainsKey (p.device)) {
 								_devices.Remove (p.device);
 							}
 							p.Disconnect ();
@@ -244,7 +246,7 @@ namespace BLE.HI
 
 				public void Disconnect (IBLEDevice device)
 				{
-						if (_devices.ContainsKey (device)) {
+						lock (_devicesSync) if (_devices.ContainsKey (device)) {
 								_devices.Remove (device);
 						}
 						device.Disconnect ();
