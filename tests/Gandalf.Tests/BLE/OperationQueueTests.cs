@@ -46,5 +46,22 @@ namespace Gandalf.Tests.BLE
             await newest;
             Assert.Equal(new[] { "a", "c" }, written);
         }
+
+        [Fact]
+        public async Task AWriteLeavesTheWaitingReadOfTheSameCharacteristicToRun()
+        {
+            var queue = new OperationQueue<object>();
+            var uuid = Guid.NewGuid();
+            var release = new TaskCompletionSource<object>();
+
+            var running = queue.InvokeWrite(_device, uuid, "a", () => release.Task);
+            var read = queue.InvokeRead(_device, uuid, "read", () => Task.FromResult<object>("value"));
+            var write = queue.InvokeWrite(_device, uuid, "b", () => Task.FromResult<object>(null));
+
+            release.SetResult(null);
+            await running;
+            Assert.Equal("value", await read);
+            await write;
+        }
     }
 }

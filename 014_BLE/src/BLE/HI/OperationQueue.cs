@@ -62,7 +62,7 @@ namespace BLE.HI
                     for (int i = operations.Count - 1; i >= 1; --i)
                     {
                         SafeOperation<T> queuedOperation = operations[i];
-                        if (queuedOperation.OperationUUID == uuid && isWrite)
+                        if (queuedOperation.OperationUUID == uuid && queuedOperation.IsWrite)
                         {
                             redundantWrites.Add(queuedOperation);
                         }
@@ -88,13 +88,17 @@ namespace BLE.HI
             }
             finally
             {
-                // Only the head removes itself and starts the next entry. Waiters that were
-                // cancelled or timed out in the middle stay in the list.
+                // Only the head removes itself and starts the next entry. Waiters that
+                // timed out in the middle are just removed from the list.
                 if (operations.Count > 0 && ReferenceEquals(operation, operations[0]))
                 {
                     operations.RemoveAt(0); // If the operation was not successful, we still need to remove it.
                     if (operations.Count > 0)
                         operations[0].Invoke();
+                }
+                else
+                {
+                    operations.Remove(operation);
                 }
             }
             return res;
