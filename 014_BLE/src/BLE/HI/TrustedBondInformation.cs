@@ -103,13 +103,13 @@ namespace BLE.HI
                 return false;
 
             TrustedBondInformation other = (TrustedBondInformation)obj;
-            // Compares the secrets by array reference, unlike the == operator.
-            return SharedAppIndex == other.SharedAppIndex && SharedAppSecret == other.SharedAppSecret;
+            // Compares the secrets by content, like the == operator.
+            return this == other;
         }
 
         public override int GetHashCode()
         {
-            return SharedAppIndex.GetHashCode() ^ (SharedAppSecret != null ? SharedAppSecret.GetHashCode() : 0);
+            return SharedAppIndex.GetHashCode() ^ BitConverter.ToString(SharedAppSecret ?? new byte[0]).GetHashCode();
         }
     }
 }
