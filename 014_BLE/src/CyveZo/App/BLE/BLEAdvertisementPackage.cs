@@ -102,7 +102,7 @@ namespace BLE
                 Array.Copy(uuids, i, temp, 0, temp.Length);
                 i += temp.Length;
 
-                var guid = Guid.Parse($"0000{temp[0]:x2}{temp[1]:x2}-0000-1000-8000-00805F9B34FB");
+                var guid = Guid.Parse($"0000{temp[1]:x2}{temp[0]:x2}-0000-1000-8000-00805F9B34FB");
 
                 if (!Services.Contains(guid))
                 {
