@@ -439,7 +439,7 @@ namespace BLE.Droid
 		/// <summary>
 		/// Drops every pending action of one device from the shared queue, then starts the new head
 		/// if it has not started, so other devices keep going. The per-device queue in _queues is
-		/// left as it is.
+		/// dropped as well.
 		/// </summary>
 		internal void EmptyQueue (BLEDroidDevice device)
 		{
@@ -452,6 +452,7 @@ namespace BLE.Droid
 									   select e;
 				logger.Trace ("Got {0} on from queue", toDo.Count());
 				_singleQueue.RemoveAll (e => e.device == device);
+				_queues.Remove (device);
         
         if (_singleQueue.Count > 0) {
             var top = _singleQueue.Peek ();
@@ -509,7 +510,7 @@ namespace BLE.Droid
             {
                 using (Handler mainHandler = new Handler(Looper.MainLooper))
                 {
-                    mainHandler.Post(deviceCharacteristics.ReadFailed);
+                    mainHandler.Post(() => deviceCharacteristics?.ReadFailed());
                 }
                 return;
             }
@@ -534,6 +535,7 @@ namespace BLE.Droid
 							if (_retryCount > 0) {
 								--_retryCount;
 								gatt.ReadCharacteristic (characteristic);
+								return;
 							} else {
 								// something is basically wrong with the connection, as we cant read from the device. Try to reset the connection
 								deviceCharacteristics.ReadFailed ();
@@ -541,14 +543,15 @@ namespace BLE.Droid
 								// rebuilt; Connect is not awaited here.
 								await device.Disconnect ();
 								device.Connect (-1, device.PreferredConnectionMethod == BLEDroidDevice.ConnectionMethod.Auto);
-
+								return;
 							}
 
 						}
 					}
 
-					// PopAction runs for every result posted here, including retries and failures,
-					// so the queue always moves on.
+					// PopAction runs for every result posted here except a retry, whose own
+					// result pops the action later, and a give-up, whose Disconnect has dropped
+					// the device's actions and started the next, so the queue always moves on.
 					PopAction (device, "OnCharacteristicRead");
 				});
 			}
@@ -570,7 +573,7 @@ namespace BLE.Droid
             {
                 using (Handler mainHandler = new Handler(Looper.MainLooper))
                 {
-                    mainHandler.Post(deviceCharacteristics.WriteFailed);
+                    mainHandler.Post(() => deviceCharacteristics?.WriteFailed());
                 }
                 return;
             }
@@ -589,11 +592,13 @@ namespace BLE.Droid
 							if (_retryCount > 0) {
 								--_retryCount;
 								gatt.WriteCharacteristic (characteristic);
+								return;
 							} else {
 								// something is basically wrong with the connection, as we cant write to the device. Try to reset the connection
 								deviceCharacteristics.WriteFailed ();
 								await device.Disconnect ();
 								device.Connect (-1, device.PreferredConnectionMethod == BLEDroidDevice.ConnectionMethod.Auto);
+								return;
 							}
 						}
 					}

@@ -55,6 +55,24 @@ namespace Gandalf.Tests.BLEDroid
         }
 
         [Fact]
+        public async Task TheNextQueuedWriteWaitsUntilARetriedWriteIsAnswered()
+        {
+            var characteristics = await ConnectedDeviceWith("00000001-0000-0000-0000-000000000000", "00000002-0000-0000-0000-000000000000");
+            var started = new List<string>();
+
+            var first = characteristics[0].Write(() => { started.Add("first"); return new byte[] { 1 }; });
+            _ = characteristics[1].Write(() => { started.Add("second"); return new byte[] { 2 }; });
+            _manager.OnCharacteristicWrite(_gatt, GattCharacteristic(0), Failure);
+            await MainLooperDone();
+            Assert.Equal(new[] { "first" }, started);
+
+            _manager.OnCharacteristicWrite(_gatt, GattCharacteristic(0), GattStatus.Success);
+            Assert.Equal(BLEStatusCode.SUCCESS, await first.WaitAsync(Wait));
+            await MainLooperDone();
+            Assert.Equal(new[] { "first", "second" }, started);
+        }
+
+        [Fact]
         public async Task FailedReadIsRetriedUpToTheLimitAndASuccessResetsTheCount()
         {
             var characteristic = (await ConnectedDeviceWith("00000001-0000-0000-0000-000000000000")).Single();
@@ -77,6 +95,30 @@ namespace Gandalf.Tests.BLEDroid
 
             _manager.OnCharacteristicRead(_gatt, GattCharacteristic(0), Failure);
             Assert.Equal(BLEStatusCode.FAILED, await read.WaitAsync(Wait));
+        }
+
+        [Fact]
+        public async Task GivingUpAReadLeavesAnotherDevicesQueuedWritesRunningOneAtATime()
+        {
+            var other = (await ConnectedDevice(Guid.Parse("00000000-0000-0000-0000-026e47000002"), "00000001-0000-0000-0000-000000000000")).Single();
+            var otherGatt = _gatt;
+            var characteristic = (await ConnectedDeviceWith("00000001-0000-0000-0000-000000000000")).Single();
+            var started = new List<string>();
+
+            var read = characteristic.Read();
+            _ = other.Write(() => { started.Add("first"); return new byte[] { 1 }; });
+            _ = other.Write(() => { started.Add("second"); return new byte[] { 2 }; });
+            for (var i = 0; i < 4; i++)
+            {
+                _manager.OnCharacteristicRead(_gatt, GattCharacteristic(0), Failure);
+            }
+            Assert.Equal(BLEStatusCode.FAILED, await read.WaitAsync(Wait));
+            await MainLooperDone();
+            Assert.Equal(new[] { "first" }, started);
+
+            _manager.OnCharacteristicWrite(otherGatt, otherGatt.Services[0].Characteristics[0], GattStatus.Success);
+            await MainLooperDone();
+            Assert.Equal(new[] { "first", "second" }, started);
         }
 
         [Fact]
@@ -112,9 +154,12 @@ namespace Gandalf.Tests.BLEDroid
         /// A device whose link is up and whose gatt holds one service with these characteristics,
         /// discovered through the manager.
         /// </summary>
-        private async Task<List<IBLECharacteristics>> ConnectedDeviceWith(params string[] characteristicUuids)
+        private Task<List<IBLECharacteristics>> ConnectedDeviceWith(params string[] characteristicUuids) =>
+            ConnectedDevice(Guid.Parse("00000000-0000-0000-0000-026e47000001"), characteristicUuids);
+
+        private async Task<List<IBLECharacteristics>> ConnectedDevice(Guid deviceUuid, params string[] characteristicUuids)
         {
-            var device = (BLEDroidDevice)_manager.CreateDevice(Guid.Parse("00000000-0000-0000-0000-026e47000001"));
+            var device = (BLEDroidDevice)_manager.CreateDevice(deviceUuid);
             device.device.ConnectionState = ProfileState.Connected;
             Assert.Equal(BLEDeviceState.Connected, await device.Connect().WaitAsync(Wait));
             _gatt = device.gattDevice;
