@@ -108,7 +108,7 @@ namespace CyveZo.App.HI.GATT
         /// </summary>
         public void ReadXml(System.Xml.XmlReader reader)
         {
-            HTML = reader.ReadContentAsString();
+            HTML = reader.ReadInnerXml();
         }
 
         public void WriteXml(System.Xml.XmlWriter writer)
