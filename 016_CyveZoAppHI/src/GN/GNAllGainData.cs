@@ -51,8 +51,8 @@ namespace BLE.HI.GN {
                 return new[] {GainDataUtility.CreateGainInfoFromGainDataWolverine((byte[]) Data)};
             }
 
-            // 13 by 13 bytes gives 169, but only slots 0 to 8 are decoded. Slots 11 and 12 stay
-            // null, which ToString would also index past its 11 labels.
+            // 13 by 13 bytes gives 169, but only slots 0 to 8 are decoded. Slots 9 to 12 get
+            // defaults.
             if ((Data != null) && (Data.Length == 169)) { // 13 x 13
                 GainInfoBLE[] infos = new GainInfoBLE[13];
                 for (int i = 0; i < infos.Length - 2; i++) {
@@ -61,6 +61,8 @@ namespace BLE.HI.GN {
                 }
                 infos[9] = GainInfoBLE.Default(true, false, 10);
                 infos[10] = GainInfoBLE.Default(true, false, 10);
+                infos[11] = GainInfoBLE.Default(true, false, 10);
+                infos[12] = GainInfoBLE.Default(true, false, 10);
                 return infos;
             }
             else {
@@ -90,7 +92,7 @@ namespace BLE.HI.GN {
                 if (sb.Length > 0) {
                     sb.Append("\n");
                 }
-                sb.Append($"{LABELS_FOR_PROGRAMS[i]}: ");
+                sb.Append($"{(i < LABELS_FOR_PROGRAMS.Length ? LABELS_FOR_PROGRAMS[i] : "--")}: ");
                 string[] lines = infos[i].ToString().Split('\n');
                 for (int j = 0; j < lines.Length; j++) {
                     if (j > 0) {
@@ -108,7 +110,10 @@ namespace BLE.HI.GN {
 
         public override GainInfoBLE[] GetGainInfos() {
             // The number of programs is derived from the length in 13-byte records, for example 52
-            // / 13 = 4. Any remainder bytes are ignored, and Data must be non-null.
+            // / 13 = 4. Any remainder bytes are ignored, and missing Data yields the base defaults.
+            if (Data == null) {
+                return base.GetGainInfos();
+            }
             GainInfoBLE[] gainInfos = new GainInfoBLE[Data.Length / GainDataLength];
 
             for (int i = 0; i < gainInfos.Length; i++) {
