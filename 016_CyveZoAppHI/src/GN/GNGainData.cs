@@ -158,8 +158,7 @@ namespace BLE.HI.GN
 				var allGainData = await gainData.InternalRead();
 				var index = activeProgramIndexSelectorProperty.GetCurrentActiveProgram();
 
-				// Same slicing as InternalRead, except that a 169-byte buffer falls through to 12
-				// zero bytes.
+				// Same slicing as InternalRead.
 				byte[] newData = new byte[12];
 				if (allGainData != null)
 				{
@@ -177,6 +176,11 @@ namespace BLE.HI.GN
 					{
 						newData = new byte[24];
 						Array.Copy(allGainData, 0, newData, 0, 24);
+					}
+					else if (allGainData.Length == 169)
+					{
+						newData = new byte[13];
+						Array.Copy(allGainData, index * 13, newData, 0, 13);
 					}
 				}
 				Data = newData;
