@@ -97,7 +97,10 @@ namespace CyveZo.App.HI
                     if (platform != null)
                     {
                         await platform.InitializePlatform(device, platform.ServerDescription);
-                        this._devices.Add(device, platform);
+                        lock (this._devices)
+                        {
+                            this._devices.Add(device, platform);
+                        }
                     }
                 }
             }
