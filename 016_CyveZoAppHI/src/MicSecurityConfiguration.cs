@@ -82,7 +82,7 @@ namespace BLE.HI
             // For Dooku2, the parsed firmware is also needed, and a failed parse leaves
             // _firmwareVersion null.
             return ((int)_owner.InterfaceType > (int)HIInterfaceType.Hassium1_0) ||
-                   (_owner.InterfaceType == HIInterfaceType.Dooku2 && _firmwareVersion.Major >= Hassium1_1_MajorVersion);
+                   (_owner.InterfaceType == HIInterfaceType.Dooku2 && _firmwareVersion != null && _firmwareVersion.Major >= Hassium1_1_MajorVersion);
         }
 
         private bool IsMystique()
