@@ -70,13 +70,12 @@ namespace CyveZo.App.HI.SafePlatform
                     if (isWrite) //it's a new write so lets cancel any outstanding values there is
                     {
                         var removeOperations = new List<SafeOperation<T>>();
-                        // A new write cancels every waiting operation on the same UUID, reads
-                        // included. The loop stops at index 1, so the running head is never
-                        // touched.
+                        // A new write cancels the waiting writes on the same UUID. The loop
+                        // stops at index 1, so the running head is never touched.
                         for (int i = operations.Count - 1; i >= 1; i--)
                         {
                             var op = operations[i];
-                            if (op.OperationUUID == uuid && isWrite)
+                            if (op.OperationUUID == uuid && op.IsWrite)
                             {
                                 removeOperations.Add(op);
                             }
@@ -104,8 +103,8 @@ namespace CyveZo.App.HI.SafePlatform
                 finally
                 {
                     // Only the head advances the queue. It removes itself and starts the next
-                    // operation. Operations that are not at the head leave the list alone.
-                    if (operation == operations[0])
+                    // operation. Operations that are not at the head only remove themselves.
+                    if (operations.Count > 0 && operation == operations[0])
                     {
                         operations.RemoveAt(0);
 
@@ -113,6 +112,10 @@ namespace CyveZo.App.HI.SafePlatform
                         {
                             operations[0].Invoke();
                         }
+                    }
+                    else
+                    {
+                        operations.Remove(operation);
                     }
                 }
             }
