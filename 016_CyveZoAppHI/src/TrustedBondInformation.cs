@@ -133,12 +133,12 @@ namespace CyveZo.App.HI
             }
 
             var p = (TrustedBondInformation)obj;
-            return (this.SharedAppIndex == p.SharedAppIndex && this.SharedAppSecret == p.SharedAppSecret);
+            return this == p;
         }
 
         public override int GetHashCode()
         {
-            return this.SharedAppIndex.GetHashCode() ^ (this.SharedAppSecret != null ? this.SharedAppSecret.GetHashCode() : 0);
+            return this.SharedAppIndex.GetHashCode() ^ System.BitConverter.ToString(this.SharedAppSecret ?? new byte[0]).GetHashCode();
         }
     }
 }
