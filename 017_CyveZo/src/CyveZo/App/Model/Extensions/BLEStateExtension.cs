@@ -6,8 +6,8 @@ namespace CyveZo.App.Model.Extensions
     {
         public static bool IsOffOrUnauthorized(this BLEState state)
         {
-            // Only TurningOff and Unauthorized count; every other state returns false.
-            return state == BLEState.TurningOff || state == BLEState.Unauthorized;
+            // Only Off, TurningOff and Unauthorized count; every other state returns false.
+            return state == BLEState.Off || state == BLEState.TurningOff || state == BLEState.Unauthorized;
         }
     }
 }
