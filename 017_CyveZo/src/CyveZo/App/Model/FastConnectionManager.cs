@@ -1898,10 +1898,10 @@ namespace CyveZo.App.Model
             }
 
             // A first byte of 0 is read as Left and any other value as Right. The reported missing
-            // side is the one returned by this mapping.
+            // side is the opposite of the one returned by this mapping.
             var side = sideCharacteristic.Data[0] == 0 ? HearingInstrumentSide.Left : HearingInstrumentSide.Right;
 
-            HearingSystemDescriptor.DiscoveredHearingSystemStatus = side == HearingInstrumentSide.Left ? DiscoveredHearingSystemStatus.IncompleteLeftSideMissing : DiscoveredHearingSystemStatus.IncompleteRightSideMissing;
+            HearingSystemDescriptor.DiscoveredHearingSystemStatus = side == HearingInstrumentSide.Left ? DiscoveredHearingSystemStatus.IncompleteRightSideMissing : DiscoveredHearingSystemStatus.IncompleteLeftSideMissing;
         }
 
         // ReSharper disable once CognitiveComplexity
