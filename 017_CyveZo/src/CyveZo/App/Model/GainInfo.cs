@@ -274,8 +274,7 @@ namespace CyveZo.App.Model
         }
 
         /// <summary>
-        /// Values go back through the setters, so bands are clamped and converted a second time on
-        /// the copy.
+        /// Band values are copied as stored, so the copy holds the same data as the original.
         /// </summary>
         public GainInfo Clone()
         {
@@ -287,13 +286,17 @@ namespace CyveZo.App.Model
             }
             else
             {
-                return new GainInfo(bass: Bass,
+                var clone = new GainInfo(bass: Bass,
                                     middle: Middle,
                                     treble: Treble,
                                     crossoverFrequencyLowSelector: CrossoverFrequencyLowSelector,
                                     crossoverFrequencyHighSelector: CrossoverFrequencyHighSelector,
                                     isOTC: IsOTC,
                                     gainHandles: GainHandles);
+                clone.gainInfoBLE.Bass = gainInfoBLE.Bass;
+                clone.gainInfoBLE.Middle = gainInfoBLE.Middle;
+                clone.gainInfoBLE.Treble = gainInfoBLE.Treble;
+                return clone;
             }
         }
 
