@@ -341,7 +341,7 @@ namespace Model
 
                         // Skip the list if the ImpulseNoiseReductionModeRecipe feature for not expected Hm
                         if ("ImpulseNoiseReductionModeRecipe" == featureName &&
-                            sf.NbOfStandardFeatures != 8)
+                            sf.NbOfStandardFeatures <= DemoIndexImpulseNoiseReduction)
                         {
                             continue;
                         }
