@@ -42,5 +42,19 @@ namespace Gandalf.Tests.Model
             Assert.Equal(3U, programs[1].UnifiedEnvironmentId);
             Assert.Equal(50U, programs[2].UnifiedEnvironmentId);
         }
+
+        [Fact]
+        public void AVolumeReportedForAnotherProgramLeavesTheSelectedProgramsVolume()
+        {
+            var instrument = new HearingInstrument(HearingInstrumentSide.Left);
+            var selected = (Program)instrument.SelectedProgram;
+            var other = (Program)instrument.GetProgramForIndex(selected.Index == ProgramIndex.P2 ? ProgramIndex.P3 : ProgramIndex.P2);
+            var selectedVolume = selected.LastKnownMicrophoneVolume;
+
+            instrument.SetMicrophoneVolumeForProgram(other.Index, new Volume(120, false));
+
+            Assert.Equal(120, other.LastKnownUnmutedMicrophoneAttenuation);
+            Assert.Equal(selectedVolume, selected.LastKnownMicrophoneVolume);
+        }
     }
 }

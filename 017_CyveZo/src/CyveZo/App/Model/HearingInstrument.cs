@@ -1883,7 +1883,9 @@ namespace Model
                 program.LastKnownUnmutedMicrophoneAttenuation = volume.CurrentVolume;
             }
 
-            MicrophoneVolume = volume;
+            Logger.Trace("{0}: SetMicrophoneVolumeForProgram: {1} Volume: {2}", LogIdentifier(), programIndex, volume);
+            _microphoneVolume = volume;
+            RaisePropertyChanged(() => MicrophoneVolume);
         }
 
         [JsonIgnore]
