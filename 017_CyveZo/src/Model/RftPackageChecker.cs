@@ -116,7 +116,7 @@ namespace Model
         /// <returns>True if the major versions differ and the RFT package is blocked</returns>
         public static bool AnyMajorRFTVersionBlockers(Version rftFirmwareVersion, Version hiFirmwareVersion)
         {
-            var result = rftFirmwareVersion.Major != hiFirmwareVersion.Major;
+            var result = rftFirmwareVersion.Major != hiFirmwareVersion?.Major;
             logger.Trace($"{nameof(AnyMajorRFTVersionBlockers)}: {result}");
             return result;
         }

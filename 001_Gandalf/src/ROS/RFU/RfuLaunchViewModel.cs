@@ -669,7 +669,7 @@ namespace Gandalf.ROS.RFU
 			// Blocks install only when the package and the instrument share both the TDI minor
 			// version and the CDI version, i.e. the package would not change either; any
 			// difference in either lets the flow start.
-			if (Model.HearingInstrumentInfo.GetTDIVersion(rfuFirmware).Minor == Model.HearingInstrumentInfo.GetTDIVersion(hiFirmware).Minor)
+			if (Model.HearingInstrumentInfo.GetTDIVersion(rfuFirmware)?.Minor == Model.HearingInstrumentInfo.GetTDIVersion(hiFirmware)?.Minor)
 			{
 				int cdiVersionRFUFirmware = Model.HearingInstrumentInfo.GetFWVersionToCDIOrFDIVersion(rfuFirmware,true);
 				int cdiVersionHIFirmware = Model.HearingInstrumentInfo.GetFWVersionToCDIOrFDIVersion(hiFirmware,true);

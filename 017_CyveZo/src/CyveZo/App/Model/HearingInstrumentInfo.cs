@@ -388,7 +388,10 @@ namespace Model
                 return null;
             }
 
-            DeviceFirmwareVersionParser.TryParseFirmwareVersionString(deviceVersionString, out var versionstring);
+            if (!DeviceFirmwareVersionParser.TryParseFirmwareVersionString(deviceVersionString, out var versionstring) || versionstring == null)
+            {
+                return null;
+            }
             var result = new System.Version(versionstring.Major, versionstring.Minor);
 
             return result;
@@ -549,9 +552,9 @@ namespace Model
 
         public static bool TDIMajorAreEqual(string firmwareRevision1, string firmwareRevision2)
         {
-            // Both revisions must be non-blank. GetTDIVersion returns null for blank input, and
-            // .Major would then dereference null.
-            return GetTDIVersion(firmwareRevision1).Major == GetTDIVersion(firmwareRevision2).Major;
+            // GetTDIVersion returns null for blank or unparsable input; two such revisions compare
+            // equal.
+            return GetTDIVersion(firmwareRevision1)?.Major == GetTDIVersion(firmwareRevision2)?.Major;
         }
 
         public bool TDIMinorsAreEqual(string firmwareRevision)
@@ -561,7 +564,7 @@ namespace Model
 
         public static bool TDIMinorsAreEqual(string firmwareRevision1, string firmwareRevision2)
         {
-            return GetTDIVersion(firmwareRevision1).Minor == GetTDIVersion(firmwareRevision2).Minor;
+            return GetTDIVersion(firmwareRevision1)?.Minor == GetTDIVersion(firmwareRevision2)?.Minor;
         }
 
         public bool CDIVersionIsEqual(string firmwareRevision)

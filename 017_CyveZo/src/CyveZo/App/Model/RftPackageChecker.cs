@@ -67,7 +67,7 @@ namespace CyveZo.App.Model
 
         public static bool AnyMajorRFTVersionBlockers(System.Version rftFirmwareVersion, System.Version hiFirmwareVersion)
         {
-            var result = rftFirmwareVersion.Major != hiFirmwareVersion.Major;
+            var result = rftFirmwareVersion.Major != hiFirmwareVersion?.Major;
             logger.Trace($"AnyMajorRFTVersionBlockers: {result}");
             return result;
         }
