@@ -24,7 +24,7 @@ namespace Model
                    ProgramIndex == snapshot.ProgramIndex &&
                    EqualityComparer<Volume>.Default.Equals(MicrophoneVolume, snapshot.MicrophoneVolume) &&
                    EqualityComparer<Volume>.Default.Equals(DeviceVolume, snapshot.DeviceVolume) &&
-                   EqualityComparer<Dictionary<string, string>>.Default.Equals(FeatureToFeatureValue, snapshot.FeatureToFeatureValue) &&
+                   FeaturesEqual(FeatureToFeatureValue, snapshot.FeatureToFeatureValue) &&
                    EqualityComparer<GainInfo>.Default.Equals(GainInfo, snapshot.GainInfo);
         }
         public override int GetHashCode()
@@ -36,9 +36,31 @@ namespace Model
             hashCode = hashCode * -1521134295 + ProgramIndex.GetHashCode();
             hashCode = hashCode * -1521134295 + EqualityComparer<Volume>.Default.GetHashCode(MicrophoneVolume);
             hashCode = hashCode * -1521134295 + EqualityComparer<Volume>.Default.GetHashCode(DeviceVolume);
-            hashCode = hashCode * -1521134295 + EqualityComparer<Dictionary<string, string>>.Default.GetHashCode(FeatureToFeatureValue);
+            hashCode = hashCode * -1521134295 + FeaturesHashCode(FeatureToFeatureValue);
             hashCode = hashCode * -1521134295 + EqualityComparer<GainInfo>.Default.GetHashCode(GainInfo);
             return hashCode;
+        }
+
+        private static bool FeaturesEqual(Dictionary<string, string> a, Dictionary<string, string> b)
+        {
+            if (ReferenceEquals(a, b)) return true;
+            if (a == null || b == null || a.Count != b.Count) return false;
+            foreach (var pair in a)
+            {
+                if (!b.TryGetValue(pair.Key, out var value) || value != pair.Value) return false;
+            }
+            return true;
+        }
+
+        private static int FeaturesHashCode(Dictionary<string, string> features)
+        {
+            if (features == null) return 0;
+            int hash = 0;
+            foreach (var pair in features)
+            {
+                hash ^= pair.Key.GetHashCode() * 31 + EqualityComparer<string>.Default.GetHashCode(pair.Value);
+            }
+            return hash;
         }
     }
 }
