@@ -146,7 +146,7 @@ namespace CyveZo.App.Model
 			}
 		}
 
-		public IDemoModeConfiguration DemoModeConfiguration { get; }
+		public IDemoModeConfiguration DemoModeConfiguration => _demoModeConfiguration;
 
 		internal void TriggerSystemCompleted()
 		{
