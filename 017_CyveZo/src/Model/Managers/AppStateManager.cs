@@ -112,7 +112,7 @@ namespace Model.Managers
             if (IsAppActive && IsAppFocused)
                 return Task.CompletedTask;
 
-            return _foregroundEvent.WaitAsync(cancellationToken);
+            return WaitForStateAsync(_foregroundEvent, () => IsAppActive && IsAppFocused, cancellationToken);
         }
 
         public Task WaitForBackgroundAsync(CancellationToken cancellationToken = default(CancellationToken))
@@ -120,7 +120,19 @@ namespace Model.Managers
             if (!IsAppActive && !IsAppFocused)
                 return Task.CompletedTask;
 
-            return _backgroundEvent.WaitAsync(cancellationToken);
+            return WaitForStateAsync(_backgroundEvent, () => !IsAppActive && !IsAppFocused, cancellationToken);
+        }
+
+        private async Task WaitForStateAsync(AsyncAutoResetEvent signal, Func<bool> isReached, CancellationToken cancellationToken)
+        {
+            // A signal left over from an earlier state is ignored, and the wait goes on until the
+            // state is really reached.
+            do
+            {
+                await signal.WaitAsync(cancellationToken);
+            } while (!isReached());
+            // Pass the signal on so that other waiters for the same state also wake.
+            signal.Set();
         }
 
         protected virtual void OnAppStateChanged(IAppState oldState, IAppState newState)

@@ -109,7 +109,7 @@ namespace CyveZo.App.Model.Managers.AppStateManager
                 return Task.CompletedTask;
 
             Logger.Debug("Waiting for the app to be in foreground");
-            return _foregroundEvent.WaitAsync(cancellationToken);
+            return WaitForStateAsync(_foregroundEvent, () => IsAppActive && IsAppFocused, cancellationToken);
         }
 
         public Task WaitForBackgroundAsync(CancellationToken cancellationToken)
@@ -118,7 +118,19 @@ namespace CyveZo.App.Model.Managers.AppStateManager
                 return Task.CompletedTask;
 
             Logger.Debug("Waiting for the app to be in background");
-            return _backgroundEvent.WaitAsync(cancellationToken);
+            return WaitForStateAsync(_backgroundEvent, () => IsAppActive == false && IsAppFocused == false, cancellationToken);
+        }
+
+        private async Task WaitForStateAsync(AsyncAutoResetEvent signal, Func<bool> isReached, CancellationToken cancellationToken)
+        {
+            // A signal left over from an earlier state is ignored, and the wait goes on until the
+            // state is really reached.
+            do
+            {
+                await signal.WaitAsync(cancellationToken);
+            } while (isReached() == false);
+            // Pass the signal on so that other waiters for the same state also wake.
+            signal.Set();
         }
 
         protected virtual void ChangeState(bool isAppActive, bool isAppFocused)
