@@ -103,8 +103,8 @@ namespace Gandalf.Managers.BondManager
 	    }
 
 	    /// <summary>
-	    /// Returns false when already bonded, after storing that state, so no delay is added;
-	    /// throws when creating the bond does not leave the device bonded.
+	    /// Returns false when already bonded, so no delay is added; the bonded state is stored on
+	    /// both paths. Throws when creating the bond does not leave the device bonded.
 	    /// </summary>
 	    private static async Task<bool> BondDevice(IBLEDevice device)
         {
@@ -119,6 +119,8 @@ namespace Gandalf.Managers.BondManager
             await device.CreateBond();
             if (device.BondedState != BLEBondState.Bonded)
                 throw new BondingFailedException();
+            _persistenceManager.SetDeviceBondState(device.BondedState, device.UUID);
+            logger.Trace($"{device.UUID} bonding completed");
             return true;
         }
 	}

@@ -93,8 +93,7 @@ namespace Model.PairingProvider
 
         /// <summary>
         /// Returns true when a new bond was created and false when the device was already bonded; a
-        /// failed bond throws BondingFailedException. Only the already-bonded path records the
-        /// state in persistence.
+        /// failed bond throws BondingFailedException. Both paths record the state in persistence.
         /// </summary>
         private static async Task<bool> BondDeviceAsync(IBLEDevice device)
         {
@@ -105,6 +104,9 @@ namespace Model.PairingProvider
                 {
                     throw new BondingFailedException();
                 }
+
+                _persistenceManager.SetDeviceBondState(bondState, device.UUID);
+                Logger.Trace($"{device.UUID} bonding completed");
 
                 return true;
             }

@@ -124,10 +124,13 @@ namespace Model.Managers.BondingManager
                 if (device.BondedState != BLEBondState.Bonded)
                     throw new Managers.Scanning.BondingFailedException();
 
+                _persistenceManager.SetDeviceBondState(device.BondedState, device.UUID);
+                logger.Trace("{0} bonding completed", device.UUID);
+
                 return true;
             }
 
-            // Bond state is persisted and logged only on the already-bonded path, not after a new
+            // Bond state is persisted and logged on the already-bonded path as well as after a new
             // bond is created.
             _persistenceManager.SetDeviceBondState(device.BondedState, device.UUID);
 
