@@ -93,11 +93,11 @@ namespace Model.Managers.DeviceScanningManager
 
                 var deviceCandidates = new List<BleScanPair>();
 
-                // Keeps searching until at least one complete pair is found or the source created
-                // by Start is cancelled. The token parameter is only checked after the loop.
-                while (!_cancellationTokenSource.IsCancellationRequested && deviceCandidates.Any() == false)
+                // Keeps searching until at least one complete pair is found or the token parameter
+                // is cancelled.
+                while (!cancellationToken.IsCancellationRequested && deviceCandidates.Any() == false)
                 {
-                    var foundDevices = await _bleScanManager.SearchForDevices(_cancellationTokenSource.Token, true);
+                    var foundDevices = await _bleScanManager.SearchForDevices(cancellationToken, true);
 
                     // A null or empty result just repeats the search.
                     if (foundDevices?.Any() == true)
