@@ -212,13 +212,12 @@ namespace Model.Managers.Scanning
             // with ProductId 0.
             if (gnDeviceId != null)
             {
-                // The identifier is built from ProductId before PopulateProductId runs, so on an
-                // item whose ProductId is still 0 it is built from 0 and not from the value read
-                // next.
-                var bleIdentifier = new BleIdentifier((int)item.ProductId, (Brand)gnDeviceBrandId.GetBrandId());
+                // The identifier is built after PopulateProductId runs, so it uses the product and
+                // brand IDs held by the item.
                 item.OwnId = NetworkIDProperty.FromNetworkAddress(gnOwnId.ToLong());
                 item.OtherId = NetworkIDProperty.FromNetworkAddress(gnOtherId.ToLong());
                 await PopulateProductId(item, platform, gnDeviceId, gnDeviceBrandId,cancellationToken);
+                var bleIdentifier = new BleIdentifier((int)item.ProductId, (Brand)item.BrandId);
                 item.ProductIdName = bleIdentifier.ToDeviceNameWithBrandInfo();
                 item.IsP4P5 = false;
                 item.IsRechargeable = bleIdentifier.BatterySize == BatterySize.Rechargeable;
