@@ -124,6 +124,10 @@ namespace Model.Managers.Scanning
             do
             {
                 cancellationToken.ThrowIfCancellationRequested();
+                if (IsSearching)
+                {
+                    return new List<BleScanPair>();
+                }
                 // Stops any scan left running before a new one starts.
                 StopScanning();
                 await Find(cancellationToken, loopWhileNoMatch);
@@ -213,7 +217,7 @@ namespace Model.Managers.Scanning
                     // mix into pairing.
                     ScanResultDevices.Clear();
                     FoundDevices.Clear();
-                    FoundPairs.Clear();
+                    FoundPairs = new List<BleScanPair>();
 
                     OnScanCycleChanged(ScanCycleEvent.CycleStarted);
 
