@@ -11,7 +11,7 @@ namespace Model.MobileDevice
                 return;
             }
 
-            if (manufacturer.ToLower().Equals(Huawei))
+            if (manufacturer.ToLowerInvariant().Equals(Huawei))
                 RequiredConnectionMethod = ConnectionMethod.Direct;
         }
 

@@ -18,7 +18,7 @@ namespace CyveZo.App.Model.MobileDevice
                 return;
             }
 
-            if (manufacturer.ToLower().Equals(Huawei))
+            if (manufacturer.ToLowerInvariant().Equals(Huawei))
             {
                 this.RequiredConnectionMethod = ConnectionMethod.Direct;
             }
