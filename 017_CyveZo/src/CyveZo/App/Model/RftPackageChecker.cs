@@ -18,7 +18,7 @@ namespace CyveZo.App.Model
             var hiFirmwareVersion = HearingInstrumentInfo.GetTDIVersion(hearingInstrument.Info.FirmwareRevision);
 
             logger.Trace($"CanApplyRft: Parsing {remoteFineTuningPackageData.CDIVersion} to get rftFirmwareVersion");
-            return AnyMajorRFTVersionBlockers(
+            return !AnyMajorRFTVersionBlockers(
                 rftFirmwareVersion: System.Version.Parse(remoteFineTuningPackageData.CDIVersion),
                 hiFirmwareVersion: hiFirmwareVersion);
         }
@@ -60,7 +60,7 @@ namespace CyveZo.App.Model
 
         public static bool AnyMajorRFTVersionBlockers(string rftFirmwareRevision, string hiFirmwareRevision)
         {
-            var result = HearingInstrumentInfo.TDIMajorAreEqual(rftFirmwareRevision, hiFirmwareRevision);
+            var result = !HearingInstrumentInfo.TDIMajorAreEqual(rftFirmwareRevision, hiFirmwareRevision);
             logger.Trace($"AnyMajorRFTVersionBlockers: {result}");
             return result;
         }
