@@ -414,10 +414,15 @@ namespace Model
             }
 
             // The handler is attached before the wait and detached after it. The event is reset
-            // after attaching, so a state change that arrives in between still releases the wait.
+            // before attaching and the state is checked after attaching, so a state change that
+            // arrives in between, or a state already settled, still releases the wait.
             // This wait has no timeout.
-            hearingInstrument.PropertyChanged += HearingInstrumentOnPropertyChangedWaitForHINotConnecting;
             WaitForHINotConnectingMRE.Reset();
+            hearingInstrument.PropertyChanged += HearingInstrumentOnPropertyChangedWaitForHINotConnecting;
+            if (hearingInstrument.State != HearingInstrumentState.Connecting)
+            {
+                WaitForHINotConnectingMRE.Set();
+            }
             await Task.Run(() => WaitForHINotConnectingMRE.WaitOne());
             hearingInstrument.PropertyChanged -= HearingInstrumentOnPropertyChangedWaitForHINotConnecting;
 
@@ -454,6 +459,14 @@ namespace Model
             _tracer.Log("RFU/DFU", "FirmwareUpdateManager.ApplyFirmwareUpdateAsync start");
             logger.Trace("FirmwareUpdateManager ApplyFirmwareUpdateAsync");
 
+            // Only one update may run at a time. The progress phase is Idle both before the
+            // first run and after every finished or failed run. The check is made outside the
+            // try block so that the running update is left untouched.
+            if (progressHelper.FirmwareUpdateProgress.Phase != FirmwareUpdateManagerFirmwareUpdatePhase.Idle)
+            {
+                throw new Common.InvalidStateException("Firmware update manager can only be activated when it is not already in use");
+            }
+
             try
             {
                 if (hiid == null)
@@ -469,13 +482,6 @@ namespace Model
                 if (firmwareUpdateData is null)
                 {
                     throw new ArgumentNullException(nameof(firmwareUpdateData));
-                }
-
-                // Only one update may run at a time. The progress phase is Idle both before the
-                // first run and after every finished or failed run.
-                if (progressHelper.FirmwareUpdateProgress.Phase != FirmwareUpdateManagerFirmwareUpdatePhase.Idle)
-                {
-                    throw new Common.InvalidStateException("Firmware update manager can only be activated when it is not already in use");
                 }
 
                 // Recovery info is returned only while awaiting recovery, so the state check below
@@ -644,9 +650,6 @@ namespace Model
 
                 FirmwareUpdateIdleStatus = FirmwareUpdateManagerFirmwareUpdateIdleStatus.Ok;
                 progressHelper.SetFirmwareUpdatePhase(FirmwareUpdateManagerFirmwareUpdatePhase.Idle);
-                // Exception types other than the five caught below bypass
-                // ApplyFirmwareUpdateHandleException, so the state, progress phase and recovery
-                // info keep their current values.
                 FirmwareUpdateManagerState = FirmwareUpdateManagerState.Idle;
             }
             catch (ArgumentNullException ex)
@@ -666,6 +669,10 @@ namespace Model
                 await ApplyFirmwareUpdateHandleException(ex);
             }
             catch (FirmwareUpdateException ex)
+            {
+                await ApplyFirmwareUpdateHandleException(ex);
+            }
+            catch (Exception ex)
             {
                 await ApplyFirmwareUpdateHandleException(ex);
             }
@@ -1521,6 +1528,10 @@ namespace Model
                     }
                 }
             }
+            else
+            {
+                FirmwareUpdateIdleStatus = FirmwareUpdateManagerFirmwareUpdateIdleStatus.FailedUnexpectedError;
+            }
             
             logger.Error("FirmwareUpdateIdleStatus: {0}, IsInDFUMode: {1}, CriticalChangesMade: {2}", FirmwareUpdateIdleStatus, IsInDFUMode, CriticalChangesMade);
 
@@ -1658,6 +1669,7 @@ namespace Model
                     await StartDFUMode(binding.HIPlatform); // Should throw if disconnected and not reaching DFU mode
 
                     logger.Trace($"{nameof(RebootHearingInstrumentsSimultaneouslyAsync)}: {side} | {nameof(FindDFUDevice)}");
+                    trustedBondInformation = _connectionManager.GetTrustedBondInformation(new Guid(hi.UUID));
                     await FindDFUDevice(switchingToDFUMode: true);
 
                     logger.Trace($"{nameof(RebootHearingInstrumentsSimultaneouslyAsync)}: {side} | {nameof(ConnectDFUDevice)}");
@@ -1667,7 +1679,6 @@ namespace Model
                     await CreateAndConnectDFUPlatform();
 
                     logger.Trace($"{nameof(RebootHearingInstrumentsSimultaneouslyAsync)}: {side} | {nameof(ObtainTrustedBond)}");
-                    trustedBondInformation = _connectionManager.GetTrustedBondInformation(new Guid(hi.UUID));
                     await ObtainTrustedBond();
 
                     logger.Trace($"{nameof(RebootHearingInstrumentsSimultaneouslyAsync)}: {side} | {nameof(DiscoverDFUPlatform)}");
@@ -1764,6 +1775,8 @@ namespace Model
                     ThrowIfNotConnected(hi);
                 }
 
+                isInDFUMode = false;
+                ResetFirmwareUpdateRecoveryInfo();
                 logger.Trace($"{nameof(RebootHearingInstrumentsSimultaneouslyAsync)}: Done.");
             }
             catch (Exception exception)
