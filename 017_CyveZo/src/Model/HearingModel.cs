@@ -96,9 +96,13 @@ namespace Model
             logManagerTask.Wait();
             logManager = logManagerTask.Result;
 
+            var persistenceManagerTask = Singleton.Get<IPersistenceManager>();
+            persistenceManagerTask.Wait();
+            persistenceManager = persistenceManagerTask.Result;
+
             // This is async void and is not awaited. It runs synchronously only up to its first
-            // await, so persistenceManager may still be null when the DemoMode read below runs on
-            // a device.
+            // await; persistenceManager is resolved above, so the DemoMode read below can use it
+            // on a device.
             InitialisePersistenceManager();
 
             // The demo system receives the configuration JSON; the live system is built with an
