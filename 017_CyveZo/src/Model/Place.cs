@@ -62,6 +62,10 @@ namespace Model
             // A difference below Double.Epsilon means the coordinates are in effect compared for
             // exact equality. DateTimeOffset == compares instants, so equal times with different
             // offsets match.
+            if (ReferenceEquals(x, y))
+                return true;
+            if (ReferenceEquals(x, null) || ReferenceEquals(y, null))
+                return false;
             return
                 x.Name == y.Name &&
                 Math.Abs(x.Latitude - y.Latitude) < Double.Epsilon &&

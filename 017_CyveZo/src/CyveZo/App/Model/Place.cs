@@ -49,8 +49,6 @@ namespace CyveZo.App.Model
 
         public bool Equals(Place other)
         {
-            // The operator dereferences both sides, so a null on either side throws and does not
-            // return false.
             return this == other;
         }
 
@@ -63,6 +61,10 @@ namespace CyveZo.App.Model
         {
             // A difference below double.Epsilon, the smallest positive double, means coordinates
             // must match exactly.
+            if (ReferenceEquals(x, y))
+                return true;
+            if (ReferenceEquals(x, null) || ReferenceEquals(y, null))
+                return false;
             return x.Name == y.Name && Math.Abs(x.Latitude - y.Latitude) < double.Epsilon && Math.Abs(x.Longitude - y.Longitude) < double.Epsilon && x.Timestamp == y.Timestamp;
         }
 
