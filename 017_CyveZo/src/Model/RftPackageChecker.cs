@@ -95,14 +95,14 @@ namespace Model
         }
 
         /// <summary>
-        /// Whether the hearing instrument can accept the assignment.
+        /// Whether the major versions of the RFT package and the aid differ.
         /// </summary>
         /// <param name="rftFirmwareRevision">The firmware revision of the RFT package.</param>
         /// <param name="hiFirmwareRevision">The firmware revision of the aid.</param>
-        /// <returns>True if the aid can accept the RFT package</returns>
+        /// <returns>True if the major versions differ and the RFT package is blocked</returns>
         public static bool AnyMajorRFTVersionBlockers(string rftFirmwareRevision, string hiFirmwareRevision)
         {
-            var result = HearingInstrumentInfo.TDIMajorAreEqual(rftFirmwareRevision, hiFirmwareRevision);
+            var result = !HearingInstrumentInfo.TDIMajorAreEqual(rftFirmwareRevision, hiFirmwareRevision);
             logger.Trace($"{nameof(AnyMajorRFTVersionBlockers)}: {result}");
 
             return result;
