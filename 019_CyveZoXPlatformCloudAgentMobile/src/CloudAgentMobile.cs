@@ -157,7 +157,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                     throw new ServiceException(System.Net.HttpStatusCode.Unauthorized, "UnAuthorized");
                 // Subscribers are told only after a refresh has succeeded, never on LoginAsync.
                 // The call runs on the thread that did the refresh.
-                TokenChanged(_Token);
+                TokenChanged?.Invoke(_Token);
             }
             return _Token.AccessToken;
         }
