@@ -253,11 +253,7 @@ namespace BLE.HI
 					HIPlatformConnectionState previousState = State;
 					Disconnected ();
 					this.connectedEvent.Reset();
-					if (previousState != HIPlatformConnectionState.WaitingForBoot) {
-						State = HIPlatformConnectionState.Disconnected;
-					} else {
-						State = HIPlatformConnectionState.WaitingForBoot;
-					}
+					State = previousState == HIPlatformConnectionState.WaitingForBoot ? previousState : HIPlatformConnectionState.Disconnected;
 				}
 			}
 			else
@@ -271,11 +267,7 @@ namespace BLE.HI
 					HIPlatformConnectionState previousState = State;
 					Disconnected();
 					this.connectedEvent.Reset();
-					if(previousState != HIPlatformConnectionState.WaitingForBoot) {
-						State = HIPlatformConnectionState.Connecting;
-					} else {
-						State = HIPlatformConnectionState.WaitingForBoot;
-					}
+					State = previousState == HIPlatformConnectionState.WaitingForBoot ? previousState : HIPlatformConnectionState.Connecting;
 				}
 			}
 		}
