@@ -977,8 +977,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 SetBaseAddress(agent);
                 // This overload has a single name, so it is sent as the first name with a null
                 // last name, and null HCP user and store IDs.
-                var result = await agent.SubmitPatientConsent(patientName, null, consentID, status, hiModelRight, hiModelLeft, deviceID, language, optionalConsent, countryCode, stateCode, null, null);
-                return result;
+                return await agent.SubmitPatientConsent(patientName, null, consentID, status, hiModelRight, hiModelLeft, deviceID, language, optionalConsent, countryCode, stateCode, null, null);
             }
         }
 
@@ -1003,8 +1002,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 SetBaseAddress(agent);
                 // The shorter V2 overload sends no FSW patient GUID, treats the patient as not a
                 // Noah patient and uses 0 as the FSW patient ID.
-                var result = await agent.SubmitPatientConsentV2(patientName, null, consentID, status, hiModelRight, hiModelLeft, deviceID, language, optionalConsent, countryCode, stateCode, null, null, null, false, 0);
-                return result;
+                return await agent.SubmitPatientConsentV2(patientName, null, consentID, status, hiModelRight, hiModelLeft, deviceID, language, optionalConsent, countryCode, stateCode, null, null, null, false, 0);
             }
         }
 
@@ -1031,8 +1029,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             {
                 SetBaseAddress(agent);
                 // Passes every argument through unchanged, including null optional ones.
-                var result = await agent.SubmitPatientConsent(patientfirstName, patientLastName, consentID, status, hiModelRight, hiModelLeft, deviceID, language, optionalConsent, countryCode, stateCode, hcpUserId, storeId);
-                return result;
+                return await agent.SubmitPatientConsent(patientfirstName, patientLastName, consentID, status, hiModelRight, hiModelLeft, deviceID, language, optionalConsent, countryCode, stateCode, hcpUserId, storeId);
             }
         }
 
@@ -1063,8 +1060,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 SetBaseAddress(agent);
                 // Null isNoahPatient becomes false and null fswPatientID becomes 0, so the agent
                 // cannot tell an absent value from false or 0.
-                var result = await agent.SubmitPatientConsentV2(patientfirstName, patientLastName, consentID, status, hiModelRight, hiModelLeft, deviceID, language, optionalConsent, countryCode, stateCode, hcpUserId, storeId, fswPatientGUID, isNoahPatient.GetValueOrDefault(), fswPatientID.GetValueOrDefault());
-                return result;
+                return await agent.SubmitPatientConsentV2(patientfirstName, patientLastName, consentID, status, hiModelRight, hiModelLeft, deviceID, language, optionalConsent, countryCode, stateCode, hcpUserId, storeId, fswPatientGUID, isNoahPatient.GetValueOrDefault(), fswPatientID.GetValueOrDefault());
             }
         }
 
@@ -1207,8 +1203,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 SetBaseAddress(agent);
                 // Returning inside the using block still disposes the agent after the await
                 // completes.
-                var result = await agent.DownloadRFUAsync(rfuID, rightHI, leftHI);
-                return result;
+                return await agent.DownloadRFUAsync(rfuID, rightHI, leftHI);
             }
         }
 
@@ -1386,10 +1381,9 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             using (var agent = new CloudAgentMobile())
             {
                 SetBaseAddress(agent);
-                var result = await agent.HIFactoryResetAsync(rightHI, leftHI);
                 // The agent is disposed after the returned task completes, not when the method
                 // first yields.
-                return result;
+                return await agent.HIFactoryResetAsync(rightHI, leftHI);
             }
         }
 
@@ -1404,8 +1398,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             {
                 SetBaseAddress(agent);
                 // The agent is disposed only after the messages have been received.
-                var hiMessages = await agent.GetHIMessagesAsync(hiMsgModel);
-                return hiMessages;
+                return await agent.GetHIMessagesAsync(hiMsgModel);
             }
         }
 
@@ -1421,8 +1414,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 SetBaseAddress(agent);
                 // The result is returned from inside the using block; the agent is still disposed
                 // afterwards.
-                var result = await agent.UpdateHIMessageStatusAsync(hiMsgStatusUpdateModel);
-                return result;
+                return await agent.UpdateHIMessageStatusAsync(hiMsgStatusUpdateModel);
             }
         }
 
