@@ -40,12 +40,11 @@ namespace Cloud
 			if (deviceInfo == null)
 				throw new ArgumentNullException(nameof(deviceInfo));
 
-			var result = new AppRegistrationInfo
+			return new AppRegistrationInfo
 			{
 				DeviceInfo = deviceInfo,
 				HearingModel = await Singleton.Get<IHearingModel>()
 			};
-			return result;
 		}
 
 		public event EventHandler<HearingInstrumentConnectedEventArgs> HearingInstrumentConnected;

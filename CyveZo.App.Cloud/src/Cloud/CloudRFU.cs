@@ -110,7 +110,7 @@ namespace Cloud
             // exception.
             try
             {
-                var result = await this.InvokeCloudCall(
+                return await this.InvokeCloudCall(
                     async () =>
                     {
                         ICloudAgent cloudAgent = await this.GetCloudAgent();
@@ -118,7 +118,6 @@ namespace Cloud
                             newStatus);
                     }
                 );
-                return result;
             }
             catch (Exception ex)
             {
@@ -154,12 +153,11 @@ namespace Cloud
                     var leftDataModel = this.CurrentRegistrationInfo.HILeftInfo?.ToHIDataModel();
 
                     var cloudAgent = await this.GetCloudAgent();
-                    var releaseNotes = await cloudAgent.GetRFUReleaseNotesAsync(
+                    return await cloudAgent.GetRFUReleaseNotesAsync(
                         this.CurrentRegistrationInfo.DeviceInfo.UILanguage,
                         firmwareVersion,
                         rightDataModel,
                         leftDataModel);
-                    return releaseNotes;
                 }
             );
         }

@@ -181,12 +181,11 @@ namespace Cloud
                         this.CurrentRegistrationInfo?.HILeftInfo?.ToHIDataModel());
                     // A null list from the cloud becomes an empty list, so callers never get null
                     // from a successful call.
-                    List<RSRResponseInfo> rsrInfoList = rsrListFromCloud != null
+                    return rsrListFromCloud != null
                         ? rsrListFromCloud
                             .Select(x => x.ToRSRResponseInfo())
                             .ToList()
                         : new List<RSRResponseInfo>();
-                    return rsrInfoList;
                 });
         }
     }

@@ -32,12 +32,11 @@ namespace CyveZo.App.Cloud
 		/// </summary>
 		public static async Task<AppRegistrationInfo> CreateAsync(IDeviceInfo deviceInfo)
 		{
-			var ret = new AppRegistrationInfo() 
+			return new AppRegistrationInfo() 
 			{ 
 				DeviceInfo = deviceInfo ?? throw new ArgumentNullException(nameof(deviceInfo)), 
 				HearingModel = (await Common.Singleton.Get<IHearingModel>()) 
 			};
-			return ret;
 		}
 
 		private IHearingModel _hearingModel;

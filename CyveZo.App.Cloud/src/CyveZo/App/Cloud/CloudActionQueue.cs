@@ -308,8 +308,7 @@ namespace CyveZo.App.Cloud
         /// </summary>
         private MethodInfo GetMethodInfo(object owner)
         {
-            var mi = owner.GetType().GetRuntimeMethods().FirstOrDefault(m => m.ToString().Equals(Signature));
-            return mi;
+            return owner.GetType().GetRuntimeMethods().FirstOrDefault(m => m.ToString().Equals(Signature));
         }
 
     }

@@ -71,8 +71,7 @@ namespace Cloud
                 return await InvokeCloudCall(async () =>
                 {
                     var cloudAgent = await GetCloudAgent();
-                    var updated = await cloudAgent.UpdateHIMessageStatusAsync(messageDataModel);
-                    return updated;
+                    return await cloudAgent.UpdateHIMessageStatusAsync(messageDataModel);
                 });
             }
             catch (Exception ex)

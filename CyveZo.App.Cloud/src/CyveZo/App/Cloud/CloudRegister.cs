@@ -637,8 +637,7 @@ namespace Cloud
             }
 
             var agent = await GetCloudAgent();
-            var isRosAvailable = await agent.IsRemoteOptimizationServiceAvailableAsync();
-            return isRosAvailable;
+            return await agent.IsRemoteOptimizationServiceAvailableAsync();
         }
 
         private void LoadKnownDeviceIds()
