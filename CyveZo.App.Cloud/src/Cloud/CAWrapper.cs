@@ -366,10 +366,10 @@ namespace Cloud
                         {
                             // Prefers the service's error-code map. When the map is absent or
                             // empty, falls back to the full exception text.
-                            var e = (exception as ServiceException)?.Errors?.Select(error => $"({error.Key}: {error.Value})") ?? Enumerable.Empty<string>();
-                            if (!e.Any())
+                            var errors = (exception as ServiceException)?.Errors?.Select(error => $"({error.Key}: {error.Value})") ?? Enumerable.Empty<string>();
+                            if (!errors.Any())
                                 return exception.ToString();
-                            return string.Join(", ", e);
+                            return string.Join(", ", errors);
                         }
                     )
                 );

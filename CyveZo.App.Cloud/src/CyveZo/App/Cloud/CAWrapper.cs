@@ -514,8 +514,8 @@ namespace CyveZo.App.Cloud
                         // Arguments are paired with parameter names by position. Each value is
                         // JSON-serialized, so licences, tokens and personal data passed as
                         // arguments appear in trace output.
-                        var x = newArgs.Select((a, i) => expression.Method.GetParameters()[i].Name + ": " + JsonConvert.SerializeObject(a));
-                        return string.Join(", ", x);
+                        var namedArguments = newArgs.Select((a, i) => expression.Method.GetParameters()[i].Name + ": " + JsonConvert.SerializeObject(a));
+                        return string.Join(", ", namedArguments);
                     })
                 );
             }

@@ -88,15 +88,15 @@ namespace CyveZo.App.Cloud
         /// </summary>
         public CloudActionQueueItem Dequeue()
         {
-            var res = _innerQueue.Dequeue();
+            var item = _innerQueue.Dequeue();
 
-            if (res != null)
+            if (item != null)
             {
                 // Saves only after a non-null item is removed.
                 SaveData();
             }
 
-            return res;
+            return item;
         }
 
         public CloudActionQueueItem Enqueue(MethodInfo method, object[] parameters)

@@ -82,8 +82,8 @@ namespace CyveZo.App.Cloud
                     {
                         // Form current settings
                         var hi = hiInfo.ToHIDataModel();
-                        var p = hiInfo.ToAlgoPackage();
-                        var hiSettings = new AppHISettingModel(hi.EarSide, p);
+                        var algoPackage = hiInfo.ToAlgoPackage();
+                        var hiSettings = new AppHISettingModel(hi.EarSide, algoPackage);
                         // These values are read from the instrument over the connection and not
                         // from the registration, so they reflect the settings at send time.
                         var gainSettings = await hiInfo.Instrument.GetAllGainDataArrayAsync();
@@ -169,10 +169,10 @@ namespace CyveZo.App.Cloud
                 };
                 // The questionnaire is set only when one is present, so it keeps the default value
                 // from RSRDetailsInfo when the response has none.
-                var q = response.GetQuestionnaire();
-                if (q != null)
+                var questionnaire = response.GetQuestionnaire();
+                if (questionnaire != null)
                 {
-                    rsr.Questionnaire = q;
+                    rsr.Questionnaire = questionnaire;
                 }
                 return rsr;
             });

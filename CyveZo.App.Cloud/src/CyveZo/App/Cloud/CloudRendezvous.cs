@@ -44,10 +44,10 @@ namespace CyveZo.App.Cloud
             return InvokeCloudCall(async () =>
             {
                 var cloudAgent = await GetCloudAgent();
-                var res =  await cloudAgent.GetLiveAssistanceStatusAsync(rightHIID, rightBTAddress, leftHIID, leftBTAddress);
+                var status =  await cloudAgent.GetLiveAssistanceStatusAsync(rightHIID, rightBTAddress, leftHIID, leftBTAddress);
 
                 // An HI missing from the response prints as an empty value instead of throwing.
-                return $"Left HI LA : {res.HIs.Find(x => x.HIID == leftHIID)?.IsLAEnabled} \t Right HI LA : {res.HIs.Find(x => x.HIID == rightHIID)?.IsLAEnabled}";
+                return $"Left HI LA : {status.HIs.Find(x => x.HIID == leftHIID)?.IsLAEnabled} \t Right HI LA : {status.HIs.Find(x => x.HIID == rightHIID)?.IsLAEnabled}";
 
 
             }, CloudCallChecks.NoChecks);

@@ -108,12 +108,12 @@ namespace CyveZo.App.Cloud.Extensions
         {
             // A missing value reads as 0. Stored text that is not a number makes ulong.Parse
             // throw.
-            string res = persistenceManager.GetUserSettingAsString(GetRegionalEndpointUrl(persistenceManager) + HIID + LastFittedIdSettingsName);
-            if (string.IsNullOrEmpty(res))
+            string storedId = persistenceManager.GetUserSettingAsString(GetRegionalEndpointUrl(persistenceManager) + HIID + LastFittedIdSettingsName);
+            if (string.IsNullOrEmpty(storedId))
             {
                 return 0;
             }
-            return ulong.Parse(res);
+            return ulong.Parse(storedId);
         }
 
         /// <summary>
@@ -187,13 +187,13 @@ namespace CyveZo.App.Cloud.Extensions
 
         public static Token GetToken(this IPersistenceManager persistenceManager, string url)
         {
-            string res = persistenceManager.GetUserSettingAsString(url + TokenKeySettingsName);
+            string storedToken = persistenceManager.GetUserSettingAsString(url + TokenKeySettingsName);
             // If no token has been saved, the method returns null instead of deserialising.
-            if (string.IsNullOrEmpty(res))
+            if (string.IsNullOrEmpty(storedToken))
             {
                 return null;
             }
-            return JsonConvert.DeserializeObject<Token>(res);
+            return JsonConvert.DeserializeObject<Token>(storedToken);
         }
 
         /// <summary>
