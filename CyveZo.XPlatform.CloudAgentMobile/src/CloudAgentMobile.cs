@@ -364,7 +364,6 @@ namespace CyveZo.XPlatform.CloudAgentMobile
         /// </summary>
         internal async Task<RemoteServiceRequestMobileStatusModel> GetRemoteServiceRequestCurrentStatusAsync(string remoteServiceRequestId, string hiID, string bleAddress, bool includeRSRPackage = false, RemotePackageDataTypeRSR? payloadType = null)
         {
-            RemoteServiceRequestMobileStatusModel status = null;
             Dictionary<string, string> cookie = new Dictionary<string, string>();
             cookie.Add("id", remoteServiceRequestId);
             cookie.Add("HIID", hiID);
@@ -374,8 +373,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             if (payloadType != null)
                 cookie.Add("payloadType", payloadType.ToString());
             RemoteServiceRequestMobileStatusModel response = await HttpHelperMethods.GetDataAsync<RemoteServiceRequestMobileStatusModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rsr", cookie);
-            status = response;
-            return HttpHelperMethods.ValidateAndThrow(status);
+            return HttpHelperMethods.ValidateAndThrow(response);
         }
         internal async Task<bool> SubmitAdlDataAsync(string adlData)
         {
@@ -443,16 +441,13 @@ namespace CyveZo.XPlatform.CloudAgentMobile
 
         internal async Task<bool> IsRemoteOptimizationServiceAvailableAsync()
         {
-            bool isAvailable = false;
             // A null cookie set asks for the general feature status. The per-instrument call to
             // the same route sends identifiers instead.
-            bool response = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/ros", null);
-            isAvailable = response;
+            bool isAvailable = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/ros", null);
             return HttpHelperMethods.ValidateAndThrow(isAvailable);
         }
         internal async Task<bool> CanPerformRemoteOptimizationServiceOnGivenHIAsync(HearingInstrumentDataModel hiModelData)
         {
-            bool response = false;
             var cookie = new Dictionary<string, string>();
             if (hiModelData != null)
             {
@@ -461,9 +456,8 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 // This route expects the key "LastFittedID", not "FittingID".
                 cookie.Add("LastFittedID", hiModelData.LastFittedID.ToString());
             }
-            bool IsFeatureAvailale = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/ros", cookie);
-            response = IsFeatureAvailale;
-            return HttpHelperMethods.ValidateAndThrow(response);
+            bool isFeatureAvailable = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/ros", cookie);
+            return HttpHelperMethods.ValidateAndThrow(isFeatureAvailable);
         }
         internal async Task<bool> UpdateHIRFTIndicator(string HIID, string BTAddress, bool RFTInd, string PatientID)
         {
@@ -918,22 +912,18 @@ namespace CyveZo.XPlatform.CloudAgentMobile
         }
         internal async Task<bool> IsRemoteFirmwareUpdateServiceAvailableAsync()
         {
-            bool isAvailable = false;
-            bool response = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rfu/feature");
-            isAvailable = response;
+            bool isAvailable = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rfu/feature");
             return HttpHelperMethods.ValidateAndThrow(isAvailable);
         }
         internal async Task<bool> CanPerformRemoteFirmwareUpdateOnGivenHIAsync(HearingInstrumentDataModel hiData)
         {
-            bool isFeatureAvailable = false;
             var cookie = new Dictionary<string, string>();
             if (hiData != null)
             {
                 cookie.Add("HIID", hiData.HIID);
                 cookie.Add("BTAddress", hiData.BTAddress);
             }
-            bool response = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rfu/feature", cookie);
-            isFeatureAvailable = response;
+            bool isFeatureAvailable = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rfu/feature", cookie);
             return HttpHelperMethods.ValidateAndThrow(isFeatureAvailable);
         }
         internal async Task<bool> UpdateCochlearPairingInformation(CochlearPairingInfoModel pairingInformation)
