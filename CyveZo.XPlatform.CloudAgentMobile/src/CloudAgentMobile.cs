@@ -423,7 +423,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 cookie.Add("DeviceID", deviceID);
             MyUsageCollection responses = await HttpHelperMethods.GetDataAsync<MyUsageCollection>(_Token.AccessToken, AuthenticationType.GNOS,
                 "gnos/api/hi/myusage", cookie);
-            return HttpHelperMethods.ValidateAndThrow(responses != null ? responses : null);
+            return HttpHelperMethods.ValidateAndThrow(responses);
         }
         internal async Task<string> GetMyUsageDetailsAsync(string id, HearingInstrumentDataModel hiModel)
         {
@@ -625,7 +625,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             if (!string.IsNullOrWhiteSpace(stateCode))
                 cookie.Add("StateCode", stateCode);
             ConsentModel consentModel = await HttpHelperMethods.GetDataAsync<ConsentModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/consent", cookie);
-            return HttpHelperMethods.ValidateAndThrow(consentModel != null ? consentModel : null);
+            return HttpHelperMethods.ValidateAndThrow(consentModel);
         }
 
         internal async Task<ConsentModel> GetLatestConsentAsyncV2(string language, HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft, string deviceID, string countryCode, string stateCode, string hcpUserId, string storeId)
@@ -654,11 +654,11 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             if (!string.IsNullOrWhiteSpace(stateCode))
                 cookie.Add("StateCode", stateCode);
             if (!string.IsNullOrWhiteSpace(hcpUserId))
-                cookie.Add("HCPUserID", hcpUserId.ToString());
+                cookie.Add("HCPUserID", hcpUserId);
             if (!string.IsNullOrWhiteSpace(storeId))
-                cookie.Add("StoreID", storeId.ToString());
+                cookie.Add("StoreID", storeId);
             ConsentModel consentModel = await HttpHelperMethods.GetDataAsync<ConsentModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/consent/GetLatestconsentV2", cookie);
-            return HttpHelperMethods.ValidateAndThrow(consentModel != null ? consentModel : null);
+            return HttpHelperMethods.ValidateAndThrow(consentModel);
         }
 
         internal async Task<ConsentModel> GetPatientConsentedInfoAsync(string deviceID, HearingInstrumentDataModel hiModel)
@@ -674,7 +674,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 cookie.Add("LastFittedID", hiModel.LastFittedID.ToString());
             }
             ConsentModel consentModel = await HttpHelperMethods.GetDataAsync<ConsentModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/patient", cookie);
-            return HttpHelperMethods.ValidateAndThrow(consentModel != null ? consentModel : null);
+            return HttpHelperMethods.ValidateAndThrow(consentModel);
         }
 
         internal async Task<ConsentModel> GetPatientConsentStatusAsync(string deviceID, HearingInstrumentDataModel hiModel)
@@ -690,7 +690,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             // Asks for status only, without the consent text.
             cookie.Add("includeConsent", "false");
             ConsentModel consentModel = await HttpHelperMethods.GetDataAsync<ConsentModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/patient", cookie);
-            return HttpHelperMethods.ValidateAndThrow(consentModel != null ? consentModel : null);
+            return HttpHelperMethods.ValidateAndThrow(consentModel);
         }
         internal async Task<bool> SubmitPatientConsent(string patientfirstName, string patientLastName, string consentID, ConsentStatus status, HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft, string deviceID, string language, string optionalConsent, string countryCode, string stateCode, string hcpUserId, string storeId)
         {
@@ -765,7 +765,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             };
 
             PatientModel response = await HttpHelperMethods.PostDataAsync<object, PatientModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/patient", model);
-            return HttpHelperMethods.ValidateAndThrow(response != null ? response : null);
+            return HttpHelperMethods.ValidateAndThrow(response);
         }
         internal async Task<bool> UpdatePatientConsent(string consentID, ConsentStatus status, string deviceID, HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft)
         {
@@ -889,7 +889,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 cookie.Add("FittingID_2", hiLeft.LastFittedID.ToString());
             }
             RemoteFirmwareUpdateDataModel rfuData = await HttpHelperMethods.GetDataAsync<RemoteFirmwareUpdateDataModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rfu/package", cookie);
-            return HttpHelperMethods.ValidateAndThrow(rfuData != null ? rfuData : null);
+            return HttpHelperMethods.ValidateAndThrow(rfuData);
         }
         internal async Task<List<RemoteFirmwareUpdateDataModel>> GetRFUHIStatusAsync(HearingInstrumentDataModel rightHI, HearingInstrumentDataModel leftHI, string DeviceID)
         {
@@ -949,7 +949,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 cookie.Add("LeftFittingID", hiModelLeft.LastFittedID.ToString());
             }
             RemoteFineTuningRatingsModel response = await HttpHelperMethods.GetDataAsync<RemoteFineTuningRatingsModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rft/ratings", cookie);
-            return HttpHelperMethods.ValidateAndThrow(response != null ? response : null);
+            return HttpHelperMethods.ValidateAndThrow(response);
         }
         internal async Task<bool> UpdateFittingRatingAsync(HearingInstrumentDataModel hiModelright, HearingInstrumentDataModel hiModelLeft, RemoteFineTuningRatingsModel updateModel)
         {
@@ -1038,7 +1038,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             // The message type is always sent, as its enum name.
             cookie.Add("MessageType", hiMsgModel.MessageType.ToString());
             HIMessageCollection response = await HttpHelperMethods.GetDataAsync<HIMessageCollection>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/hi/message", cookie);
-            return HttpHelperMethods.ValidateAndThrow(response != null ? response : null);
+            return HttpHelperMethods.ValidateAndThrow(response);
         }
 
         internal async Task<bool> UpdateHIMessageStatusAsync(HIMessageStatusUpdateModel hiMsgStatusUpdateModel)
