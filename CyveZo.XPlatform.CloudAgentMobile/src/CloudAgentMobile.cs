@@ -108,15 +108,15 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             // The country code becomes a path segment under the discovery URL, for example
             // "country/DK". The result is checked, so a missing response throws instead of
             // returning null.
-            GNOSEndpoints gnosEnpoints = await HttpHelperMethods.GetRegionalEndpointsAsync<GNOSEndpoints>(discoveryURL, $"country/{countryCode}", environment, apiVersion);
-            return HttpHelperMethods.ValidateAndThrow(gnosEnpoints);
+            GNOSEndpoints gnosEndpoints = await HttpHelperMethods.GetRegionalEndpointsAsync<GNOSEndpoints>(discoveryURL, $"country/{countryCode}", environment, apiVersion);
+            return HttpHelperMethods.ValidateAndThrow(gnosEndpoints);
         }
 
         internal async Task<GNOSEndpoints> GetHISpecificEndpointsAsync(string discoveryURL, string hiid, string environment, string apiVersion)
         {
             // Same lookup as the country version, but keyed by hearing instrument ID in the path.
-            GNOSEndpoints gnosEnpoints = await HttpHelperMethods.GetRegionalEndpointsAsync<GNOSEndpoints>(discoveryURL, $"hearinginstruments/{hiid}", environment, apiVersion);
-            return HttpHelperMethods.ValidateAndThrow(gnosEnpoints);
+            GNOSEndpoints gnosEndpoints = await HttpHelperMethods.GetRegionalEndpointsAsync<GNOSEndpoints>(discoveryURL, $"hearinginstruments/{hiid}", environment, apiVersion);
+            return HttpHelperMethods.ValidateAndThrow(gnosEndpoints);
         }
         /// <summary>
         /// Validates the token, maintained for every BaseURL setting, Was added to the test case, where in same process but different URL objects (environments) were being tested.
@@ -306,9 +306,9 @@ namespace CyveZo.XPlatform.CloudAgentMobile
         }
         internal async Task<string> SubmitRemoteServiceRequestAsync(string packageData)
         {
-            RemoteServiceRequestDataModel responses = await HttpHelperMethods.PostDataAsync<string, RemoteServiceRequestDataModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rsr", packageData);
+            RemoteServiceRequestDataModel response = await HttpHelperMethods.PostDataAsync<string, RemoteServiceRequestDataModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rsr", packageData);
             // The returned value is the auto-reply message, not a request ID.
-            return HttpHelperMethods.ValidateAndThrow(responses?.AutoReplyMsg);
+            return HttpHelperMethods.ValidateAndThrow(response?.AutoReplyMsg);
         }
 
         internal async Task<string> SubmitRemoteServiceRequestAsyncV2(string packageData)
