@@ -129,9 +129,7 @@ namespace Cloud
                 // is present.
                 var hi = regInfo.HIRightModel ?? regInfo.HILeftModel;
                 logger.Trace("GetPatientConsentedInfoAsync – deviceId: \"{0}\", hi: \"{1}\"", _manager.MobileDeviceId, new Common.Logging.LogArgumentDeferred(() => Newtonsoft.Json.JsonConvert.SerializeObject(hi)));
-                var consentedInfo = (await cloudAgent.GetPatientConsentedInfoAsync(_manager.MobileDeviceId, hi)).ToConsentInfo();
-              
-                return consentedInfo;
+                return (await cloudAgent.GetPatientConsentedInfoAsync(_manager.MobileDeviceId, hi)).ToConsentInfo();
             }, CloudCallChecks.Registered);
         }
 
@@ -180,8 +178,7 @@ namespace Cloud
                     // first.
                     if ((status == ConsentStatus.Discontinued) || (await ShouldExecuteUpdateConsent(status)))
                     {
-                        bool updateConsentSuccess = await cloudAgent.UpdatePatientConsentAsync(consentResponse.ConsentId, status, _manager.MobileDeviceId, rightModel, leftModel);
-                        success = updateConsentSuccess;
+                        success = await cloudAgent.UpdatePatientConsentAsync(consentResponse.ConsentId, status, _manager.MobileDeviceId, rightModel, leftModel);
                     }
 
                     // Optional consent is only sent once registered, so registration is attempted
@@ -195,8 +192,7 @@ namespace Cloud
 
                         if (IsRegistered)
                         {
-                            bool updateConsentSuccess = await cloudAgent.UpdateOptionalConsentAsync(consentResponse.ConsentId, consentResponse.OptionalConsent, _manager.MobileDeviceId, rightModel, leftModel);
-                            success = updateConsentSuccess;
+                            success = await cloudAgent.UpdateOptionalConsentAsync(consentResponse.ConsentId, consentResponse.OptionalConsent, _manager.MobileDeviceId, rightModel, leftModel);
                         }
                     }
                     // Refreshes availability from the server whichever branch ran, so local state
