@@ -165,7 +165,7 @@ namespace Cloud
                 var leftHI = mobileDeviceWithHearingInstruments.HearingInstruments.FirstOrDefault(item => item.EarSide == EarSide.Left);
                 var rightHI = mobileDeviceWithHearingInstruments.HearingInstruments.FirstOrDefault(item => item.EarSide == EarSide.Right);
 
-                await AttachChallengeToHearingInsturmentBeforeConsentOperation(
+                await AttachChallengeToHearingInstrumentBeforeConsentOperation(
                 cloudAgent,
                 "update consent",
                 async (leftModel, rightModel) =>
@@ -246,7 +246,7 @@ namespace Cloud
                     return;
                 }
 
-                await AttachChallengeToHearingInsturmentBeforeConsentOperation(
+                await AttachChallengeToHearingInstrumentBeforeConsentOperation(
                     cloudAgent,
                     "submit consent",
                     async (leftModel, rightModel) =>
@@ -289,7 +289,7 @@ namespace Cloud
         /// Otherwise the models are built from the instruments, and every instrument must be
         /// connected or a CloudException is thrown.
         /// </summary>
-        private async Task AttachChallengeToHearingInsturmentBeforeConsentOperation(ICloudAgent agent, string operation, Func<HearingInstrumentDataModel, HearingInstrumentDataModel, Task> actionAfterChallengeAddOperation)
+        private async Task AttachChallengeToHearingInstrumentBeforeConsentOperation(ICloudAgent agent, string operation, Func<HearingInstrumentDataModel, HearingInstrumentDataModel, Task> actionAfterChallengeAddOperation)
         {
             var currentRegistrationInfo = CurrentRegistrationInfo;
             if (!string.IsNullOrWhiteSpace(_manager.MobileDeviceId))
