@@ -30,7 +30,7 @@ namespace CyveZo.App.Tracking
 
         public void Event(IEventType eventType)
         {
-            Event(eventType, (Dictionary<string, string>) null);
+            Event(eventType, null);
         }
 
         public void Event(IEventType eventType, string key, string value)
