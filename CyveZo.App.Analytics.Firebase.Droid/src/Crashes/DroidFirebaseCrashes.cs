@@ -57,9 +57,7 @@ public class DroidFirebaseCrashReporter(Android.Content.Context appContext) : Fi
 
     public override void Report(Exception e)
     {
-        // The pattern always matches; a null exception throws in Create instead of skipping the
-        // report.
-        if (CrashlyticsException.Create(e) is var ex)
-            FirebaseCrashlytics.Instance.RecordException(ex);
+        // A null exception throws in Create instead of skipping the report.
+        FirebaseCrashlytics.Instance.RecordException(CrashlyticsException.Create(e));
     }
 }
