@@ -186,34 +186,34 @@ namespace BLE.HI
             // waiter.
             if (this._blobResponse.Length >= (long)this._onGoingBlobRequest.Size || data.Length == 0)
             {
-                byte[] array = this._blobResponse.ToArray();
+                byte[] blob = this._blobResponse.ToArray();
                 // Only the waiter is completed here; listeners are notified even when no read is
                 // pending for the handle.
                 if (this._waitQueue.TryGetValue(this._onGoingBlobRequest.Handle, out OutstandingWait value))
                 {
                     value.Success = true;
-                    value.Result = array;
+                    value.Result = blob;
                     value.Handle.Set();
                     GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(this._onGoingBlobRequest.Handle);
                     if (gATTCharacteristic != null)
                     {
-                        if (this.properties.TryGetValue(gATTCharacteristic.RefName, out IHIProperty value1))
+                        if (this.properties.TryGetValue(gATTCharacteristic.RefName, out IHIProperty property))
                         {
-                            ((PlatformProperty)value1).Data = array;
+                            ((PlatformProperty)property).Data = blob;
                         }
-                        HandleBasedPlatform.logger.Trace("{0} ReadOut {1} Value {2}", base.device.UUID, this._onGoingBlobRequest.Handle, new LogArgumentDeferred(() => BitConverter.ToString(array)));
+                        HandleBasedPlatform.logger.Trace("{0} ReadOut {1} Value {2}", base.device.UUID, this._onGoingBlobRequest.Handle, new LogArgumentDeferred(() => BitConverter.ToString(blob)));
                     }
                 }
-                this.NotifyListeners(this._onGoingBlobRequest.Handle, array);
+                this.NotifyListeners(this._onGoingBlobRequest.Handle, blob);
                 return;
             }
             // The offset is sent as two bytes in host byte order and wraps for blobs over 32767
             // bytes. Example: offset 300 on a little-endian host sends 0x2C, 0x01.
-            byte[] bytes = BitConverter.GetBytes((short)this._blobResponse.Length);
+            byte[] offsetBytes = BitConverter.GetBytes((short)this._blobResponse.Length);
             // The handle is truncated to its low byte, as in every command, so handles above 255
             // cannot be addressed.
-            byte[] numArray = new byte[] { (byte)5, (byte)(this._onGoingBlobRequest.Handle & 255), bytes[0], bytes[1] };
-            this._gnCommand.Write(base.encoder.Encrypt(numArray), false);
+            byte[] command = new byte[] { (byte)5, (byte)(this._onGoingBlobRequest.Handle & 255), offsetBytes[0], offsetBytes[1] };
+            this._gnCommand.Write(base.encoder.Encrypt(command), false);
         }
 
         private void HandleReadOut(byte[] data)
@@ -277,16 +277,16 @@ namespace BLE.HI
         /// </summary>
         private void HandleErrorCode(byte[] data)
         {
-            int num = 0;
-            while (num < data.Length)
+            int index = 0;
+            while (index < data.Length)
             {
-                byte num1 = data[num++];
-                byte num2 = data[num++];
-                byte num3 = data[num++];
-                if (num2 > 0 && (num1 == 3 || num1 == 4) && this._waitQueue.TryGetValue((int)num2, out OutstandingWait value))
+                byte command = data[index++];
+                byte handle = data[index++];
+                byte errorCode = data[index++];
+                if (handle > 0 && (command == 3 || command == 4) && this._waitQueue.TryGetValue((int)handle, out OutstandingWait value))
                 {
                     value.Success = false;
-                    value.ErrorCode = num3;
+                    value.ErrorCode = errorCode;
                     value.Handle.Set();
                 }
             }
@@ -305,48 +305,48 @@ namespace BLE.HI
                 return;
             }
             List<NotificationPair> notificationPairs = new List<NotificationPair>();
-            int num = 0;
+            int index = 0;
             NotificationPair notificationPair = null;
             // A single trailing byte cannot form a header and is ignored.
-            while (num < (int)data.Length - 1)
+            while (index < (int)data.Length - 1)
             {
-                int num1 = data[num++];
-                int num2 = data[num++];
-                if (num2 > (int)data.Length - num)
+                int handle = data[index++];
+                int length = data[index++];
+                if (length > (int)data.Length - index)
                 {
-                    HandleBasedPlatform.logger.Error("Skipping notification on {0} size {1} isn't in array {2}", num1, num2, new LogArgumentDeferred(() => BitConverter.ToString(data)));
+                    HandleBasedPlatform.logger.Error("Skipping notification on {0} size {1} isn't in array {2}", handle, length, new LogArgumentDeferred(() => BitConverter.ToString(data)));
                     return;
                 }
-                byte[] numArray = new byte[num2];
-                for (int i = 0; i < numArray.Length; i++)
+                byte[] payload = new byte[length];
+                for (int i = 0; i < payload.Length; i++)
                 {
-                    numArray[i] = data[num++];
+                    payload[i] = data[index++];
                 }
                 // Delivery order: handle 7 first, then handles 8 (later ones ahead of earlier
                 // ones), then the rest in arrival order. If handle 7 repeats, only its last value
                 // is kept.
-                if (num1 == 7)
+                if (handle == 7)
                 {
                     notificationPair = new NotificationPair()
                     {
-                        Handle = num1,
-                        Value = numArray
+                        Handle = handle,
+                        Value = payload
                     };
                 }
-                else if (num1 != 8)
+                else if (handle != 8)
                 {
                     notificationPairs.Add(new NotificationPair()
                     {
-                        Handle = num1,
-                        Value = numArray
+                        Handle = handle,
+                        Value = payload
                     });
                 }
                 else
                 {
                     notificationPairs.Insert(0, new NotificationPair()
                     {
-                        Handle = num1,
-                        Value = numArray
+                        Handle = handle,
+                        Value = payload
                     });
                 }
             }
@@ -354,22 +354,22 @@ namespace BLE.HI
             {
                 notificationPairs.Insert(0, notificationPair);
             }
-            foreach (NotificationPair notificationPair1 in notificationPairs)
+            foreach (NotificationPair pair in notificationPairs)
             {
-                GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(notificationPair1.Handle);
+                GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(pair.Handle);
                 if (gATTCharacteristic != null && this.properties.TryGetValue(gATTCharacteristic.RefName, out IHIProperty value))
                 {
-                    ((PlatformProperty)value).Data = notificationPair1.Value;
+                    ((PlatformProperty)value).Data = pair.Value;
                 }
                 // Only read responses complete waiters; unsolicited notifications must not satisfy
                 // a pending GetData.
-                if (fromRead && this._waitQueue.TryGetValue(notificationPair1.Handle, out OutstandingWait outstandingWait))
+                if (fromRead && this._waitQueue.TryGetValue(pair.Handle, out OutstandingWait outstandingWait))
                 {
                     outstandingWait.Success = true;
-                    outstandingWait.Result = notificationPair1.Value;
+                    outstandingWait.Result = pair.Value;
                     outstandingWait.Handle.Set();
                 }
-                this.NotifyListeners(notificationPair1.Handle, notificationPair1.Value);
+                this.NotifyListeners(pair.Handle, pair.Value);
             }
         }
 
@@ -379,32 +379,32 @@ namespace BLE.HI
         /// </summary>
         private void HandleDiscovery(byte[] data)
         {
-            int num = 0;
-            while (num < data.Length)
+            int index = 0;
+            while (index < data.Length)
             {
-                int num1 = data[num++];
-                byte num2 = data[num++];
-                byte num3 = data[num++];
-                byte[] numArray = new byte[16];
-                for (int i = 0; i < numArray.Length; i++)
+                int handle = data[index++];
+                byte size = data[index++];
+                byte propertyBits = data[index++];
+                byte[] uuidBytes = new byte[16];
+                for (int i = 0; i < uuidBytes.Length; i++)
                 {
                     // Reversing gives big-endian UUID bytes. The swaps below turn the first three
                     // fields into the little-endian layout the Guid(byte[]) constructor expects.
-                    numArray[15 - i] = data[num++];
+                    uuidBytes[15 - i] = data[index++];
                 }
-                byte[] numArray1 = new byte[4];
-                byte[] numArray2 = new byte[2];
-                Array.Copy(numArray, 0, numArray1, 0, numArray1.Length);
-                Array.Reverse(numArray1);
-                Array.Copy(numArray1, 0, numArray, 0, numArray1.Length);
-                Array.Copy(numArray, 4, numArray2, 0, numArray2.Length);
-                Array.Reverse(numArray2);
-                Array.Copy(numArray2, 0, numArray, 4, numArray2.Length);
-                Array.Copy(numArray, 6, numArray2, 0, numArray2.Length);
-                Array.Reverse(numArray2);
-                Array.Copy(numArray2, 0, numArray, 6, numArray2.Length);
-                Guid guid = new Guid(numArray);
-                BitVector bitVector = new BitVector(new byte[] { num3 }, 3, new string[] { "Read", "Write", "Notification" });
+                byte[] intField = new byte[4];
+                byte[] shortField = new byte[2];
+                Array.Copy(uuidBytes, 0, intField, 0, intField.Length);
+                Array.Reverse(intField);
+                Array.Copy(intField, 0, uuidBytes, 0, intField.Length);
+                Array.Copy(uuidBytes, 4, shortField, 0, shortField.Length);
+                Array.Reverse(shortField);
+                Array.Copy(shortField, 0, uuidBytes, 4, shortField.Length);
+                Array.Copy(uuidBytes, 6, shortField, 0, shortField.Length);
+                Array.Reverse(shortField);
+                Array.Copy(shortField, 0, uuidBytes, 6, shortField.Length);
+                Guid guid = new Guid(uuidBytes);
+                BitVector bitVector = new BitVector(new byte[] { propertyBits }, 3, new string[] { "Read", "Write", "Notification" });
                 // Every discovered handle is marked readable, whatever bit 0 says.
                 PlatformHandleOperation platformHandleOperation = PlatformHandleOperation.Read;
                 if (bitVector[0])
@@ -419,7 +419,7 @@ namespace BLE.HI
                 {
                     platformHandleOperation |= PlatformHandleOperation.Notify;
                 }
-                this._deviceDiscovery.DiscoveredService(num1, guid, num2, platformHandleOperation);
+                this._deviceDiscovery.DiscoveredService(handle, guid, size, platformHandleOperation);
             }
         }
 
@@ -437,11 +437,11 @@ namespace BLE.HI
                     // The payload is built lazily in DataToWrite, so a queued write sends the
                     // vector and encoder current at send time.
                     await this._gnCommand?.Write(new DataToWrite(() => {
-                        byte[] numArray = new byte[17];
-                        numArray[0] = 1;
+                        byte[] command = new byte[17];
+                        command[0] = 1;
                         HandleBasedPlatform.logger.Debug("...\n{0}\n", this._notificationVector);
-                        this._notificationVector.CopyTo(numArray, 1);
-                        return base.encoder.Encrypt(numArray);
+                        this._notificationVector.CopyTo(command, 1);
+                        return base.encoder.Encrypt(command);
                     }), false);
                 }
                 catch (BLEDeviceException)
@@ -511,32 +511,32 @@ namespace BLE.HI
                 else
                 {
                     byte[] data = characteristics.Data;
-                    byte num = data[0];
+                    byte type = data[0];
                     // A MIC error code comes in before decryption; with MIC on, it throws and
                     // leads to a reconnect below.
-                    if (num == 9 && this._gnMessageIntegrityCheck.MicEnabled)
+                    if (type == 9 && this._gnMessageIntegrityCheck.MicEnabled)
                     {
                         throw new MicValidationException("HI returned MIC validation failed");
                     }
                     // Outside DFU mode the first byte is the plaintext notification type and only
                     // the rest is encrypted. In DFU mode the whole payload is ciphertext.
-                    int num1 = (!this._dfuMode ? 1 : 0);
-                    byte[] numArray = new byte[(int)data.Length - num1];
-                    Array.Copy(data, num1, numArray, 0, (int)numArray.Length);
-                    byte[] numArray1 = base.encoder.Decrypt(numArray);
+                    int payloadOffset = (!this._dfuMode ? 1 : 0);
+                    byte[] encrypted = new byte[(int)data.Length - payloadOffset];
+                    Array.Copy(data, payloadOffset, encrypted, 0, (int)encrypted.Length);
+                    byte[] decrypted = base.encoder.Decrypt(encrypted);
                     if (this._platformNotify != null)
                     {
                         // PlatformNotify gets the type byte put back in front of the decrypted
                         // payload, except in DFU mode.
-                        byte[] numArray2 = new byte[(int)numArray1.Length + num1];
+                        byte[] notifyData = new byte[(int)decrypted.Length + payloadOffset];
                         if (!this._dfuMode)
                         {
-                            numArray2[0] = num;
+                            notifyData[0] = type;
                         }
-                        Array.Copy(numArray1, 0, numArray2, num1, (int)numArray1.Length);
+                        Array.Copy(decrypted, 0, notifyData, payloadOffset, (int)decrypted.Length);
                         try
                         {
-                            this._platformNotify.Data = numArray2;
+                            this._platformNotify.Data = notifyData;
                         }
                         catch (Exception exception)
                         {
@@ -545,7 +545,7 @@ namespace BLE.HI
                     }
                     if (!this._dfuMode)
                     {
-                        switch (num)
+                        switch (type)
                         {
                             case 1:
                                 {
@@ -565,22 +565,22 @@ namespace BLE.HI
                                 }
                             case 2:
                                 {
-                                    this.HandleNotificationVector(numArray1);
+                                    this.HandleNotificationVector(decrypted);
                                     break;
                                 }
                             case 3:
                                 {
-                                    this.HandleReadOut(numArray1);
+                                    this.HandleReadOut(decrypted);
                                     break;
                                 }
                             case 4:
                                 {
-                                    this.HandleNotification(numArray1, false);
+                                    this.HandleNotification(decrypted, false);
                                     break;
                                 }
                             case 5:
                                 {
-                                    this.HandleBlobReadOut(numArray1);
+                                    this.HandleBlobReadOut(decrypted);
                                     break;
                                 }
                             case 6:
@@ -588,8 +588,8 @@ namespace BLE.HI
                                 {
                                     if (this._deviceDiscovery != null)
                                     {
-                                        this.HandleDiscovery(numArray1);
-                                        if (num == 7)
+                                        this.HandleDiscovery(decrypted);
+                                        if (type == 7)
                                         {
                                             this._deviceDiscovery.DiscoveryEnded();
                                             break;
@@ -606,18 +606,18 @@ namespace BLE.HI
                                 }
                             case 8:
                                 {
-                                    this.HandleErrorCode(numArray1);
+                                    this.HandleErrorCode(decrypted);
                                     break;
                                 }
                         }
                     }
                 }
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
                 // Any failure here, decryption included, forces a full reconnect; the task is not
                 // awaited.
-                HandleBasedPlatform.logger.Error(exception1, "Error in the notification handler, {0}", new object[] { exception1.StackTrace });
+                HandleBasedPlatform.logger.Error(exception, "Error in the notification handler, {0}", new object[] { exception.StackTrace });
                 this.Reconnect();
             }
         }
@@ -642,8 +642,8 @@ namespace BLE.HI
         /// </summary>
         internal async void Discover()
         {
-            byte[] numArray = new byte[] { 6 };
-            await this._gnCommand.Write(base.encoder.Encrypt(numArray), false);
+            byte[] command = new byte[] { 6 };
+            await this._gnCommand.Write(base.encoder.Encrypt(command), false);
         }
 
         private void NotifyListeners(int handle, byte[] value)
@@ -704,7 +704,7 @@ namespace BLE.HI
 
         public override async Task<byte[]> GetData(Guid uuid)
         {
-            int num;
+            int overhead;
             GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(uuid);
             int handle = gATTCharacteristic.Handle;
             if (!this.IsHandleControlled(gATTCharacteristic))
@@ -728,22 +728,22 @@ namespace BLE.HI
             }
             // Per-message overhead in bytes: 4 plain, 8 with MIC. A value larger than MTU minus
             // overhead is read as a blob.
-            num = (!this._gnMessageIntegrityCheck.MicEnabled ? 4 : 8);
+            overhead = (!this._gnMessageIntegrityCheck.MicEnabled ? 4 : 8);
             // Reset before the write so a reply that arrives before WaitForResponse still counts.
             outstandingWait.Handle.Reset();
             await this._gnCommand.Write(new DataToWrite(() => {
                 // Example: MTU 23 and no MIC allow up to 19 bytes in one read; a 20-byte value
                 // switches to the blob reads at offset 0.
-                if ((long)gATTCharacteristic.Size <= (long)(ulong)base.device.MTU - (long)num)
+                if ((long)gATTCharacteristic.Size <= (long)(ulong)base.device.MTU - (long)overhead)
                 {
-                    byte[] numArray1 = new byte[] { 4, (byte)(handle & 255) };
-                    return base.encoder.Encrypt(numArray1);
+                    byte[] readCommand = new byte[] { 4, (byte)(handle & 255) };
+                    return base.encoder.Encrypt(readCommand);
                 }
                 // Only one blob read can run at a time; a second one would overwrite these fields.
                 this._onGoingBlobRequest = gATTCharacteristic;
                 this._blobResponse = null;
-                byte[] numArray = new byte[] { 5, (byte)(handle & 255), 0, 0 };
-                return base.encoder.Encrypt(numArray);
+                byte[] blobCommand = new byte[] { 5, (byte)(handle & 255), 0, 0 };
+                return base.encoder.Encrypt(blobCommand);
             }), false);
             await this.WaitForResponse((byte)handle);
             return outstandingWait.Result;
@@ -766,11 +766,11 @@ namespace BLE.HI
                 throw new NoTrustedBondException(base.device);
             }
             return this._gnCommand.Write(new DataToWrite(() => {
-                byte[] numArray1 = new byte[2 + (int)data.Length];
-                (new byte[] { 3, (byte)(handle & 255) }).CopyTo(numArray1, 0);
-                data.CopyTo(numArray1, 2);
+                byte[] command = new byte[2 + (int)data.Length];
+                (new byte[] { 3, (byte)(handle & 255) }).CopyTo(command, 0);
+                data.CopyTo(command, 2);
                 HandleBasedPlatform.logger.Trace("{0} Write {1}:{2} Value {3}", base.device.UUID, gATTCharacteristic.Name, gATTCharacteristic.Handle, new LogArgumentDeferred(() => BitConverter.ToString(data)));
-                return base.encoder.Encrypt(numArray1);
+                return base.encoder.Encrypt(command);
             }), gATTCharacteristic.SafeWrite);
         }
 
@@ -780,9 +780,9 @@ namespace BLE.HI
         internal async Task WriteDataToCommandInterface(byte[] data)
         {
             await this._gnCommand.Write(new DataToWrite(() => {
-                byte[] numArray = new byte[data.Length];
-                Array.Copy(data, numArray, data.Length);
-                return base.encoder.Encrypt(numArray);
+                byte[] copy = new byte[data.Length];
+                Array.Copy(data, copy, data.Length);
+                return base.encoder.Encrypt(copy);
             }), false);
         }
 
@@ -839,15 +839,15 @@ namespace BLE.HI
 
         private async Task<IBLECharacteristics> FindCharacteristics(IBLEService service, Guid uuid)
         {
-            List<IBLECharacteristics> variable = await service.DiscoverCharacteristics(new List<Guid>()
+            List<IBLECharacteristics> characteristics = await service.DiscoverCharacteristics(new List<Guid>()
             {
                 uuid
             });
-            if (variable.Count <= 0)
+            if (characteristics.Count <= 0)
             {
                 return null;
             }
-            return variable[0];
+            return characteristics[0];
         }
 
         /// <summary>
@@ -869,15 +869,15 @@ namespace BLE.HI
                 this._fitProtocolConfig = null;
                 // Every listed service is searched; a later service overwrites fields from an
                 // earlier one, even with null.
-                foreach (IBLEService variable in await base.device.DiscoverServices(this._services))
+                foreach (IBLEService service in await base.device.DiscoverServices(this._services))
                 {
-                    this._gnNotification = await this.FindCharacteristics(variable, (this._dfuMode ? GNConstants.DFUNotify : GNConstants.GNNotify));
-                    this._gnVersion = await this.FindCharacteristics(variable, (this._dfuMode ? GNConstants.DFUVersion : GNConstants.GNVersion));
-                    this._gnTrustedAppChallenge = await this.FindCharacteristics(variable, (this._dfuMode ? GNConstants.DFUTrustedAppChallenge : GNConstants.GNTrustedAppChallenge));
-                    this._gnSecurityCap = await this.FindCharacteristics(variable, (this._dfuMode ? GNConstants.DFUSecurityCap : GNConstants.GNSecurityCap));
-                    this._gnPublicKey = await this.FindCharacteristics(variable, (this._dfuMode ? GNConstants.DFUPublicKey : GNConstants.GNPublicKey));
-                    this._gnPasscodeRetryAttemptsLeft = await this.FindCharacteristics(variable, (this._dfuMode ? GNConstants.DFUPasscodeAttemptsLeft : GNConstants.GNPasscodeAttemptsLeft));
-                    this._gnCommand = await this.FindCharacteristics(variable, (this._dfuMode ? GNConstants.DFUCommand : GNConstants.GNCommand));
+                    this._gnNotification = await this.FindCharacteristics(service, (this._dfuMode ? GNConstants.DFUNotify : GNConstants.GNNotify));
+                    this._gnVersion = await this.FindCharacteristics(service, (this._dfuMode ? GNConstants.DFUVersion : GNConstants.GNVersion));
+                    this._gnTrustedAppChallenge = await this.FindCharacteristics(service, (this._dfuMode ? GNConstants.DFUTrustedAppChallenge : GNConstants.GNTrustedAppChallenge));
+                    this._gnSecurityCap = await this.FindCharacteristics(service, (this._dfuMode ? GNConstants.DFUSecurityCap : GNConstants.GNSecurityCap));
+                    this._gnPublicKey = await this.FindCharacteristics(service, (this._dfuMode ? GNConstants.DFUPublicKey : GNConstants.GNPublicKey));
+                    this._gnPasscodeRetryAttemptsLeft = await this.FindCharacteristics(service, (this._dfuMode ? GNConstants.DFUPasscodeAttemptsLeft : GNConstants.GNPasscodeAttemptsLeft));
+                    this._gnCommand = await this.FindCharacteristics(service, (this._dfuMode ? GNConstants.DFUCommand : GNConstants.GNCommand));
                     if (this._gnNotification != null)
                     {
                         // In DFU mode replies come on the challenge characteristic until
@@ -1019,13 +1019,13 @@ namespace BLE.HI
             HIPlatformBatteryLevel hIPlatformBatteryLevel;
             if (this._gnBatteryLevel == null)
             {
-                List<IBLEService> variable = await base.device.DiscoverServices(new List<Guid>()
+                List<IBLEService> services = await base.device.DiscoverServices(new List<Guid>()
                 {
                     GNConstants.LeaService
                 });
-                foreach (IBLEService variable1 in variable)
+                foreach (IBLEService service in services)
                 {
-                    this._gnBatteryLevel = await this.FindCharacteristics(variable1, GNConstants.GNBatteryLevel);
+                    this._gnBatteryLevel = await this.FindCharacteristics(service, GNConstants.GNBatteryLevel);
                 }
             }
             if (this._gnBatteryLevel == null)
@@ -1076,7 +1076,7 @@ namespace BLE.HI
             // WaitOne returns false on timeout, but that is not checked. A timeout leaves Success
             // false and leads to AuthNotAcceptedException.
             await Task.Run(() => trustedBondOutstandingWait.Handle.WaitOne(60000));
-            int num = (!this._dfuMode ? 1 : 0);
+            int statusIndex = (!this._dfuMode ? 1 : 0);
             if (trustedBondOutstandingWait.Disconnected)
             {
                 HandleBasedPlatform.logger.Trace("{0} RespondWithAuth disconnected", base.device.UUID);
@@ -1087,17 +1087,17 @@ namespace BLE.HI
                 HandleBasedPlatform.logger.Trace("{0} RespondWithAuth AuthException", base.device.UUID);
                 throw new AuthNotAcceptedException(base.device);
             }
-            HandleBasedPlatform.logger.Trace("{0} RespondWithAuth ThrowAuthExceptionOnCode code: {1}", base.device.UUID, gnNotification.Data[num]);
+            HandleBasedPlatform.logger.Trace("{0} RespondWithAuth ThrowAuthExceptionOnCode code: {1}", base.device.UUID, gnNotification.Data[statusIndex]);
             // Throws for a non-success status; HIWaitsForRebootException from here drives the boot
             // flow.
-            AuthException.ThrowAuthExceptionOnCode(base.device, gnNotification.Data[num]);
-            byte[] numArray = new byte[(int)gnNotification.Data.Length - (num + 1)];
-            Array.Copy(gnNotification.Data, num + 1, numArray, 0, (int)gnNotification.Data.Length - (num + 1));
-            byte[] numArray1 = base.encoder.Decrypt(numArray);
+            AuthException.ThrowAuthExceptionOnCode(base.device, gnNotification.Data[statusIndex]);
+            byte[] encrypted = new byte[(int)gnNotification.Data.Length - (statusIndex + 1)];
+            Array.Copy(gnNotification.Data, statusIndex + 1, encrypted, 0, (int)gnNotification.Data.Length - (statusIndex + 1));
+            byte[] decrypted = base.encoder.Decrypt(encrypted);
             // The first decrypted byte is skipped in the check. Callers such as
             // FinalizeTrustedBondUsingBootAsync read it as the shared app index.
-            string str = Encoding.UTF8.GetString(numArray1, 1, (int)numArray1.Length - 1);
-            if (!HandleBasedPlatform.EncryptionResponse.Equals(str))
+            string response = Encoding.UTF8.GetString(decrypted, 1, (int)decrypted.Length - 1);
+            if (!HandleBasedPlatform.EncryptionResponse.Equals(response))
             {
                 throw new DecryptErrorException(base.device);
             }
@@ -1108,7 +1108,7 @@ namespace BLE.HI
                 this._gnTrustedAppChallenge.OnCharacteristicChanged -= new CharacteristicChanged(this.Notification);
                 this._gnNotification.OnCharacteristicChanged += new CharacteristicChanged(this.Notification);
             }
-            return numArray1;
+            return decrypted;
         }
 
         /// <summary>
@@ -1116,9 +1116,9 @@ namespace BLE.HI
         /// </summary>
         private byte[] GetBluetoothAddress(byte[] challenge)
         {
-            byte[] numArray = new byte[6];
-            Array.Copy(challenge, challenge.Length - (int)numArray.Length, numArray, 0, (int)numArray.Length);
-            return numArray;
+            byte[] address = new byte[6];
+            Array.Copy(challenge, challenge.Length - (int)address.Length, address, 0, (int)address.Length);
+            return address;
         }
 
         /// <summary>
@@ -1127,9 +1127,9 @@ namespace BLE.HI
         /// </summary>
         private byte[] GetHIID(byte[] challenge)
         {
-            byte[] numArray = new byte[20];
-            Array.Copy(challenge, 0, numArray, 0, 20);
-            return numArray;
+            byte[] hiid = new byte[20];
+            Array.Copy(challenge, 0, hiid, 0, 20);
+            return hiid;
         }
 
         private void UpdatePropertiesFromChallenge(byte[] challenge)
@@ -1251,7 +1251,7 @@ namespace BLE.HI
                 p6TrustKeyHandler.UpdateChallenge(this._gnTrustedAppChallenge.Data, base.encoder);
                 p6TrustKeyHandler.SetHIPublicKey(this._gnPublicKey.Data);
                 p6TrustKeyHandler.GenerateKeys(base.encoder);
-                TrustedBondInformation trustedBondInformation1 = new TrustedBondInformation();
+                TrustedBondInformation bondInformation = new TrustedBondInformation();
                 try
                 {
                     // Type byte 1, or 9 with MIC, asks for a boot bond.
@@ -1261,23 +1261,23 @@ namespace BLE.HI
                 {
                     base.TrustedBondStarted = DateTime.Now;
                     base.State = HIPlatformConnectionState.WaitingForBoot;
-                    trustedBondInformation1.SharedAppSecret = p6TrustKeyHandler.SharedAppKey;
+                    bondInformation.SharedAppSecret = p6TrustKeyHandler.SharedAppKey;
                 }
                 // The bond continues only on disconnect; a timeout throws
                 // TrustedBondTimeoutException, and so does cancellation.
                 await this.WaitForHiDisconnectAsync(cancellationToken);
-                WaitForBootRetryPolicy waitForBootRetryPolicy = new WaitForBootRetryPolicy(cancellationToken, trustedBondInformation1.SharedAppSecret);
+                WaitForBootRetryPolicy waitForBootRetryPolicy = new WaitForBootRetryPolicy(cancellationToken, bondInformation.SharedAppSecret);
                 WaitForBootRetryPolicy waitForBootRetryPolicy1 = waitForBootRetryPolicy;
                 Func<CancellationToken, Task> func = new Func<CancellationToken, Task>(this.WaitForHiDisconnectAsync);
                 byte num = await waitForBootRetryPolicy1.Run(func, (secret, token) => this.FinalizeTrustedBondUsingBootAsync(secret));
-                trustedBondInformation1.SharedAppIndex = num;
+                bondInformation.SharedAppIndex = num;
                 // Cleared before reinit so a reconnect's Disconnect call can replace the encoder
                 // again.
                 this._inTrustedBondCreation = false;
                 await base.ReInitializeAfterReconnect();
                 base.State = HIPlatformConnectionState.TrustedConnected;
                 this.UpdateMicProperty();
-                TrustedBondInformation trustedBondInformation2 = trustedBondInformation1;
+                TrustedBondInformation trustedBondInformation2 = bondInformation;
                 TrustedBondInformation trustedBondInformation3 = trustedBondInformation2;
                 this._bondInformation = trustedBondInformation2;
                 trustedBondInformation = trustedBondInformation3;
@@ -1383,11 +1383,11 @@ namespace BLE.HI
                 p6TrustKeyHandler.GenerateKeys(base.encoder);
                 base.State = HIPlatformConnectionState.WaitingForPasscode;
                 // Type 3, or 11 with MIC. The decrypted reply feeds the stored bond information.
-                byte[] numArray = await this.RespondWithAuth(p6TrustKeyHandler.GenerateAuth(base.encoder, (this._gnMessageIntegrityCheck.MicEnabled ? (byte)11 : (byte)3), 0));
+                byte[] reply = await this.RespondWithAuth(p6TrustKeyHandler.GenerateAuth(base.encoder, (this._gnMessageIntegrityCheck.MicEnabled ? (byte)11 : (byte)3), 0));
                 base.State = HIPlatformConnectionState.TrustedConnected;
                 await base.ReInitializeAfterReconnect();
-                TrustedBondInformation trustedBondInformation1 = new TrustedBondInformation(numArray, p6TrustKeyHandler);
-                TrustedBondInformation trustedBondInformation2 = trustedBondInformation1;
+                TrustedBondInformation bondInformation = new TrustedBondInformation(reply, p6TrustKeyHandler);
+                TrustedBondInformation trustedBondInformation2 = bondInformation;
                 TrustedBondInformation trustedBondInformation3 = trustedBondInformation2;
                 this._bondInformation = trustedBondInformation2;
                 trustedBondInformation = trustedBondInformation3;
@@ -1478,8 +1478,8 @@ namespace BLE.HI
                             }
                             else
                             {
-                                object[] name2 = new object[] { gATTCharacteristic.Name, gATTCharacteristic.UUID };
-                                HandleBasedPlatform.logger.Warn("Could not create property for {0}, {1}", name2);
+                                object[] args = new object[] { gATTCharacteristic.Name, gATTCharacteristic.UUID };
+                                HandleBasedPlatform.logger.Warn("Could not create property for {0}, {1}", args);
                             }
                         }
                     }
@@ -1513,13 +1513,13 @@ namespace BLE.HI
             HandleBasedPlatform.logger.Trace("Platform disconnected", new object[0]);
             this._fullCharacteristicsDiscovered = false;
             this._waitHandle.Interrupt();
-            Dictionary<int, OutstandingWait> variable = this._waitQueue;
+            Dictionary<int, OutstandingWait> oldWaitQueue = this._waitQueue;
             this._waitQueue = new Dictionary<int, OutstandingWait>();
             if (this._gnNotification != null)
             {
                 this._gnNotification.OnCharacteristicChanged -= new CharacteristicChanged(this.Notification);
             }
-            foreach (OutstandingWait value in variable.Values)
+            foreach (OutstandingWait value in oldWaitQueue.Values)
             {
                 value.Result = null;
                 value.Success = false;
@@ -1587,24 +1587,24 @@ namespace BLE.HI
             if (hiProperties != null && (int)hiProperties.Length != 0)
             {
                 int length = (int)hiProperties.Length;
-                int num = 0;
+                int done = 0;
                 List<IHIProperty> hIProperties = new List<IHIProperty>();
-                List<byte> nums = new List<byte>();
-                int num1 = 0;
-                int num2 = (!this._gnMessageIntegrityCheck.MicEnabled ? 3 : 7);
-                nums.Add(4);
+                List<byte> handles = new List<byte>();
+                int batchSize = 0;
+                int overhead = (!this._gnMessageIntegrityCheck.MicEnabled ? 3 : 7);
+                handles.Add(4);
                 IHIProperty[] hIPropertyArray = hiProperties;
                 for (int i = 0; i < (int)hIPropertyArray.Length; i++)
                 {
-                    IHIProperty variable = hIPropertyArray[i];
-                    if (variable != null)
+                    IHIProperty property = hIPropertyArray[i];
+                    if (property != null)
                     {
-                        GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(variable.UUID);
+                        GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(property.UUID);
                         HandleBasedPlatform.logger.Trace("{0} {1}", gATTCharacteristic.Name, gATTCharacteristic.Size);
                         int handle = gATTCharacteristic.Handle;
                         if (!this.IsHandleControlled(gATTCharacteristic))
                         {
-                            hIProperties.Add(variable);
+                            hIProperties.Add(property);
                         }
                         else
                         {
@@ -1612,15 +1612,15 @@ namespace BLE.HI
                             {
                                 throw new NoTrustedBondException(base.device);
                             }
-                            if ((long)gATTCharacteristic.Size > (long)(ulong)base.device.MTU - (long)num2)
+                            if ((long)gATTCharacteristic.Size > (long)(ulong)base.device.MTU - (long)overhead)
                             {
                                 HandleBasedPlatform.logger.Trace("Long read", new object[0]);
-                                await variable.Read();
-                                int num3 = num;
-                                num = num3 + 1;
+                                await property.Read();
+                                int previousDone = done;
+                                done = previousDone + 1;
                                 if (progress != null)
                                 {
-                                    progress(this, num, length);
+                                    progress(this, done, length);
                                 }
                             }
                             else
@@ -1628,37 +1628,37 @@ namespace BLE.HI
                                 // Flushes before adding a value that would overflow. Example: MTU
                                 // 23 without MIC gives 20 bytes, so sizes 8, 8 and 8 send two
                                 // batches.
-                                if ((long)gATTCharacteristic.Size + (long)num1 > (long)(ulong)base.device.MTU - (long)num2)
+                                if ((long)gATTCharacteristic.Size + (long)batchSize > (long)(ulong)base.device.MTU - (long)overhead)
                                 {
-                                    num = num + (nums.Count - 1);
-                                    await this.WriteReadHandles(nums);
+                                    done = done + (handles.Count - 1);
+                                    await this.WriteReadHandles(handles);
                                     if (progress != null)
                                     {
-                                        progress(this, num, length);
+                                        progress(this, done, length);
                                     }
-                                    num1 = 0;
+                                    batchSize = 0;
                                 }
-                                num1 += gATTCharacteristic.Size;
-                                nums.Add((byte)handle);
+                                batchSize += gATTCharacteristic.Size;
+                                handles.Add((byte)handle);
                             }
                         }
                     }
                 }
                 // The final flush runs even with an empty batch, where WriteReadHandles only
                 // resets the list.
-                num = num + (nums.Count - 1);
-                await this.WriteReadHandles(nums);
+                done = done + (handles.Count - 1);
+                await this.WriteReadHandles(handles);
                 if (progress != null)
                 {
-                    progress(this, num, length);
+                    progress(this, done, length);
                 }
                 if (hIProperties.Count != 0)
                 {
                     await base.Read((IHIProperty[])hIProperties.ToArray(), (IHIPlatform p, int c, int t) => {
-                        num = num + c;
+                        done = done + c;
                         if (progress != null)
                         {
-                            progress(this, num, length);
+                            progress(this, done, length);
                         }
                     });
                 }
