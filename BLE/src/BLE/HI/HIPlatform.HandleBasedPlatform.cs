@@ -181,7 +181,7 @@ namespace BLE.HI
             {
                 this._blobResponse = new MemoryStream();
             }
-            this._blobResponse.Write(data, 0, (int)data.Length);
+            this._blobResponse.Write(data, 0, data.Length);
             // An empty chunk ends the read early, so a value shorter than Size still completes the
             // waiter.
             if (this._blobResponse.Length >= (long)this._onGoingBlobRequest.Size || data.Length == 0)
@@ -308,11 +308,11 @@ namespace BLE.HI
             int index = 0;
             NotificationPair notificationPair = null;
             // A single trailing byte cannot form a header and is ignored.
-            while (index < (int)data.Length - 1)
+            while (index < data.Length - 1)
             {
                 int handle = data[index++];
                 int length = data[index++];
-                if (length > (int)data.Length - index)
+                if (length > data.Length - index)
                 {
                     HandleBasedPlatform.logger.Error("Skipping notification on {0} size {1} isn't in array {2}", handle, length, new LogArgumentDeferred(() => BitConverter.ToString(data)));
                     return;
@@ -521,19 +521,19 @@ namespace BLE.HI
                     // Outside DFU mode the first byte is the plaintext notification type and only
                     // the rest is encrypted. In DFU mode the whole payload is ciphertext.
                     int payloadOffset = (!this._dfuMode ? 1 : 0);
-                    byte[] encrypted = new byte[(int)data.Length - payloadOffset];
-                    Array.Copy(data, payloadOffset, encrypted, 0, (int)encrypted.Length);
+                    byte[] encrypted = new byte[data.Length - payloadOffset];
+                    Array.Copy(data, payloadOffset, encrypted, 0, encrypted.Length);
                     byte[] decrypted = base.encoder.Decrypt(encrypted);
                     if (this._platformNotify != null)
                     {
                         // PlatformNotify gets the type byte put back in front of the decrypted
                         // payload, except in DFU mode.
-                        byte[] notifyData = new byte[(int)decrypted.Length + payloadOffset];
+                        byte[] notifyData = new byte[decrypted.Length + payloadOffset];
                         if (!this._dfuMode)
                         {
                             notifyData[0] = type;
                         }
-                        Array.Copy(decrypted, 0, notifyData, payloadOffset, (int)decrypted.Length);
+                        Array.Copy(decrypted, 0, notifyData, payloadOffset, decrypted.Length);
                         try
                         {
                             this._platformNotify.Data = notifyData;
@@ -719,12 +719,8 @@ namespace BLE.HI
             }
             if (!this._waitQueue.TryGetValue(handle, out OutstandingWait outstandingWait))
             {
-                Dictionary<int, OutstandingWait> nums = this._waitQueue;
-                int num1 = handle;
-                OutstandingWait outstandingWait1 = new OutstandingWait();
-                OutstandingWait outstandingWait2 = outstandingWait1;
-                outstandingWait = outstandingWait1;
-                nums.Add(num1, outstandingWait2);
+                outstandingWait = new OutstandingWait();
+                this._waitQueue.Add(handle, outstandingWait);
             }
             // Per-message overhead in bytes: 4 plain, 8 with MIC. A value larger than MTU minus
             // overhead is read as a blob.
@@ -766,7 +762,7 @@ namespace BLE.HI
                 throw new NoTrustedBondException(base.device);
             }
             return this._gnCommand.Write(new DataToWrite(() => {
-                byte[] command = new byte[2 + (int)data.Length];
+                byte[] command = new byte[2 + data.Length];
                 (new byte[] { 3, (byte)(handle & 255) }).CopyTo(command, 0);
                 data.CopyTo(command, 2);
                 HandleBasedPlatform.logger.Trace("{0} Write {1}:{2} Value {3}", base.device.UUID, gATTCharacteristic.Name, gATTCharacteristic.Handle, new LogArgumentDeferred(() => BitConverter.ToString(data)));
@@ -1091,12 +1087,12 @@ namespace BLE.HI
             // Throws for a non-success status; HIWaitsForRebootException from here drives the boot
             // flow.
             AuthException.ThrowAuthExceptionOnCode(base.device, gnNotification.Data[statusIndex]);
-            byte[] encrypted = new byte[(int)gnNotification.Data.Length - (statusIndex + 1)];
-            Array.Copy(gnNotification.Data, statusIndex + 1, encrypted, 0, (int)gnNotification.Data.Length - (statusIndex + 1));
+            byte[] encrypted = new byte[gnNotification.Data.Length - (statusIndex + 1)];
+            Array.Copy(gnNotification.Data, statusIndex + 1, encrypted, 0, gnNotification.Data.Length - (statusIndex + 1));
             byte[] decrypted = base.encoder.Decrypt(encrypted);
             // The first decrypted byte is skipped in the check. Callers such as
             // FinalizeTrustedBondUsingBootAsync read it as the shared app index.
-            string response = Encoding.UTF8.GetString(decrypted, 1, (int)decrypted.Length - 1);
+            string response = Encoding.UTF8.GetString(decrypted, 1, decrypted.Length - 1);
             if (!HandleBasedPlatform.EncryptionResponse.Equals(response))
             {
                 throw new DecryptErrorException(base.device);
@@ -1117,7 +1113,7 @@ namespace BLE.HI
         private byte[] GetBluetoothAddress(byte[] challenge)
         {
             byte[] address = new byte[6];
-            Array.Copy(challenge, challenge.Length - (int)address.Length, address, 0, (int)address.Length);
+            Array.Copy(challenge, challenge.Length - address.Length, address, 0, address.Length);
             return address;
         }
 
@@ -1178,7 +1174,7 @@ namespace BLE.HI
                 try
                 {
                     await characteristic.Read();
-                    if (characteristic.Data != null && (int)characteristic.Data.Length >= minSize)
+                    if (characteristic.Data != null && characteristic.Data.Length >= minSize)
                     {
                         break;
                     }
@@ -1267,20 +1263,16 @@ namespace BLE.HI
                 // TrustedBondTimeoutException, and so does cancellation.
                 await this.WaitForHiDisconnectAsync(cancellationToken);
                 WaitForBootRetryPolicy waitForBootRetryPolicy = new WaitForBootRetryPolicy(cancellationToken, bondInformation.SharedAppSecret);
-                WaitForBootRetryPolicy waitForBootRetryPolicy1 = waitForBootRetryPolicy;
                 Func<CancellationToken, Task> func = new Func<CancellationToken, Task>(this.WaitForHiDisconnectAsync);
-                byte num = await waitForBootRetryPolicy1.Run(func, (secret, token) => this.FinalizeTrustedBondUsingBootAsync(secret));
-                bondInformation.SharedAppIndex = num;
+                bondInformation.SharedAppIndex = await waitForBootRetryPolicy.Run(func, (secret, token) => this.FinalizeTrustedBondUsingBootAsync(secret));
                 // Cleared before reinit so a reconnect's Disconnect call can replace the encoder
                 // again.
                 this._inTrustedBondCreation = false;
                 await base.ReInitializeAfterReconnect();
                 base.State = HIPlatformConnectionState.TrustedConnected;
                 this.UpdateMicProperty();
-                TrustedBondInformation trustedBondInformation2 = bondInformation;
-                TrustedBondInformation trustedBondInformation3 = trustedBondInformation2;
-                this._bondInformation = trustedBondInformation2;
-                trustedBondInformation = trustedBondInformation3;
+                this._bondInformation = bondInformation;
+                trustedBondInformation = bondInformation;
             }
             finally
             {
@@ -1387,10 +1379,8 @@ namespace BLE.HI
                 base.State = HIPlatformConnectionState.TrustedConnected;
                 await base.ReInitializeAfterReconnect();
                 TrustedBondInformation bondInformation = new TrustedBondInformation(reply, p6TrustKeyHandler);
-                TrustedBondInformation trustedBondInformation2 = bondInformation;
-                TrustedBondInformation trustedBondInformation3 = trustedBondInformation2;
-                this._bondInformation = trustedBondInformation2;
-                trustedBondInformation = trustedBondInformation3;
+                this._bondInformation = bondInformation;
+                trustedBondInformation = bondInformation;
             }
             finally
             {
@@ -1441,10 +1431,9 @@ namespace BLE.HI
             }
             if (typeof(PlatformNotify).FullName.Equals(name))
             {
-                PlatformNotify nums = new PlatformNotify();
-                PlatformNotify nums1 = nums;
-                this._platformNotify = nums;
-                property = nums1;
+                PlatformNotify platformNotify = new PlatformNotify();
+                this._platformNotify = platformNotify;
+                property = platformNotify;
             }
             if (property != null)
             {
@@ -1478,8 +1467,7 @@ namespace BLE.HI
                             }
                             else
                             {
-                                object[] args = new object[] { gATTCharacteristic.Name, gATTCharacteristic.UUID };
-                                HandleBasedPlatform.logger.Warn("Could not create property for {0}, {1}", args);
+                                HandleBasedPlatform.logger.Warn("Could not create property for {0}, {1}", gATTCharacteristic.Name, gATTCharacteristic.UUID);
                             }
                         }
                     }
@@ -1584,9 +1572,9 @@ namespace BLE.HI
         /// </summary>
         public override async Task Read(IHIProperty[] hiProperties, HIProgressReading progress = null)
         {
-            if (hiProperties != null && (int)hiProperties.Length != 0)
+            if (hiProperties != null && hiProperties.Length != 0)
             {
-                int length = (int)hiProperties.Length;
+                int length = hiProperties.Length;
                 int done = 0;
                 List<IHIProperty> hIProperties = new List<IHIProperty>();
                 List<byte> handles = new List<byte>();
@@ -1594,7 +1582,7 @@ namespace BLE.HI
                 int overhead = (!this._gnMessageIntegrityCheck.MicEnabled ? 3 : 7);
                 handles.Add(4);
                 IHIProperty[] hIPropertyArray = hiProperties;
-                for (int i = 0; i < (int)hIPropertyArray.Length; i++)
+                for (int i = 0; i < hIPropertyArray.Length; i++)
                 {
                     IHIProperty property = hIPropertyArray[i];
                     if (property != null)
@@ -1616,8 +1604,7 @@ namespace BLE.HI
                             {
                                 HandleBasedPlatform.logger.Trace("Long read", new object[0]);
                                 await property.Read();
-                                int previousDone = done;
-                                done = previousDone + 1;
+                                done++;
                                 if (progress != null)
                                 {
                                     progress(this, done, length);
@@ -1654,7 +1641,7 @@ namespace BLE.HI
                 }
                 if (hIProperties.Count != 0)
                 {
-                    await base.Read((IHIProperty[])hIProperties.ToArray(), (IHIPlatform p, int c, int t) => {
+                    await base.Read(hIProperties.ToArray(), (IHIPlatform p, int c, int t) => {
                         done = done + c;
                         if (progress != null)
                         {
