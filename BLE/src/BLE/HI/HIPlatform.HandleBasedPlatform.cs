@@ -32,8 +32,7 @@ namespace BLE.HI
         private const string EncryptionResponse = "HI says hi";
 
         /// <summary>
-        /// First byte of every plaintext command written to _gnCommand; the literal values used in
-        /// the methods below match these constants.
+        /// First byte of every plaintext command written to _gnCommand.
         /// </summary>
         private const byte GnCommandSetNotify = (byte)1;
 
@@ -212,7 +211,7 @@ namespace BLE.HI
             byte[] offsetBytes = BitConverter.GetBytes((short)this._blobResponse.Length);
             // The handle is truncated to its low byte, as in every command, so handles above 255
             // cannot be addressed.
-            byte[] command = new byte[] { (byte)5, (byte)(this._onGoingBlobRequest.Handle & 255), offsetBytes[0], offsetBytes[1] };
+            byte[] command = new byte[] { HandleBasedPlatform.GnCommandReadBlob, (byte)(this._onGoingBlobRequest.Handle & 255), offsetBytes[0], offsetBytes[1] };
             this._gnCommand.Write(base.encoder.Encrypt(command), false);
         }
 
@@ -283,7 +282,7 @@ namespace BLE.HI
                 byte command = data[index++];
                 byte handle = data[index++];
                 byte errorCode = data[index++];
-                if (handle > 0 && (command == 3 || command == 4) && this._waitQueue.TryGetValue((int)handle, out OutstandingWait value))
+                if (handle > 0 && (command == HandleBasedPlatform.GnCommandWriteHandle || command == HandleBasedPlatform.GnCommandReadHandles) && this._waitQueue.TryGetValue((int)handle, out OutstandingWait value))
                 {
                     value.Success = false;
                     value.ErrorCode = errorCode;
@@ -438,7 +437,7 @@ namespace BLE.HI
                     // vector and encoder current at send time.
                     await this._gnCommand?.Write(new DataToWrite(() => {
                         byte[] command = new byte[17];
-                        command[0] = 1;
+                        command[0] = HandleBasedPlatform.GnCommandSetNotify;
                         HandleBasedPlatform.logger.Debug("...\n{0}\n", this._notificationVector);
                         this._notificationVector.CopyTo(command, 1);
                         return base.encoder.Encrypt(command);
@@ -514,7 +513,7 @@ namespace BLE.HI
                     byte type = data[0];
                     // A MIC error code comes in before decryption; with MIC on, it throws and
                     // leads to a reconnect below.
-                    if (type == 9 && this._gnMessageIntegrityCheck.MicEnabled)
+                    if (type == HandleBasedPlatform.GnNotifyMicErrorCode && this._gnMessageIntegrityCheck.MicEnabled)
                     {
                         throw new MicValidationException("HI returned MIC validation failed");
                     }
@@ -547,7 +546,7 @@ namespace BLE.HI
                     {
                         switch (type)
                         {
-                            case 1:
+                            case HandleBasedPlatform.GnNotifyResponseAccepted:
                                 {
                                     // An "accepted" reply outside a bond attempt means the device
                                     // reset the session, so trust is reported lost.
@@ -563,33 +562,33 @@ namespace BLE.HI
                                     }
                                     break;
                                 }
-                            case 2:
+                            case HandleBasedPlatform.GnNotifyNotificationBitfield:
                                 {
                                     this.HandleNotificationVector(decrypted);
                                     break;
                                 }
-                            case 3:
+                            case HandleBasedPlatform.GnNotifyHandleReadout:
                                 {
                                     this.HandleReadOut(decrypted);
                                     break;
                                 }
-                            case 4:
+                            case HandleBasedPlatform.GnNotifyHandleNotification:
                                 {
                                     this.HandleNotification(decrypted, false);
                                     break;
                                 }
-                            case 5:
+                            case HandleBasedPlatform.GnNotifyHandleBlobReadout:
                                 {
                                     this.HandleBlobReadOut(decrypted);
                                     break;
                                 }
-                            case 6:
-                            case 7:
+                            case HandleBasedPlatform.GnNotifyDiscoverResponse:
+                            case HandleBasedPlatform.GnNotifyDiscoverLastResponse:
                                 {
                                     if (this._deviceDiscovery != null)
                                     {
                                         this.HandleDiscovery(decrypted);
-                                        if (type == 7)
+                                        if (type == HandleBasedPlatform.GnNotifyDiscoverLastResponse)
                                         {
                                             this._deviceDiscovery.DiscoveryEnded();
                                             break;
@@ -604,7 +603,7 @@ namespace BLE.HI
                                         break;
                                     }
                                 }
-                            case 8:
+                            case HandleBasedPlatform.GnNotifyErrorCode:
                                 {
                                     this.HandleErrorCode(decrypted);
                                     break;
@@ -642,7 +641,7 @@ namespace BLE.HI
         /// </summary>
         internal async void Discover()
         {
-            byte[] command = new byte[] { 6 };
+            byte[] command = new byte[] { HandleBasedPlatform.GnCommandDiscover };
             await this._gnCommand.Write(base.encoder.Encrypt(command), false);
         }
 
@@ -732,13 +731,13 @@ namespace BLE.HI
                 // switches to the blob reads at offset 0.
                 if ((long)gATTCharacteristic.Size <= (long)(ulong)base.device.MTU - (long)overhead)
                 {
-                    byte[] readCommand = new byte[] { 4, (byte)(handle & 255) };
+                    byte[] readCommand = new byte[] { HandleBasedPlatform.GnCommandReadHandles, (byte)(handle & 255) };
                     return base.encoder.Encrypt(readCommand);
                 }
                 // Only one blob read can run at a time; a second one would overwrite these fields.
                 this._onGoingBlobRequest = gATTCharacteristic;
                 this._blobResponse = null;
-                byte[] blobCommand = new byte[] { 5, (byte)(handle & 255), 0, 0 };
+                byte[] blobCommand = new byte[] { HandleBasedPlatform.GnCommandReadBlob, (byte)(handle & 255), 0, 0 };
                 return base.encoder.Encrypt(blobCommand);
             }), false);
             await this.WaitForResponse((byte)handle);
@@ -763,7 +762,7 @@ namespace BLE.HI
             }
             return this._gnCommand.Write(new DataToWrite(() => {
                 byte[] command = new byte[2 + data.Length];
-                (new byte[] { 3, (byte)(handle & 255) }).CopyTo(command, 0);
+                (new byte[] { HandleBasedPlatform.GnCommandWriteHandle, (byte)(handle & 255) }).CopyTo(command, 0);
                 data.CopyTo(command, 2);
                 HandleBasedPlatform.logger.Trace("{0} Write {1}:{2} Value {3}", base.device.UUID, gATTCharacteristic.Name, gATTCharacteristic.Handle, new LogArgumentDeferred(() => BitConverter.ToString(data)));
                 return base.encoder.Encrypt(command);
@@ -947,17 +946,17 @@ namespace BLE.HI
             this._appKeyIndex = BitConverter.ToUInt16(this._gnSecurityCap.Data, 2);
             switch (this._gnSecurityCap.Data[4] & 3)
             {
-                case 1:
+                case HandleBasedPlatform.SecurityCapabilityAppDirect:
                     {
                         base.TrustedBondMethod = HIPlatformTrustedBondMethod.Boot;
                         break;
                     }
-                case 2:
+                case HandleBasedPlatform.SecurityCapabilityPasscode:
                     {
                         base.TrustedBondMethod = HIPlatformTrustedBondMethod.Passcode;
                         break;
                     }
-                case 3:
+                case HandleBasedPlatform.SecurityCapabilityDFU:
                     {
                         base.TrustedBondMethod = HIPlatformTrustedBondMethod.DFU;
                         break;
@@ -1580,7 +1579,7 @@ namespace BLE.HI
                 List<byte> handles = new List<byte>();
                 int batchSize = 0;
                 int overhead = (!this._gnMessageIntegrityCheck.MicEnabled ? 3 : 7);
-                handles.Add(4);
+                handles.Add(HandleBasedPlatform.GnCommandReadHandles);
                 IHIProperty[] hIPropertyArray = hiProperties;
                 for (int i = 0; i < hIPropertyArray.Length; i++)
                 {
@@ -1687,7 +1686,7 @@ namespace BLE.HI
                 HandleBasedPlatform.logger.Trace("<------ {0} WriteReadHandles Values Done", this.Device.UUID);
             }
             handles.Clear();
-            handles.Add(4);
+            handles.Add(HandleBasedPlatform.GnCommandReadHandles);
         }
 
         /// <summary>
