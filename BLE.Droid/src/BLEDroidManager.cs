@@ -114,7 +114,7 @@ namespace BLE.Droid
 
 		    // On API 21 and 22 the four-argument connectGatt with a transport exists but is not
 		    // public, so it and the TRANSPORT_LE value are looked up through reflection.
-		    if ((int)Build.VERSION.SdkInt < 23) {
+		    if (Build.VERSION.SdkInt < BuildVersionCodes.M) {
 		        Java.Lang.Reflect.Method methodOld = device.device.Class.GetDeclaredMethod("connectGatt", Java.Lang.Class.FromType(typeof(Context)), Java.Lang.Boolean.Type, Java.Lang.Class.FromType(typeof(BluetoothGattCallback)), Java.Lang.Integer.Type);
 		        int val = device.device.Class.GetDeclaredField("TRANSPORT_LE").GetInt(null);
 		        return (BluetoothGatt)methodOld.Invoke(device.device, _context, autoConnect, this, val);
