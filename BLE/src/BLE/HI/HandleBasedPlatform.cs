@@ -1250,7 +1250,7 @@ namespace BLE.HI
                 try
                 {
                     // Type byte 1, or 9 with MIC, asks for a boot bond.
-                    await this.RespondWithAuth(p6TrustKeyHandler.GenerateAuth(base.encoder, (this._gnMessageIntegrityCheck.MicEnabled ? (byte)9 : (byte)1), 0));
+                    await this.RespondWithAuth(p6TrustKeyHandler.GenerateAuth(base.encoder, (this._gnMessageIntegrityCheck.MicEnabled ? (byte)HIPlatformConnectType.AppDirectFirstMic : (byte)HIPlatformConnectType.AppDirectFirst), 0));
                 }
                 catch (HIWaitsForRebootException)
                 {
@@ -1333,7 +1333,7 @@ namespace BLE.HI
                 p6TrustKeyHandler.GenerateKeys(base.encoder);
                 base.State = HIPlatformConnectionState.WaitingForDFUBond;
                 // Type byte 5 requests a DFU bond; no MIC variant is used.
-                await this.RespondWithAuth(p6TrustKeyHandler.GenerateAuth(base.encoder, 5, 0));
+                await this.RespondWithAuth(p6TrustKeyHandler.GenerateAuth(base.encoder, (byte)HIPlatformConnectType.AppDFU, 0));
                 base.State = HIPlatformConnectionState.TrustedConnected;
                 // Reinitializing after setting TrustedConnected lets trust-requiring
                 // characteristics use the command channel.
@@ -1374,7 +1374,7 @@ namespace BLE.HI
                 p6TrustKeyHandler.GenerateKeys(base.encoder);
                 base.State = HIPlatformConnectionState.WaitingForPasscode;
                 // Type 3, or 11 with MIC. The decrypted reply feeds the stored bond information.
-                byte[] reply = await this.RespondWithAuth(p6TrustKeyHandler.GenerateAuth(base.encoder, (this._gnMessageIntegrityCheck.MicEnabled ? (byte)11 : (byte)3), 0));
+                byte[] reply = await this.RespondWithAuth(p6TrustKeyHandler.GenerateAuth(base.encoder, (this._gnMessageIntegrityCheck.MicEnabled ? (byte)HIPlatformConnectType.AppPassCodeMic : (byte)HIPlatformConnectType.AppPassCode), 0));
                 base.State = HIPlatformConnectionState.TrustedConnected;
                 await base.ReInitializeAfterReconnect();
                 TrustedBondInformation bondInformation = new TrustedBondInformation(reply, p6TrustKeyHandler);
@@ -1740,11 +1740,11 @@ namespace BLE.HI
             {
                 if (!isSession)
                 {
-                    return 10;
+                    return (byte)HIPlatformConnectType.AppDirectSecondMic;
                 }
-                return 12;
+                return (byte)HIPlatformConnectType.AppSessionMic;
             }
-            return (byte)(isSession ? 4 : 2);
+            return (byte)(isSession ? HIPlatformConnectType.AppSession : HIPlatformConnectType.AppDirectSecond);
         }
     }
 }
