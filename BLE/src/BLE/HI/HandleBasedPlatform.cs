@@ -193,10 +193,10 @@ namespace BLE.HI
                     value.Success = true;
                     value.Result = blob;
                     value.Handle.Set();
-                    GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(this._onGoingBlobRequest.Handle);
-                    if (gATTCharacteristic != null)
+                    GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(this._onGoingBlobRequest.Handle);
+                    if (gattCharacteristic != null)
                     {
-                        if (this.properties.TryGetValue(gATTCharacteristic.RefName, out IHIProperty property))
+                        if (this.properties.TryGetValue(gattCharacteristic.RefName, out IHIProperty property))
                         {
                             ((PlatformProperty)property).Data = blob;
                         }
@@ -355,8 +355,8 @@ namespace BLE.HI
             }
             foreach (NotificationPair pair in notificationPairs)
             {
-                GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(pair.Handle);
-                if (gATTCharacteristic != null && this.properties.TryGetValue(gATTCharacteristic.RefName, out IHIProperty value))
+                GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(pair.Handle);
+                if (gattCharacteristic != null && this.properties.TryGetValue(gattCharacteristic.RefName, out IHIProperty value))
                 {
                     ((PlatformProperty)value).Data = pair.Value;
                 }
@@ -647,10 +647,10 @@ namespace BLE.HI
 
         private void NotifyListeners(int handle, byte[] value)
         {
-            GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(handle);
-            if (gATTCharacteristic != null)
+            GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(handle);
+            if (gattCharacteristic != null)
             {
-                Guid uuid = new Guid(gATTCharacteristic.UUID);
+                Guid uuid = new Guid(gattCharacteristic.UUID);
                 if (this.listeners.ContainsKey(uuid))
                 {
                     foreach (DataChanged listener in this.listeners[uuid].ToArray())
@@ -658,7 +658,7 @@ namespace BLE.HI
                         listener(uuid, value);
                     }
                 }
-                HandleBasedPlatform.logger.Trace("{0} Notification {1}:{2} Value {3}", base.device.UUID, gATTCharacteristic.Name, handle, new LogArgumentDeferred(() => BitConverter.ToString(value)));
+                HandleBasedPlatform.logger.Trace("{0} Notification {1}:{2} Value {3}", base.device.UUID, gattCharacteristic.Name, handle, new LogArgumentDeferred(() => BitConverter.ToString(value)));
             }
         }
 
@@ -704,15 +704,15 @@ namespace BLE.HI
         public override async Task<byte[]> GetData(Guid uuid)
         {
             int overhead;
-            GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(uuid);
-            int handle = gATTCharacteristic.Handle;
-            if (!this.IsHandleControlled(gATTCharacteristic))
+            GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(uuid);
+            int handle = gattCharacteristic.Handle;
+            if (!this.IsHandleControlled(gattCharacteristic))
             {
                 return await base.GetData(uuid);
             }
             // Never true here: a trust-requiring characteristic is not handle-controlled until
             // trusted, so it fell back to the base read above.
-            if (gATTCharacteristic.TrustedBondRequired && base.State != HIPlatformConnectionState.TrustedConnected)
+            if (gattCharacteristic.TrustedBondRequired && base.State != HIPlatformConnectionState.TrustedConnected)
             {
                 throw new NoTrustedBondException(base.device);
             }
@@ -729,13 +729,13 @@ namespace BLE.HI
             await this._gnCommand.Write(new DataToWrite(() => {
                 // Example: MTU 23 and no MIC allow up to 19 bytes in one read; a 20-byte value
                 // switches to the blob reads at offset 0.
-                if ((long)gATTCharacteristic.Size <= (long)(ulong)base.device.MTU - (long)overhead)
+                if ((long)gattCharacteristic.Size <= (long)(ulong)base.device.MTU - (long)overhead)
                 {
                     byte[] readCommand = new byte[] { HandleBasedPlatform.GnCommandReadHandles, (byte)(handle & 255) };
                     return base.encoder.Encrypt(readCommand);
                 }
                 // Only one blob read can run at a time; a second one would overwrite these fields.
-                this._onGoingBlobRequest = gATTCharacteristic;
+                this._onGoingBlobRequest = gattCharacteristic;
                 this._blobResponse = null;
                 byte[] blobCommand = new byte[] { HandleBasedPlatform.GnCommandReadBlob, (byte)(handle & 255), 0, 0 };
                 return base.encoder.Encrypt(blobCommand);
@@ -750,13 +750,13 @@ namespace BLE.HI
         /// </summary>
         public override Task SetData(Guid uuid, byte[] data)
         {
-            GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(uuid);
-            int handle = gATTCharacteristic.Handle;
-            if (!this.IsHandleControlled(gATTCharacteristic))
+            GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(uuid);
+            int handle = gattCharacteristic.Handle;
+            if (!this.IsHandleControlled(gattCharacteristic))
             {
                 return base.SetData(uuid, data);
             }
-            if (gATTCharacteristic.TrustedBondRequired && base.State != HIPlatformConnectionState.TrustedConnected)
+            if (gattCharacteristic.TrustedBondRequired && base.State != HIPlatformConnectionState.TrustedConnected)
             {
                 throw new NoTrustedBondException(base.device);
             }
@@ -764,9 +764,9 @@ namespace BLE.HI
                 byte[] command = new byte[2 + data.Length];
                 (new byte[] { HandleBasedPlatform.GnCommandWriteHandle, (byte)(handle & 255) }).CopyTo(command, 0);
                 data.CopyTo(command, 2);
-                HandleBasedPlatform.logger.Trace("{0} Write {1}:{2} Value {3}", base.device.UUID, gATTCharacteristic.Name, gATTCharacteristic.Handle, new LogArgumentDeferred(() => BitConverter.ToString(data)));
+                HandleBasedPlatform.logger.Trace("{0} Write {1}:{2} Value {3}", base.device.UUID, gattCharacteristic.Name, gattCharacteristic.Handle, new LogArgumentDeferred(() => BitConverter.ToString(data)));
                 return base.encoder.Encrypt(command);
-            }), gATTCharacteristic.SafeWrite);
+            }), gattCharacteristic.SafeWrite);
         }
 
         /// <summary>
@@ -805,9 +805,9 @@ namespace BLE.HI
 
         private async Task SetNotificationFlag(Guid uuid, bool flagValue)
         {
-            GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(uuid);
-            int handle = gATTCharacteristic.Handle;
-            if (!this.IsHandleControlled(gATTCharacteristic))
+            GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(uuid);
+            int handle = gattCharacteristic.Handle;
+            if (!this.IsHandleControlled(gattCharacteristic))
             {
                 if (flagValue)
                 {
@@ -818,7 +818,7 @@ namespace BLE.HI
                     base.RemoveDeviceListener(uuid);
                 }
             }
-            else if (gATTCharacteristic.Notifying)
+            else if (gattCharacteristic.Notifying)
             {
                 // The bit index is handle - 1. A handle above 128 throws from the 16-byte vector.
                 this._notificationVector[handle - 1] = flagValue;
@@ -1000,18 +1000,18 @@ namespace BLE.HI
         public override async Task<uint> GetPasscodeAttemptsLeft()
         {
             // Devices without the retry counter report 5 attempts left.
-            uint data = 5;
+            uint attemptsLeft = 5;
             if (this._gnPasscodeRetryAttemptsLeft != null)
             {
                 await this._gnPasscodeRetryAttemptsLeft.Read();
-                data = this._gnPasscodeRetryAttemptsLeft.Data[0];
+                attemptsLeft = this._gnPasscodeRetryAttemptsLeft.Data[0];
             }
-            return data;
+            return attemptsLeft;
         }
 
         public override async Task<HIPlatformBatteryLevel> GetBatteryLevel()
         {
-            HIPlatformBatteryLevel hIPlatformBatteryLevel;
+            HIPlatformBatteryLevel batteryLevel;
             if (this._gnBatteryLevel == null)
             {
                 List<IBLEService> services = await base.device.DiscoverServices(new List<Guid>()
@@ -1025,7 +1025,7 @@ namespace BLE.HI
             }
             if (this._gnBatteryLevel == null)
             {
-                hIPlatformBatteryLevel = HIPlatformBatteryLevel.Normal;
+                batteryLevel = HIPlatformBatteryLevel.Normal;
             }
             else
             {
@@ -1036,22 +1036,22 @@ namespace BLE.HI
                 {
                     case 1:
                         {
-                            hIPlatformBatteryLevel = HIPlatformBatteryLevel.Critical;
+                            batteryLevel = HIPlatformBatteryLevel.Critical;
                             break;
                         }
                     case 5:
                         {
-                            hIPlatformBatteryLevel = HIPlatformBatteryLevel.Low;
+                            batteryLevel = HIPlatformBatteryLevel.Low;
                             break;
                         }
                     default:
                         {
-                            hIPlatformBatteryLevel = HIPlatformBatteryLevel.Normal;
+                            batteryLevel = HIPlatformBatteryLevel.Normal;
                             break;
                         }
                 }
             }
-            return hIPlatformBatteryLevel;
+            return batteryLevel;
         }
 
         /// <summary>
@@ -1061,33 +1061,33 @@ namespace BLE.HI
         /// </summary>
         private async Task<byte[]> RespondWithAuth(byte[] auth)
         {
-            IBLECharacteristics gnNotification = this._dfuMode ? this._gnTrustedAppChallenge : this._gnNotification;
-            TrustedBondOutstandingWait trustedBondOutstandingWait = this._trustedBondNotificationHandle;
-            trustedBondOutstandingWait.InProcess = true;
+            IBLECharacteristics replyCharacteristic = this._dfuMode ? this._gnTrustedAppChallenge : this._gnNotification;
+            TrustedBondOutstandingWait bondWait = this._trustedBondNotificationHandle;
+            bondWait.InProcess = true;
             // Reset before writing so a fast reply cannot be lost.
-            trustedBondOutstandingWait.Handle.Reset();
-            trustedBondOutstandingWait.Success = false;
+            bondWait.Handle.Reset();
+            bondWait.Success = false;
             await this._gnTrustedAppChallenge.Write(auth, false);
             // WaitOne returns false on timeout, but that is not checked. A timeout leaves Success
             // false and leads to AuthNotAcceptedException.
-            await Task.Run(() => trustedBondOutstandingWait.Handle.WaitOne(60000));
+            await Task.Run(() => bondWait.Handle.WaitOne(60000));
             int statusIndex = (!this._dfuMode ? 1 : 0);
-            if (trustedBondOutstandingWait.Disconnected)
+            if (bondWait.Disconnected)
             {
                 HandleBasedPlatform.logger.Trace("{0} RespondWithAuth disconnected", base.device.UUID);
                 throw new BLEDeviceDisconnectedException(base.device);
             }
-            if (!trustedBondOutstandingWait.Success || gnNotification.Data.Length < 2)
+            if (!bondWait.Success || replyCharacteristic.Data.Length < 2)
             {
                 HandleBasedPlatform.logger.Trace("{0} RespondWithAuth AuthException", base.device.UUID);
                 throw new AuthNotAcceptedException(base.device);
             }
-            HandleBasedPlatform.logger.Trace("{0} RespondWithAuth ThrowAuthExceptionOnCode code: {1}", base.device.UUID, gnNotification.Data[statusIndex]);
+            HandleBasedPlatform.logger.Trace("{0} RespondWithAuth ThrowAuthExceptionOnCode code: {1}", base.device.UUID, replyCharacteristic.Data[statusIndex]);
             // Throws for a non-success status; HIWaitsForRebootException from here drives the boot
             // flow.
-            AuthException.ThrowAuthExceptionOnCode(base.device, gnNotification.Data[statusIndex]);
-            byte[] encrypted = new byte[gnNotification.Data.Length - (statusIndex + 1)];
-            Array.Copy(gnNotification.Data, statusIndex + 1, encrypted, 0, gnNotification.Data.Length - (statusIndex + 1));
+            AuthException.ThrowAuthExceptionOnCode(base.device, replyCharacteristic.Data[statusIndex]);
+            byte[] encrypted = new byte[replyCharacteristic.Data.Length - (statusIndex + 1)];
+            Array.Copy(replyCharacteristic.Data, statusIndex + 1, encrypted, 0, replyCharacteristic.Data.Length - (statusIndex + 1));
             byte[] decrypted = base.encoder.Decrypt(encrypted);
             // The first decrypted byte is skipped in the check. Callers such as
             // FinalizeTrustedBondUsingBootAsync read it as the shared app index.
@@ -1129,31 +1129,31 @@ namespace BLE.HI
 
         private void UpdatePropertiesFromChallenge(byte[] challenge)
         {
-            IHIProperty value;
-            if (!this.properties.TryGetValue(typeof(DeviceBTAddress).FullName, out value))
+            IHIProperty bluetoothAddress;
+            if (!this.properties.TryGetValue(typeof(DeviceBTAddress).FullName, out bluetoothAddress))
             {
                 DeviceBTAddress deviceBTAddress = new DeviceBTAddress();
                 deviceBTAddress.Initialize(this, "Bluetooth Address", new Guid());
-                value = deviceBTAddress;
+                bluetoothAddress = deviceBTAddress;
                 this.properties.Add(typeof(DeviceBTAddress).FullName, deviceBTAddress);
             }
-            if (!this.properties.TryGetValue(typeof(DeviceHIID).FullName, out IHIProperty hIProperty))
+            if (!this.properties.TryGetValue(typeof(DeviceHIID).FullName, out IHIProperty hiid))
             {
                 DeviceHIID deviceHIID = new DeviceHIID();
                 deviceHIID.Initialize(this, "HIID", new Guid());
-                hIProperty = deviceHIID;
+                hiid = deviceHIID;
                 this.properties.Add(typeof(DeviceHIID).FullName, deviceHIID);
             }
             // _deviceDiscovery is set only when the property is created here. Until then discovery
             // notifications are dropped.
-            if (!this.properties.TryGetValue(typeof(DiscoverProperties).FullName, out IHIProperty value1))
+            if (!this.properties.TryGetValue(typeof(DiscoverProperties).FullName, out IHIProperty discovery))
             {
                 this._deviceDiscovery = new DiscoverProperties();
                 this._deviceDiscovery.Initialize(this, "DeviceDiscovery", new Guid());
                 this.properties.Add(typeof(DiscoverProperties).FullName, this._deviceDiscovery);
             }
-            ((DeviceBTAddress)value).Data = this.GetBluetoothAddress(challenge);
-            ((DeviceHIID)hIProperty).Data = this.GetHIID(challenge);
+            ((DeviceBTAddress)bluetoothAddress).Data = this.GetBluetoothAddress(challenge);
+            ((DeviceHIID)hiid).Data = this.GetHIID(challenge);
         }
 
         private void UpdateMicProperty()
@@ -1178,9 +1178,9 @@ namespace BLE.HI
                         break;
                     }
                 }
-                catch (BLEDeviceDisconnectedException bLEDeviceDisconnectedException)
+                catch (BLEDeviceDisconnectedException exception)
                 {
-                    throw bLEDeviceDisconnectedException;
+                    throw exception;
                 }
                 catch (BLEDeviceException)
                 {
@@ -1456,17 +1456,17 @@ namespace BLE.HI
                         }
                         else if (Type.GetType(characteristic.RefName) != null && !this.properties.TryGetValue(characteristic.RefName, out property))
                         {
-                            GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(new Guid(characteristic.UUID));
-                            property = this.CreateProperty(gATTCharacteristic);
+                            GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(new Guid(characteristic.UUID));
+                            property = this.CreateProperty(gattCharacteristic);
                             if (property != null)
                             {
-                                await property.Initialize(this, gATTCharacteristic.Name, new Guid(characteristic.UUID));
+                                await property.Initialize(this, gattCharacteristic.Name, new Guid(characteristic.UUID));
                                 this.properties.Add(characteristic.RefName, property);
                                 return;
                             }
                             else
                             {
-                                HandleBasedPlatform.logger.Warn("Could not create property for {0}, {1}", gATTCharacteristic.Name, gATTCharacteristic.UUID);
+                                HandleBasedPlatform.logger.Warn("Could not create property for {0}, {1}", gattCharacteristic.Name, gattCharacteristic.UUID);
                             }
                         }
                     }
@@ -1544,9 +1544,9 @@ namespace BLE.HI
 
         public override async Task<HIContent> ReadoutAllSettings()
         {
-            HIContent hIContent = await base.ReadoutAllSettings();
-            hIContent.boundInformation = this._bondInformation;
-            return hIContent;
+            HIContent content = await base.ReadoutAllSettings();
+            content.boundInformation = this._bondInformation;
+            return content;
         }
 
         internal override HIPlatformConnectionState InitialConnectedState
@@ -1575,31 +1575,30 @@ namespace BLE.HI
             {
                 int length = hiProperties.Length;
                 int done = 0;
-                List<IHIProperty> hIProperties = new List<IHIProperty>();
+                List<IHIProperty> baseProperties = new List<IHIProperty>();
                 List<byte> handles = new List<byte>();
                 int batchSize = 0;
                 int overhead = (!this._gnMessageIntegrityCheck.MicEnabled ? 3 : 7);
                 handles.Add(HandleBasedPlatform.GnCommandReadHandles);
-                IHIProperty[] hIPropertyArray = hiProperties;
-                for (int i = 0; i < hIPropertyArray.Length; i++)
+                for (int i = 0; i < hiProperties.Length; i++)
                 {
-                    IHIProperty property = hIPropertyArray[i];
+                    IHIProperty property = hiProperties[i];
                     if (property != null)
                     {
-                        GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(property.UUID);
-                        HandleBasedPlatform.logger.Trace("{0} {1}", gATTCharacteristic.Name, gATTCharacteristic.Size);
-                        int handle = gATTCharacteristic.Handle;
-                        if (!this.IsHandleControlled(gATTCharacteristic))
+                        GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(property.UUID);
+                        HandleBasedPlatform.logger.Trace("{0} {1}", gattCharacteristic.Name, gattCharacteristic.Size);
+                        int handle = gattCharacteristic.Handle;
+                        if (!this.IsHandleControlled(gattCharacteristic))
                         {
-                            hIProperties.Add(property);
+                            baseProperties.Add(property);
                         }
                         else
                         {
-                            if (gATTCharacteristic.TrustedBondRequired && base.State != HIPlatformConnectionState.TrustedConnected)
+                            if (gattCharacteristic.TrustedBondRequired && base.State != HIPlatformConnectionState.TrustedConnected)
                             {
                                 throw new NoTrustedBondException(base.device);
                             }
-                            if ((long)gATTCharacteristic.Size > (long)(ulong)base.device.MTU - (long)overhead)
+                            if ((long)gattCharacteristic.Size > (long)(ulong)base.device.MTU - (long)overhead)
                             {
                                 HandleBasedPlatform.logger.Trace("Long read", new object[0]);
                                 await property.Read();
@@ -1614,7 +1613,7 @@ namespace BLE.HI
                                 // Flushes before adding a value that would overflow. Example: MTU
                                 // 23 without MIC gives 20 bytes, so sizes 8, 8 and 8 send two
                                 // batches.
-                                if ((long)gATTCharacteristic.Size + (long)batchSize > (long)(ulong)base.device.MTU - (long)overhead)
+                                if ((long)gattCharacteristic.Size + (long)batchSize > (long)(ulong)base.device.MTU - (long)overhead)
                                 {
                                     done = done + (handles.Count - 1);
                                     await this.WriteReadHandles(handles);
@@ -1624,7 +1623,7 @@ namespace BLE.HI
                                     }
                                     batchSize = 0;
                                 }
-                                batchSize += gATTCharacteristic.Size;
+                                batchSize += gattCharacteristic.Size;
                                 handles.Add((byte)handle);
                             }
                         }
@@ -1638,9 +1637,9 @@ namespace BLE.HI
                 {
                     progress(this, done, length);
                 }
-                if (hIProperties.Count != 0)
+                if (baseProperties.Count != 0)
                 {
-                    await base.Read(hIProperties.ToArray(), (IHIPlatform p, int c, int t) => {
+                    await base.Read(baseProperties.ToArray(), (IHIPlatform p, int c, int t) => {
                         done = done + c;
                         if (progress != null)
                         {
