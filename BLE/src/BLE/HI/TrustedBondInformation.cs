@@ -41,12 +41,12 @@ namespace BLE.HI
         /// </summary>
         public string Serialize()
         {
-            string str = this.SharedAppIndex.ToString("X2");
+            string hex = this.SharedAppIndex.ToString("X2");
             foreach (byte b in this.SharedAppSecret)
             {
-                str += b.ToString("X2");
+                hex += b.ToString("X2");
             }
-            return str;
+            return hex;
         }
 
         /// <summary>
@@ -57,15 +57,15 @@ namespace BLE.HI
         {
             if (data.Length >= 4 && (data.Length % 2) == 0)
             {
-                string str = data.Substring(0, 2); // Read the Index
-                byte index = Convert.ToByte(str, 16);
+                string hexByte = data.Substring(0, 2); // Read the Index
+                byte index = Convert.ToByte(hexByte, 16);
                 int keyLen = (data.Length - 2) / 2;
                 byte[] key = new byte[keyLen];
                 for (int i = 0; i < keyLen; i++)
                 {
                     int loc = (i + 1) * 2;
-                    str = data.Substring(loc, 2);
-                    key[i] = Convert.ToByte(str, 16);
+                    hexByte = data.Substring(loc, 2);
+                    key[i] = Convert.ToByte(hexByte, 16);
                 }
                 return new TrustedBondInformation(index, key);
             }
