@@ -116,8 +116,8 @@ namespace BLE.Droid
 		    // public, so it and the TRANSPORT_LE value are looked up through reflection.
 		    if (Build.VERSION.SdkInt < BuildVersionCodes.M) {
 		        Java.Lang.Reflect.Method methodOld = device.device.Class.GetDeclaredMethod("connectGatt", Java.Lang.Class.FromType(typeof(Context)), Java.Lang.Boolean.Type, Java.Lang.Class.FromType(typeof(BluetoothGattCallback)), Java.Lang.Integer.Type);
-		        int val = device.device.Class.GetDeclaredField("TRANSPORT_LE").GetInt(null);
-		        return (BluetoothGatt)methodOld.Invoke(device.device, _context, autoConnect, this, val);
+		        int transportLe = device.device.Class.GetDeclaredField("TRANSPORT_LE").GetInt(null);
+		        return (BluetoothGatt)methodOld.Invoke(device.device, _context, autoConnect, this, transportLe);
 		    }
 
 
