@@ -25,7 +25,7 @@ namespace BLE.HI
         public byte GetProgramIndexSelector()
         {
             if (Data != null && Data.Length > 0)
-                return (byte) Data[0];
+                return Data[0];
             return 0;
         }
 
