@@ -324,7 +324,7 @@ namespace BLE.HI
                 // Delivery order: handle 7 first, then handles 8 (later ones ahead of earlier
                 // ones), then the rest in arrival order. If handle 7 repeats, only its last value
                 // is kept.
-                if (handle == 7)
+                if (handle == HandleBasedPlatform.GnNotifyDiscoverLastResponse)
                 {
                     notificationPair = new NotificationPair()
                     {
@@ -332,7 +332,7 @@ namespace BLE.HI
                         Value = payload
                     };
                 }
-                else if (handle != 8)
+                else if (handle != HandleBasedPlatform.GnNotifyErrorCode)
                 {
                     notificationPairs.Add(new NotificationPair()
                     {
