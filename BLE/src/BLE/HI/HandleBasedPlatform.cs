@@ -477,7 +477,7 @@ namespace BLE.HI
         {
             if (this._previousNotificationVector == null)
             {
-                HandleBasedPlatform.logger.Trace("Resume Platform - Nothing to resume", new object[0]);
+                HandleBasedPlatform.logger.Trace("Resume Platform - Nothing to resume");
                 return Task.FromResult<bool>(false);
             }
             this._notificationVector = new BitVector(this._previousNotificationVector);
@@ -539,7 +539,7 @@ namespace BLE.HI
                         }
                         catch (Exception exception)
                         {
-                            HandleBasedPlatform.logger.Error(exception, "Error setting notification data", new object[0]);
+                            HandleBasedPlatform.logger.Error(exception, "Error setting notification data");
                         }
                     }
                     if (!this._dfuMode)
@@ -616,7 +616,7 @@ namespace BLE.HI
             {
                 // Any failure here, decryption included, forces a full reconnect; the task is not
                 // awaited.
-                HandleBasedPlatform.logger.Error(exception, "Error in the notification handler, {0}", new object[] { exception.StackTrace });
+                HandleBasedPlatform.logger.Error(exception, "Error in the notification handler, {0}", exception.StackTrace);
                 this.Reconnect();
             }
         }
@@ -853,7 +853,7 @@ namespace BLE.HI
         {
             if (!this._fullCharacteristicsDiscovered)
             {
-                HandleBasedPlatform.logger.Trace("Doing GN Property Discovery", new object[0]);
+                HandleBasedPlatform.logger.Trace("Doing GN Property Discovery");
                 this._gnNotification = null;
                 this._gnVersion = null;
                 this._gnTrustedAppChallenge = null;
@@ -895,7 +895,7 @@ namespace BLE.HI
                     }
                     else
                     {
-                        HandleBasedPlatform.logger.Trace("Missing Notification Characteristics", new object[0]);
+                        HandleBasedPlatform.logger.Trace("Missing Notification Characteristics");
                     }
                     if (this._gnPublicKey == null)
                     {
@@ -916,12 +916,12 @@ namespace BLE.HI
                     this._fitProtocolConfig = await this.FindCharacteristics(fitService, GNConstants.FitProtocolConfig);
                     if (this._fitProtocolConfig == null)
                     {
-                        HandleBasedPlatform.logger.Trace("We didn't get the FitProtocolConfig", new object[0]);
+                        HandleBasedPlatform.logger.Trace("We didn't get the FitProtocolConfig");
                     }
                 }
                 else
                 {
-                    HandleBasedPlatform.logger.Trace("HI does not expose FitService", new object[0]);
+                    HandleBasedPlatform.logger.Trace("HI does not expose FitService");
                 }
                 if (this._gnMessageIntegrityCheck != null)
                 {
@@ -938,7 +938,7 @@ namespace BLE.HI
         private async Task ReadTrustConnectionParameters()
         {
             await this._gnVersion.Read();
-            HandleBasedPlatform.logger.Trace("Asking for security capabilities", new object[0]);
+            HandleBasedPlatform.logger.Trace("Asking for security capabilities");
             await this._gnSecurityCap.Write(new byte[] { 4, 0, 0, 0, 0 }, false);
             await this._gnSecurityCap.Read();
             HandleBasedPlatform.logger.Trace("Got security capabilities {0}", new LogArgumentDeferred(() => BitConverter.ToString(this._gnSecurityCap.Data)));
@@ -977,7 +977,7 @@ namespace BLE.HI
             else
             {
                 this._gnMessageIntegrityCheck = new GNMessageIntegrityCheck(0);
-                HandleBasedPlatform.logger.Trace("Message Integrity Check not supported by HI firmware", new object[0]);
+                HandleBasedPlatform.logger.Trace("Message Integrity Check not supported by HI firmware");
             }
             // UseMICIfPossible is applied after the integrity object is built, because the setter
             // dereferences it.
@@ -1497,7 +1497,7 @@ namespace BLE.HI
         /// </summary>
         internal override void Disconnected()
         {
-            HandleBasedPlatform.logger.Trace("Platform disconnected", new object[0]);
+            HandleBasedPlatform.logger.Trace("Platform disconnected");
             this._fullCharacteristicsDiscovered = false;
             this._waitHandle.Interrupt();
             Dictionary<int, OutstandingWait> oldWaitQueue = this._waitQueue;
@@ -1600,7 +1600,7 @@ namespace BLE.HI
                             }
                             if ((long)gattCharacteristic.Size > (long)(ulong)base.device.MTU - (long)overhead)
                             {
-                                HandleBasedPlatform.logger.Trace("Long read", new object[0]);
+                                HandleBasedPlatform.logger.Trace("Long read");
                                 await property.Read();
                                 done++;
                                 if (progress != null)
