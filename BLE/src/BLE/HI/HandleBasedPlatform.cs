@@ -1262,8 +1262,7 @@ namespace BLE.HI
                 // TrustedBondTimeoutException, and so does cancellation.
                 await this.WaitForHiDisconnectAsync(cancellationToken);
                 WaitForBootRetryPolicy waitForBootRetryPolicy = new WaitForBootRetryPolicy(cancellationToken, bondInformation.SharedAppSecret);
-                Func<CancellationToken, Task> func = new Func<CancellationToken, Task>(this.WaitForHiDisconnectAsync);
-                bondInformation.SharedAppIndex = await waitForBootRetryPolicy.Run(func, (secret, token) => this.FinalizeTrustedBondUsingBootAsync(secret));
+                bondInformation.SharedAppIndex = await waitForBootRetryPolicy.Run(this.WaitForHiDisconnectAsync, (secret, token) => this.FinalizeTrustedBondUsingBootAsync(secret));
                 // Cleared before reinit so a reconnect's Disconnect call can replace the encoder
                 // again.
                 this._inTrustedBondCreation = false;
