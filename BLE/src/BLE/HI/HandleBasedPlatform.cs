@@ -32,8 +32,7 @@ namespace BLE.HI
         private const string EncryptionResponse = "HI says hi";
 
         /// <summary>
-        /// First byte of every plaintext command written to _gnCommand; the literal values used in
-        /// the methods below match these constants.
+        /// First byte of every plaintext command written to _gnCommand.
         /// </summary>
         private const byte GnCommandSetNotify = (byte)1;
 
@@ -181,39 +180,39 @@ namespace BLE.HI
             {
                 this._blobResponse = new MemoryStream();
             }
-            this._blobResponse.Write(data, 0, (int)data.Length);
+            this._blobResponse.Write(data, 0, data.Length);
             // An empty chunk ends the read early, so a value shorter than Size still completes the
             // waiter.
             if (this._blobResponse.Length >= (long)this._onGoingBlobRequest.Size || data.Length == 0)
             {
-                byte[] array = this._blobResponse.ToArray();
+                byte[] blob = this._blobResponse.ToArray();
                 // Only the waiter is completed here; listeners are notified even when no read is
                 // pending for the handle.
                 if (this._waitQueue.TryGetValue(this._onGoingBlobRequest.Handle, out OutstandingWait value))
                 {
                     value.Success = true;
-                    value.Result = array;
+                    value.Result = blob;
                     value.Handle.Set();
-                    GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(this._onGoingBlobRequest.Handle);
-                    if (gATTCharacteristic != null)
+                    GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(this._onGoingBlobRequest.Handle);
+                    if (gattCharacteristic != null)
                     {
-                        if (this.properties.TryGetValue(gATTCharacteristic.RefName, out IHIProperty value1))
+                        if (this.properties.TryGetValue(gattCharacteristic.RefName, out IHIProperty property))
                         {
-                            ((PlatformProperty)value1).Data = array;
+                            ((PlatformProperty)property).Data = blob;
                         }
-                        HandleBasedPlatform.logger.Trace("{0} ReadOut {1} Value {2}", base.device.UUID, this._onGoingBlobRequest.Handle, new LogArgumentDeferred(() => BitConverter.ToString(array)));
+                        HandleBasedPlatform.logger.Trace("{0} ReadOut {1} Value {2}", base.device.UUID, this._onGoingBlobRequest.Handle, new LogArgumentDeferred(() => BitConverter.ToString(blob)));
                     }
                 }
-                this.NotifyListeners(this._onGoingBlobRequest.Handle, array);
+                this.NotifyListeners(this._onGoingBlobRequest.Handle, blob);
                 return;
             }
             // The offset is sent as two bytes in host byte order and wraps for blobs over 32767
             // bytes. Example: offset 300 on a little-endian host sends 0x2C, 0x01.
-            byte[] bytes = BitConverter.GetBytes((short)this._blobResponse.Length);
+            byte[] offsetBytes = BitConverter.GetBytes((short)this._blobResponse.Length);
             // The handle is truncated to its low byte, as in every command, so handles above 255
             // cannot be addressed.
-            byte[] numArray = new byte[] { (byte)5, (byte)(this._onGoingBlobRequest.Handle & 255), bytes[0], bytes[1] };
-            this._gnCommand.Write(base.encoder.Encrypt(numArray), false);
+            byte[] command = new byte[] { HandleBasedPlatform.GnCommandReadBlob, (byte)(this._onGoingBlobRequest.Handle & 255), offsetBytes[0], offsetBytes[1] };
+            this._gnCommand.Write(base.encoder.Encrypt(command), false);
         }
 
         private void HandleReadOut(byte[] data)
@@ -277,16 +276,16 @@ namespace BLE.HI
         /// </summary>
         private void HandleErrorCode(byte[] data)
         {
-            int num = 0;
-            while (num < data.Length)
+            int index = 0;
+            while (index < data.Length)
             {
-                byte num1 = data[num++];
-                byte num2 = data[num++];
-                byte num3 = data[num++];
-                if (num2 > 0 && (num1 == 3 || num1 == 4) && this._waitQueue.TryGetValue((int)num2, out OutstandingWait value))
+                byte command = data[index++];
+                byte handle = data[index++];
+                byte errorCode = data[index++];
+                if (handle > 0 && (command == HandleBasedPlatform.GnCommandWriteHandle || command == HandleBasedPlatform.GnCommandReadHandles) && this._waitQueue.TryGetValue((int)handle, out OutstandingWait value))
                 {
                     value.Success = false;
-                    value.ErrorCode = num3;
+                    value.ErrorCode = errorCode;
                     value.Handle.Set();
                 }
             }
@@ -305,48 +304,48 @@ namespace BLE.HI
                 return;
             }
             List<NotificationPair> notificationPairs = new List<NotificationPair>();
-            int num = 0;
+            int index = 0;
             NotificationPair notificationPair = null;
             // A single trailing byte cannot form a header and is ignored.
-            while (num < (int)data.Length - 1)
+            while (index < data.Length - 1)
             {
-                int num1 = data[num++];
-                int num2 = data[num++];
-                if (num2 > (int)data.Length - num)
+                int handle = data[index++];
+                int length = data[index++];
+                if (length > data.Length - index)
                 {
-                    HandleBasedPlatform.logger.Error("Skipping notification on {0} size {1} isn't in array {2}", num1, num2, new LogArgumentDeferred(() => BitConverter.ToString(data)));
+                    HandleBasedPlatform.logger.Error("Skipping notification on {0} size {1} isn't in array {2}", handle, length, new LogArgumentDeferred(() => BitConverter.ToString(data)));
                     return;
                 }
-                byte[] numArray = new byte[num2];
-                for (int i = 0; i < numArray.Length; i++)
+                byte[] payload = new byte[length];
+                for (int i = 0; i < payload.Length; i++)
                 {
-                    numArray[i] = data[num++];
+                    payload[i] = data[index++];
                 }
                 // Delivery order: handle 7 first, then handles 8 (later ones ahead of earlier
                 // ones), then the rest in arrival order. If handle 7 repeats, only its last value
                 // is kept.
-                if (num1 == 7)
+                if (handle == HandleBasedPlatform.GnNotifyDiscoverLastResponse)
                 {
                     notificationPair = new NotificationPair()
                     {
-                        Handle = num1,
-                        Value = numArray
+                        Handle = handle,
+                        Value = payload
                     };
                 }
-                else if (num1 != 8)
+                else if (handle != HandleBasedPlatform.GnNotifyErrorCode)
                 {
                     notificationPairs.Add(new NotificationPair()
                     {
-                        Handle = num1,
-                        Value = numArray
+                        Handle = handle,
+                        Value = payload
                     });
                 }
                 else
                 {
                     notificationPairs.Insert(0, new NotificationPair()
                     {
-                        Handle = num1,
-                        Value = numArray
+                        Handle = handle,
+                        Value = payload
                     });
                 }
             }
@@ -354,22 +353,22 @@ namespace BLE.HI
             {
                 notificationPairs.Insert(0, notificationPair);
             }
-            foreach (NotificationPair notificationPair1 in notificationPairs)
+            foreach (NotificationPair pair in notificationPairs)
             {
-                GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(notificationPair1.Handle);
-                if (gATTCharacteristic != null && this.properties.TryGetValue(gATTCharacteristic.RefName, out IHIProperty value))
+                GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(pair.Handle);
+                if (gattCharacteristic != null && this.properties.TryGetValue(gattCharacteristic.RefName, out IHIProperty value))
                 {
-                    ((PlatformProperty)value).Data = notificationPair1.Value;
+                    ((PlatformProperty)value).Data = pair.Value;
                 }
                 // Only read responses complete waiters; unsolicited notifications must not satisfy
                 // a pending GetData.
-                if (fromRead && this._waitQueue.TryGetValue(notificationPair1.Handle, out OutstandingWait outstandingWait))
+                if (fromRead && this._waitQueue.TryGetValue(pair.Handle, out OutstandingWait outstandingWait))
                 {
                     outstandingWait.Success = true;
-                    outstandingWait.Result = notificationPair1.Value;
+                    outstandingWait.Result = pair.Value;
                     outstandingWait.Handle.Set();
                 }
-                this.NotifyListeners(notificationPair1.Handle, notificationPair1.Value);
+                this.NotifyListeners(pair.Handle, pair.Value);
             }
         }
 
@@ -379,32 +378,32 @@ namespace BLE.HI
         /// </summary>
         private void HandleDiscovery(byte[] data)
         {
-            int num = 0;
-            while (num < data.Length)
+            int index = 0;
+            while (index < data.Length)
             {
-                int num1 = data[num++];
-                byte num2 = data[num++];
-                byte num3 = data[num++];
-                byte[] numArray = new byte[16];
-                for (int i = 0; i < numArray.Length; i++)
+                int handle = data[index++];
+                byte size = data[index++];
+                byte propertyBits = data[index++];
+                byte[] uuidBytes = new byte[16];
+                for (int i = 0; i < uuidBytes.Length; i++)
                 {
                     // Reversing gives big-endian UUID bytes. The swaps below turn the first three
                     // fields into the little-endian layout the Guid(byte[]) constructor expects.
-                    numArray[15 - i] = data[num++];
+                    uuidBytes[15 - i] = data[index++];
                 }
-                byte[] numArray1 = new byte[4];
-                byte[] numArray2 = new byte[2];
-                Array.Copy(numArray, 0, numArray1, 0, numArray1.Length);
-                Array.Reverse(numArray1);
-                Array.Copy(numArray1, 0, numArray, 0, numArray1.Length);
-                Array.Copy(numArray, 4, numArray2, 0, numArray2.Length);
-                Array.Reverse(numArray2);
-                Array.Copy(numArray2, 0, numArray, 4, numArray2.Length);
-                Array.Copy(numArray, 6, numArray2, 0, numArray2.Length);
-                Array.Reverse(numArray2);
-                Array.Copy(numArray2, 0, numArray, 6, numArray2.Length);
-                Guid guid = new Guid(numArray);
-                BitVector bitVector = new BitVector(new byte[] { num3 }, 3, new string[] { "Read", "Write", "Notification" });
+                byte[] intField = new byte[4];
+                byte[] shortField = new byte[2];
+                Array.Copy(uuidBytes, 0, intField, 0, intField.Length);
+                Array.Reverse(intField);
+                Array.Copy(intField, 0, uuidBytes, 0, intField.Length);
+                Array.Copy(uuidBytes, 4, shortField, 0, shortField.Length);
+                Array.Reverse(shortField);
+                Array.Copy(shortField, 0, uuidBytes, 4, shortField.Length);
+                Array.Copy(uuidBytes, 6, shortField, 0, shortField.Length);
+                Array.Reverse(shortField);
+                Array.Copy(shortField, 0, uuidBytes, 6, shortField.Length);
+                Guid guid = new Guid(uuidBytes);
+                BitVector bitVector = new BitVector(new byte[] { propertyBits }, 3, new string[] { "Read", "Write", "Notification" });
                 // Every discovered handle is marked readable, whatever bit 0 says.
                 PlatformHandleOperation platformHandleOperation = PlatformHandleOperation.Read;
                 if (bitVector[0])
@@ -419,7 +418,7 @@ namespace BLE.HI
                 {
                     platformHandleOperation |= PlatformHandleOperation.Notify;
                 }
-                this._deviceDiscovery.DiscoveredService(num1, guid, num2, platformHandleOperation);
+                this._deviceDiscovery.DiscoveredService(handle, guid, size, platformHandleOperation);
             }
         }
 
@@ -437,11 +436,11 @@ namespace BLE.HI
                     // The payload is built lazily in DataToWrite, so a queued write sends the
                     // vector and encoder current at send time.
                     await this._gnCommand?.Write(new DataToWrite(() => {
-                        byte[] numArray = new byte[17];
-                        numArray[0] = 1;
+                        byte[] command = new byte[17];
+                        command[0] = HandleBasedPlatform.GnCommandSetNotify;
                         HandleBasedPlatform.logger.Debug("...\n{0}\n", this._notificationVector);
-                        this._notificationVector.CopyTo(numArray, 1);
-                        return base.encoder.Encrypt(numArray);
+                        this._notificationVector.CopyTo(command, 1);
+                        return base.encoder.Encrypt(command);
                     }), false);
                 }
                 catch (BLEDeviceException)
@@ -478,7 +477,7 @@ namespace BLE.HI
         {
             if (this._previousNotificationVector == null)
             {
-                HandleBasedPlatform.logger.Trace("Resume Platform - Nothing to resume", new object[0]);
+                HandleBasedPlatform.logger.Trace("Resume Platform - Nothing to resume");
                 return Task.FromResult<bool>(false);
             }
             this._notificationVector = new BitVector(this._previousNotificationVector);
@@ -511,43 +510,43 @@ namespace BLE.HI
                 else
                 {
                     byte[] data = characteristics.Data;
-                    byte num = data[0];
+                    byte type = data[0];
                     // A MIC error code comes in before decryption; with MIC on, it throws and
                     // leads to a reconnect below.
-                    if (num == 9 && this._gnMessageIntegrityCheck.MicEnabled)
+                    if (type == HandleBasedPlatform.GnNotifyMicErrorCode && this._gnMessageIntegrityCheck.MicEnabled)
                     {
                         throw new MicValidationException("HI returned MIC validation failed");
                     }
                     // Outside DFU mode the first byte is the plaintext notification type and only
                     // the rest is encrypted. In DFU mode the whole payload is ciphertext.
-                    int num1 = (!this._dfuMode ? 1 : 0);
-                    byte[] numArray = new byte[(int)data.Length - num1];
-                    Array.Copy(data, num1, numArray, 0, (int)numArray.Length);
-                    byte[] numArray1 = base.encoder.Decrypt(numArray);
+                    int payloadOffset = (!this._dfuMode ? 1 : 0);
+                    byte[] encrypted = new byte[data.Length - payloadOffset];
+                    Array.Copy(data, payloadOffset, encrypted, 0, encrypted.Length);
+                    byte[] decrypted = base.encoder.Decrypt(encrypted);
                     if (this._platformNotify != null)
                     {
                         // PlatformNotify gets the type byte put back in front of the decrypted
                         // payload, except in DFU mode.
-                        byte[] numArray2 = new byte[(int)numArray1.Length + num1];
+                        byte[] notifyData = new byte[decrypted.Length + payloadOffset];
                         if (!this._dfuMode)
                         {
-                            numArray2[0] = num;
+                            notifyData[0] = type;
                         }
-                        Array.Copy(numArray1, 0, numArray2, num1, (int)numArray1.Length);
+                        Array.Copy(decrypted, 0, notifyData, payloadOffset, decrypted.Length);
                         try
                         {
-                            this._platformNotify.Data = numArray2;
+                            this._platformNotify.Data = notifyData;
                         }
                         catch (Exception exception)
                         {
-                            HandleBasedPlatform.logger.Error(exception, "Error setting notification data", new object[0]);
+                            HandleBasedPlatform.logger.Error(exception, "Error setting notification data");
                         }
                     }
                     if (!this._dfuMode)
                     {
-                        switch (num)
+                        switch (type)
                         {
-                            case 1:
+                            case HandleBasedPlatform.GnNotifyResponseAccepted:
                                 {
                                     // An "accepted" reply outside a bond attempt means the device
                                     // reset the session, so trust is reported lost.
@@ -563,33 +562,33 @@ namespace BLE.HI
                                     }
                                     break;
                                 }
-                            case 2:
+                            case HandleBasedPlatform.GnNotifyNotificationBitfield:
                                 {
-                                    this.HandleNotificationVector(numArray1);
+                                    this.HandleNotificationVector(decrypted);
                                     break;
                                 }
-                            case 3:
+                            case HandleBasedPlatform.GnNotifyHandleReadout:
                                 {
-                                    this.HandleReadOut(numArray1);
+                                    this.HandleReadOut(decrypted);
                                     break;
                                 }
-                            case 4:
+                            case HandleBasedPlatform.GnNotifyHandleNotification:
                                 {
-                                    this.HandleNotification(numArray1, false);
+                                    this.HandleNotification(decrypted, false);
                                     break;
                                 }
-                            case 5:
+                            case HandleBasedPlatform.GnNotifyHandleBlobReadout:
                                 {
-                                    this.HandleBlobReadOut(numArray1);
+                                    this.HandleBlobReadOut(decrypted);
                                     break;
                                 }
-                            case 6:
-                            case 7:
+                            case HandleBasedPlatform.GnNotifyDiscoverResponse:
+                            case HandleBasedPlatform.GnNotifyDiscoverLastResponse:
                                 {
                                     if (this._deviceDiscovery != null)
                                     {
-                                        this.HandleDiscovery(numArray1);
-                                        if (num == 7)
+                                        this.HandleDiscovery(decrypted);
+                                        if (type == HandleBasedPlatform.GnNotifyDiscoverLastResponse)
                                         {
                                             this._deviceDiscovery.DiscoveryEnded();
                                             break;
@@ -604,20 +603,20 @@ namespace BLE.HI
                                         break;
                                     }
                                 }
-                            case 8:
+                            case HandleBasedPlatform.GnNotifyErrorCode:
                                 {
-                                    this.HandleErrorCode(numArray1);
+                                    this.HandleErrorCode(decrypted);
                                     break;
                                 }
                         }
                     }
                 }
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
                 // Any failure here, decryption included, forces a full reconnect; the task is not
                 // awaited.
-                HandleBasedPlatform.logger.Error(exception1, "Error in the notification handler, {0}", new object[] { exception1.StackTrace });
+                HandleBasedPlatform.logger.Error(exception, "Error in the notification handler, {0}", exception.StackTrace);
                 this.Reconnect();
             }
         }
@@ -642,16 +641,16 @@ namespace BLE.HI
         /// </summary>
         internal async void Discover()
         {
-            byte[] numArray = new byte[] { 6 };
-            await this._gnCommand.Write(base.encoder.Encrypt(numArray), false);
+            byte[] command = new byte[] { HandleBasedPlatform.GnCommandDiscover };
+            await this._gnCommand.Write(base.encoder.Encrypt(command), false);
         }
 
         private void NotifyListeners(int handle, byte[] value)
         {
-            GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(handle);
-            if (gATTCharacteristic != null)
+            GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByHandle(handle);
+            if (gattCharacteristic != null)
             {
-                Guid uuid = new Guid(gATTCharacteristic.UUID);
+                Guid uuid = new Guid(gattCharacteristic.UUID);
                 if (this.listeners.ContainsKey(uuid))
                 {
                     foreach (DataChanged listener in this.listeners[uuid].ToArray())
@@ -659,7 +658,7 @@ namespace BLE.HI
                         listener(uuid, value);
                     }
                 }
-                HandleBasedPlatform.logger.Trace("{0} Notification {1}:{2} Value {3}", base.device.UUID, gATTCharacteristic.Name, handle, new LogArgumentDeferred(() => BitConverter.ToString(value)));
+                HandleBasedPlatform.logger.Trace("{0} Notification {1}:{2} Value {3}", base.device.UUID, gattCharacteristic.Name, handle, new LogArgumentDeferred(() => BitConverter.ToString(value)));
             }
         }
 
@@ -704,46 +703,42 @@ namespace BLE.HI
 
         public override async Task<byte[]> GetData(Guid uuid)
         {
-            int num;
-            GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(uuid);
-            int handle = gATTCharacteristic.Handle;
-            if (!this.IsHandleControlled(gATTCharacteristic))
+            int overhead;
+            GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(uuid);
+            int handle = gattCharacteristic.Handle;
+            if (!this.IsHandleControlled(gattCharacteristic))
             {
                 return await base.GetData(uuid);
             }
             // Never true here: a trust-requiring characteristic is not handle-controlled until
             // trusted, so it fell back to the base read above.
-            if (gATTCharacteristic.TrustedBondRequired && base.State != HIPlatformConnectionState.TrustedConnected)
+            if (gattCharacteristic.TrustedBondRequired && base.State != HIPlatformConnectionState.TrustedConnected)
             {
                 throw new NoTrustedBondException(base.device);
             }
             if (!this._waitQueue.TryGetValue(handle, out OutstandingWait outstandingWait))
             {
-                Dictionary<int, OutstandingWait> nums = this._waitQueue;
-                int num1 = handle;
-                OutstandingWait outstandingWait1 = new OutstandingWait();
-                OutstandingWait outstandingWait2 = outstandingWait1;
-                outstandingWait = outstandingWait1;
-                nums.Add(num1, outstandingWait2);
+                outstandingWait = new OutstandingWait();
+                this._waitQueue.Add(handle, outstandingWait);
             }
             // Per-message overhead in bytes: 4 plain, 8 with MIC. A value larger than MTU minus
             // overhead is read as a blob.
-            num = (!this._gnMessageIntegrityCheck.MicEnabled ? 4 : 8);
+            overhead = (!this._gnMessageIntegrityCheck.MicEnabled ? 4 : 8);
             // Reset before the write so a reply that arrives before WaitForResponse still counts.
             outstandingWait.Handle.Reset();
             await this._gnCommand.Write(new DataToWrite(() => {
                 // Example: MTU 23 and no MIC allow up to 19 bytes in one read; a 20-byte value
                 // switches to the blob reads at offset 0.
-                if ((long)gATTCharacteristic.Size <= (long)(ulong)base.device.MTU - (long)num)
+                if ((long)gattCharacteristic.Size <= (long)(ulong)base.device.MTU - (long)overhead)
                 {
-                    byte[] numArray1 = new byte[] { 4, (byte)(handle & 255) };
-                    return base.encoder.Encrypt(numArray1);
+                    byte[] readCommand = new byte[] { HandleBasedPlatform.GnCommandReadHandles, (byte)(handle & 255) };
+                    return base.encoder.Encrypt(readCommand);
                 }
                 // Only one blob read can run at a time; a second one would overwrite these fields.
-                this._onGoingBlobRequest = gATTCharacteristic;
+                this._onGoingBlobRequest = gattCharacteristic;
                 this._blobResponse = null;
-                byte[] numArray = new byte[] { 5, (byte)(handle & 255), 0, 0 };
-                return base.encoder.Encrypt(numArray);
+                byte[] blobCommand = new byte[] { HandleBasedPlatform.GnCommandReadBlob, (byte)(handle & 255), 0, 0 };
+                return base.encoder.Encrypt(blobCommand);
             }), false);
             await this.WaitForResponse((byte)handle);
             return outstandingWait.Result;
@@ -755,23 +750,23 @@ namespace BLE.HI
         /// </summary>
         public override Task SetData(Guid uuid, byte[] data)
         {
-            GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(uuid);
-            int handle = gATTCharacteristic.Handle;
-            if (!this.IsHandleControlled(gATTCharacteristic))
+            GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(uuid);
+            int handle = gattCharacteristic.Handle;
+            if (!this.IsHandleControlled(gattCharacteristic))
             {
                 return base.SetData(uuid, data);
             }
-            if (gATTCharacteristic.TrustedBondRequired && base.State != HIPlatformConnectionState.TrustedConnected)
+            if (gattCharacteristic.TrustedBondRequired && base.State != HIPlatformConnectionState.TrustedConnected)
             {
                 throw new NoTrustedBondException(base.device);
             }
             return this._gnCommand.Write(new DataToWrite(() => {
-                byte[] numArray1 = new byte[2 + (int)data.Length];
-                (new byte[] { 3, (byte)(handle & 255) }).CopyTo(numArray1, 0);
-                data.CopyTo(numArray1, 2);
-                HandleBasedPlatform.logger.Trace("{0} Write {1}:{2} Value {3}", base.device.UUID, gATTCharacteristic.Name, gATTCharacteristic.Handle, new LogArgumentDeferred(() => BitConverter.ToString(data)));
-                return base.encoder.Encrypt(numArray1);
-            }), gATTCharacteristic.SafeWrite);
+                byte[] command = new byte[2 + data.Length];
+                (new byte[] { HandleBasedPlatform.GnCommandWriteHandle, (byte)(handle & 255) }).CopyTo(command, 0);
+                data.CopyTo(command, 2);
+                HandleBasedPlatform.logger.Trace("{0} Write {1}:{2} Value {3}", base.device.UUID, gattCharacteristic.Name, gattCharacteristic.Handle, new LogArgumentDeferred(() => BitConverter.ToString(data)));
+                return base.encoder.Encrypt(command);
+            }), gattCharacteristic.SafeWrite);
         }
 
         /// <summary>
@@ -780,9 +775,9 @@ namespace BLE.HI
         internal async Task WriteDataToCommandInterface(byte[] data)
         {
             await this._gnCommand.Write(new DataToWrite(() => {
-                byte[] numArray = new byte[data.Length];
-                Array.Copy(data, numArray, data.Length);
-                return base.encoder.Encrypt(numArray);
+                byte[] copy = new byte[data.Length];
+                Array.Copy(data, copy, data.Length);
+                return base.encoder.Encrypt(copy);
             }), false);
         }
 
@@ -810,9 +805,9 @@ namespace BLE.HI
 
         private async Task SetNotificationFlag(Guid uuid, bool flagValue)
         {
-            GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(uuid);
-            int handle = gATTCharacteristic.Handle;
-            if (!this.IsHandleControlled(gATTCharacteristic))
+            GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(uuid);
+            int handle = gattCharacteristic.Handle;
+            if (!this.IsHandleControlled(gattCharacteristic))
             {
                 if (flagValue)
                 {
@@ -823,7 +818,7 @@ namespace BLE.HI
                     base.RemoveDeviceListener(uuid);
                 }
             }
-            else if (gATTCharacteristic.Notifying)
+            else if (gattCharacteristic.Notifying)
             {
                 // The bit index is handle - 1. A handle above 128 throws from the 16-byte vector.
                 this._notificationVector[handle - 1] = flagValue;
@@ -839,15 +834,15 @@ namespace BLE.HI
 
         private async Task<IBLECharacteristics> FindCharacteristics(IBLEService service, Guid uuid)
         {
-            List<IBLECharacteristics> variable = await service.DiscoverCharacteristics(new List<Guid>()
+            List<IBLECharacteristics> characteristics = await service.DiscoverCharacteristics(new List<Guid>()
             {
                 uuid
             });
-            if (variable.Count <= 0)
+            if (characteristics.Count <= 0)
             {
                 return null;
             }
-            return variable[0];
+            return characteristics[0];
         }
 
         /// <summary>
@@ -858,7 +853,7 @@ namespace BLE.HI
         {
             if (!this._fullCharacteristicsDiscovered)
             {
-                HandleBasedPlatform.logger.Trace("Doing GN Property Discovery", new object[0]);
+                HandleBasedPlatform.logger.Trace("Doing GN Property Discovery");
                 this._gnNotification = null;
                 this._gnVersion = null;
                 this._gnTrustedAppChallenge = null;
@@ -869,15 +864,15 @@ namespace BLE.HI
                 this._fitProtocolConfig = null;
                 // Every listed service is searched; a later service overwrites fields from an
                 // earlier one, even with null.
-                foreach (IBLEService variable in await base.device.DiscoverServices(this._services))
+                foreach (IBLEService service in await base.device.DiscoverServices(this._services))
                 {
-                    this._gnNotification = await this.FindCharacteristics(variable, (this._dfuMode ? GNConstants.DFUNotify : GNConstants.GNNotify));
-                    this._gnVersion = await this.FindCharacteristics(variable, (this._dfuMode ? GNConstants.DFUVersion : GNConstants.GNVersion));
-                    this._gnTrustedAppChallenge = await this.FindCharacteristics(variable, (this._dfuMode ? GNConstants.DFUTrustedAppChallenge : GNConstants.GNTrustedAppChallenge));
-                    this._gnSecurityCap = await this.FindCharacteristics(variable, (this._dfuMode ? GNConstants.DFUSecurityCap : GNConstants.GNSecurityCap));
-                    this._gnPublicKey = await this.FindCharacteristics(variable, (this._dfuMode ? GNConstants.DFUPublicKey : GNConstants.GNPublicKey));
-                    this._gnPasscodeRetryAttemptsLeft = await this.FindCharacteristics(variable, (this._dfuMode ? GNConstants.DFUPasscodeAttemptsLeft : GNConstants.GNPasscodeAttemptsLeft));
-                    this._gnCommand = await this.FindCharacteristics(variable, (this._dfuMode ? GNConstants.DFUCommand : GNConstants.GNCommand));
+                    this._gnNotification = await this.FindCharacteristics(service, (this._dfuMode ? GNConstants.DFUNotify : GNConstants.GNNotify));
+                    this._gnVersion = await this.FindCharacteristics(service, (this._dfuMode ? GNConstants.DFUVersion : GNConstants.GNVersion));
+                    this._gnTrustedAppChallenge = await this.FindCharacteristics(service, (this._dfuMode ? GNConstants.DFUTrustedAppChallenge : GNConstants.GNTrustedAppChallenge));
+                    this._gnSecurityCap = await this.FindCharacteristics(service, (this._dfuMode ? GNConstants.DFUSecurityCap : GNConstants.GNSecurityCap));
+                    this._gnPublicKey = await this.FindCharacteristics(service, (this._dfuMode ? GNConstants.DFUPublicKey : GNConstants.GNPublicKey));
+                    this._gnPasscodeRetryAttemptsLeft = await this.FindCharacteristics(service, (this._dfuMode ? GNConstants.DFUPasscodeAttemptsLeft : GNConstants.GNPasscodeAttemptsLeft));
+                    this._gnCommand = await this.FindCharacteristics(service, (this._dfuMode ? GNConstants.DFUCommand : GNConstants.GNCommand));
                     if (this._gnNotification != null)
                     {
                         // In DFU mode replies come on the challenge characteristic until
@@ -900,7 +895,7 @@ namespace BLE.HI
                     }
                     else
                     {
-                        HandleBasedPlatform.logger.Trace("Missing Notification Characteristics", new object[0]);
+                        HandleBasedPlatform.logger.Trace("Missing Notification Characteristics");
                     }
                     if (this._gnPublicKey == null)
                     {
@@ -921,12 +916,12 @@ namespace BLE.HI
                     this._fitProtocolConfig = await this.FindCharacteristics(fitService, GNConstants.FitProtocolConfig);
                     if (this._fitProtocolConfig == null)
                     {
-                        HandleBasedPlatform.logger.Trace("We didn't get the FitProtocolConfig", new object[0]);
+                        HandleBasedPlatform.logger.Trace("We didn't get the FitProtocolConfig");
                     }
                 }
                 else
                 {
-                    HandleBasedPlatform.logger.Trace("HI does not expose FitService", new object[0]);
+                    HandleBasedPlatform.logger.Trace("HI does not expose FitService");
                 }
                 if (this._gnMessageIntegrityCheck != null)
                 {
@@ -943,7 +938,7 @@ namespace BLE.HI
         private async Task ReadTrustConnectionParameters()
         {
             await this._gnVersion.Read();
-            HandleBasedPlatform.logger.Trace("Asking for security capabilities", new object[0]);
+            HandleBasedPlatform.logger.Trace("Asking for security capabilities");
             await this._gnSecurityCap.Write(new byte[] { 4, 0, 0, 0, 0 }, false);
             await this._gnSecurityCap.Read();
             HandleBasedPlatform.logger.Trace("Got security capabilities {0}", new LogArgumentDeferred(() => BitConverter.ToString(this._gnSecurityCap.Data)));
@@ -951,17 +946,17 @@ namespace BLE.HI
             this._appKeyIndex = BitConverter.ToUInt16(this._gnSecurityCap.Data, 2);
             switch (this._gnSecurityCap.Data[4] & 3)
             {
-                case 1:
+                case HandleBasedPlatform.SecurityCapabilityAppDirect:
                     {
                         base.TrustedBondMethod = HIPlatformTrustedBondMethod.Boot;
                         break;
                     }
-                case 2:
+                case HandleBasedPlatform.SecurityCapabilityPasscode:
                     {
                         base.TrustedBondMethod = HIPlatformTrustedBondMethod.Passcode;
                         break;
                     }
-                case 3:
+                case HandleBasedPlatform.SecurityCapabilityDFU:
                     {
                         base.TrustedBondMethod = HIPlatformTrustedBondMethod.DFU;
                         break;
@@ -982,7 +977,7 @@ namespace BLE.HI
             else
             {
                 this._gnMessageIntegrityCheck = new GNMessageIntegrityCheck(0);
-                HandleBasedPlatform.logger.Trace("Message Integrity Check not supported by HI firmware", new object[0]);
+                HandleBasedPlatform.logger.Trace("Message Integrity Check not supported by HI firmware");
             }
             // UseMICIfPossible is applied after the integrity object is built, because the setter
             // dereferences it.
@@ -1005,32 +1000,32 @@ namespace BLE.HI
         public override async Task<uint> GetPasscodeAttemptsLeft()
         {
             // Devices without the retry counter report 5 attempts left.
-            uint data = 5;
+            uint attemptsLeft = 5;
             if (this._gnPasscodeRetryAttemptsLeft != null)
             {
                 await this._gnPasscodeRetryAttemptsLeft.Read();
-                data = this._gnPasscodeRetryAttemptsLeft.Data[0];
+                attemptsLeft = this._gnPasscodeRetryAttemptsLeft.Data[0];
             }
-            return data;
+            return attemptsLeft;
         }
 
         public override async Task<HIPlatformBatteryLevel> GetBatteryLevel()
         {
-            HIPlatformBatteryLevel hIPlatformBatteryLevel;
+            HIPlatformBatteryLevel batteryLevel;
             if (this._gnBatteryLevel == null)
             {
-                List<IBLEService> variable = await base.device.DiscoverServices(new List<Guid>()
+                List<IBLEService> services = await base.device.DiscoverServices(new List<Guid>()
                 {
                     GNConstants.LeaService
                 });
-                foreach (IBLEService variable1 in variable)
+                foreach (IBLEService service in services)
                 {
-                    this._gnBatteryLevel = await this.FindCharacteristics(variable1, GNConstants.GNBatteryLevel);
+                    this._gnBatteryLevel = await this.FindCharacteristics(service, GNConstants.GNBatteryLevel);
                 }
             }
             if (this._gnBatteryLevel == null)
             {
-                hIPlatformBatteryLevel = HIPlatformBatteryLevel.Normal;
+                batteryLevel = HIPlatformBatteryLevel.Normal;
             }
             else
             {
@@ -1041,22 +1036,22 @@ namespace BLE.HI
                 {
                     case 1:
                         {
-                            hIPlatformBatteryLevel = HIPlatformBatteryLevel.Critical;
+                            batteryLevel = HIPlatformBatteryLevel.Critical;
                             break;
                         }
                     case 5:
                         {
-                            hIPlatformBatteryLevel = HIPlatformBatteryLevel.Low;
+                            batteryLevel = HIPlatformBatteryLevel.Low;
                             break;
                         }
                     default:
                         {
-                            hIPlatformBatteryLevel = HIPlatformBatteryLevel.Normal;
+                            batteryLevel = HIPlatformBatteryLevel.Normal;
                             break;
                         }
                 }
             }
-            return hIPlatformBatteryLevel;
+            return batteryLevel;
         }
 
         /// <summary>
@@ -1066,38 +1061,38 @@ namespace BLE.HI
         /// </summary>
         private async Task<byte[]> RespondWithAuth(byte[] auth)
         {
-            IBLECharacteristics gnNotification = this._dfuMode ? this._gnTrustedAppChallenge : this._gnNotification;
-            TrustedBondOutstandingWait trustedBondOutstandingWait = this._trustedBondNotificationHandle;
-            trustedBondOutstandingWait.InProcess = true;
+            IBLECharacteristics replyCharacteristic = this._dfuMode ? this._gnTrustedAppChallenge : this._gnNotification;
+            TrustedBondOutstandingWait bondWait = this._trustedBondNotificationHandle;
+            bondWait.InProcess = true;
             // Reset before writing so a fast reply cannot be lost.
-            trustedBondOutstandingWait.Handle.Reset();
-            trustedBondOutstandingWait.Success = false;
+            bondWait.Handle.Reset();
+            bondWait.Success = false;
             await this._gnTrustedAppChallenge.Write(auth, false);
             // WaitOne returns false on timeout, but that is not checked. A timeout leaves Success
             // false and leads to AuthNotAcceptedException.
-            await Task.Run(() => trustedBondOutstandingWait.Handle.WaitOne(60000));
-            int num = (!this._dfuMode ? 1 : 0);
-            if (trustedBondOutstandingWait.Disconnected)
+            await Task.Run(() => bondWait.Handle.WaitOne(60000));
+            int statusIndex = (!this._dfuMode ? 1 : 0);
+            if (bondWait.Disconnected)
             {
                 HandleBasedPlatform.logger.Trace("{0} RespondWithAuth disconnected", base.device.UUID);
                 throw new BLEDeviceDisconnectedException(base.device);
             }
-            if (!trustedBondOutstandingWait.Success || gnNotification.Data.Length < 2)
+            if (!bondWait.Success || replyCharacteristic.Data.Length < 2)
             {
                 HandleBasedPlatform.logger.Trace("{0} RespondWithAuth AuthException", base.device.UUID);
                 throw new AuthNotAcceptedException(base.device);
             }
-            HandleBasedPlatform.logger.Trace("{0} RespondWithAuth ThrowAuthExceptionOnCode code: {1}", base.device.UUID, gnNotification.Data[num]);
+            HandleBasedPlatform.logger.Trace("{0} RespondWithAuth ThrowAuthExceptionOnCode code: {1}", base.device.UUID, replyCharacteristic.Data[statusIndex]);
             // Throws for a non-success status; HIWaitsForRebootException from here drives the boot
             // flow.
-            AuthException.ThrowAuthExceptionOnCode(base.device, gnNotification.Data[num]);
-            byte[] numArray = new byte[(int)gnNotification.Data.Length - (num + 1)];
-            Array.Copy(gnNotification.Data, num + 1, numArray, 0, (int)gnNotification.Data.Length - (num + 1));
-            byte[] numArray1 = base.encoder.Decrypt(numArray);
+            AuthException.ThrowAuthExceptionOnCode(base.device, replyCharacteristic.Data[statusIndex]);
+            byte[] encrypted = new byte[replyCharacteristic.Data.Length - (statusIndex + 1)];
+            Array.Copy(replyCharacteristic.Data, statusIndex + 1, encrypted, 0, replyCharacteristic.Data.Length - (statusIndex + 1));
+            byte[] decrypted = base.encoder.Decrypt(encrypted);
             // The first decrypted byte is skipped in the check. Callers such as
             // FinalizeTrustedBondUsingBootAsync read it as the shared app index.
-            string str = Encoding.UTF8.GetString(numArray1, 1, (int)numArray1.Length - 1);
-            if (!HandleBasedPlatform.EncryptionResponse.Equals(str))
+            string response = Encoding.UTF8.GetString(decrypted, 1, decrypted.Length - 1);
+            if (!HandleBasedPlatform.EncryptionResponse.Equals(response))
             {
                 throw new DecryptErrorException(base.device);
             }
@@ -1108,7 +1103,7 @@ namespace BLE.HI
                 this._gnTrustedAppChallenge.OnCharacteristicChanged -= new CharacteristicChanged(this.Notification);
                 this._gnNotification.OnCharacteristicChanged += new CharacteristicChanged(this.Notification);
             }
-            return numArray1;
+            return decrypted;
         }
 
         /// <summary>
@@ -1116,9 +1111,9 @@ namespace BLE.HI
         /// </summary>
         private byte[] GetBluetoothAddress(byte[] challenge)
         {
-            byte[] numArray = new byte[6];
-            Array.Copy(challenge, challenge.Length - (int)numArray.Length, numArray, 0, (int)numArray.Length);
-            return numArray;
+            byte[] address = new byte[6];
+            Array.Copy(challenge, challenge.Length - address.Length, address, 0, address.Length);
+            return address;
         }
 
         /// <summary>
@@ -1127,38 +1122,38 @@ namespace BLE.HI
         /// </summary>
         private byte[] GetHIID(byte[] challenge)
         {
-            byte[] numArray = new byte[20];
-            Array.Copy(challenge, 0, numArray, 0, 20);
-            return numArray;
+            byte[] hiid = new byte[20];
+            Array.Copy(challenge, 0, hiid, 0, 20);
+            return hiid;
         }
 
         private void UpdatePropertiesFromChallenge(byte[] challenge)
         {
-            IHIProperty value;
-            if (!this.properties.TryGetValue(typeof(DeviceBTAddress).FullName, out value))
+            IHIProperty bluetoothAddress;
+            if (!this.properties.TryGetValue(typeof(DeviceBTAddress).FullName, out bluetoothAddress))
             {
                 DeviceBTAddress deviceBTAddress = new DeviceBTAddress();
                 deviceBTAddress.Initialize(this, "Bluetooth Address", new Guid());
-                value = deviceBTAddress;
+                bluetoothAddress = deviceBTAddress;
                 this.properties.Add(typeof(DeviceBTAddress).FullName, deviceBTAddress);
             }
-            if (!this.properties.TryGetValue(typeof(DeviceHIID).FullName, out IHIProperty hIProperty))
+            if (!this.properties.TryGetValue(typeof(DeviceHIID).FullName, out IHIProperty hiid))
             {
                 DeviceHIID deviceHIID = new DeviceHIID();
                 deviceHIID.Initialize(this, "HIID", new Guid());
-                hIProperty = deviceHIID;
+                hiid = deviceHIID;
                 this.properties.Add(typeof(DeviceHIID).FullName, deviceHIID);
             }
             // _deviceDiscovery is set only when the property is created here. Until then discovery
             // notifications are dropped.
-            if (!this.properties.TryGetValue(typeof(DiscoverProperties).FullName, out IHIProperty value1))
+            if (!this.properties.TryGetValue(typeof(DiscoverProperties).FullName, out IHIProperty discovery))
             {
                 this._deviceDiscovery = new DiscoverProperties();
                 this._deviceDiscovery.Initialize(this, "DeviceDiscovery", new Guid());
                 this.properties.Add(typeof(DiscoverProperties).FullName, this._deviceDiscovery);
             }
-            ((DeviceBTAddress)value).Data = this.GetBluetoothAddress(challenge);
-            ((DeviceHIID)hIProperty).Data = this.GetHIID(challenge);
+            ((DeviceBTAddress)bluetoothAddress).Data = this.GetBluetoothAddress(challenge);
+            ((DeviceHIID)hiid).Data = this.GetHIID(challenge);
         }
 
         private void UpdateMicProperty()
@@ -1178,14 +1173,14 @@ namespace BLE.HI
                 try
                 {
                     await characteristic.Read();
-                    if (characteristic.Data != null && (int)characteristic.Data.Length >= minSize)
+                    if (characteristic.Data != null && characteristic.Data.Length >= minSize)
                     {
                         break;
                     }
                 }
-                catch (BLEDeviceDisconnectedException bLEDeviceDisconnectedException)
+                catch (BLEDeviceDisconnectedException exception)
                 {
-                    throw bLEDeviceDisconnectedException;
+                    throw exception;
                 }
                 catch (BLEDeviceException)
                 {
@@ -1251,36 +1246,31 @@ namespace BLE.HI
                 p6TrustKeyHandler.UpdateChallenge(this._gnTrustedAppChallenge.Data, base.encoder);
                 p6TrustKeyHandler.SetHIPublicKey(this._gnPublicKey.Data);
                 p6TrustKeyHandler.GenerateKeys(base.encoder);
-                TrustedBondInformation trustedBondInformation1 = new TrustedBondInformation();
+                TrustedBondInformation bondInformation = new TrustedBondInformation();
                 try
                 {
                     // Type byte 1, or 9 with MIC, asks for a boot bond.
-                    await this.RespondWithAuth(p6TrustKeyHandler.GenerateAuth(base.encoder, (this._gnMessageIntegrityCheck.MicEnabled ? (byte)9 : (byte)1), 0));
+                    await this.RespondWithAuth(p6TrustKeyHandler.GenerateAuth(base.encoder, (this._gnMessageIntegrityCheck.MicEnabled ? (byte)HIPlatformConnectType.AppDirectFirstMic : (byte)HIPlatformConnectType.AppDirectFirst), 0));
                 }
                 catch (HIWaitsForRebootException)
                 {
                     base.TrustedBondStarted = DateTime.Now;
                     base.State = HIPlatformConnectionState.WaitingForBoot;
-                    trustedBondInformation1.SharedAppSecret = p6TrustKeyHandler.SharedAppKey;
+                    bondInformation.SharedAppSecret = p6TrustKeyHandler.SharedAppKey;
                 }
                 // The bond continues only on disconnect; a timeout throws
                 // TrustedBondTimeoutException, and so does cancellation.
                 await this.WaitForHiDisconnectAsync(cancellationToken);
-                WaitForBootRetryPolicy waitForBootRetryPolicy = new WaitForBootRetryPolicy(cancellationToken, trustedBondInformation1.SharedAppSecret);
-                WaitForBootRetryPolicy waitForBootRetryPolicy1 = waitForBootRetryPolicy;
-                Func<CancellationToken, Task> func = new Func<CancellationToken, Task>(this.WaitForHiDisconnectAsync);
-                byte num = await waitForBootRetryPolicy1.Run(func, (secret, token) => this.FinalizeTrustedBondUsingBootAsync(secret));
-                trustedBondInformation1.SharedAppIndex = num;
+                WaitForBootRetryPolicy waitForBootRetryPolicy = new WaitForBootRetryPolicy(cancellationToken, bondInformation.SharedAppSecret);
+                bondInformation.SharedAppIndex = await waitForBootRetryPolicy.Run(this.WaitForHiDisconnectAsync, (secret, token) => this.FinalizeTrustedBondUsingBootAsync(secret));
                 // Cleared before reinit so a reconnect's Disconnect call can replace the encoder
                 // again.
                 this._inTrustedBondCreation = false;
                 await base.ReInitializeAfterReconnect();
                 base.State = HIPlatformConnectionState.TrustedConnected;
                 this.UpdateMicProperty();
-                TrustedBondInformation trustedBondInformation2 = trustedBondInformation1;
-                TrustedBondInformation trustedBondInformation3 = trustedBondInformation2;
-                this._bondInformation = trustedBondInformation2;
-                trustedBondInformation = trustedBondInformation3;
+                this._bondInformation = bondInformation;
+                trustedBondInformation = bondInformation;
             }
             finally
             {
@@ -1342,7 +1332,7 @@ namespace BLE.HI
                 p6TrustKeyHandler.GenerateKeys(base.encoder);
                 base.State = HIPlatformConnectionState.WaitingForDFUBond;
                 // Type byte 5 requests a DFU bond; no MIC variant is used.
-                await this.RespondWithAuth(p6TrustKeyHandler.GenerateAuth(base.encoder, 5, 0));
+                await this.RespondWithAuth(p6TrustKeyHandler.GenerateAuth(base.encoder, (byte)HIPlatformConnectType.AppDFU, 0));
                 base.State = HIPlatformConnectionState.TrustedConnected;
                 // Reinitializing after setting TrustedConnected lets trust-requiring
                 // characteristics use the command channel.
@@ -1383,14 +1373,12 @@ namespace BLE.HI
                 p6TrustKeyHandler.GenerateKeys(base.encoder);
                 base.State = HIPlatformConnectionState.WaitingForPasscode;
                 // Type 3, or 11 with MIC. The decrypted reply feeds the stored bond information.
-                byte[] numArray = await this.RespondWithAuth(p6TrustKeyHandler.GenerateAuth(base.encoder, (this._gnMessageIntegrityCheck.MicEnabled ? (byte)11 : (byte)3), 0));
+                byte[] reply = await this.RespondWithAuth(p6TrustKeyHandler.GenerateAuth(base.encoder, (this._gnMessageIntegrityCheck.MicEnabled ? (byte)HIPlatformConnectType.AppPassCodeMic : (byte)HIPlatformConnectType.AppPassCode), 0));
                 base.State = HIPlatformConnectionState.TrustedConnected;
                 await base.ReInitializeAfterReconnect();
-                TrustedBondInformation trustedBondInformation1 = new TrustedBondInformation(numArray, p6TrustKeyHandler);
-                TrustedBondInformation trustedBondInformation2 = trustedBondInformation1;
-                TrustedBondInformation trustedBondInformation3 = trustedBondInformation2;
-                this._bondInformation = trustedBondInformation2;
-                trustedBondInformation = trustedBondInformation3;
+                TrustedBondInformation bondInformation = new TrustedBondInformation(reply, p6TrustKeyHandler);
+                this._bondInformation = bondInformation;
+                trustedBondInformation = bondInformation;
             }
             finally
             {
@@ -1441,10 +1429,9 @@ namespace BLE.HI
             }
             if (typeof(PlatformNotify).FullName.Equals(name))
             {
-                PlatformNotify nums = new PlatformNotify();
-                PlatformNotify nums1 = nums;
-                this._platformNotify = nums;
-                property = nums1;
+                PlatformNotify platformNotify = new PlatformNotify();
+                this._platformNotify = platformNotify;
+                property = platformNotify;
             }
             if (property != null)
             {
@@ -1468,18 +1455,17 @@ namespace BLE.HI
                         }
                         else if (Type.GetType(characteristic.RefName) != null && !this.properties.TryGetValue(characteristic.RefName, out property))
                         {
-                            GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(new Guid(characteristic.UUID));
-                            property = this.CreateProperty(gATTCharacteristic);
+                            GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(new Guid(characteristic.UUID));
+                            property = this.CreateProperty(gattCharacteristic);
                             if (property != null)
                             {
-                                await property.Initialize(this, gATTCharacteristic.Name, new Guid(characteristic.UUID));
+                                await property.Initialize(this, gattCharacteristic.Name, new Guid(characteristic.UUID));
                                 this.properties.Add(characteristic.RefName, property);
                                 return;
                             }
                             else
                             {
-                                object[] name2 = new object[] { gATTCharacteristic.Name, gATTCharacteristic.UUID };
-                                HandleBasedPlatform.logger.Warn("Could not create property for {0}, {1}", name2);
+                                HandleBasedPlatform.logger.Warn("Could not create property for {0}, {1}", gattCharacteristic.Name, gattCharacteristic.UUID);
                             }
                         }
                     }
@@ -1510,16 +1496,16 @@ namespace BLE.HI
         /// </summary>
         internal override void Disconnected()
         {
-            HandleBasedPlatform.logger.Trace("Platform disconnected", new object[0]);
+            HandleBasedPlatform.logger.Trace("Platform disconnected");
             this._fullCharacteristicsDiscovered = false;
             this._waitHandle.Interrupt();
-            Dictionary<int, OutstandingWait> variable = this._waitQueue;
+            Dictionary<int, OutstandingWait> oldWaitQueue = this._waitQueue;
             this._waitQueue = new Dictionary<int, OutstandingWait>();
             if (this._gnNotification != null)
             {
                 this._gnNotification.OnCharacteristicChanged -= new CharacteristicChanged(this.Notification);
             }
-            foreach (OutstandingWait value in variable.Values)
+            foreach (OutstandingWait value in oldWaitQueue.Values)
             {
                 value.Result = null;
                 value.Success = false;
@@ -1557,9 +1543,9 @@ namespace BLE.HI
 
         public override async Task<HIContent> ReadoutAllSettings()
         {
-            HIContent hIContent = await base.ReadoutAllSettings();
-            hIContent.boundInformation = this._bondInformation;
-            return hIContent;
+            HIContent content = await base.ReadoutAllSettings();
+            content.boundInformation = this._bondInformation;
+            return content;
         }
 
         internal override HIPlatformConnectionState InitialConnectedState
@@ -1584,43 +1570,41 @@ namespace BLE.HI
         /// </summary>
         public override async Task Read(IHIProperty[] hiProperties, HIProgressReading progress = null)
         {
-            if (hiProperties != null && (int)hiProperties.Length != 0)
+            if (hiProperties != null && hiProperties.Length != 0)
             {
-                int length = (int)hiProperties.Length;
-                int num = 0;
-                List<IHIProperty> hIProperties = new List<IHIProperty>();
-                List<byte> nums = new List<byte>();
-                int num1 = 0;
-                int num2 = (!this._gnMessageIntegrityCheck.MicEnabled ? 3 : 7);
-                nums.Add(4);
-                IHIProperty[] hIPropertyArray = hiProperties;
-                for (int i = 0; i < (int)hIPropertyArray.Length; i++)
+                int length = hiProperties.Length;
+                int done = 0;
+                List<IHIProperty> baseProperties = new List<IHIProperty>();
+                List<byte> handles = new List<byte>();
+                int batchSize = 0;
+                int overhead = (!this._gnMessageIntegrityCheck.MicEnabled ? 3 : 7);
+                handles.Add(HandleBasedPlatform.GnCommandReadHandles);
+                for (int i = 0; i < hiProperties.Length; i++)
                 {
-                    IHIProperty variable = hIPropertyArray[i];
-                    if (variable != null)
+                    IHIProperty property = hiProperties[i];
+                    if (property != null)
                     {
-                        GATTCharacteristic gATTCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(variable.UUID);
-                        HandleBasedPlatform.logger.Trace("{0} {1}", gATTCharacteristic.Name, gATTCharacteristic.Size);
-                        int handle = gATTCharacteristic.Handle;
-                        if (!this.IsHandleControlled(gATTCharacteristic))
+                        GATTCharacteristic gattCharacteristic = this.serverDescription.LookupCharacteristicsByUUID(property.UUID);
+                        HandleBasedPlatform.logger.Trace("{0} {1}", gattCharacteristic.Name, gattCharacteristic.Size);
+                        int handle = gattCharacteristic.Handle;
+                        if (!this.IsHandleControlled(gattCharacteristic))
                         {
-                            hIProperties.Add(variable);
+                            baseProperties.Add(property);
                         }
                         else
                         {
-                            if (gATTCharacteristic.TrustedBondRequired && base.State != HIPlatformConnectionState.TrustedConnected)
+                            if (gattCharacteristic.TrustedBondRequired && base.State != HIPlatformConnectionState.TrustedConnected)
                             {
                                 throw new NoTrustedBondException(base.device);
                             }
-                            if ((long)gATTCharacteristic.Size > (long)(ulong)base.device.MTU - (long)num2)
+                            if ((long)gattCharacteristic.Size > (long)(ulong)base.device.MTU - (long)overhead)
                             {
-                                HandleBasedPlatform.logger.Trace("Long read", new object[0]);
-                                await variable.Read();
-                                int num3 = num;
-                                num = num3 + 1;
+                                HandleBasedPlatform.logger.Trace("Long read");
+                                await property.Read();
+                                done++;
                                 if (progress != null)
                                 {
-                                    progress(this, num, length);
+                                    progress(this, done, length);
                                 }
                             }
                             else
@@ -1628,37 +1612,37 @@ namespace BLE.HI
                                 // Flushes before adding a value that would overflow. Example: MTU
                                 // 23 without MIC gives 20 bytes, so sizes 8, 8 and 8 send two
                                 // batches.
-                                if ((long)gATTCharacteristic.Size + (long)num1 > (long)(ulong)base.device.MTU - (long)num2)
+                                if ((long)gattCharacteristic.Size + (long)batchSize > (long)(ulong)base.device.MTU - (long)overhead)
                                 {
-                                    num = num + (nums.Count - 1);
-                                    await this.WriteReadHandles(nums);
+                                    done = done + (handles.Count - 1);
+                                    await this.WriteReadHandles(handles);
                                     if (progress != null)
                                     {
-                                        progress(this, num, length);
+                                        progress(this, done, length);
                                     }
-                                    num1 = 0;
+                                    batchSize = 0;
                                 }
-                                num1 += gATTCharacteristic.Size;
-                                nums.Add((byte)handle);
+                                batchSize += gattCharacteristic.Size;
+                                handles.Add((byte)handle);
                             }
                         }
                     }
                 }
                 // The final flush runs even with an empty batch, where WriteReadHandles only
                 // resets the list.
-                num = num + (nums.Count - 1);
-                await this.WriteReadHandles(nums);
+                done = done + (handles.Count - 1);
+                await this.WriteReadHandles(handles);
                 if (progress != null)
                 {
-                    progress(this, num, length);
+                    progress(this, done, length);
                 }
-                if (hIProperties.Count != 0)
+                if (baseProperties.Count != 0)
                 {
-                    await base.Read((IHIProperty[])hIProperties.ToArray(), (IHIPlatform p, int c, int t) => {
-                        num = num + c;
+                    await base.Read(baseProperties.ToArray(), (IHIPlatform p, int c, int t) => {
+                        done = done + c;
                         if (progress != null)
                         {
-                            progress(this, num, length);
+                            progress(this, done, length);
                         }
                     });
                 }
@@ -1700,7 +1684,7 @@ namespace BLE.HI
                 HandleBasedPlatform.logger.Trace("<------ {0} WriteReadHandles Values Done", this.Device.UUID);
             }
             handles.Clear();
-            handles.Add(4);
+            handles.Add(HandleBasedPlatform.GnCommandReadHandles);
         }
 
         /// <summary>
@@ -1754,11 +1738,11 @@ namespace BLE.HI
             {
                 if (!isSession)
                 {
-                    return 10;
+                    return (byte)HIPlatformConnectType.AppDirectSecondMic;
                 }
-                return 12;
+                return (byte)HIPlatformConnectType.AppSessionMic;
             }
-            return (byte)(isSession ? 4 : 2);
+            return (byte)(isSession ? HIPlatformConnectType.AppSession : HIPlatformConnectType.AppDirectSecond);
         }
     }
 }
