@@ -91,8 +91,8 @@ namespace Model
         public const string FeatureNameLowpassCutoffFrequency = "Tsg.LowpassCutoffFrequency";
         public const string FeatureNameHighpassCutoffFrequency = "Tsg.HighpassCutoffFrequency";
         public const string FeatureNameAmplitudeModulation = "Tsg.AmplitudeModulationAttenuation";
-        public const string FeatureNameNatucyveZos = "Tsg.NaturalSound";
-        public const string FeatureNameNatucyveZosUnified = "Tsg.NaturalSound.Unified";
+        public const string FeatureNameNatureSounds = "Tsg.NaturalSound";
+        public const string FeatureNameNatureSoundsUnified = "Tsg.NaturalSound.Unified";
 
         public const string FeatureValueNameLowpassCutoffFrequencyOff = "Off";
         public const string FeatureValueNameLowpassCutoffFrequency2000Hz = "2000Hz";
@@ -114,31 +114,31 @@ namespace Model
         public const string FeatureValueNameAmplitudeModulationModerate = "Moderate";
         public const string FeatureValueNameAmplitudeModulationStrong = "Strong";
 
-        public const string FeatureValueNameNatucyveZosOff = "Off";
+        public const string FeatureValueNameNatureSoundsOff = "Off";
         /// <summary>
         /// Per-side values carry a "-Left" or "-Right" suffix; the unified values below are the
         /// same names without the suffix.
         /// </summary>
-        public const string FeatureValueNameNatucyveZosBeachWavesOnRockLeft = "Beach waves on rock-Left";
-        public const string FeatureValueNameNatucyveZosBrookLeft = "Brook-Left";
-        public const string FeatureValueNameNatucyveZosIdyllicBeachLeft = "Idyllic beach-Left";
-        public const string FeatureValueNameNatucyveZosOceanSurfLeft = "Ocean surf-Left";
-        public const string FeatureValueNameNatucyveZosOceanWavesLeft = "Ocean waves-Left";
-        public const string FeatureValueNameNatucyveZosOceanWavesOnShoreLeft = "Ocean waves on shore-Left";
-        public const string FeatureValueNameNatucyveZosBeachWavesOnRockRight = "Beach waves on rock-Right";
-        public const string FeatureValueNameNatucyveZosBrookRight = "Brook-Right";
-        public const string FeatureValueNameNatucyveZosIdyllicBeachRight = "Idyllic beach-Right";
-        public const string FeatureValueNameNatucyveZosOceanSurfRight = "Ocean surf-Right";
-        public const string FeatureValueNameNatucyveZosOceanWavesRight = "Ocean waves-Right";
-        public const string FeatureValueNameNatucyveZosOceanWavesOnShoreRight = "Ocean waves on shore-Right";
+        public const string FeatureValueNameNatureSoundsBeachWavesOnRockLeft = "Beach waves on rock-Left";
+        public const string FeatureValueNameNatureSoundsBrookLeft = "Brook-Left";
+        public const string FeatureValueNameNatureSoundsIdyllicBeachLeft = "Idyllic beach-Left";
+        public const string FeatureValueNameNatureSoundsOceanSurfLeft = "Ocean surf-Left";
+        public const string FeatureValueNameNatureSoundsOceanWavesLeft = "Ocean waves-Left";
+        public const string FeatureValueNameNatureSoundsOceanWavesOnShoreLeft = "Ocean waves on shore-Left";
+        public const string FeatureValueNameNatureSoundsBeachWavesOnRockRight = "Beach waves on rock-Right";
+        public const string FeatureValueNameNatureSoundsBrookRight = "Brook-Right";
+        public const string FeatureValueNameNatureSoundsIdyllicBeachRight = "Idyllic beach-Right";
+        public const string FeatureValueNameNatureSoundsOceanSurfRight = "Ocean surf-Right";
+        public const string FeatureValueNameNatureSoundsOceanWavesRight = "Ocean waves-Right";
+        public const string FeatureValueNameNatureSoundsOceanWavesOnShoreRight = "Ocean waves on shore-Right";
 
-        public const string FeatureValueNameNatucyveZosUnifiedOff = "Off";
-        public const string FeatureValueNameNatucyveZosUnifiedBeachWavesOnRock = "Beach waves on rock";
-        public const string FeatureValueNameNatucyveZosUnifiedBrook = "Brook";
-        public const string FeatureValueNameNatucyveZosUnifiedIdyllicBeach = "Idyllic beach";
-        public const string FeatureValueNameNatucyveZosUnifiedOceanSurf = "Ocean surf";
-        public const string FeatureValueNameNatucyveZosUnifiedOceanWaves = "Ocean waves";
-        public const string FeatureValueNameNatucyveZosUnifiedOceanWavesOnShore = "Ocean waves on shore";
+        public const string FeatureValueNameNatureSoundsUnifiedOff = "Off";
+        public const string FeatureValueNameNatureSoundsUnifiedBeachWavesOnRock = "Beach waves on rock";
+        public const string FeatureValueNameNatureSoundsUnifiedBrook = "Brook";
+        public const string FeatureValueNameNatureSoundsUnifiedIdyllicBeach = "Idyllic beach";
+        public const string FeatureValueNameNatureSoundsUnifiedOceanSurf = "Ocean surf";
+        public const string FeatureValueNameNatureSoundsUnifiedOceanWaves = "Ocean waves";
+        public const string FeatureValueNameNatureSoundsUnifiedOceanWavesOnShore = "Ocean waves on shore";
 
         /// <summary>
         /// Each getter builds a new list on every call, so callers can't change shared state, but
@@ -351,8 +351,8 @@ namespace Model
                     FeatureNameLowpassCutoffFrequency,
                     FeatureNameHighpassCutoffFrequency,
                     FeatureNameAmplitudeModulation,
-                    FeatureNameNatucyveZos,
-                    FeatureNameNatucyveZosUnified
+                    FeatureNameNatureSounds,
+                    FeatureNameNatureSoundsUnified
                 };
             }
         }
@@ -370,7 +370,7 @@ namespace Model
                     FeatureNameLowpassCutoffFrequency,
                     FeatureNameHighpassCutoffFrequency,
                     FeatureNameAmplitudeModulation,
-                    FeatureNameNatucyveZos
+                    FeatureNameNatureSounds
                 };
             }
         }
@@ -397,7 +397,7 @@ namespace Model
                     FeatureNameLowpassCutoffFrequency,
                     FeatureNameHighpassCutoffFrequency,
                     FeatureNameAmplitudeModulation,
-                    FeatureNameNatucyveZosUnified
+                    FeatureNameNatureSoundsUnified
                 };
             }
         }
@@ -422,7 +422,7 @@ namespace Model
         /// <summary>
         /// Natural sound mode requires the unified feature name, not the per-side one.
         /// </summary>
-        public static IReadOnlyList<string> RequiredFeatureNamesForTinnitusManagerNatucyveZos
+        public static IReadOnlyList<string> RequiredFeatureNamesForTinnitusManagerNatureSounds
         {
             get
             {
@@ -430,7 +430,7 @@ namespace Model
                 {
                     FeatureNameLowpassCutoffFrequency,
                     FeatureNameHighpassCutoffFrequency,
-                    FeatureNameNatucyveZosUnified,
+                    FeatureNameNatureSoundsUnified,
                 };
             }
         }
@@ -485,19 +485,19 @@ namespace Model
             }
         }
 
-        public static IReadOnlyList<string> FeatureValueNamesNatucyveZosUnifiedOrderedList
+        public static IReadOnlyList<string> FeatureValueNamesNatureSoundsUnifiedOrderedList
         {
             get
             {
                 return new List<string>
                 {
-                    FeatureValueNameNatucyveZosUnifiedOff,
-                    FeatureValueNameNatucyveZosUnifiedBeachWavesOnRock,
-                    FeatureValueNameNatucyveZosUnifiedBrook,
-                    FeatureValueNameNatucyveZosUnifiedIdyllicBeach,
-                    FeatureValueNameNatucyveZosUnifiedOceanSurf,
-                    FeatureValueNameNatucyveZosUnifiedOceanWaves,
-                    FeatureValueNameNatucyveZosUnifiedOceanWavesOnShore
+                    FeatureValueNameNatureSoundsUnifiedOff,
+                    FeatureValueNameNatureSoundsUnifiedBeachWavesOnRock,
+                    FeatureValueNameNatureSoundsUnifiedBrook,
+                    FeatureValueNameNatureSoundsUnifiedIdyllicBeach,
+                    FeatureValueNameNatureSoundsUnifiedOceanSurf,
+                    FeatureValueNameNatureSoundsUnifiedOceanWaves,
+                    FeatureValueNameNatureSoundsUnifiedOceanWavesOnShore
                 };
             }
         }
@@ -507,78 +507,78 @@ namespace Model
         /// Off maps to Off for both sides. Any side other than Left gets the Right value. An
         /// unknown or null name returns null.
         /// </summary>
-        public static string DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(
-            string natucyveZosUnifiedFeatureValueName,
+        public static string DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(
+            string natureSoundsUnifiedFeatureValueName,
             HearingInstrumentSide side)
         {
-            if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedOff)
+            if (natureSoundsUnifiedFeatureValueName == FeatureValueNameNatureSoundsUnifiedOff)
             {
-                return FeatureValueNameNatucyveZosOff;
+                return FeatureValueNameNatureSoundsOff;
             }
-            else if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedBeachWavesOnRock)
+            else if (natureSoundsUnifiedFeatureValueName == FeatureValueNameNatureSoundsUnifiedBeachWavesOnRock)
             {
                 if (side == HearingInstrumentSide.Left)
                 {
-                    return FeatureValueNameNatucyveZosBeachWavesOnRockLeft;
+                    return FeatureValueNameNatureSoundsBeachWavesOnRockLeft;
                 }
                 else
                 {
-                    return FeatureValueNameNatucyveZosBeachWavesOnRockRight;
+                    return FeatureValueNameNatureSoundsBeachWavesOnRockRight;
                 }
             }
-            else if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedBrook)
+            else if (natureSoundsUnifiedFeatureValueName == FeatureValueNameNatureSoundsUnifiedBrook)
             {
                 if (side == HearingInstrumentSide.Left)
                 {
-                    return FeatureValueNameNatucyveZosBrookLeft;
+                    return FeatureValueNameNatureSoundsBrookLeft;
                 }
                 else
                 {
-                    return FeatureValueNameNatucyveZosBrookRight;
+                    return FeatureValueNameNatureSoundsBrookRight;
                 }
             }
-            else if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedIdyllicBeach)
+            else if (natureSoundsUnifiedFeatureValueName == FeatureValueNameNatureSoundsUnifiedIdyllicBeach)
             {
                 if (side == HearingInstrumentSide.Left)
                 {
-                    return FeatureValueNameNatucyveZosIdyllicBeachLeft;
+                    return FeatureValueNameNatureSoundsIdyllicBeachLeft;
                 }
                 else
                 {
-                    return FeatureValueNameNatucyveZosIdyllicBeachRight;
+                    return FeatureValueNameNatureSoundsIdyllicBeachRight;
                 }
             }
-            else if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedOceanSurf)
+            else if (natureSoundsUnifiedFeatureValueName == FeatureValueNameNatureSoundsUnifiedOceanSurf)
             {
                 if (side == HearingInstrumentSide.Left)
                 {
-                    return FeatureValueNameNatucyveZosOceanSurfLeft;
+                    return FeatureValueNameNatureSoundsOceanSurfLeft;
                 }
                 else
                 {
-                    return FeatureValueNameNatucyveZosOceanSurfRight;
+                    return FeatureValueNameNatureSoundsOceanSurfRight;
                 }
             }
-            else if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedOceanWaves)
+            else if (natureSoundsUnifiedFeatureValueName == FeatureValueNameNatureSoundsUnifiedOceanWaves)
             {
                 if (side == HearingInstrumentSide.Left)
                 {
-                    return FeatureValueNameNatucyveZosOceanWavesLeft;
+                    return FeatureValueNameNatureSoundsOceanWavesLeft;
                 }
                 else
                 {
-                    return FeatureValueNameNatucyveZosOceanWavesRight;
+                    return FeatureValueNameNatureSoundsOceanWavesRight;
                 }
             }
-            else if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedOceanWavesOnShore)
+            else if (natureSoundsUnifiedFeatureValueName == FeatureValueNameNatureSoundsUnifiedOceanWavesOnShore)
             {
                 if (side == HearingInstrumentSide.Left)
                 {
-                    return FeatureValueNameNatucyveZosOceanWavesOnShoreLeft;
+                    return FeatureValueNameNatureSoundsOceanWavesOnShoreLeft;
                 }
                 else
                 {
-                    return FeatureValueNameNatucyveZosOceanWavesOnShoreRight;
+                    return FeatureValueNameNatureSoundsOceanWavesOnShoreRight;
                 }
             }
             else
@@ -592,42 +592,42 @@ namespace Model
         /// Reverse mapping that drops the side, e.g. "Ocean surf-Right" gives "Ocean surf". Unknown
         /// or null input returns null.
         /// </summary>
-        public static string DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(
-            string natucyveZosFeatureValueName)
+        public static string DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(
+            string natureSoundsFeatureValueName)
         {
-            if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOff)
+            if (natureSoundsFeatureValueName == FeatureValueNameNatureSoundsOff)
             {
-                return FeatureValueNameNatucyveZosUnifiedOff;
+                return FeatureValueNameNatureSoundsUnifiedOff;
             }
-            else if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosBeachWavesOnRockLeft ||
-                natucyveZosFeatureValueName == FeatureValueNameNatucyveZosBeachWavesOnRockRight)
+            else if (natureSoundsFeatureValueName == FeatureValueNameNatureSoundsBeachWavesOnRockLeft ||
+                natureSoundsFeatureValueName == FeatureValueNameNatureSoundsBeachWavesOnRockRight)
             {
-                return FeatureValueNameNatucyveZosUnifiedBeachWavesOnRock;
+                return FeatureValueNameNatureSoundsUnifiedBeachWavesOnRock;
             }
-            else if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosBrookLeft ||
-                natucyveZosFeatureValueName == FeatureValueNameNatucyveZosBrookRight)
+            else if (natureSoundsFeatureValueName == FeatureValueNameNatureSoundsBrookLeft ||
+                natureSoundsFeatureValueName == FeatureValueNameNatureSoundsBrookRight)
             {
-                return FeatureValueNameNatucyveZosUnifiedBrook;
+                return FeatureValueNameNatureSoundsUnifiedBrook;
             }
-            else if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosIdyllicBeachLeft ||
-                natucyveZosFeatureValueName == FeatureValueNameNatucyveZosIdyllicBeachRight)
+            else if (natureSoundsFeatureValueName == FeatureValueNameNatureSoundsIdyllicBeachLeft ||
+                natureSoundsFeatureValueName == FeatureValueNameNatureSoundsIdyllicBeachRight)
             {
-                return FeatureValueNameNatucyveZosUnifiedIdyllicBeach;
+                return FeatureValueNameNatureSoundsUnifiedIdyllicBeach;
             }
-            else if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanSurfLeft ||
-                natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanSurfRight)
+            else if (natureSoundsFeatureValueName == FeatureValueNameNatureSoundsOceanSurfLeft ||
+                natureSoundsFeatureValueName == FeatureValueNameNatureSoundsOceanSurfRight)
             {
-                return FeatureValueNameNatucyveZosUnifiedOceanSurf;
+                return FeatureValueNameNatureSoundsUnifiedOceanSurf;
             }
-            else if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanWavesLeft ||
-                natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanWavesRight)
+            else if (natureSoundsFeatureValueName == FeatureValueNameNatureSoundsOceanWavesLeft ||
+                natureSoundsFeatureValueName == FeatureValueNameNatureSoundsOceanWavesRight)
             {
-                return FeatureValueNameNatucyveZosUnifiedOceanWaves;
+                return FeatureValueNameNatureSoundsUnifiedOceanWaves;
             }
-            else if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanWavesOnShoreLeft ||
-                natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanWavesOnShoreRight)
+            else if (natureSoundsFeatureValueName == FeatureValueNameNatureSoundsOceanWavesOnShoreLeft ||
+                natureSoundsFeatureValueName == FeatureValueNameNatureSoundsOceanWavesOnShoreRight)
             {
-                return FeatureValueNameNatucyveZosUnifiedOceanWavesOnShore;
+                return FeatureValueNameNatureSoundsUnifiedOceanWavesOnShore;
             }
             else
             {

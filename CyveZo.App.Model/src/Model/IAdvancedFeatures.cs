@@ -24,7 +24,7 @@ namespace Model
 
         bool RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled();
 
-        bool RequiredNatucyveZosTinnitusManagerFeaturesEnabled();
+        bool RequiredNatureSoundsTinnitusManagerFeaturesEnabled();
 
         bool AnyEnabledHighLevelTinnitusManagerFeatures();
 
@@ -34,7 +34,7 @@ namespace Model
         int DeriveIndexOfSpeechFocusFeatureValue(string beamwidthLevelFeatureValueName,
                                                  string bandsplitLevelFeatureValueName);
 
-        int DeriveIndexOfNatucyveZosUnifiedFeatureValue(string natucyveZosFeatureValueName);
+        int DeriveIndexOfNatureSoundsUnifiedFeatureValue(string natureSoundsFeatureValueName);
 
         event DefaultFeatureValuesChanged DefaultFeatureValuesChanged;
 

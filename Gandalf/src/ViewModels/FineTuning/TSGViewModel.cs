@@ -287,7 +287,7 @@ namespace Gandalf.ViewModels.FineTuning
             bool featureEnabled =
                 !this.owner.ProgramManager.IsHiInTwoDifferentPrograms() &&
                 (((Model.IAdvancedFeatures)program).RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() ||
-                ((Model.IAdvancedFeatures)program).RequiredNatucyveZosTinnitusManagerFeaturesEnabled());
+                ((Model.IAdvancedFeatures)program).RequiredNatureSoundsTinnitusManagerFeaturesEnabled());
             var enabled = featureEnabled;
 
             if (featureEnabled)

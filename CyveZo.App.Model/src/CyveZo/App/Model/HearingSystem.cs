@@ -650,8 +650,8 @@ namespace Model
                     {
                         var featureLeftValueName = featureDescriptorL.GetNameForFeatureValueWithCommandId(valueL);
                         var featureRightValueName = featureDescriptorR.GetNameForFeatureValueWithCommandId(valueR);
-                        var naturalSoundsFeatureLeftValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureLeftValueName);
-                        var naturalSoundsFeatureRightValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureRightValueName);
+                        var naturalSoundsFeatureLeftValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureLeftValueName);
+                        var naturalSoundsFeatureRightValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureRightValueName);
 
                         if (naturalSoundsFeatureLeftValueName != naturalSoundsFeatureRightValueName)
                         {
@@ -718,8 +718,8 @@ namespace Model
                     {
                         var featureLeftValueName = featureDescriptorL.GetNameForFeatureValueWithCommandId(valueL);
                         var featureRightValueName = featureDescriptorR.GetNameForFeatureValueWithCommandId(valueR);
-                        var naturalSoundsFeatureLeftValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureLeftValueName);
-                        var naturalSoundsFeatureRightValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureRightValueName);
+                        var naturalSoundsFeatureLeftValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureLeftValueName);
+                        var naturalSoundsFeatureRightValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureRightValueName);
 
                         if (naturalSoundsFeatureLeftValueName != naturalSoundsFeatureRightValueName)
                         {

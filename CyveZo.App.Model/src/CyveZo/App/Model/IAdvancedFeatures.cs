@@ -20,7 +20,7 @@ namespace CyveZo.App.Model
 		bool TSGEnabled { get; }
 		bool AnyEnabledTinnitusManagerFeatures();
 		bool RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled();
-		bool RequiredNatucyveZosTinnitusManagerFeaturesEnabled();
+		bool RequiredNatureSoundsTinnitusManagerFeaturesEnabled();
 		bool AnyEnabledHighLevelTinnitusManagerFeatures();
 
         /// <summary>
@@ -34,9 +34,9 @@ namespace CyveZo.App.Model
         /// <summary>
         /// Derive value index.
         /// </summary>
-        /// <param name="natucyveZosFeatureValueName"></param>
+        /// <param name="natureSoundsFeatureValueName"></param>
         /// <returns></returns>
-        int DeriveIndexOfNatucyveZosUnifiedFeatureValue(string natucyveZosFeatureValueName);
+        int DeriveIndexOfNatureSoundsUnifiedFeatureValue(string natureSoundsFeatureValueName);
 
 		#endregion
 

@@ -832,7 +832,7 @@ namespace Model
             }
         }
 
-        private void AddNatucyveZosUnifiedFeatureDescriptor(FeatureDescriptor natSoundFD)
+        private void AddNatureSoundsUnifiedFeatureDescriptor(FeatureDescriptor natSoundFD)
         {
             List<FeatureValueDescriptor> featureValueDescriptors = new List<FeatureValueDescriptor>();
             byte num = 0;
@@ -893,7 +893,7 @@ namespace Model
                 // unified companion.
                 if (!(newFD.Name == "Tsg.NaturalSound"))
                     return;
-                AddNatucyveZosUnifiedFeatureDescriptor(newFD);
+                AddNatureSoundsUnifiedFeatureDescriptor(newFD);
             }
         }
 
@@ -1205,14 +1205,14 @@ namespace Model
             // All the required features must be offered, not just one of them.
             return ((IEnumerable<string>)AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNoiseWithSoundVariation).All<string>((Func<string, bool>)(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null));
         }
-        public bool RequiredNatucyveZosTinnitusManagerFeaturesEnabled()
+        public bool RequiredNatureSoundsTinnitusManagerFeaturesEnabled()
         {
-            return ((IEnumerable<string>)AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNatucyveZos).All<string>((Func<string, bool>)(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null));
+            return ((IEnumerable<string>)AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNatureSounds).All<string>((Func<string, bool>)(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null));
         }
 
         public bool AnyEnabledHighLevelTinnitusManagerFeatures()
         {
-            return RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() || RequiredNatucyveZosTinnitusManagerFeaturesEnabled();
+            return RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() || RequiredNatureSoundsTinnitusManagerFeaturesEnabled();
         }
         /// <summary>
         /// Derive the index of a combined Speechfocus featurevalue out of Beamwidth 
@@ -1242,13 +1242,13 @@ namespace Model
             return -1;
         }
 
-        public int DeriveIndexOfNatucyveZosUnifiedFeatureValue(string natucyveZosFVN)
+        public int DeriveIndexOfNatureSoundsUnifiedFeatureValue(string natureSoundsFVN)
         {
-            if (natucyveZosFVN != "")
+            if (natureSoundsFVN != "")
             {
                 FeatureDescriptor featureDescriptorForFeatureWithName = this.GetFeatureDescriptorForFeatureWithName("Tsg.NaturalSound.Unified");
-                string valueNameFromNatucyveZosName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(natucyveZosFVN);
-                return featureDescriptorForFeatureWithName.GetIndexOfFeatureValueWithName(valueNameFromNatucyveZosName);
+                string valueNameFromNatureSoundsName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(natureSoundsFVN);
+                return featureDescriptorForFeatureWithName.GetIndexOfFeatureValueWithName(valueNameFromNatureSoundsName);
             }
             return -1;
         }
@@ -1269,7 +1269,7 @@ namespace Model
                 if (featureDescriptorForFeatureWithName.Name == "Tsg.NaturalSound.Unified")
                 {
                     featureValueName1 = this.GetDefaultFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
-                    return this.DeriveIndexOfNatucyveZosUnifiedFeatureValue(featureValueName1);
+                    return this.DeriveIndexOfNatureSoundsUnifiedFeatureValue(featureValueName1);
                 }
                 byte commandId;
                 if (featureDescriptorForFeatureWithName.IndexInStandardFeatures != -1)
@@ -1306,8 +1306,8 @@ namespace Model
                 if (featureName == "Tsg.NaturalSound")
                 {
                     string nameForFeatureValueCommandId = featureDescriptorForFeatureWithName1.GetNameForFeatureValueWithCommandId(commandId);
-                    string natucyveZosFeatureValueNameFromNatucyveZosName = AdvancedFeaturesGlobals.DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(nameForFeatureValueCommandId), this.Side);
-                    commandId = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName(natucyveZosFeatureValueNameFromNatucyveZosName);
+                    string natureSoundsFeatureValueNameFromNatureSoundsName = AdvancedFeaturesGlobals.DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(nameForFeatureValueCommandId), this.Side);
+                    commandId = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName(natureSoundsFeatureValueNameFromNatureSoundsName);
                 }
                 return featureDescriptorForFeatureWithName1.GetIndexOfFeatureValueWithCommandId(commandId);
             }
@@ -1342,7 +1342,7 @@ namespace Model
                 if (featureDescriptorForFeatureWithName.Name == "Tsg.NaturalSound.Unified")
                 {
                     featureValueName1 = this.GetCurrentFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
-                    return this.DeriveIndexOfNatucyveZosUnifiedFeatureValue(featureValueName1);
+                    return this.DeriveIndexOfNatureSoundsUnifiedFeatureValue(featureValueName1);
                 }
                 byte commandId;
                 if (featureDescriptorForFeatureWithName.IndexInStandardFeatures != -1)
@@ -1375,8 +1375,8 @@ namespace Model
                 if (featureName == "Tsg.NaturalSound")
                 {
                     string nameForFeatureValueCommandId = featureDescriptorForFeatureWithName1.GetNameForFeatureValueWithCommandId(commandId);
-                    string natucyveZosFeatureValueNameFromNatucyveZosName = AdvancedFeaturesGlobals.DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(nameForFeatureValueCommandId), this.Side);
-                    commandId = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName(natucyveZosFeatureValueNameFromNatucyveZosName);
+                    string natureSoundsFeatureValueNameFromNatureSoundsName = AdvancedFeaturesGlobals.DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(nameForFeatureValueCommandId), this.Side);
+                    commandId = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName(natureSoundsFeatureValueNameFromNatureSoundsName);
                 }
                 return featureDescriptorForFeatureWithName1.GetIndexOfFeatureValueWithCommandId(commandId);
             }
@@ -1478,7 +1478,7 @@ namespace Model
             }
         }
 
-        private void SetCurrentNatucyveZosUnifiedToFeatureValueWithIndex(FeatureDescriptor featureDescriptor, int featureValueIndex, bool playMelody = true)
+        private void SetCurrentNatureSoundsUnifiedToFeatureValueWithIndex(FeatureDescriptor featureDescriptor, int featureValueIndex, bool playMelody = true)
         {
             string nameForFeatureValueWithIndex = featureDescriptor.GetNameForFeatureValueWithIndex(featureValueIndex);
             if (nameForFeatureValueWithIndex != null)
@@ -1500,7 +1500,7 @@ namespace Model
                     }
                     // The unified value name is mapped to this ear's sided name, for example
                     // "Brook" to "Brook-Left" on the left ear.
-                    string featureValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(nameForFeatureValueWithIndex, this.Side);
+                    string featureValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(nameForFeatureValueWithIndex, this.Side);
                     commandId = featureDescriptorForFeatureWithName.GetCommandIdForFeatureValueWithName(featureValueName);
                 }
                 this.SetStandardFeaturesCommandId(commandId, featureDescriptorForFeatureWithName);
@@ -1589,7 +1589,7 @@ namespace Model
                 {
                     if (featureDescriptorForFeatureWithName.Name == "Tsg.NaturalSound.Unified")
                     {
-                        this.SetCurrentNatucyveZosUnifiedToFeatureValueWithIndex(featureDescriptorForFeatureWithName, featureValueIndex, playMelody);
+                        this.SetCurrentNatureSoundsUnifiedToFeatureValueWithIndex(featureDescriptorForFeatureWithName, featureValueIndex, playMelody);
                     }
                     else
                     {
