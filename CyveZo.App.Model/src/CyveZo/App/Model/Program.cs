@@ -788,37 +788,37 @@ namespace Model
         private void AddSpeechFocusFeatureDescriptor(FeatureDescriptor beamwidthLFD, FeatureDescriptor bandsplitLFD)
         {
             List<FeatureValueDescriptor> featureValueDescriptors = new List<FeatureValueDescriptor>();
-            byte num = 0;
-            int num2 = 0;
+            byte valueId = 0;
+            int fixedBeamCount = 0;
             // Menu values get consecutive ids (0, 1, 2 …) in a fixed order, and each needs the
             // matching Beamwidth and Bandsplit values. For example, with Dynamic, Narrow+High and
             // Wide+Low present, the ids are Automatic=0, Narrow=1, Wide Low=2.
             if (beamwidthLFD.GetIndexOfFeatureValueWithName("ABWA Dynamic") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Automatic", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Automatic", valueId++));
             if (beamwidthLFD.GetIndexOfFeatureValueWithName("ABWA Narrow") != -1 && bandsplitLFD.GetIndexOfFeatureValueWithName("High") != -1)
             {
-                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Narrow", num++));
-                ++num2;
+                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Narrow", valueId++));
+                ++fixedBeamCount;
             }
             if (beamwidthLFD.GetIndexOfFeatureValueWithName("ABWA Medium") != -1 && bandsplitLFD.GetIndexOfFeatureValueWithName("Medium") != -1)
             {
-                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Medium", num++));
-                ++num2;
+                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Medium", valueId++));
+                ++fixedBeamCount;
             }
             if (beamwidthLFD.GetIndexOfFeatureValueWithName("ABWA Wide") != -1 && bandsplitLFD.GetIndexOfFeatureValueWithName("Mild") != -1)
             {
-                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Wide Mild", num++));
-                ++num2;
+                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Wide Mild", valueId++));
+                ++fixedBeamCount;
             }
             if (beamwidthLFD.GetIndexOfFeatureValueWithName("ABWA Wide") != -1 && bandsplitLFD.GetIndexOfFeatureValueWithName("Low") != -1)
             {
-                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Wide Low", num++));
-                ++num2;
+                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Wide Low", valueId++));
+                ++fixedBeamCount;
             }
-            // num2 counts only the fixed-beam choices, not Automatic. At least two are needed, and
+            // fixedBeamCount counts only the fixed-beam choices, not Automatic. At least two are needed, and
             // only in adaptive directionality modes, before Speech.Focus is offered. Otherwise the
             // list built above is discarded.
-            if (num2 > 1 && (inputMode == ProgramInputMode.AdaptiveDirectionality || inputMode == ProgramInputMode.AdaptiveDirectionalitySoftSwitching))
+            if (fixedBeamCount > 1 && (inputMode == ProgramInputMode.AdaptiveDirectionality || inputMode == ProgramInputMode.AdaptiveDirectionalitySoftSwitching))
             {
                 // The composite shares Beamwidth's slot index, because it has no slot of its own.
                 FeatureDescriptor feature = new FeatureDescriptor("Speech.Focus", beamwidthLFD.IndexInStandardFeatures, featureValueDescriptors);
@@ -835,23 +835,23 @@ namespace Model
         private void AddNatureSoundsUnifiedFeatureDescriptor(FeatureDescriptor natSoundFD)
         {
             List<FeatureValueDescriptor> featureValueDescriptors = new List<FeatureValueDescriptor>();
-            byte num = 0;
+            byte valueId = 0;
             if (natSoundFD.GetIndexOfFeatureValueWithName("Off") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("Off", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("Off", valueId++));
             // A unified sound is listed only when both its Left and its Right variants exist, so
             // both ears can play it.
             if (natSoundFD.GetIndexOfFeatureValueWithName("Beach waves on rock-Left") != -1 && natSoundFD.GetIndexOfFeatureValueWithName("Beach waves on rock-Right") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("Beach waves on rock", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("Beach waves on rock", valueId++));
             if (natSoundFD.GetIndexOfFeatureValueWithName("Brook-Left") != -1 && natSoundFD.GetIndexOfFeatureValueWithName("Brook-Right") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("Brook", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("Brook", valueId++));
             if (natSoundFD.GetIndexOfFeatureValueWithName("Idyllic beach-Left") != -1 && natSoundFD.GetIndexOfFeatureValueWithName("Idyllic beach-Right") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("Idyllic beach", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("Idyllic beach", valueId++));
             if (natSoundFD.GetIndexOfFeatureValueWithName("Ocean surf-Left") != -1 && natSoundFD.GetIndexOfFeatureValueWithName("Ocean surf-Right") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("Ocean surf", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("Ocean surf", valueId++));
             if (natSoundFD.GetIndexOfFeatureValueWithName("Ocean waves-Left") != -1 && natSoundFD.GetIndexOfFeatureValueWithName("Ocean waves-Right") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("Ocean waves", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("Ocean waves", valueId++));
             if (natSoundFD.GetIndexOfFeatureValueWithName("Ocean waves on shore-Left") != -1 && natSoundFD.GetIndexOfFeatureValueWithName("Ocean waves on shore-Right") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("Ocean waves on shore", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("Ocean waves on shore", valueId++));
             FeatureDescriptor feature = new FeatureDescriptor("Tsg.NaturalSound.Unified", natSoundFD.IndexInStandardFeatures, featureValueDescriptors);
             logger.Trace("{0}, {1}:AddFeatureDescriptor: {2}", new object[3]
             {
@@ -964,7 +964,7 @@ namespace Model
                                         List<FeatureValueDescriptor> featureDescriptorsForFeature = instanceSession.GetFeatureValueDescriptorsForFeature(platform, featureNameForCmid, UnifiedEnvironmentId);
                                         FeatureDescriptor newFD = new FeatureDescriptor(featureNameForCmid, index, featureDescriptorsForFeature);
                                         string valueWithCommandId = newFD.GetNameForFeatureValueWithCommandId(featureValueCommandId);
-                                        bool flag = false;
+                                        bool addFeature = false;
                                         // Pnr.Mode is offered only if its fitted value is not
                                         // "Disable" or "Off - PerEnvironment". "PerEnvironment" is
                                         // removed unless it is the fitted value or the instrument
@@ -978,7 +978,7 @@ namespace Model
                                                 newFD.RemoveFeatureValueWithName("Disable");
                                                 if (!OwnerHI.Info.IsAtLeastDooku)
                                                     newFD.RemoveFeatureValueWithName("Off - PerEnvironment");
-                                                flag = true;
+                                                addFeature = true;
                                             }
                                             else
                                                 logger.Trace(" - Feature not added because fitted feature value is: {0}", (object)valueWithCommandId);
@@ -998,7 +998,7 @@ namespace Model
                                                 {
                                                     if (!OwnerHI.Info.IsAtLeastDooku)
                                                         newFD.RemoveFeatureValueWithName("Off");
-                                                    flag = true;
+                                                    addFeature = true;
                                                 }
                                                 else
                                                     logger.Trace(" - Feature not added because fitted feature value is: {0}", (object)valueWithCommandId);
@@ -1011,10 +1011,10 @@ namespace Model
                                             logger.Trace(" - Feature not added because tsg is not enabled", Array.Empty<object>());
                                         }
                                         else
-                                            flag = true;
+                                            addFeature = true;
                                         // A feature with one value or none gives the user nothing
                                         // to choose, so it is dropped.
-                                        if (flag && newFD.FeatureValueDescriptors.Count > 1)
+                                        if (addFeature && newFD.FeatureValueDescriptors.Count > 1)
                                             AddFeatureDescriptor(newFD);
                                     }
                                 }
@@ -1145,14 +1145,14 @@ namespace Model
                         // The cutoff filters only make sense alongside a sound source. Dooku and
                         // later need both the natural-sound and the amplitude-modulation features;
                         // older instruments need at least one of them.
-                        FeatureDescriptor featureDescriptorForFeatureWithName1 = this.GetFeatureDescriptorForFeatureWithName("Tsg.NaturalSound");
-                        FeatureDescriptor featureDescriptorForFeatureWithName2 = this.GetFeatureDescriptorForFeatureWithName("Tsg.AmplitudeModulationAttenuation");
+                        FeatureDescriptor naturalSoundDescriptor = this.GetFeatureDescriptorForFeatureWithName("Tsg.NaturalSound");
+                        FeatureDescriptor amplitudeModulationDescriptor = this.GetFeatureDescriptorForFeatureWithName("Tsg.AmplitudeModulationAttenuation");
                         if (this.OwnerHI.Info.IsAtLeastDooku)
                         {
-                            if (featureDescriptorForFeatureWithName1 == null || featureDescriptorForFeatureWithName2 == null)
+                            if (naturalSoundDescriptor == null || amplitudeModulationDescriptor == null)
                                 return (FeatureDescriptor)null;
                         }
-                        if (!this.OwnerHI.Info.IsAtLeastDooku && featureDescriptorForFeatureWithName1 == null && featureDescriptorForFeatureWithName2 == null)
+                        if (!this.OwnerHI.Info.IsAtLeastDooku && naturalSoundDescriptor == null && amplitudeModulationDescriptor == null)
                             return (FeatureDescriptor)null;
                     }
                     this.advancedFeaturesCache.SetFeatureDescriptor(featureName, featureDescriptor);
@@ -1258,18 +1258,18 @@ namespace Model
             FeatureDescriptor featureDescriptorForFeatureWithName = this.GetFeatureDescriptorForFeatureWithName(featureName);
             if (featureDescriptorForFeatureWithName != null)
             {
-                string featureValueName1;
-                string featureValueName2;
+                string valueName;
+                string bandsplitValueName;
                 if (featureDescriptorForFeatureWithName.Name == "Speech.Focus")
                 {
-                    featureValueName1 = this.GetDefaultFeatureValueNameForFeatureWithName("Directionality.BeamwidthLevel");
-                    featureValueName2 = this.GetDefaultFeatureValueNameForFeatureWithName("Directionality.BandsplitLevel");
-                    return this.DeriveIndexOfSpeechFocusFeatureValue(featureValueName1, featureValueName2);
+                    valueName = this.GetDefaultFeatureValueNameForFeatureWithName("Directionality.BeamwidthLevel");
+                    bandsplitValueName = this.GetDefaultFeatureValueNameForFeatureWithName("Directionality.BandsplitLevel");
+                    return this.DeriveIndexOfSpeechFocusFeatureValue(valueName, bandsplitValueName);
                 }
                 if (featureDescriptorForFeatureWithName.Name == "Tsg.NaturalSound.Unified")
                 {
-                    featureValueName1 = this.GetDefaultFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
-                    return this.DeriveIndexOfNatureSoundsUnifiedFeatureValue(featureValueName1);
+                    valueName = this.GetDefaultFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
+                    return this.DeriveIndexOfNatureSoundsUnifiedFeatureValue(valueName);
                 }
                 byte commandId;
                 if (featureDescriptorForFeatureWithName.IndexInStandardFeatures != -1)
@@ -1292,24 +1292,24 @@ namespace Model
                 // using that program's own descriptor slot.
                 if (this.OwnerHI == null || this.OwnerHI.Owner == null)
                     return -1;
-                HearingInstrument instrumentForSide1 = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
-                Program programForIndex = instrumentForSide1.GetProgramForIndex(Index) as Program;
-                if (!instrumentForSide1.IsInUse)
+                HearingInstrument otherInstrument = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                Program programForIndex = otherInstrument.GetProgramForIndex(Index) as Program;
+                if (!otherInstrument.IsInUse)
                     return -1;
-                FeatureDescriptor featureDescriptorForFeatureWithName1 = programForIndex.GetFeatureDescriptorForFeatureWithName(featureName);
-                if (featureDescriptorForFeatureWithName1 == null)
+                FeatureDescriptor otherFeatureDescriptor = programForIndex.GetFeatureDescriptorForFeatureWithName(featureName);
+                if (otherFeatureDescriptor == null)
                     return -1;
-                commandId = programForIndex.defaultStandardFeatures[featureDescriptorForFeatureWithName1.IndexInStandardFeatures];
+                commandId = programForIndex.defaultStandardFeatures[otherFeatureDescriptor.IndexInStandardFeatures];
                 // Natural-sound values carry an ear suffix ("-Left" or "-Right"). The other ear's
                 // value is mapped to its unified name and then back to this side's name, so the
                 // index returned refers to this ear's variant.
                 if (featureName == "Tsg.NaturalSound")
                 {
-                    string nameForFeatureValueCommandId = featureDescriptorForFeatureWithName1.GetNameForFeatureValueWithCommandId(commandId);
+                    string nameForFeatureValueCommandId = otherFeatureDescriptor.GetNameForFeatureValueWithCommandId(commandId);
                     string natureSoundsFeatureValueNameFromNatureSoundsName = AdvancedFeaturesGlobals.DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(nameForFeatureValueCommandId), this.Side);
-                    commandId = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName(natureSoundsFeatureValueNameFromNatureSoundsName);
+                    commandId = otherFeatureDescriptor.GetCommandIdForFeatureValueWithName(natureSoundsFeatureValueNameFromNatureSoundsName);
                 }
-                return featureDescriptorForFeatureWithName1.GetIndexOfFeatureValueWithCommandId(commandId);
+                return otherFeatureDescriptor.GetIndexOfFeatureValueWithCommandId(commandId);
             }
             return -1;
         }
@@ -1331,18 +1331,18 @@ namespace Model
             FeatureDescriptor featureDescriptorForFeatureWithName = this.GetFeatureDescriptorForFeatureWithName(featureName);
             if (featureDescriptorForFeatureWithName != null)
             {
-                string featureValueName1;
-                string featureValueName2;
+                string valueName;
+                string bandsplitValueName;
                 if (featureDescriptorForFeatureWithName.Name == "Speech.Focus")
                 {
-                    featureValueName1 = this.GetCurrentFeatureValueNameForFeatureWithName("Directionality.BeamwidthLevel");
-                    featureValueName2 = this.GetCurrentFeatureValueNameForFeatureWithName("Directionality.BandsplitLevel");
-                    return this.DeriveIndexOfSpeechFocusFeatureValue(featureValueName1, featureValueName2);
+                    valueName = this.GetCurrentFeatureValueNameForFeatureWithName("Directionality.BeamwidthLevel");
+                    bandsplitValueName = this.GetCurrentFeatureValueNameForFeatureWithName("Directionality.BandsplitLevel");
+                    return this.DeriveIndexOfSpeechFocusFeatureValue(valueName, bandsplitValueName);
                 }
                 if (featureDescriptorForFeatureWithName.Name == "Tsg.NaturalSound.Unified")
                 {
-                    featureValueName1 = this.GetCurrentFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
-                    return this.DeriveIndexOfNatureSoundsUnifiedFeatureValue(featureValueName1);
+                    valueName = this.GetCurrentFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
+                    return this.DeriveIndexOfNatureSoundsUnifiedFeatureValue(valueName);
                 }
                 byte commandId;
                 if (featureDescriptorForFeatureWithName.IndexInStandardFeatures != -1)
@@ -1359,26 +1359,26 @@ namespace Model
                 }
                 if (this.OwnerHI == null || this.OwnerHI.Owner == null)
                     return -1;
-                HearingInstrument instrumentForSide1 = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
-                Program programForIndex = instrumentForSide1.GetProgramForIndex(this.Index) as Program;
-                if (!instrumentForSide1.IsInUse)
+                HearingInstrument otherInstrument = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                Program programForIndex = otherInstrument.GetProgramForIndex(this.Index) as Program;
+                if (!otherInstrument.IsInUse)
                     return -1;
-                FeatureDescriptor featureDescriptorForFeatureWithName1 = programForIndex.GetFeatureDescriptorForFeatureWithName(featureName);
-                if (featureDescriptorForFeatureWithName1 == null)
+                FeatureDescriptor otherFeatureDescriptor = programForIndex.GetFeatureDescriptorForFeatureWithName(featureName);
+                if (otherFeatureDescriptor == null)
                     return -1;
                 // This reads the current features of the other ear, not the defaults. Left null,
                 // it throws.
-                commandId = programForIndex.standardFeatures[featureDescriptorForFeatureWithName1.IndexInStandardFeatures];
+                commandId = programForIndex.standardFeatures[otherFeatureDescriptor.IndexInStandardFeatures];
                 // Same side remapping as for the default value. For example, a value ending in
                 // "-Right" read from the right ear becomes the matching "-Left" value when asked
                 // from the left ear.
                 if (featureName == "Tsg.NaturalSound")
                 {
-                    string nameForFeatureValueCommandId = featureDescriptorForFeatureWithName1.GetNameForFeatureValueWithCommandId(commandId);
+                    string nameForFeatureValueCommandId = otherFeatureDescriptor.GetNameForFeatureValueWithCommandId(commandId);
                     string natureSoundsFeatureValueNameFromNatureSoundsName = AdvancedFeaturesGlobals.DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(nameForFeatureValueCommandId), this.Side);
-                    commandId = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName(natureSoundsFeatureValueNameFromNatureSoundsName);
+                    commandId = otherFeatureDescriptor.GetCommandIdForFeatureValueWithName(natureSoundsFeatureValueNameFromNatureSoundsName);
                 }
-                return featureDescriptorForFeatureWithName1.GetIndexOfFeatureValueWithCommandId(commandId);
+                return otherFeatureDescriptor.GetIndexOfFeatureValueWithCommandId(commandId);
             }
             return -1;
         }
@@ -1402,12 +1402,12 @@ namespace Model
                 // On a transmitting BiCros instrument, a slot already holding command id 19 or 20
                 // is left as it is. The check then falls through to the general guard below, which
                 // also skips slots at -1 or 255.
-                int num1 = 19;
-                int num2 = 20;
-                bool flag = (int)(byte)standardFeatures[featureDescriptor.IndexInStandardFeatures] == num1 || (int)(byte)standardFeatures[featureDescriptor.IndexInStandardFeatures] == num2;
+                int firstKeptCommandId = 19;
+                int secondKeptCommandId = 20;
+                bool holdsKeptCommandId = (int)(byte)standardFeatures[featureDescriptor.IndexInStandardFeatures] == firstKeptCommandId || (int)(byte)standardFeatures[featureDescriptor.IndexInStandardFeatures] == secondKeptCommandId;
                 // The transmitter check is stricter than the general check that follows, which
                 // makes the general check redundant on this path.
-                if (featureDescriptor.IndexInStandardFeatures == -1 || (int)(byte)standardFeatures[featureDescriptor.IndexInStandardFeatures] == (int)byte.MaxValue || flag)
+                if (featureDescriptor.IndexInStandardFeatures == -1 || (int)(byte)standardFeatures[featureDescriptor.IndexInStandardFeatures] == (int)byte.MaxValue || holdsKeptCommandId)
                     return;
             }
             // A descriptor with no slot (index -1) or a slot holding 255 is not fitted on this
@@ -1438,40 +1438,40 @@ namespace Model
             string nameForFeatureValueWithIndex = featureDescriptor.GetNameForFeatureValueWithIndex(featureValueIndex);
             if (nameForFeatureValueWithIndex != null)
             {
-                FeatureDescriptor featureDescriptorForFeatureWithName1 = this.GetFeatureDescriptorForFeatureWithName("Directionality.BeamwidthLevel");
-                FeatureDescriptor featureDescriptorForFeatureWithName2 = this.GetFeatureDescriptorForFeatureWithName("Directionality.BandsplitLevel");
+                FeatureDescriptor beamwidthDescriptor = this.GetFeatureDescriptorForFeatureWithName("Directionality.BeamwidthLevel");
+                FeatureDescriptor bandsplitDescriptor = this.GetFeatureDescriptorForFeatureWithName("Directionality.BandsplitLevel");
                 // A name not covered below leaves both ids at 255. SetStandardFeaturesCommandId
                 // then writes 255 into a fitted slot, because it only checks the slot's old value.
-                byte commandId1 = byte.MaxValue;
-                byte commandId2 = byte.MaxValue;
+                byte beamwidthCommandId = byte.MaxValue;
+                byte bandsplitCommandId = byte.MaxValue;
                 switch (nameForFeatureValueWithIndex)
                 {
                     case "SF Automatic":
-                        commandId1 = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName("ABWA Dynamic");
-                        commandId2 = featureDescriptorForFeatureWithName2.GetCommandIdForFeatureValueWithName("Medium");
+                        beamwidthCommandId = beamwidthDescriptor.GetCommandIdForFeatureValueWithName("ABWA Dynamic");
+                        bandsplitCommandId = bandsplitDescriptor.GetCommandIdForFeatureValueWithName("Medium");
                         break;
                     case "SF Narrow":
-                        commandId1 = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName("ABWA Narrow");
-                        commandId2 = featureDescriptorForFeatureWithName2.GetCommandIdForFeatureValueWithName("High");
+                        beamwidthCommandId = beamwidthDescriptor.GetCommandIdForFeatureValueWithName("ABWA Narrow");
+                        bandsplitCommandId = bandsplitDescriptor.GetCommandIdForFeatureValueWithName("High");
                         break;
                     case "SF Medium":
-                        commandId1 = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName("ABWA Medium");
-                        commandId2 = featureDescriptorForFeatureWithName2.GetCommandIdForFeatureValueWithName("Medium");
+                        beamwidthCommandId = beamwidthDescriptor.GetCommandIdForFeatureValueWithName("ABWA Medium");
+                        bandsplitCommandId = bandsplitDescriptor.GetCommandIdForFeatureValueWithName("Medium");
                         break;
                     case "SF Wide Mild":
-                        commandId1 = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName("ABWA Wide");
-                        commandId2 = featureDescriptorForFeatureWithName2.GetCommandIdForFeatureValueWithName("Mild");
+                        beamwidthCommandId = beamwidthDescriptor.GetCommandIdForFeatureValueWithName("ABWA Wide");
+                        bandsplitCommandId = bandsplitDescriptor.GetCommandIdForFeatureValueWithName("Mild");
                         break;
                     case "SF Wide Low":
-                        commandId1 = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName("ABWA Wide");
-                        commandId2 = featureDescriptorForFeatureWithName2.GetCommandIdForFeatureValueWithName("Low");
+                        beamwidthCommandId = beamwidthDescriptor.GetCommandIdForFeatureValueWithName("ABWA Wide");
+                        bandsplitCommandId = bandsplitDescriptor.GetCommandIdForFeatureValueWithName("Low");
                         break;
                 }
                 // Beamwidth is written before Bandsplit. Each write raises
                 // CurrentFeatureValuesChanged separately, so listeners can briefly see a mixed
                 // pair.
-                this.SetStandardFeaturesCommandId(commandId1, featureDescriptorForFeatureWithName1);
-                this.SetStandardFeaturesCommandId(commandId2, featureDescriptorForFeatureWithName2);
+                this.SetStandardFeaturesCommandId(beamwidthCommandId, beamwidthDescriptor);
+                this.SetStandardFeaturesCommandId(bandsplitCommandId, bandsplitDescriptor);
                 if (!playMelody || this.OwnerHI == null)
                     return;
                 this.OwnerHI.Melody = HearingInstrumentMelody.VolumeChange;
@@ -1518,18 +1518,18 @@ namespace Model
             // step.
             if (featureDescriptor.Name == "Tsg.LowpassCutoffFrequency")
             {
-                string name1 = featureDescriptor.FeatureValueDescriptors[featureValueIndex].Name;
-                string featureValueName = this.GetCurrentFeatureValueNameForFeatureWithName("Tsg.HighpassCutoffFrequency");
-                if (featureValueName != null)
+                string lowpassValueName = featureDescriptor.FeatureValueDescriptors[featureValueIndex].Name;
+                string highpassValueName = this.GetCurrentFeatureValueNameForFeatureWithName("Tsg.HighpassCutoffFrequency");
+                if (highpassValueName != null)
                 {
-                    if (name1 == "Off" && featureValueName == "Off")
+                    if (lowpassValueName == "Off" && highpassValueName == "Off")
                     {
                         // Both filters off is not allowed: highpass is moved to 500Hz.
                         this.SetCurrentFeatureValueForFeatureWithName("Tsg.HighpassCutoffFrequency", "500Hz", false);
                     }
                     else
                     {
-                        if (!(name1 == "2000Hz") || !(featureValueName == "2000Hz"))
+                        if (!(lowpassValueName == "2000Hz") || !(highpassValueName == "2000Hz"))
                             return;
                         // Both at 2000Hz is not allowed: highpass steps down to 1500Hz.
                         this.SetCurrentFeatureValueForFeatureWithName("Tsg.HighpassCutoffFrequency", "1500Hz", false);
@@ -1540,11 +1540,11 @@ namespace Model
             {
                 if (!(featureDescriptor.Name == "Tsg.HighpassCutoffFrequency"))
                     return;
-                string featureValueName1 = this.GetCurrentFeatureValueNameForFeatureWithName("Tsg.LowpassCutoffFrequency");
-                string name2 = featureDescriptor.FeatureValueDescriptors[featureValueIndex].Name;
-                if (featureValueName1 != null)
+                string lowpassValueName = this.GetCurrentFeatureValueNameForFeatureWithName("Tsg.LowpassCutoffFrequency");
+                string highpassValueName = featureDescriptor.FeatureValueDescriptors[featureValueIndex].Name;
+                if (lowpassValueName != null)
                 {
-                    if (featureValueName1 == "Off" && name2 == "Off")
+                    if (lowpassValueName == "Off" && highpassValueName == "Off")
                     {
                         // When lowpass is pushed back on, it goes to 8000Hz on Dooku gain info and
                         // to 6000Hz otherwise.
@@ -1560,7 +1560,7 @@ namespace Model
                     }
                     else
                     {
-                        if (!(featureValueName1 == "2000Hz") || !(name2 == "2000Hz"))
+                        if (!(lowpassValueName == "2000Hz") || !(highpassValueName == "2000Hz"))
                             return;
                         // Both at 2000Hz is not allowed: lowpass steps up to 3000Hz.
                         this.SetCurrentFeatureValueForFeatureWithName("Tsg.LowpassCutoffFrequency", "3000Hz", false);
@@ -1595,8 +1595,8 @@ namespace Model
                     {
                         // The index is turned into the descriptor's command id before it is
                         // written to the slot.
-                        byte featureValueIndex1 = featureDescriptorForFeatureWithName.GetCommandIdForFeatureValueWithIndex(featureValueIndex);
-                        this.SetStandardFeaturesCommandId(featureValueIndex1, featureDescriptorForFeatureWithName);
+                        byte commandId = featureDescriptorForFeatureWithName.GetCommandIdForFeatureValueWithIndex(featureValueIndex);
+                        this.SetStandardFeaturesCommandId(commandId, featureDescriptorForFeatureWithName);
                         if (featureDescriptorForFeatureWithName.Name == "Tsg.LowpassCutoffFrequency" || featureDescriptorForFeatureWithName.Name == "Tsg.HighpassCutoffFrequency")
                             this.PreventInvalidCutoffFrequencyCombinations(featureDescriptorForFeatureWithName, featureValueIndex);
                         if (!playMelody || this.OwnerHI == null)
@@ -1668,8 +1668,8 @@ namespace Model
 
         private void ResetFeatureSet(IReadOnlyList<string> featureNames, bool playMelody)
         {
-            bool flag1 = false;
-            bool flag2 = false;
+            bool soundEnhancerChanged = false;
+            bool tinnitusChanged = false;
             foreach (string featureName in (IEnumerable<string>)featureNames)
             {
                 string valueNameForFeatureWithName = this.GetDefaultFeatureValueNameForFeatureWithName(featureName);
@@ -1679,13 +1679,13 @@ namespace Model
                     // The melody plays for a sound-enhancer reset, or for a tinnitus reset only
                     // while TSG is on. Each reset step itself passes playMelody false, so the
                     // melody sounds at most once.
-                    flag1 |= ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer).Contains<string>(featureName);
-                    flag2 |= ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesTinnitusManager).Contains<string>(featureName);
+                    soundEnhancerChanged |= ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer).Contains<string>(featureName);
+                    tinnitusChanged |= ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesTinnitusManager).Contains<string>(featureName);
                     this.SetCurrentFeatureValueForFeatureWithName(featureName, valueNameForFeatureWithName, false);
                 }
             }
-            bool flag3 = flag1 || this.TSGEnabled && flag2;
-            if (!playMelody || !flag3 || this.OwnerHI == null)
+            bool resetNeedsMelody = soundEnhancerChanged || this.TSGEnabled && tinnitusChanged;
+            if (!playMelody || !resetNeedsMelody || this.OwnerHI == null)
                 return;
             this.OwnerHI.Melody = HearingInstrumentMelody.VolumeChange;
         }
