@@ -568,9 +568,9 @@ namespace Model
                 name = DefaultName(index);
             logger.Debug("Program Constructor Side: {0} Index: {1} Name: {2}", new object[3]
             {
-        (object) side,
-        (object) index,
-        (object) name
+        side,
+        index,
+        name
             });
             Side = side;
             Index = index;
@@ -626,7 +626,7 @@ namespace Model
         {
             // Indexes 16 to 31 have no named program and give "N/A"; anything above 31 gives null.
             if ((int)programIndex >= 16)
-                return (int)programIndex <= 31 ? "N/A" : (string)null;
+                return (int)programIndex <= 31 ? "N/A" : null;
             switch (programIndex)
             {
                 case ProgramIndex.P1:
@@ -658,7 +658,7 @@ namespace Model
                 case ProgramIndex.AutoPhone_BTB:
                     return "AutoPhone_BTB";
                 default:
-                    return (string)null;
+                    return null;
             }
         }
 
@@ -670,8 +670,8 @@ namespace Model
         {
             logger.Trace("{0}, {1}:Reset", new object[2]
             {
-        (object) Side,
-        (object) Index
+        Side,
+        Index
             });
             nativeEnvironmentId = 0U;
             inputMode = ProgramInputMode.NoInputMode;
@@ -698,8 +698,8 @@ namespace Model
         {
             logger.Trace("{0}, {1}:ResetLastKnownVolumes", new object[2]
             {
-        (object) Side,
-        (object) Index
+        Side,
+        Index
             });
             lastKnownMicrophoneVolume = Volume.Undefined();
             lastKnownDeviceVolume = Volume.Undefined();
@@ -780,8 +780,8 @@ namespace Model
         {
             logger.Trace("{0}, {1}:ResetFeatureDescriptorList", new object[2]
             {
-        (object) Side,
-        (object) Index
+        Side,
+        Index
             });
             featureDescriptors.Clear();
         }
@@ -824,9 +824,9 @@ namespace Model
                 FeatureDescriptor feature = new FeatureDescriptor("Speech.Focus", beamwidthLFD.IndexInStandardFeatures, featureValueDescriptors);
                 logger.Trace("{0}, {1}:AddFeatureDescriptor: {2}", new object[3]
                 {
-          (object) Side,
-          (object) Index,
-          (object) feature
+          Side,
+          Index,
+          feature
                 });
                 featureDescriptors.Add(feature);
             }
@@ -855,9 +855,9 @@ namespace Model
             FeatureDescriptor feature = new FeatureDescriptor("Tsg.NaturalSound.Unified", natSoundFD.IndexInStandardFeatures, featureValueDescriptors);
             logger.Trace("{0}, {1}:AddFeatureDescriptor: {2}", new object[3]
             {
-        (object) Side,
-        (object) Index,
-        (object) feature
+        Side,
+        Index,
+        feature
             });
             featureDescriptors.Add(feature);
         }
@@ -866,9 +866,9 @@ namespace Model
         {
             logger.Trace("{0}, {1}:AddFeatureDescriptor: {2}", new object[3]
             {
-        (object) Side,
-        (object) Index,
-        (object) newFD
+        Side,
+        Index,
+        newFD
             });
             featureDescriptors.Add(newFD);
             // Speech.Focus is added once both parts have been seen, whichever part arrives second.
@@ -902,8 +902,8 @@ namespace Model
             logger.Trace("{0}, {1}:InitialiseFeatureDescriptors",
                 new object[2]
                 {
-                    (object) Side,
-                    (object) Index
+                    Side,
+                    Index
                 });
             featureDescriptors.Clear();
             // Until OwnerHI is set, the list stays empty. A later DefaultStandardFeatures
@@ -953,14 +953,14 @@ namespace Model
                                     string featureNameForCmid = instanceSession.GetFeatureNameForFeatureValueCommandId(platform, featureValueCommandId, UnifiedEnvironmentId);
                                     if (featureNameForCmid == null)
                                     {
-                                        logger.Error(" - Feature command id {0} and unified environment id {1} is not supported", (object)featureValueCommandId, (object)UnifiedEnvironmentId);
+                                        logger.Error(" - Feature command id {0} and unified environment id {1} is not supported", featureValueCommandId, UnifiedEnvironmentId);
                                     }
                                     else
                                     {
                                         logger.Trace(" - Feature name for feature value command id {0} and unified environment id {1} is: {2}",
-                                            (object)featureValueCommandId,
-                                            (object)UnifiedEnvironmentId,
-                                            (object)featureNameForCmid);
+                                            featureValueCommandId,
+                                            UnifiedEnvironmentId,
+                                            featureNameForCmid);
                                         List<FeatureValueDescriptor> featureDescriptorsForFeature = instanceSession.GetFeatureValueDescriptorsForFeature(platform, featureNameForCmid, UnifiedEnvironmentId);
                                         FeatureDescriptor newFD = new FeatureDescriptor(featureNameForCmid, index, featureDescriptorsForFeature);
                                         string valueWithCommandId = newFD.GetNameForFeatureValueWithCommandId(featureValueCommandId);
@@ -981,7 +981,7 @@ namespace Model
                                                 addFeature = true;
                                             }
                                             else
-                                                logger.Trace(" - Feature not added because fitted feature value is: {0}", (object)valueWithCommandId);
+                                                logger.Trace(" - Feature not added because fitted feature value is: {0}", valueWithCommandId);
                                         }
                                         else if (featureNameForCmid == "WindNoiseReduction")
                                         {
@@ -1001,12 +1001,12 @@ namespace Model
                                                     addFeature = true;
                                                 }
                                                 else
-                                                    logger.Trace(" - Feature not added because fitted feature value is: {0}", (object)valueWithCommandId);
+                                                    logger.Trace(" - Feature not added because fitted feature value is: {0}", valueWithCommandId);
                                             }
                                             else
-                                                logger.Trace(" - Feature not added because microphone configuration is: {0}", (object)microphoneConfiguration);
+                                                logger.Trace(" - Feature not added because microphone configuration is: {0}", microphoneConfiguration);
                                         }
-                                        else if (!TSGEnabled && ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesTinnitusManager).Contains<string>(featureNameForCmid))
+                                        else if (!TSGEnabled && AdvancedFeaturesGlobals.FeatureNamesTinnitusManager.Contains<string>(featureNameForCmid))
                                         {
                                             logger.Trace(" - Feature not added because tsg is not enabled", Array.Empty<object>());
                                         }
@@ -1046,10 +1046,10 @@ namespace Model
             {
                 // This reads the fitted default slot directly. It suits only descriptors with a
                 // real slot, not ones borrowed from the other ear.
-                byte commandId = (byte)defaultStandardFeatures[featureDescriptor.IndexInStandardFeatures];
+                byte commandId = defaultStandardFeatures[featureDescriptor.IndexInStandardFeatures];
                 return featureDescriptor.GetNameForFeatureValueWithCommandId(commandId);
             }
-            return (string)null;
+            return null;
         }
 
         public FeatureDescriptor GetFeatureDescriptorForFeatureWithName(string featureName)
@@ -1070,9 +1070,9 @@ namespace Model
             // leaves a cached null, and a later call finds it and runs the checks again because
             // HasFeatureDescriptor is true but the value is null.
             advancedFeaturesCache.SetFeatureDescriptor(featureName, (FeatureDescriptor)null);
-            if (((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer).Contains<string>(featureName) && !this.OwnerHI.Owner.IsSoundEnhancerSupported())
+            if (AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer.Contains<string>(featureName) && !this.OwnerHI.Owner.IsSoundEnhancerSupported())
                 return (FeatureDescriptor)null;
-            if (((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesTinnitusManager).Contains<string>(featureName))
+            if (AdvancedFeaturesGlobals.FeatureNamesTinnitusManager.Contains<string>(featureName))
             {
                 if (!this.OwnerHI.Owner.IsTinnitusManagerSupported())
                     return (FeatureDescriptor)null;
@@ -1136,7 +1136,7 @@ namespace Model
                         // Dooku it is also hidden unless the default is "Off".
                         string soundFeatureValueName = InternalGetDefFeatValNameForFeatWithName("Tsg.NaturalSound");
                         if (this.OwnerHI.Owner.IsDefaultFeatureValuesForFeatureDifferentOrIsEqualForBiCros(this.Index, "Tsg.NaturalSound"))
-                            soundFeatureValueName = (string)null;
+                            soundFeatureValueName = null;
                         if (soundFeatureValueName == null || soundFeatureValueName != "Off" && !this.OwnerHI.Info.IsAtLeastDooku)
                             return (FeatureDescriptor)null;
                     }
@@ -1169,13 +1169,13 @@ namespace Model
         public bool AnyEnabledSoundEnhancerFeatures()
         {
             // A feature counts as enabled when a descriptor is offered for it.
-            return ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer).Any<string>((Func<string, bool>)(featureName => this.GetFeatureDescriptorForFeatureWithName(featureName) != null));
+            return AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer.Any<string>(featureName => this.GetFeatureDescriptorForFeatureWithName(featureName) != null);
         }
 
         public bool AnyEnabledHighLevelSoundEnhancerFeatures()
         {
-            return ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesHighLevelSoundEnhancer).Any<string>((Func<string, bool>)(
-                featureName => this.GetFeatureDescriptorForFeatureWithName(featureName) != null));
+            return AdvancedFeaturesGlobals.FeatureNamesHighLevelSoundEnhancer.Any<string>(
+                featureName => this.GetFeatureDescriptorForFeatureWithName(featureName) != null);
         }
 
         [JsonProperty]
@@ -1189,25 +1189,25 @@ namespace Model
             {
                 logger.Trace("{0}, {1}:SetTSGEnabled: {2}", new object[3]
                 {
-          (object) Side,
-          (object) Index,
-          (object) value
+          Side,
+          Index,
+          value
                 });
                 tsgEnabled = value;
             }
         }
         public bool AnyEnabledTinnitusManagerFeatures()
         {
-            return ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesTinnitusManager).Any<string>((Func<string, bool>)(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null));
+            return AdvancedFeaturesGlobals.FeatureNamesTinnitusManager.Any<string>(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null);
         }
         public bool RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled()
         {
             // All the required features must be offered, not just one of them.
-            return ((IEnumerable<string>)AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNoiseWithSoundVariation).All<string>((Func<string, bool>)(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null));
+            return AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNoiseWithSoundVariation.All<string>(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null);
         }
         public bool RequiredNatureSoundsTinnitusManagerFeaturesEnabled()
         {
-            return ((IEnumerable<string>)AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNatureSounds).All<string>((Func<string, bool>)(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null));
+            return AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNatureSounds.All<string>(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null);
         }
 
         public bool AnyEnabledHighLevelTinnitusManagerFeatures()
@@ -1274,7 +1274,7 @@ namespace Model
                 byte commandId;
                 if (featureDescriptorForFeatureWithName.IndexInStandardFeatures != -1)
                 {
-                    commandId = (byte)0;
+                    commandId = 0;
                     // On a transmitting BiCros instrument, the other ear's default is read through
                     // this program's descriptor slot, because the transmitter does not hold the
                     // values that count.
@@ -1323,7 +1323,7 @@ namespace Model
                 if (valueWithName != -1)
                     return featureDescriptorForFeatureWithName.GetNameForFeatureValueWithIndex(valueWithName);
             }
-            return (string)null;
+            return null;
         }
 
         public int GetIndexOfCurrentFeatureValueForFeatureWithName(string featureName)
@@ -1347,7 +1347,7 @@ namespace Model
                 byte commandId;
                 if (featureDescriptorForFeatureWithName.IndexInStandardFeatures != -1)
                 {
-                    commandId = (byte)0;
+                    commandId = 0;
                     if (this.IsHiBicross() && this.IsHiTransmitter())
                     {
                         HearingInstrument instrumentForSide = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
@@ -1392,7 +1392,7 @@ namespace Model
                 if (valueWithName != -1)
                     return featureDescriptorForFeatureWithName.GetNameForFeatureValueWithIndex(valueWithName);
             }
-            return (string)null;
+            return null;
         }
 
         private void SetStandardFeaturesCommandId(byte commandId, FeatureDescriptor featureDescriptor)
@@ -1404,16 +1404,16 @@ namespace Model
                 // also skips slots at -1 or 255.
                 int firstKeptCommandId = 19;
                 int secondKeptCommandId = 20;
-                bool holdsKeptCommandId = (int)(byte)standardFeatures[featureDescriptor.IndexInStandardFeatures] == firstKeptCommandId || (int)(byte)standardFeatures[featureDescriptor.IndexInStandardFeatures] == secondKeptCommandId;
+                bool holdsKeptCommandId = standardFeatures[featureDescriptor.IndexInStandardFeatures] == firstKeptCommandId || standardFeatures[featureDescriptor.IndexInStandardFeatures] == secondKeptCommandId;
                 // The transmitter check is stricter than the general check that follows, which
                 // makes the general check redundant on this path.
-                if (featureDescriptor.IndexInStandardFeatures == -1 || (int)(byte)standardFeatures[featureDescriptor.IndexInStandardFeatures] == (int)byte.MaxValue || holdsKeptCommandId)
+                if (featureDescriptor.IndexInStandardFeatures == -1 || standardFeatures[featureDescriptor.IndexInStandardFeatures] == byte.MaxValue || holdsKeptCommandId)
                     return;
             }
             // A descriptor with no slot (index -1) or a slot holding 255 is not fitted on this
             // program, so nothing is written. Writing goes through the StandardFeatures setter on
             // a clone, so the change event fires once per changed slot.
-            if (featureDescriptor.IndexInStandardFeatures == -1 || (int)(byte)standardFeatures[featureDescriptor.IndexInStandardFeatures] == (int)byte.MaxValue)
+            if (featureDescriptor.IndexInStandardFeatures == -1 || standardFeatures[featureDescriptor.IndexInStandardFeatures] == byte.MaxValue)
                 return;
             // The clone is changed rather than the field itself. The setter compares the old and
             // new objects, and changing the stored instance in place could make that comparison
@@ -1572,11 +1572,11 @@ namespace Model
         {
             logger.Trace("{0}, {1}:SetCurrentFeatureValueToFeatureValueWithIndex FeatureName: {2} FeatureValueIndex: {3} PlayMelody: {4}", new object[5]
             {
-        (object) Side,
-        (object) Index,
-        (object) featureName,
-        (object) featureValueIndex,
-        (object) playMelody
+        Side,
+        Index,
+        featureName,
+        featureValueIndex,
+        playMelody
             });
             FeatureDescriptor featureDescriptorForFeatureWithName = this.GetFeatureDescriptorForFeatureWithName(featureName);
             if (featureDescriptorForFeatureWithName != null)
@@ -1610,11 +1610,11 @@ namespace Model
         {
             logger.Trace("{0}, {1}:SetCurrentFeatureValueForFeatureWithName FeatureName: {2} FeatureValueName: {3} PlayMelody: {4}", new object[5]
             {
-        (object) Side,
-        (object) Index,
-        (object) featureName,
-        (object) featureValueName,
-        (object) playMelody
+        Side,
+        Index,
+        featureName,
+        featureValueName,
+        playMelody
             });
             FeatureDescriptor featureDescriptorForFeatureWithName = this.GetFeatureDescriptorForFeatureWithName(featureName);
             if (featureDescriptorForFeatureWithName == null)
@@ -1639,7 +1639,7 @@ namespace Model
 
         private bool AnyChangedFeaturesInFeatureSet(IReadOnlyList<string> featureNames)
         {
-            foreach (string featureName in (IEnumerable<string>)featureNames)
+            foreach (string featureName in featureNames)
             {
                 string valueNameForFeatureWithName = this.GetDefaultFeatureValueNameForFeatureWithName(featureName);
                 string featureValueName = this.GetCurrentFeatureValueNameForFeatureWithName(featureName);
@@ -1653,24 +1653,24 @@ namespace Model
 
         public bool AnyChangedFeatures()
         {
-            return this.AnyChangedFeaturesInFeatureSet((IReadOnlyList<string>)Program.CreateFeatureNamesAll());
+            return this.AnyChangedFeaturesInFeatureSet(Program.CreateFeatureNamesAll());
         }
 
         public bool AnyChangedSoundEnhancerFeatures()
         {
-            return this.AnyChangedFeaturesInFeatureSet((IReadOnlyList<string>)AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer);
+            return this.AnyChangedFeaturesInFeatureSet(AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer);
         }
 
         public bool AnyChangedTinnitusManagerFeatures()
         {
-            return this.AnyChangedFeaturesInFeatureSet((IReadOnlyList<string>)AdvancedFeaturesGlobals.FeatureNamesTinnitusManager);
+            return this.AnyChangedFeaturesInFeatureSet(AdvancedFeaturesGlobals.FeatureNamesTinnitusManager);
         }
 
         private void ResetFeatureSet(IReadOnlyList<string> featureNames, bool playMelody)
         {
             bool soundEnhancerChanged = false;
             bool tinnitusChanged = false;
-            foreach (string featureName in (IEnumerable<string>)featureNames)
+            foreach (string featureName in featureNames)
             {
                 string valueNameForFeatureWithName = this.GetDefaultFeatureValueNameForFeatureWithName(featureName);
                 string featureValueName = this.GetCurrentFeatureValueNameForFeatureWithName(featureName);
@@ -1679,8 +1679,8 @@ namespace Model
                     // The melody plays for a sound-enhancer reset, or for a tinnitus reset only
                     // while TSG is on. Each reset step itself passes playMelody false, so the
                     // melody sounds at most once.
-                    soundEnhancerChanged |= ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer).Contains<string>(featureName);
-                    tinnitusChanged |= ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesTinnitusManager).Contains<string>(featureName);
+                    soundEnhancerChanged |= AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer.Contains<string>(featureName);
+                    tinnitusChanged |= AdvancedFeaturesGlobals.FeatureNamesTinnitusManager.Contains<string>(featureName);
                     this.SetCurrentFeatureValueForFeatureWithName(featureName, valueNameForFeatureWithName, false);
                 }
             }
@@ -1694,39 +1694,39 @@ namespace Model
         {
             logger.Trace("{0}, {1}:ResetAllFeatures PlayMelody: {2}", new object[3]
             {
-        (object) Side,
-        (object) Index,
-        (object) playMelody
+        Side,
+        Index,
+        playMelody
             });
-            this.ResetFeatureSet((IReadOnlyList<string>)Program.CreateFeatureNamesAll(), playMelody);
+            this.ResetFeatureSet(Program.CreateFeatureNamesAll(), playMelody);
         }
         public void ResetSoundEnhancerFeatures(bool playMelody = true)
         {
             logger.Trace("{0}, {1}:ResetSoundEnhancerFeatures PlayMelody: {2}", new object[3]
             {
-        (object) Side,
-        (object) Index,
-        (object) playMelody
+        Side,
+        Index,
+        playMelody
             });
-            this.ResetFeatureSet((IReadOnlyList<string>)AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer, playMelody);
+            this.ResetFeatureSet(AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer, playMelody);
         }
         public void ResetTinnitusManagerFeatures(bool playMelody = true)
         {
             logger.Trace("{0}, {1}:ResetTinnitusManagerFeatures PlayMelody: {2}", new object[3]
             {
-        (object) Side,
-        (object) Index,
-        (object) playMelody
+        Side,
+        Index,
+        playMelody
             });
-            this.ResetFeatureSet((IReadOnlyList<string>)AdvancedFeaturesGlobals.FeatureNamesTinnitusManager, playMelody);
+            this.ResetFeatureSet(AdvancedFeaturesGlobals.FeatureNamesTinnitusManager, playMelody);
         }
 
         internal void ReapplyStandardFeatures()
         {
             logger.Trace("{0}, {1}:ReapplyStandardFeatures", new object[2]
             {
-        (object) Side,
-        (object) Index
+        Side,
+        Index
             });
             if (IsManualProgram)
             {
