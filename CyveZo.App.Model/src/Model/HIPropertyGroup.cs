@@ -84,11 +84,11 @@ namespace Model
 		/// </summary>
 		public S Lookup<S>() where S : class, IHIProperty
 		{
-			foreach (var h in holders)
+			foreach (var holder in holders)
 			{
-				var o = h.Lookup<S>();
-				if (o != null)
-					return o;
+				var match = holder.Lookup<S>();
+				if (match != null)
+					return match;
 			}
 			return null;
 		}
@@ -98,11 +98,11 @@ namespace Model
 		/// </summary>
 		public IPlatformHolder LookupProperty(Type t)
 		{
-			foreach (var h in holders)
+			foreach (var holder in holders)
 			{
-				var o = h.LookupProperty(t);
-				if (o != null)
-					return o;
+				var match = holder.LookupProperty(t);
+				if (match != null)
+					return match;
 			}
 			return null;
 		}

@@ -638,18 +638,18 @@ namespace Model
                     return false;
                 }
 
-                var valueL = programL.DefaultStandardFeatures[featureDescriptorL.IndexInStandardFeatures];
-                var valueR = programR.DefaultStandardFeatures[featureDescriptorR.IndexInStandardFeatures];
-                var valueL2 = programL.StandardFeatures[featureDescriptorL.IndexInStandardFeatures];
-                var valueR2 = programR.StandardFeatures[featureDescriptorR.IndexInStandardFeatures];
+                var defaultValueL = programL.DefaultStandardFeatures[featureDescriptorL.IndexInStandardFeatures];
+                var defaultValueR = programR.DefaultStandardFeatures[featureDescriptorR.IndexInStandardFeatures];
+                var currentValueL = programL.StandardFeatures[featureDescriptorL.IndexInStandardFeatures];
+                var currentValueR = programR.StandardFeatures[featureDescriptorR.IndexInStandardFeatures];
 
-                if (valueL != (byte)0xFF && valueR != (byte)0xFF && valueL2 != (byte)0xFF && valueR2 != (byte)0xFF)
+                if (defaultValueL != (byte)0xFF && defaultValueR != (byte)0xFF && currentValueL != (byte)0xFF && currentValueR != (byte)0xFF)
                 {
                     // feature value name comparison
                     if (featureName == "Tsg.NaturalSound")
                     {
-                        var featureLeftValueName = featureDescriptorL.GetNameForFeatureValueWithCommandId(valueL);
-                        var featureRightValueName = featureDescriptorR.GetNameForFeatureValueWithCommandId(valueR);
+                        var featureLeftValueName = featureDescriptorL.GetNameForFeatureValueWithCommandId(defaultValueL);
+                        var featureRightValueName = featureDescriptorR.GetNameForFeatureValueWithCommandId(defaultValueR);
                         var naturalSoundsFeatureLeftValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureLeftValueName);
                         var naturalSoundsFeatureRightValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureRightValueName);
 
@@ -659,7 +659,7 @@ namespace Model
                         }
                     }
                     // feature value Id comparison
-                    else if (valueL != valueR)
+                    else if (defaultValueL != defaultValueR)
                     {
                         return true;
                     }
@@ -706,18 +706,18 @@ namespace Model
                     return false;
                 }
 
-                var valueL = programL.DefaultStandardFeatures[featureDescriptorL.IndexInStandardFeatures];
-                var valueR = programR.DefaultStandardFeatures[featureDescriptorR.IndexInStandardFeatures];
-                var valueL2 = programL.StandardFeatures[featureDescriptorL.IndexInStandardFeatures];
-                var valueR2 = programR.StandardFeatures[featureDescriptorR.IndexInStandardFeatures];
+                var defaultValueL = programL.DefaultStandardFeatures[featureDescriptorL.IndexInStandardFeatures];
+                var defaultValueR = programR.DefaultStandardFeatures[featureDescriptorR.IndexInStandardFeatures];
+                var currentValueL = programL.StandardFeatures[featureDescriptorL.IndexInStandardFeatures];
+                var currentValueR = programR.StandardFeatures[featureDescriptorR.IndexInStandardFeatures];
 
-                if (valueL != (byte)0xFF && valueR != (byte)0xFF && valueL2 != (byte)0xFF && valueR2 != (byte)0xFF)
+                if (defaultValueL != (byte)0xFF && defaultValueR != (byte)0xFF && currentValueL != (byte)0xFF && currentValueR != (byte)0xFF)
                 {
                     // feature value name comparison
                     if (featureName == "Tsg.NaturalSound")
                     {
-                        var featureLeftValueName = featureDescriptorL.GetNameForFeatureValueWithCommandId(valueL);
-                        var featureRightValueName = featureDescriptorR.GetNameForFeatureValueWithCommandId(valueR);
+                        var featureLeftValueName = featureDescriptorL.GetNameForFeatureValueWithCommandId(defaultValueL);
+                        var featureRightValueName = featureDescriptorR.GetNameForFeatureValueWithCommandId(defaultValueR);
                         var naturalSoundsFeatureLeftValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureLeftValueName);
                         var naturalSoundsFeatureRightValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureRightValueName);
 
