@@ -303,12 +303,12 @@ namespace Model
 					hearingInstrument.SatisfyActivated = criticalAlgoStatus.GetSatisfyEnabled(0);
 					// 32767 is used when the datalog area is missing or when the interface is 5 or
 					// newer.
-					hearingInstrument.SatisfyProgress = (datalogArea != null) ? datalogArea.GetSatisfyProgressLocal() : (ushort)32767;
+					hearingInstrument.SatisfyProgress = (datalogArea != null) ? datalogArea.GetSatisfyProgressLocal() : HearingGlobals.SatisfyProgressCompleted;
 				}
 				else
 				{
 					hearingInstrument.SatisfyActivated = false;
-					hearingInstrument.SatisfyProgress = 32767;
+					hearingInstrument.SatisfyProgress = HearingGlobals.SatisfyProgressCompleted;
 				}
 				hearingInstrument.IsRFTEnabled = ((remoteCtrl != null) ? remoteCtrl.GetRFTEnabled() : false);
 				hearingInstrument.IsRFUEnabled = ((remoteCtrl != null) ? remoteCtrl.GetRFUEnabled() : false);
@@ -317,9 +317,9 @@ namespace Model
 			else if (hearingInstrument.SatisfyActivated)
 			{
 				await hiPlatform.Read(new IHIProperty[1] { datalogArea });
-				hearingInstrument.SatisfyProgress = ((datalogArea != null) ? datalogArea.GetSatisfyProgressLocal() : (ushort)32767);
+				hearingInstrument.SatisfyProgress = ((datalogArea != null) ? datalogArea.GetSatisfyProgressLocal() : HearingGlobals.SatisfyProgressCompleted);
 				// A progress value at or above 32767 ends Satisfy tracking.
-				if (hearingInstrument.SatisfyProgress >= 32767)
+				if (hearingInstrument.SatisfyProgress >= HearingGlobals.SatisfyProgressCompleted)
 				{
 					hearingInstrument.SatisfyActivated = false;
 				}

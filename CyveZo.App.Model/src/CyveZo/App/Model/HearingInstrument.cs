@@ -206,7 +206,7 @@ namespace Model
             }
 
             // A valid instrument always holds exactly 32 programs, indexed by ProgramIndex.
-            if (allPrograms == null || allPrograms.Count != 32)
+            if (allPrograms == null || allPrograms.Count != HearingGlobals.NbOfHearingInstrumentPrograms)
             {
                 return false;
             }
@@ -2657,9 +2657,9 @@ namespace Model
 
         private void InitialisePrograms()
         {
-            allPrograms = new List<Program>(32);
+            allPrograms = new List<Program>(HearingGlobals.NbOfHearingInstrumentPrograms);
 
-            for (int i = 0; i < 32; i++)
+            for (int i = 0; i < HearingGlobals.NbOfHearingInstrumentPrograms; i++)
             {
                 // Parsing the number gives the enum value for that index, even where no name is
                 // defined for it.
@@ -2676,10 +2676,10 @@ namespace Model
 
         private void InspectAndAdaptPrograms()
         {
-            if (allPrograms.Count < 32)
+            if (allPrograms.Count < HearingGlobals.NbOfHearingInstrumentPrograms)
             {
                 // Appending default programs that were added in later version
-                for (int i = allPrograms.Count; i < 32; i++)
+                for (int i = allPrograms.Count; i < HearingGlobals.NbOfHearingInstrumentPrograms; i++)
                 {
                     ProgramIndex programIndex = (ProgramIndex)Enum.Parse(typeof(ProgramIndex), i.ToString());
                     allPrograms.Insert(i, new Program(Side, programIndex, "", 0, ProgramCategory.NoDevice, ProgramInputMode.NoInputMode));

@@ -128,10 +128,10 @@ namespace Model
             BluetoothAddress = bluetoothAddress;
             // HIID is always a fresh 20-byte buffer. A null input leaves it zero-filled; any other
             // length throws.
-            HIID = new byte[20];
+            HIID = new byte[HearingGlobals.HIIDLength];
             if (hiid != null)
             {
-                if (hiid.Length != 20)
+                if (hiid.Length != HearingGlobals.HIIDLength)
                 {
                     throw new ArgumentException("Length of HIID must be 20", hiid.Length.ToString());
                 }
@@ -151,7 +151,7 @@ namespace Model
         public static HearingInstrumentInfo Default()
         {
             // The empty strings make SanityCheck return false for this value.
-            return new HearingInstrumentInfo(0, new byte[20], "", "", "", "", "", 0, "", 0, HIInterfaceType.CrossoverV3);
+            return new HearingInstrumentInfo(0, new byte[HearingGlobals.HIIDLength], "", "", "", "", "", 0, "", 0, HIInterfaceType.CrossoverV3);
         }
 
         public HearingInstrumentInfo Clone()
@@ -166,7 +166,7 @@ namespace Model
         /// <returns>false if not</returns>
         public bool SanityCheck()
         {
-            if (HIID == null || HIID.Length != 20)
+            if (HIID == null || HIID.Length != HearingGlobals.HIIDLength)
             {
                 return false;
             }

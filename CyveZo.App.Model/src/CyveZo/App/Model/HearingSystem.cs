@@ -190,7 +190,7 @@ namespace Model
         /// </summary>
         public IHearingInstrument GetHearingInstrumentWithHIID(byte[] hiid)
         {
-            if (hiid == null || hiid.Length != 20)
+            if (hiid == null || hiid.Length != HearingGlobals.HIIDLength)
             {
                 throw new ArgumentException();
             }
