@@ -825,9 +825,9 @@ namespace CyveZo.App.Model
             // The bits are packed as: byte 1 in the high nibble, the low three bits of byte 0 in
             // bits 1 to 3, and the side in bit 0 (1 = right). For example, bytes {5, 2} on the
             // left give 0x2A.
-            var branch = (byte)btaPropertyValue[1] << 4 | ((byte)btaPropertyValue[0] & 0x07) << 1;
-            var isLeftSite = _hearingInstrument.Side == HearingInstrumentSide.Left ? 0 : 1;
-            return (byte)(branch | isLeftSite);
+            var brandAndConfigBits = (byte)btaPropertyValue[1] << 4 | ((byte)btaPropertyValue[0] & 0x07) << 1;
+            var sideBit = _hearingInstrument.Side == HearingInstrumentSide.Left ? 0 : 1;
+            return (byte)(brandAndConfigBits | sideBit);
         }
 
         /// <summary>

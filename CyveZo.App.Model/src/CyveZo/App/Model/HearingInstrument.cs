@@ -558,7 +558,7 @@ namespace Model
             get
             {
                 var isD2 = _info.IsD2;
-                var isRechargebleSize = _info.ProductInfo.BatterySize == ProductInformationBatterySize.BAT45;
+                var isRechargeableSize = _info.ProductInfo.BatterySize == ProductInformationBatterySize.BAT45;
                 var formFactorsSupported = _info.ProductInfo.FormFactor == ProductInformationFormFactor.ITC
                                       || _info.ProductInfo.FormFactor == ProductInformationFormFactor.ITE
                                       || _info.ProductInfo.FormFactor == ProductInformationFormFactor.MIH
@@ -566,7 +566,7 @@ namespace Model
 
                 // The newer charging interface requires all three: a D2 device, the BAT45 battery
                 // size, and one of the in-ear form factors listed.
-                return isD2 && isRechargebleSize && formFactorsSupported;
+                return isD2 && isRechargeableSize && formFactorsSupported;
 
             }
         }
