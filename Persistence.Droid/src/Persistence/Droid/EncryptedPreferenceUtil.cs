@@ -40,8 +40,7 @@ namespace Persistence.Droid
         public static IDictionary<string, object> GetEncryptedPreferences()
         {
             // Keys and values come back decrypted.
-            var prefs = EncryptedPreferences.All;
-            return prefs;
+            return EncryptedPreferences.All;
         }
 
         public static string GetPreferenceAsString(string preferenceName, string defaultValue = "")

@@ -20,8 +20,7 @@ namespace Persistence.Droid
         public static IDictionary<string, object> GetPreferences(Context mContext)
         {
             // This is the live map returned by All; callers should only read it.
-            var prefs = GetPreferencesFromContext(mContext).All;
-            return prefs;
+            return GetPreferencesFromContext(mContext).All;
         }
 		
 		public static string GetPreferenceAsString(Context mContext, string preferenceName, string defaultValue = "")
