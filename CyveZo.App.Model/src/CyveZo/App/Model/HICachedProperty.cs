@@ -76,8 +76,7 @@ namespace Model
             platform = hiPlatform;
             if (wrapped == null)
             {
-                var tmp = await platform.GetProperty(typeof(T));
-                wrapped = (T) tmp;
+                wrapped = (T) await platform.GetProperty(typeof(T));
             }
         }
 
