@@ -152,9 +152,9 @@ namespace Model
         public void SetFirmwareUpdatePhase(FirmwareUpdateManagerFirmwareUpdatePhase firmwareUpdatePhase, bool updateProgress = true)
         {
             logger.Trace("FirmwareUpdateProgressHelper SetFirmwareUpdatePhase: {0}", firmwareUpdatePhase);
-            var tmp = FirmwareUpdateProgress;
-            tmp.Phase = firmwareUpdatePhase;
-            FirmwareUpdateProgress = tmp;
+            var progress = FirmwareUpdateProgress;
+            progress.Phase = firmwareUpdatePhase;
+            FirmwareUpdateProgress = progress;
 
             // Writing time is measured from the certificate write, so the per-byte rate used in
             // the writing estimate includes the certificate.
@@ -284,11 +284,11 @@ namespace Model
 
             logger.Trace("UpdateProgress percentageCompleted: {0} estimatedTimeToComplete: {1}", (int)(percentageCompleted * 100), estimatedTimeToComplete);
 
-            var tmp = FirmwareUpdateProgress;
-            tmp.PercentageCompleted = percentageCompleted;
-            tmp.EstimatedTimeToComplete = estimatedTimeToComplete;
+            var progress = FirmwareUpdateProgress;
+            progress.PercentageCompleted = percentageCompleted;
+            progress.EstimatedTimeToComplete = estimatedTimeToComplete;
 
-            FirmwareUpdateProgress = tmp;
+            FirmwareUpdateProgress = progress;
         }
         #endregion Private Methods
     }
