@@ -548,13 +548,13 @@ namespace Model
 			{
 				logger.Warn(ex, "NotSupportedException caught in SetValueForHasActiveVent");
 			}
-			catch (CrcVerificationException ex2)
+			catch (CrcVerificationException ex)
 			{
-				logger.Error(ex2, "CrcVerificationException caught in SetValueForHasActiveVent");
+				logger.Error(ex, "CrcVerificationException caught in SetValueForHasActiveVent");
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				logger.Error(ex3, "Exception caught in SetValueForHasActiveVent");
+				logger.Error(ex, "Exception caught in SetValueForHasActiveVent");
 			}
 		}
 
@@ -959,9 +959,9 @@ namespace Model
 				// expected when the link drops and is only logged.
 				await rftWriteProperty.Write(new byte[2]);
 			}
-			catch (BLEDeviceException ex2)
+			catch (BLEDeviceException ex)
 			{
-				logger.Warn(ex2, "HIPlatformBinding({0}) HearingInstrumentOnApplyRemoteFineTuningPackageAsync - Hearing instrument rebooted: " + ex2.Message);
+				logger.Warn(ex, "HIPlatformBinding({0}) HearingInstrumentOnApplyRemoteFineTuningPackageAsync - Hearing instrument rebooted: " + ex.Message);
 			}
 			// Only if the instrument still reports Connected does the method wait up to 30 s for
 			// the state to change. Any state other than Connected ends the wait. If the state is
