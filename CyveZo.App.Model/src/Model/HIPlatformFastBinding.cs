@@ -278,7 +278,7 @@ namespace Model
 			GNRemoteCtrl remoteCtrl = root.Lookup<GNRemoteCtrl>();
 			if (all)
 			{
-				float pct2 = pct / 2f;
+				float halfPct = pct / 2f;
 				await hiPlatform.Read(new IHIProperty[2]
 				{
 					criticalAlgoStatus,
@@ -287,7 +287,7 @@ namespace Model
 				{
 					// This read spends the first half of pct. For example, pct 0.25 moves progress
 					// from 0.75 to 0.875.
-					hearingInstrument.ConnectingProgress = 1f - pct + pct2 * (float)c / (float)t;
+					hearingInstrument.ConnectingProgress = 1f - pct + halfPct * (float)c / (float)t;
 				});
 				hearingInstrument.LastFittedId = fittingId.GetLastFittedID();
 				if (hiPlatform.InterfaceType == HIInterfaceType.IPHone)
@@ -312,7 +312,7 @@ namespace Model
 				}
 				hearingInstrument.IsRFTEnabled = ((remoteCtrl != null) ? remoteCtrl.GetRFTEnabled() : false);
 				hearingInstrument.IsRFUEnabled = ((remoteCtrl != null) ? remoteCtrl.GetRFUEnabled() : false);
-				pct += pct2;
+				pct += halfPct;
 			}
 			else if (hearingInstrument.SatisfyActivated)
 			{
