@@ -321,8 +321,8 @@ namespace Model
                     // stored with only its side and UUID.
                     if (!string.IsNullOrEmpty(DemoModeConfigurationJSON))
                     {
-                        var demoModeBindon = new HIPlatformBindingDemo(DemoModeConfigurationJSON);
-                        await demoModeBindon.AttachHearingInstrumentToHIPlatform(hearingInstrument, null, false, null);
+                        var demoModeBinding = new HIPlatformBindingDemo(DemoModeConfigurationJSON);
+                        await demoModeBinding.AttachHearingInstrumentToHIPlatform(hearingInstrument, null, false, null);
                     }
 
                     // Every side other than Left gets the right demo UUID, so an enum with more

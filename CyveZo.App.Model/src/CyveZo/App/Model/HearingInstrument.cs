@@ -1138,16 +1138,16 @@ namespace Model
                     // The task completes when ProgramChangeCompleted fires. If the change never
                     // completes, for example because the program is not available and the setter
                     // ignores it, this await never returns.
-                    ProgramChangeCompleted cpd = (instrument, oldProgramIndex, newProgramIndex) => tcs.SetResult(true);
+                    ProgramChangeCompleted onProgramChangeCompleted = (instrument, oldProgramIndex, newProgramIndex) => tcs.SetResult(true);
                     try
                     {
-                        ProgramChangeCompleted += cpd;
+                        ProgramChangeCompleted += onProgramChangeCompleted;
                         SelectedProgramIndex = snapshot.ProgramIndex;
                         await tcs.Task;
                     }
                     finally
                     {
-                        ProgramChangeCompleted -= cpd;
+                        ProgramChangeCompleted -= onProgramChangeCompleted;
                     }
 
                     Logger.Trace("Applied program change {0}", snapshot.ProgramIndex);
@@ -1538,12 +1538,12 @@ namespace Model
         /// </summary>
         private async Task<TFeature> GetPlatformFeature<TFeature>() where TFeature : BLE.HI.PlatformProperty
         {
-            var pb = (await Singleton.Get<IConnectionManager>()).GetHIPlatformBindingForHI(this);
-            if (pb == null || pb.HIPlatform == null)
+            var platformBinding = (await Singleton.Get<IConnectionManager>()).GetHIPlatformBindingForHI(this);
+            if (platformBinding == null || platformBinding.HIPlatform == null)
             {
                 return default(TFeature);
             }
-            return await pb.HIPlatform.Get<TFeature>();
+            return await platformBinding.HIPlatform.Get<TFeature>();
         }
 
 
