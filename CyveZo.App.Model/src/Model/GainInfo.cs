@@ -483,8 +483,8 @@ namespace Model
 
         public override bool Equals(object obj)
         {
-            var rsp = obj as GainInfo;
-            return (rsp == null) ? false : Equals(rsp);
+            var other = obj as GainInfo;
+            return (other == null) ? false : Equals(other);
         }
 
         public static bool operator ==(GainInfo lhs, GainInfo rhs)

@@ -48,9 +48,9 @@ namespace Model
             logger.Trace("DeviceStorage Constructor");
             // The constructor cannot await, so it blocks until the persistence manager is
             // resolved.
-            Task<IPersistenceManager> t = Common.Singleton.Get<IPersistenceManager>();
-            t.Wait();
-            persistenceManager = t.Result;
+            Task<IPersistenceManager> persistenceManagerTask = Common.Singleton.Get<IPersistenceManager>();
+            persistenceManagerTask.Wait();
+            persistenceManager = persistenceManagerTask.Result;
             string deviceStorageJSON = persistenceManager.GetUserSettingAsString("ble.device.storage");
             // An empty string means nothing is stored; SaveDeviceStorage writes "" for an empty
             // dictionary, so both sides agree.
