@@ -283,7 +283,7 @@ namespace Model
 				{
 					criticalAlgoStatus,
 					datalogArea
-				}, (HIProgressReading)delegate(IHIPlatform p, int c, int t)
+				}, delegate(IHIPlatform p, int c, int t)
 				{
 					// This read spends the first half of pct. For example, pct 0.25 moves progress
 					// from 0.75 to 0.875.

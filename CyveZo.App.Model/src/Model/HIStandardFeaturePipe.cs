@@ -47,7 +47,7 @@ namespace Model
 			await allStdFeatures.Read();
 			var idx = currentProgram.GetCurrentActiveProgram();
 			var array = allStdFeatures.GetAllStdFeatures();
-			return idx < array.Length ? (StandardFeaturesBLE?) array[idx] : null;
+			return idx < array.Length ? array[idx] : null;
 		}
 
 		public override void ValueChanged(GNStdFeatures property, HearingInstrument instrument)

@@ -272,7 +272,7 @@ public class FeatureDatabaseSession
                 return (byte)feature.id;
         }
         // Not found is 0xFF, the same value as StandardFeatures.StandardFeatureDisabled.
-        return (byte)0xFF;
+        return 0xFF;
     }
 
     /// <summary>

@@ -61,7 +61,7 @@ namespace Model
                 if (index < 0 || index >= FeatureValueDescriptors.Count)
                     throw new ArgumentException("A valid index must be provided");
             }
-            return index == -1 ? null : (string)FeatureValueDescriptors[index].Name; 
+            return index == -1 ? null : FeatureValueDescriptors[index].Name; 
         }
 
         public int GetIndexOfFeatureValueWithCommandId(Byte commandId)

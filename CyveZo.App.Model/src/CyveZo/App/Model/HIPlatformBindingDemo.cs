@@ -226,7 +226,7 @@ namespace Model
             // Default volumes are set after DeviceVolume was copied from the old defaults, so they
             // take effect only on a later reset.
             Volume vol = Volume.Default();
-            vol.CurrentVolume = (byte)hearingInstrumentDescriptor.DefaultAttenuation;
+            vol.CurrentVolume = hearingInstrumentDescriptor.DefaultAttenuation;
             _hearingInstrument.DefaultMicrophoneVolume = vol;
             _hearingInstrument.DefaultDeviceVolume = vol;
 

@@ -1264,7 +1264,7 @@ namespace Model
                     if (featureDescriptor != null)
                     {
                         Logger.Trace("Applying standard feature {0} - {1}", name, preset);
-                        ((IAdvancedFeatures)selectedProgram).SetCurrentFeatureValueForFeatureWithName(name, preset, false);
+                        selectedProgram.SetCurrentFeatureValueForFeatureWithName(name, preset, false);
                     }
                     else
                     {

@@ -482,7 +482,7 @@ namespace Model
             get
             {
                 // A stored null gives the platform default, once an owner is set.
-                if (lastKnownGainInfo != (GainInfo)null || OwnerHI == null)
+                if (lastKnownGainInfo != null || OwnerHI == null)
                     return lastKnownGainInfo;
                 return GainInfo.Default(OwnerHI.Info);
             }
@@ -505,7 +505,7 @@ namespace Model
             set
             {
                 logger.Trace("{0}, {1}:SetDefaultStandardFeatures: {2}", new object[3] { Side, Index, value });
-                if (value != (StandardFeatures)null)
+                if (value != null)
                 {
                     defaultStandardFeatures = value.Clone();
                     // New defaults change which features exist, so the descriptors are rebuilt and
@@ -609,9 +609,9 @@ namespace Model
             // A program whose category was never set fails the check.
             if (category == default(ProgramCategory))
                 return false;
-            if (defaultStandardFeatures != (StandardFeatures)null && !defaultStandardFeatures.SanityCheck())
+            if (defaultStandardFeatures != null && !defaultStandardFeatures.SanityCheck())
                 return false;
-            if (standardFeatures != (StandardFeatures)null)
+            if (standardFeatures != null)
             {
                 if (!standardFeatures.SanityCheck())
                     return false;
@@ -875,8 +875,8 @@ namespace Model
             // If either part is added again, another Speech.Focus entry is appended.
             if (newFD.Name == "Directionality.BeamwidthLevel" || newFD.Name == "Directionality.BandsplitLevel")
             {
-                FeatureDescriptor beamwidthLFD = (FeatureDescriptor)null;
-                FeatureDescriptor bandsplitLFD = (FeatureDescriptor)null;
+                FeatureDescriptor beamwidthLFD = null;
+                FeatureDescriptor bandsplitLFD = null;
                 foreach (FeatureDescriptor current in featureDescriptors)
                 {
                     if (current.Name == "Directionality.BeamwidthLevel")
@@ -943,7 +943,7 @@ namespace Model
                         // Each slot in the fitted defaults holds a command id, and 255 marks an
                         // unused slot. The feature name is resolved per slot, and the descriptor
                         // records the slot index so that values can later be written back to it.
-                        if (defaultStandardFeatures != (StandardFeatures)null)
+                        if (defaultStandardFeatures != null)
                         {
                             for (int index = 0; index < DefaultStandardFeatures.NbOfStandardFeatures; ++index)
                             {
@@ -1034,7 +1034,7 @@ namespace Model
                 if (featureDescriptor.Name == featureName)
                     return featureDescriptor;
             }
-            return (FeatureDescriptor)null;
+            return null;
         }
         //*************************************************************************
         // Advanced Features
@@ -1059,7 +1059,7 @@ namespace Model
                 return null;
             // Nothing is offered until the hearing system has a configuration.
             if (this.OwnerHI == null || this.OwnerHI.Owner == null || this.OwnerHI.Owner.Configuration == HearingSystemConfiguration.NotAssigned)
-                return (FeatureDescriptor)null;
+                return null;
             if (advancedFeaturesCache.HasFeatureDescriptor(featureName))
             {
                 FeatureDescriptor featureDescriptor = advancedFeaturesCache.GetFeatureDescriptor(featureName);
@@ -1069,13 +1069,13 @@ namespace Model
             // A null entry is stored before the checks run. Every early return below therefore
             // leaves a cached null, and a later call finds it and runs the checks again because
             // HasFeatureDescriptor is true but the value is null.
-            advancedFeaturesCache.SetFeatureDescriptor(featureName, (FeatureDescriptor)null);
+            advancedFeaturesCache.SetFeatureDescriptor(featureName, null);
             if (AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer.Contains<string>(featureName) && !this.OwnerHI.Owner.IsSoundEnhancerSupported())
-                return (FeatureDescriptor)null;
+                return null;
             if (AdvancedFeaturesGlobals.FeatureNamesTinnitusManager.Contains<string>(featureName))
             {
                 if (!this.OwnerHI.Owner.IsTinnitusManagerSupported())
-                    return (FeatureDescriptor)null;
+                    return null;
                 // A program without TSG borrows the tinnitus descriptor from the same program
                 // index on the other ear, as long as that ear is in use and has TSG. The copy has
                 // no slot (index -1), so reads and writes for it go through the other ear.
@@ -1084,7 +1084,7 @@ namespace Model
                     HearingInstrument instrumentForSide = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                     Program programForIndex = instrumentForSide.GetProgramForIndex(this.Index) as Program;
                     if (!instrumentForSide.IsInUse || !programForIndex.TSGEnabled)
-                        return (FeatureDescriptor)null;
+                        return null;
                     if (programForIndex.GetFeatureDescriptorForFeatureWithName(featureName) != null)
                     {
                         // The other ear's lookup runs twice here; the second call normally hits
@@ -1093,7 +1093,7 @@ namespace Model
                         advancedFeaturesCache.SetFeatureDescriptor(featureName, featureDescriptor);
                         return featureDescriptor;
                     }
-                    return (FeatureDescriptor)null;
+                    return null;
                 }
             }
             foreach (FeatureDescriptor featureDescriptor in featureDescriptors)
@@ -1108,17 +1108,17 @@ namespace Model
                         if (GetFeatureDescriptorForFeatureWithName("Directionality.BeamwidthLevel") != null && GetFeatureDescriptorForFeatureWithName("Directionality.BandsplitLevel") != null)
                         {
                             if (OwnerHI.Owner.IsDefaultFeatureValuesForFeatureDifferentOrIsEqualForBiCros(Index, featureDescriptor.Name))
-                                return (FeatureDescriptor)null;
+                                return null;
                             advancedFeaturesCache.SetFeatureDescriptor(featureName, featureDescriptor);
                             return featureDescriptor;
                         }
-                        return (FeatureDescriptor)null;
+                        return null;
                     }
                     // A feature whose default values differ between the ears, or that matches the
                     // BiCros case, is hidden so the two ears stay in step. OTC instruments are
                     // exempt from this rule.
                     if (OwnerHI.Owner.IsDefaultFeatureValuesForFeatureDifferentOrIsEqualForBiCros(this.Index, featureDescriptor.Name) && !this.OwnerHI.Info.IsOTC)
-                        return (FeatureDescriptor)null;
+                        return null;
                     if (featureName == "Tsg.NaturalSound" || featureName == "Tsg.NaturalSound.Unified")
                     {
                         // Both natural-sound descriptors depend on the fitted default of
@@ -1126,7 +1126,7 @@ namespace Model
                         // than Dooku, a default of "Off" also hides them.
                         string soundFeatureValueName = InternalGetDefFeatValNameForFeatWithName("Tsg.NaturalSound");
                         if (soundFeatureValueName == null || soundFeatureValueName == "Off" && !this.OwnerHI.Info.IsAtLeastDooku)
-                            return (FeatureDescriptor)null;
+                            return null;
                     }
                     if (featureName == "Tsg.AmplitudeModulationAttenuation")
                     {
@@ -1138,7 +1138,7 @@ namespace Model
                         if (this.OwnerHI.Owner.IsDefaultFeatureValuesForFeatureDifferentOrIsEqualForBiCros(this.Index, "Tsg.NaturalSound"))
                             soundFeatureValueName = null;
                         if (soundFeatureValueName == null || soundFeatureValueName != "Off" && !this.OwnerHI.Info.IsAtLeastDooku)
-                            return (FeatureDescriptor)null;
+                            return null;
                     }
                     if (featureName == "Tsg.LowpassCutoffFrequency" || featureName == "Tsg.HighpassCutoffFrequency")
                     {
@@ -1150,16 +1150,16 @@ namespace Model
                         if (this.OwnerHI.Info.IsAtLeastDooku)
                         {
                             if (naturalSoundDescriptor == null || amplitudeModulationDescriptor == null)
-                                return (FeatureDescriptor)null;
+                                return null;
                         }
                         if (!this.OwnerHI.Info.IsAtLeastDooku && naturalSoundDescriptor == null && amplitudeModulationDescriptor == null)
-                            return (FeatureDescriptor)null;
+                            return null;
                     }
                     this.advancedFeaturesCache.SetFeatureDescriptor(featureName, featureDescriptor);
                     return featureDescriptor;
                 }
             }
-            return (FeatureDescriptor)null;
+            return null;
         }
         public bool AnyEnabledFeatures()
         {

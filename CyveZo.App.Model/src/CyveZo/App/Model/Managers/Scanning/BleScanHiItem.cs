@@ -123,7 +123,7 @@ namespace Model.Managers.Scanning
             this.IsRandomResolvable = advertisementData.ShouldReadFittingData;
             this.IsMFiCapable = advertisementData.IsMFiCapable;
             // Connectable defaults to true when the advertisement carries no flags.
-            this.IsConnectable = ((BLEAdvertisementPackage)advertisementData).AdvertisementFlags?.IsConnectable ?? true;
+            this.IsConnectable = advertisementData.AdvertisementFlags?.IsConnectable ?? true;
         }
 
         /// <inheritdoc />
