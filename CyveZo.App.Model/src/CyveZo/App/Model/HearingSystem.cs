@@ -643,7 +643,7 @@ namespace Model
                 var currentValueL = programL.StandardFeatures[featureDescriptorL.IndexInStandardFeatures];
                 var currentValueR = programR.StandardFeatures[featureDescriptorR.IndexInStandardFeatures];
 
-                if (defaultValueL != (byte)0xFF && defaultValueR != (byte)0xFF && currentValueL != (byte)0xFF && currentValueR != (byte)0xFF)
+                if (defaultValueL != StandardFeatures.StandardFeatureDisabled && defaultValueR != StandardFeatures.StandardFeatureDisabled && currentValueL != StandardFeatures.StandardFeatureDisabled && currentValueR != StandardFeatures.StandardFeatureDisabled)
                 {
                     // feature value name comparison
                     if (featureName == "Tsg.NaturalSound")
@@ -711,7 +711,7 @@ namespace Model
                 var currentValueL = programL.StandardFeatures[featureDescriptorL.IndexInStandardFeatures];
                 var currentValueR = programR.StandardFeatures[featureDescriptorR.IndexInStandardFeatures];
 
-                if (defaultValueL != (byte)0xFF && defaultValueR != (byte)0xFF && currentValueL != (byte)0xFF && currentValueR != (byte)0xFF)
+                if (defaultValueL != StandardFeatures.StandardFeatureDisabled && defaultValueR != StandardFeatures.StandardFeatureDisabled && currentValueL != StandardFeatures.StandardFeatureDisabled && currentValueR != StandardFeatures.StandardFeatureDisabled)
                 {
                     // feature value name comparison
                     if (featureName == "Tsg.NaturalSound")

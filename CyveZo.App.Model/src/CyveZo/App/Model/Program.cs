@@ -948,7 +948,7 @@ namespace Model
                             for (int index = 0; index < DefaultStandardFeatures.NbOfStandardFeatures; ++index)
                             {
                                 var featureValueCommandId = defaultStandardFeatures[index];
-                                if (featureValueCommandId != (byte)255)
+                                if (featureValueCommandId != StandardFeatures.StandardFeatureDisabled)
                                 {
                                     string featureNameForCmid = instanceSession.GetFeatureNameForFeatureValueCommandId(platform, featureValueCommandId, UnifiedEnvironmentId);
                                     if (featureNameForCmid == null)
