@@ -595,12 +595,12 @@ namespace Model.Auracast.Parser
         private static (byte[], byte, byte[], byte, byte) ParseStreamingInformationBleData(byte[] bleData)
         {
             var bluetoothAddress = bleData.AsSpan(0, BluetoothAddressLength).ToArray();
-            var bluetoothiAdressType = bleData[BluetoothAddressLength];
+            var bluetoothAddressType = bleData[BluetoothAddressLength];
             var streamingId = bleData.AsSpan(BluetoothAddressLength + 1, 3).ToArray();
             var streamStatus = bleData[BleDataLength - 2];
             var rssi = bleData[BleDataLength - 1];
 
-            return (bluetoothAddress, bluetoothiAdressType, streamingId, streamStatus, rssi);
+            return (bluetoothAddress, bluetoothAddressType, streamingId, streamStatus, rssi);
         }
 
         /// <summary>
