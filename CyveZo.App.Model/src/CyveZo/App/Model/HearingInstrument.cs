@@ -758,10 +758,10 @@ namespace Model
                 BeginUpdating();
                 try
                 {
-                    var gnDefault = GainInfoDefault();
-                    if (GainInfo != gnDefault)
+                    var defaultGainInfo = GainInfoDefault();
+                    if (GainInfo != defaultGainInfo)
                     {
-                        SetGainInfo(gnDefault, false);
+                        SetGainInfo(defaultGainInfo, false);
                         somethingChanged = true;
                     }
 
