@@ -132,8 +132,8 @@ namespace Model
             _hearingInstrument.Info = info;
 
             _hearingInstrument.State = HearingInstrumentState.Connected;
-            _hearingInstrument.SetRSSI(-32);
-            _hearingInstrument.BatteryLevel = 10;
+            _hearingInstrument.SetRSSI(HearingGlobals.RSSIFullSignalInDb);
+            _hearingInstrument.BatteryLevel = HearingGlobals.MaxBatteryLevel;
             _hearingInstrument.BatteryChargerState = HIBatteryChargerState.NotCharging;
             _hearingInstrument.MixInState = HIMixInState.NoMixIn;
             _hearingInstrument.IsStreamingAudio = false;
@@ -143,7 +143,7 @@ namespace Model
             _hearingInstrument.DeviceVolume = _hearingInstrument.DefaultDeviceVolume;
             _hearingInstrument.IsDeviceConnected = false;
             _hearingInstrument.SatisfyActivated = false;
-            _hearingInstrument.SatisfyProgress = 32767;
+            _hearingInstrument.SatisfyProgress = HearingGlobals.SatisfyProgressCompleted;
             _hearingInstrument.GainInfoEnabled = true;
             _hearingInstrument.Melody = HearingInstrumentMelody.Program1Selected;
             _hearingInstrument.Led = HearingInstrumentLed.Program1;
@@ -174,7 +174,7 @@ namespace Model
             ApplyProgramIsAvailable(availablePrograms);
 
             uint[] environmentIds = new uint[HearingGlobals.NbOfHearingInstrumentPresets];
-            for (var i = 0; i < 4; ++i)
+            for (var i = 0; i < HearingGlobals.NbOfHearingInstrumentManualPrograms; ++i)
             {
                 PresetIndex pi = HearingGlobals.PresetIndexFromProgramIndex((ProgramIndex)i);
                 environmentIds[(int)pi] = demoProgramDescriptorList[i].EnvironmentId;

@@ -150,7 +150,7 @@ namespace Model
 
         public event ProgramCategoriesUpdated ProgramCategoriesUpdated;
 
-        private MovingAverage rssiMovingAverage = new MovingAverage(4);
+        private MovingAverage rssiMovingAverage = new MovingAverage(HearingGlobals.RSSISizeOfMovingAverage);
 
         #endregion
 
@@ -495,8 +495,8 @@ namespace Model
                     var noData = RSSIInfo.Default();
                     if (DemoMode && State == HearingInstrumentState.Connected)
                     {
-                        noData.CurrentValuedB = -32;
-                        noData.MovingAveragedB = -32;
+                        noData.CurrentValuedB = HearingGlobals.RSSIFullSignalInDb;
+                        noData.MovingAveragedB = HearingGlobals.RSSIFullSignalInDb;
                     }
                     return noData;
                 }   
@@ -802,7 +802,7 @@ namespace Model
 
             // Positions 0-3 of the result take list entries 0-3 directly, which are programs
             // P1-P4.
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < HearingGlobals.NbOfHearingInstrumentManualPrograms; i++)
             {
                 nativeIDsArray[i] = allPrograms[i].NativeEnvironmentId;
             }
@@ -827,7 +827,7 @@ namespace Model
             }
             else
             {
-                numberOfManualPrograms = 4;
+                numberOfManualPrograms = HearingGlobals.NbOfHearingInstrumentManualPrograms;
             };
 
             byte[] stdFeaturesArray = new byte[numberOfManualPrograms * numberOfStdFeatures];
@@ -856,13 +856,13 @@ namespace Model
 
             // Zero and values below -108 both map to -108 (weakest), and values above -32 map to
             // -32. Example: 0 becomes -108, -20 becomes -32, and -70 is kept.
-            if ((rssiValue == 0) || (rssiValue < -108))
+            if ((rssiValue == 0) || (rssiValue < HearingGlobals.RSSINoSignalInDb))
             {
-                latestValue = -108;
+                latestValue = HearingGlobals.RSSINoSignalInDb;
             }
-            else if (rssiValue > -32)
+            else if (rssiValue > HearingGlobals.RSSIFullSignalInDb)
             {
-                latestValue = -32;
+                latestValue = HearingGlobals.RSSIFullSignalInDb;
             }
 
             rssiMovingAverage.AddValue(latestValue);

@@ -42,8 +42,8 @@ namespace Model
         private ProgramCategory category = DefaultCategory;
         private Volume lastKnownMicrophoneVolume = Volume.Undefined();
         private Volume lastKnownDeviceVolume = Volume.Undefined();
-        private byte lastKnownUnmutedMicrophoneAttenuation = 170;
-        private byte lastKnownUnmutedDeviceAttenuation = 170;
+        private byte lastKnownUnmutedMicrophoneAttenuation = HearingGlobals.DefaultAttenuation;
+        private byte lastKnownUnmutedDeviceAttenuation = HearingGlobals.DefaultAttenuation;
         private List<FeatureDescriptor> featureDescriptors = new List<FeatureDescriptor>();
 
         public event DefaultFeatureValuesChanged DefaultFeatureValuesChanged;
@@ -168,10 +168,10 @@ namespace Model
             // text elements keeps combining marks and surrogate pairs whole; a 15-element name
             // keeps its first 13.
             OriginalName = name;
-            if (new StringInfo(name).LengthInTextElements > 13)
+            if (new StringInfo(name).LengthInTextElements > HearingGlobals.MaxProgramNameLength)
             {
                 StringBuilder builder = new StringBuilder();
-                foreach (int textElementIndex in StringInfo.ParseCombiningCharacters(name).Take(13))
+                foreach (int textElementIndex in StringInfo.ParseCombiningCharacters(name).Take(HearingGlobals.MaxProgramNameLength))
                     builder.Append(StringInfo.GetNextTextElement(name, textElementIndex));
                 this.name = builder.ToString();
             }
@@ -682,8 +682,8 @@ namespace Model
             isFitted = false;
             isAvailable = false;
             ResetLastKnownVolumes();
-            lastKnownUnmutedMicrophoneAttenuation = 170;
-            lastKnownUnmutedDeviceAttenuation = 170;
+            lastKnownUnmutedMicrophoneAttenuation = HearingGlobals.DefaultAttenuation;
+            lastKnownUnmutedDeviceAttenuation = HearingGlobals.DefaultAttenuation;
             lastKnownGainInfo = null;
             defaultStandardFeatures = null;
             standardFeatures = null;
