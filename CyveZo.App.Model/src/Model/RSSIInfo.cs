@@ -64,7 +64,7 @@ namespace Model
         public static RSSIInfo Default()
         {
             // The bottom of the range; NoSignal returns the same value.
-            return new RSSIInfo(-108, -108);
+            return new RSSIInfo(HearingGlobals.RSSINoSignalInDb, HearingGlobals.RSSINoSignalInDb);
         }
 
         public static RSSIInfo NoSignal()
@@ -74,7 +74,7 @@ namespace Model
 
         public static RSSIInfo FullSignal()
         {
-            return new RSSIInfo(-32, -32);
+            return new RSSIInfo(HearingGlobals.RSSIFullSignalInDb, HearingGlobals.RSSIFullSignalInDb);
         }
 
         public override string ToString()
@@ -85,11 +85,11 @@ namespace Model
         private static int ConvertdBValueToValidRange(int dBValue)
         {
             // For example, -120 becomes -108 and -20 becomes -32.
-            if (dBValue < -108)
-                return -108;
+            if (dBValue < HearingGlobals.RSSINoSignalInDb)
+                return HearingGlobals.RSSINoSignalInDb;
 
-            if (dBValue > -32)
-                return -32;
+            if (dBValue > HearingGlobals.RSSIFullSignalInDb)
+                return HearingGlobals.RSSIFullSignalInDb;
 
             return dBValue;
         }

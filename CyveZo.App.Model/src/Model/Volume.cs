@@ -19,7 +19,7 @@ namespace Model
         public static Volume Default()
         {
             // Starts at level 170, unmuted.
-            return new Volume(170, false);
+            return new Volume(HearingGlobals.DefaultAttenuation, false);
         }
 
         public static Volume Undefined()
