@@ -44,11 +44,11 @@ namespace Model
             Side = side;
             // HIID is always 20 bytes. A null input leaves it all zeros, and any other length
             // throws.
-            HIID = new byte[20];
+            HIID = new byte[HearingGlobals.HIIDLength];
             if (hiid != null)
             {
-                if (hiid.Length != 20) { throw new System.ArgumentException("Length of HIID must be 20", hiid.Length.ToString()); }
-                System.Buffer.BlockCopy(hiid, 0, HIID, 0, 20);
+                if (hiid.Length != HearingGlobals.HIIDLength) { throw new System.ArgumentException("Length of HIID must be 20", hiid.Length.ToString()); }
+                System.Buffer.BlockCopy(hiid, 0, HIID, 0, HearingGlobals.HIIDLength);
             }
             TrustedBondInformation = trustedBondInformation;
             IsInDFUMode = isInDFUMode;
