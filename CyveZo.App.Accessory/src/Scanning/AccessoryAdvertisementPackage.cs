@@ -164,14 +164,14 @@ namespace CyveZo.App.Accessory.Scanning
                     // The 16-bit UUID is read little-endian from the first two bytes. For example,
                     // bytes 0x20 0xFD give 0xFD20.
                     int service16BitUUID = (((data[1] & 0xff) << 8) | (data[0] & 0xff));
-                    if (service16BitUUID == 0xFD20)
+                    if (service16BitUUID == AccessoryConstants.GNAcServiceUuid)
                     {
                         // The first four bytes are skipped before the accessory struct. The
                         // bondable flag is read from the unskipped data.
                         ParseAccessoryServiceData(data.Skip(4).ToArray());
                         ParseIsBondable(data);
                     }
-                    if (service16BitUUID == 0x1852)
+                    if (service16BitUUID == AccessoryConstants.BroadcastAudioAnnouncementServiceUuid)
                     {
                         // Everything after the two UUID bytes is kept as the broadcast id,
                         // whatever its length.
