@@ -97,8 +97,7 @@ namespace CyveZo.App.Model.Configuration
             try
             {
                 Logger.Trace("Loading configuration from data - {0}", data);
-                var tmp = JsonConvert.DeserializeObject<ConfigurationData>(data);
-                return Load(tmp, defaultConfiguration);
+                return Load(JsonConvert.DeserializeObject<ConfigurationData>(data), defaultConfiguration);
             }
             catch (Exception e)
             {
