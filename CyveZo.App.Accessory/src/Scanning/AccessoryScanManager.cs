@@ -322,18 +322,18 @@ namespace CyveZo.App.Accessory.Scanning
 
         private List<AccessoryScanItem> RemoveExpiredCachedScanItems()
         {
-            var expeiredScanItems = new List<AccessoryScanItem>();
+            var expiredScanItems = new List<AccessoryScanItem>();
             // The keys are copied with ToList first, because removing entries while enumerating
             // the dictionary would throw.
             foreach (var deviceKey in _cachedScanItems.Where(scanItem => scanItem.Value.HasExpired)
                 .Select(scanItem => scanItem.Key)
                 .ToList())
             {
-                expeiredScanItems.Add(_cachedScanItems[deviceKey]);
+                expiredScanItems.Add(_cachedScanItems[deviceKey]);
                 _cachedScanItems.Remove(deviceKey);
             }
 
-            return expeiredScanItems;
+            return expiredScanItems;
         }
     }
 }
