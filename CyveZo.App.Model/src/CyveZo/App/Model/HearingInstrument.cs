@@ -150,7 +150,7 @@ namespace Model
 
         public event ProgramCategoriesUpdated ProgramCategoriesUpdated;
 
-        private MovingAverage rssiMovingAverage = new MovingAverage(4);
+        private MovingAverage rssiMovingAverage = new MovingAverage(HearingGlobals.RSSISizeOfMovingAverage);
 
         #endregion
 
@@ -206,7 +206,7 @@ namespace Model
             }
 
             // A valid instrument always holds exactly 32 programs, indexed by ProgramIndex.
-            if (allPrograms == null || allPrograms.Count != 32)
+            if (allPrograms == null || allPrograms.Count != HearingGlobals.NbOfHearingInstrumentPrograms)
             {
                 return false;
             }
@@ -495,8 +495,8 @@ namespace Model
                     var noData = RSSIInfo.Default();
                     if (DemoMode && State == HearingInstrumentState.Connected)
                     {
-                        noData.CurrentValuedB = -32;
-                        noData.MovingAveragedB = -32;
+                        noData.CurrentValuedB = HearingGlobals.RSSIFullSignalInDb;
+                        noData.MovingAveragedB = HearingGlobals.RSSIFullSignalInDb;
                     }
                     return noData;
                 }   
@@ -558,7 +558,7 @@ namespace Model
             get
             {
                 var isD2 = _info.IsD2;
-                var isRechargebleSize = _info.ProductInfo.BatterySize == ProductInformationBatterySize.BAT45;
+                var isRechargeableSize = _info.ProductInfo.BatterySize == ProductInformationBatterySize.BAT45;
                 var formFactorsSupported = _info.ProductInfo.FormFactor == ProductInformationFormFactor.ITC
                                       || _info.ProductInfo.FormFactor == ProductInformationFormFactor.ITE
                                       || _info.ProductInfo.FormFactor == ProductInformationFormFactor.MIH
@@ -566,7 +566,7 @@ namespace Model
 
                 // The newer charging interface requires all three: a D2 device, the BAT45 battery
                 // size, and one of the in-ear form factors listed.
-                return isD2 && isRechargebleSize && formFactorsSupported;
+                return isD2 && isRechargeableSize && formFactorsSupported;
 
             }
         }
@@ -758,10 +758,10 @@ namespace Model
                 BeginUpdating();
                 try
                 {
-                    var gnDefault = GainInfoDefault();
-                    if (GainInfo != gnDefault)
+                    var defaultGainInfo = GainInfoDefault();
+                    if (GainInfo != defaultGainInfo)
                     {
-                        SetGainInfo(gnDefault, false);
+                        SetGainInfo(defaultGainInfo, false);
                         somethingChanged = true;
                     }
 
@@ -802,7 +802,7 @@ namespace Model
 
             // Positions 0-3 of the result take list entries 0-3 directly, which are programs
             // P1-P4.
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < HearingGlobals.NbOfHearingInstrumentManualPrograms; i++)
             {
                 nativeIDsArray[i] = allPrograms[i].NativeEnvironmentId;
             }
@@ -827,7 +827,7 @@ namespace Model
             }
             else
             {
-                numberOfManualPrograms = 4;
+                numberOfManualPrograms = HearingGlobals.NbOfHearingInstrumentManualPrograms;
             };
 
             byte[] stdFeaturesArray = new byte[numberOfManualPrograms * numberOfStdFeatures];
@@ -856,13 +856,13 @@ namespace Model
 
             // Zero and values below -108 both map to -108 (weakest), and values above -32 map to
             // -32. Example: 0 becomes -108, -20 becomes -32, and -70 is kept.
-            if ((rssiValue == 0) || (rssiValue < -108))
+            if ((rssiValue == 0) || (rssiValue < HearingGlobals.RSSINoSignalInDb))
             {
-                latestValue = -108;
+                latestValue = HearingGlobals.RSSINoSignalInDb;
             }
-            else if (rssiValue > -32)
+            else if (rssiValue > HearingGlobals.RSSIFullSignalInDb)
             {
-                latestValue = -32;
+                latestValue = HearingGlobals.RSSIFullSignalInDb;
             }
 
             rssiMovingAverage.AddValue(latestValue);
@@ -1138,16 +1138,16 @@ namespace Model
                     // The task completes when ProgramChangeCompleted fires. If the change never
                     // completes, for example because the program is not available and the setter
                     // ignores it, this await never returns.
-                    ProgramChangeCompleted cpd = (instrument, oldProgramIndex, newProgramIndex) => tcs.SetResult(true);
+                    ProgramChangeCompleted onProgramChangeCompleted = (instrument, oldProgramIndex, newProgramIndex) => tcs.SetResult(true);
                     try
                     {
-                        ProgramChangeCompleted += cpd;
+                        ProgramChangeCompleted += onProgramChangeCompleted;
                         SelectedProgramIndex = snapshot.ProgramIndex;
                         await tcs.Task;
                     }
                     finally
                     {
-                        ProgramChangeCompleted -= cpd;
+                        ProgramChangeCompleted -= onProgramChangeCompleted;
                     }
 
                     Logger.Trace("Applied program change {0}", snapshot.ProgramIndex);
@@ -1264,7 +1264,7 @@ namespace Model
                     if (featureDescriptor != null)
                     {
                         Logger.Trace("Applying standard feature {0} - {1}", name, preset);
-                        ((IAdvancedFeatures)selectedProgram).SetCurrentFeatureValueForFeatureWithName(name, preset, false);
+                        selectedProgram.SetCurrentFeatureValueForFeatureWithName(name, preset, false);
                     }
                     else
                     {
@@ -1538,12 +1538,12 @@ namespace Model
         /// </summary>
         private async Task<TFeature> GetPlatformFeature<TFeature>() where TFeature : BLE.HI.PlatformProperty
         {
-            var pb = (await Singleton.Get<IConnectionManager>()).GetHIPlatformBindingForHI(this);
-            if (pb == null || pb.HIPlatform == null)
+            var platformBinding = (await Singleton.Get<IConnectionManager>()).GetHIPlatformBindingForHI(this);
+            if (platformBinding == null || platformBinding.HIPlatform == null)
             {
                 return default(TFeature);
             }
-            return await pb.HIPlatform.Get<TFeature>();
+            return await platformBinding.HIPlatform.Get<TFeature>();
         }
 
 
@@ -2657,9 +2657,9 @@ namespace Model
 
         private void InitialisePrograms()
         {
-            allPrograms = new List<Program>(32);
+            allPrograms = new List<Program>(HearingGlobals.NbOfHearingInstrumentPrograms);
 
-            for (int i = 0; i < 32; i++)
+            for (int i = 0; i < HearingGlobals.NbOfHearingInstrumentPrograms; i++)
             {
                 // Parsing the number gives the enum value for that index, even where no name is
                 // defined for it.
@@ -2676,10 +2676,10 @@ namespace Model
 
         private void InspectAndAdaptPrograms()
         {
-            if (allPrograms.Count < 32)
+            if (allPrograms.Count < HearingGlobals.NbOfHearingInstrumentPrograms)
             {
                 // Appending default programs that were added in later version
-                for (int i = allPrograms.Count; i < 32; i++)
+                for (int i = allPrograms.Count; i < HearingGlobals.NbOfHearingInstrumentPrograms; i++)
                 {
                     ProgramIndex programIndex = (ProgramIndex)Enum.Parse(typeof(ProgramIndex), i.ToString());
                     allPrograms.Insert(i, new Program(Side, programIndex, "", 0, ProgramCategory.NoDevice, ProgramInputMode.NoInputMode));

@@ -190,7 +190,7 @@ namespace Model
         /// </summary>
         public IHearingInstrument GetHearingInstrumentWithHIID(byte[] hiid)
         {
-            if (hiid == null || hiid.Length != 20)
+            if (hiid == null || hiid.Length != HearingGlobals.HIIDLength)
             {
                 throw new ArgumentException();
             }
@@ -638,20 +638,20 @@ namespace Model
                     return false;
                 }
 
-                var valueL = programL.DefaultStandardFeatures[featureDescriptorL.IndexInStandardFeatures];
-                var valueR = programR.DefaultStandardFeatures[featureDescriptorR.IndexInStandardFeatures];
-                var valueL2 = programL.StandardFeatures[featureDescriptorL.IndexInStandardFeatures];
-                var valueR2 = programR.StandardFeatures[featureDescriptorR.IndexInStandardFeatures];
+                var defaultValueL = programL.DefaultStandardFeatures[featureDescriptorL.IndexInStandardFeatures];
+                var defaultValueR = programR.DefaultStandardFeatures[featureDescriptorR.IndexInStandardFeatures];
+                var currentValueL = programL.StandardFeatures[featureDescriptorL.IndexInStandardFeatures];
+                var currentValueR = programR.StandardFeatures[featureDescriptorR.IndexInStandardFeatures];
 
-                if (valueL != (byte)0xFF && valueR != (byte)0xFF && valueL2 != (byte)0xFF && valueR2 != (byte)0xFF)
+                if (defaultValueL != StandardFeatures.StandardFeatureDisabled && defaultValueR != StandardFeatures.StandardFeatureDisabled && currentValueL != StandardFeatures.StandardFeatureDisabled && currentValueR != StandardFeatures.StandardFeatureDisabled)
                 {
                     // feature value name comparison
                     if (featureName == "Tsg.NaturalSound")
                     {
-                        var featureLeftValueName = featureDescriptorL.GetNameForFeatureValueWithCommandId(valueL);
-                        var featureRightValueName = featureDescriptorR.GetNameForFeatureValueWithCommandId(valueR);
-                        var naturalSoundsFeatureLeftValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureLeftValueName);
-                        var naturalSoundsFeatureRightValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureRightValueName);
+                        var featureLeftValueName = featureDescriptorL.GetNameForFeatureValueWithCommandId(defaultValueL);
+                        var featureRightValueName = featureDescriptorR.GetNameForFeatureValueWithCommandId(defaultValueR);
+                        var naturalSoundsFeatureLeftValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureLeftValueName);
+                        var naturalSoundsFeatureRightValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureRightValueName);
 
                         if (naturalSoundsFeatureLeftValueName != naturalSoundsFeatureRightValueName)
                         {
@@ -659,7 +659,7 @@ namespace Model
                         }
                     }
                     // feature value Id comparison
-                    else if (valueL != valueR)
+                    else if (defaultValueL != defaultValueR)
                     {
                         return true;
                     }
@@ -706,20 +706,20 @@ namespace Model
                     return false;
                 }
 
-                var valueL = programL.DefaultStandardFeatures[featureDescriptorL.IndexInStandardFeatures];
-                var valueR = programR.DefaultStandardFeatures[featureDescriptorR.IndexInStandardFeatures];
-                var valueL2 = programL.StandardFeatures[featureDescriptorL.IndexInStandardFeatures];
-                var valueR2 = programR.StandardFeatures[featureDescriptorR.IndexInStandardFeatures];
+                var defaultValueL = programL.DefaultStandardFeatures[featureDescriptorL.IndexInStandardFeatures];
+                var defaultValueR = programR.DefaultStandardFeatures[featureDescriptorR.IndexInStandardFeatures];
+                var currentValueL = programL.StandardFeatures[featureDescriptorL.IndexInStandardFeatures];
+                var currentValueR = programR.StandardFeatures[featureDescriptorR.IndexInStandardFeatures];
 
-                if (valueL != (byte)0xFF && valueR != (byte)0xFF && valueL2 != (byte)0xFF && valueR2 != (byte)0xFF)
+                if (defaultValueL != StandardFeatures.StandardFeatureDisabled && defaultValueR != StandardFeatures.StandardFeatureDisabled && currentValueL != StandardFeatures.StandardFeatureDisabled && currentValueR != StandardFeatures.StandardFeatureDisabled)
                 {
                     // feature value name comparison
                     if (featureName == "Tsg.NaturalSound")
                     {
-                        var featureLeftValueName = featureDescriptorL.GetNameForFeatureValueWithCommandId(valueL);
-                        var featureRightValueName = featureDescriptorR.GetNameForFeatureValueWithCommandId(valueR);
-                        var naturalSoundsFeatureLeftValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureLeftValueName);
-                        var naturalSoundsFeatureRightValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureRightValueName);
+                        var featureLeftValueName = featureDescriptorL.GetNameForFeatureValueWithCommandId(defaultValueL);
+                        var featureRightValueName = featureDescriptorR.GetNameForFeatureValueWithCommandId(defaultValueR);
+                        var naturalSoundsFeatureLeftValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureLeftValueName);
+                        var naturalSoundsFeatureRightValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureRightValueName);
 
                         if (naturalSoundsFeatureLeftValueName != naturalSoundsFeatureRightValueName)
                         {
