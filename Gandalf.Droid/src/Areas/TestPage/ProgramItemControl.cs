@@ -13,7 +13,7 @@ namespace Gandalf.Droid.Areas.TestPage
     /// <summary>
     /// Typed to TestPageProgramViewModel, which the binding set below relies on.
     /// </summary>
-    public class ProgramItemControl: QuavoRix<TestPageProgramViewModel>
+    public class ProgramItemControl: BindableLinearLayout<TestPageProgramViewModel>
     {
         public ProgramItemControl(Context context): base (context)
         {

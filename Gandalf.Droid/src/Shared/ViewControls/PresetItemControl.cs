@@ -19,7 +19,7 @@ using MvvmCross.Binding.BindingContext;
 namespace Gandalf.Droid.Shared.ViewControls
 {
     [Register("gandalf/droid/shared/viewcontrols/PresetItemControl")]
-    public class PresetItemControl : QuavoRix<ProgramItemViewModel>
+    public class PresetItemControl : BindableLinearLayout<ProgramItemViewModel>
     {
         private AutosizeLabelControl _textView;
         private ImageControl _iconView;

@@ -16,7 +16,7 @@ namespace Gandalf.Droid.Areas.Home.Favorite
     /// GainInfoViewModel.
     /// </summary>
     [Register("gandalf.droid.areas.home.favorite.FavoriteGainSliderItem")]
-    public class FavoriteGainSliderItem : QuavoRix
+    public class FavoriteGainSliderItem : BindableLinearLayout
     {
         LabelControl _value;
         FavoriteGainSlider _slider;

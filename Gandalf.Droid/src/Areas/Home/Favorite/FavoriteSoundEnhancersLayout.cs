@@ -11,7 +11,7 @@ using MvvmCross.Platform.Core;
 namespace Gandalf.Droid.Areas.Home.Favorite
 {
     [Register("Gandalf.Droid.Areas.Home.Favorite.FavoriteSoundEnhancersLayout")]
-    public class FavoriteSoundEnhancersLayout : QuavoRix
+    public class FavoriteSoundEnhancersLayout : BindableLinearLayout
     {
         private FavoriteSoundEnhancerSliderView _noiseSlider;
         private FavoriteSoundEnhancerSliderView _speechSlider;

@@ -15,7 +15,7 @@ using Android.Runtime;
 namespace Gandalf.Droid.Areas.Home.Favorite
 {
     [Register("gandalf.droid.areas.home.favorite.FavoriteTsgView")]
-    public class FavoriteTsgView : QuavoRix
+    public class FavoriteTsgView : BindableLinearLayout
     {
         private LabelControl title;
         private FavoriteSoundEnhancerSliderView lowFrequencySteps;

@@ -16,7 +16,7 @@ namespace Gandalf.Droid.Areas.Home.Favorite
     /// model.
     /// </summary>
     [Register("gandalf.droid.areas.home.favorite.FavoriteVolumeSliderPair")]
-    public class FavoriteVolumeSliderPair : QuavoRix<AdvancedFeatureSliderViewModel>
+    public class FavoriteVolumeSliderPair : BindableLinearLayout<AdvancedFeatureSliderViewModel>
     {
         LabelControl _title;
         FavoriteVolumeSliderDetails _rightSlider;

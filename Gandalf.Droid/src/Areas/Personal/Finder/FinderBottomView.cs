@@ -12,7 +12,7 @@ using MvvmCross.Binding.BindingContext;
 
 namespace Gandalf.Droid.Areas.Personal.Finder
 {
-    public class FinderBottomView : QuavoRix
+    public class FinderBottomView : BindableLinearLayout
     {
         // Title and subtitle views
         LabelControl _title;

@@ -16,7 +16,7 @@ namespace Gandalf.Droid.Areas.Personal.Learning
     /// Learning card view.
     /// </summary>
     [Register("gandalf.droid.areas.personal.learning.LearningCardView")]
-    public class LearningCardView : LordeLin<HelpItemViewModel>
+    public class LearningCardView : BindableCardView<HelpItemViewModel>
     {
         private LinearLayout textBox;
         private LinearLayout imageVideoBox;

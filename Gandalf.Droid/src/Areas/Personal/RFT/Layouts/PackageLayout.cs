@@ -17,7 +17,7 @@ namespace Gandalf.Droid.Areas.Personal.RFT.Layouts
 	/// Horizontal row with a round badge first and the package view after it. The badge is added
 	/// before the package view so it sits at the start of the row.
 	/// </summary>
-	public class PackageLayout : QuavoRix<UpdateAndRequestPageElementViewModel>
+	public class PackageLayout : BindableLinearLayout<UpdateAndRequestPageElementViewModel>
 	{
 		private readonly RFTPackageView RFTPackageView;
 		private bool _showBadge;

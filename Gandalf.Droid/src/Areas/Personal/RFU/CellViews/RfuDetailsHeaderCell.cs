@@ -17,7 +17,7 @@ namespace Gandalf.Droid.Areas.Personal.RFU.CellViews
     /// Header card for RFU details. Children stack vertically in the order text, icon, caption,
     /// install button.
     /// </summary>
-    public class RfuDetailsHeaderCell : QuavoRix
+    public class RfuDetailsHeaderCell : BindableLinearLayout
     {
         LabelControl _caption;
         LabelControl _text;

@@ -17,7 +17,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
 	/// Selectable choice row whose icon is pushed right according to the view model's indentation
 	/// level; tapping anywhere on the row toggles the selection.
 	/// </summary>
-	public class ChoiceView : QuavoRix<ChoicePageElementViewModel>
+	public class ChoiceView : BindableLinearLayout<ChoicePageElementViewModel>
 	{
 		private LabelControl _text;
 		private ImageControl _icon;

@@ -12,7 +12,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
     /// <summary>
     /// A horizontal row with a fixed-size bullet followed by the message text.
     /// </summary>
-    public class ListItemPageElementView : QuavoRix
+    public class ListItemPageElementView : BindableLinearLayout
     {
         private LabelControl _bullet;
         private LabelControl _message;

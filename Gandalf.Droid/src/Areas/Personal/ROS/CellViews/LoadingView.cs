@@ -17,7 +17,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
 	/// <summary>
 	/// Vertical row that shows a bound message with an indeterminate spinner centred below it.
 	/// </summary>
-	public class LoadingView : QuavoRix
+	public class LoadingView : BindableLinearLayout
 	{
 		private readonly TextView Label;
 		private readonly GNIndeterminateProgress Spinner;

@@ -12,7 +12,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
     /// <summary>
     /// A message row of a page: its label across the width on the message's background colour.
     /// </summary>
-    public class MessageControl : QuavoRix
+    public class MessageControl : BindableLinearLayout
     {
         private LabelControl _message;
 

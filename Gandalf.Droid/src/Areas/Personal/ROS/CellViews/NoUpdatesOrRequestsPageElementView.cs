@@ -12,7 +12,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
     /// <summary>
     /// A vertical empty-state panel that stacks a heading, a message and a help-request button.
     /// </summary>
-    public class NoUpdatesOrRequestsPageElementView : QuavoRix
+    public class NoUpdatesOrRequestsPageElementView : BindableLinearLayout
     {
         private LabelControl _header;
         private LabelControl _message;

@@ -12,7 +12,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
     /// <summary>
     /// A paragraph of a page: its text in its own style, on the paragraph's background colour.
     /// </summary>
-    public class ParagraphPageElementView : QuavoRix
+    public class ParagraphPageElementView : BindableLinearLayout
     {
         private LabelControl _text;
 

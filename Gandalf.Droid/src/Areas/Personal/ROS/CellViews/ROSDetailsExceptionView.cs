@@ -18,7 +18,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
 	/// Horizontal notice row with an icon on the left and a message beside it, both vertically
 	/// centred.
 	/// </summary>
-	public class ROSDetailsExceptionView : QuavoRix
+	public class ROSDetailsExceptionView : BindableLinearLayout
 	{
 		private readonly ImageControl Image;
 		private readonly TextView Label;

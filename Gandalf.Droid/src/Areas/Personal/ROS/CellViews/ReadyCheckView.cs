@@ -15,7 +15,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
     /// Bluetooth, the instruments' batteries and the phone's battery, each with its radio-button
     /// state icon before its text.
     /// </summary>
-    public class ReadyCheckView : QuavoRix
+    public class ReadyCheckView : BindableLinearLayout
     {
         private LabelControl _title;
         private ImageControl _bluetoothIcon;

@@ -13,7 +13,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
     /// <summary>
     /// An image row of a page: the image, centred (the one content mode the pages use).
     /// </summary>
-    public class RosImageView : QuavoRix
+    public class RosImageView : BindableLinearLayout
     {
         private ImageControl _image;
 

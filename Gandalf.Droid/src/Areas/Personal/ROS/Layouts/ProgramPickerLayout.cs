@@ -21,7 +21,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.Layouts
     /// Lays out an "all programs" option on its own row, then the view model's programs in rows of
     /// three, padding the last row with empty spaces.
     /// </summary>
-    public class ProgramPickerLayout : QuavoRix<ProgramPickerViewModel>
+    public class ProgramPickerLayout : BindableLinearLayout<ProgramPickerViewModel>
     {
         readonly int LeftMargin;
         readonly int ElementMargin;

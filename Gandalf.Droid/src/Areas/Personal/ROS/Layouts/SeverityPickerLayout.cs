@@ -47,7 +47,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.Layouts
     /// A fixed row of three equal-width options with a minimum height of 64dp, bound to the three
     /// choices of SeverityPickerViewModel.
     /// </summary>
-    public class SeverityPickerLayout : QuavoRix
+    public class SeverityPickerLayout : BindableLinearLayout
     {
         protected SelectableView _firstChoice;
         protected SelectableView _secondChoice;

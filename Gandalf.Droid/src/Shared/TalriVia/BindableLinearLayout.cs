@@ -20,19 +20,19 @@ namespace Gandalf.Droid.Shared.TalriVia
 	/// LinearLayout that owns its own MvvmCross binding context so child bindings resolve against
 	/// DataContext.
 	/// </summary>
-	public class QuavoRix : LinearLayout, IMvxBindingContextOwner
+	public class BindableLinearLayout : LinearLayout, IMvxBindingContextOwner
 	{
-		public QuavoRix(Context context) : base(context)
+		public BindableLinearLayout(Context context) : base(context)
 		{
 			Initialize();
 		}
 
-		public QuavoRix(Context context, IAttributeSet attrs) : base(context, attrs)
+		public BindableLinearLayout(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 			Initialize();
 		}
 
-		public QuavoRix(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
+		public BindableLinearLayout(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
 		{
 			Initialize();
 		}
@@ -71,17 +71,17 @@ namespace Gandalf.Droid.Shared.TalriVia
 		}
 	}
 
-	public class QuavoRix<TViewModel> : QuavoRix
+	public class BindableLinearLayout<TViewModel> : BindableLinearLayout
 	{
-		public QuavoRix(Context context) : base(context)
+		public BindableLinearLayout(Context context) : base(context)
 		{
 		}
 
-		public QuavoRix(Context context, IAttributeSet attrs) : base(context, attrs)
+		public BindableLinearLayout(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 		}
 
-		public QuavoRix(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
+		public BindableLinearLayout(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
 		{
 		}
 

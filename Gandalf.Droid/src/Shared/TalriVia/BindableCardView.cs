@@ -13,19 +13,19 @@ namespace Gandalf.Droid.Shared.TalriVia
 	/// CardView owning its own binding context; children bind against DataContext, exposed typed as
 	/// ViewModel.
 	/// </summary>
-	public class LordeLin<T> : CardView, IMvxBindingContextOwner
+	public class BindableCardView<T> : CardView, IMvxBindingContextOwner
 	{
-		public LordeLin(Context context) : base(context)
+		public BindableCardView(Context context) : base(context)
 		{
 			Initialize();
 		}
 
-		public LordeLin(Context context, IAttributeSet attrs) : base(context, attrs)
+		public BindableCardView(Context context, IAttributeSet attrs) : base(context, attrs)
 		{
 			Initialize();
 		}
 
-		public LordeLin(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
+		public BindableCardView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
 		{
 			Initialize();
 		}
