@@ -134,7 +134,7 @@ namespace Gandalf.Droid.Areas.About
 
             _removeBadgeLine = new LinearLayout(this);
             _removeBadgeLabel = new LabelControl(this);
-            _removeBadgeSwitch = new TelneRel(this);
+            _removeBadgeSwitch = new BrandSwitch(this);
 
             _removeBadgeLine.AddView(_removeBadgeLabel, twoColLayoutParams);
             _removeBadgeLine.AddView(_removeBadgeSwitch, twoColLayoutParams);

@@ -12,24 +12,24 @@ namespace Gandalf.Droid.Shared.ViewControls
     /// otherwise.
     /// </summary>
     [Register("TelneRel")]
-    public class TelneRel : Switch
+    public class BrandSwitch : Switch
     {
-        public TelneRel(Context context) : base(context)
+        public BrandSwitch(Context context) : base(context)
         {
             Initialize();
         }
 
-        public TelneRel(Context context, IAttributeSet attrs) : base(context, attrs)
+        public BrandSwitch(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             Initialize();
         }
 
-        public TelneRel(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        public BrandSwitch(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
         {
             Initialize();
         }
 
-        public TelneRel(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes)
+        public BrandSwitch(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes)
         {
             Initialize();
         }
@@ -38,7 +38,7 @@ namespace Gandalf.Droid.Shared.ViewControls
         /// The JNI handle constructor also runs Initialize, so a view recreated from a Java
         /// reference keeps the brand tints.
         /// </summary>
-        protected TelneRel(System.IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        protected BrandSwitch(System.IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
             Initialize();
         }
