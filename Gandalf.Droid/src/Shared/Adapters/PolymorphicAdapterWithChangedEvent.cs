@@ -56,8 +56,7 @@ namespace Gandalf.Droid.Shared.Adapters
         {
             var item = GetRawItem(position);
             // An item whose type is not an exact key yields -1.
-            var templateIndex = TemplateIdByType.Keys.ToList().IndexOf(item.GetType());
-            return templateIndex;
+            return TemplateIdByType.Keys.ToList().IndexOf(item.GetType());
         }
 
         public override int ViewTypeCount => Math.Max(1, TemplateIdByType?.Count ?? 1);

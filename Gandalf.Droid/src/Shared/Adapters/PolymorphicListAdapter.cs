@@ -56,8 +56,7 @@ namespace Gandalf.Droid.Shared.Adapters
             var item = GetRawItem(position);
             // Matching is on exact type, so a subclass of a key yields -1. Indexes follow the
             // dictionary's key order.
-            var templateIndex = TemplateIdByType.Keys.ToList().IndexOf(item.GetType());
-            return templateIndex;
+            return TemplateIdByType.Keys.ToList().IndexOf(item.GetType());
         }
 
         protected override View GetBindableView(View convertView, object dataContext, ViewGroup parent, int templateId)

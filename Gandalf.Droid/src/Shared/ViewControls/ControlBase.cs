@@ -134,8 +134,7 @@ namespace Gandalf.Droid.Shared.ViewControls
 
         private LayoutInflater CreateInflater()
         {
-            var inflater = LayoutInflater.From(Context);
-            return inflater;
+            return LayoutInflater.From(Context);
         }
     }
 }

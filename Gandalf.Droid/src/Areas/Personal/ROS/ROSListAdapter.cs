@@ -84,8 +84,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS
             var type = item.GetType();
             // Only an exact type match is found here, so an item that is a subclass or implements
             // a mapped interface gets -1, even though FindViewType would still find a view for it.
-            var index = TemplateIdByType.Keys.ToList().IndexOf(type);
-            return index;
+            return TemplateIdByType.Keys.ToList().IndexOf(type);
         }
 
         public override View GetView(int position, View convertView, ViewGroup parent)

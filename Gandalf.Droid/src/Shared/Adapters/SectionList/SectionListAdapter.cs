@@ -101,8 +101,7 @@ namespace Gandalf.Droid.Shared.Adapters.SectionList
             if (ItemsSource == null)
                 return 0;
 
-            var sectionsCount = ItemsSource.Count();
-            return sectionsCount;
+            return ItemsSource.Count();
         }
 
         public override int ItemCount
