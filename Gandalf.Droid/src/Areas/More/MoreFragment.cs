@@ -29,7 +29,7 @@ using Gandalf.Droid.Areas.Personal.ROS.CellViews;
 namespace Gandalf.Droid.Areas.More
 {
     [Register("gandalf.droid.areas.more.MoreFragment")]
-    [MvxFragment(typeof(MainViewModel), 2131231225, true)]
+    [MvxFragment(typeof(MainViewModel), Resource.Id.page_control_more_frame_id, true)]
     public class MoreFragment : BaseSlideInOutFragment<MoreViewModel>
     {
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -72,7 +72,7 @@ namespace Gandalf.Droid.Areas.More
         }
     }
 
-    [MvxFragment(typeof(MainViewModel), 2131231225, true)]
+    [MvxFragment(typeof(MainViewModel), Resource.Id.page_control_more_frame_id, true)]
     [Register("gandalf.droid.areas.more.SupportFragment")]
     public class SupportFragment : BaseSlideInOutFragment<SupportViewModel>
     {
@@ -122,7 +122,7 @@ namespace Gandalf.Droid.Areas.More
         }
     }
 
-    [MvxFragment(typeof(MainViewModel), 2131231225, true)]
+    [MvxFragment(typeof(MainViewModel), Resource.Id.page_control_more_frame_id, true)]
     [Register("gandalf.droid.areas.more.AboutFragment")]
     public class AboutFragment : BaseSlideInOutFragment<AboutViewModel>
     {

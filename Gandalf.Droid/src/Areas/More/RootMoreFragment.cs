@@ -9,12 +9,8 @@ namespace Gandalf.Droid.Areas.More
     [Register("gandalf.droid.areas.more.RootMoreFragment")]
     public class RootMoreFragment : DeepNavigatingViewPagerFragment
     {
-        /// <summary>
-        /// The integer arguments are compiled resource ids and change whenever resources are
-        /// regenerated.
-        /// </summary>
-        public RootMoreFragment() : base(2131427439,
-                                         2131231225,
+        public RootMoreFragment() : base(Resource.Layout.more_layout,
+                                         Resource.Id.page_control_more_frame_id,
                                          typeof(MoreFragment))
         {
         }

@@ -64,7 +64,7 @@ namespace Gandalf.Droid.Platform.Notifications
         {
             // This id is a generated resource id, so the value can change when resources are
             // rebuilt.
-            CancelNotification(2131231319);
+            CancelNotification(Gandalf.ROS.RosNotificationHelper.ROSNotificationId);
         }
 
         public static void CancelNotification(int notificationId)

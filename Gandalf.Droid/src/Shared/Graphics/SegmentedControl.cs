@@ -51,12 +51,12 @@ namespace Gandalf.Droid.Shared.Graphics
 
         public SegmentedControl(Context context) : base(context)
 	    {
-		    Initialize(context, null, 2131689873);
+		    Initialize(context, null, Resource.Style.SegmentedControlStyle);
 	    }
 
 	    public SegmentedControl(Context context, IAttributeSet attrs) : base(context, attrs)
 	    {
-		    Initialize(context, attrs, 2131689873);
+		    Initialize(context, attrs, Resource.Style.SegmentedControlStyle);
 	    }
 
 	    public SegmentedControl(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)

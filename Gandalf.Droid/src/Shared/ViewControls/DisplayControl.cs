@@ -52,16 +52,16 @@ namespace Gandalf.Droid.Shared.ViewControls
         {
         }
 
-        protected override int ResourceLayoutId => 2131427367;
+        protected override int ResourceLayoutId => Resource.Layout.control_display;
 
         private LabelControl CreateHeaderDisplayField()
         {
-            return FindViewById<LabelControl>(2131231020);
+            return FindViewById<LabelControl>(Resource.Id.header_title);
         }
 
         private LabelControl CreateHeaderValueField()
         {
-            return FindViewById<LabelControl>(2131231019);
+            return FindViewById<LabelControl>(Resource.Id.header_text);
         }
 
         /// <summary>

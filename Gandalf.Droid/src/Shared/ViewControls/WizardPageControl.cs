@@ -23,12 +23,12 @@ namespace Gandalf.Droid.Shared.ViewControls
 
 		private void Initialize()
 		{
-			Header = this.InitAndAdd<HeaderWizardStatusControl>(2131231522);
-			Footer = this.InitAndAdd<FooterControl>(2131231521);
+			Header = this.InitAndAdd<HeaderWizardStatusControl>(Resource.Id.wizard_page_control_header);
+			Footer = this.InitAndAdd<FooterControl>(Resource.Id.wizard_page_control_footer);
 			// The frame is given an id, and the header and footer ids are used by the Below/Above
 			// rules.
 			Frame = this.InitAndAdd<FrameLayout>(-1);
-			Frame.Id = 2131231224;
+			Frame.Id = Resource.Id.page_control_frame_id;
 
 			var headerParams = new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
 			headerParams.AddRule(LayoutRules.AlignParentTop);

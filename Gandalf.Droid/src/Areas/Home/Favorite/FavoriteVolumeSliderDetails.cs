@@ -37,7 +37,7 @@ namespace Gandalf.Droid.Areas.Home.Favorite
         {
             // The order of adding sets the child order. Layout rules below refer to _sideLabel by
             // Id, so it needs a usable Id before LayoutViews runs.
-            _sideLabel = this.InitAndAdd<LabelControl>(2131230971);
+            _sideLabel = this.InitAndAdd<LabelControl>(Resource.Id.favorite_volume_side_label);
             _valueLabel = this.InitAndAdd<LabelControl>();
             _slider = this.InitAndAdd<FavoriteHorizontalSlider>();
 

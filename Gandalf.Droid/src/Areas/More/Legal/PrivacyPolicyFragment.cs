@@ -25,7 +25,7 @@ using Context = Android.Content.Context;
 
 namespace Gandalf.Droid.Areas.More.Legal
 {
-    [MvxFragment(typeof(MainViewModel), 2131231225, true)]
+    [MvxFragment(typeof(MainViewModel), Resource.Id.page_control_more_frame_id, true)]
     [Register("gandalf.droid.areas.more.legal.PrivacyPolicyFragment")]
     public class PrivacyPolicyFragment : BaseSlideInOutFragment<PrivacyPolicyViewModel>
     {
@@ -78,7 +78,7 @@ namespace Gandalf.Droid.Areas.More.Legal
         }
     }
 
-    [MvxFragment(typeof(MainViewModel), 2131231225, true)]
+    [MvxFragment(typeof(MainViewModel), Resource.Id.page_control_more_frame_id, true)]
     [Register("gandalf.droid.areas.more.legal.ManufacturerFragment")]
     public class ManufacturerFragment : BaseSlideInOutFragment<ManufacturerViewModel>
     {

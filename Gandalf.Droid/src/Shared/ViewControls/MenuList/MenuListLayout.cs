@@ -50,7 +50,7 @@ namespace Gandalf.Droid.Shared.ViewControls.MenuList
             var type = new Dictionary<Type, int>();
             type.Add(typeof(MenuItemGroupViewModel), Resource.Layout.cell_menu_header);
             type.Add(typeof(MenuItemSwitchViewModel), Resource.Layout.cell_menu_switch_item);
-            type.Add(typeof(ActivityMenuItemViewModel), 2131427436);
+            type.Add(typeof(ActivityMenuItemViewModel), Resource.Layout.menu_progress_item);
             // MenuItemViewModel and MenuSimpleItemViewModel share one layout, so they share one
             // view type.
             type.Add(typeof(MenuItemViewModel), Resource.Layout.cell_menu_item);

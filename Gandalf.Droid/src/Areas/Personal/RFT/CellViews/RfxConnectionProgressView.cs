@@ -38,7 +38,7 @@ namespace Gandalf.Droid.Areas.Personal.RFT.CellViews
             // The progress bar is built in code with a fixed style resource id as its default
             // style, since no XML attributes are passed.
             HorizontalProgressControl = new
-                Android.Widget.ProgressBar(Context, null, 0, 2131689682);
+                Android.Widget.ProgressBar(Context, null, 0, Resource.Style.Widget_AppCompat_ProgressBar_Horizontal);
             AddView(HorizontalProgressControl);
 
             ConnectionLabel = new LabelControl(Context);

@@ -58,7 +58,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
             try
             {
                 IntPtr cursorDrawableResProperty = JNIEnv.GetFieldID(JNIEnv.FindClass(typeof(TextView)), "mCursorDrawableRes", "I");
-                JNIEnv.SetField(_textInput.Handle, cursorDrawableResProperty, 2131165536);
+                JNIEnv.SetField(_textInput.Handle, cursorDrawableResProperty, Resource.Drawable.cursor_drawable);
             }
             catch (Exception)
             {

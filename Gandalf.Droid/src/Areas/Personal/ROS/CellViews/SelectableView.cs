@@ -45,7 +45,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
             this.SetMinimumHeight(_height);
 
             // The icon is added before the label so the label can be placed below the icon's id.
-            _icon = this.InitAndAdd<ImageControl>(2131231326, null);
+            _icon = this.InitAndAdd<ImageControl>(Resource.Id.ros_selectable_icon, null);
             _text = this.InitAndAdd<LabelControl>(-1, null);
 
             _border = new GradientDrawable();

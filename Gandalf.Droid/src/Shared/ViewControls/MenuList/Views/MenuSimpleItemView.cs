@@ -47,7 +47,7 @@ namespace Gandalf.Droid.Shared.ViewControls.MenuList.Views
         void Initialize()
         {
             _badge = ViewGroupExtensions.InitAndAdd<GNBadge>(this);
-            _icon = ViewGroupExtensions.InitAndAdd<ImageControl>(this, 2131231174);
+            _icon = ViewGroupExtensions.InitAndAdd<ImageControl>(this, Resource.Id.menu_item_icon);
             _iconRight = ViewGroupExtensions.InitAndAdd<ImageControl>(this);
             _label = ViewGroupExtensions.InitAndAdd<LabelControl>(this);
 

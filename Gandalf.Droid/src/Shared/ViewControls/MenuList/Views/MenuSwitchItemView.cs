@@ -45,7 +45,7 @@ namespace Gandalf.Droid.Shared.ViewControls.MenuList.Views
         {
             _label = ViewGroupExtensions.InitAndAdd<LabelControl>(this);
             // The switch gets a fixed Id because the label's LeftOf rule refers to it.
-            _switch = ViewGroupExtensions.InitAndAdd<Switch>(this, 2131231176);
+            _switch = ViewGroupExtensions.InitAndAdd<Switch>(this, Resource.Id.menu_item_switch);
 
             SetupLayout();
         }
