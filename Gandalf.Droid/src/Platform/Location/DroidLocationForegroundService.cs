@@ -177,7 +177,7 @@ namespace Gandalf.Droid.Platform.Location
         {
             // Notification channels exist only from API 26; older versions use the builder's
             // priority instead.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 NotificationManager manager = (NotificationManager)GetSystemService(NotificationService);
 

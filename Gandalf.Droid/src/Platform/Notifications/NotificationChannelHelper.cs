@@ -24,7 +24,7 @@ namespace Gandalf.Droid.Platform.Notifications
         public static void CreateGnChannel(this NotificationManager notificationManager, Context context)
         {
             // Notification channels exist only from API 26; below that, nothing is created.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var channel = new NotificationChannel(DefaultChanelId, Strings.TabBarPersonalTitle, NotificationImportance.Default);
                 AddSound(context, channel);
@@ -38,7 +38,7 @@ namespace Gandalf.Droid.Platform.Notifications
 
         public static void CreateGnChannel(this NotificationManager notificationManager, Context context, NotificationChannel channel)
         {
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 AddSound(context, channel);
                 if (notificationManager.GetNotificationChannel(channel.Id) == null)

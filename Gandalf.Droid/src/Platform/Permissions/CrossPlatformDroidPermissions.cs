@@ -91,7 +91,7 @@ namespace Gandalf.Droid.Platform.Permissions
         public override Task<PermissionStatus> CheckPermissionStatusAsync(GandalfPermissionEnums permissionType)
         {
             // Below Android Q, background location is checked as location
-            if ((int)Android.OS.Build.VERSION.SdkInt < 29 && permissionType == GandalfPermissionEnums.BackgroundLocation)
+            if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.Q && permissionType == GandalfPermissionEnums.BackgroundLocation)
             {
                 permissionType = GandalfPermissionEnums.Location;
             }

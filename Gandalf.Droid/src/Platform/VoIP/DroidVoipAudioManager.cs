@@ -57,7 +57,7 @@ namespace Gandalf.Droid.Platform.VoIP
             logger.Debug("RouteAudio: {0}", audioRoute.ToString());
 
             // SetAudioRoute needs API 26 or higher, so routing does nothing at 25 and below.
-            if ((int)Build.VERSION.SdkInt < 26)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.O)
             {
                 logger.Info("No audio routing in Android 7.1 and below.");
                 return;

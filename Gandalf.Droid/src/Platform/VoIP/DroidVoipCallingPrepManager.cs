@@ -48,7 +48,7 @@ namespace Gandalf.Droid.Platform.VoIP
         public bool IsRunningOnAndroidNougat()
         {
             // True for API 25 and below, not just Nougat.
-            return (int)Build.VERSION.SdkInt <= (int)BuildVersionCodes.N_MR1;
+            return Build.VERSION.SdkInt <= BuildVersionCodes.NMr1;
         }
 
         public bool RegisterPhoneAccount()
@@ -61,7 +61,7 @@ namespace Gandalf.Droid.Platform.VoIP
         {
             // On API 26 and above, a self-managed account needs no user enabling, so the callback
             // reports success at once.
-            if ((int)Build.VERSION.SdkInt > (int)BuildVersionCodes.N_MR1)
+            if (Build.VERSION.SdkInt > BuildVersionCodes.NMr1)
             {
                 //EnablePhoneAccountCallback is only needed on Nougat.
                 callback?.Invoke(true);
@@ -121,7 +121,7 @@ namespace Gandalf.Droid.Platform.VoIP
                     {
                         logger.Info("Registering new account.");
                         //CAPABILITY_SELF_MANAGED: Means we will provide our own UI to the system telecomanager.
-                        if ((int)Build.VERSION.SdkInt > (int)BuildVersionCodes.N_MR1)
+                        if (Build.VERSION.SdkInt > BuildVersionCodes.NMr1)
                         {
                             logger.Info("Running on Android on api level above 25");
                             account = new PhoneAccount.Builder(phoneAccountHandle, ACCOUNT_HANDLE_ID)
