@@ -6,7 +6,6 @@ namespace Android.OS
         M = 23,
         N = 24,
         NMr1 = 25,
-        N_MR1 = 25,
         O = 26,
         OMr1 = 27,
         P = 28,
