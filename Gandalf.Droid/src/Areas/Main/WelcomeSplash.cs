@@ -65,13 +65,13 @@ namespace Gandalf.Droid.Areas.Main
             // are set up for the intro animation.
             if (!haveDoneFirstRun)
             {
-                ImageView im1 = FindViewById<ImageView>(Resource.Id.logo_complete);
+                ImageView logoComplete = FindViewById<ImageView>(Resource.Id.logo_complete);
                 
                 LinearLayout mainTextContainer = FindViewById<LinearLayout>(Resource.Id.main_text_container);
                 mainTextContainer.Visibility = ViewStates.Gone;
 
                 frame.Visibility = ViewStates.Visible;
-                im1.Visibility = ViewStates.Visible;
+                logoComplete.Visibility = ViewStates.Visible;
                 CreateButtons();
             }
 

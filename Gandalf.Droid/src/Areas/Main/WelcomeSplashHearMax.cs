@@ -21,7 +21,7 @@ namespace Gandalf.Droid.Areas.Main
     /// </summary>
     public class WelcomeSplashHearMax : WelcomeSplash
     {
-        private ImageView im1;
+        private ImageView logoComplete;
 
         public WelcomeSplashHearMax(Context context) : base(context)
         {
@@ -37,20 +37,20 @@ namespace Gandalf.Droid.Areas.Main
 
         public override void SetDisplayMode(bool haveDoneFirstRun)
         {
-            // The base call finds the views first, so im1 is set before it is used here.
+            // The base call finds the views first, so logoComplete is set before it is used here.
             base.SetDisplayMode(haveDoneFirstRun);
             if (haveDoneFirstRun)
             {
                 // After the first run the logo stays visible because StartAnimation does nothing
                 // in that case.
-                im1.Visibility = ViewStates.Visible;
+                logoComplete.Visibility = ViewStates.Visible;
             }
         }
 
         protected override void FindAllViews()
         {
             base.FindAllViews();
-            im1 = FindViewById<ImageView>(Resource.Id.logo_complete);
+            logoComplete = FindViewById<ImageView>(Resource.Id.logo_complete);
         }
 
         public override void StartAnimation(bool haveDoneFirstRun)
@@ -62,7 +62,7 @@ namespace Gandalf.Droid.Areas.Main
 
                 // The logo starts fully visible and fades out at 1800 ms as the person background
                 // fades in.
-                AnimateAlphaDown(im1, time1 * 18, 500);
+                AnimateAlphaDown(logoComplete, time1 * 18, 500);
                 AnimateAlphaUp(_personBackground, time1 * 18, 500);
                 AnimateAlphaUp(_welcomeLabel, time1 * 21, 500);
                 AnimateAlphaUp(_introductionText1, time1 * 21, 500);

@@ -20,12 +20,12 @@ namespace Gandalf.Droid.Areas.Main
     /// </summary>
     public class WelcomeSplashSmart3D : WelcomeSplash
     {
-        private ImageView im1;
-        private ImageView im2;
-        private ImageView im3;
-        private ImageView im4;
-        private ImageView im5;
-        private ImageView im6;
+        private ImageView soundWave1;
+        private ImageView soundWave2;
+        private ImageView soundWave3;
+        private ImageView soundWave4;
+        private ImageView soundWave5;
+        private ImageView soundWave6;
 
         public WelcomeSplashSmart3D(Context context) : base(context)
         {
@@ -47,12 +47,12 @@ namespace Gandalf.Droid.Areas.Main
 
         private void InitSoundBar()
         {
-            im1 = FindViewById<ImageView>(Resource.Id.soundwave1);
-            im2 = FindViewById<ImageView>(Resource.Id.soundwave2);
-            im3 = FindViewById<ImageView>(Resource.Id.soundwave3);
-            im4 = FindViewById<ImageView>(Resource.Id.soundwave4);
-            im5 = FindViewById<ImageView>(Resource.Id.soundwave5);
-            im6 = FindViewById<ImageView>(Resource.Id.soundwave6);
+            soundWave1 = FindViewById<ImageView>(Resource.Id.soundwave1);
+            soundWave2 = FindViewById<ImageView>(Resource.Id.soundwave2);
+            soundWave3 = FindViewById<ImageView>(Resource.Id.soundwave3);
+            soundWave4 = FindViewById<ImageView>(Resource.Id.soundwave4);
+            soundWave5 = FindViewById<ImageView>(Resource.Id.soundwave5);
+            soundWave6 = FindViewById<ImageView>(Resource.Id.soundwave6);
         }
 
         /// <summary>
@@ -80,14 +80,14 @@ namespace Gandalf.Droid.Areas.Main
                  AnimateAlphaUp(startLetsGetStarted, time1 * 24, 500);
                  AnimateAlphaUp(startDemoModeButton, time1 * 24, 500);
 
-                // The bars run in reverse order, im6 at 100 ms through im1 at 600 ms, so the wave
-                // sweeps from im6 toward im1 ahead of im at 700 ms.
-                AnimateAlphaUp(im1, time1 * 6, 150);
-                AnimateAlphaUp(im2, time1 * 5, 150);
-                AnimateAlphaUp(im3, time1 * 4, 150);
-                AnimateAlphaUp(im4, time1 * 3, 150);
-                AnimateAlphaUp(im5, time1 * 2, 150);
-                AnimateAlphaUp(im6, time1 * 1, 150);
+                // The bars run in reverse order, soundWave6 at 100 ms through soundWave1 at 600 ms, so
+                // the wave sweeps from soundWave6 toward soundWave1 ahead of im at 700 ms.
+                AnimateAlphaUp(soundWave1, time1 * 6, 150);
+                AnimateAlphaUp(soundWave2, time1 * 5, 150);
+                AnimateAlphaUp(soundWave3, time1 * 4, 150);
+                AnimateAlphaUp(soundWave4, time1 * 3, 150);
+                AnimateAlphaUp(soundWave5, time1 * 2, 150);
+                AnimateAlphaUp(soundWave6, time1 * 1, 150);
             }
         }
         

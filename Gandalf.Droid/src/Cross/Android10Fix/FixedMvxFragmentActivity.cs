@@ -27,7 +27,7 @@ namespace Gandalf.Droid.Cross.Android10Fix
     [Register("gandalf.droid.cross.android10fix.FixedMvxFragmentActivity")]
     public class FixedMvxFragmentActivity : MvxEventSourceFragmentActivity, IMvxAndroidView, ViewTreeObserver.IOnGlobalLayoutListener
     {
-        protected View mp;
+        protected View contentView;
 
         /// <summary>
         /// Only this constructor creates the binding context and adds the event listeners.
@@ -77,9 +77,9 @@ namespace Gandalf.Droid.Cross.Android10Fix
         /// </summary>
         public override void SetContentView(int layoutResId)
         {
-            mp = this.BindingInflate(layoutResId, null);
-            mp.ViewTreeObserver.AddOnGlobalLayoutListener(this);
-            SetContentView(mp);
+            contentView = this.BindingInflate(layoutResId, null);
+            contentView.ViewTreeObserver.AddOnGlobalLayoutListener(this);
+            SetContentView(contentView);
         }
 
         protected override void AttachBaseContext(Context @base)
@@ -110,26 +110,26 @@ namespace Gandalf.Droid.Cross.Android10Fix
         
         public void OnGlobalLayout()
         {
-            if (mp != null)
+            if (contentView != null)
             {
                 // Removing a listener from a dead observer throws, so this is checked first.
-                if (mp.ViewTreeObserver.IsAlive)
+                if (contentView.ViewTreeObserver.IsAlive)
                 {
                     // RemoveOnGlobalLayoutListener exists only from API 16; older versions have
                     // only the older method name.
                     if ((int)Build.VERSION.SdkInt < 16)
                     {
-                        mp.ViewTreeObserver.RemoveGlobalOnLayoutListener(this);
+                        contentView.ViewTreeObserver.RemoveGlobalOnLayoutListener(this);
                     }
                     else
                     {
-                        mp.ViewTreeObserver.RemoveOnGlobalLayoutListener(this);
+                        contentView.ViewTreeObserver.RemoveOnGlobalLayoutListener(this);
                     }
                 }
 
-                // Clearing mp makes later layout passes no-ops, so ViewAppeared is reported once
+                // Clearing contentView makes later layout passes no-ops, so ViewAppeared is reported once
                 // per SetContentView.
-                mp = null;
+                contentView = null;
                 ViewModel?.ViewAppeared();
             }
         }
