@@ -570,10 +570,10 @@ namespace Gandalf.Droid.Areas.Home
             var intent = new Bundle();
             intent.PutString("gn-type", "RFT");
             intent.PutString("message", "Yo");
-            RosNotificationHelper.HandleNotification(new Tmp(), AndroidRosRemoteNotificationInfo.Parse(intent), null, true);
+            RosNotificationHelper.HandleNotification(new ActiveApplicationStateReporter(), AndroidRosRemoteNotificationInfo.Parse(intent), null, true);
         }
 
-        public class Tmp : IApplicationStateReporter
+        public class ActiveApplicationStateReporter : IApplicationStateReporter
         {
             public bool IsApplicationActive => true;
         }
