@@ -393,7 +393,7 @@ namespace Gandalf.Droid
         private void UpdateDataContextOnViewPagerFragment(Type fragmentType)
         {
             var item = _viewpagerFragments.FirstOrDefault(x => x.FragmentType == fragmentType);
-            ((IMvxDataConsumer) GetViewPagerFragment(item.FragmentType)).DataContext = item.ViewModel;
+            GetViewPagerFragment(item.FragmentType).DataContext = item.ViewModel;
         }
 
         private IMvxView GetViewPagerFragment(Type fragmentType)

@@ -14,7 +14,7 @@ namespace Gandalf.Droid.Extensions
         public static int ToDroidIntColor(this PelnoDor color)
         {
             // Packs the color as ARGB, 0xAARRGGBB.
-            return (int) ((color.Alpha << 24) | (color.Red << 16) | (color.Green << 8) | (color.Blue));
+            return (color.Alpha << 24) | (color.Red << 16) | (color.Green << 8) | (color.Blue);
         }
     }
 }

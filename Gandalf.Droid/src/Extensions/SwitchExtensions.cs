@@ -28,9 +28,9 @@ namespace Gandalf.Droid.Extensions
             // unchecked entry then matches any enabled switch that is not checked.
             int[][] states = new int[][]
             {
-                new int[] { -(int)global::Android.Resource.Attribute.StateEnabled },
-                new int[] { -(int)global::Android.Resource.Attribute.StateChecked },
-                new int[] { (int)global::Android.Resource.Attribute.StateChecked }
+                new int[] { -global::Android.Resource.Attribute.StateEnabled },
+                new int[] { -global::Android.Resource.Attribute.StateChecked },
+                new int[] { global::Android.Resource.Attribute.StateChecked }
             };
 
             int[] thumbColors = new int[]

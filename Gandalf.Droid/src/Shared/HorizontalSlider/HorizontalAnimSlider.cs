@@ -468,7 +468,7 @@ namespace Gandalf.Droid.Shared.HorizontalSlider
             {
                 x = sliderback.Left;
             }
-            var distFromRight = sliderback.Right - (int)x;
+            var distFromRight = sliderback.Right - x;
             var sliderWidth = sliderback.Right - sliderback.Left;
             var shift = Math.Abs(1f - distFromRight / (float)sliderWidth);
             // Moves the stored thumb position as a side effect, so calling this to read a value

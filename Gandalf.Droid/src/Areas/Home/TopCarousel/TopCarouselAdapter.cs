@@ -92,7 +92,7 @@ namespace Gandalf.Droid.Areas.Home.TopCarousel
             var viewHolder = (ViewHolder)holder;
             // Width is recalculated on attach because the item count, and so the width, may have
             // changed since the view was inflated.
-            var view = (View)_layoutManager.FindViewByPosition(viewHolder.AdapterPosition);
+            var view = _layoutManager.FindViewByPosition(viewHolder.AdapterPosition);
 
             if (view != null)
             {

@@ -430,8 +430,8 @@ namespace Gandalf.Droid.Areas.Main.BottomMenu
         [MvxSetToNullAfterBinding]
         public virtual object DataContext
         {
-            get { return ((IMvxDataConsumer)BindingContext).DataContext; }
-            set { ((IMvxDataConsumer)BindingContext).DataContext = value; }
+            get { return BindingContext.DataContext; }
+            set { BindingContext.DataContext = value; }
         }
 
         protected MainViewModel ViewModel

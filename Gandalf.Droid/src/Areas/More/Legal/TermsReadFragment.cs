@@ -57,7 +57,7 @@ namespace Gandalf.Droid.Areas.More.Legal
             base.OnViewModelSet();
             // The cast requires TermsReadViewModel to derive from PageViewModelBase, otherwise
             // this throws InvalidCastException.
-            await ((PageViewModelBase)ViewModel).LoadDataAsync();
+            await ViewModel.LoadDataAsync();
         }
 
     }

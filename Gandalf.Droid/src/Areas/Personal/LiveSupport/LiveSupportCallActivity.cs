@@ -140,7 +140,7 @@ namespace Gandalf.Droid.Areas.Personal.LiveSupport
             // If the user presses the End Call button from within the app, the system notification still appears, and the user can then 
             // touches the notification panel, is then stuck in the app (as if we hadn't ended the call) and they can no longer look up their 
             // number or use the phone as usual. Putting the app in the background so the user is taken back to the home screen fixes this.
-            var keyGuard = (Android.App.KeyguardManager)((Context)this).GetSystemService(Context.KeyguardService);
+            var keyGuard = (Android.App.KeyguardManager)GetSystemService(Context.KeyguardService);
             // Only when the device is still locked does the task go to the background; otherwise
             // the activity stays until ringing stops.
             if(keyGuard.InKeyguardRestrictedInputMode())

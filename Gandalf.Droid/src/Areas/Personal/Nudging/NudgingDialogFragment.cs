@@ -168,8 +168,8 @@ namespace Gandalf.Droid.Areas.Personal.Nudging
                                 // arrow goes to Y 850.
                                 arrow_bottom.SetY(NudgeRectangles[0].NudgeWindowY - arrow_bottom.Height * 5 / 4);
 
-                                ((MarginLayoutParams)dlg.LayoutParameters).LeftMargin = (int)arrow_bottom.Width;
-                                ((MarginLayoutParams)dlg.LayoutParameters).RightMargin = (int)arrow_bottom.Width;
+                                ((MarginLayoutParams)dlg.LayoutParameters).LeftMargin = arrow_bottom.Width;
+                                ((MarginLayoutParams)dlg.LayoutParameters).RightMargin = arrow_bottom.Width;
                                 // The card ends a quarter arrow height below the arrow's top, so
                                 // the arrow tip overlaps the card edge and reads as part of it.
                                 dlg.SetY(arrow_bottom.GetY() - dlg.Height + arrow_bottom.Height / 4);
@@ -188,8 +188,8 @@ namespace Gandalf.Droid.Areas.Personal.Nudging
                                 arrow_top.SetX(NudgeRectangles[0].NudgeWindowX + (NudgeRectangles[0].NudgeWindowWidth - arrow_top.Width) / 2);
                                 arrow_top.SetY(arrowTopPosY + arrow_top.Height / 4);
 
-                                ((MarginLayoutParams)dlg.LayoutParameters).LeftMargin = (int)arrow_top.Width;
-                                ((MarginLayoutParams)dlg.LayoutParameters).RightMargin = (int)arrow_top.Width;
+                                ((MarginLayoutParams)dlg.LayoutParameters).LeftMargin = arrow_top.Width;
+                                ((MarginLayoutParams)dlg.LayoutParameters).RightMargin = arrow_top.Width;
                                 // The card starts one full arrow height below the rectangle's
                                 // bottom edge, while the arrow itself starts a quarter height
                                 // below it.
@@ -218,11 +218,11 @@ namespace Gandalf.Droid.Areas.Personal.Nudging
                                 arrow_right = view.FindViewById<ImageView>(Resource.Id.arrow_right);
                                 arrow_right.Visibility = ViewStates.Visible;
                                 arrow_right.SetColorFilter(bgColor);
-                                arrow_right.SetY((int)dlg.Top + (int)(dlg.Height - arrow_right.Height) / 2);
+                                arrow_right.SetY(dlg.Top + (dlg.Height - arrow_right.Height) / 2);
                                 // The right arrow overlaps the card by a quarter of its width; the
                                 // left arrow below overlaps by a quarter too, since it starts
                                 // three quarters of its width left of the card.
-                                arrow_right.SetX((int)dlg.Left + (int)dlg.Width - arrow_right.Width / 4);
+                                arrow_right.SetX(dlg.Left + dlg.Width - arrow_right.Width / 4);
 
                             }
                             else
@@ -230,8 +230,8 @@ namespace Gandalf.Droid.Areas.Personal.Nudging
                                 arrow_left = view.FindViewById<ImageView>(Resource.Id.arrow_left);
                                 arrow_left.Visibility = ViewStates.Visible;
                                 arrow_left.SetColorFilter(bgColor);
-                                arrow_left.SetY((int)dlg.Top + (int)(dlg.Height - arrow_left.Height) / 2);
-                                arrow_left.SetX((int)dlg.Left - arrow_left.Width * 3 / 4);
+                                arrow_left.SetY(dlg.Top + (dlg.Height - arrow_left.Height) / 2);
+                                arrow_left.SetX(dlg.Left - arrow_left.Width * 3 / 4);
                             }
                             loopID++;
                         }

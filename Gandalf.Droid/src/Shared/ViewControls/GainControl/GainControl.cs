@@ -158,8 +158,8 @@ namespace Gandalf.Droid.Shared.ViewControls.GainControl
                 background.Padding = slider.Left + slider.Width / 2;
                 // Insets the curve to the slider track (child 1 of the compound control), moved
                 // inward by half of 60 dp, likely matching the thumb.
-                background.PaddingTop = ((ViewGroup)slider).GetChildAt(1).Top + 60 * Resources.DisplayMetrics.Density / 2;
-                background.PaddingBottom = Height - ((ViewGroup)slider).GetChildAt(1).Bottom + 60 * Resources.DisplayMetrics.Density / 2;
+                background.PaddingTop = slider.GetChildAt(1).Top + 60 * Resources.DisplayMetrics.Density / 2;
+                background.PaddingBottom = Height - slider.GetChildAt(1).Bottom + 60 * Resources.DisplayMetrics.Density / 2;
             }
         }
 

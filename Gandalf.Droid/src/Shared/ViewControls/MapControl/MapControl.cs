@@ -293,7 +293,7 @@ namespace Gandalf.Droid.Shared.ViewControls.MapControl
 
                 // Target Y leaves the padding and a 35dp bottom gap below the panel; the animation
                 // runs from its current Y, whether it is hidden or already up.
-                var animateUp = ValueAnimator.OfInt((int)_locationAddressContainer.GetY(), Height - _locationAddressContainer.MeasuredHeight - (int)_addressContainerPaddingTopBottom - _addressContainerMarginTopBottom);
+                var animateUp = ValueAnimator.OfInt((int)_locationAddressContainer.GetY(), Height - _locationAddressContainer.MeasuredHeight - _addressContainerPaddingTopBottom - _addressContainerMarginTopBottom);
 
                 animateUp.SetDuration(200);
                 animateUp.Update += (object sender, ValueAnimator.AnimatorUpdateEventArgs e) => {

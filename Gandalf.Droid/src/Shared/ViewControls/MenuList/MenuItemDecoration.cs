@@ -33,7 +33,7 @@ namespace Gandalf.Droid.Shared.ViewControls.MenuList
 
         public override void OnDraw(Canvas cValue, RecyclerView parent, RecyclerView.State state)
         {
-            int dividerRight = (int)parent.Width - parent.PaddingRight;
+            int dividerRight = parent.Width - parent.PaddingRight;
 
             // One less than the visible child count, so the last visible child never gets a
             // divider.

@@ -132,7 +132,7 @@ namespace Gandalf.Droid.Shared.ViewControls.TSG
 
                 // Zero width with weight 1 splits the row evenly, for example four buttons each
                 // take a quarter of the width after margins.
-                var lParams = new LinearLayout.LayoutParams(0, (int)Android.Views.ViewGroup.LayoutParams.WrapContent);
+                var lParams = new LinearLayout.LayoutParams(0, Android.Views.ViewGroup.LayoutParams.WrapContent);
                 lParams.Weight = 1f;
 
                 // The 4 is converted to pixels so the spacing scales with screen density.
@@ -145,7 +145,7 @@ namespace Gandalf.Droid.Shared.ViewControls.TSG
                 buttonInstances[i].DataContext = buttons[i];
             }
 
-            var containerLParams = new LinearLayout.LayoutParams((int)Android.Views.ViewGroup.LayoutParams.MatchParent, (int)Android.Views.ViewGroup.LayoutParams.WrapContent);
+            var containerLParams = new LinearLayout.LayoutParams(Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.WrapContent);
 
             this.AddView(row1, containerLParams);
         }

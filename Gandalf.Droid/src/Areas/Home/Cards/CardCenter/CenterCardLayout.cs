@@ -190,8 +190,8 @@ namespace Gandalf.Droid.Areas.Home.Cards.CardCenter
         [MvxSetToNullAfterBinding]
         public virtual object DataContext
         {
-            get { return ((MvvmCross.Platform.Core.IMvxDataConsumer)this.BindingContext).DataContext; }
-            set { ((MvvmCross.Platform.Core.IMvxDataConsumer)this.BindingContext).DataContext = value; }
+            get { return this.BindingContext.DataContext; }
+            set { this.BindingContext.DataContext = value; }
         }
     }
 }

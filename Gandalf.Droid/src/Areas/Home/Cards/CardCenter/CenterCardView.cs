@@ -241,22 +241,22 @@ namespace Gandalf.Droid.Areas.Home.Cards.CardCenter
             // its own height.
             _title.Measure(MeasureSpec.MakeMeasureSpec((int)(width * 0.8), MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec(height, MeasureSpecMode.Unspecified));
             _icon.Measure(MeasureSpec.MakeMeasureSpec((int)(width * 0.8), MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec((int)(height * 0.8), MeasureSpecMode.AtMost));
-            _baseIcon.Measure(MeasureSpec.MakeMeasureSpec((int)(width), MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec((int)(height), MeasureSpecMode.AtMost));
-            _tsgIcon.Measure(MeasureSpec.MakeMeasureSpec((int)(width), MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec((int)(height), MeasureSpecMode.AtMost));
+            _baseIcon.Measure(MeasureSpec.MakeMeasureSpec(width, MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec(height, MeasureSpecMode.AtMost));
+            _tsgIcon.Measure(MeasureSpec.MakeMeasureSpec(width, MeasureSpecMode.AtMost), MeasureSpec.MakeMeasureSpec(height, MeasureSpecMode.AtMost));
             // Unspecified mode lets the labels take their natural size including padding. They are
             // not limited to the card.
-            _leftLabel.Measure(MeasureSpec.MakeMeasureSpec((int)(width), MeasureSpecMode.Unspecified), MeasureSpec.MakeMeasureSpec((int)(height), MeasureSpecMode.Unspecified));
-            _rightLabel.Measure(MeasureSpec.MakeMeasureSpec((int)(width), MeasureSpecMode.Unspecified), MeasureSpec.MakeMeasureSpec((int)(height), MeasureSpecMode.Unspecified));
+            _leftLabel.Measure(MeasureSpec.MakeMeasureSpec(width, MeasureSpecMode.Unspecified), MeasureSpec.MakeMeasureSpec(height, MeasureSpecMode.Unspecified));
+            _rightLabel.Measure(MeasureSpec.MakeMeasureSpec(width, MeasureSpecMode.Unspecified), MeasureSpec.MakeMeasureSpec(height, MeasureSpecMode.Unspecified));
 
             // The volume overlay is as tall as the card plus the smart buttons below it.
             // SmartButtonsContainer must be set and measured before this card, or its old or zero
             // height is used. Example: card 300px and buttons 200px give a 500px volume view.
             var totalHeight = SmartButtonsContainer != null ? SmartButtonsContainer.MeasuredHeight + height : height;
-            var totalWidth = (int)width;
+            var totalWidth = width;
 
             // Exactly mode forces the volume to the full card width, so in OnLayout its centred
             // left edge works out to 0.
-            _volume.Measure(MeasureSpec.MakeMeasureSpec(totalWidth, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec((int)(totalHeight), MeasureSpecMode.Exactly));
+            _volume.Measure(MeasureSpec.MakeMeasureSpec(totalWidth, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(totalHeight, MeasureSpecMode.Exactly));
             // The container is always exactly 80% by 80% of the card. The layout methods position
             // it and can change its width.
             _iconAndText.Measure(MeasureSpec.MakeMeasureSpec((int)(width * 0.8), MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec((int)(height * 0.8), MeasureSpecMode.Exactly));

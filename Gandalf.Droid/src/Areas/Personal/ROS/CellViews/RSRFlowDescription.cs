@@ -348,11 +348,11 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
         {
             // DataContext is stored in the binding context, and setting it triggers the delayed
             // bindings.
-            get => ((IMvxDataConsumer)BindingContext).DataContext;
+            get => BindingContext.DataContext;
 
             set
             {
-                ((IMvxDataConsumer)BindingContext).DataContext = value;
+                BindingContext.DataContext = value;
 
             }
         }
