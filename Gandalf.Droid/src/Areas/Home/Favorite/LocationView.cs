@@ -716,14 +716,14 @@ namespace Gandalf.Droid.Areas.Home.Favorite
             // The animated value runs from 140 to 100, so dividing by 10 gives a size of 14 to 10
             // units. The current camera zoom is used so the dot keeps its on-screen size while the
             // user zooms. It falls back to DefaultZoom until the camera has moved once.
-            _innerCircle.SetDimensions(CalculateCircleRadiusMeterForMapCircle((float)(float) _innerAnimation.AnimatedValue/ 10, _innerCircle.Position.Latitude,  _currentPosition?.Zoom ?? DefaultZoom));
+            _innerCircle.SetDimensions(CalculateCircleRadiusMeterForMapCircle((float)_innerAnimation.AnimatedValue/ 10, _innerCircle.Position.Latitude,  _currentPosition?.Zoom ?? DefaultZoom));
             // The central circle is not animated itself. It is resized on every inner tick so it
             // also follows the zoom at a fixed size of 20. This line assumes _centralCircle is set
             // whenever _innerCircle is.
             _centralCircle.SetDimensions(CalculateCircleRadiusMeterForMapCircle(20, _centralCircle.Position.Latitude,  _currentPosition?.Zoom ?? DefaultZoom));
             // Transparency is 0 at a value of 140, fully opaque, and rises to about 0.29 at 100.
             // The dot fades as it shrinks.
-            _innerCircle.Transparency = 1f - (((float)(float) _innerAnimation.AnimatedValue) / 140f);
+            _innerCircle.Transparency = 1f - (((float)_innerAnimation.AnimatedValue) / 140f);
         }
 
         private void OuterAnimationOnUpdate(object sender, ValueAnimator.AnimatorUpdateEventArgs e)
@@ -733,10 +733,10 @@ namespace Gandalf.Droid.Areas.Home.Favorite
                 return;
             }
             
-            _outerCircle.SetDimensions(CalculateCircleRadiusMeterForMapCircle((float)(float) _outerAnimation.AnimatedValue, _outerCircle.Position.Latitude,  _currentPosition?.Zoom ?? DefaultZoom));
+            _outerCircle.SetDimensions(CalculateCircleRadiusMeterForMapCircle((float)_outerAnimation.AnimatedValue, _outerCircle.Position.Latitude,  _currentPosition?.Zoom ?? DefaultZoom));
             // The outer ring grows from 0 to 100 units and fades from opaque to fully transparent
             // over the same range. With Restart it then jumps back to a small, opaque ring.
-            _outerCircle.Transparency =  ((float)(float) _outerAnimation.AnimatedValue) / 100f;
+            _outerCircle.Transparency =  ((float)_outerAnimation.AnimatedValue) / 100f;
         }
 
         private float CalculateCircleRadiusMeterForMapCircle(float targetRadiusDip, double circleCenterLatitude, float currentMapZoom)
