@@ -31,9 +31,9 @@ namespace Gandalf.Droid.Platform.LocalNotification
 
             Color notificationColor = SharedThemeManager.DarkTheme.Brand.ToDroidColor();            
 
-            NotificationCompat.BigTextStyle s = new NotificationCompat.BigTextStyle().BigText(body);
-            s.SetBigContentTitle(title);
-            s.BigText(body);
+            NotificationCompat.BigTextStyle bigTextStyle = new NotificationCompat.BigTextStyle().BigText(body);
+            bigTextStyle.SetBigContentTitle(title);
+            bigTextStyle.BigText(body);
             var builder = new NotificationCompat.Builder(_context, "defaultGNChannel")
               .SetContentTitle(title)
               .SetSubText(subtitle)
@@ -41,7 +41,7 @@ namespace Gandalf.Droid.Platform.LocalNotification
               .SetAutoCancel(true)
               .SetColor((int) notificationColor)
               .SetSmallIcon(Resource.Mipmap.AppLogo)
-              .SetStyle(s);
+              .SetStyle(bigTextStyle);
             
             //Quick hack to not create new page when enter notification
             System.Type itemType = typeof(MainActivity);

@@ -129,17 +129,17 @@ namespace Gandalf.Droid.Platform.Location
             // notification carries the new token.
             var pendingIntent = PendingIntent.GetBroadcast(context, 0, activateIntent, PendingIntentFlags.UpdateCurrent);
 
-            NotificationCompat.BigTextStyle s = new NotificationCompat.BigTextStyle();
-            s.BigText(contentText);
-            s.SetBigContentTitle(title);
-            s.BigText(contentText);
+            NotificationCompat.BigTextStyle bigTextStyle = new NotificationCompat.BigTextStyle();
+            bigTextStyle.BigText(contentText);
+            bigTextStyle.SetBigContentTitle(title);
+            bigTextStyle.BigText(contentText);
 
             var builder = new NotificationCompat.Builder(context, "defaultGNChannel")
                 .SetAutoCancel(true)
                 .SetSmallIcon(Resource.Drawable.app_icon48)
                 .SetContentText(contentText)
                 .SetPriority(NotificationCompat.PriorityMax)
-                .SetStyle(s)
+                .SetStyle(bigTextStyle)
                 .SetContentIntent(pendingIntent);
 
             var notifManager = (NotificationManager)context.GetSystemService(Context.NotificationService);

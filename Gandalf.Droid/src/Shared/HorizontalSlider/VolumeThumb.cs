@@ -48,8 +48,8 @@ namespace Gandalf.Droid.Shared.HorizontalSlider
             int desiredWidth = MeasureSpec.GetSize(widthMeasureSpec);
             int desiredHeight = MeasureSpec.GetSize(heightMeasureSpec);
             // Always square, with a side equal to the larger spec size: 40 by 60 becomes 60 by 60.
-            int val = Math.Max(desiredHeight, desiredWidth);
-            SetMeasuredDimension(val, val);
+            int side = Math.Max(desiredHeight, desiredWidth);
+            SetMeasuredDimension(side, side);
         }
 
         public void SetEnabled(bool enabled)

@@ -212,11 +212,11 @@ namespace Gandalf.Droid.Areas.Consent.Fragments
     private void RemoveDimAroundDialog()
     {
       Window window = Dialog.Window;
-      WindowManagerLayoutParams d = window.Attributes;
+      WindowManagerLayoutParams windowAttributes = window.Attributes;
       // A dim amount of zero with DimBehind still set leaves the area behind the dialog undimmed.
-      d.DimAmount = 0.0f;
-      d.Flags |= WindowManagerFlags.DimBehind;
-      window.Attributes = d;
+      windowAttributes.DimAmount = 0.0f;
+      windowAttributes.Flags |= WindowManagerFlags.DimBehind;
+      window.Attributes = windowAttributes;
     }
 
     private void PositionDialogBasedOnVievModel()

@@ -58,14 +58,14 @@ namespace Gandalf.Droid.Shared.ViewControls.SoundEnhancer
 
                 for (int i = 0; i < this.ChildCount; i++)
                 {
-                    var v = this.GetChildAt(i) as LabelAndSliderControl;
-                    if (v != null)
+                    var labelAndSlider = this.GetChildAt(i) as LabelAndSliderControl;
+                    if (labelAndSlider != null)
                     {
-                        v.Label.Animate().Alpha(0).SetInterpolator(this.interpolator).SetDuration(200).Start();
+                        labelAndSlider.Label.Animate().Alpha(0).SetInterpolator(this.interpolator).SetDuration(200).Start();
 
-                        if (v.Slider != sender)
+                        if (labelAndSlider.Slider != sender)
                         {
-                            v.Slider.Animate().Alpha(0).SetInterpolator(this.interpolator).SetDuration(200).Start();
+                            labelAndSlider.Slider.Animate().Alpha(0).SetInterpolator(this.interpolator).SetDuration(200).Start();
                         }
                     }
                 }
@@ -82,11 +82,11 @@ namespace Gandalf.Droid.Shared.ViewControls.SoundEnhancer
 
             for (int i = 0; i < this.ChildCount; i++)
             {
-                var v = this.GetChildAt(i) as LabelAndSliderControl;
-                if (v != null)
+                var labelAndSlider = this.GetChildAt(i) as LabelAndSliderControl;
+                if (labelAndSlider != null)
                 {
-                    v.Label.Animate().Alpha(1).SetInterpolator(this.interpolator).SetDuration(200).Start();
-                    v.Slider.Animate().Alpha(1).SetInterpolator(this.interpolator).SetDuration(200).Start();
+                    labelAndSlider.Label.Animate().Alpha(1).SetInterpolator(this.interpolator).SetDuration(200).Start();
+                    labelAndSlider.Slider.Animate().Alpha(1).SetInterpolator(this.interpolator).SetDuration(200).Start();
                 }
             }
         }
