@@ -375,11 +375,11 @@ namespace Gandalf.Droid.Areas.Home.Sliders
                 // fade shows the last label rather than an empty one.
                 if (SliderPairTextTop == null || String.IsNullOrWhiteSpace(slidePairTextTop.Text))
                 {
-                    this.SliderNameTop.Animate().Alpha(0).SetDuration(300);
+                    this.SliderNameTop.Animate().Alpha(0).SetDuration(Duration);
                     return;
                 }
                 this.SliderNameTop.Text = this.SliderPairTextTop.Text;
-                this.SliderNameTop.Animate().Alpha(1).SetDuration(300);
+                this.SliderNameTop.Animate().Alpha(1).SetDuration(Duration);
             }
         }
 
@@ -391,11 +391,11 @@ namespace Gandalf.Droid.Areas.Home.Sliders
                 this.slidePairTextBottom = value;
                 if(SliderPairTextBottom == null || String.IsNullOrWhiteSpace(slidePairTextBottom.Text))
                 {
-                    this.SliderNameBottom.Animate().Alpha(0).SetDuration(300);
+                    this.SliderNameBottom.Animate().Alpha(0).SetDuration(Duration);
                     return;
                 }
                 this.SliderNameBottom.Text = this.SliderPairTextBottom.Text;
-                this.SliderNameBottom.Animate().Alpha(1).SetDuration(300);
+                this.SliderNameBottom.Animate().Alpha(1).SetDuration(Duration);
             }
         }
 
