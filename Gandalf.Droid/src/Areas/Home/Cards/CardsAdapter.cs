@@ -70,9 +70,9 @@ namespace Gandalf.Droid.Areas.Home.Cards
                     UpdateItemsSourceAndNotify(value);
                     // Resetting the list can move the pager, so the selection is put back to the
                     // stored index.
-                    if (_parent is CardsViewPager _parentPager && _parentPager.SelectedCard != _parentPager.TmpSlectedIndex)
+                    if (_parent is CardsViewPager _parentPager && _parentPager.SelectedCard != _parentPager.RequestedCardIndex)
                     {
-                        _parentPager.SelectedCard = _parentPager.TmpSlectedIndex;
+                        _parentPager.SelectedCard = _parentPager.RequestedCardIndex;
                     }
                 }
                 dataSetChanged = false;

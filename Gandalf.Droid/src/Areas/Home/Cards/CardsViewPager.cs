@@ -25,7 +25,7 @@ namespace Gandalf.Droid.Areas.Home.Cards
         DateTime pressEndTime;
         public ICommand StartDragging { get; set; }
         public ICommand UserSelectedCard { get; set; }
-        public int TmpSlectedIndex { get; private set; }
+        public int RequestedCardIndex { get; private set; }
 
         float _initialTouchDownPosition;
 
@@ -76,7 +76,7 @@ namespace Gandalf.Droid.Areas.Home.Cards
             {
                 // Recorded before the jump so the requested index is kept even though CurrentItem
                 // updates inside SetCurrentItem.
-                TmpSlectedIndex = value;
+                RequestedCardIndex = value;
                 ScrollToCard(value);
             }
         }
