@@ -26,7 +26,7 @@ namespace Gandalf.Droid.Shared.ViewControls.GainControl
         int touchIndex = -1;
         InteractiveThumb thumb;
         ObjectAnimator current;
-        bool dragon;
+        bool isDragging;
         float startY;
         bool animatingValue;
         float targetValue = -2;
@@ -190,7 +190,7 @@ namespace Gandalf.Droid.Shared.ViewControls.GainControl
                 if (touchIndex == e.GetPointerId(e.ActionIndex))
                 {
                     touchIndex = -1;
-                    dragon = false;
+                    isDragging = false;
 
                     // revert the image from the higlighted one
                     thumb.Highlighted = false;
@@ -213,14 +213,14 @@ namespace Gandalf.Droid.Shared.ViewControls.GainControl
             else if ((e.ActionMasked == MotionEventActions.Move) && (touchIndex == e.GetPointerId(e.ActionIndex)))
             {
                 // check to see if we're dragging
-                if (!dragon)
+                if (!isDragging)
                 {
                     // Dragging only starts once the finger moves past the system touch slop, so a
                     // tap still animates to its spot instead of snapping.
-                    dragon = System.Math.Abs(startY - e.GetY()) > ViewConfiguration.Get(Context).ScaledTouchSlop;
+                    isDragging = System.Math.Abs(startY - e.GetY()) > ViewConfiguration.Get(Context).ScaledTouchSlop;
                 }
 
-                if (dragon)
+                if (isDragging)
                 {
                     // if we're dragging cancel any animations and just apply
                     // the values directly

@@ -22,7 +22,7 @@ namespace Gandalf.Droid.Shared.ViewControls.SliderControl
         InteractiveThumb thumb;
         int touchIndex = -1;
         float value;
-        bool dragon;
+        bool isDragging;
         float startX;
         ObjectAnimator current;
         ClipDrawable progress;
@@ -340,7 +340,7 @@ namespace Gandalf.Droid.Shared.ViewControls.SliderControl
                         current.SetDuration((long)(200 * diff));
                         current.Start();
                         thumb.Highlighted = true;
-                        dragon = false;
+                        isDragging = false;
                     }
                 }
                 else if (e.ActionMasked == MotionEventActions.Up || e.ActionMasked == MotionEventActions.PointerUp || e.ActionMasked == MotionEventActions.Cancel)
@@ -366,13 +366,13 @@ namespace Gandalf.Droid.Shared.ViewControls.SliderControl
                 }
                 else if (e.ActionMasked == MotionEventActions.Move && e.GetPointerId(e.ActionIndex) == touchIndex)
                 {
-                    if (!dragon)
+                    if (!isDragging)
                     {
                         // A move counts as a drag only after it passes the system touch slop, so
                         // small jitter during a tap does not cancel the tap animation.
-                        dragon = Math.Abs(startX - e.GetX()) > ViewConfiguration.Get(Context).ScaledTouchSlop;
+                        isDragging = Math.Abs(startX - e.GetX()) > ViewConfiguration.Get(Context).ScaledTouchSlop;
                     }
-                    if (dragon)
+                    if (isDragging)
                     {
                         // The tap animation is stopped so it does not fight the drag for the thumb
                         // position.
