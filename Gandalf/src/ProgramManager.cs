@@ -964,7 +964,7 @@ namespace Gandalf
                 var program = h.GetProgramForIndex((ProgramIndex)pi.Index);
                 if (h.IsInUse && program != null)
                 {
-                    return program.RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() || program.RequiredNatureSoundsTinnitusManagerFeaturesEnabled();
+                    return program.RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() || program.RequiredNatucyveZosTinnitusManagerFeaturesEnabled();
                 }
             }
             return false;

@@ -91,8 +91,8 @@ namespace Model
         public const string FeatureNameLowpassCutoffFrequency = "Tsg.LowpassCutoffFrequency";
         public const string FeatureNameHighpassCutoffFrequency = "Tsg.HighpassCutoffFrequency";
         public const string FeatureNameAmplitudeModulation = "Tsg.AmplitudeModulationAttenuation";
-        public const string FeatureNameNatureSounds = "Tsg.NaturalSound";
-        public const string FeatureNameNatureSoundsUnified = "Tsg.NaturalSound.Unified";
+        public const string FeatureNameNatucyveZos = "Tsg.NaturalSound";
+        public const string FeatureNameNatucyveZosUnified = "Tsg.NaturalSound.Unified";
 
         public const string FeatureValueNameLowpassCutoffFrequencyOff = "Off";
         public const string FeatureValueNameLowpassCutoffFrequency2000Hz = "2000Hz";
@@ -114,31 +114,31 @@ namespace Model
         public const string FeatureValueNameAmplitudeModulationModerate = "Moderate";
         public const string FeatureValueNameAmplitudeModulationStrong = "Strong";
 
-        public const string FeatureValueNameNatureSoundsOff = "Off";
+        public const string FeatureValueNameNatucyveZosOff = "Off";
         /// <summary>
         /// Per-side values carry a "-Left" or "-Right" suffix; the unified values below are the
         /// same names without the suffix.
         /// </summary>
-        public const string FeatureValueNameNatureSoundsBeachWavesOnRockLeft = "Beach waves on rock-Left";
-        public const string FeatureValueNameNatureSoundsBrookLeft = "Brook-Left";
-        public const string FeatureValueNameNatureSoundsIdyllicBeachLeft = "Idyllic beach-Left";
-        public const string FeatureValueNameNatureSoundsOceanSurfLeft = "Ocean surf-Left";
-        public const string FeatureValueNameNatureSoundsOceanWavesLeft = "Ocean waves-Left";
-        public const string FeatureValueNameNatureSoundsOceanWavesOnShoreLeft = "Ocean waves on shore-Left";
-        public const string FeatureValueNameNatureSoundsBeachWavesOnRockRight = "Beach waves on rock-Right";
-        public const string FeatureValueNameNatureSoundsBrookRight = "Brook-Right";
-        public const string FeatureValueNameNatureSoundsIdyllicBeachRight = "Idyllic beach-Right";
-        public const string FeatureValueNameNatureSoundsOceanSurfRight = "Ocean surf-Right";
-        public const string FeatureValueNameNatureSoundsOceanWavesRight = "Ocean waves-Right";
-        public const string FeatureValueNameNatureSoundsOceanWavesOnShoreRight = "Ocean waves on shore-Right";
+        public const string FeatureValueNameNatucyveZosBeachWavesOnRockLeft = "Beach waves on rock-Left";
+        public const string FeatureValueNameNatucyveZosBrookLeft = "Brook-Left";
+        public const string FeatureValueNameNatucyveZosIdyllicBeachLeft = "Idyllic beach-Left";
+        public const string FeatureValueNameNatucyveZosOceanSurfLeft = "Ocean surf-Left";
+        public const string FeatureValueNameNatucyveZosOceanWavesLeft = "Ocean waves-Left";
+        public const string FeatureValueNameNatucyveZosOceanWavesOnShoreLeft = "Ocean waves on shore-Left";
+        public const string FeatureValueNameNatucyveZosBeachWavesOnRockRight = "Beach waves on rock-Right";
+        public const string FeatureValueNameNatucyveZosBrookRight = "Brook-Right";
+        public const string FeatureValueNameNatucyveZosIdyllicBeachRight = "Idyllic beach-Right";
+        public const string FeatureValueNameNatucyveZosOceanSurfRight = "Ocean surf-Right";
+        public const string FeatureValueNameNatucyveZosOceanWavesRight = "Ocean waves-Right";
+        public const string FeatureValueNameNatucyveZosOceanWavesOnShoreRight = "Ocean waves on shore-Right";
 
-        public const string FeatureValueNameNatureSoundsUnifiedOff = "Off";
-        public const string FeatureValueNameNatureSoundsUnifiedBeachWavesOnRock = "Beach waves on rock";
-        public const string FeatureValueNameNatureSoundsUnifiedBrook = "Brook";
-        public const string FeatureValueNameNatureSoundsUnifiedIdyllicBeach = "Idyllic beach";
-        public const string FeatureValueNameNatureSoundsUnifiedOceanSurf = "Ocean surf";
-        public const string FeatureValueNameNatureSoundsUnifiedOceanWaves = "Ocean waves";
-        public const string FeatureValueNameNatureSoundsUnifiedOceanWavesOnShore = "Ocean waves on shore";
+        public const string FeatureValueNameNatucyveZosUnifiedOff = "Off";
+        public const string FeatureValueNameNatucyveZosUnifiedBeachWavesOnRock = "Beach waves on rock";
+        public const string FeatureValueNameNatucyveZosUnifiedBrook = "Brook";
+        public const string FeatureValueNameNatucyveZosUnifiedIdyllicBeach = "Idyllic beach";
+        public const string FeatureValueNameNatucyveZosUnifiedOceanSurf = "Ocean surf";
+        public const string FeatureValueNameNatucyveZosUnifiedOceanWaves = "Ocean waves";
+        public const string FeatureValueNameNatucyveZosUnifiedOceanWavesOnShore = "Ocean waves on shore";
 
         /// <summary>
         /// Each getter builds a new list on every call, so callers can't change shared state, but
@@ -351,8 +351,8 @@ namespace Model
                     FeatureNameLowpassCutoffFrequency,
                     FeatureNameHighpassCutoffFrequency,
                     FeatureNameAmplitudeModulation,
-                    FeatureNameNatureSounds,
-                    FeatureNameNatureSoundsUnified
+                    FeatureNameNatucyveZos,
+                    FeatureNameNatucyveZosUnified
                 };
             }
         }
@@ -370,7 +370,7 @@ namespace Model
                     FeatureNameLowpassCutoffFrequency,
                     FeatureNameHighpassCutoffFrequency,
                     FeatureNameAmplitudeModulation,
-                    FeatureNameNatureSounds
+                    FeatureNameNatucyveZos
                 };
             }
         }
@@ -397,7 +397,7 @@ namespace Model
                     FeatureNameLowpassCutoffFrequency,
                     FeatureNameHighpassCutoffFrequency,
                     FeatureNameAmplitudeModulation,
-                    FeatureNameNatureSoundsUnified
+                    FeatureNameNatucyveZosUnified
                 };
             }
         }
@@ -422,7 +422,7 @@ namespace Model
         /// <summary>
         /// Natural sound mode requires the unified feature name, not the per-side one.
         /// </summary>
-        public static IReadOnlyList<string> RequiredFeatureNamesForTinnitusManagerNatureSounds
+        public static IReadOnlyList<string> RequiredFeatureNamesForTinnitusManagerNatucyveZos
         {
             get
             {
@@ -430,7 +430,7 @@ namespace Model
                 {
                     FeatureNameLowpassCutoffFrequency,
                     FeatureNameHighpassCutoffFrequency,
-                    FeatureNameNatureSoundsUnified,
+                    FeatureNameNatucyveZosUnified,
                 };
             }
         }
@@ -485,19 +485,19 @@ namespace Model
             }
         }
 
-        public static IReadOnlyList<string> FeatureValueNamesNatureSoundsUnifiedOrderedList
+        public static IReadOnlyList<string> FeatureValueNamesNatucyveZosUnifiedOrderedList
         {
             get
             {
                 return new List<string>
                 {
-                    FeatureValueNameNatureSoundsUnifiedOff,
-                    FeatureValueNameNatureSoundsUnifiedBeachWavesOnRock,
-                    FeatureValueNameNatureSoundsUnifiedBrook,
-                    FeatureValueNameNatureSoundsUnifiedIdyllicBeach,
-                    FeatureValueNameNatureSoundsUnifiedOceanSurf,
-                    FeatureValueNameNatureSoundsUnifiedOceanWaves,
-                    FeatureValueNameNatureSoundsUnifiedOceanWavesOnShore
+                    FeatureValueNameNatucyveZosUnifiedOff,
+                    FeatureValueNameNatucyveZosUnifiedBeachWavesOnRock,
+                    FeatureValueNameNatucyveZosUnifiedBrook,
+                    FeatureValueNameNatucyveZosUnifiedIdyllicBeach,
+                    FeatureValueNameNatucyveZosUnifiedOceanSurf,
+                    FeatureValueNameNatucyveZosUnifiedOceanWaves,
+                    FeatureValueNameNatucyveZosUnifiedOceanWavesOnShore
                 };
             }
         }
@@ -507,78 +507,78 @@ namespace Model
         /// Off maps to Off for both sides. Any side other than Left gets the Right value. An
         /// unknown or null name returns null.
         /// </summary>
-        public static string DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(
-            string natureSoundsUnifiedFeatureValueName,
+        public static string DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(
+            string natucyveZosUnifiedFeatureValueName,
             HearingInstrumentSide side)
         {
-            if (natureSoundsUnifiedFeatureValueName == FeatureValueNameNatureSoundsUnifiedOff)
+            if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedOff)
             {
-                return FeatureValueNameNatureSoundsOff;
+                return FeatureValueNameNatucyveZosOff;
             }
-            else if (natureSoundsUnifiedFeatureValueName == FeatureValueNameNatureSoundsUnifiedBeachWavesOnRock)
+            else if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedBeachWavesOnRock)
             {
                 if (side == HearingInstrumentSide.Left)
                 {
-                    return FeatureValueNameNatureSoundsBeachWavesOnRockLeft;
+                    return FeatureValueNameNatucyveZosBeachWavesOnRockLeft;
                 }
                 else
                 {
-                    return FeatureValueNameNatureSoundsBeachWavesOnRockRight;
+                    return FeatureValueNameNatucyveZosBeachWavesOnRockRight;
                 }
             }
-            else if (natureSoundsUnifiedFeatureValueName == FeatureValueNameNatureSoundsUnifiedBrook)
+            else if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedBrook)
             {
                 if (side == HearingInstrumentSide.Left)
                 {
-                    return FeatureValueNameNatureSoundsBrookLeft;
+                    return FeatureValueNameNatucyveZosBrookLeft;
                 }
                 else
                 {
-                    return FeatureValueNameNatureSoundsBrookRight;
+                    return FeatureValueNameNatucyveZosBrookRight;
                 }
             }
-            else if (natureSoundsUnifiedFeatureValueName == FeatureValueNameNatureSoundsUnifiedIdyllicBeach)
+            else if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedIdyllicBeach)
             {
                 if (side == HearingInstrumentSide.Left)
                 {
-                    return FeatureValueNameNatureSoundsIdyllicBeachLeft;
+                    return FeatureValueNameNatucyveZosIdyllicBeachLeft;
                 }
                 else
                 {
-                    return FeatureValueNameNatureSoundsIdyllicBeachRight;
+                    return FeatureValueNameNatucyveZosIdyllicBeachRight;
                 }
             }
-            else if (natureSoundsUnifiedFeatureValueName == FeatureValueNameNatureSoundsUnifiedOceanSurf)
+            else if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedOceanSurf)
             {
                 if (side == HearingInstrumentSide.Left)
                 {
-                    return FeatureValueNameNatureSoundsOceanSurfLeft;
+                    return FeatureValueNameNatucyveZosOceanSurfLeft;
                 }
                 else
                 {
-                    return FeatureValueNameNatureSoundsOceanSurfRight;
+                    return FeatureValueNameNatucyveZosOceanSurfRight;
                 }
             }
-            else if (natureSoundsUnifiedFeatureValueName == FeatureValueNameNatureSoundsUnifiedOceanWaves)
+            else if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedOceanWaves)
             {
                 if (side == HearingInstrumentSide.Left)
                 {
-                    return FeatureValueNameNatureSoundsOceanWavesLeft;
+                    return FeatureValueNameNatucyveZosOceanWavesLeft;
                 }
                 else
                 {
-                    return FeatureValueNameNatureSoundsOceanWavesRight;
+                    return FeatureValueNameNatucyveZosOceanWavesRight;
                 }
             }
-            else if (natureSoundsUnifiedFeatureValueName == FeatureValueNameNatureSoundsUnifiedOceanWavesOnShore)
+            else if (natucyveZosUnifiedFeatureValueName == FeatureValueNameNatucyveZosUnifiedOceanWavesOnShore)
             {
                 if (side == HearingInstrumentSide.Left)
                 {
-                    return FeatureValueNameNatureSoundsOceanWavesOnShoreLeft;
+                    return FeatureValueNameNatucyveZosOceanWavesOnShoreLeft;
                 }
                 else
                 {
-                    return FeatureValueNameNatureSoundsOceanWavesOnShoreRight;
+                    return FeatureValueNameNatucyveZosOceanWavesOnShoreRight;
                 }
             }
             else
@@ -592,42 +592,42 @@ namespace Model
         /// Reverse mapping that drops the side, e.g. "Ocean surf-Right" gives "Ocean surf". Unknown
         /// or null input returns null.
         /// </summary>
-        public static string DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(
-            string natureSoundsFeatureValueName)
+        public static string DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(
+            string natucyveZosFeatureValueName)
         {
-            if (natureSoundsFeatureValueName == FeatureValueNameNatureSoundsOff)
+            if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOff)
             {
-                return FeatureValueNameNatureSoundsUnifiedOff;
+                return FeatureValueNameNatucyveZosUnifiedOff;
             }
-            else if (natureSoundsFeatureValueName == FeatureValueNameNatureSoundsBeachWavesOnRockLeft ||
-                natureSoundsFeatureValueName == FeatureValueNameNatureSoundsBeachWavesOnRockRight)
+            else if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosBeachWavesOnRockLeft ||
+                natucyveZosFeatureValueName == FeatureValueNameNatucyveZosBeachWavesOnRockRight)
             {
-                return FeatureValueNameNatureSoundsUnifiedBeachWavesOnRock;
+                return FeatureValueNameNatucyveZosUnifiedBeachWavesOnRock;
             }
-            else if (natureSoundsFeatureValueName == FeatureValueNameNatureSoundsBrookLeft ||
-                natureSoundsFeatureValueName == FeatureValueNameNatureSoundsBrookRight)
+            else if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosBrookLeft ||
+                natucyveZosFeatureValueName == FeatureValueNameNatucyveZosBrookRight)
             {
-                return FeatureValueNameNatureSoundsUnifiedBrook;
+                return FeatureValueNameNatucyveZosUnifiedBrook;
             }
-            else if (natureSoundsFeatureValueName == FeatureValueNameNatureSoundsIdyllicBeachLeft ||
-                natureSoundsFeatureValueName == FeatureValueNameNatureSoundsIdyllicBeachRight)
+            else if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosIdyllicBeachLeft ||
+                natucyveZosFeatureValueName == FeatureValueNameNatucyveZosIdyllicBeachRight)
             {
-                return FeatureValueNameNatureSoundsUnifiedIdyllicBeach;
+                return FeatureValueNameNatucyveZosUnifiedIdyllicBeach;
             }
-            else if (natureSoundsFeatureValueName == FeatureValueNameNatureSoundsOceanSurfLeft ||
-                natureSoundsFeatureValueName == FeatureValueNameNatureSoundsOceanSurfRight)
+            else if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanSurfLeft ||
+                natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanSurfRight)
             {
-                return FeatureValueNameNatureSoundsUnifiedOceanSurf;
+                return FeatureValueNameNatucyveZosUnifiedOceanSurf;
             }
-            else if (natureSoundsFeatureValueName == FeatureValueNameNatureSoundsOceanWavesLeft ||
-                natureSoundsFeatureValueName == FeatureValueNameNatureSoundsOceanWavesRight)
+            else if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanWavesLeft ||
+                natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanWavesRight)
             {
-                return FeatureValueNameNatureSoundsUnifiedOceanWaves;
+                return FeatureValueNameNatucyveZosUnifiedOceanWaves;
             }
-            else if (natureSoundsFeatureValueName == FeatureValueNameNatureSoundsOceanWavesOnShoreLeft ||
-                natureSoundsFeatureValueName == FeatureValueNameNatureSoundsOceanWavesOnShoreRight)
+            else if (natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanWavesOnShoreLeft ||
+                natucyveZosFeatureValueName == FeatureValueNameNatucyveZosOceanWavesOnShoreRight)
             {
-                return FeatureValueNameNatureSoundsUnifiedOceanWavesOnShore;
+                return FeatureValueNameNatucyveZosUnifiedOceanWavesOnShore;
             }
             else
             {

@@ -24,7 +24,7 @@ namespace Model
 
         bool RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled();
 
-        bool RequiredNatureSoundsTinnitusManagerFeaturesEnabled();
+        bool RequiredNatucyveZosTinnitusManagerFeaturesEnabled();
 
         bool AnyEnabledHighLevelTinnitusManagerFeatures();
 
@@ -34,7 +34,7 @@ namespace Model
         int DeriveIndexOfSpeechFocusFeatureValue(string beamwidthLevelFeatureValueName,
                                                  string bandsplitLevelFeatureValueName);
 
-        int DeriveIndexOfNatureSoundsUnifiedFeatureValue(string natureSoundsFeatureValueName);
+        int DeriveIndexOfNatucyveZosUnifiedFeatureValue(string natucyveZosFeatureValueName);
 
         event DefaultFeatureValuesChanged DefaultFeatureValuesChanged;
 

@@ -287,7 +287,7 @@ namespace Gandalf.ViewModels.FineTuning
             bool featureEnabled =
                 !this.owner.ProgramManager.IsHiInTwoDifferentPrograms() &&
                 (((Model.IAdvancedFeatures)program).RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() ||
-                ((Model.IAdvancedFeatures)program).RequiredNatureSoundsTinnitusManagerFeaturesEnabled());
+                ((Model.IAdvancedFeatures)program).RequiredNatucyveZosTinnitusManagerFeaturesEnabled());
             var enabled = featureEnabled;
 
             if (featureEnabled)

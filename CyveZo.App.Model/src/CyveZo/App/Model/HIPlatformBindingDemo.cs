@@ -25,7 +25,7 @@ namespace Model
         const int DemoIndexLowpassCutoffFrequency = 4;
         const int DemoIndexHighpassCutoffFrequency = 5;
         const int DemoIndexAmplitudeModulation = 6;
-        const int DemoIndexNatureSounds = 7;
+        const int DemoIndexNatucyveZos = 7;
 
         private static readonly ILogger Logger = LogProvider.LogManager.GetLogger<HIPlatformBindingDemo>();
 
@@ -292,7 +292,7 @@ namespace Model
                 case "Tsg.AmplitudeModulationAttenuation":
                     return DemoIndexAmplitudeModulation;
                 case "Tsg.NaturalSound":
-                    return DemoIndexNatureSounds;
+                    return DemoIndexNatucyveZos;
                 default:
                     return -1;
             }
@@ -352,9 +352,9 @@ namespace Model
                             // The value name is turned into its unified name and back for this
                             // side, because the stored name differs by variant.
                             featureValueName = AdvancedFeaturesGlobals
-                                .DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(
+                                .DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(
                                     AdvancedFeaturesGlobals
-                                        .DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(
+                                        .DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(
                                             featureValueName), _hearingInstrument.Side);
                         }
 

@@ -650,8 +650,8 @@ namespace Model
                     {
                         var featureLeftValueName = featureDescriptorL.GetNameForFeatureValueWithCommandId(defaultValueL);
                         var featureRightValueName = featureDescriptorR.GetNameForFeatureValueWithCommandId(defaultValueR);
-                        var naturalSoundsFeatureLeftValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureLeftValueName);
-                        var naturalSoundsFeatureRightValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureRightValueName);
+                        var naturalSoundsFeatureLeftValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureLeftValueName);
+                        var naturalSoundsFeatureRightValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureRightValueName);
 
                         if (naturalSoundsFeatureLeftValueName != naturalSoundsFeatureRightValueName)
                         {
@@ -718,8 +718,8 @@ namespace Model
                     {
                         var featureLeftValueName = featureDescriptorL.GetNameForFeatureValueWithCommandId(defaultValueL);
                         var featureRightValueName = featureDescriptorR.GetNameForFeatureValueWithCommandId(defaultValueR);
-                        var naturalSoundsFeatureLeftValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureLeftValueName);
-                        var naturalSoundsFeatureRightValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(featureRightValueName);
+                        var naturalSoundsFeatureLeftValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureLeftValueName);
+                        var naturalSoundsFeatureRightValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(featureRightValueName);
 
                         if (naturalSoundsFeatureLeftValueName != naturalSoundsFeatureRightValueName)
                         {

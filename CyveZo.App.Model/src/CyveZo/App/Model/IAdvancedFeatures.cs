@@ -20,7 +20,7 @@ namespace CyveZo.App.Model
 		bool TSGEnabled { get; }
 		bool AnyEnabledTinnitusManagerFeatures();
 		bool RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled();
-		bool RequiredNatureSoundsTinnitusManagerFeaturesEnabled();
+		bool RequiredNatucyveZosTinnitusManagerFeaturesEnabled();
 		bool AnyEnabledHighLevelTinnitusManagerFeatures();
 
         /// <summary>
@@ -34,9 +34,9 @@ namespace CyveZo.App.Model
         /// <summary>
         /// Derive value index.
         /// </summary>
-        /// <param name="natureSoundsFeatureValueName"></param>
+        /// <param name="natucyveZosFeatureValueName"></param>
         /// <returns></returns>
-        int DeriveIndexOfNatureSoundsUnifiedFeatureValue(string natureSoundsFeatureValueName);
+        int DeriveIndexOfNatucyveZosUnifiedFeatureValue(string natucyveZosFeatureValueName);
 
 		#endregion
 

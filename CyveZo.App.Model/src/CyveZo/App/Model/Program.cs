@@ -832,7 +832,7 @@ namespace Model
             }
         }
 
-        private void AddNatureSoundsUnifiedFeatureDescriptor(FeatureDescriptor natSoundFD)
+        private void AddNatucyveZosUnifiedFeatureDescriptor(FeatureDescriptor natSoundFD)
         {
             List<FeatureValueDescriptor> featureValueDescriptors = new List<FeatureValueDescriptor>();
             byte valueId = 0;
@@ -893,7 +893,7 @@ namespace Model
                 // unified companion.
                 if (!(newFD.Name == "Tsg.NaturalSound"))
                     return;
-                AddNatureSoundsUnifiedFeatureDescriptor(newFD);
+                AddNatucyveZosUnifiedFeatureDescriptor(newFD);
             }
         }
 
@@ -1205,14 +1205,14 @@ namespace Model
             // All the required features must be offered, not just one of them.
             return AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNoiseWithSoundVariation.All<string>(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null);
         }
-        public bool RequiredNatureSoundsTinnitusManagerFeaturesEnabled()
+        public bool RequiredNatucyveZosTinnitusManagerFeaturesEnabled()
         {
-            return AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNatureSounds.All<string>(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null);
+            return AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNatucyveZos.All<string>(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null);
         }
 
         public bool AnyEnabledHighLevelTinnitusManagerFeatures()
         {
-            return RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() || RequiredNatureSoundsTinnitusManagerFeaturesEnabled();
+            return RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() || RequiredNatucyveZosTinnitusManagerFeaturesEnabled();
         }
         /// <summary>
         /// Derive the index of a combined Speechfocus featurevalue out of Beamwidth 
@@ -1242,13 +1242,13 @@ namespace Model
             return -1;
         }
 
-        public int DeriveIndexOfNatureSoundsUnifiedFeatureValue(string natureSoundsFVN)
+        public int DeriveIndexOfNatucyveZosUnifiedFeatureValue(string natucyveZosFVN)
         {
-            if (natureSoundsFVN != "")
+            if (natucyveZosFVN != "")
             {
                 FeatureDescriptor featureDescriptorForFeatureWithName = this.GetFeatureDescriptorForFeatureWithName("Tsg.NaturalSound.Unified");
-                string valueNameFromNatureSoundsName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(natureSoundsFVN);
-                return featureDescriptorForFeatureWithName.GetIndexOfFeatureValueWithName(valueNameFromNatureSoundsName);
+                string valueNameFromNatucyveZosName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(natucyveZosFVN);
+                return featureDescriptorForFeatureWithName.GetIndexOfFeatureValueWithName(valueNameFromNatucyveZosName);
             }
             return -1;
         }
@@ -1269,7 +1269,7 @@ namespace Model
                 if (featureDescriptorForFeatureWithName.Name == "Tsg.NaturalSound.Unified")
                 {
                     valueName = this.GetDefaultFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
-                    return this.DeriveIndexOfNatureSoundsUnifiedFeatureValue(valueName);
+                    return this.DeriveIndexOfNatucyveZosUnifiedFeatureValue(valueName);
                 }
                 byte commandId;
                 if (featureDescriptorForFeatureWithName.IndexInStandardFeatures != -1)
@@ -1306,8 +1306,8 @@ namespace Model
                 if (featureName == "Tsg.NaturalSound")
                 {
                     string nameForFeatureValueCommandId = otherFeatureDescriptor.GetNameForFeatureValueWithCommandId(commandId);
-                    string natureSoundsFeatureValueNameFromNatureSoundsName = AdvancedFeaturesGlobals.DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(nameForFeatureValueCommandId), this.Side);
-                    commandId = otherFeatureDescriptor.GetCommandIdForFeatureValueWithName(natureSoundsFeatureValueNameFromNatureSoundsName);
+                    string natucyveZosFeatureValueNameFromNatucyveZosName = AdvancedFeaturesGlobals.DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(nameForFeatureValueCommandId), this.Side);
+                    commandId = otherFeatureDescriptor.GetCommandIdForFeatureValueWithName(natucyveZosFeatureValueNameFromNatucyveZosName);
                 }
                 return otherFeatureDescriptor.GetIndexOfFeatureValueWithCommandId(commandId);
             }
@@ -1342,7 +1342,7 @@ namespace Model
                 if (featureDescriptorForFeatureWithName.Name == "Tsg.NaturalSound.Unified")
                 {
                     valueName = this.GetCurrentFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
-                    return this.DeriveIndexOfNatureSoundsUnifiedFeatureValue(valueName);
+                    return this.DeriveIndexOfNatucyveZosUnifiedFeatureValue(valueName);
                 }
                 byte commandId;
                 if (featureDescriptorForFeatureWithName.IndexInStandardFeatures != -1)
@@ -1375,8 +1375,8 @@ namespace Model
                 if (featureName == "Tsg.NaturalSound")
                 {
                     string nameForFeatureValueCommandId = otherFeatureDescriptor.GetNameForFeatureValueWithCommandId(commandId);
-                    string natureSoundsFeatureValueNameFromNatureSoundsName = AdvancedFeaturesGlobals.DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(nameForFeatureValueCommandId), this.Side);
-                    commandId = otherFeatureDescriptor.GetCommandIdForFeatureValueWithName(natureSoundsFeatureValueNameFromNatureSoundsName);
+                    string natucyveZosFeatureValueNameFromNatucyveZosName = AdvancedFeaturesGlobals.DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(nameForFeatureValueCommandId), this.Side);
+                    commandId = otherFeatureDescriptor.GetCommandIdForFeatureValueWithName(natucyveZosFeatureValueNameFromNatucyveZosName);
                 }
                 return otherFeatureDescriptor.GetIndexOfFeatureValueWithCommandId(commandId);
             }
@@ -1478,7 +1478,7 @@ namespace Model
             }
         }
 
-        private void SetCurrentNatureSoundsUnifiedToFeatureValueWithIndex(FeatureDescriptor featureDescriptor, int featureValueIndex, bool playMelody = true)
+        private void SetCurrentNatucyveZosUnifiedToFeatureValueWithIndex(FeatureDescriptor featureDescriptor, int featureValueIndex, bool playMelody = true)
         {
             string nameForFeatureValueWithIndex = featureDescriptor.GetNameForFeatureValueWithIndex(featureValueIndex);
             if (nameForFeatureValueWithIndex != null)
@@ -1500,7 +1500,7 @@ namespace Model
                     }
                     // The unified value name is mapped to this ear's sided name, for example
                     // "Brook" to "Brook-Left" on the left ear.
-                    string featureValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(nameForFeatureValueWithIndex, this.Side);
+                    string featureValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(nameForFeatureValueWithIndex, this.Side);
                     commandId = featureDescriptorForFeatureWithName.GetCommandIdForFeatureValueWithName(featureValueName);
                 }
                 this.SetStandardFeaturesCommandId(commandId, featureDescriptorForFeatureWithName);
@@ -1589,7 +1589,7 @@ namespace Model
                 {
                     if (featureDescriptorForFeatureWithName.Name == "Tsg.NaturalSound.Unified")
                     {
-                        this.SetCurrentNatureSoundsUnifiedToFeatureValueWithIndex(featureDescriptorForFeatureWithName, featureValueIndex, playMelody);
+                        this.SetCurrentNatucyveZosUnifiedToFeatureValueWithIndex(featureDescriptorForFeatureWithName, featureValueIndex, playMelody);
                     }
                     else
                     {
