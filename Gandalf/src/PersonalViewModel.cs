@@ -778,7 +778,7 @@ namespace Gandalf
             if (remoteFineTuning == null)
                 return false;
 
-            // Next, we need to check the overall status as defined in PN-346:
+            // Next, we need to check the overall status:
             return remoteFineTuning.Status != RFTRatingsStatus.AWAITING_ACTIVITY &&
                    remoteFineTuning.Status != RFTRatingsStatus.SUBMITTED;
         }
@@ -889,7 +889,7 @@ namespace Gandalf
                     // Consent is Rejected, Abandoned and NoConsent
                     // Register App
                     // This is a workaround, because the consent manager does not give proper answer on whether or not a cloud registration takes place,
-                    // and this is causing the GERD-2134 issue until migrated to Gandalf.
+                    // until migrated to Gandalf.
                     await _cloudManager.RegisterAppAsync(_cloudManager.CurrentRegistrationInfo);
                     break;
             }

@@ -286,7 +286,7 @@ namespace Gandalf.ROS
         {
             try
             {
-                // We need to check new RFT status first (TCA-1132)
+                // We need to check new RFT status first
                 var items = await cm.RFT.GetRFTDataItemsAsync();
                 RFXInfo rftInfo = items.FirstOrDefault(x => x.RFTID == RftId);
                 if (rftInfo != null)

@@ -733,7 +733,7 @@ namespace Gandalf.OpenTok.RemoteDevice
 
 			this.EndSharingOfInstruments();
 
-			// DC-2256, PS-1730 Unsubscribe to the RemoteFittingActionInfoManager events of RemoteFittingFlowStateMachine to enable GC.
+			// Unsubscribe to the RemoteFittingActionInfoManager events of RemoteFittingFlowStateMachine to enable GC.
 			if (this._remoteFittingActionInfoManager != null)
 			{
 				this._remoteFittingActionInfoManager.SaveProgressChanged -= this.RemoteFittingActionInfoManager_SaveProgressChanged;

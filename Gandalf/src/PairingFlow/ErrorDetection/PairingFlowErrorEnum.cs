@@ -153,7 +153,6 @@ namespace Gandalf.PairingFlow.ErrorDetection
 
         /// <summary>
         /// This Pairing Flow is only supported by another host app that is already installed.
-        /// This error is related to MMF-9310
         ///
         /// 1. Retry
         /// 2. Close

@@ -73,12 +73,12 @@ namespace Gandalf.ROS.Common
 
             // Only the first active update can add to the badge, so this count is 0 or 1.
             var count = RftCache.ActiveItems
-                                .Take(1) //only count the latest new remote tuning update (GAN-3499)
+                                .Take(1) //only count the latest new remote tuning update
                                 .Count(x => x.IsNew);
 
             const string cloudUpdatesAndRequestsKey = "CloudUpdatesAndRequests";
             var requestCount = 0;
-            // GAN-8257 The request has been responded with an rft so no badge check should be made in this case, rft counting only.
+            // The request has been responded with an rft so no badge check should be made in this case, rft counting only.
             foreach (var rsr in RsrCache.ActiveItems.Where(x => x.IsNew && x.RsrData.Status == RSRStatus.Open))
             {
                 if (!RftCache.HasRftForRsr(rsr))

@@ -113,7 +113,7 @@ namespace Gandalf.ROS.RSR
 
         void AddDemoModeElements()
         {
-            // fix for GAN-11062: make sure that buttons are only added once
+            // make sure that buttons are only added once
             this.Footer.ButtonList.Clear();
 
             this.Footer.AddButton(CreateCancelButton(Alignment.Right));
