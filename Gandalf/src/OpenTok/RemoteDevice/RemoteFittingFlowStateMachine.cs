@@ -469,10 +469,10 @@ namespace Gandalf.OpenTok.RemoteDevice
 
 		private void ActionInfoMessageReceiver_MessageReceived(string message)
 		{
-			var providerBly = this._xbleManager;
-			if (providerBly != null)
+			var xbleManager = this._xbleManager;
+			if (xbleManager != null)
 			{
-				this._remoteFittingActionInfoManager.FoundDevicesCount = providerBly.FoundDevices.Count();
+				this._remoteFittingActionInfoManager.FoundDevicesCount = xbleManager.FoundDevices.Count();
 			}
 			this._remoteFittingActionInfoManager.MessageReceived(message);
 		}

@@ -202,10 +202,10 @@ namespace Gandalf.OpenTok.SignalProtocol
                 // A fresh decoder is created for each call, so no partial byte sequence is carried
                 // over from earlier input.
                 var decoder = new UTF8Encoding().GetDecoder();
-                byte[] deccbyteeArray = Convert.FromBase64String(str);
-                int charCount = decoder.GetCharCount(deccbyteeArray, 0, deccbyteeArray.Length);
+                byte[] decodedByteArray = Convert.FromBase64String(str);
+                int charCount = decoder.GetCharCount(decodedByteArray, 0, decodedByteArray.Length);
                 char[] decodedCharArray = new char[charCount];
-                decoder.GetChars(deccbyteeArray, 0, deccbyteeArray.Length, decodedCharArray, 0);
+                decoder.GetChars(decodedByteArray, 0, decodedByteArray.Length, decodedCharArray, 0);
                 return new String(decodedCharArray);
             }
             catch (Exception e)

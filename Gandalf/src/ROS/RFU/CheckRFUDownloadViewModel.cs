@@ -138,10 +138,10 @@ namespace Gandalf.ROS.RFU
                 {
                     foreach (RemoteFirmwareUpdateDataModel firmwareUpdateData in rfu)
                     {
-                        var fukn = firmwareUpdateData.HearingInstrument.ToInfo().HIIDAsString;
+                        var hiIdAsString = firmwareUpdateData.HearingInstrument.ToInfo().HIIDAsString;
                         // The update's instrument id is matched to the left or the right
                         // registered instrument; match is null when neither has that id.
-                        var match = this.GetMatchingHi(fukn, leftModel, rightModel);
+                        var match = this.GetMatchingHi(hiIdAsString, leftModel, rightModel);
                         if (match == null) continue;
 
                         var downloadedRfu = firmwareUpdateData.HearingInstrument.EarSide;
