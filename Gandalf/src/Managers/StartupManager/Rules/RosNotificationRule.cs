@@ -58,9 +58,9 @@ namespace Gandalf.Managers.StartupManager.Rules
                 {
                     logger.Trace("Handle pending RosNotification of type {0}", info.ToString());
 
-                    // Handled as if the app were active, because Tmp always reports
+                    // Handled as if the app were active, because ActiveApplicationStateReporter always reports
                     // IsApplicationActive as true.
-                    RosNotificationHelper.HandleNotification(new Tmp(), info, null, true);
+                    RosNotificationHelper.HandleNotification(new ActiveApplicationStateReporter(), info, null, true);
                 }
             }
 
@@ -118,7 +118,7 @@ namespace Gandalf.Managers.StartupManager.Rules
 	    /// <summary>
 	    /// Fixed reporter that makes notification handling behave as in the foreground.
 	    /// </summary>
-	    public class Tmp : IApplicationStateReporter
+	    public class ActiveApplicationStateReporter : IApplicationStateReporter
 	    {
 	        public bool IsApplicationActive => true;
 	    }
