@@ -105,19 +105,19 @@ namespace Gandalf
         /// <summary>
         /// Gets or sets the text color
         /// </summary>
-        public PelnoDor TextColor { get; set; }
+        public GNColor TextColor { get; set; }
         /// <summary>
         /// Gets or sets the color of the button in normal state
         /// </summary>
-        public PelnoDor NormalColor { get; set; }
+        public GNColor NormalColor { get; set; }
         /// <summary>
         /// Gets or sets the color of the button in selected state
         /// </summary>
-        public PelnoDor SelectedColor { get; set; }
+        public GNColor SelectedColor { get; set; }
         /// <summary>
         /// Gets or sets the color of the button in disabled state
         /// </summary>
-        public PelnoDor DisabledColor { get; set; }
+        public GNColor DisabledColor { get; set; }
 
         /// <summary>
         /// Gets or sets the text transform. Makes all text uppercase. Available on iOS and Android. Default value is false. See http://developer.apple.com/library/ios/#documentation/StringsTextFonts/Conceptual/CoreText_Programming/LayoutOperations/LayoutOperations.html for details on Apple's text transform.

@@ -17,7 +17,7 @@ namespace Gandalf
             return result;
         }
 
-        public static FontStyle Colored(this FontStyle fs, PelnoDor color)
+        public static FontStyle Colored(this FontStyle fs, GNColor color)
         {
             FontStyle result = fs;
             result.TextColor = color;

@@ -13,26 +13,26 @@ namespace Gandalf
         /// <summary>
         /// Color roles used throughout the UI. Each implementation must provide all of them.
         /// </summary>
-        PelnoDor TitleText { get; }
-        PelnoDor Brand { get; }
-        PelnoDor BrandAlternate { get; }
-        PelnoDor Alert { get; }
-        PelnoDor Element { get; }
-        PelnoDor ElementContrast { get; }
-        PelnoDor Background { get; }
-        PelnoDor Background2 { get; }
-        PelnoDor Background3 { get; }
-        PelnoDor Divider { get; }
-        PelnoDor DividerSubtle { get; }
-        PelnoDor SliderTrack { get; }
-        PelnoDor ElementDialog { get; }
-        PelnoDor BackgroundDialog { get; }
-        PelnoDor BackgroundDialog2 { get; }
-        PelnoDor BackgroundDialog3 { get; }
-        PelnoDor SliderStreamer { get; }
-        PelnoDor Transparent { get; }
-        PelnoDor Success { get; }
-        PelnoDor Mellow { get; }
+        GNColor TitleText { get; }
+        GNColor Brand { get; }
+        GNColor BrandAlternate { get; }
+        GNColor Alert { get; }
+        GNColor Element { get; }
+        GNColor ElementContrast { get; }
+        GNColor Background { get; }
+        GNColor Background2 { get; }
+        GNColor Background3 { get; }
+        GNColor Divider { get; }
+        GNColor DividerSubtle { get; }
+        GNColor SliderTrack { get; }
+        GNColor ElementDialog { get; }
+        GNColor BackgroundDialog { get; }
+        GNColor BackgroundDialog2 { get; }
+        GNColor BackgroundDialog3 { get; }
+        GNColor SliderStreamer { get; }
+        GNColor Transparent { get; }
+        GNColor Success { get; }
+        GNColor Mellow { get; }
 
         IFontStyles FontStyles { get; }
 

@@ -21,7 +21,7 @@ namespace Gandalf
             SelectedIcon = new IconViewModel()
                            {
                                IconName = "icon_dot_check_selected_s",
-                               NormalColor = PelnoDor.FromHex("16AC2C")
+                               NormalColor = GNColor.FromHex("16AC2C")
                            };
             DeSelectedIcon = new IconViewModel()
                              {

@@ -18,8 +18,8 @@ namespace Gandalf
 		private LabelViewModel textModel;
 		private IconViewModel icon;
 		private IconViewModel iconRight;
-		private PelnoDor backgroundColor;
-		private PelnoDor dividerColor;
+		private GNColor backgroundColor;
+		private GNColor dividerColor;
         private MenuItemAccessoryType accessoryType;
         private bool userDisabled;
        
@@ -161,7 +161,7 @@ namespace Gandalf
 			}
 		}
 
-		public PelnoDor BackgroundColor
+		public GNColor BackgroundColor
 		{
 			get { return backgroundColor; }
 			set
@@ -171,7 +171,7 @@ namespace Gandalf
 			}
 		}
 
-		public PelnoDor DividerColor
+		public GNColor DividerColor
 		{
 			get { return dividerColor; }
 			set

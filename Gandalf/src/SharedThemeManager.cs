@@ -185,7 +185,7 @@ namespace Gandalf
                         PropertyInfo pi;
                         if (properties.TryGetValue(attribute.Value.Substring(name.Length, attribute.Value.Length - name.Length), out pi))
                         {
-                            pi.SetValue(theme, PelnoDor.FromHex(colorValue));
+                            pi.SetValue(theme, GNColor.FromHex(colorValue));
                         }
                     }
                 }

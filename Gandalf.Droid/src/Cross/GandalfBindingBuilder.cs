@@ -8,13 +8,13 @@ namespace Gandalf.Droid.Cross
     public class GandalfBindingBuilder : MvxAndroidBindingBuilder
     {
         /// <summary>
-        /// The base converters go in first. This one lets bindings assign a PelnoDor to an Android
+        /// The base converters go in first. This one lets bindings assign a GNColor to an Android
         /// Color property without naming a converter.
         /// </summary>
         protected override void FillAutoValueConverters(IMvxAutoValueConverters autoValueConverters)
         {
             base.FillAutoValueConverters(autoValueConverters);
-            autoValueConverters.Register(typeof(PelnoDor), typeof(Color), new DroidColorFromColorValueConverter());
+            autoValueConverters.Register(typeof(GNColor), typeof(Color), new DroidColorFromColorValueConverter());
         }
     }
 }

@@ -46,7 +46,7 @@ namespace Gandalf.Droid.Utils
         /// Draws the decoded resource onto a new bitmap of equal size and config, applying the
         /// color filter in Multiply mode.
         /// </summary>
-        public static Bitmap TintBitMapFromDrawableRes(Android.Content.Res.Resources resources, int resDrawableId, PelnoDor color)
+        public static Bitmap TintBitMapFromDrawableRes(Android.Content.Res.Resources resources, int resDrawableId, GNColor color)
         {
             var bitmap = BitmapFactory.DecodeResource(resources, resDrawableId);
             var tintedBitmap = Bitmap.CreateBitmap(bitmap.Width, bitmap.Height, bitmap.GetConfig());

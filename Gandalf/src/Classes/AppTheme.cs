@@ -8,39 +8,39 @@ namespace Gandalf.Classes
     /// </summary>
     public class AppTheme : IAppTheme
     {
-        public PelnoDor TitleText { get; set; }
+        public GNColor TitleText { get; set; }
 
-        public PelnoDor Brand { get; set; }
+        public GNColor Brand { get; set; }
 
-        public PelnoDor BrandAlternate { get; set; }
+        public GNColor BrandAlternate { get; set; }
 
-        public PelnoDor Alert { get; set; }
+        public GNColor Alert { get; set; }
 
-        public PelnoDor Element { get; set; }
+        public GNColor Element { get; set; }
 
-        public PelnoDor ElementContrast { get; set; }
+        public GNColor ElementContrast { get; set; }
 
-        public PelnoDor Background { get; set; }
+        public GNColor Background { get; set; }
 
-        public PelnoDor Background2 { get; set; }
+        public GNColor Background2 { get; set; }
 
-        public PelnoDor Background3 { get; set; }
+        public GNColor Background3 { get; set; }
 
-        public PelnoDor Divider { get; set; }
-        public PelnoDor DividerSubtle { get; set; }
-        public PelnoDor SliderTrack { get; set; }
+        public GNColor Divider { get; set; }
+        public GNColor DividerSubtle { get; set; }
+        public GNColor SliderTrack { get; set; }
 
-        public PelnoDor ElementDialog { get; set; }
-        public PelnoDor BackgroundDialog { get; set; }
-        public PelnoDor BackgroundDialog2 { get; set; }
-        public PelnoDor BackgroundDialog3 { get; set; }
+        public GNColor ElementDialog { get; set; }
+        public GNColor BackgroundDialog { get; set; }
+        public GNColor BackgroundDialog2 { get; set; }
+        public GNColor BackgroundDialog3 { get; set; }
 
-        public PelnoDor SliderStreamer { get; set; }
-        public PelnoDor Transparent { get; set; }
+        public GNColor SliderStreamer { get; set; }
+        public GNColor Transparent { get; set; }
 
-        public PelnoDor Success { get; set; }
+        public GNColor Success { get; set; }
 
-        public PelnoDor Mellow { get; set; }
+        public GNColor Mellow { get; set; }
 
         public IFontStyles FontStyles { get; set; }
 
@@ -54,11 +54,11 @@ namespace Gandalf.Classes
     /// </summary>
     public class PageStyle
     {
-        public PelnoDor BorderColor { get; set; }
+        public GNColor BorderColor { get; set; }
 
-        public PelnoDor FillColor { get; set; }
+        public GNColor FillColor { get; set; }
 
-        public PelnoDor PageBackgroundColor { get; set; }
+        public GNColor PageBackgroundColor { get; set; }
 
         /// <summary>
         /// Colours are copied from the theme once, so later changes to the theme are not reflected

@@ -47,27 +47,27 @@ namespace Gandalf.Classes
         /// <summary>
         /// Gets the background color of the ButtonView when in default state.
         /// </summary>
-        public PelnoDor NormalColor { get; private set; }
+        public GNColor NormalColor { get; private set; }
 
         /// <summary>
         /// Gets the background color of the ButtonView when in Selected state.
         /// </summary>
-        public PelnoDor SelectedColor { get; private set; }
+        public GNColor SelectedColor { get; private set; }
 
         /// <summary>
         /// Gets the background color of the ButtonView when in Pressed state.
         /// </summary>
-        public PelnoDor PressedColor { get; private set; }
+        public GNColor PressedColor { get; private set; }
 
         /// <summary>
         /// Gets the background color of the ButtonView when in Disabled state.
         /// </summary>
-        public PelnoDor DisabledColor { get; private set; }
+        public GNColor DisabledColor { get; private set; }
 
         /// <summary>
         /// Gets the background color of the ButtonView when in DisabledSelected state.
         /// </summary>
-        public PelnoDor DisabledSelectedColor { get; private set; }
+        public GNColor DisabledSelectedColor { get; private set; }
 
         private const string SystemName = "light";
     }

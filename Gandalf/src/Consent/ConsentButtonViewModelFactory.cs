@@ -39,7 +39,7 @@ namespace Gandalf.Consent
             {
                 button.NormalColor = SharedThemeManager.LightTheme.Element;
                 button.PressedColor = SharedThemeManager.LightTheme.Element;
-                button.DisabledColor = PelnoDor.FromHex("#7b7b7b");
+                button.DisabledColor = GNColor.FromHex("#7b7b7b");
             }
 
             return button;

@@ -38,7 +38,7 @@ namespace Gandalf.Consent
                     break;
                 case ConsentStepState.Accepted:
                     Icon.IconName = AcceptedIconName;
-                    Icon.NormalColor = PelnoDor.FromHex("77BB00");
+                    Icon.NormalColor = GNColor.FromHex("77BB00");
                     break;
                 case ConsentStepState.Done:
                     Icon.IconName = UnknownIconName;

@@ -28,10 +28,10 @@ namespace Gandalf.Home
 
     private Gandalf.Classes.StringsIds centerVolume = new Gandalf.Classes.StringsIds(UITestIDs.VolumeInitial, "0");
     private bool centerVolumeVisible;
-    private PelnoDor backgroundColor;
-    private PelnoDor centerDividerColor;
+    private GNColor backgroundColor;
+    private GNColor centerDividerColor;
     private string centerCardBackgroundImage = string.Empty;
-    private readonly PelnoDor DividerColor = PelnoDor.FromWhiteAlpha(1f, 0.5f);
+    private readonly GNColor DividerColor = GNColor.FromWhiteAlpha(1f, 0.5f);
     private bool smartButtonsVisible = true;
     private bool centerUnmuteButtonVisible;
     private IMvxCommand centerUnmuteAction;
@@ -237,7 +237,7 @@ namespace Gandalf.Home
 
       var centerCard = CenterCards.FirstOrDefault();
       centerCard.ReflectState(pi);
-      CenterDividerColor = default(PelnoDor);
+      CenterDividerColor = default(GNColor);
       CenterCardBackgroundImage = pi.IconBackground;
       if (ProgramManager.IsHIsConnected)
       {
@@ -429,7 +429,7 @@ namespace Gandalf.Home
       }
     }
 
-    public PelnoDor BackgroundColor
+    public GNColor BackgroundColor
     {
       get
       {
@@ -442,7 +442,7 @@ namespace Gandalf.Home
       }
     }
 
-    public PelnoDor CenterDividerColor
+    public GNColor CenterDividerColor
     {
       get
       {

@@ -15,9 +15,9 @@ namespace Gandalf.Home
 
         private bool mutedIconHidden;
         private string unmutedIcon;
-        private PelnoDor unmuteTint;
+        private GNColor unmuteTint;
         private string mutedIcon;
-        private PelnoDor mutedTint;
+        private GNColor mutedTint;
         private bool muted, enabled, adjustable;
         private SliderViewModel slider;
         private ICommand muteUnmuteCommand;
@@ -148,7 +148,7 @@ namespace Gandalf.Home
             }
         }
 
-        public PelnoDor UnmuteTint
+        public GNColor UnmuteTint
         {
             get
             {
@@ -180,7 +180,7 @@ namespace Gandalf.Home
             }
         }
 
-        public PelnoDor MutedTint
+        public GNColor MutedTint
         {
             get
             {

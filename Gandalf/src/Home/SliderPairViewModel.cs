@@ -125,7 +125,7 @@ namespace Gandalf.Home
             }
         }
 
-        public PelnoDor SplitTint
+        public GNColor SplitTint
         {
             get
             {
@@ -141,7 +141,7 @@ namespace Gandalf.Home
             }
         }
 
-        public PelnoDor CollapseTint
+        public GNColor CollapseTint
         {
             get
             {
@@ -902,8 +902,8 @@ namespace Gandalf.Home
         private bool splitIconVisible;
         private string splitIcon;
         private string collapseIcon;
-        private PelnoDor splitTint;
-        private PelnoDor collapseTint;
+        private GNColor splitTint;
+        private GNColor collapseTint;
         private bool splitCollapsEnabled;
         private bool split;
         private IMvxCommand collapseSplitCommand;

@@ -22,7 +22,7 @@ namespace Gandalf.Home
     private float value, defaultValue = -1F;
     private float[] defaultValues;
 
-    private PelnoDor backgroundColor, backgroundEndColor, thumbColor, highlightedColor, disabledColor,
+    private GNColor backgroundColor, backgroundEndColor, thumbColor, highlightedColor, disabledColor,
       strokeColor, shadowColor;
 
     public float Value
@@ -104,7 +104,7 @@ namespace Gandalf.Home
       }
     }
 
-    public PelnoDor ShadowColor
+    public GNColor ShadowColor
     {
       get { return this.shadowColor; }
       set
@@ -117,7 +117,7 @@ namespace Gandalf.Home
       }
     }
 
-    public PelnoDor BackgroundColor
+    public GNColor BackgroundColor
     {
       get { return this.backgroundColor; }
       set
@@ -130,11 +130,11 @@ namespace Gandalf.Home
       }
     }
 
-    public PelnoDor BackgroundEndColor
+    public GNColor BackgroundEndColor
     {
-      // An unset end colour (the default PelnoDor) falls back to the start colour, giving a flat
+      // An unset end colour (the default GNColor) falls back to the start colour, giving a flat
       // track instead of a gradient to the default colour.
-      get { return this.backgroundEndColor != default(PelnoDor) ? this.backgroundEndColor : this.backgroundColor; }
+      get { return this.backgroundEndColor != default(GNColor) ? this.backgroundEndColor : this.backgroundColor; }
       set
       {
         if (this.backgroundEndColor != value)
@@ -145,7 +145,7 @@ namespace Gandalf.Home
       }
     }
 
-    public PelnoDor ThumbColor
+    public GNColor ThumbColor
     {
       get { return this.thumbColor; }
       set
@@ -158,7 +158,7 @@ namespace Gandalf.Home
       }
     }
 
-    public PelnoDor HighlightedColor
+    public GNColor HighlightedColor
     {
       get { return this.highlightedColor; }
       set
@@ -171,7 +171,7 @@ namespace Gandalf.Home
       }
     }
 
-    public PelnoDor StrokeColor
+    public GNColor StrokeColor
     {
       get { return this.strokeColor; }
       set
@@ -184,7 +184,7 @@ namespace Gandalf.Home
       }
     }
 
-    public PelnoDor DisabledColor
+    public GNColor DisabledColor
     {
       get { return this.disabledColor; }
       set

@@ -16,11 +16,11 @@ namespace Gandalf.Home
   {
     int nudgetag;
     string title;
-    PelnoDor titleColor;
+    GNColor titleColor;
     bool selected;
-    PelnoDor selectedColor;
-    PelnoDor highlightedColor;
-    PelnoDor normalColor;
+    GNColor selectedColor;
+    GNColor highlightedColor;
+    GNColor normalColor;
     bool enabled;
     CardViewModel owner;
     private SmartAdjust.SmartAdjustments adjustments;
@@ -82,7 +82,7 @@ namespace Gandalf.Home
       }
     }
 
-    public PelnoDor TitleColor
+    public GNColor TitleColor
     {
       get { return titleColor; }
       set
@@ -136,7 +136,7 @@ namespace Gandalf.Home
       }
     }
 
-    public PelnoDor SelectedColor
+    public GNColor SelectedColor
     {
       get { return selectedColor; }
       set
@@ -148,7 +148,7 @@ namespace Gandalf.Home
         }
       }
     }
-    public PelnoDor NormalColor
+    public GNColor NormalColor
     {
       get { return normalColor; }
       set
@@ -160,7 +160,7 @@ namespace Gandalf.Home
         }
       }
     }
-    public PelnoDor HighlightedColor
+    public GNColor HighlightedColor
     {
       get { return highlightedColor; }
       set

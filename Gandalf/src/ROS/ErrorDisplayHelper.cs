@@ -118,7 +118,7 @@ namespace Gandalf.ROS
         /// Only Connected keeps the default colour (null). Every other state, including NotReady,
         /// gets the alert colour.
         /// </summary>
-        PelnoDor? ColorForConnectionState(Model.HearingInstrumentState state)
+        GNColor? ColorForConnectionState(Model.HearingInstrumentState state)
         {
             switch (state)
             {

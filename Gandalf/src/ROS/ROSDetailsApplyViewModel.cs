@@ -12,11 +12,11 @@ namespace Gandalf.ROS
 
         public FontStyle SubTitleStyle { get; set; } = SharedThemeManager.LightTheme.FontStyles.BodyLeft;
 
-        public PelnoDor ButtonBackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background3;
+        public GNColor ButtonBackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background3;
 
         public FontStyle ButtonTitleStyle { get; set; } = SharedThemeManager.LightTheme.FontStyles.Button1;
 
-        public PelnoDor SeparatorLineColor { get; set; } = SharedThemeManager.LightTheme.Background3;
+        public GNColor SeparatorLineColor { get; set; } = SharedThemeManager.LightTheme.Background3;
 
         public ROSDetailsApplyViewModel(RFTDetailsViewModel parentModel)
         {
@@ -33,7 +33,7 @@ namespace Gandalf.ROS
 
         public string Title { get; set; }
 
-        public PelnoDor IconColor { get; set; }
+        public GNColor IconColor { get; set; }
 
         public string IconName { get; set; }
     }

@@ -25,7 +25,7 @@ namespace Gandalf.ROS
                        Icon = new IconViewModel
                        {
                            IconName = "con_alert_m",
-                           NormalColor = PelnoDor.Empty
+                           NormalColor = GNColor.Empty
                        }                                
                    };
         }

@@ -65,7 +65,7 @@ namespace Gandalf.ROS
                     Icon = new IconViewModel()
                     {
                         IconName = "con_alert_m",
-                        NormalColor = PelnoDor.Empty
+                        NormalColor = GNColor.Empty
                     },
                 }
             };

@@ -17,9 +17,9 @@ namespace Gandalf.ROS
     {
         private static readonly ILogger logger = LogProvider.LogManager.GetLogger<RsrViewModel>();
 
-        private static PelnoDor activeColor = SharedThemeManager.LightTheme.Brand;
-        private static PelnoDor inActiveColor = SharedThemeManager.LightTheme.Element;
-        private static PelnoDor tintColor = SharedThemeManager.LightTheme.Element;
+        private static GNColor activeColor = SharedThemeManager.LightTheme.Brand;
+        private static GNColor inActiveColor = SharedThemeManager.LightTheme.Element;
+        private static GNColor tintColor = SharedThemeManager.LightTheme.Element;
 
         private const string DefaultIconName = "icon_close_m";
         private static readonly StringsIds DefaultTitle = new StringsIds();

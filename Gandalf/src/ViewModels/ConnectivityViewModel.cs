@@ -595,7 +595,7 @@ namespace Gandalf.ViewModels
 
             }
         }
-        public PelnoDor TextFontColor
+        public GNColor TextFontColor
         {
             get
             {
@@ -603,7 +603,7 @@ namespace Gandalf.ViewModels
             }
         }
 
-        public PelnoDor DeviceFailureTintColor
+        public GNColor DeviceFailureTintColor
         {
             get
             {
@@ -611,7 +611,7 @@ namespace Gandalf.ViewModels
             }
         }
 
-        public PelnoDor DeviceSuccessTintColor
+        public GNColor DeviceSuccessTintColor
         {
             get
             {
@@ -619,7 +619,7 @@ namespace Gandalf.ViewModels
             }
         }
 
-        public PelnoDor ShowMeHowTitleNormalColor
+        public GNColor ShowMeHowTitleNormalColor
         {
             get
             {
@@ -627,11 +627,11 @@ namespace Gandalf.ViewModels
             }
         }
 
-        public PelnoDor ShowMeHowTitleHighlightColor
+        public GNColor ShowMeHowTitleHighlightColor
         {
             get
             {
-                return PelnoDor.WhiteColor;
+                return GNColor.WhiteColor;
             }
         }
 
@@ -923,7 +923,7 @@ namespace Gandalf.ViewModels
             ShowRightRieDialogCommand = new MvxCommand(async () => { await this.DoShowRightRieDialogDialog(this.HiRight); });
 
             var bluetoothHeaderStyle = SharedThemeManager.DarkTheme.FontStyles.ToolbarItemActiveCenter;
-            bluetoothHeaderStyle.TextColor = PelnoDor.WhiteColor;
+            bluetoothHeaderStyle.TextColor = GNColor.WhiteColor;
             this.TurnOnBluetoothHeaderLabelModel = new LabelViewModel
             {
                 Text = new StringsIds("ErrorBluetoothHeader"),
@@ -942,8 +942,8 @@ namespace Gandalf.ViewModels
 
             this.ShowMeHowTitle = Strings.BluetoothShowHowToEnableButtonText;
 
-            this.LeftRieImage = new IconViewModel {IconName = _hiTransducerErrorImage, NormalColor = PelnoDor.Empty};
-            this.RightRieImage = new IconViewModel {IconName = _hiTransducerErrorImage, NormalColor = PelnoDor.Empty};
+            this.LeftRieImage = new IconViewModel {IconName = _hiTransducerErrorImage, NormalColor = GNColor.Empty};
+            this.RightRieImage = new IconViewModel {IconName = _hiTransducerErrorImage, NormalColor = GNColor.Empty};
 
             // The flags are cleared before the hearing model is attached, so the first analysis
             // starts from known values.

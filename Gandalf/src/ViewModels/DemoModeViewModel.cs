@@ -13,7 +13,7 @@ namespace Gandalf.ViewModels
     public class DemoModeViewModel : MvxViewModel, IDisposable
     {
         LabelViewModel demoLabel;
-        PelnoDor backgroundColor;
+        GNColor backgroundColor;
 
         /// <summary>
         /// Points for the badge's view; changing these through their setters raises PropertyChanged
@@ -33,7 +33,7 @@ namespace Gandalf.ViewModels
                 FontStyle = new FontStyle()
                 {
                     Name = CommonConfig.FontName,
-                    TextColor = PelnoDor.WhiteColor,
+                    TextColor = GNColor.WhiteColor,
                     Size = 12f,
                     HorizontalAlignment = Alignment.Center
                 }
@@ -62,7 +62,7 @@ namespace Gandalf.ViewModels
             set { demoLabel = value; RaisePropertyChanged("DemoLabel"); }
         }
 
-        public PelnoDor BackgroundColor
+        public GNColor BackgroundColor
         {
             get { return backgroundColor; }
             set { backgroundColor = value; RaisePropertyChanged("BackgroundColor"); }

@@ -12,7 +12,7 @@ namespace Gandalf.ViewModels
     {
         private bool _isCloseButton;
         private float _cornerRadius = 4.0f; // default from mocks
-        private PelnoDor _borderColor = SharedThemeManager.LightTheme.ElementDialog; // Default from mocks
+        private GNColor _borderColor = SharedThemeManager.LightTheme.ElementDialog; // Default from mocks
         private float _borderWidth = 0.75f; // Default from mocks
         private float _topInset = 5f; // default from mocks
         private float _bottomInset = 5f; // default from mocks
@@ -48,7 +48,7 @@ namespace Gandalf.ViewModels
             }
         }
 
-        public PelnoDor BorderColor
+        public GNColor BorderColor
         {
             get { return _borderColor; }
             set

@@ -29,7 +29,7 @@ namespace Gandalf.ViewModels
         private bool _displayCloseIcon;
         private LabelViewModel _titleViewModel;
         private LabelViewModel _messageViewModel;
-        private PelnoDor _backgroundColor;
+        private GNColor _backgroundColor;
         private float _cornerRadius;
         private bool _showCheckbox;
         private LabelViewModel _checkboxLabel;
@@ -186,7 +186,7 @@ namespace Gandalf.ViewModels
             }
         }
 
-        public PelnoDor BackgroundColor
+        public GNColor BackgroundColor
         {
             get { return _backgroundColor; }
             set

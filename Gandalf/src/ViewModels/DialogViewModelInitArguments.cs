@@ -30,7 +30,7 @@ namespace Gandalf.ViewModels
 
         public LabelViewModel MessageViewModel { get; set; }
 
-        public PelnoDor BackgroundColor { get; set; } = CreateDefaultBackgroundColor();
+        public GNColor BackgroundColor { get; set; } = CreateDefaultBackgroundColor();
 
         public float CornerRadius { get; set; } = DefaultCornerRadius;
 
@@ -117,7 +117,7 @@ namespace Gandalf.ViewModels
             };
         }
 
-        private static PelnoDor CreateDefaultBackgroundColor()
+        private static GNColor CreateDefaultBackgroundColor()
         {
             return SharedThemeManager.LightTheme.BackgroundDialog;
         }

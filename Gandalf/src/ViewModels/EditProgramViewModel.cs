@@ -37,11 +37,11 @@ namespace Gandalf.ViewModels
         /// </summary>
         public HeaderViewModel Header { get; set; }
 
-        public PelnoDor PageBackgroundColor { get; private set; }
+        public GNColor PageBackgroundColor { get; private set; }
 
         public IconViewModel ClearTextIcon { get; set; }
 
-        public PelnoDor CardViewBackgroundColor { get; } = SharedThemeManager.LightTheme.Background3;
+        public GNColor CardViewBackgroundColor { get; } = SharedThemeManager.LightTheme.Background3;
 
         #endregion
 
@@ -161,7 +161,7 @@ namespace Gandalf.ViewModels
             get { return Model.IconLarge; }
         }
 
-        public PelnoDor ImageColor
+        public GNColor ImageColor
         {
             get { return SharedThemeManager.LightTheme.Element; }
         }

@@ -43,7 +43,7 @@ namespace Gandalf.ViewModels
         public Gandalf.ViewModels.Common.Reconnect.ConnectionStatusViewModel ReconnectModel { get; private set; }
         public HeaderViewModel Header { get; set; }
         public FooterViewModel Footer { get; set; }
-        public PelnoDor PageBackgroundColor { get; set; }
+        public GNColor PageBackgroundColor { get; set; }
         public MvxCommand CancelCommand { get; private set; }
         public MvxCommand SaveCommand { get; private set; }
         public MvxCommand DeleteCommand { get; private set; }

@@ -161,7 +161,7 @@ namespace Gandalf.ViewModels
                 {
                     Title = new StringsIds("FineTuneSwitchButtonTitleTinnitusManager")
                 }
-            }) { BackColor = PelnoDor.Empty };
+            }) { BackColor = GNColor.Empty };
 
             // Opening the screen counts as an access. Afterwards, an access is tracked only when
             // the user returns to the first segment.
@@ -190,7 +190,7 @@ namespace Gandalf.ViewModels
                 Icon = new IconViewModel()
                 {
                     IconName = icon,
-                    NormalColor = new PelnoDor
+                    NormalColor = new GNColor
                     {
                         Alpha = 0
                     }

@@ -38,8 +38,8 @@ namespace Gandalf.ViewModels
         private double _LeftRSSILevelValue;
         private double _RightRSSILevelValue;
 
-        private PelnoDor _LeftProgressBarTintColor;
-        private PelnoDor _RightProgressBarTintColor;
+        private GNColor _LeftProgressBarTintColor;
+        private GNColor _RightProgressBarTintColor;
 
         private bool _isLeftRSSVisible;
         private bool _isRightRSSVisible;
@@ -164,7 +164,7 @@ namespace Gandalf.ViewModels
             }
         }
 
-        public PelnoDor SuccessColor
+        public GNColor SuccessColor
         {
             get
             {
@@ -172,7 +172,7 @@ namespace Gandalf.ViewModels
             }
         }
 
-        public PelnoDor FailureColor
+        public GNColor FailureColor
         {
             get
             {
@@ -180,7 +180,7 @@ namespace Gandalf.ViewModels
             }
         }
 
-        public PelnoDor HeaderBackgroundColor
+        public GNColor HeaderBackgroundColor
         {
             get
             {
@@ -188,7 +188,7 @@ namespace Gandalf.ViewModels
             }
         }
 
-        public PelnoDor LeftProgressBarTintColor
+        public GNColor LeftProgressBarTintColor
         {
             get
             {
@@ -200,12 +200,12 @@ namespace Gandalf.ViewModels
                 if (value != _LeftProgressBarTintColor)
                 {
                     _LeftProgressBarTintColor = value;
-                    RaisePropertyChanged<PelnoDor>(() => LeftProgressBarTintColor);
+                    RaisePropertyChanged<GNColor>(() => LeftProgressBarTintColor);
                 }
             }
         }
 
-        public PelnoDor RightProgressBarTintColor
+        public GNColor RightProgressBarTintColor
         {
             get
             {
@@ -217,7 +217,7 @@ namespace Gandalf.ViewModels
                 if (value != _RightProgressBarTintColor)
                 {
                     _RightProgressBarTintColor = value;
-                    RaisePropertyChanged<PelnoDor>(() => RightProgressBarTintColor);
+                    RaisePropertyChanged<GNColor>(() => RightProgressBarTintColor);
                 }
             }
         }

@@ -27,7 +27,7 @@ namespace Gandalf.ViewModels
 
         private const string DebugPrefix = "#### ReadyCheckListViewModel: ";
 
-        private PelnoDor titleBackgroundColor;
+        private GNColor titleBackgroundColor;
         private IconViewModel errorImage;
         private LabelViewModel errorBody;
         private LabelViewModel errorHeader;
@@ -238,7 +238,7 @@ namespace Gandalf.ViewModels
             }
         }
 
-        public PelnoDor TitleBackgroundColor
+        public GNColor TitleBackgroundColor
         {
             get
             {
@@ -646,7 +646,7 @@ namespace Gandalf.ViewModels
             this.pageElements.Reload(MessagePageElementViewModel.CreateHeaderMessageWithText(new StringsIds()),
                                      MessagePageElementViewModel.CreateHeaderMessageWithText(new StringsIds()),
                                      MessagePageElementViewModel.CreateHeaderWithText(headerInfo),
-                                     ImagePageElementViewModel.CreateWithImage(image, default(PelnoDor?), ViewContentMode.Center),
+                                     ImagePageElementViewModel.CreateWithImage(image, default(GNColor?), ViewContentMode.Center),
                                      MessagePageElementViewModel.CreateDefaultCenteredWithText(title),
                                      MessagePageElementViewModel.CreateDefaultCenteredWithText(body)
                 );

@@ -38,7 +38,7 @@ namespace Gandalf.ViewModels
         #endregion
 
         #region Fields
-        private PelnoDor titleBackgroundColor;
+        private GNColor titleBackgroundColor;
         private LabelViewModel title;
         private ReadyCheckRadioButtonViewModel bluetoothCheck;
         private ReadyCheckRadioButtonViewModel hiBatteryCheck;
@@ -203,7 +203,7 @@ namespace Gandalf.ViewModels
         /// <summary>
         /// Background color of the Title Label
         /// </summary>
-        public PelnoDor TitleBackgroundColor
+        public GNColor TitleBackgroundColor
         {
             get { return titleBackgroundColor; }
             set

@@ -27,7 +27,7 @@ namespace Gandalf.ViewModels
         private static readonly global::Common.Logging.ILogger logger = global::Common.Logging.LogProvider.LogManager.GetLogger<RebootNeededInstance>();
         private bool isDisposed;
         protected const float HeaderSpaceHeight = 8.0f;
-        protected static readonly PelnoDor HeaderSpaceBackgroundColor = SharedThemeManager.LightTheme.Background;
+        protected static readonly GNColor HeaderSpaceBackgroundColor = SharedThemeManager.LightTheme.Background;
         protected static readonly FontStyle CenteredCaptionHeader = SharedThemeManager.LightTheme.FontStyles.CaptionHeaderLeft.Bolded().Aligned(Alignment.Center);
         private ReadyCheckListViewModel readyCheck;
         private Model.IHearingModel hearingModel;
@@ -341,7 +341,7 @@ namespace Gandalf.ViewModels
                 Image = new IconViewModel()
                 {
                     IconName = "atrusted_animation00",
-                    NormalColor = PelnoDor.Empty
+                    NormalColor = GNColor.Empty
                 },
                 CardColor = SharedThemeManager.LightTheme.Background
             };
@@ -367,7 +367,7 @@ namespace Gandalf.ViewModels
                 Image = new IconViewModel()
                 {
                     IconName = "pairing_found01",
-                    NormalColor = PelnoDor.Empty
+                    NormalColor = GNColor.Empty
                 },
                 CardColor = SharedThemeManager.LightTheme.Background
             };
@@ -396,7 +396,7 @@ namespace Gandalf.ViewModels
             }
         }
 
-        private static PageElementViewModel CreateSpace(PelnoDor background, float height)
+        private static PageElementViewModel CreateSpace(GNColor background, float height)
         {
             return new DividerPageElementViewModel()
             {

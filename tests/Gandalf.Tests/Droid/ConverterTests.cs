@@ -59,7 +59,7 @@ namespace Gandalf.Tests.Droid
         [Fact]
         public void ColorsKeepTheirAlpha()
         {
-            var color = (Android.Graphics.Color)Convert(new DroidColorFromColorValueConverter(), PelnoDor.FromHex("#80112233"));
+            var color = (Android.Graphics.Color)Convert(new DroidColorFromColorValueConverter(), GNColor.FromHex("#80112233"));
 
             Assert.Equal(new byte[] { 0x80, 0x11, 0x22, 0x33 }, new[] { color.A, color.R, color.G, color.B });
         }

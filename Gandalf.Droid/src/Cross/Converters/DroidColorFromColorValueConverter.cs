@@ -5,9 +5,9 @@ using MvvmCross.Platform.Converters;
 
 namespace Gandalf.Droid.Cross.Converters
 {
-    public class DroidColorFromColorValueConverter : MvxValueConverter<PelnoDor, Color>
+    public class DroidColorFromColorValueConverter : MvxValueConverter<GNColor, Color>
     {
-        protected override Color Convert(PelnoDor value, Type targetType, object parameter, CultureInfo culture)
+        protected override Color Convert(GNColor value, Type targetType, object parameter, CultureInfo culture)
         {
             // Android's Color constructor takes alpha last, so the argument order matters here.
             var color = new Color(value.Red, value.Green, value.Blue, value.Alpha);

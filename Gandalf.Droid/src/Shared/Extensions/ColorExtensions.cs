@@ -4,7 +4,7 @@ namespace Gandalf.Droid.Shared.Extensions
 {
     public static class ColorExtensions
     {
-        public static Color ToAndroidColor(this PelnoDor color, int alpha = -1)
+        public static Color ToAndroidColor(this GNColor color, int alpha = -1)
         {
             // Alpha of zero or below, the default -1 included, keeps the color's own alpha, so
             // zero cannot be requested.

@@ -12,7 +12,7 @@ namespace Gandalf.Droid.Shared.Graphics
         /// <summary>
         /// Creates only a border in the bottom part of the view.
         /// </summary>
-        public static Drawable BottomBackground(PelnoDor fill, PelnoDor border, Android.Content.Context context)
+        public static Drawable BottomBackground(GNColor fill, GNColor border, Android.Content.Context context)
         {
             ShapeDrawable borderDrawable = new ShapeDrawable(new Android.Graphics.Drawables.Shapes.RectShape());
             borderDrawable.Paint.Color = new Color(border.Red, border.Green, border.Blue, border.Alpha);
@@ -35,7 +35,7 @@ namespace Gandalf.Droid.Shared.Graphics
         /// <summary>
         /// Creates only a border in the top part of the view.
         /// </summary>
-        public static Drawable TopBorderBackground(PelnoDor fill, PelnoDor border, Android.Content.Context context)
+        public static Drawable TopBorderBackground(GNColor fill, GNColor border, Android.Content.Context context)
         {
             ShapeDrawable borderDrawable = new ShapeDrawable(new Android.Graphics.Drawables.Shapes.RectShape());
             borderDrawable.Paint.Color = new Color(border.Red, border.Green, border.Blue, border.Alpha);
@@ -55,7 +55,7 @@ namespace Gandalf.Droid.Shared.Graphics
         /// <summary>
         /// Create borders both in top and bottom.
         /// </summary>
-        public static Drawable TopBottomBorderBackground(PelnoDor fill, PelnoDor border, Android.Content.Context context)
+        public static Drawable TopBottomBorderBackground(GNColor fill, GNColor border, Android.Content.Context context)
         {
             ShapeDrawable borderDrawable = new ShapeDrawable(new Android.Graphics.Drawables.Shapes.RectShape());
             borderDrawable.Paint.Color = new Color(border.Red, border.Green, border.Blue, border.Alpha);

@@ -12,7 +12,7 @@ namespace Gandalf.Droid.Shared.Graphics
         /// </summary>
         /// <param name="enabledColor">The color to be used when state is enabled.</param>
         /// <param name="disabledColor">The color to be used when state is disabled.</param>
-        public static ColorStateList CreateEnabledList(PelnoDor enabledColor, PelnoDor disabledColor)
+        public static ColorStateList CreateEnabledList(GNColor enabledColor, GNColor disabledColor)
         {
             // A ColorStateList picks the first state set that matches the view's current state.
             // The negated attribute matches when that state is off.
@@ -27,7 +27,7 @@ namespace Gandalf.Droid.Shared.Graphics
         /// </summary>
         /// <param name="unSelected">The default color when not selected.</param>
         /// <param name="selected">The color to be used when state is selected.</param>
-        public static ColorStateList CreateSelectedList(PelnoDor selected, PelnoDor unSelected)
+        public static ColorStateList CreateSelectedList(GNColor selected, GNColor unSelected)
         {
             var states = new int[][] { new int[] { Android.Resource.Attribute.StateSelected }, new int[] { -Android.Resource.Attribute.StateSelected } };
             // Unlike the enabled list, this one keeps each colour's alpha.
@@ -42,7 +42,7 @@ namespace Gandalf.Droid.Shared.Graphics
         /// <param name="unPressed">The default color when not pressed.</param>
         /// <param name="pressed">The color to be used when state is pressed.</param>
         /// <param name="disabledColor">The color to be used when state is disabled.</param>
-        public static ColorStateList CreatePressedEnabledList(PelnoDor unPressed, PelnoDor pressed, PelnoDor disabledColor = new PelnoDor())
+        public static ColorStateList CreatePressedEnabledList(GNColor unPressed, GNColor pressed, GNColor disabledColor = new GNColor())
         {
             // Order decides the result, because the first match wins. Disabled is checked first,
             // so a disabled view shows disabledColor even while pressed. An enabled view then gets
@@ -58,7 +58,7 @@ namespace Gandalf.Droid.Shared.Graphics
         /// </summary>
         /// <param name="unPressed">The default color when not pressed.</param>
         /// <param name="pressed">The color to be used when state is pressed.</param>
-        public static ColorStateList CreatePressedList(PelnoDor unPressed, PelnoDor pressed)
+        public static ColorStateList CreatePressedList(GNColor unPressed, GNColor pressed)
         {
             // Exactly one of these two sets matches any state, so the list always resolves to one
             // of the two colours.

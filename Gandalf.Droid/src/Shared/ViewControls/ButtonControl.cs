@@ -28,10 +28,10 @@ namespace Gandalf.Droid.Shared.ViewControls
         private int _iconLabelPadding;
         private bool _showBorder;
         private ImageSrcBinding _imageSrcBinding;
-        private PelnoDor _normalColor;
-        private PelnoDor _pressedColor;
-        private PelnoDor _disabledColor;
-        private PelnoDor _borderColor;
+        private GNColor _normalColor;
+        private GNColor _pressedColor;
+        private GNColor _disabledColor;
+        private GNColor _borderColor;
         private float _borderCornerRadius;
         private float _borderWidth;
 
@@ -372,25 +372,25 @@ namespace Gandalf.Droid.Shared.ViewControls
             set => this.SetProperty(ref _imageSrc, value, v => SetupIcon());
         }
 
-        public PelnoDor NormalColor
+        public GNColor NormalColor
         {
             get => _normalColor;
             set => this.SetProperty(ref _normalColor, value, v => SetupColors());
         }
 
-        public PelnoDor PressedColor
+        public GNColor PressedColor
         {
             get => _pressedColor;
             set => this.SetProperty(ref _pressedColor, value, v => SetupColors());
         }
 
-        public PelnoDor DisabledColor
+        public GNColor DisabledColor
         {
             get => _disabledColor;
             set => this.SetProperty(ref _disabledColor, value, v => SetupColors());
         }
 
-        public PelnoDor BorderColor
+        public GNColor BorderColor
         {
             get => _borderColor;
             set => this.SetProperty(ref _borderColor, value, v => SetupColors());

@@ -41,9 +41,9 @@ namespace Gandalf.Droid.Shared.ViewControls
             AddView(_label, new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent, GravityFlags.Center));
         }
 
-        private PelnoDor _badgeColor;
+        private GNColor _badgeColor;
 
-        public PelnoDor BadgeColor
+        public GNColor BadgeColor
         {
             get => _badgeColor;
             set

@@ -33,12 +33,12 @@ namespace Gandalf.Managers.CustomBrandManager
 					var lightTheme = SharedThemeManager.LightTheme as AppTheme;
 
 					if (!String.IsNullOrWhiteSpace(theme.BrandAlternate))
-						darkTheme.BrandAlternate = PelnoDor.FromHex(theme.BrandAlternate);
+						darkTheme.BrandAlternate = GNColor.FromHex(theme.BrandAlternate);
 
 					// One brand colour sets the dark brand and the light brand, alternate and
 					// element contrast together.
 					if (!String.IsNullOrWhiteSpace(theme.Brand))
-						darkTheme.Brand = lightTheme.Brand = lightTheme.BrandAlternate = lightTheme.ElementContrast = PelnoDor.FromHex(theme.Brand);
+						darkTheme.Brand = lightTheme.Brand = lightTheme.BrandAlternate = lightTheme.ElementContrast = GNColor.FromHex(theme.Brand);
 
 					// Styles are rebuilt even when no colour was set, since GetColors never
 					// returns null.

@@ -10,7 +10,7 @@ namespace Gandalf.ROS.Common
     public class BillboardViewModel : PageElementViewModel
     {
         private LabelViewModel headerLabel;
-        private PelnoDor headerBackgroundColor;
+        private GNColor headerBackgroundColor;
         private LabelViewModel instructionLabel1;
         private LabelViewModel instructionLabel2;
         private IconViewModel image;
@@ -27,7 +27,7 @@ namespace Gandalf.ROS.Common
             }
         }
 
-        public PelnoDor HeaderBackgroundColor
+        public GNColor HeaderBackgroundColor
         {
             get
             {
@@ -92,7 +92,7 @@ namespace Gandalf.ROS.Common
 
                 image = new IconViewModel
                 {
-                    NormalColor = PelnoDor.Empty,
+                    NormalColor = GNColor.Empty,
                     IconName = imageName,
                     UITestID = imageName
                 },

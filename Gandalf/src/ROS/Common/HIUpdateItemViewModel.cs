@@ -45,7 +45,7 @@ namespace Gandalf.ROS.Common
 
         public RFXInfo RFXInfo { get; set; }
         public string IconName { get; set; }
-        public PelnoDor IconColor { get; set; }
+        public GNColor IconColor { get; set; }
         public DateTimeOffset ReceivedDate { get; set; }
         public string TitleText { get; set; }
 

@@ -19,9 +19,9 @@ namespace Gandalf.ROS.Common
         private LabelViewModel _caption;
         private LabelViewModel _text;
         
-        private PelnoDor _backgroundColor;
+        private GNColor _backgroundColor;
 
-        public ReceivedPageElementViewModel(StringsIds caption = null, StringsIds text = null, PelnoDor? backgroundColor = null)
+        public ReceivedPageElementViewModel(StringsIds caption = null, StringsIds text = null, GNColor? backgroundColor = null)
         {
             // Caption and text are always created, holding a null string id when none is passed.
             this.Caption = new LabelViewModel {Text = caption, FontStyle = CaptionFontStyle};
@@ -41,7 +41,7 @@ namespace Gandalf.ROS.Common
             set { SetProperty(ref this._text, value); }
         }
         
-        public PelnoDor BackgroundColor
+        public GNColor BackgroundColor
         {
             get { return this._backgroundColor; }
             set { SetProperty(ref this._backgroundColor, value); }

@@ -21,14 +21,14 @@ namespace Gandalf.ROS.Common
     public static class RosStylingHelper
     {
         #region Fonts
-        private static PelnoDor messageBackgroundColor = SharedThemeManager.LightTheme.Background;
-        public static PelnoDor MessageBackgroundColor => messageBackgroundColor;
+        private static GNColor messageBackgroundColor = SharedThemeManager.LightTheme.Background;
+        public static GNColor MessageBackgroundColor => messageBackgroundColor;
 
-        private static PelnoDor messageHeaderBackgroundColor = SharedThemeManager.LightTheme.Background3;
-        public static PelnoDor MessageHeaderBackgroundColor => messageHeaderBackgroundColor;
+        private static GNColor messageHeaderBackgroundColor = SharedThemeManager.LightTheme.Background3;
+        public static GNColor MessageHeaderBackgroundColor => messageHeaderBackgroundColor;
 
-        private static PelnoDor messageTitleBackgroundColor = SharedThemeManager.LightTheme.Background3;
-        public static PelnoDor MessageTitleBackgroundColor => messageTitleBackgroundColor;
+        private static GNColor messageTitleBackgroundColor = SharedThemeManager.LightTheme.Background3;
+        public static GNColor MessageTitleBackgroundColor => messageTitleBackgroundColor;
 
         private static FontStyle messageFont = SharedThemeManager.LightTheme.FontStyles.BodyLeftSpaced;
         private static FontStyle messageItalicsFont = SharedThemeManager.LightTheme.FontStyles.BodyLeftSpacedItalic;

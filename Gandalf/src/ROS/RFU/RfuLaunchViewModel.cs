@@ -253,7 +253,7 @@ namespace Gandalf.ROS.RFU
 					var productInfo = new Model.ProductInformation(hi.DeviceName);
 					var firmwareHeader = new RfuDetailsHeaderViewModel(new StringsIds("RFUcurrentFirmwareUpToDateTitle"), new StringsIds("RFUcurrentFirmwareVersionTitle").Format(Model.HearingInstrumentInfo.GetFormattedPlatformReleaseVersion(productInfo.Platform, hi.FirmwareVersion)), "menu_firmupdate_s");
 					firmwareHeader.InstallButton = null;
-					firmwareHeader.Icon.NormalColor = PelnoDor.Empty;
+					firmwareHeader.Icon.NormalColor = GNColor.Empty;
 					firmwareHeader.Icon.IconName = "menu_firmupdate_check_s";
 					items.Add(firmwareHeader);
 					

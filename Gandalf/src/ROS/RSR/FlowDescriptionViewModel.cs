@@ -24,7 +24,7 @@ namespace Gandalf.ROS.RSR
         /// <value>
         /// The color of the graphics tint.
         /// </value>
-        public PelnoDor GraphicsTintColor { get; set; }
+        public GNColor GraphicsTintColor { get; set; }
             = SharedThemeManager.LightTheme.Brand;
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace Gandalf.ROS.RSR
         /// <value>
         /// The background color.
         /// </value>
-        public PelnoDor BackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background;
+        public GNColor BackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="FlowDescriptionViewModel"/> class.

@@ -176,7 +176,7 @@ namespace Gandalf.ROS.RSR
             return this.IsInDemoMode || this.StateData.Response.Status is not RSRStatus.SubmitFailed ? "con_middle_check_l" : "con_alert_m";
         }
 
-        private PelnoDor GetImageColor()
+        private GNColor GetImageColor()
         {
             return this.IsInDemoMode || this.StateData.Response.Status is not RSRStatus.SubmitFailed ? SharedThemeManager.LightTheme.Success : SharedThemeManager.LightTheme.Alert;
         }

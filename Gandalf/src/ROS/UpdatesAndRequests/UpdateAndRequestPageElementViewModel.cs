@@ -28,13 +28,13 @@ namespace Gandalf.ROS.UpdatesAndRequests
             get;
         }
 
-        private static readonly PelnoDor BrandColor = SharedThemeManager.LightTheme.Brand;
-        private static readonly PelnoDor Element = SharedThemeManager.LightTheme.Element;
-        private static readonly PelnoDor backgroundColorDefault = SharedThemeManager.LightTheme.Background;
+        private static readonly GNColor BrandColor = SharedThemeManager.LightTheme.Brand;
+        private static readonly GNColor Element = SharedThemeManager.LightTheme.Element;
+        private static readonly GNColor backgroundColorDefault = SharedThemeManager.LightTheme.Background;
 
-        private PelnoDor backgroundColor = backgroundColorDefault;
-        private PelnoDor borderColor = Element;
-        private PelnoDor hotBorderColor = BrandColor;
+        private GNColor backgroundColor = backgroundColorDefault;
+        private GNColor borderColor = Element;
+        private GNColor hotBorderColor = BrandColor;
         private float cornerRadius = 4;
         private float borderWidth = 1;
         private BadgeViewModel badge;
@@ -467,9 +467,9 @@ namespace Gandalf.ROS.UpdatesAndRequests
         /// <summary>
         /// Computed from IsHot, so IsHot's setter raises the change notification for it too.
         /// </summary>
-        public PelnoDor ActiveBorderColor => IsHot ? HotBorderColor : BorderColor;
+        public GNColor ActiveBorderColor => IsHot ? HotBorderColor : BorderColor;
 
-        public PelnoDor BorderColor
+        public GNColor BorderColor
         {
             get
             {
@@ -482,7 +482,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
             }
         }
 
-        public PelnoDor HotBorderColor
+        public GNColor HotBorderColor
         {
             get
             {
@@ -521,7 +521,7 @@ namespace Gandalf.ROS.UpdatesAndRequests
             }
         }
 
-        public PelnoDor BackgroundColor
+        public GNColor BackgroundColor
         {
             get { return backgroundColor; }
             set

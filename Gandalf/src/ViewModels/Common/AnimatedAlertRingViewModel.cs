@@ -9,7 +9,7 @@ namespace Gandalf.ViewModels.Common
     /// </summary>
     public class AnimatedAlertRingViewModel : INotifyPropertyChanged
     {
-        private PelnoDor strokeColor;
+        private GNColor strokeColor;
         private float strokeWidth;
         private float maxScale;
         private float radius;
@@ -22,7 +22,7 @@ namespace Gandalf.ViewModels.Common
             PropertyChanged.Raise(this, name);
         }
 
-        public PelnoDor StrokeColor
+        public GNColor StrokeColor
         {
             get => strokeColor;
             set

@@ -10,7 +10,7 @@ namespace Gandalf.ViewModels.Common
     {
         private const string AlertIconName = "con_alert_m";
         private const float DefaultRadius = 15.0f;
-        private static readonly PelnoDor DefaultStrokeColor = SharedThemeManager.DarkTheme.Alert;
+        private static readonly GNColor DefaultStrokeColor = SharedThemeManager.DarkTheme.Alert;
 
         public ObservableCollection<AnimatedAlertRingViewModel> Rings { get; private set; } = new ObservableCollection<AnimatedAlertRingViewModel>();
 
@@ -43,7 +43,7 @@ namespace Gandalf.ViewModels.Common
 
             AlertIcon = new IconViewModel
             {
-                NormalColor = PelnoDor.Empty, //hides the icon unless it is overwritten
+                NormalColor = GNColor.Empty, //hides the icon unless it is overwritten
                 IconName = AlertIconName
             };
 

@@ -10,9 +10,9 @@ namespace Gandalf.ViewModels.Common
     /// </summary>
     public class BaseBarViewModel : ThemedMvxViewModel
     {
-        private PelnoDor _fillColor;
+        private GNColor _fillColor;
 
-        public PelnoDor FillColor
+        public GNColor FillColor
         {
             get { return _fillColor; }
             set
@@ -20,9 +20,9 @@ namespace Gandalf.ViewModels.Common
                 this.SetProperty(ref _fillColor, value);
             }
         }
-        private PelnoDor _borderColor;
+        private GNColor _borderColor;
 
-        public  PelnoDor BorderColor
+        public  GNColor BorderColor
         {
             get { return  _borderColor; }
             set

@@ -8,10 +8,10 @@ namespace Gandalf.ViewModels.Common
     /// </summary>
     public class BorderBackgroundViewModel : MvxViewModel
     {
-        private PelnoDor _fillColor;
-        private PelnoDor _borderColor;
+        private GNColor _fillColor;
+        private GNColor _borderColor;
 
-        public PelnoDor FillColor
+        public GNColor FillColor
         {
             get { return _fillColor; }
             set
@@ -21,7 +21,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        public PelnoDor BorderColor
+        public GNColor BorderColor
         {
             get { return _borderColor; }
             set

@@ -11,13 +11,13 @@ namespace Gandalf.ViewModels.Common
         public bool UseTintColor { get; set; }
         public IconViewModel Icon { get; set; }
         public LabelViewModel Label { get; set; }
-        public PelnoDor PressedColor { get; set; }
+        public GNColor PressedColor { get; set; }
         public IMvxCommand Click { get; set; }
 
         public bool TrailingIconPosition { get; set; }
 
         public bool ShowBorder { get; set; }
-        public PelnoDor BorderColor { get; set; }
+        public GNColor BorderColor { get; set; }
         public float BorderWidth { get; set; }
         public float BorderCornerRadius { get; set; }
 

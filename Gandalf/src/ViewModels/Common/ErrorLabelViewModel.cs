@@ -8,7 +8,7 @@ namespace Gandalf.ViewModels.Common
     public class ErrorLabelViewModel : MvxViewModel
     {
         private string _errorText;
-        private PelnoDor _errorTextColor;
+        private GNColor _errorTextColor;
         private bool _isVisible;
         private FontStyle _fontStyle;
 
@@ -22,7 +22,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        public PelnoDor ErrorTextColor
+        public GNColor ErrorTextColor
         {
             get { return _errorTextColor; }
             private set

@@ -9,7 +9,7 @@ namespace Gandalf.ViewModels.Common
     /// </summary>
     public class FrameBackground : ThemedMvxViewModel
     {
-        private PelnoDor _backgroundColor;
+        private GNColor _backgroundColor;
         private string _backgroundImage;
         public FrameBackground() : this(ColorStyles.Dark)
         {
@@ -22,7 +22,7 @@ namespace Gandalf.ViewModels.Common
             ColorStyle = style;
         }
 
-        public PelnoDor BackgroundColor
+        public GNColor BackgroundColor
         {
             get { return _backgroundColor; }
             set
@@ -52,7 +52,7 @@ namespace Gandalf.ViewModels.Common
             {
                 // In the dark style the image supplies the background and the colour is left
                 // empty.
-                BackgroundColor = PelnoDor.Empty;
+                BackgroundColor = GNColor.Empty;
                 BackgroundImage = "back_black_iphone6";
             }
         }

@@ -86,9 +86,9 @@ namespace Gandalf.ViewModels.Common
 
         private LabelViewModel messageLabel;
 
-        private PelnoDor backgroundColor = SharedThemeManager.DarkTheme.BackgroundDialog2;
+        private GNColor backgroundColor = SharedThemeManager.DarkTheme.BackgroundDialog2;
 
-        private PelnoDor buttonBackgroundColor = SharedThemeManager.DarkTheme.BackgroundDialog3;
+        private GNColor buttonBackgroundColor = SharedThemeManager.DarkTheme.BackgroundDialog3;
 
         private ButtonViewModel buttonModel;
 
@@ -128,7 +128,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        public PelnoDor BackgroundColor
+        public GNColor BackgroundColor
         {
             get { return backgroundColor; }
             set
@@ -137,7 +137,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        public PelnoDor ButtonBackgroundColor
+        public GNColor ButtonBackgroundColor
         {
             get { return buttonBackgroundColor; }
             set

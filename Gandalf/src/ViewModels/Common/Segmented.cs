@@ -19,8 +19,8 @@ namespace Gandalf.ViewModels.Common
         public event EventHandler SelectedIndexChanged;
         private SegmentViewModel selected;
         private IMvxCommand selectionChanged;
-        private PelnoDor tintColor;
-        private PelnoDor backColor;
+        private GNColor tintColor;
+        private GNColor backColor;
         private FontStyle fontStyle;
         private float borderWidth;
         private bool visible;
@@ -108,7 +108,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        public PelnoDor TintColor
+        public GNColor TintColor
         {
             get
             {
@@ -120,7 +120,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        public PelnoDor BackColor
+        public GNColor BackColor
         {
             get
             {

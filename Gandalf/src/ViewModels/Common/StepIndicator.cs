@@ -24,9 +24,9 @@ namespace Gandalf.ViewModels.Common
 
         private LabelViewModel valueTitle;
 
-        private PelnoDor strokeColor;
+        private GNColor strokeColor;
 
-        private PelnoDor fillColor;
+        private GNColor fillColor;
 
         /// <summary>
         /// Visible starts as false, so the indicator stays hidden until a caller sets it.
@@ -103,7 +103,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        public PelnoDor StrokeColor
+        public GNColor StrokeColor
         {
             get { return strokeColor; }
             set
@@ -112,7 +112,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        public PelnoDor FillColor
+        public GNColor FillColor
         {
             get { return fillColor; }
             set { 

@@ -8,8 +8,8 @@ namespace Gandalf.ViewModels.Common
      */
     public class SwitchViewModel : GNViewModel
     {
-        private PelnoDor backgroundColor;
-        private PelnoDor selectedColor;
+        private GNColor backgroundColor;
+        private GNColor selectedColor;
 
         private bool selectedValue;
 
@@ -23,7 +23,7 @@ namespace Gandalf.ViewModels.Common
             SelectedColor = SharedThemeManager.LightTheme.Brand;
         }
 
-        public PelnoDor BackgroundColor
+        public GNColor BackgroundColor
         {
             get
             {
@@ -38,7 +38,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        public PelnoDor SelectedColor
+        public GNColor SelectedColor
         {
             get
             {

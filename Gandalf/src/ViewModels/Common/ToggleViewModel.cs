@@ -24,7 +24,7 @@ namespace Gandalf.ViewModels.Common
 
         private LabelViewModel selectedTextViewModel;
         private LabelViewModel unselectedTextViewModel;
-        public PelnoDor SelectedBackgroundColor
+        public GNColor SelectedBackgroundColor
         {
             get { return selectedBackgroundColor; }
             set
@@ -38,7 +38,7 @@ namespace Gandalf.ViewModels.Common
                 }
             }
         }
-        public PelnoDor UnselectedBackgroundColor
+        public GNColor UnselectedBackgroundColor
         {
             get { return unselectedBackgroundColor; }
             set
@@ -106,8 +106,8 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        private PelnoDor borderColor = SharedThemeManager.LightTheme.Element;
-        public PelnoDor BorderColor
+        private GNColor borderColor = SharedThemeManager.LightTheme.Element;
+        public GNColor BorderColor
         {
             get { return borderColor; }
             set
@@ -136,9 +136,9 @@ namespace Gandalf.ViewModels.Common
                 RaisePropertyChanged(nameof(CornerRadius));
             }
         }
-        private PelnoDor selectedBackgroundColor = SharedThemeManager.LightTheme.Element;
-        private PelnoDor unselectedBackgroundColor = SharedThemeManager.LightTheme.Background;
-        public PelnoDor BackgroundColor
+        private GNColor selectedBackgroundColor = SharedThemeManager.LightTheme.Element;
+        private GNColor unselectedBackgroundColor = SharedThemeManager.LightTheme.Background;
+        public GNColor BackgroundColor
         {
             get
             {

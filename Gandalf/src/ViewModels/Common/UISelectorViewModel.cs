@@ -12,11 +12,11 @@ namespace Gandalf.ViewModels.Common
 
         // Configurable variables that can be used on multiple instances
         bool _enabled = true;
-		private PelnoDor _currentColor;
-        private PelnoDor _selectedColor;
-        private PelnoDor _normalColor;
-        private PelnoDor _disabledColor;
-        private PelnoDor _disabledSelectedColor;
+		private GNColor _currentColor;
+        private GNColor _selectedColor;
+        private GNColor _normalColor;
+        private GNColor _disabledColor;
+        private GNColor _disabledSelectedColor;
 
         public virtual bool Selected
         {
@@ -53,7 +53,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-		public virtual PelnoDor CurrentColor
+		public virtual GNColor CurrentColor
 		{
 			get => _currentColor;
 			// Set only through ReflectCurrentColorFromState.
@@ -63,7 +63,7 @@ namespace Gandalf.ViewModels.Common
         /// <summary>
         /// What is the color of this UI element when it is selected
         /// </summary>
-        public virtual PelnoDor SelectedColor
+        public virtual GNColor SelectedColor
         {
             get => _selectedColor;
             set
@@ -75,7 +75,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        public virtual PelnoDor NormalColor
+        public virtual GNColor NormalColor
         {
             get => _normalColor;
             set
@@ -87,7 +87,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        public virtual PelnoDor DisabledColor
+        public virtual GNColor DisabledColor
         {
             get => _disabledColor;
             set
@@ -99,7 +99,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        public virtual PelnoDor DisabledSelectedColor
+        public virtual GNColor DisabledSelectedColor
         {
             get => _disabledSelectedColor;
             set

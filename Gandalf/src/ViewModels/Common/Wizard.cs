@@ -59,9 +59,9 @@ namespace Gandalf.ViewModels.Common
 
         private bool _showProgressBar;
 
-        private readonly PelnoDor _progressBarColor = SharedThemeManager.LightTheme.Brand;
+        private readonly GNColor _progressBarColor = SharedThemeManager.LightTheme.Brand;
 
-        public PelnoDor ProgressBarColor
+        public GNColor ProgressBarColor
         {
             get { return _progressBarColor; }
         }

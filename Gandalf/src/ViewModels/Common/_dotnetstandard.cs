@@ -23,9 +23,9 @@ namespace Gandalf.ViewModels.Common
 
         private const float DefaultRadius = 3.5f;
         private static readonly int NumberofChargingDots = 5;
-        public readonly PelnoDor DefaultColor = SharedThemeManager.DarkTheme.Background3;
-        public readonly PelnoDor ChargingColor = SharedThemeManager.DarkTheme.Success;
-        public readonly PelnoDor LowbatteryColor = SharedThemeManager.DarkTheme.Alert;
+        public readonly GNColor DefaultColor = SharedThemeManager.DarkTheme.Background3;
+        public readonly GNColor ChargingColor = SharedThemeManager.DarkTheme.Success;
+        public readonly GNColor LowbatteryColor = SharedThemeManager.DarkTheme.Alert;
         private float animationDuration;
         private bool isCharging;
         private bool isConnected;
@@ -141,9 +141,9 @@ namespace Gandalf.ViewModels.Common
 	/// </summary>
 	public class AnimatedChargingDotViewModel : System.ComponentModel.INotifyPropertyChanged
     {
-		private PelnoDor strokeColor;
-        private PelnoDor chargingColor;
-        private PelnoDor batteryLowColor;
+		private GNColor strokeColor;
+        private GNColor chargingColor;
+        private GNColor batteryLowColor;
 		private float strokeWidth;
 		private float radius;
 		private float maxScale;
@@ -155,7 +155,7 @@ namespace Gandalf.ViewModels.Common
 			PropertyChanged.Raise(this, name);
 		}
 
-        public PelnoDor StrokeColor
+        public GNColor StrokeColor
         {
             get
             {
@@ -168,7 +168,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        public PelnoDor BatteryLowColor
+        public GNColor BatteryLowColor
         {
             get
             {
@@ -181,7 +181,7 @@ namespace Gandalf.ViewModels.Common
             }
         }
 
-        public PelnoDor ChargingColor
+        public GNColor ChargingColor
         {
             get
             {
@@ -625,7 +625,7 @@ namespace Gandalf.ViewModels.Common.Reconnect
 
         private IConnectionManager _ConnectionManager { get; set; }
 
-        public PelnoDor ProgressBarTintColor
+        public GNColor ProgressBarTintColor
         {
             get { return _ProgressBarTintColor; }
             set
@@ -638,9 +638,9 @@ namespace Gandalf.ViewModels.Common.Reconnect
             }
         }
 
-        private PelnoDor _ProgressBarTintColor;
+        private GNColor _ProgressBarTintColor;
 
-        public PelnoDor ProgressBarTrackTintColor
+        public GNColor ProgressBarTrackTintColor
         {
             get { return _ProgressBarTrackTintColor; }
             set
@@ -653,24 +653,24 @@ namespace Gandalf.ViewModels.Common.Reconnect
             }
         }
 
-        private PelnoDor _ProgressBarTrackTintColor;
+        private GNColor _ProgressBarTrackTintColor;
 
-        public PelnoDor SuccessIconColor
+        public GNColor SuccessIconColor
         {
             get { return SharedThemeManager.LightTheme.Element; }
         }
 
-        public PelnoDor GreenSuccessIconColor
+        public GNColor GreenSuccessIconColor
         {
             get { return SharedThemeManager.LightTheme.Success; }
         }
 
-        public PelnoDor FailureIconColor
+        public GNColor FailureIconColor
         {
             get { return SharedThemeManager.LightTheme.Alert; }
         }
 
-        public PelnoDor HiImageIconColor
+        public GNColor HiImageIconColor
         {
             get { return _HiImageIconColor; }
             private set
@@ -683,7 +683,7 @@ namespace Gandalf.ViewModels.Common.Reconnect
             }
         }
 
-        private PelnoDor _HiImageIconColor;
+        private GNColor _HiImageIconColor;
 
         private bool IsVisible;
         private HearingInstrumentState currentState;
@@ -903,7 +903,7 @@ namespace Gandalf.ViewModels.Common.Pages {
         }
     	public LabelViewModel Message { get; set; }
 
-        public PelnoDor BackgroundColor { get; set; }
+        public GNColor BackgroundColor { get; set; }
 
     	public BaseConsentViewModel BaseConsentViewModel { get; set; }
     }

@@ -36,7 +36,7 @@ namespace Gandalf.ViewModels.EntryFlow
         {
             CompatabilityImage = new IconViewModel()
             {
-                NormalColor = PelnoDor.Empty
+                NormalColor = GNColor.Empty
             };
 
             // Resolved once at construction from the MvvmCross IoC container.

@@ -39,7 +39,7 @@ namespace Gandalf.ViewModels.EntryFlow
                 return new IconViewModel()
                 {
                     IconName = "pairing_found01",
-                    NormalColor = PelnoDor.Empty
+                    NormalColor = GNColor.Empty
                 };
             }
         }

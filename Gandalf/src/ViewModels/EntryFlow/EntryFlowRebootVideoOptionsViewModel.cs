@@ -14,8 +14,8 @@ namespace Gandalf.ViewModels.EntryFlow
     {
         private IMvxCommand _rHIclick;
         private IMvxCommand _hIclick;
-        private PelnoDor _backgroundColor;
-        private PelnoDor _buttonColor;
+        private GNColor _backgroundColor;
+        private GNColor _buttonColor;
         private bool _playHI;
         private bool _playRHI;
 
@@ -103,7 +103,7 @@ namespace Gandalf.ViewModels.EntryFlow
         public LabelViewModel RHIDescriptiveText { get; private set; }
         public LabelViewModel HIDescriptiveText { get; private set; }
 
-        public PelnoDor BackgroundColor
+        public GNColor BackgroundColor
         {
             get
             {
@@ -115,7 +115,7 @@ namespace Gandalf.ViewModels.EntryFlow
             }
         }
 
-        public PelnoDor ButtonColor
+        public GNColor ButtonColor
         {
             get
             {

@@ -28,9 +28,9 @@ namespace Gandalf.ViewModels.EntryFlow
         private static readonly ILogger logger = LogProvider.LogManager.GetLogger<EntryFlowViewModel>();
         private ToolbarButtonViewModel _retryButtonViewModel;
         private readonly ToolbarButtonViewModel _cancelButtonViewModel;
-        private PelnoDor _boxBackgroundColor;
-        private PelnoDor _labelBackgroundColor;
-        private PelnoDor _labelLineBackgroundColor;
+        private GNColor _boxBackgroundColor;
+        private GNColor _labelBackgroundColor;
+        private GNColor _labelLineBackgroundColor;
         private LabelViewModel _titleLabelModel;
         private LabelViewModel _descriptionLabelModel;
         private WizardStatusViewModel _wizardStatus;
@@ -86,7 +86,7 @@ namespace Gandalf.ViewModels.EntryFlow
             RebootButton.Label.FontStyle = labelFontStyle;
         }
 
-        public PelnoDor BoxBackgroundColor
+        public GNColor BoxBackgroundColor
         {
             get { return _boxBackgroundColor; }
             set
@@ -96,7 +96,7 @@ namespace Gandalf.ViewModels.EntryFlow
             }
         }
 
-        public PelnoDor LabelBackgroundColor
+        public GNColor LabelBackgroundColor
         {
             get { return _labelBackgroundColor; }
             set
@@ -106,7 +106,7 @@ namespace Gandalf.ViewModels.EntryFlow
             }
         }
 
-        public PelnoDor LabelLineBackgroundColor
+        public GNColor LabelLineBackgroundColor
         {
             get { return _labelLineBackgroundColor; }
             set
@@ -169,7 +169,7 @@ namespace Gandalf.ViewModels.EntryFlow
         /// <summary>
         /// Gets or sets the background color of the host page
         /// </summary>
-        public PelnoDor PageBackgroundColor { get; set; }
+        public GNColor PageBackgroundColor { get; set; }
 
         protected bool KeepCancelButtonVisible { get; set; }
 

@@ -193,7 +193,7 @@ namespace Gandalf.ViewModels.EntryFlow
                 return new IconViewModel()
                 {
                     IconName = "icon_ios_settings_s",
-                    NormalColor = PelnoDor.Empty
+                    NormalColor = GNColor.Empty
                 };
             }
         }
@@ -241,7 +241,7 @@ namespace Gandalf.ViewModels.EntryFlow
                 return new IconViewModel()
                 {
                     IconName = "brand_logo",
-                    NormalColor = PelnoDor.Empty
+                    NormalColor = GNColor.Empty
                 };
             }
         }

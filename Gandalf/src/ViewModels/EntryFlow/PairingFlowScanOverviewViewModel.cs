@@ -135,7 +135,7 @@ namespace Gandalf.ViewModels.EntryFlow
             new IconViewModel
             {
                 IconName = "place_near_mobile", 
-                NormalColor = PelnoDor.Empty
+                NormalColor = GNColor.Empty
             };
 
         public bool IsScanning

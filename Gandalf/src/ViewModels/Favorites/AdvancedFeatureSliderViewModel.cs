@@ -26,7 +26,7 @@ namespace Gandalf.ViewModels.Favorites
             AdvFeatureSlider.BackgroundColor = SharedThemeManager.LightTheme.Divider;
             AdvFeatureSlider.HighlightedColor = SharedThemeManager.LightTheme.Element;
             AdvFeatureSlider.StrokeColor = SharedThemeManager.LightTheme.Element;
-            AdvFeatureSlider.ShadowColor = PelnoDor.Empty;
+            AdvFeatureSlider.ShadowColor = GNColor.Empty;
             this.FeatureValue = new LabelViewModel() { FontStyle = SharedThemeManager.LightTheme.FontStyles.SmartButtonActiveCenter };
             this.TitleLabel = new LabelViewModel() { FontStyle = SharedThemeManager.LightTheme.FontStyles.BodyLeft };
 

@@ -17,7 +17,7 @@ namespace Gandalf.ViewModels.Favorites
 
         #region Internal Variable
         float _expandTextSize;
-        PelnoDor shrinkTextColor, expandTextColor;
+        GNColor shrinkTextColor, expandTextColor;
         float _shrinkTextSize;
 
         bool _isExpanded;
@@ -43,7 +43,7 @@ namespace Gandalf.ViewModels.Favorites
             }
         }
 
-        public PelnoDor ShrinkTextColor
+        public GNColor ShrinkTextColor
         {
             get => shrinkTextColor; set
             {
@@ -51,7 +51,7 @@ namespace Gandalf.ViewModels.Favorites
                 //currently son't have logic have to update text color dynamically.
             }
         }
-        public PelnoDor ExpandTextColor
+        public GNColor ExpandTextColor
         {
             get => expandTextColor; set
             {

@@ -29,7 +29,7 @@ namespace Gandalf.ViewModels.Favorites
                 ThumbColor = SharedThemeManager.LightTheme.Element,
                 DisabledColor = SharedThemeManager.LightTheme.Element,
                 StrokeColor = SharedThemeManager.LightTheme.Element,
-                ShadowColor = PelnoDor.Empty,
+                ShadowColor = GNColor.Empty,
             };
 
             TitleLabel = new LabelViewModel { Text = title, FontStyle = LightFontStyles.SmartButtonActiveCenter };

@@ -20,7 +20,7 @@ namespace Gandalf.ViewModels.Favorites
 
         public ObservableCollection<GainInfoViewModel> Gains { get { return gains; } set { SetProperty(ref gains, value); } }
 
-        public PelnoDor CenterLineColor { get { return SharedThemeManager.LightTheme.Divider; } }
+        public GNColor CenterLineColor { get { return SharedThemeManager.LightTheme.Divider; } }
         private IFontStyles LightFontStyles = SharedThemeManager.LightTheme.FontStyles;
         public ObservableCollection<GainInfoViewModel> gains = new ObservableCollection<GainInfoViewModel>();
         public LabelViewModel TrebleLabel {
@@ -164,7 +164,7 @@ namespace Gandalf.ViewModels.Favorites
             sliderModel.StrokeColor = SharedThemeManager.LightTheme.Element;
             // Every element gets one flat colour and the shadow is removed, so the summary sliders
             // look like static indicators.
-            sliderModel.ShadowColor = PelnoDor.Empty;
+            sliderModel.ShadowColor = GNColor.Empty;
         }
         private StringsIds GetGainValueAsInt(float value)
         {

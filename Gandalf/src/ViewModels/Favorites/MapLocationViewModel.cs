@@ -55,18 +55,18 @@ namespace Gandalf.ViewModels.Favorites
 
         GeofenceCircularRegion _mapTag;
 
-        PelnoDor _segmentedControlColor;
+        GNColor _segmentedControlColor;
 
         /// <summary>
         /// The flag starts true and is lowered by the checks and events below.
         /// </summary>
         private bool _gpsAvailableOverlay = true;
 
-        PelnoDor _locationAddressLabelBackgroundColor;
+        GNColor _locationAddressLabelBackgroundColor;
 
-        PelnoDor _segmentedControlBackgroundColor;
+        GNColor _segmentedControlBackgroundColor;
 
-        PelnoDor _mapUserLocationColor;
+        GNColor _mapUserLocationColor;
 
         FontStyle _locationLastSeenLabelFontStyle = SharedThemeManager.LightTheme.FontStyles.CaptionLeft;
 
@@ -254,25 +254,25 @@ namespace Gandalf.ViewModels.Favorites
             set { SetProperty(ref _mapTag, value); }
         }
 
-        public PelnoDor SegmentedControlColor
+        public GNColor SegmentedControlColor
         {
             get { return _segmentedControlColor; }
             set { SetProperty(ref _segmentedControlColor, value); }
         }
 
-        public PelnoDor LocationAddressLabelBackgroundColor
+        public GNColor LocationAddressLabelBackgroundColor
         {
             get { return _locationAddressLabelBackgroundColor; }
             set { SetProperty(ref _locationAddressLabelBackgroundColor, value); }
         }
 
-        public PelnoDor SegmentedControlBackgroundColor
+        public GNColor SegmentedControlBackgroundColor
         {
             get { return _segmentedControlBackgroundColor; }
             set { SetProperty(ref _segmentedControlBackgroundColor, value); }
         }
 
-        public PelnoDor MapUserLocationColor
+        public GNColor MapUserLocationColor
         {
             get { return _mapUserLocationColor; }
             set { SetProperty(ref _mapUserLocationColor, value); }

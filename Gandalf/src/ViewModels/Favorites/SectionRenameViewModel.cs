@@ -59,7 +59,7 @@ namespace Gandalf.ViewModels.Favorites
         }
 
 
-        public PelnoDor CardViewBackgroundColor { get; set; }
+        public GNColor CardViewBackgroundColor { get; set; }
         public IconViewModel BaseIcon { get; set; }
         public IconViewModel CenterIcon { get; set; }
         public LabelViewModel EditText { get; set; }

@@ -77,7 +77,7 @@ namespace Gandalf.ViewModels.Favorites
             sliderModel.AdvFeatureSlider.BackgroundColor = SharedThemeManager.LightTheme.Divider;
             sliderModel.AdvFeatureSlider.HighlightedColor = SharedThemeManager.LightTheme.Element;
             sliderModel.AdvFeatureSlider.StrokeColor = SharedThemeManager.LightTheme.Element;
-            sliderModel.AdvFeatureSlider.ShadowColor = PelnoDor.Empty;
+            sliderModel.AdvFeatureSlider.ShadowColor = GNColor.Empty;
         }
         public bool Hidden
         {

@@ -28,16 +28,16 @@ namespace Gandalf.ViewModels.Finder
         // Text/Icon color of Selected/Deselected Pins
 
 
-        public PelnoDor IconTextColor { get => SharedThemeManager.LightTheme.Element; }
-        public PelnoDor BorderColor { get => SharedThemeManager.LightTheme.Divider; }
-        public PelnoDor BackgroundColor { get => SharedThemeManager.LightTheme.BackgroundDialog; }
+        public GNColor IconTextColor { get => SharedThemeManager.LightTheme.Element; }
+        public GNColor BorderColor { get => SharedThemeManager.LightTheme.Divider; }
+        public GNColor BackgroundColor { get => SharedThemeManager.LightTheme.BackgroundDialog; }
 
         /// <summary>
         /// Selected pins swap the colors: the brand color as background, and the page background
         /// color for the border, text and icon.
         /// </summary>
-        public PelnoDor SelectedIconTextColor { get => SharedThemeManager.LightTheme.Background; }
-        public PelnoDor SelectedBorderColor { get => SharedThemeManager.LightTheme.Background; }
-        public PelnoDor SelectedBackgroundColor { get => SharedThemeManager.LightTheme.Brand; }
+        public GNColor SelectedIconTextColor { get => SharedThemeManager.LightTheme.Background; }
+        public GNColor SelectedBorderColor { get => SharedThemeManager.LightTheme.Background; }
+        public GNColor SelectedBackgroundColor { get => SharedThemeManager.LightTheme.Brand; }
     }
 }

@@ -184,7 +184,7 @@ namespace Gandalf.ViewModels.FineTuning
                     var selectedButton = Buttons.FirstOrDefault(a => a.Selected);
                     if (selectedButton != null)
                     {
-                        owner.AmplitudeLabel.NormalColor = PelnoDor.WhiteColor;
+                        owner.AmplitudeLabel.NormalColor = GNColor.WhiteColor;
                         owner.SoundsLabel.NormalColor = SharedThemeManager.DarkTheme.FontStyles.BodyLeft.TextColor;
 
                         owner.SelectedFeatureLabel.Text = new StringsIds("TsgFrequencyModulationPitchLabel");

@@ -45,7 +45,7 @@ namespace Gandalf.ViewModels.FineTuning
 			}
 		}
 
-		public PelnoDor NormalColor
+		public GNColor NormalColor
 		{
 			get
 			{
@@ -58,7 +58,7 @@ namespace Gandalf.ViewModels.FineTuning
 			}
 		}
 
-		public PelnoDor DisabledColor
+		public GNColor DisabledColor
 		{
 			get
 			{
@@ -192,8 +192,8 @@ namespace Gandalf.ViewModels.FineTuning
 			}
 		}
 
-		private PelnoDor normalColor;
-		private PelnoDor disabledColor;
+		private GNColor normalColor;
+		private GNColor disabledColor;
 		private Classes.StringsIds title;
 		private Classes.StringsIds titleLine1;
 		private Classes.StringsIds titleLine2;

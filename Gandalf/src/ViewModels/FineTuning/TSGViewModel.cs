@@ -40,7 +40,7 @@ namespace Gandalf.ViewModels.FineTuning
                 FontStyle = SharedThemeManager.DarkTheme.FontStyles.BodyLeft,
                 Text = new StringsIds("SliderLabelTsgVolume")
             };
-            this.VolumeLabel.NormalColor = PelnoDor.WhiteColor;
+            this.VolumeLabel.NormalColor = GNColor.WhiteColor;
             this.SelectedFeatureLabel = new LabelViewModel
             {
                 FontStyle = new FontStyle
@@ -59,7 +59,7 @@ namespace Gandalf.ViewModels.FineTuning
                     Name = Resources.CommonConfig.FontName,
                     Weight = "",
                     Size = 20.0f,
-                    TextColor = PelnoDor.WhiteColor,
+                    TextColor = GNColor.WhiteColor,
                 },
                 Text = new StringsIds("TsgWhiteNoiseVariationsNone")
             };
@@ -382,7 +382,7 @@ namespace Gandalf.ViewModels.FineTuning
             var tsgButton = this.NaturalSounds.Buttons.FirstOrDefault(a => a.Selected);
             if (this.Enabled && tsgButton != null)
             {
-                this.SoundsLabel.NormalColor = PelnoDor.WhiteColor;
+                this.SoundsLabel.NormalColor = GNColor.WhiteColor;
                 this.SelectedFeatureLabel.Text = new StringsIds("TsgNatucyveZosNatucyveZoTabTitle");
                 // An unknown value keeps whatever value text was shown before.
                 if (NatucyveZosUnifiedValueToTitle.ContainsKey(tsgButton.Value))
@@ -398,7 +398,7 @@ namespace Gandalf.ViewModels.FineTuning
             var amplitudeButton = this.Amplitude.Buttons.FirstOrDefault(a => a.Selected);
             if (this.Enabled && amplitudeButton != null)
             {
-                this.AmplitudeLabel.NormalColor = PelnoDor.WhiteColor;
+                this.AmplitudeLabel.NormalColor = GNColor.WhiteColor;
                 this.SelectedFeatureLabel.Text = new StringsIds("TsgNatucyveZosWhiteNoiseTabTitle");
                 if (this.Amplitude.OnOffMode)
                 {

@@ -110,7 +110,7 @@ namespace Gandalf.ViewModels.FittingRating
         public ChoiceViewModel<FittingRatingSmileyEnums> NeutralChoice { get; set; }
 
         public ChoiceViewModel<FittingRatingSmileyEnums> HappyChoice { get; set; }
-        public PelnoDor TintColor { get; set; }
+        public GNColor TintColor { get; set; }
         /// <summary>
         /// Fetches only when the manager has no rating yet. If the repository returns null, loading
         /// is cleared and the flow moves to the error state without storing anything.
@@ -152,7 +152,7 @@ namespace Gandalf.ViewModels.FittingRating
         /// The icon starts with the outline name in the Element colour. The selected colour is
         /// passed in per choice.
         /// </summary>
-        private ChoiceViewModel<FittingRatingSmileyEnums> CreateChoiceViewModel(StringsIds label, string defaultIcon, string selectedIcon, PelnoDor selectedColor, FittingRatingSmileyEnums fittingRatingSmileyEnum)
+        private ChoiceViewModel<FittingRatingSmileyEnums> CreateChoiceViewModel(StringsIds label, string defaultIcon, string selectedIcon, GNColor selectedColor, FittingRatingSmileyEnums fittingRatingSmileyEnum)
         {
             var viewmodel = new ChoiceViewModel<FittingRatingSmileyEnums>(defaultIcon, selectedIcon)
             {

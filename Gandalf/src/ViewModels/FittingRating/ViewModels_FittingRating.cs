@@ -183,7 +183,7 @@ namespace Gandalf.ViewModels.FittingRating
 			BetterChoice.ClickCommand = null;
 		}
 
-		private ChoiceViewModel<FittingRatingCompareEnums> CreateChoiceViewModel(StringsIds label, string defaultIcon, string selectedIcon, PelnoDor defaultColor, FittingRatingCompareEnums fittingRatingCompareEnum)
+		private ChoiceViewModel<FittingRatingCompareEnums> CreateChoiceViewModel(StringsIds label, string defaultIcon, string selectedIcon, GNColor defaultColor, FittingRatingCompareEnums fittingRatingCompareEnum)
 		{
 			ChoiceViewModel<FittingRatingCompareEnums> choiceViewModel = new ChoiceViewModel<FittingRatingCompareEnums>(defaultIcon, selectedIcon)
 			{
@@ -217,7 +217,7 @@ namespace Gandalf.ViewModels.FittingRating
 		private static readonly ILogger logger = LogProvider.LogManager.GetLogger<FittingRatingUploadingViewModel>();
 		#endregion
 
-		public PelnoDor TintColor { get; set; } = SharedThemeManager.LightTheme.Brand;
+		public GNColor TintColor { get; set; } = SharedThemeManager.LightTheme.Brand;
 
 		#region Dependencies
 

@@ -14,7 +14,7 @@ namespace Gandalf.ViewModels.Help
     /// </summary>
     public class HelpGroupsViewModel : MvxViewModel
     {
-        public PelnoDor BackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background;
+        public GNColor BackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background;
         private LabelViewModel header;
         private IconViewModel helpIconImage;
         /// <summary>

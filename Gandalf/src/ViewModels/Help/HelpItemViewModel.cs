@@ -9,9 +9,9 @@ namespace Gandalf.ViewModels.Help
     /// </summary>
     public class HelpItemViewModel : MvxViewModel
     {
-        public PelnoDor TextBoxBackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background2;
-        public PelnoDor InnerViewBackgroundColor { get; set; } = SharedThemeManager.LightTheme.ElementDialog;
-        public PelnoDor InnerViewBorderColor { get; set; } = SharedThemeManager.DarkTheme.Divider;
+        public GNColor TextBoxBackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background2;
+        public GNColor InnerViewBackgroundColor { get; set; } = SharedThemeManager.LightTheme.ElementDialog;
+        public GNColor InnerViewBorderColor { get; set; } = SharedThemeManager.DarkTheme.Divider;
         /// <summary>
         /// Public backing fields: writing to them directly skips the change notification the
         /// matching properties raise.

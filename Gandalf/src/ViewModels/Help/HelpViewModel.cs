@@ -22,7 +22,7 @@ namespace Gandalf.ViewModels.Help
     public class HelpViewModel : MvxViewModel
     {
 
-        PelnoDor collectionViewBackGroundColor;
+        GNColor collectionViewBackGroundColor;
         IHearingModel _hearingModel;
         IHearingSystem _hearingSystem;
         IChargingManager _chargingManager;
@@ -274,7 +274,7 @@ namespace Gandalf.ViewModels.Help
                             HelpImage = new Common.IconViewModel
                             {
                                 IconName = whatsnewitem.Image,
-                                NormalColor = PelnoDor.Empty
+                                NormalColor = GNColor.Empty
                             }
                         });
                     }
@@ -315,37 +315,37 @@ namespace Gandalf.ViewModels.Help
                     {
                         Body = new Common.LabelViewModel { Text = new Classes.StringsIds ("HelpFavoritesIntroText"), FontStyle = BodyFonstyle },
                         Title = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFavoritesIntroTitle"), FontStyle = TitleFonstyle },
-                        HelpImage = new Common.IconViewModel { IconName = "help_program_menu_favorite", NormalColor = PelnoDor.Empty }
+                        HelpImage = new Common.IconViewModel { IconName = "help_program_menu_favorite", NormalColor = GNColor.Empty }
                     },
                     new HelpItemViewModel
                     {
                         Body = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFavoritesSaveViaPOText"), FontStyle = BodyFonstyle },
                         Title = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFavoritesSaveViaPOTitle"), FontStyle = TitleFonstyle },
-                        HelpImage = new Common.IconViewModel { IconName = "help_save_favorite_in_program_overview", NormalColor = PelnoDor.Empty }
+                        HelpImage = new Common.IconViewModel { IconName = "help_save_favorite_in_program_overview", NormalColor = GNColor.Empty }
                     },
                     new HelpItemViewModel
                     {
                         Body = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFavoritesSaveViaSEText"), FontStyle = BodyFonstyle },
                         Title = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFavoritesSaveViaSETitle"), FontStyle = TitleFonstyle },
-                        HelpImage = new Common.IconViewModel { IconName = "help_save_favorite_in_soundenhancer", NormalColor = PelnoDor.Empty }
+                        HelpImage = new Common.IconViewModel { IconName = "help_save_favorite_in_soundenhancer", NormalColor = GNColor.Empty }
                     },
                     new HelpItemViewModel
                     {
                         Body = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFavoritesEditNameText"), FontStyle = BodyFonstyle },
                         Title = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFavoritesEditNameTitle"), FontStyle = TitleFonstyle },
-                        HelpImage = new Common.IconViewModel { IconName = "help_favorite_rename", NormalColor = PelnoDor.Empty }
+                        HelpImage = new Common.IconViewModel { IconName = "help_favorite_rename", NormalColor = GNColor.Empty }
                     },
                     new HelpItemViewModel
                     {
                         Body = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFavoritesLocationText"), FontStyle = BodyFonstyle },
                         Title = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFavoritesLocationTitle"), FontStyle = TitleFonstyle },
-                        HelpImage = new Common.IconViewModel { IconName = "help_favorite_location", NormalColor = PelnoDor.Empty }
+                        HelpImage = new Common.IconViewModel { IconName = "help_favorite_location", NormalColor = GNColor.Empty }
                     },
                     new HelpItemViewModel
                     {
                         Body = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFavoritesDetailsText"), FontStyle = BodyFonstyle },
                         Title = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFavoritesDetailsTitle"), FontStyle = TitleFonstyle },
-                        HelpImage = new Common.IconViewModel { IconName = "help_favorite_summary", NormalColor = PelnoDor.Empty }
+                        HelpImage = new Common.IconViewModel { IconName = "help_favorite_summary", NormalColor = GNColor.Empty }
                     }
                 }
             });
@@ -360,13 +360,13 @@ namespace Gandalf.ViewModels.Help
                     {
                         Body = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFinderMapText"), FontStyle = BodyFonstyle },
                         Title = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFinderMapTitle"), FontStyle = TitleFonstyle },
-                        HelpImage = new Common.IconViewModel { IconName = "help_finder_map", NormalColor = PelnoDor.Empty }
+                        HelpImage = new Common.IconViewModel { IconName = "help_finder_map", NormalColor = GNColor.Empty }
                     },
                     new HelpItemViewModel
                     {
                         Body = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFinderNearbyText"), FontStyle = BodyFonstyle },
                         Title = new Common.LabelViewModel { Text = new Classes.StringsIds("HelpFinderNearbyTitle"), FontStyle = TitleFonstyle },
-                        HelpImage = new Common.IconViewModel { IconName = "help_finder_sliders", NormalColor = PelnoDor.Empty }
+                        HelpImage = new Common.IconViewModel { IconName = "help_finder_sliders", NormalColor = GNColor.Empty }
                     }
                 }
             });
@@ -447,7 +447,7 @@ namespace Gandalf.ViewModels.Help
                     HelpImage = new Common.IconViewModel
                     {
                         IconName = "assist_intro",
-                        NormalColor = PelnoDor.Empty
+                        NormalColor = GNColor.Empty
                     }
                 });
 
@@ -458,7 +458,7 @@ namespace Gandalf.ViewModels.Help
                     HelpImage = new Common.IconViewModel
                     {
                         IconName = "assist_send_req",
-                        NormalColor = PelnoDor.Empty
+                        NormalColor = GNColor.Empty
                     }
                 });
 
@@ -470,7 +470,7 @@ namespace Gandalf.ViewModels.Help
                     HelpImage = new Common.IconViewModel
                     {
                         IconName = "help_rating",
-                        NormalColor = PelnoDor.Empty
+                        NormalColor = GNColor.Empty
                     }
                 });
 
@@ -481,7 +481,7 @@ namespace Gandalf.ViewModels.Help
                     HelpImage = new Common.IconViewModel
                     {
                         IconName = "assist_fit_update",
-                        NormalColor = PelnoDor.Empty
+                        NormalColor = GNColor.Empty
                     }
                 });
             }
@@ -493,7 +493,7 @@ namespace Gandalf.ViewModels.Help
                 HelpImage = new Common.IconViewModel
                 {
                     IconName = "assist_install_update",
-                    NormalColor = PelnoDor.Empty
+                    NormalColor = GNColor.Empty
                 }
             });
 			// CM is checked for null before it is read. In demo mode the group can be built
@@ -509,7 +509,7 @@ namespace Gandalf.ViewModels.Help
 					HelpImage = new Common.IconViewModel
 					{
 						IconName = "live_assistance",
-						NormalColor = PelnoDor.Empty
+						NormalColor = GNColor.Empty
 					}
 				});
 			}
@@ -551,7 +551,7 @@ namespace Gandalf.ViewModels.Help
                     HelpImage = new Common.IconViewModel
                     {
                         IconName = "help_noise",
-                        NormalColor = PelnoDor.Empty
+                        NormalColor = GNColor.Empty
                     }
                 });
             }
@@ -565,7 +565,7 @@ namespace Gandalf.ViewModels.Help
                     HelpImage = new Common.IconViewModel
                     {
                         IconName = "help_focus",
-                        NormalColor = PelnoDor.Empty
+                        NormalColor = GNColor.Empty
                     }
                 });
             }
@@ -579,7 +579,7 @@ namespace Gandalf.ViewModels.Help
                     HelpImage = new Common.IconViewModel
                     {
                         IconName = "help_wind",
-                        NormalColor = PelnoDor.Empty
+                        NormalColor = GNColor.Empty
                     }
                 });
             }
@@ -591,7 +591,7 @@ namespace Gandalf.ViewModels.Help
                 HelpImage = new Common.IconViewModel
                 {
                     IconName = "help_reset",
-                    NormalColor = PelnoDor.Empty
+                    NormalColor = GNColor.Empty
                 }
             });
 
@@ -613,7 +613,7 @@ namespace Gandalf.ViewModels.Help
                 HelpImage = new Common.IconViewModel
                 {
                     IconName = "help_connection",
-                    NormalColor = PelnoDor.Empty
+                    NormalColor = GNColor.Empty
                 }
             });
 
@@ -624,7 +624,7 @@ namespace Gandalf.ViewModels.Help
                 HelpImage = new Common.IconViewModel
                 {
                     IconName = "help_connectionerror",
-                    NormalColor = PelnoDor.Empty
+                    NormalColor = GNColor.Empty
                 }
             });
 
@@ -655,7 +655,7 @@ namespace Gandalf.ViewModels.Help
                     HelpImage = new Common.IconViewModel
                     {
                         IconName = "help_reboot",
-                        NormalColor = PelnoDor.Empty
+                        NormalColor = GNColor.Empty
                     }
                 });
             }
@@ -686,7 +686,7 @@ namespace Gandalf.ViewModels.Help
                 HelpImage = new Common.IconViewModel
                 {
                     IconName = "help_splitvolume",
-                    NormalColor = PelnoDor.Empty
+                    NormalColor = GNColor.Empty
                 }
             });
 
@@ -697,7 +697,7 @@ namespace Gandalf.ViewModels.Help
                 HelpImage = new Common.IconViewModel
                 {
                     IconName = "help_mute",
-                    NormalColor = PelnoDor.Empty
+                    NormalColor = GNColor.Empty
                 }
             });
 
@@ -710,7 +710,7 @@ namespace Gandalf.ViewModels.Help
                     HelpImage = new Common.IconViewModel
                     {
                         IconName = "help_program_siri",
-                        NormalColor = PelnoDor.Empty
+                        NormalColor = GNColor.Empty
                     }
                 });
             }
@@ -757,7 +757,7 @@ namespace Gandalf.ViewModels.Help
                     HelpImage = new Common.IconViewModel
                     {
                         IconName = "help_program_siri",
-                        NormalColor = PelnoDor.Empty
+                        NormalColor = GNColor.Empty
                     }
                 });
             }
@@ -781,7 +781,7 @@ namespace Gandalf.ViewModels.Help
                     HelpImage = new Common.IconViewModel
                     {
                         IconName = "help_nature_sounds",
-                        NormalColor = PelnoDor.Empty
+                        NormalColor = GNColor.Empty
                     }
                 });
             }
@@ -792,7 +792,7 @@ namespace Gandalf.ViewModels.Help
                 HelpImage = new Common.IconViewModel
                 {
                     IconName = "help_tsg",
-                    NormalColor = PelnoDor.Empty
+                    NormalColor = GNColor.Empty
                 }
             });
 
@@ -819,7 +819,7 @@ namespace Gandalf.ViewModels.Help
             ShowViewModel<HelpViewPagerViewModel>(new { id = initArguments.Id });
         }
 
-        public PelnoDor CollectionViewBackGroundColor
+        public GNColor CollectionViewBackGroundColor
         {
             get
             {

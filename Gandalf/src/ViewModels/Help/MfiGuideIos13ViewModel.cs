@@ -61,23 +61,23 @@ namespace Gandalf.ViewModels.Help
                 FontStyle = this._bodyLeft
             };
 
-            // PelnoDor.Empty as NormalColor leaves these icons without a tint colour set here.
+            // GNColor.Empty as NormalColor leaves these icons without a tint colour set here.
             this.TipsIcon1 = new IconViewModel()
             {
                 IconName = "icon_ios_settings_s",
-                NormalColor = PelnoDor.Empty,
+                NormalColor = GNColor.Empty,
             };
 
             this.TipsIcon2 = new IconViewModel()
             {
                 IconName = "icon_ios_accessibility_s",
-                NormalColor = PelnoDor.Empty,
+                NormalColor = GNColor.Empty,
             };
 
             this.TipsIcon3 = new IconViewModel()
             {
                 IconName = "icon_ios_hearingaid_s",
-                NormalColor = PelnoDor.Empty,
+                NormalColor = GNColor.Empty,
             };
 
             // The accessibility labels share the body-left font style with the tips labels, so

@@ -8,12 +8,12 @@ namespace Gandalf.ViewModels.Home
     /// </summary>
     public class UXColorCodes
     {
-        public static Gandalf.PelnoDor FromMixInTypeBrand(HIMixInState state)
+        public static Gandalf.GNColor FromMixInTypeBrand(HIMixInState state)
         {
             return SharedThemeManager.DarkTheme.Brand;
         }
 
-        public static Gandalf.PelnoDor FromMixInType(HIMixInState state)
+        public static Gandalf.GNColor FromMixInType(HIMixInState state)
         {
             return SharedThemeManager.DarkTheme.SliderStreamer;
         }

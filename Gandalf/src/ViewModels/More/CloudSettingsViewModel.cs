@@ -146,7 +146,7 @@ namespace Gandalf.ViewModels.More
             {
                 SelectedIndex = selectedSegment,
                 TintColor = SharedThemeManager.DarkTheme.Brand,
-                BackColor = PelnoDor.Empty,
+                BackColor = GNColor.Empty,
                 UseArrow = false,
                 Visible = true,
                 SelectionChanged = new MvvmCross.Core.ViewModels.MvxCommand(() =>
@@ -378,7 +378,7 @@ namespace Gandalf.ViewModels.More
         private bool _selected;
         private string _url, _subscriptionKey;
         private LabelViewModel name;
-        private PelnoDor backgroundColor;
+        private GNColor backgroundColor;
 
         public CloudSettingViewModel(Classes.StringsIds name, string url, string subscriptionKey)
         {
@@ -388,7 +388,7 @@ namespace Gandalf.ViewModels.More
                 SelectedColor = SharedThemeManager.LightTheme.Background,
                 Text = name,
             };
-            this.backgroundColor = PelnoDor.Empty;
+            this.backgroundColor = GNColor.Empty;
             SubscriptionKey = subscriptionKey;
             Url = url;
             Selected = Classes.DemoModeHelper.CloudURL == url;
@@ -402,7 +402,7 @@ namespace Gandalf.ViewModels.More
                 if (SetProperty(ref _selected, value, "Selected") == true)
                 {
                     name.Selected = value;
-                    BackgroundColor = value ? SharedThemeManager.LightTheme.Brand : PelnoDor.Empty;
+                    BackgroundColor = value ? SharedThemeManager.LightTheme.Brand : GNColor.Empty;
                 }
             }
         }
@@ -429,7 +429,7 @@ namespace Gandalf.ViewModels.More
             { SetProperty(ref _subscriptionKey, value, "SubscriptionKey"); }
         }
 
-        public PelnoDor BackgroundColor
+        public GNColor BackgroundColor
         {
             get { return backgroundColor; }
             set { SetProperty(ref backgroundColor, value, "BackgroundColor"); }

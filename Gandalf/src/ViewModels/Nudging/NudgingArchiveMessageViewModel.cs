@@ -52,7 +52,7 @@ namespace Gandalf.ViewModels.Nudging
             }
         }
 
-        public PelnoDor BackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background;
+        public GNColor BackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background;
 
         
         public bool SatisfyActivated { get => satisfyActivated; set { satisfyActivated = value;

@@ -33,14 +33,14 @@ namespace Gandalf.ViewModels.Nudging
         private string nudgingImage;
         private TipType nudgingMessageType;
 
-        private PelnoDor backgroundColor;
+        private GNColor backgroundColor;
 
         /// <summary>
         /// The button background color.
         /// </summary>
-        private PelnoDor buttonBackgroundColor;
+        private GNColor buttonBackgroundColor;
 
-        private PelnoDor imageTint;
+        private GNColor imageTint;
 
         private float cornerRadius;
 
@@ -195,7 +195,7 @@ namespace Gandalf.ViewModels.Nudging
             }
         }
 
-        public PelnoDor ImageTint
+        public GNColor ImageTint
         {
             get
             {
@@ -311,7 +311,7 @@ namespace Gandalf.ViewModels.Nudging
             }
         }
 
-		public PelnoDor BackgroundColor
+		public GNColor BackgroundColor
 		{
 			get
 			{
@@ -325,7 +325,7 @@ namespace Gandalf.ViewModels.Nudging
 			}
 		}
 
-        public PelnoDor ButtonBackgroundColor
+        public GNColor ButtonBackgroundColor
         {
             get
             {

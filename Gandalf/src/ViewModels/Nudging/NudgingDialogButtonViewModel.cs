@@ -16,7 +16,7 @@ namespace Gandalf.ViewModels.Nudging
 		/// give a wide pill-shaped button.
 		/// </summary>
 		private float cornerRadius = 4f;
-        private PelnoDor borderColor = SharedThemeManager.DarkTheme.ElementDialog;
+        private GNColor borderColor = SharedThemeManager.DarkTheme.ElementDialog;
 		private float topInset = 5f;
 		private float bottomInset = 5f;
 		private float leftInset = 30f;

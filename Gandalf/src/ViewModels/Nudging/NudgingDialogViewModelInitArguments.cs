@@ -41,17 +41,17 @@ namespace Gandalf.ViewModels.Nudging
         /// Defaults come from the dark theme, so an argument object that never calls
         /// FillDefaultArguments still has colours.
         /// </summary>
-        public PelnoDor BackgroundColor { get; set; } = CreateDefaultBackgroundColor();
+        public GNColor BackgroundColor { get; set; } = CreateDefaultBackgroundColor();
 
         /// <summary>
         /// Gets or sets the button background color.
         /// </summary>
         /// <value>The background color of the button.</value>
-        public PelnoDor ButtonBackgroundColor { get; set; } = CreateDefaultButtonBackgroundColor();
+        public GNColor ButtonBackgroundColor { get; set; } = CreateDefaultButtonBackgroundColor();
 
         public string NudgingImage { get; set; }
 
-        public PelnoDor ImageTintColor { get; set; } = SharedThemeManager.DarkTheme.Background3;
+        public GNColor ImageTintColor { get; set; } = SharedThemeManager.DarkTheme.Background3;
 
         public float CornerRadius { get; set; } = DefaultCornerRadius;
 
@@ -145,12 +145,12 @@ namespace Gandalf.ViewModels.Nudging
             return buttons;
         }
 
-        private static PelnoDor CreateDefaultBackgroundColor()
+        private static GNColor CreateDefaultBackgroundColor()
         {
             return SharedThemeManager.DarkTheme.BackgroundDialog2;
         }
 
-        private static PelnoDor CreateDefaultButtonBackgroundColor()
+        private static GNColor CreateDefaultButtonBackgroundColor()
         {
             return SharedThemeManager.DarkTheme.BackgroundDialog3;
         }

@@ -14,11 +14,11 @@ namespace Gandalf.ViewModels.OnBoarding
 		public IconViewModel helpImage;
         public string helpVideo;
 
-        public PelnoDor TextBoxBackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background2;
+        public GNColor TextBoxBackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background2;
 
-		public PelnoDor InnerViewBackgroundColor { get; set; } = SharedThemeManager.LightTheme.ElementDialog;
+		public GNColor InnerViewBackgroundColor { get; set; } = SharedThemeManager.LightTheme.ElementDialog;
 
-		public PelnoDor InnerViewBorderColor { get; set; } = SharedThemeManager.DarkTheme.Divider;
+		public GNColor InnerViewBorderColor { get; set; } = SharedThemeManager.DarkTheme.Divider;
 
 		public OnBoardingItemViewModel()
         {

@@ -33,7 +33,7 @@ namespace Gandalf.ViewModels.OnBoarding
 		private readonly FontStyle TitleFonstyle = SharedThemeManager.LightTheme.FontStyles.Title;
 		private readonly FontStyle BodyFonstyle = SharedThemeManager.LightTheme.FontStyles.SmartButtonInactive;
 
-		public PelnoDor BackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background;
+		public GNColor BackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background;
 
 		/// <summary>
 		/// Items and buttons must exist before the commands are wired, since paging and

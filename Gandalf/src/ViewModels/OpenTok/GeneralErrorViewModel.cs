@@ -75,11 +75,11 @@ namespace Gandalf.ViewModels.OpenTok
             this._voipCallManager = voipManager ?? throw new ArgumentNullException(nameof(voipManager));
             this._tAStateManager = tAStateManager ?? throw new ArgumentNullException(nameof(tAStateManager));
 
-            // PelnoDor.Empty leaves the icon without a tint colour.
+            // GNColor.Empty leaves the icon without a tint colour.
             Image = new IconViewModel
             {
                 IconName = "tele_problem",
-                NormalColor = PelnoDor.Empty,
+                NormalColor = GNColor.Empty,
             };
 
             Title = new LabelViewModel

@@ -40,14 +40,14 @@ namespace Gandalf.ViewModels.OpenTok
             {
                 Text = new StringsIds("AssistLiveCallNotificationTitle"),
                 FontStyle = SharedThemeManager.LightTheme.FontStyles.HeaderCenter,
-                NormalColor = PelnoDor.WhiteColor
+                NormalColor = GNColor.WhiteColor
             };
 
             LabelFromName = new LabelViewModel
             {
                 Text = new StringsIds("AssistLiveCallNotificationText").Replace("[HCP.name]", _voipManager.ActiveCall.Payload.CallerName),
                 FontStyle = SharedThemeManager.LightTheme.FontStyles.BodyCentered,
-                NormalColor = PelnoDor.WhiteColor
+                NormalColor = GNColor.WhiteColor
             };
         }
 

@@ -126,7 +126,7 @@ namespace Gandalf.ViewModels.OpenTok
             {
                 var localConnectedGraphic = new IconViewModel();
                 localConnectedGraphic.IconName = (hearingSystem.HearingSystemFullyConnected()) ? "tele_hearingaids_connected" : "tele_hearingaids_disconnected";
-                localConnectedGraphic.NormalColor = PelnoDor.Empty;
+                localConnectedGraphic.NormalColor = GNColor.Empty;
                 return localConnectedGraphic;
             }
         }
@@ -136,7 +136,7 @@ namespace Gandalf.ViewModels.OpenTok
             {
                 var localPoweredGraphic = new IconViewModel();
                 localPoweredGraphic.IconName = (IsHIBattOK()) ? "tele_hearingaids_battery_full" : "tele_hearingaids_battery_low";
-                localPoweredGraphic.NormalColor = PelnoDor.Empty;
+                localPoweredGraphic.NormalColor = GNColor.Empty;
                 return localPoweredGraphic;
             }
         }
@@ -146,7 +146,7 @@ namespace Gandalf.ViewModels.OpenTok
             {
                 var localPoweredGraphic = new IconViewModel();
                 localPoweredGraphic.IconName = (MobilePowerOK) ? "tele_mobile_enough_battery" : "tele_mobile_low_battery";
-                localPoweredGraphic.NormalColor = PelnoDor.Empty;
+                localPoweredGraphic.NormalColor = GNColor.Empty;
                 return localPoweredGraphic;
             }
         }
@@ -158,7 +158,7 @@ namespace Gandalf.ViewModels.OpenTok
                 var localInternetGraphic = new IconViewModel();
 
                 localInternetGraphic.IconName = (InternetEnabled) ? "tele_internet_fast_connection" : "tele_internet_no_connection";
-                localInternetGraphic.NormalColor = PelnoDor.Empty;
+                localInternetGraphic.NormalColor = GNColor.Empty;
 
                 return localInternetGraphic;
             }
@@ -169,7 +169,7 @@ namespace Gandalf.ViewModels.OpenTok
             {
                 var localMicGraphic = new IconViewModel();
                 localMicGraphic.IconName = (MicrophoneGranted == PermissionStatus.Granted) ? "tele_microphone_access" : "tele_microphone_denied";
-                localMicGraphic.NormalColor = PelnoDor.Empty;
+                localMicGraphic.NormalColor = GNColor.Empty;
                 return localMicGraphic;
             }
         }
@@ -179,7 +179,7 @@ namespace Gandalf.ViewModels.OpenTok
             {
                 var localCamGraphic = new IconViewModel();
                 localCamGraphic.IconName = (CameraGranted == PermissionStatus.Granted) ? "tele_camera_access" : "tele_camera_denied";
-                localCamGraphic.NormalColor = PelnoDor.Empty;
+                localCamGraphic.NormalColor = GNColor.Empty;
                 return localCamGraphic;
             }
         }
@@ -211,7 +211,7 @@ namespace Gandalf.ViewModels.OpenTok
 
         FontStyle BoldedCenter = SharedThemeManager.LightTheme.FontStyles.Button1.Bolded();
         FontStyle BodyCentered = SharedThemeManager.LightTheme.FontStyles.Button1;
-        PelnoDor NormColor = SharedThemeManager.LightTheme.Element;
+        GNColor NormColor = SharedThemeManager.LightTheme.Element;
         public LiveAssistanceChecklistViewModel(Model.IHearingModel model, IChargingManager chargingManager, ICrossPlatformPermissions crossPlatformPermissions, IVoipPermissionsBadgeManager permissionsBadgeManager, Managers.IStartupManager startupManager, ITracker tracker, IPersistenceManager persistenceManager, IDroidVoipCallingPrepManager droidVoipCallingPrepManager = null )
         {  
             // The permission rule comes from the startup manager. The same rule instance drives

@@ -33,7 +33,7 @@ namespace Gandalf.ViewModels.OpenTok
         public LabelViewModel InstallResultLabel { get; set; }
         public LabelViewModel InfoTextLabel { get; set; }
 
-        public PelnoDor ProgressBarTintColor { get; set; }
+        public GNColor ProgressBarTintColor { get; set; }
 
         public RemoteFittingAction RemoteFittingAction { get; set; }
 
@@ -154,7 +154,7 @@ namespace Gandalf.ViewModels.OpenTok
                 FontStyle = SharedThemeManager.LightTheme.FontStyles.BodyRight
             };
 
-            ProgressBarTintColor = PelnoDor.FromHex("707070");
+            ProgressBarTintColor = GNColor.FromHex("707070");
         }
 
         /// <summary>

@@ -264,7 +264,7 @@ namespace Gandalf.ViewModels.Terms
 				commandViewModel.PressedColor = SharedThemeManager.LightTheme.Element;
 				// Grey shown while the command's CanExecute is false, that is, before scrolling to
 				// the bottom.
-				commandViewModel.DisabledColor = PelnoDor.FromHex("#7b7b7b");
+				commandViewModel.DisabledColor = GNColor.FromHex("#7b7b7b");
 			}
 			return commandViewModel;
 		}

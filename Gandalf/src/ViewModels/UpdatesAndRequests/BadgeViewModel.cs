@@ -7,13 +7,13 @@ namespace Gandalf.ViewModels.UpdatesAndRequests
 {
 	public class BadgeViewModel : MvxViewModel
 	{
-		private static readonly PelnoDor InteractionBackgroundColor = SharedThemeManager.LightTheme.Alert;
+		private static readonly GNColor InteractionBackgroundColor = SharedThemeManager.LightTheme.Alert;
 		private static readonly FontStyle BadgeFontStyle = SharedThemeManager.LightTheme.FontStyles.Badge;
 		
-		private static readonly PelnoDor InteractionSegmentActiveBackgroundColor = SharedThemeManager.LightTheme.Background;
-		private static readonly PelnoDor InteractionSegmentInactiveBackgroundColor = SharedThemeManager.LightTheme.BrandAlternate;
+		private static readonly GNColor InteractionSegmentActiveBackgroundColor = SharedThemeManager.LightTheme.Background;
+		private static readonly GNColor InteractionSegmentInactiveBackgroundColor = SharedThemeManager.LightTheme.BrandAlternate;
 
-		private PelnoDor backgroundColor;
+		private GNColor backgroundColor;
 		private string icon;
 		private LabelViewModel text;
 		private bool hidden;
@@ -87,7 +87,7 @@ namespace Gandalf.ViewModels.UpdatesAndRequests
 			};
 		}
 
-		public PelnoDor BackgroundColor
+		public GNColor BackgroundColor
 		{
 			get => backgroundColor;
 			set => SetProperty(ref backgroundColor,value);

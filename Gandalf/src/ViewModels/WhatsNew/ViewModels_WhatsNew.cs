@@ -108,7 +108,7 @@ namespace Gandalf.ViewModels.WhatsNew
         #region PUBLIC PROPERTIES
 
         #region COLORS
-        public PelnoDor BackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background;
+        public GNColor BackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background;
         #endregion
 
         public MvxCommand<int> EvaluateCurrentPage { get; set; }
@@ -209,7 +209,7 @@ namespace Gandalf.ViewModels.WhatsNew
                     HelpImage = new IconViewModel
                     {
                         IconName = item.Image,
-                        NormalColor = PelnoDor.Empty
+                        NormalColor = GNColor.Empty
                     },
                     HelpVideo = item.Movie
                 });

@@ -20,7 +20,7 @@ namespace Gandalf.Droid.Areas.Personal.Finder
 	{
 		private LabelControl _title;
 		private ProgressBar _progressBar;
-		private PelnoDor _progressBarColor;
+		private GNColor _progressBarColor;
 		private ValueAnimator _progressAnimation;
 		private int _progressBarHeight;
 
@@ -100,7 +100,7 @@ namespace Gandalf.Droid.Areas.Personal.Finder
 			set => _title.DataContext = value;
 		}
 
-		public PelnoDor ProgressBarColor
+		public GNColor ProgressBarColor
 		{
 			get => _progressBarColor;
 			set

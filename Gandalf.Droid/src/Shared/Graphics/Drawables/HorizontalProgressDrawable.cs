@@ -17,9 +17,9 @@ namespace Gandalf.Droid.Shared.Graphics.Drawables
 		readonly Paint paintBorder = new Paint();
 
 		readonly Context _context;
-		PelnoDor _backgroundColor;
-		PelnoDor _borderColor;
-		PelnoDor _progressColor;
+		GNColor _backgroundColor;
+		GNColor _borderColor;
+		GNColor _progressColor;
 
 		double _progressValue;
 
@@ -91,21 +91,21 @@ namespace Gandalf.Droid.Shared.Graphics.Drawables
 			}
 		}
 
-		public PelnoDor BackgroundColor
+		public GNColor BackgroundColor
 		{
 			get => _backgroundColor;
 
 			set => _backgroundColor = value;
 		}
 
-		public PelnoDor BorderColor
+		public GNColor BorderColor
 		{
 			get => _borderColor;
 
 			set => _borderColor = value;
 		}
 
-		public PelnoDor ProgressColor
+		public GNColor ProgressColor
 		{
 			get => _progressColor;
 

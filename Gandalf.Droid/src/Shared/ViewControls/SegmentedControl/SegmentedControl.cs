@@ -38,7 +38,7 @@ namespace Gandalf.Droid.Shared.ViewControls.SegmentedControl {
     [Register("SegmentedControl")]
     public class SegmentedControl : LinearLayoutBase<SegmentedControl, SegmentedViewModel> {
         private Color foregroundColor = SharedThemeManager.DarkTheme.Brand.ToDroidColor();
-        private Color backgroundColor = PelnoDor.Empty.ToDroidColor();
+        private Color backgroundColor = GNColor.Empty.ToDroidColor();
 
         LinearLayout buttonRow;
         LinearLayout arrowRow;

@@ -1553,7 +1553,7 @@ namespace Gandalf.ROS.RFU.States
             bool tintCurrent = true)
         {
             logger.Trace("Setting active state to {0} and other to {1}", activeState, otherState);
-            PelnoDor? tint = default(PelnoDor?);
+            GNColor? tint = default(GNColor?);
             if (tintCurrent)
             {
                 tint = SharedThemeManager.LightTheme.Brand;

@@ -43,7 +43,7 @@ namespace Gandalf.ROS.RFU.States
         /// alignment changed.
         /// </summary>
         private static readonly FontStyle CenteredCaptionHeader = CreateCenteredCaptionHeader();
-        private static readonly PelnoDor HeaderSpaceBackgroundColor = RosStylingHelper.MessageTitleBackgroundColor;
+        private static readonly GNColor HeaderSpaceBackgroundColor = RosStylingHelper.MessageTitleBackgroundColor;
         private static readonly ILogger logger = LogProvider.LogManager.GetLogger<RfuResumeInstance>();
 
         public RfuResumeInstance(global::Common.Statemachine.Model.StateMachine<AbstractRfuResumeInstance> model, AbstractRfuPageViewModel viewModel, RfuFlow stateData)
@@ -482,7 +482,7 @@ namespace Gandalf.ROS.RFU.States
             yield return CreateHeaderSpace();
         }
 
-        private static PageElementViewModel CreateSpace(PelnoDor background, float height)
+        private static PageElementViewModel CreateSpace(GNColor background, float height)
         {
             // An indentation level of -1 appears to let the divider span the full width.
             return new DividerPageElementViewModel() { BackgroundColor = background, Height = height, IndentationLevel = -1 };
@@ -570,9 +570,9 @@ namespace Gandalf.ROS.RFU.States
         /// Every state other than Success, including Connecting and Missing, is drawn in the alert
         /// color.
         /// </summary>
-        private PelnoDor? ColorForConnectionState(Model.HearingInstrumentState state)
+        private GNColor? ColorForConnectionState(Model.HearingInstrumentState state)
         {
-            return state != global::Model.HearingInstrumentState.Success ? SharedThemeManager.LightTheme.Alert : (PelnoDor?)null;
+            return state != global::Model.HearingInstrumentState.Success ? SharedThemeManager.LightTheme.Alert : (GNColor?)null;
         }
 
         private void UpdateCenterIcon(ConnectionProgressViewModel element, IconViewModel icon)
@@ -599,7 +599,7 @@ namespace Gandalf.ROS.RFU.States
             var image = new IconViewModel()
             {
                 IconName = "atrusted_animation00",
-                NormalColor = PelnoDor.Empty
+                NormalColor = GNColor.Empty
             };
 
             return new CardImagePageElementViewModel() { Image = image };
@@ -610,7 +610,7 @@ namespace Gandalf.ROS.RFU.States
             var image = new IconViewModel()
             {
                 IconName = "pairing_found01",
-                NormalColor = PelnoDor.Empty
+                NormalColor = GNColor.Empty
             };
 
             return new CardImagePageElementViewModel() { Image = image };

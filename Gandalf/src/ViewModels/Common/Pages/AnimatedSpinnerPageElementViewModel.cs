@@ -5,6 +5,6 @@ namespace Gandalf.ViewModels.Common.Pages
         /// <summary>
         /// Plain property; the tint is read once when bound.
         /// </summary>
-        public PelnoDor TintColor { get; set; } = SharedThemeManager.LightTheme.Brand;
+        public GNColor TintColor { get; set; } = SharedThemeManager.LightTheme.Brand;
     }
 }

@@ -50,9 +50,9 @@ namespace Gandalf.ViewModels.Common.Pages
             }
         }
 
-        private PelnoDor tintColor;
+        private GNColor tintColor;
 
-        public PelnoDor TintColor
+        public GNColor TintColor
         {
             get => this.tintColor;
             set
@@ -62,9 +62,9 @@ namespace Gandalf.ViewModels.Common.Pages
             }
         }
 
-        private PelnoDor textBackgroundColor;
+        private GNColor textBackgroundColor;
 
-        public PelnoDor TextBackgroundColor
+        public GNColor TextBackgroundColor
         {
             get => this.textBackgroundColor;
             set

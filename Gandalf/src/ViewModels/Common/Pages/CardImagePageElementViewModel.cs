@@ -5,15 +5,15 @@ namespace Gandalf.ViewModels.Common.Pages
     /// </summary>
     public class CardImagePageElementViewModel : ImagePageElementViewModel
     {
-        private PelnoDor cardColor = SharedThemeManager.LightTheme.Background2;
-        public PelnoDor CardColor
+        private GNColor cardColor = SharedThemeManager.LightTheme.Background2;
+        public GNColor CardColor
         {
             get => this.cardColor;
             set => this.SetProperty(ref this.cardColor, value, nameof(this.CardColor));
         }
 
-        private PelnoDor backgroundColor = SharedThemeManager.LightTheme.Background;
-        public PelnoDor BackgroundColor
+        private GNColor backgroundColor = SharedThemeManager.LightTheme.Background;
+        public GNColor BackgroundColor
         {
             get => this.backgroundColor;
             set => this.SetProperty(ref this.backgroundColor, value, nameof(this.BackgroundColor));

@@ -11,8 +11,8 @@ namespace Gandalf.ViewModels.Common.Pages
 
         private LabelViewModel text;
 
-        private static readonly PelnoDor DeselectedColor = SharedThemeManager.LightTheme.Element;
-        private static readonly PelnoDor SelectedColor = SharedThemeManager.LightTheme.Brand;
+        private static readonly GNColor DeselectedColor = SharedThemeManager.LightTheme.Element;
+        private static readonly GNColor SelectedColor = SharedThemeManager.LightTheme.Brand;
 
         public ChoicePageElementViewModel()
         {
@@ -21,7 +21,7 @@ namespace Gandalf.ViewModels.Common.Pages
         public ChoicePageElementViewModel(StringsIds text) : this()
         {
             // The returned color is discarded, so this call has no effect on the element.
-            PelnoDor.FromHex("6d6d72");
+            GNColor.FromHex("6d6d72");
 
             Text = new LabelViewModel
             {

@@ -67,7 +67,7 @@ namespace Gandalf.ViewModels.Common.Pages
         /// <summary>
         /// Without a tint the side's tint is reset, so every call sets the color explicitly.
         /// </summary>
-        public void UpdateDisplay(HearingInstrumentSide side, HearingInstrumentState state, PelnoDor? tintColor = null)
+        public void UpdateDisplay(HearingInstrumentSide side, HearingInstrumentState state, GNColor? tintColor = null)
         {
             var deviceProgressViewModel = side == HearingInstrumentSide.Left ? ConnectionStatus.LeftDeviceProgressViewModel : ConnectionStatus.RightDeviceProgressViewModel;
             

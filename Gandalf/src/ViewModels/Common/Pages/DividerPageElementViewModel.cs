@@ -5,10 +5,10 @@ namespace Gandalf.ViewModels.Common.Pages
         /// <summary>
         /// Defaults make a one-unit line in the theme's element color.
         /// </summary>
-        private PelnoDor backgroundColor = SharedThemeManager.LightTheme.Element;
+        private GNColor backgroundColor = SharedThemeManager.LightTheme.Element;
         private float height = 1;
 
-        public PelnoDor BackgroundColor
+        public GNColor BackgroundColor
         {
             get => this.backgroundColor;
             set

@@ -28,6 +28,6 @@ namespace Gandalf.ViewModels.Common.Pages
             }
         }
 
-        public PelnoDor BackgroundColor { get; set; }
+        public GNColor BackgroundColor { get; set; }
     }
 }

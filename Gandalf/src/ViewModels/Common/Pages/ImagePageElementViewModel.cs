@@ -5,14 +5,14 @@ namespace Gandalf.ViewModels.Common.Pages
     public class ImagePageElementViewModel : PageElementViewModel
     {
         /// <summary>
-        /// With no tint the icon gets PelnoDor.Empty; the image name also serves as the UI test id.
+        /// With no tint the icon gets GNColor.Empty; the image name also serves as the UI test id.
         /// </summary>
-        public static ImagePageElementViewModel CreateWithImage(string imageName, PelnoDor? tintColor = default,
+        public static ImagePageElementViewModel CreateWithImage(string imageName, GNColor? tintColor = default,
             ViewContentMode contentMode = ViewContentMode.Center)
         {
             return new ImagePageElementViewModel
             {
-                Image = new IconViewModel {IconName = imageName, UITestID = imageName, NormalColor = tintColor ?? PelnoDor.Empty},
+                Image = new IconViewModel {IconName = imageName, UITestID = imageName, NormalColor = tintColor ?? GNColor.Empty},
                 ContentMode = contentMode
             };
         }

@@ -9,7 +9,7 @@ namespace Gandalf.ViewModels.Common.Pages
             this.BackgroundColor = SharedThemeManager.LightTheme.Background;
         }
 
-        public static LabelAndSwitchViewModel CreateLabelAndSwitchViewModel(StringsIds optionText, PelnoDor cellBgColor, bool switchValue)
+        public static LabelAndSwitchViewModel CreateLabelAndSwitchViewModel(StringsIds optionText, GNColor cellBgColor, bool switchValue)
         {
             // The switch starts enabled with the given value and the brand color when on.
             return new LabelAndSwitchViewModel
@@ -56,6 +56,6 @@ namespace Gandalf.ViewModels.Common.Pages
         /// <summary>
         /// Not notified, so set it before the element is bound.
         /// </summary>
-        public PelnoDor BackgroundColor { get; set; }
+        public GNColor BackgroundColor { get; set; }
     }
 }

@@ -30,8 +30,8 @@ namespace Gandalf.ViewModels.Common.Pages
             set => this.SetProperty(ref this.message, value, nameof(this.Text));
         }
 
-        private PelnoDor backgroundColor = ROS.Common.RosStylingHelper.MessageBackgroundColor;
-        public PelnoDor BackgroundColor
+        private GNColor backgroundColor = ROS.Common.RosStylingHelper.MessageBackgroundColor;
+        public GNColor BackgroundColor
         {
             get => this.backgroundColor;
             set => this.SetProperty(ref this.backgroundColor, value, nameof(this.BackgroundColor));

@@ -6,6 +6,6 @@ namespace Gandalf.ViewModels.Common.Pages
     public class MessageFromDispenserPageElementViewModel : PageElementViewModel
     {
         public LabelViewModel Message { get; set; }
-        public PelnoDor BackgroundColor { get; set; }
+        public GNColor BackgroundColor { get; set; }
     }
 }

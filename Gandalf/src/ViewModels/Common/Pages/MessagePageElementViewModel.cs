@@ -122,8 +122,8 @@ namespace Gandalf.ViewModels.Common.Pages
             }
         }
 
-        private PelnoDor backgroundColor;
-        public PelnoDor BackgroundColor
+        private GNColor backgroundColor;
+        public GNColor BackgroundColor
         {
             get => this.backgroundColor;
             set => this.SetProperty(ref this.backgroundColor, value, nameof(this.BackgroundColor));

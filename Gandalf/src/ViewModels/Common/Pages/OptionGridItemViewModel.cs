@@ -12,10 +12,10 @@ namespace Gandalf.ViewModels.Common.Pages
         /// With both colors Empty, selecting the cell changes no background.
         /// </summary>
         public OptionGridItemViewModel()
-            : this(PelnoDor.Empty, PelnoDor.Empty)
+            : this(GNColor.Empty, GNColor.Empty)
         { }
 
-        public OptionGridItemViewModel(PelnoDor selectedBackgroundColor, PelnoDor normalBackgroundColor)
+        public OptionGridItemViewModel(GNColor selectedBackgroundColor, GNColor normalBackgroundColor)
         {
             this.normalBackgroundColor = normalBackgroundColor;
             this.selectedBackgroundColor = selectedBackgroundColor;
@@ -31,10 +31,10 @@ namespace Gandalf.ViewModels.Common.Pages
             this.RaisePropertyChanged(nameof(this.BackgroundColor));
         }
 
-        private PelnoDor selectedBackgroundColor;
-        private PelnoDor normalBackgroundColor;
+        private GNColor selectedBackgroundColor;
+        private GNColor normalBackgroundColor;
 
-        public PelnoDor BackgroundColor => this.IsSelected ? this.selectedBackgroundColor : this.normalBackgroundColor;
+        public GNColor BackgroundColor => this.IsSelected ? this.selectedBackgroundColor : this.normalBackgroundColor;
 
         private IconViewModel icon;
         public IconViewModel Icon

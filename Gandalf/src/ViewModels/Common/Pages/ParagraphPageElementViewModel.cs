@@ -17,6 +17,6 @@ namespace Gandalf.ViewModels.Common.Pages
         /// Plain properties; changes after construction are not announced.
         /// </summary>
         public LabelViewModel Text { get; set; }
-        public PelnoDor BackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background;
+        public GNColor BackgroundColor { get; set; } = SharedThemeManager.LightTheme.Background;
     }
 }

@@ -12,15 +12,15 @@ namespace Gandalf.ViewModels.Common.Pages
             set => this.SetProperty(ref this.videoClip, value, nameof(this.VideoClip));
         }
 
-        private PelnoDor cardColor = SharedThemeManager.LightTheme.Background2;
-        public PelnoDor CardColor
+        private GNColor cardColor = SharedThemeManager.LightTheme.Background2;
+        public GNColor CardColor
         {
             get => this.cardColor;
             set => this.SetProperty(ref this.cardColor, value, nameof(this.CardColor));
         }
 
-        private PelnoDor backgroundColor = SharedThemeManager.LightTheme.Background;
-        public PelnoDor BackgroundColor
+        private GNColor backgroundColor = SharedThemeManager.LightTheme.Background;
+        public GNColor BackgroundColor
         {
             get => this.backgroundColor;
             set => this.SetProperty(ref this.backgroundColor, value, nameof(this.BackgroundColor));

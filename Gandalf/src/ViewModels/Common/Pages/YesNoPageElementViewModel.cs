@@ -10,8 +10,8 @@ namespace Gandalf.ViewModels.Common.Pages
     /// </summary>
     public class YesNoPageElementViewModel : PageElementViewModel, ISelectableItemPageElement
     {
-        private static readonly PelnoDor DeselectedColor = SharedThemeManager.LightTheme.Element;
-        private static readonly PelnoDor SelectedColor = SharedThemeManager.LightTheme.Brand;
+        private static readonly GNColor DeselectedColor = SharedThemeManager.LightTheme.Element;
+        private static readonly GNColor SelectedColor = SharedThemeManager.LightTheme.Brand;
         private const string DeselectedImageName = "icon_dot_nudge_default_s";
         private const string SelectedImageName = "icon_dot_nudge_selected2_s";
 

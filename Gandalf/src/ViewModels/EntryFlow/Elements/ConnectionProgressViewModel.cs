@@ -24,7 +24,7 @@ namespace Gandalf.ViewModels.EntryFlow.Elements
         bool success;
         bool displayProgress;
         int progress;
-        PelnoDor progressColor;
+        GNColor progressColor;
         LabelViewModel progressStatusLabel;
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace Gandalf.ViewModels.EntryFlow.Elements
             }
         }
 
-        public PelnoDor ProgressColor
+        public GNColor ProgressColor
         {
             get { return this.progressColor; }
             set

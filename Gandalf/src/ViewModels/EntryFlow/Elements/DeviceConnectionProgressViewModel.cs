@@ -155,7 +155,7 @@ namespace Gandalf.ViewModels.EntryFlow.Elements
         /// The line is rebuilt after the aid icon because its static colour is taken from
         /// HearingAidIconModel.
         /// </summary>
-        public void ApplyTintColor(PelnoDor tintColor)
+        public void ApplyTintColor(GNColor tintColor)
         {
             HearingAidIconModel = CreateHearingAidIcon(Side, tintColor);
             SetConnectionLineIconModelFromStatus(Status);
@@ -166,7 +166,7 @@ namespace Gandalf.ViewModels.EntryFlow.Elements
             ApplyTintColor(SharedThemeManager.LightTheme.Element);
         }
 
-        private static IconViewModel CreateHearingAidIcon(ConnectionSide side, PelnoDor? tintColor = null)
+        private static IconViewModel CreateHearingAidIcon(ConnectionSide side, GNColor? tintColor = null)
         {
             var iconName = side == ConnectionSide.Left ? "con_hearingaid_left_m" : "con_hearingaid_right_m";
 
@@ -227,7 +227,7 @@ namespace Gandalf.ViewModels.EntryFlow.Elements
                 ConnectionLineIconModel = new IconViewModel
                 {
                     IconName = ImageName,
-                    NormalColor = PelnoDor.FromHex("a0a0a0"),
+                    NormalColor = GNColor.FromHex("a0a0a0"),
                     Mirrored = Side == ConnectionSide.Right,
                     Animated = true,
                     AnimationImageBaseIndex = 1,

@@ -77,11 +77,11 @@ namespace Gandalf.ViewModels.EntryFlow.StateMachine
 
         public MvxCommand CloseOverlayCommand { get; private set; }
         public string VideoPath { get { return "Searching_Light"; } }
-        public PelnoDor CircleColor
+        public GNColor CircleColor
         {
             get
             {
-                return PelnoDor.FromHex("DDDDDD");
+                return GNColor.FromHex("DDDDDD");
             }
         }
     }

@@ -37,25 +37,25 @@ namespace Gandalf.ViewModels.Home.Cards
             set { SetProperty(ref _title, value); }
         }
 
-        public Gandalf.PelnoDor IconTintColor
+        public Gandalf.GNColor IconTintColor
         {
             get { return _iconTintColor; }
             set { SetProperty(ref _iconTintColor, value); }
         }
 
-        public Gandalf.PelnoDor TitleColor
+        public Gandalf.GNColor TitleColor
         {
             get { return _titleColor; }
             set { SetProperty(ref _titleColor, value); }
         }
 
-        public Gandalf.PelnoDor BackgroundColor
+        public Gandalf.GNColor BackgroundColor
         {
             get { return _backgroundColor; }
             set { SetProperty(ref _backgroundColor, value); }
         }
 
-        public Gandalf.PelnoDor TopIconTintColor
+        public Gandalf.GNColor TopIconTintColor
         {
             get { return _topIconTintColor; }
             set { SetProperty(ref _topIconTintColor, value); }
@@ -118,10 +118,10 @@ namespace Gandalf.ViewModels.Home.Cards
 
         private string _icon;
         private string _title;
-        private Gandalf.PelnoDor _iconTintColor;
-        private Gandalf.PelnoDor _titleColor;
-        private Gandalf.PelnoDor _topIconTintColor;
-        private Gandalf.PelnoDor _backgroundColor;
+        private Gandalf.GNColor _iconTintColor;
+        private Gandalf.GNColor _titleColor;
+        private Gandalf.GNColor _topIconTintColor;
+        private Gandalf.GNColor _backgroundColor;
         private string _baseIcon;
         private string _tsgIcon;
         private bool _isUnMuteVisible;

@@ -15,7 +15,7 @@ namespace Gandalf.ViewModels.Home.Cards
     {
         #region Private Fields
         private string icon;
-        private Gandalf.PelnoDor iconColor;
+        private Gandalf.GNColor iconColor;
         private LabelViewModel chargingTitle;
         private LabelViewModel chargingDescription;
         private readonly StringsIds _emptyStringId = new StringsIds();
@@ -75,7 +75,7 @@ namespace Gandalf.ViewModels.Home.Cards
             }
         }
 
-        public Gandalf.PelnoDor IconColor
+        public Gandalf.GNColor IconColor
         {
             get
             {

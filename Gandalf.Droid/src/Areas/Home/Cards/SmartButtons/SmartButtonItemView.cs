@@ -259,8 +259,8 @@ namespace Gandalf.Droid.Areas.Home.Cards.SmartButtons
             }
         }
 
-        private PelnoDor _isSelected;
-        public PelnoDor SelectedColor
+        private GNColor _isSelected;
+        public GNColor SelectedColor
         {
             get { return _isSelected; }
             set

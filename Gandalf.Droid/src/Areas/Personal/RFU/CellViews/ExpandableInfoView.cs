@@ -20,7 +20,7 @@ namespace Gandalf.Droid.Areas.Personal.RFU.CellViews
 
         LabelControl _label;
 
-        PelnoDor _iconColor;
+        GNColor _iconColor;
 
         string _iconName;
 
@@ -117,7 +117,7 @@ namespace Gandalf.Droid.Areas.Personal.RFU.CellViews
             set => this.SetProperty(ref _isExpanded, value, _ => AnimateArrow());
         }
 
-        public PelnoDor IconColor
+        public GNColor IconColor
         {
             get => _iconColor;
             // A changed colour or a changed IconName reloads and retints the icon.

@@ -86,6 +86,6 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
             set.Bind(this).For("Tint").To(vm => vm.CurrentColor);
         }
 
-        public PelnoDor LineColor { get; set; }
+        public GNColor LineColor { get; set; }
     }
 }

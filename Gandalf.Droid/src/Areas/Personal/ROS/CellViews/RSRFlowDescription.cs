@@ -242,7 +242,7 @@ namespace Gandalf.Droid.Areas.Personal.ROS.CellViews
 
         }
 
-        public PelnoDor LineColor { get; set; }
+        public GNColor LineColor { get; set; }
 
         protected override void OnDraw(Canvas canvas)
         {

@@ -5,7 +5,7 @@ namespace Gandalf
     /// <summary>
     /// RGBA colour with a separate IsEmpty flag that marks "no colour".
     /// </summary>
-    public struct PelnoDor
+    public struct GNColor
     {
         public byte Red { get; set; }
         public byte Green { get; set; }
@@ -15,33 +15,33 @@ namespace Gandalf
         /// <summary>
         /// Empty differs from transparent black only by IsEmpty, and equality compares IsEmpty.
         /// </summary>
-        public static PelnoDor Empty { get { return new PelnoDor { Red = 0, Green = 0, Blue = 0, Alpha = 0, IsEmpty = true }; } }
-        public static readonly PelnoDor RedColor = new PelnoDor(){Red = 255, Alpha = 255};
-        public static readonly PelnoDor WhiteColor = new PelnoDor() {Red = 255, Green = 255, Blue = 255, Alpha = 255};
+        public static GNColor Empty { get { return new GNColor { Red = 0, Green = 0, Blue = 0, Alpha = 0, IsEmpty = true }; } }
+        public static readonly GNColor RedColor = new GNColor(){Red = 255, Alpha = 255};
+        public static readonly GNColor WhiteColor = new GNColor() {Red = 255, Green = 255, Blue = 255, Alpha = 255};
 
-        public PelnoDor DefaultDisabledColor()
+        public GNColor DefaultDisabledColor()
         {
             // Alpha is scaled to 70% and truncated: 255 gives 178.
-            return new PelnoDor { Alpha = (byte)(this.Alpha * .7), Red = this.Red, Green = this.Green, Blue = this.Blue };
+            return new GNColor { Alpha = (byte)(this.Alpha * .7), Red = this.Red, Green = this.Green, Blue = this.Blue };
         }
 
-        public static PelnoDor FromWhiteAlpha(float white, float alpha = 1.0f)
+        public static GNColor FromWhiteAlpha(float white, float alpha = 1.0f)
         {
             // Inputs are expected in 0 to 1; 0.5 gives 127 for each colour channel.
-            return new PelnoDor { Alpha = (byte)(alpha * 255f), Red = (byte)(white * 255f), Green = (byte)(white * 255f), Blue = (byte)(white * 255f) };
+            return new GNColor { Alpha = (byte)(alpha * 255f), Red = (byte)(white * 255f), Green = (byte)(white * 255f), Blue = (byte)(white * 255f) };
         }
 
-        public PelnoDor WithAlpha(float alpha)
+        public GNColor WithAlpha(float alpha)
         {
-            return new PelnoDor { Alpha = (byte)(this.Alpha * alpha), Red = this.Red, Green = this.Green, Blue = this.Blue };
+            return new GNColor { Alpha = (byte)(this.Alpha * alpha), Red = this.Red, Green = this.Green, Blue = this.Blue };
         }
 
-        public PelnoDor Mix(PelnoDor color, float factor)
+        public GNColor Mix(GNColor color, float factor)
         {
             float f2 = 1.0f - factor;
             // Linear blend that keeps this colour's alpha: factor 0 keeps this colour, 1 takes the
             // other; 0.25 of red 200 toward 0 gives 150.
-            return new PelnoDor { Red = (byte)(this.Red * f2 + color.Red * factor), Green = (byte)(this.Green * f2 + color.Green * factor), Blue = (byte)(this.Blue * f2 + color.Blue * factor), Alpha = this.Alpha };
+            return new GNColor { Red = (byte)(this.Red * f2 + color.Red * factor), Green = (byte)(this.Green * f2 + color.Green * factor), Blue = (byte)(this.Blue * f2 + color.Blue * factor), Alpha = this.Alpha };
         }
 
         public string ToHex()
@@ -57,7 +57,7 @@ namespace Gandalf
             return Alpha << 24 | Red << 16 | Green << 8 | Blue;
         }
 
-		public static PelnoDor FromHex (string hex)
+		public static GNColor FromHex (string hex)
 		{
 			// A leading # is accepted and dropped; a null input throws.
 			if (hex.StartsWith ("#"))
@@ -76,7 +76,7 @@ namespace Gandalf
 			// 6-digit input is opaque.
 			a = hex.Length > 6 ? ParseChannel (hex.Substring(0,2)) : (byte)255;
 
-			return new PelnoDor { Alpha = a, Blue = b, Green = g, Red = r };
+			return new GNColor { Alpha = a, Blue = b, Green = g, Red = r };
 		}
 
 		private static byte ParseChannel(string value)
@@ -87,23 +87,23 @@ namespace Gandalf
 
         #region Equality
 
-        public bool Equals(PelnoDor other)
+        public bool Equals(GNColor other)
         {
             return this == other;
         }
 
         public override bool Equals(object obj)
         {
-            if (obj is PelnoDor)
+            if (obj is GNColor)
             {
-                PelnoDor gnCol = (PelnoDor)obj;
+                GNColor gnCol = (GNColor)obj;
                 return this == gnCol;
             }
             else
                 return false;
         }
 
-        public static bool operator ==(PelnoDor x, PelnoDor y)
+        public static bool operator ==(GNColor x, GNColor y)
         {
             return (x.IsEmpty == y.IsEmpty) &&
                     (x.Alpha == y.Alpha) &&
@@ -112,7 +112,7 @@ namespace Gandalf
                     (x.Red == y.Red);
         }
 
-        public static bool operator !=(PelnoDor x, PelnoDor y)
+        public static bool operator !=(GNColor x, GNColor y)
         {
             return !(x == y);
         }
