@@ -723,7 +723,7 @@ namespace Gandalf
                     {
                         // AllPrograms is indexed by slot number, so pi.Index must lie within the
                         // instrument's program array.
-                        var program = hi.AllPrograms[(int)pi.Index];
+                        var program = hi.AllPrograms[pi.Index];
                         if (!IsSideSilent(hi, program))
                         {
                             return false;
@@ -734,11 +734,11 @@ namespace Gandalf
                 }
                 else if (programSide == ProgramSide.Left)
                 {
-                    return IsSideSilent(hiLeft, hiLeft.AllPrograms[(int)pi.Index]);           
+                    return IsSideSilent(hiLeft, hiLeft.AllPrograms[pi.Index]);           
                 }
                 else if (programSide == ProgramSide.Right)
                 {
-                    return IsSideSilent(hiRight, hiRight.AllPrograms[(int)pi.Index]);  
+                    return IsSideSilent(hiRight, hiRight.AllPrograms[pi.Index]);  
                 }          
             }
             else
@@ -1436,7 +1436,7 @@ namespace Gandalf
                     {
                         DidUISelectPreset = true;
                         ChangeSelectedProgram(programInformation);
-                        _tracker.ProgramEvent().ChangedProgram((int)programInformation.Index, programInformation.EnvironmentId, "Card", IsInFavorite, "SmartPhone");
+                        _tracker.ProgramEvent().ChangedProgram(programInformation.Index, programInformation.EnvironmentId, "Card", IsInFavorite, "SmartPhone");
                         Mvx.Resolve<NudgingManager>().IncrementUseCount(NudgeItem.Cards);
                     }
                 }

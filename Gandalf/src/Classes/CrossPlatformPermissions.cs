@@ -302,7 +302,7 @@ namespace Gandalf.Classes
         {
             var args = new PermissionsChangedEventArgs(permissions);
             OnLocationPermissionsChanged?.Invoke(this, args);
-            ((System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<GandalfPermissionEnums, PermissionStatus>>)permissions).ForEach((permission) =>
+            permissions.ForEach((permission) =>
             {
                 OnPermissionChanged?.Invoke(this, new PermissionChangedEventArgs(permission.Key, permission.Value));
             });

@@ -680,16 +680,16 @@ namespace Gandalf.Favorites
         void AttachToHearingSystem(IHearingSystem newHearingSystem)
         {
             _hearingSystem = newHearingSystem;
-            ((INotifyPropertyChanged)_hearingSystem.HILeft).PropertyChanged += OnHiPropertyChanged;
-            ((INotifyPropertyChanged)_hearingSystem.HIRight).PropertyChanged += OnHiPropertyChanged;
+            _hearingSystem.HILeft.PropertyChanged += OnHiPropertyChanged;
+            _hearingSystem.HIRight.PropertyChanged += OnHiPropertyChanged;
             _hearingSystem.HearingSystemConfigurationChanged += OnHearingSystemConfigurationChanged;
             _hearingSystem.HearingSystemFittingChanged += OnHearingSystemFittingChanged;
         }
 
         void DetachFromHearingSystem(IHearingSystem oldHearingSystem)
         {
-            ((INotifyPropertyChanged)oldHearingSystem.HILeft).PropertyChanged -= OnHiPropertyChanged;
-            ((INotifyPropertyChanged)oldHearingSystem.HIRight).PropertyChanged -= OnHiPropertyChanged;
+            oldHearingSystem.HILeft.PropertyChanged -= OnHiPropertyChanged;
+            oldHearingSystem.HIRight.PropertyChanged -= OnHiPropertyChanged;
             oldHearingSystem.HearingSystemConfigurationChanged -= OnHearingSystemConfigurationChanged;
             oldHearingSystem.HearingSystemFittingChanged -= OnHearingSystemFittingChanged;
         }

@@ -78,9 +78,9 @@ namespace Gandalf.Home
 			// The subscriptions are weak, so the long-lived hearing model does not keep this view
 			// model alive.
 			weakHearingModelChanged = new MvxWeakEventSubscription<IHearingModel, HearingSystemChangedEventArgs>(hearingModel, nameof(hearingModel.HearingSystemChanged), SwitchDemoLiveModel);
-			weakPropertyChangedLeft = ((INotifyPropertyChanged)hearingModel.CurrentHearingSystem.HILeft).WeakSubscribe(DelayedHearingSystemPropertyListener);
-			weakPropertyChangedRight = ((INotifyPropertyChanged)hearingModel.CurrentHearingSystem.HIRight).WeakSubscribe(DelayedHearingSystemPropertyListener);
-			((INotifyPropertyChanged)SmartManager).WeakSubscribe(DelayedHearingSystemPropertyListener);
+			weakPropertyChangedLeft = hearingModel.CurrentHearingSystem.HILeft.WeakSubscribe(DelayedHearingSystemPropertyListener);
+			weakPropertyChangedRight = hearingModel.CurrentHearingSystem.HIRight.WeakSubscribe(DelayedHearingSystemPropertyListener);
+			SmartManager.WeakSubscribe(DelayedHearingSystemPropertyListener);
 		}
 
 		/// <summary>
@@ -237,8 +237,8 @@ namespace Gandalf.Home
 			}
 
 			Tracker.DemoModeEvent().TransitionChanged(hearingModel.DemoMode ? DemoModeTransition.Activated : DemoModeTransition.Deactivated);
-			weakPropertyChangedLeft = ((INotifyPropertyChanged)eventArgs.NewSystem.HILeft).WeakSubscribe(DelayedHearingSystemPropertyListener);
-			weakPropertyChangedRight = ((INotifyPropertyChanged)eventArgs.NewSystem.HIRight).WeakSubscribe(DelayedHearingSystemPropertyListener);
+			weakPropertyChangedLeft = eventArgs.NewSystem.HILeft.WeakSubscribe(DelayedHearingSystemPropertyListener);
+			weakPropertyChangedRight = eventArgs.NewSystem.HIRight.WeakSubscribe(DelayedHearingSystemPropertyListener);
 		}
 
 		/// <summary>

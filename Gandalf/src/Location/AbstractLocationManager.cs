@@ -181,7 +181,7 @@ namespace Gandalf.Location
             logger.Trace("FavoriteRegionEnteredChangeProgram - Index : {0} , ProgramIndex : {1} ", selectedProgram.Index, favorite.ProgramIndex);
 
             // The program change is tracked with "GPS" as its trigger before it is selected.
-            _tracker.ProgramEvent().ChangedProgram((int)selectedProgram.Index, selectedProgram.EnvironmentId, "GPS", _progManager.IsInFavorite, "SmartPhone");
+            _tracker.ProgramEvent().ChangedProgram(selectedProgram.Index, selectedProgram.EnvironmentId, "GPS", _progManager.IsInFavorite, "SmartPhone");
 
             _progManager.SelectFavoriteOnRegionChange(selectedProgram);
         }

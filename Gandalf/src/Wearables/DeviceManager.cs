@@ -211,7 +211,7 @@ namespace Gandalf.Wearables
             this.hearingModel = MvvmCross.Platform.Mvx.GetSingleton<IHearingModel>();
             this.hearingModel.CurrentHearingSystemChanged += this.OnCurrentHearingSystemChanged;
 
-            ((INotifyPropertyChanged)this.hearingModel).PropertyChanged += this.OnHearingModelPropertyChanged;
+            this.hearingModel.PropertyChanged += this.OnHearingModelPropertyChanged;
 
             this.smartManager = MvvmCross.Platform.Mvx.GetSingleton<Gandalf.Home.SmartAdjust.ISmartAdjustmentManager>();
 
@@ -354,8 +354,8 @@ namespace Gandalf.Wearables
         {
             this.hearingSystem = newHearingSystem;
 
-            ((INotifyPropertyChanged)this.hearingSystem.HILeft).PropertyChanged += this.OnHearingInstrumentPropertyChanged;
-            ((INotifyPropertyChanged)this.hearingSystem.HIRight).PropertyChanged += this.OnHearingInstrumentPropertyChanged;
+            this.hearingSystem.HILeft.PropertyChanged += this.OnHearingInstrumentPropertyChanged;
+            this.hearingSystem.HIRight.PropertyChanged += this.OnHearingInstrumentPropertyChanged;
 
             ModelMapper modelMapper = new ModelMapper(this.hearingSystem);
 
@@ -369,8 +369,8 @@ namespace Gandalf.Wearables
         /// </summary>
         private void DetachFromHearingSystem(Model.IHearingSystem oldHearingSystem)
         {
-            ((INotifyPropertyChanged)oldHearingSystem.HILeft).PropertyChanged -= this.OnHearingInstrumentPropertyChanged;
-            ((INotifyPropertyChanged)oldHearingSystem.HIRight).PropertyChanged -= this.OnHearingInstrumentPropertyChanged;
+            oldHearingSystem.HILeft.PropertyChanged -= this.OnHearingInstrumentPropertyChanged;
+            oldHearingSystem.HIRight.PropertyChanged -= this.OnHearingInstrumentPropertyChanged;
         }
 
         private void OnConnectionManagerDiscoverStateChanged(ConnectionManagerDiscoverState discoverState, ConnectionManagerDiscoverIdleStatus discoverIdleStatus)
@@ -393,7 +393,7 @@ namespace Gandalf.Wearables
                 {
                     IProgram currentProgram = connectedHearingInstrument.AllPrograms[programIndex];
 
-                    ((IAdvancedFeatures)(currentProgram)).CurrentFeatureValuesChanged += this.OnProgramCurrentFeatureValuesChanged;
+                    currentProgram.CurrentFeatureValuesChanged += this.OnProgramCurrentFeatureValuesChanged;
 
                     // Also listens to the smart adjustment for this program and its environment,
                     // so selection changes reach the watch.
@@ -412,7 +412,7 @@ namespace Gandalf.Wearables
                 {
                     IProgram currentProgram = connectedHearingInstrument.AllPrograms[programIndex];
 
-                    ((IAdvancedFeatures)(currentProgram)).CurrentFeatureValuesChanged -= this.OnProgramCurrentFeatureValuesChanged;
+                    currentProgram.CurrentFeatureValuesChanged -= this.OnProgramCurrentFeatureValuesChanged;
 
                     // Looks the adjustment up again by the same index and environment; the removal
                     // only matches when the lookup returns the object that was subscribed.

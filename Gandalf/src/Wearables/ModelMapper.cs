@@ -284,8 +284,8 @@ namespace Gandalf.Wearables
             bool supportsStreamerRight = connectedRight && programRight.IsStreamingProgram && programRight.IsAvailable;
             // The Unknown and Automatic categories count as auto even when IsAutoProgram is false.
             // The program-index check applies only together with IsAutoProgram.
-            bool inAutoLeft = connectedLeft && ((programLeft.IsAutoProgram && (ProgramIndex)instrumentLeft.SelectedProgramIndex == ProgramIndex.WirelessAuto) || programLeft.Category == DeviceCategory.Unknown || programLeft.Category == DeviceCategory.Automatic);
-            bool inAutoRight = connectedRight && ((programRight.IsAutoProgram && (ProgramIndex)instrumentRight.SelectedProgramIndex == ProgramIndex.WirelessAuto) || programRight.Category == DeviceCategory.Unknown || programRight.Category == DeviceCategory.Automatic);
+            bool inAutoLeft = connectedLeft && ((programLeft.IsAutoProgram && instrumentLeft.SelectedProgramIndex == ProgramIndex.WirelessAuto) || programLeft.Category == DeviceCategory.Unknown || programLeft.Category == DeviceCategory.Automatic);
+            bool inAutoRight = connectedRight && ((programRight.IsAutoProgram && instrumentRight.SelectedProgramIndex == ProgramIndex.WirelessAuto) || programRight.Category == DeviceCategory.Unknown || programRight.Category == DeviceCategory.Automatic);
 
             if (inAutoLeft || inAutoRight)
             {
@@ -1201,15 +1201,15 @@ namespace Gandalf.Wearables
                             int currentAdj = smartAdjustmentDisabled;
                             // This is called only to learn which adjustment is currently selected.
                             // The dictionary it returns is discarded.
-                            SmartAdjustmentsForProgramIndex((int)pi.Index, ref currentAdj);
-                            var smartAdjustment = smartManager.GetAdjustmentFromEnvironment((int)pi.Index, -1);
+                            SmartAdjustmentsForProgramIndex(pi.Index, ref currentAdj);
+                            var smartAdjustment = smartManager.GetAdjustmentFromEnvironment(pi.Index, -1);
 
                             // Receiving -1 while an adjustment is active undoes that adjustment on
                             // both sides and clears the selection. Receiving -1 when nothing is
                             // active does nothing.
                             if (selectedAdjustment == smartAdjustmentDisabled && currentAdj != smartAdjustmentDisabled)
                             {
-                                _watchTracker.QuickButton(smartAdjustment.Adjustments[currentAdj].EnvironmentId, (int)pi.Index, smartAdjustment.Adjustments[currentAdj].Id, false);
+                                _watchTracker.QuickButton(smartAdjustment.Adjustments[currentAdj].EnvironmentId, pi.Index, smartAdjustment.Adjustments[currentAdj].Id, false);
 
                                 smartManager.ApplyUndoAdjustmentToInstrument(hearingSystem.HILeft, smartAdjustment, null);
                                 smartManager.ApplyUndoAdjustmentToInstrument(hearingSystem.HIRight, smartAdjustment, null);
@@ -1223,7 +1223,7 @@ namespace Gandalf.Wearables
                                 smartManager.ApplyAdjustmentToInstrument(hearingSystem.HIRight, smartAdjustment, definition);
                                 smartAdjustment.SelectDefinitionWithIndex(selectedAdjustment);
 
-                                _watchTracker.QuickButton(definition.EnvironmentId, (int)pi.Index, definition.Id, true);
+                                _watchTracker.QuickButton(definition.EnvironmentId, pi.Index, definition.Id, true);
                             }
                         }
                     }

@@ -64,7 +64,7 @@ namespace Gandalf.Consent.ViewModels
 		protected ConsentPageViewModel() {
 			try
 			{
-				StateDataManager = (TManager)Mvx.GetSingleton<TManager>();
+				StateDataManager = Mvx.GetSingleton<TManager>();
 			}
 			catch (Exception)
 			{

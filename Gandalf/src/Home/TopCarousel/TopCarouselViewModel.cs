@@ -476,7 +476,7 @@ namespace Gandalf.Home.TopCarousel
                 var programInformation = ShownDefinitions().ElementAt(index);
                 this.ProgramManager.TopCollectionViewItemClickCommand.Execute(programInformation);
                 Tracker.ProgramEvent().ChangedProgram(
-                    (int)programInformation.Index,
+                    programInformation.Index,
                     programInformation.EnvironmentId,
                     "Carousel",
                     this.ProgramManager.IsInFavorite,

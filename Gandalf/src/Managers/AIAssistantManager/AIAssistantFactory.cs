@@ -25,7 +25,7 @@ namespace Gandalf.Managers.AIAssistantManager
         /// Builds the type through the MvvmCross container so its constructor dependencies are
         /// resolved.
         /// </summary>
-        private IAIAssistantManager CreateInstance<TAIAssistantManager>() where TAIAssistantManager : class, IAIAssistantManager => (IAIAssistantManager)Mvx.IocConstruct<TAIAssistantManager>();
+        private IAIAssistantManager CreateInstance<TAIAssistantManager>() where TAIAssistantManager : class, IAIAssistantManager => Mvx.IocConstruct<TAIAssistantManager>();
 
         public AIAssistantFactory RegisterIAIAssistantManager<TAIAssistantManager>() where TAIAssistantManager : class, IAIAssistantManager
         {
