@@ -15,8 +15,7 @@ namespace Gandalf.Extensions
 			// No shown view model gives a null type, which is not in the list, so the result is
 			// false.
 			var vmType = presenter.CurrentShownViewModel?.GetType();
-			var result = MainScreenViewModels.Contains(vmType);
-			return result;
+			return MainScreenViewModels.Contains(vmType);
 		}
 
 		public static async Task WaitForMainScreen(this IGNPresenter presenter, CancellationToken cancellationToken = default)

@@ -24,8 +24,7 @@ namespace Gandalf.Location
 			double b2 = (Math.PI / 180) * loc2.Longitude - b1;
 			double između1i2 = Math.Pow(Math.Sin((a2 - a1) / 2), 2) + Math.Cos(a1) * Math.Cos(a2) * Math.Pow(Math.Sin(b2 / 2), 2);
 			double rad = 2 * Math.Asin(Math.Sqrt(između1i2));
-			double d = 6376.5 * rad * 1000;
-			return d;
+			return 6376.5 * rad * 1000;
 		}
 	}
 }

@@ -47,8 +47,7 @@ namespace Gandalf.Managers.StartupManager.Rules
                     ruleShowDialog.Execute();
                     // If the loader returns null, execution falls through to normal navigation
                     // with the rule still started.
-                    var result = await Wait();
-                    return result;
+                    return await Wait();
                 }
             }
 
