@@ -362,7 +362,7 @@ namespace Gandalf.Favorites
                     // Enhancer values matter only when the program has enhancer features enabled.
                     if (selectedHiProgram.AnyEnabledHighLevelSoundEnhancerFeatures())
                     {
-                        if (AcyveZoEnhancerValuesEqual(selectedFavorite, selectedHiProgram))
+                        if (AreSoundEnhancerValuesEqual(selectedFavorite, selectedHiProgram))
                         {
                             return selectedFavorite;
                         }
@@ -418,7 +418,7 @@ namespace Gandalf.Favorites
                 && hearingInstrumenGainInfo.Treble == favoriteGainInfo.Treble;
         }
 
-        bool AcyveZoEnhancerValuesEqual(Favorite favorite, IProgram hiProgram)
+        bool AreSoundEnhancerValuesEqual(Favorite favorite, IProgram hiProgram)
         {
             return favorite.NoiseValue == hiProgram.GetCurrentFeatureValueNameForFeatureWithName("Pnr.Mode") &&
                     favorite.BeamwidthValue == hiProgram.GetCurrentFeatureValueNameForFeatureWithName("Directionality.BeamwidthLevel") &&
