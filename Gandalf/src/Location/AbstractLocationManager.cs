@@ -519,7 +519,7 @@ namespace Gandalf.Location
                     LocationCoordinate wlocation = new LocationCoordinate() { Longitude = item.Value.Longitude, Latitude = item.Value.Latitude };
                     double distance = Distance.BetweenTwoLocationsInMeters(wlocation, location);
                     //map according to distance
-                    if (distance < 50)
+                    if (distance < Distance.RegionRadius)
                     {
                         returnResult = new GeofenceResult() { RegionId = item.Value.Id, Latitude = item.Value.Latitude, Longitude = item.Value.Longitude, Transition = GeofenceTransition.Entered };
                         break;
