@@ -52,7 +52,7 @@ namespace Gandalf
             var names = new[] { DarkThemeName, LightThemeName };
             TextStyleExport export = new TextStyleExport();
 
-            List<TextStyleExportItem> temp = new List<TextStyleExportItem>();
+            List<TextStyleExportItem> exportItems = new List<TextStyleExportItem>();
             // Only properties declared on IFontStyles whose type is FontStyle are exported. Every
             // other property is ignored.
             foreach (var prop in typeof(IFontStyles).GetRuntimeProperties())
@@ -66,7 +66,7 @@ namespace Gandalf
                         i++;
                         var style = (FontStyle)prop.GetValue(theme);
 
-                        temp.Add(new TextStyleExportItem { 
+                        exportItems.Add(new TextStyleExportItem { 
                             name = prop.Name + " (" + name + ")",
                             font = style.FullName,
                             color = new TextStyleColorExport
@@ -86,7 +86,7 @@ namespace Gandalf
                 }
             }
 
-            export.styles = temp.ToArray();
+            export.styles = exportItems.ToArray();
 
             return Newtonsoft.Json.JsonConvert.SerializeObject(export);
         }

@@ -43,11 +43,11 @@ namespace Gandalf.Classes
                 return;
             }
 
-            var string_class = typeof(Resources.Strings);
-            var prop_info = string_class.GetRuntimeProperty(uiTestID);
-            var obj = prop_info?.GetValue(null);
+            var stringsType = typeof(Resources.Strings);
+            var stringProperty = stringsType.GetRuntimeProperty(uiTestID);
+            var stringValue = stringProperty?.GetValue(null);
 
-            Text = obj?.ToString();
+            Text = stringValue?.ToString();
 
             if (Text == null)
             {

@@ -35,22 +35,22 @@ namespace Gandalf.Consent
 		/// </summary>
 		static ConsentHandlerForMissingConsent()
 		{
-			Task<IPersistenceManager> t = Singleton.Get<IPersistenceManager>();
-			t.Wait();
-			PersistenceManager = t.Result;
+			Task<IPersistenceManager> persistenceManagerTask = Singleton.Get<IPersistenceManager>();
+			persistenceManagerTask.Wait();
+			PersistenceManager = persistenceManagerTask.Result;
 		} 
 
 		public ConsentHandlerForMissingConsent()
 		{
 			// Initialize grace period handler index from persisted value
-			int temp = PersistenceManager.GetUserSettingAsInt(CurrentGraceHandlerIndexKey);
+			int storedGraceHandlerIndex = PersistenceManager.GetUserSettingAsInt(CurrentGraceHandlerIndexKey);
 			// Persisted values are clamped at zero, so a negative stored value starts from the
 			// first grace handler.
-			currentGraceHandlerIndex = Math.Max(temp, 0);
+			currentGraceHandlerIndex = Math.Max(storedGraceHandlerIndex, 0);
 
 			// Initialize nr of consent aborts 
-			int temp2 = PersistenceManager.GetUserSettingAsInt("settings.consent.numberofdeclines");
-			currentConsentAbortCount = Math.Max(temp2, 0);
+			int storedDeclineCount = PersistenceManager.GetUserSettingAsInt("settings.consent.numberofdeclines");
+			currentConsentAbortCount = Math.Max(storedDeclineCount, 0);
 		}
 
 		public bool ForceConsentHandling { get; set; }

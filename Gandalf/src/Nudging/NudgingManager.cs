@@ -103,11 +103,11 @@ namespace Gandalf.Nudging
 
             // The stored level is cast straight to NudgingLevel. Functional intervals are applied
             // after Update so that StartDay uses this level.
-            var t = _persistenceManager.GetUserSettingAsInt("settings.nudging.level");
+            var storedLevel = _persistenceManager.GetUserSettingAsInt("settings.nudging.level");
 
-            SetFunctionalNudgingIntervals((NudgingLevel)t);
+            SetFunctionalNudgingIntervals((NudgingLevel)storedLevel);
 
-            tracker.CustomDimensionEvent().SetCustomDimension(t, UserDimension.NudgingLevel);
+            tracker.CustomDimensionEvent().SetCustomDimension(storedLevel, UserDimension.NudgingLevel);
         }
         #endregion
         #region Public members

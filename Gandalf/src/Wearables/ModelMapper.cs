@@ -79,10 +79,10 @@ namespace Gandalf.Wearables
 
         bool GetWatchSettingsValue(string key)
         {
-            bool? temp = persistenceManager.GetUserSettingAsBoolNullable(key);
+            bool? storedValue = persistenceManager.GetUserSettingAsBoolNullable(key);
 
             // A setting that was never stored (null) is reported as false.
-            return temp != null && (bool)temp;
+            return storedValue != null && (bool)storedValue;
         }
 
         bool GetBatteryLowStatus()

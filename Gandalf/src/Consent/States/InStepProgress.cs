@@ -47,14 +47,14 @@ namespace Gandalf.Consent.States
 		/// </summary>
 		private void DeclineStep()
 		{
-			ConsentCheckboxInfo temp;
+			ConsentCheckboxInfo nextStep;
 
 			do
 			{
-				temp = _consentContext.Iterator.PeakNextStep();
+				nextStep = _consentContext.Iterator.PeakNextStep();
 				_consentContext.Iterator.MoveNext(ConsentStepState.Declined);
 				_consentContext.ChangeState(_consentContext.InStepProgress);
-			} while(temp != null); // if temp is null, we were on the last one. 
+			} while(nextStep != null); // if nextStep is null, we were on the last one. 
 
 			// After the loop no unanswered steps remain, so this normally holds; the extra
 			// Declined submit goes to the Completed state.

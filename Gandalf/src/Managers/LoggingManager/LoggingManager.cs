@@ -43,9 +43,9 @@ namespace Gandalf.Managers.LoggingManager
         internal static bool GetLoggingToFile(
             this IPersistenceManager persistenceManager)
         {
-            bool val = false;
+            bool defaultValue = false;
             return persistenceManager.GetUserSettingAsBool(
-                KeyLoggingToFile, val);
+                KeyLoggingToFile, defaultValue);
         }
 
         internal static void SetLoggingToFile(
@@ -58,9 +58,9 @@ namespace Gandalf.Managers.LoggingManager
         internal static bool GetLoggingToConsole(
             this IPersistenceManager persistenceManager)
         {
-            bool val = false;
+            bool defaultValue = false;
             return persistenceManager.GetUserSettingAsBool(
-                KeyLoggingToConsole, val);
+                KeyLoggingToConsole, defaultValue);
         }
 
         internal static void SetLoggingToConsole(

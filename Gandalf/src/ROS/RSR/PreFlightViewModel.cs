@@ -37,10 +37,10 @@ namespace Gandalf.ROS.RSR
             {
                 foreach (var item in this.PageElements)
                 {
-                    var obj = item as YesNoPageElementViewModel<RSRPreflightResult>;
-                    if (obj != null && obj.SelectedAnswer == true)
+                    var yesNoElement = item as YesNoPageElementViewModel<RSRPreflightResult>;
+                    if (yesNoElement != null && yesNoElement.SelectedAnswer == true)
                     {
-                        yield return obj;
+                        yield return yesNoElement;
                     }
                 }
             }

@@ -25,8 +25,8 @@ namespace Gandalf.Utils.MvxJson
         {
             // A JSON null makes reader.Value null, and this line throws. Numeric JSON is read as
             // its digit string, which Enum.Parse also accepts. Parsing is case-sensitive.
-            string str = reader.Value.ToString();
-            return Enum.Parse(objectType, str);
+            string enumName = reader.Value.ToString();
+            return Enum.Parse(objectType, enumName);
         }
     }
 }
