@@ -804,16 +804,14 @@ namespace Gandalf.Home
                     {
                         if (IsVolumeSlider)
                         {
-                            // Despite the names, these are true when the instrument is NOT mixed
-                            // in.
-                            var mixedInLeft = lHi.MixInState == HIMixInState.NotMixedIn;
-                            var mixedInRight = rHi.MixInState == HIMixInState.NotMixedIn;
-                            var notMixedInRight = !mixedInRight;
+                            var notMixedInLeft = lHi.MixInState == HIMixInState.NotMixedIn;
+                            var notMixedInRight = rHi.MixInState == HIMixInState.NotMixedIn;
+                            var mixedInRight = !notMixedInRight;
 
-                            sliderRight.LabelLeft = mixedInRight ? GetSliderName(rHi) : new StringsIds(nameof(UITestIDs.HomeSliderLabelSurroundingsVolume));
+                            sliderRight.LabelLeft = notMixedInRight ? GetSliderName(rHi) : new StringsIds(nameof(UITestIDs.HomeSliderLabelSurroundingsVolume));
 
                              // The left label shows surroundings only when both ears are mixed in.
-                             sliderLeft.LabelLeft = mixedInLeft || notMixedInRight ? new StringsIds() : new StringsIds(nameof(UITestIDs.HomeSliderLabelSurroundingsVolume));
+                             sliderLeft.LabelLeft = notMixedInLeft || mixedInRight ? new StringsIds() : new StringsIds(nameof(UITestIDs.HomeSliderLabelSurroundingsVolume));
                         }
                         else
                         {
