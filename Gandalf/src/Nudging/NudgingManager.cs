@@ -154,7 +154,7 @@ namespace Gandalf.Nudging
                     else
                     {
                         // set level to minus one, nudginglevel.nonudginglevel
-                        _persistenceManager.SetUserSetting("settings.nudging.level", -1);
+                        _persistenceManager.SetUserSetting("settings.nudging.level", (int)NudgingLevel.NoNudgingLevel);
 
                     }
 
