@@ -1470,7 +1470,7 @@ namespace Gandalf
         {
             // Favorites are kept while any given side is in an auto program or in environment 9;
             // an empty or null list always deselects.
-            if(hearingInstruments?.Select(hi => hi.GetSelectedProgram()).All(sp => !sp.IsAutoProgram && sp.UnifiedEnvironmentId != 9) ?? true)
+            if(hearingInstruments?.Select(hi => hi.GetSelectedProgram()).All(sp => !sp.IsAutoProgram && sp.UnifiedEnvironmentId != HearingGlobals.DAIUnifiedEnvironmentId) ?? true)
                 _favoriteExecuter.DeselectFavorites();
         }
 

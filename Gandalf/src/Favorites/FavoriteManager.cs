@@ -606,7 +606,7 @@ namespace Gandalf.Favorites
             }
 
             // Environment id 9 blocks adding and is reported as InDAI.
-            if (_hearingSystem.GetConnectedHearingInstruments().Any(x => x.GetSelectedProgram().UnifiedEnvironmentId == 9))
+            if (_hearingSystem.GetConnectedHearingInstruments().Any(x => x.GetSelectedProgram().UnifiedEnvironmentId == HearingGlobals.DAIUnifiedEnvironmentId))
             {
                 return AddFavoriteEnumStatus.InDAI;
             }
