@@ -329,11 +329,11 @@ namespace Gandalf.Home.TopCarousel
                 }
                 // A favorite is judged by its favorite's program index, other programs by their
                 // own index.
-                if (e.Favorite != null && e.Favorite.ProgramIndex < 4)
+                if (e.Favorite != null && e.Favorite.ProgramIndex < HearingGlobals.NbOfHearingInstrumentManualPrograms)
                 {
                     return true;
                 }
-                if (e.Favorite == null && e.Index < 4)
+                if (e.Favorite == null && e.Index < HearingGlobals.NbOfHearingInstrumentManualPrograms)
                 {
                     return true;
                 }
