@@ -1028,7 +1028,7 @@ namespace Gandalf.Wearables
                         volumes.Muted = val;
                         hearingSystem.HIRight.MicrophoneVolume = volumes;
 
-                        _watchTracker.MicrophoneMute(val, (uint)(int)programManager.GetCurrentSelectedProgramIndex().Value, (int)programManager.GetCurrentSelectedEnvironmentID(), programManager.IsInFavorite);
+                        _watchTracker.MicrophoneMute(val, (uint)programManager.GetCurrentSelectedProgramIndex().Value, (int)programManager.GetCurrentSelectedEnvironmentID(), programManager.IsInFavorite);
                     }
                     else if (key == ModelKey.StreamerAttenuation)
                     {
@@ -1075,7 +1075,7 @@ namespace Gandalf.Wearables
                         }
 
 
-                        _watchTracker.StreamerMute(val, (uint)(int)programManager.GetCurrentSelectedProgramIndex().Value, (int)programManager.GetCurrentSelectedEnvironmentID(), programManager.GetCurrentSelectedProgram().DeviceType.ToString(), programManager.IsInFavorite);
+                        _watchTracker.StreamerMute(val, (uint)programManager.GetCurrentSelectedProgramIndex().Value, (int)programManager.GetCurrentSelectedEnvironmentID(), programManager.GetCurrentSelectedProgram().DeviceType.ToString(), programManager.IsInFavorite);
                     }
                     else if (key == ModelKey.Bass)
                     {
@@ -1091,7 +1091,7 @@ namespace Gandalf.Wearables
                         GainInfo gainInfos = hearingSystem.HIRight.GainInfo;
                         gainInfos.Bass = val;
 
-                        _watchTracker.Bass(hearingSystem.HILeft.GainInfo.Bass, gainInfo.Bass, hearingSystem.HIRight.GainInfo.Bass, gainInfos.Bass, programManager.GetCurrentSelectedEnvironmentID(), (uint)(int)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
+                        _watchTracker.Bass(hearingSystem.HILeft.GainInfo.Bass, gainInfo.Bass, hearingSystem.HIRight.GainInfo.Bass, gainInfos.Bass, programManager.GetCurrentSelectedEnvironmentID(), (uint)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
 
 
                         hearingSystem.HILeft.GainInfo = gainInfo;
@@ -1108,7 +1108,7 @@ namespace Gandalf.Wearables
                         gainInfos.Treble = val;
 
 
-                        _watchTracker.Treble(hearingSystem.HILeft.GainInfo.Treble, gainInfo.Treble, hearingSystem.HIRight.GainInfo.Treble, gainInfos.Treble, programManager.GetCurrentSelectedEnvironmentID(), (uint)(int)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
+                        _watchTracker.Treble(hearingSystem.HILeft.GainInfo.Treble, gainInfo.Treble, hearingSystem.HIRight.GainInfo.Treble, gainInfos.Treble, programManager.GetCurrentSelectedEnvironmentID(), (uint)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
 
                         hearingSystem.HILeft.GainInfo = gainInfo;
                         hearingSystem.HIRight.GainInfo = gainInfos;
@@ -1136,7 +1136,7 @@ namespace Gandalf.Wearables
                         // after the change.
                         var selectedProgram = hearingSystem.GetPairedHearingInstrument().GetSelectedProgram();
 
-                        _watchTracker.Speech(selectedProgram.GetCurrentFeatureValueNameForFeatureWithName("Speech.Focus"), programManager.GetCurrentSelectedEnvironmentID(), (uint)(int)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
+                        _watchTracker.Speech(selectedProgram.GetCurrentFeatureValueNameForFeatureWithName("Speech.Focus"), programManager.GetCurrentSelectedEnvironmentID(), (uint)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
                     }
                     else if (key == ModelKey.NoiseReduction)
                     {
@@ -1158,7 +1158,7 @@ namespace Gandalf.Wearables
                         var selectedProgram = hearingSystem.GetPairedHearingInstrument().GetSelectedProgram();
 
 
-                        _watchTracker.Noise(selectedProgram.GetCurrentFeatureValueNameForFeatureWithName("Pnr.Mode"), programManager.GetCurrentSelectedEnvironmentID(), (uint)(int)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
+                        _watchTracker.Noise(selectedProgram.GetCurrentFeatureValueNameForFeatureWithName("Pnr.Mode"), programManager.GetCurrentSelectedEnvironmentID(), (uint)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
                     }
                     else if (key == ModelKey.WindFilter)
                     {
@@ -1179,7 +1179,7 @@ namespace Gandalf.Wearables
 
                         var selectedProgram = hearingSystem.GetPairedHearingInstrument().GetSelectedProgram();
 
-                        _watchTracker.Wind(selectedProgram.GetCurrentFeatureValueNameForFeatureWithName("WindNoiseReduction"), programManager.GetCurrentSelectedEnvironmentID(), (uint)(int)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
+                        _watchTracker.Wind(selectedProgram.GetCurrentFeatureValueNameForFeatureWithName("WindNoiseReduction"), programManager.GetCurrentSelectedEnvironmentID(), (uint)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
                     }
                     else if (key == ModelKey.Programs)
                     {
