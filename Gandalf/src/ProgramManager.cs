@@ -938,10 +938,10 @@ namespace Gandalf
             {
                 return null;
             }
-            var h = HearingSystem.GetPairedHearingInstrument();
-            if (h == null)
+            var pairedInstrument = HearingSystem.GetPairedHearingInstrument();
+            if (pairedInstrument == null)
                 return null;
-            return h.GetProgramForIndex(programIndex);
+            return pairedInstrument.GetProgramForIndex(programIndex);
         }
 
         public bool IsProgramAutoProgram(ProgramInformation pi)

@@ -32,7 +32,7 @@ namespace Gandalf.Consent
         public Task<ConsentResult> HandleConsentNeededAsync(IConsentManager mgr, ConsentState state)
         {
             ConsentResult result = ConsentResult.Aborted;
-            var t = new TaskCompletionSource<ConsentResult>();
+            var completionSource = new TaskCompletionSource<ConsentResult>();
             // States not listed here fall through with Aborted, the same result as Certain.
             if(state == ConsentState.None)
             {
@@ -47,20 +47,20 @@ namespace Gandalf.Consent
                 result = ConsentResult.Aborted;
             }
 
-            t.SetResult(result);
-            return t.Task;
+            completionSource.SetResult(result);
+            return completionSource.Task;
         }
 
         public Task<ConsentResult> UserConsentRegistered(IConsentManager mgr, ConsentResponse context)
         {
-            var t = new TaskCompletionSource<ConsentResult>();
+            var completionSource = new TaskCompletionSource<ConsentResult>();
             // A null response yields Aborted; otherwise the caller's own result is passed back
             // unchanged.
             if (context != null)
-                t.SetResult(context.ConsentResult);
+                completionSource.SetResult(context.ConsentResult);
             else
-                t.SetResult(ConsentResult.Aborted);
-            return t.Task;
+                completionSource.SetResult(ConsentResult.Aborted);
+            return completionSource.Task;
         }
 
         #endregion

@@ -897,10 +897,10 @@ namespace Gandalf.Wearables
                 if (program != null)
                 {
                     var position = this.PositionOfProgram(program);
-                    var b = program.HasDevice;
+                    var hasDevice = program.HasDevice;
 
                     // The streamer flag is sent as 0 or 1, not as a bool.
-                    message = this.deviceProtocol.CreateMessage(new string[] { ModelKey.Programs.RawValue, position.ToString(), key.RawValue }, Convert.ToInt32(b));
+                    message = this.deviceProtocol.CreateMessage(new string[] { ModelKey.Programs.RawValue, position.ToString(), key.RawValue }, Convert.ToInt32(hasDevice));
                 }
             }
 

@@ -796,9 +796,9 @@ public class InstallationViewModel : RfxPageViewModel {
         foreach (var hi in hm.CurrentHearingSystem.GetConnectedHearingInstruments()) {
             // Writing the home-screen program name back unchanged is done to trigger the
             // instrument's onboard update after boot.
-            var p = hi.GetProgramForIndex(ProgramIndex.HomeScreen);
-            var n = p.Name;
-            p.Name = n; // Just touch the name to make the hi onboard update
+            var program = hi.GetProgramForIndex(ProgramIndex.HomeScreen);
+            var name = program.Name;
+            program.Name = name; // Just touch the name to make the hi onboard update
         }
 
 

@@ -359,11 +359,11 @@ namespace Gandalf.ROS.RFU
 		{
 			var cim = Mvx.GetSingleton<Model.IHearingModel>();
 
-			var l = cim.CurrentHearingSystem.HILeft.ToInfo();
-			var r = cim.CurrentHearingSystem.HIRight.ToInfo();
+			var leftInfo = cim.CurrentHearingSystem.HILeft.ToInfo();
+			var rightInfo = cim.CurrentHearingSystem.HIRight.ToInfo();
 
-			var left = l.ToHIDataModel ();
-			var right = r.ToHIDataModel ();
+			var left = leftInfo.ToHIDataModel ();
+			var right = rightInfo.ToHIDataModel ();
 
 			return new List <RemoteFirmwareUpdateInfo> () {
 				CreateDemoFirmwareUpdateModel(left),

@@ -70,17 +70,17 @@ namespace Gandalf.ROS.RFU.States
                 // still be pending at this point.
                 await Task.Delay(200);
                 this.Error = fwEx;
-                var e = GetEventNameFromException(fwEx);
-                logger.Error(fwEx, "ApplyFirmwareUpdateAsync failed with FirmwareUpdateException, evaluating event '{0}'", e);
-                this.Model.Evaluate(this, e);
+                var eventName = GetEventNameFromException(fwEx);
+                logger.Error(fwEx, "ApplyFirmwareUpdateAsync failed with FirmwareUpdateException, evaluating event '{0}'", eventName);
+                this.Model.Evaluate(this, eventName);
             }
             catch (Exception ex)
             {
                 await Task.Delay(200);
                 this.Error = ex;
-                var e = "Fail";
-                logger.Trace(ex, "ApplyFirmwareUpdateAsync failed with general exception, evaluating event '{0}'", e);
-                this.Model.Evaluate(this, e);
+                var eventName = "Fail";
+                logger.Trace(ex, "ApplyFirmwareUpdateAsync failed with general exception, evaluating event '{0}'", eventName);
+                this.Model.Evaluate(this, eventName);
             }
         }
 
@@ -237,19 +237,19 @@ namespace Gandalf.ROS.RFU.States
                 await Task.Delay(200);
                 this.Error = fwEx;
                 RestoreFailed = true;
-                var e = GetEventNameFromException(fwEx);
+                var eventName = GetEventNameFromException(fwEx);
 
-                logger.Error(fwEx, "ApplyFirmwareUpdateAsync with Restore data failed with FirmwareUpdateException, evaluating event '{0}'", e);
-                this.Model.Evaluate(this, e);
+                logger.Error(fwEx, "ApplyFirmwareUpdateAsync with Restore data failed with FirmwareUpdateException, evaluating event '{0}'", eventName);
+                this.Model.Evaluate(this, eventName);
             }
             catch (Exception ex)
             {
                 await Task.Delay(200);
                 this.Error = ex;
                 RestoreFailed = true;
-                var e = "Fail";
-                logger.Error(ex, "ApplyFirmwareUpdateAsync with Restore data failed with general exception, evaluating event '{0}'.", e);
-                this.Model.Evaluate(this, e);
+                var eventName = "Fail";
+                logger.Error(ex, "ApplyFirmwareUpdateAsync with Restore data failed with general exception, evaluating event '{0}'.", eventName);
+                this.Model.Evaluate(this, eventName);
             }
         }
 
