@@ -92,8 +92,7 @@ namespace Gandalf.Managers.StartupManager.Rules
             var viewModel = e.ViewModel;
             if (viewModel is TViewModel)
             {
-                var x = (TViewModel)viewModel;
-                var ruleCompletion = x as IRuleCompletion<TResult>;
+                var ruleCompletion = viewModel as IRuleCompletion<TResult>;
                 if (ruleCompletion != null)
                 {
                     ruleCompletion.OnCompletion += RuleCompletion_OnCompletion;
