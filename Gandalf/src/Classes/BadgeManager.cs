@@ -111,8 +111,8 @@ namespace Gandalf.Classes
 
         public int GetMyBrandNameTotal()
         {
-            var niceDemoMode = _hearingModel.DemoMode;
-            var key = niceDemoMode ? MyBrandNameDemoKeys : MyBrandNameKeys;
+            var isDemoMode = _hearingModel.DemoMode;
+            var key = isDemoMode ? MyBrandNameDemoKeys : MyBrandNameKeys;
             // Demo mode swaps only the RFU and rating keys; all other keys count in both modes.
             return _countsDictionary.Where(kv => key.Contains(kv.Key)).Sum(kv => kv.Value);
         }
