@@ -259,10 +259,10 @@ namespace Gandalf.Nudging
 
             // Items that have already reached UseCountBeforeSkip are excluded. An item with
             // UseCountBeforeSkip of 0 or less is never counted.
-            var aList = NudgingFunctionalCache.Items.Where(x => x.NudgeItem == nudgeItem && x.Skipped == false && x.UsedCount < x.UseCountBeforeSkip);
-            if (aList != null && aList.Any())
+            var countableItems = NudgingFunctionalCache.Items.Where(x => x.NudgeItem == nudgeItem && x.Skipped == false && x.UsedCount < x.UseCountBeforeSkip);
+            if (countableItems != null && countableItems.Any())
             {
-                UpdateUseCount(aList);
+                UpdateUseCount(countableItems);
             }
         }
 
@@ -646,8 +646,8 @@ namespace Gandalf.Nudging
             // Items are matched by NudgeKey. If no item has this key, IndexOf returns −1 and the
             // indexer throws. This also applies to Mixin items, whose key is rewritten in
             // AdjustMixinAssets.
-            var aList = cache.Items.FirstOrDefault(x => x.NudgeKey == item.NudgeKey);
-            var index = cache.Items.IndexOf(aList);
+            var existingItem = cache.Items.FirstOrDefault(x => x.NudgeKey == item.NudgeKey);
+            var index = cache.Items.IndexOf(existingItem);
             cache.Items[index] = item;
 
             cache.Save();
@@ -796,10 +796,10 @@ namespace Gandalf.Nudging
         {
             foreach (var progInfo in _programManager.AvailableProgramDefinitions)
             {
-                var lista = NudgingFunctionalCache.Items.Where(x => x.EnvironmentID == progInfo.EnvironmentId);
+                var matchingItems = NudgingFunctionalCache.Items.Where(x => x.EnvironmentID == progInfo.EnvironmentId);
                 // ToArray takes a snapshot before the loop, so replacing entries through the
                 // indexer does not change the sequence being read.
-                foreach (var item in lista.ToArray())
+                foreach (var item in matchingItems.ToArray())
                 {
                     if (item != null)
                     {
@@ -823,8 +823,8 @@ namespace Gandalf.Nudging
 
                 foreach (var a in adjustments)
                 {
-                    var lista = NudgingFunctionalCache.Items.Where(x => Convert.ToInt32(x.NudgeItem) == a.NudgeItem);
-                    foreach (var item in lista.ToArray())
+                    var matchingItems = NudgingFunctionalCache.Items.Where(x => Convert.ToInt32(x.NudgeItem) == a.NudgeItem);
+                    foreach (var item in matchingItems.ToArray())
                     {
                         if (item != null)
                         {
@@ -895,10 +895,10 @@ namespace Gandalf.Nudging
         /// </summary>
         public void IncrementUseCount(uint environmentID)
         {
-            var aList = NudgingFunctionalCache.Items.Where(x => x.EnvironmentID == environmentID && x.Skipped == false && x.UsedCount < x.UseCountBeforeSkip);
-            if (aList != null && aList.Any())
+            var countableItems = NudgingFunctionalCache.Items.Where(x => x.EnvironmentID == environmentID && x.Skipped == false && x.UsedCount < x.UseCountBeforeSkip);
+            if (countableItems != null && countableItems.Any())
             {
-                UpdateUseCount(aList);
+                UpdateUseCount(countableItems);
             }
         }
 
