@@ -723,7 +723,7 @@ namespace Gandalf
                     {
                         // AllPrograms is indexed by slot number, so pi.Index must lie within the
                         // instrument's program array.
-                        var program = hi.AllPrograms[(int)pi.Index];
+                        var program = hi.AllPrograms[pi.Index];
                         if (!IsSideSilent(hi, program))
                         {
                             return false;
@@ -734,11 +734,11 @@ namespace Gandalf
                 }
                 else if (programSide == ProgramSide.Left)
                 {
-                    return IsSideSilent(hiLeft, hiLeft.AllPrograms[(int)pi.Index]);           
+                    return IsSideSilent(hiLeft, hiLeft.AllPrograms[pi.Index]);           
                 }
                 else if (programSide == ProgramSide.Right)
                 {
-                    return IsSideSilent(hiRight, hiRight.AllPrograms[(int)pi.Index]);  
+                    return IsSideSilent(hiRight, hiRight.AllPrograms[pi.Index]);  
                 }          
             }
             else
@@ -938,10 +938,10 @@ namespace Gandalf
             {
                 return null;
             }
-            var h = HearingSystem.GetPairedHearingInstrument();
-            if (h == null)
+            var pairedInstrument = HearingSystem.GetPairedHearingInstrument();
+            if (pairedInstrument == null)
                 return null;
-            return h.GetProgramForIndex(programIndex);
+            return pairedInstrument.GetProgramForIndex(programIndex);
         }
 
         public bool IsProgramAutoProgram(ProgramInformation pi)
@@ -1436,7 +1436,7 @@ namespace Gandalf
                     {
                         DidUISelectPreset = true;
                         ChangeSelectedProgram(programInformation);
-                        _tracker.ProgramEvent().ChangedProgram((int)programInformation.Index, programInformation.EnvironmentId, "Card", IsInFavorite, "SmartPhone");
+                        _tracker.ProgramEvent().ChangedProgram(programInformation.Index, programInformation.EnvironmentId, "Card", IsInFavorite, "SmartPhone");
                         Mvx.Resolve<NudgingManager>().IncrementUseCount(NudgeItem.Cards);
                     }
                 }
@@ -1470,7 +1470,7 @@ namespace Gandalf
         {
             // Favorites are kept while any given side is in an auto program or in environment 9;
             // an empty or null list always deselects.
-            if(hearingInstruments?.Select(hi => hi.GetSelectedProgram()).All(sp => !sp.IsAutoProgram && sp.UnifiedEnvironmentId != 9) ?? true)
+            if(hearingInstruments?.Select(hi => hi.GetSelectedProgram()).All(sp => !sp.IsAutoProgram && sp.UnifiedEnvironmentId != HearingGlobals.DAIUnifiedEnvironmentId) ?? true)
                 _favoriteExecuter.DeselectFavorites();
         }
 

@@ -362,7 +362,7 @@ namespace Gandalf.Favorites
                     // Enhancer values matter only when the program has enhancer features enabled.
                     if (selectedHiProgram.AnyEnabledHighLevelSoundEnhancerFeatures())
                     {
-                        if (AcyveZoEnhancerValuesEqual(selectedFavorite, selectedHiProgram))
+                        if (AreSoundEnhancerValuesEqual(selectedFavorite, selectedHiProgram))
                         {
                             return selectedFavorite;
                         }
@@ -418,7 +418,7 @@ namespace Gandalf.Favorites
                 && hearingInstrumenGainInfo.Treble == favoriteGainInfo.Treble;
         }
 
-        bool AcyveZoEnhancerValuesEqual(Favorite favorite, IProgram hiProgram)
+        bool AreSoundEnhancerValuesEqual(Favorite favorite, IProgram hiProgram)
         {
             return favorite.NoiseValue == hiProgram.GetCurrentFeatureValueNameForFeatureWithName("Pnr.Mode") &&
                     favorite.BeamwidthValue == hiProgram.GetCurrentFeatureValueNameForFeatureWithName("Directionality.BeamwidthLevel") &&
@@ -606,7 +606,7 @@ namespace Gandalf.Favorites
             }
 
             // Environment id 9 blocks adding and is reported as InDAI.
-            if (_hearingSystem.GetConnectedHearingInstruments().Any(x => x.GetSelectedProgram().UnifiedEnvironmentId == 9))
+            if (_hearingSystem.GetConnectedHearingInstruments().Any(x => x.GetSelectedProgram().UnifiedEnvironmentId == HearingGlobals.DAIUnifiedEnvironmentId))
             {
                 return AddFavoriteEnumStatus.InDAI;
             }
@@ -680,16 +680,16 @@ namespace Gandalf.Favorites
         void AttachToHearingSystem(IHearingSystem newHearingSystem)
         {
             _hearingSystem = newHearingSystem;
-            ((INotifyPropertyChanged)_hearingSystem.HILeft).PropertyChanged += OnHiPropertyChanged;
-            ((INotifyPropertyChanged)_hearingSystem.HIRight).PropertyChanged += OnHiPropertyChanged;
+            _hearingSystem.HILeft.PropertyChanged += OnHiPropertyChanged;
+            _hearingSystem.HIRight.PropertyChanged += OnHiPropertyChanged;
             _hearingSystem.HearingSystemConfigurationChanged += OnHearingSystemConfigurationChanged;
             _hearingSystem.HearingSystemFittingChanged += OnHearingSystemFittingChanged;
         }
 
         void DetachFromHearingSystem(IHearingSystem oldHearingSystem)
         {
-            ((INotifyPropertyChanged)oldHearingSystem.HILeft).PropertyChanged -= OnHiPropertyChanged;
-            ((INotifyPropertyChanged)oldHearingSystem.HIRight).PropertyChanged -= OnHiPropertyChanged;
+            oldHearingSystem.HILeft.PropertyChanged -= OnHiPropertyChanged;
+            oldHearingSystem.HIRight.PropertyChanged -= OnHiPropertyChanged;
             oldHearingSystem.HearingSystemConfigurationChanged -= OnHearingSystemConfigurationChanged;
             oldHearingSystem.HearingSystemFittingChanged -= OnHearingSystemFittingChanged;
         }

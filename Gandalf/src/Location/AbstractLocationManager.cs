@@ -181,7 +181,7 @@ namespace Gandalf.Location
             logger.Trace("FavoriteRegionEnteredChangeProgram - Index : {0} , ProgramIndex : {1} ", selectedProgram.Index, favorite.ProgramIndex);
 
             // The program change is tracked with "GPS" as its trigger before it is selected.
-            _tracker.ProgramEvent().ChangedProgram((int)selectedProgram.Index, selectedProgram.EnvironmentId, "GPS", _progManager.IsInFavorite, "SmartPhone");
+            _tracker.ProgramEvent().ChangedProgram(selectedProgram.Index, selectedProgram.EnvironmentId, "GPS", _progManager.IsInFavorite, "SmartPhone");
 
             _progManager.SelectFavoriteOnRegionChange(selectedProgram);
         }
@@ -519,7 +519,7 @@ namespace Gandalf.Location
                     LocationCoordinate wlocation = new LocationCoordinate() { Longitude = item.Value.Longitude, Latitude = item.Value.Latitude };
                     double distance = Distance.BetweenTwoLocationsInMeters(wlocation, location);
                     //map according to distance
-                    if (distance < 50)
+                    if (distance < Distance.RegionRadius)
                     {
                         returnResult = new GeofenceResult() { RegionId = item.Value.Id, Latitude = item.Value.Latitude, Longitude = item.Value.Longitude, Transition = GeofenceTransition.Entered };
                         break;

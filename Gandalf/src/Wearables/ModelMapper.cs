@@ -79,10 +79,10 @@ namespace Gandalf.Wearables
 
         bool GetWatchSettingsValue(string key)
         {
-            bool? temp = persistenceManager.GetUserSettingAsBoolNullable(key);
+            bool? storedValue = persistenceManager.GetUserSettingAsBoolNullable(key);
 
             // A setting that was never stored (null) is reported as false.
-            return temp != null && (bool)temp;
+            return storedValue != null && (bool)storedValue;
         }
 
         bool GetBatteryLowStatus()
@@ -284,8 +284,8 @@ namespace Gandalf.Wearables
             bool supportsStreamerRight = connectedRight && programRight.IsStreamingProgram && programRight.IsAvailable;
             // The Unknown and Automatic categories count as auto even when IsAutoProgram is false.
             // The program-index check applies only together with IsAutoProgram.
-            bool inAutoLeft = connectedLeft && ((programLeft.IsAutoProgram && (ProgramIndex)instrumentLeft.SelectedProgramIndex == ProgramIndex.WirelessAuto) || programLeft.Category == DeviceCategory.Unknown || programLeft.Category == DeviceCategory.Automatic);
-            bool inAutoRight = connectedRight && ((programRight.IsAutoProgram && (ProgramIndex)instrumentRight.SelectedProgramIndex == ProgramIndex.WirelessAuto) || programRight.Category == DeviceCategory.Unknown || programRight.Category == DeviceCategory.Automatic);
+            bool inAutoLeft = connectedLeft && ((programLeft.IsAutoProgram && instrumentLeft.SelectedProgramIndex == ProgramIndex.WirelessAuto) || programLeft.Category == DeviceCategory.Unknown || programLeft.Category == DeviceCategory.Automatic);
+            bool inAutoRight = connectedRight && ((programRight.IsAutoProgram && instrumentRight.SelectedProgramIndex == ProgramIndex.WirelessAuto) || programRight.Category == DeviceCategory.Unknown || programRight.Category == DeviceCategory.Automatic);
 
             if (inAutoLeft || inAutoRight)
             {
@@ -897,10 +897,10 @@ namespace Gandalf.Wearables
                 if (program != null)
                 {
                     var position = this.PositionOfProgram(program);
-                    var b = program.HasDevice;
+                    var hasDevice = program.HasDevice;
 
                     // The streamer flag is sent as 0 or 1, not as a bool.
-                    message = this.deviceProtocol.CreateMessage(new string[] { ModelKey.Programs.RawValue, position.ToString(), key.RawValue }, Convert.ToInt32(b));
+                    message = this.deviceProtocol.CreateMessage(new string[] { ModelKey.Programs.RawValue, position.ToString(), key.RawValue }, Convert.ToInt32(hasDevice));
                 }
             }
 
@@ -1028,7 +1028,7 @@ namespace Gandalf.Wearables
                         volumes.Muted = val;
                         hearingSystem.HIRight.MicrophoneVolume = volumes;
 
-                        _watchTracker.MicrophoneMute(val, (uint)(int)programManager.GetCurrentSelectedProgramIndex().Value, (int)programManager.GetCurrentSelectedEnvironmentID(), programManager.IsInFavorite);
+                        _watchTracker.MicrophoneMute(val, (uint)programManager.GetCurrentSelectedProgramIndex().Value, (int)programManager.GetCurrentSelectedEnvironmentID(), programManager.IsInFavorite);
                     }
                     else if (key == ModelKey.StreamerAttenuation)
                     {
@@ -1075,7 +1075,7 @@ namespace Gandalf.Wearables
                         }
 
 
-                        _watchTracker.StreamerMute(val, (uint)(int)programManager.GetCurrentSelectedProgramIndex().Value, (int)programManager.GetCurrentSelectedEnvironmentID(), programManager.GetCurrentSelectedProgram().DeviceType.ToString(), programManager.IsInFavorite);
+                        _watchTracker.StreamerMute(val, (uint)programManager.GetCurrentSelectedProgramIndex().Value, (int)programManager.GetCurrentSelectedEnvironmentID(), programManager.GetCurrentSelectedProgram().DeviceType.ToString(), programManager.IsInFavorite);
                     }
                     else if (key == ModelKey.Bass)
                     {
@@ -1091,7 +1091,7 @@ namespace Gandalf.Wearables
                         GainInfo gainInfos = hearingSystem.HIRight.GainInfo;
                         gainInfos.Bass = val;
 
-                        _watchTracker.Bass(hearingSystem.HILeft.GainInfo.Bass, gainInfo.Bass, hearingSystem.HIRight.GainInfo.Bass, gainInfos.Bass, programManager.GetCurrentSelectedEnvironmentID(), (uint)(int)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
+                        _watchTracker.Bass(hearingSystem.HILeft.GainInfo.Bass, gainInfo.Bass, hearingSystem.HIRight.GainInfo.Bass, gainInfos.Bass, programManager.GetCurrentSelectedEnvironmentID(), (uint)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
 
 
                         hearingSystem.HILeft.GainInfo = gainInfo;
@@ -1108,7 +1108,7 @@ namespace Gandalf.Wearables
                         gainInfos.Treble = val;
 
 
-                        _watchTracker.Treble(hearingSystem.HILeft.GainInfo.Treble, gainInfo.Treble, hearingSystem.HIRight.GainInfo.Treble, gainInfos.Treble, programManager.GetCurrentSelectedEnvironmentID(), (uint)(int)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
+                        _watchTracker.Treble(hearingSystem.HILeft.GainInfo.Treble, gainInfo.Treble, hearingSystem.HIRight.GainInfo.Treble, gainInfos.Treble, programManager.GetCurrentSelectedEnvironmentID(), (uint)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
 
                         hearingSystem.HILeft.GainInfo = gainInfo;
                         hearingSystem.HIRight.GainInfo = gainInfos;
@@ -1136,7 +1136,7 @@ namespace Gandalf.Wearables
                         // after the change.
                         var selectedProgram = hearingSystem.GetPairedHearingInstrument().GetSelectedProgram();
 
-                        _watchTracker.Speech(selectedProgram.GetCurrentFeatureValueNameForFeatureWithName("Speech.Focus"), programManager.GetCurrentSelectedEnvironmentID(), (uint)(int)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
+                        _watchTracker.Speech(selectedProgram.GetCurrentFeatureValueNameForFeatureWithName("Speech.Focus"), programManager.GetCurrentSelectedEnvironmentID(), (uint)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
                     }
                     else if (key == ModelKey.NoiseReduction)
                     {
@@ -1158,7 +1158,7 @@ namespace Gandalf.Wearables
                         var selectedProgram = hearingSystem.GetPairedHearingInstrument().GetSelectedProgram();
 
 
-                        _watchTracker.Noise(selectedProgram.GetCurrentFeatureValueNameForFeatureWithName("Pnr.Mode"), programManager.GetCurrentSelectedEnvironmentID(), (uint)(int)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
+                        _watchTracker.Noise(selectedProgram.GetCurrentFeatureValueNameForFeatureWithName("Pnr.Mode"), programManager.GetCurrentSelectedEnvironmentID(), (uint)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
                     }
                     else if (key == ModelKey.WindFilter)
                     {
@@ -1179,7 +1179,7 @@ namespace Gandalf.Wearables
 
                         var selectedProgram = hearingSystem.GetPairedHearingInstrument().GetSelectedProgram();
 
-                        _watchTracker.Wind(selectedProgram.GetCurrentFeatureValueNameForFeatureWithName("WindNoiseReduction"), programManager.GetCurrentSelectedEnvironmentID(), (uint)(int)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
+                        _watchTracker.Wind(selectedProgram.GetCurrentFeatureValueNameForFeatureWithName("WindNoiseReduction"), programManager.GetCurrentSelectedEnvironmentID(), (uint)programManager.GetCurrentSelectedProgramIndex().Value, programManager.IsInFavorite);
                     }
                     else if (key == ModelKey.Programs)
                     {
@@ -1201,15 +1201,15 @@ namespace Gandalf.Wearables
                             int currentAdj = smartAdjustmentDisabled;
                             // This is called only to learn which adjustment is currently selected.
                             // The dictionary it returns is discarded.
-                            SmartAdjustmentsForProgramIndex((int)pi.Index, ref currentAdj);
-                            var smartAdjustment = smartManager.GetAdjustmentFromEnvironment((int)pi.Index, -1);
+                            SmartAdjustmentsForProgramIndex(pi.Index, ref currentAdj);
+                            var smartAdjustment = smartManager.GetAdjustmentFromEnvironment(pi.Index, -1);
 
                             // Receiving -1 while an adjustment is active undoes that adjustment on
                             // both sides and clears the selection. Receiving -1 when nothing is
                             // active does nothing.
                             if (selectedAdjustment == smartAdjustmentDisabled && currentAdj != smartAdjustmentDisabled)
                             {
-                                _watchTracker.QuickButton(smartAdjustment.Adjustments[currentAdj].EnvironmentId, (int)pi.Index, smartAdjustment.Adjustments[currentAdj].Id, false);
+                                _watchTracker.QuickButton(smartAdjustment.Adjustments[currentAdj].EnvironmentId, pi.Index, smartAdjustment.Adjustments[currentAdj].Id, false);
 
                                 smartManager.ApplyUndoAdjustmentToInstrument(hearingSystem.HILeft, smartAdjustment, null);
                                 smartManager.ApplyUndoAdjustmentToInstrument(hearingSystem.HIRight, smartAdjustment, null);
@@ -1223,7 +1223,7 @@ namespace Gandalf.Wearables
                                 smartManager.ApplyAdjustmentToInstrument(hearingSystem.HIRight, smartAdjustment, definition);
                                 smartAdjustment.SelectDefinitionWithIndex(selectedAdjustment);
 
-                                _watchTracker.QuickButton(definition.EnvironmentId, (int)pi.Index, definition.Id, true);
+                                _watchTracker.QuickButton(definition.EnvironmentId, pi.Index, definition.Id, true);
                             }
                         }
                     }

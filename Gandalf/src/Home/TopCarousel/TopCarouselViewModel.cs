@@ -329,11 +329,11 @@ namespace Gandalf.Home.TopCarousel
                 }
                 // A favorite is judged by its favorite's program index, other programs by their
                 // own index.
-                if (e.Favorite != null && e.Favorite.ProgramIndex < 4)
+                if (e.Favorite != null && e.Favorite.ProgramIndex < HearingGlobals.NbOfHearingInstrumentManualPrograms)
                 {
                     return true;
                 }
-                if (e.Favorite == null && e.Index < 4)
+                if (e.Favorite == null && e.Index < HearingGlobals.NbOfHearingInstrumentManualPrograms)
                 {
                     return true;
                 }
@@ -476,7 +476,7 @@ namespace Gandalf.Home.TopCarousel
                 var programInformation = ShownDefinitions().ElementAt(index);
                 this.ProgramManager.TopCollectionViewItemClickCommand.Execute(programInformation);
                 Tracker.ProgramEvent().ChangedProgram(
-                    (int)programInformation.Index,
+                    programInformation.Index,
                     programInformation.EnvironmentId,
                     "Carousel",
                     this.ProgramManager.IsInFavorite,

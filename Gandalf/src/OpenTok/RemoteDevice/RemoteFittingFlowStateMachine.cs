@@ -469,10 +469,10 @@ namespace Gandalf.OpenTok.RemoteDevice
 
 		private void ActionInfoMessageReceiver_MessageReceived(string message)
 		{
-			var providerBly = this._xbleManager;
-			if (providerBly != null)
+			var xbleManager = this._xbleManager;
+			if (xbleManager != null)
 			{
-				this._remoteFittingActionInfoManager.FoundDevicesCount = providerBly.FoundDevices.Count();
+				this._remoteFittingActionInfoManager.FoundDevicesCount = xbleManager.FoundDevices.Count();
 			}
 			this._remoteFittingActionInfoManager.MessageReceived(message);
 		}
@@ -733,7 +733,7 @@ namespace Gandalf.OpenTok.RemoteDevice
 
 			this.EndSharingOfInstruments();
 
-			// DC-2256, PS-1730 Unsubscribe to the RemoteFittingActionInfoManager events of RemoteFittingFlowStateMachine to enable GC.
+			// Unsubscribe to the RemoteFittingActionInfoManager events of RemoteFittingFlowStateMachine to enable GC.
 			if (this._remoteFittingActionInfoManager != null)
 			{
 				this._remoteFittingActionInfoManager.SaveProgressChanged -= this.RemoteFittingActionInfoManager_SaveProgressChanged;

@@ -253,7 +253,7 @@ namespace Gandalf.ROS.RFU
 					var productInfo = new Model.ProductInformation(hi.DeviceName);
 					var firmwareHeader = new RfuDetailsHeaderViewModel(new StringsIds("RFUcurrentFirmwareUpToDateTitle"), new StringsIds("RFUcurrentFirmwareVersionTitle").Format(Model.HearingInstrumentInfo.GetFormattedPlatformReleaseVersion(productInfo.Platform, hi.FirmwareVersion)), "menu_firmupdate_s");
 					firmwareHeader.InstallButton = null;
-					firmwareHeader.Icon.NormalColor = PelnoDor.Empty;
+					firmwareHeader.Icon.NormalColor = GNColor.Empty;
 					firmwareHeader.Icon.IconName = "menu_firmupdate_check_s";
 					items.Add(firmwareHeader);
 					
@@ -359,11 +359,11 @@ namespace Gandalf.ROS.RFU
 		{
 			var cim = Mvx.GetSingleton<Model.IHearingModel>();
 
-			var l = cim.CurrentHearingSystem.HILeft.ToInfo();
-			var r = cim.CurrentHearingSystem.HIRight.ToInfo();
+			var leftInfo = cim.CurrentHearingSystem.HILeft.ToInfo();
+			var rightInfo = cim.CurrentHearingSystem.HIRight.ToInfo();
 
-			var left = l.ToHIDataModel ();
-			var right = r.ToHIDataModel ();
+			var left = leftInfo.ToHIDataModel ();
+			var right = rightInfo.ToHIDataModel ();
 
 			return new List <RemoteFirmwareUpdateInfo> () {
 				CreateDemoFirmwareUpdateModel(left),
