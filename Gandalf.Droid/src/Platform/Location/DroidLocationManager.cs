@@ -56,8 +56,8 @@ namespace Gandalf.Droid.Platform.Location
             // exactly true counts as on.
             var autoupdate = Mvx.GetSingleton<IPersistenceManager>().GetFavoritesAutoUpdate(hearingModel.DemoMode);
 
-            // A circle with a radius of 50 metres, keyed by the favourite id as a string.
-            return new Plugin.Geofence.Abstractions.GeofenceCircularRegion(Id.ToString(), latitude, longitude, 50, true,
+            // A circle of the region radius (50 metres), keyed by the favourite id as a string.
+            return new Plugin.Geofence.Abstractions.GeofenceCircularRegion(Id.ToString(), latitude, longitude, Distance.RegionRadius, true,
                                                                            true, false, !(autoupdate == true), false, false,
                                                                            false, false)
             {
