@@ -1696,21 +1696,21 @@ namespace Gandalf.ViewModels
 
         private Boolean CheckConnectivityForHi(IHearingInstrument hi)
         {
-            var ret = false;
+            var hasConnectionIssue = false;
             // Only Lost and Disconnected count as a connection issue. Every other state, including
             // InitialState, does not.
             switch (hi.State)
             {
                 case HearingInstrumentState.Lost:
-                    ret = true;
+                    hasConnectionIssue = true;
                     break;
                 case HearingInstrumentState.Disconnected:
-                    ret = true;
+                    hasConnectionIssue = true;
                     break;
                 default:
                     break;
             }
-            return (ret);
+            return (hasConnectionIssue);
         }
 
         public Boolean ShouldTintBatteriesDueToLevel(BatteryLevel level)
@@ -1727,19 +1727,19 @@ namespace Gandalf.ViewModels
 
         public Boolean IsSameProgram(IProgram p1, IProgram p2)
         {
-            Boolean ret = false;
+            Boolean isSame = false;
             // A missing program never counts as the same. Otherwise both the name (ordinal Equals)
             // and the index must match.
             if (p1 == null || p2 == null)
             {
-                return ret;
+                return isSame;
             }
 
             if (p1.Name.Equals(p2.Name) && p1.Index == p2.Index)
             {
-                ret = true;
+                isSame = true;
             }
-            return ret;
+            return isSame;
         }
 
         #region Show dialog on tap

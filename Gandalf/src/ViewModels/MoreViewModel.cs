@@ -465,8 +465,8 @@ namespace Gandalf.ViewModels
 			{
 				if (!DemoModeHelper.IsInDemoMode)
 				{
-					var lockedToHisoftinstrument = persistenceManager.UsesLockedInInstrument();
-					if (lockedToHisoftinstrument)
+					var usesLockedInInstrument = persistenceManager.UsesLockedInInstrument();
+					if (usesLockedInInstrument)
 					{
 						return true;
 					}

@@ -31,7 +31,7 @@ namespace Gandalf.ViewModels
                 new StringsIds("NudgingIntro1YesButton"),
                 new MvxCommand(this.OnBoardingYesPlease));
 
-            var noTanksButton = DialogViewModelInitArguments.CreateDefaultButton(
+            var noThanksButton = DialogViewModelInitArguments.CreateDefaultButton(
                 new StringsIds("ConsentPopupButtonNoThanks"),
                 new MvxCommand(this.OnBoardingNoThanks));
 
@@ -41,7 +41,7 @@ namespace Gandalf.ViewModels
                 new StringsIds("HelpOnboardingScreenBodyShort"),
                 new List<DialogButtonViewModel>()
                 {
-                    noTanksButton,
+                    noThanksButton,
                     yesPleaseButton
                 },
                 UITestIDs.DialogBoxAppQuickTour);

@@ -382,12 +382,12 @@ namespace Gandalf.ViewModels
                     else
                     {
                         var fwMgr = MvvmCross.Platform.Mvx.GetSingleton<IFirmwareUpdateManager>();
-                        bool isConOk = true;
+                        bool isConnectionOk = true;
                         foreach (IHearingInstrument hi in hearingModel.CurrentHearingSystem.GetPairedHearingInstruments().Where(x=>x.State != HearingInstrumentState.Disconnected))
                         {
                             // The loop stops after the first aid in firmware update mode, so
-                            // isConOk stays false for the rest of the pass.
-                            if (!isConOk)
+                            // isConnectionOk stays false for the rest of the pass.
+                            if (!isConnectionOk)
                             {
                                 break;
                             }
@@ -400,15 +400,15 @@ namespace Gandalf.ViewModels
                             {
                                 case FirmwareUpdateManagerHIMode.Normal:
                                 case FirmwareUpdateManagerHIMode.Unknown:
-                                    isConOk = true;
+                                    isConnectionOk = true;
                                     break;
                                 case FirmwareUpdateManagerHIMode.InFirmwareUpdate:
-                                    isConOk = false;
+                                    isConnectionOk = false;
                                     break;
                             }
                         }
 
-                        IsConnectionOK = isConOk;
+                        IsConnectionOK = isConnectionOk;
                     }
                 }
                 else

@@ -463,11 +463,11 @@ namespace Gandalf.ViewModels
             // index.
             commands.Add(DialogViewModelInitArguments.CreateDefaultButton(new StringsIds("RemoteOptimizationRFXInstallationRetryButtonText"), tryAgainContinueCmd, true));
             {
-                var fnt = SharedThemeManager.LightTheme.FontStyles.Button2;
+                var buttonFontStyle = SharedThemeManager.LightTheme.FontStyles.Button2;
                 // This sets the weight on the theme's font style object. If that object is shared,
                 // the change affects other users of Button2.
-                fnt.Weight = "Bold";
-                commands[commands.Count - 1].Label.FontStyle = fnt;  // Try Again only for now
+                buttonFontStyle.Weight = "Bold";
+                commands[commands.Count - 1].Label.FontStyle = buttonFontStyle;  // Try Again only for now
             }
 
             // Fewer than two paired aids selects the single-aid message text.

@@ -135,8 +135,8 @@ namespace Gandalf.ViewModels
             {
                 // A field that is null shows up as an empty line, because string concatenation
                 // treats null as empty.
-                var s = "Caller Name:\n" + CallerName + "\n\nOpenTok API Key:\n" + OpenTokApiKey + "\n\nOpenTok Session ID:\n" + OpenTokSessionId + "\n\nOpenTok Token ID:\n" + OpenTokTokenId;
-                ShowDialogWithOkButton("OpenTok Info", s);
+                var infoText = "Caller Name:\n" + CallerName + "\n\nOpenTok API Key:\n" + OpenTokApiKey + "\n\nOpenTok Session ID:\n" + OpenTokSessionId + "\n\nOpenTok Token ID:\n" + OpenTokTokenId;
+                ShowDialogWithOkButton("OpenTok Info", infoText);
             }));
             OnStartCall = new MvxCommand((() =>
             {
@@ -156,20 +156,20 @@ namespace Gandalf.ViewModels
         {
             // HasVideo is always true in the stored payload, because it comes from
             // GetVoipPayloadFromTextFields.
-            var s = JsonConvert.SerializeObject(GetVoipPayloadFromTextFields(), Formatting.Indented);
-            _persistenceManager.SetUserSetting(_keyVoipPayload, s);
+            var payloadJson = JsonConvert.SerializeObject(GetVoipPayloadFromTextFields(), Formatting.Indented);
+            _persistenceManager.SetUserSetting(_keyVoipPayload, payloadJson);
         }
 
         private void InsertStoredValuesInTextfields()
         {
-            var str = _persistenceManager.GetUserSettingAsString(_keyVoipPayload);
+            var storedPayload = _persistenceManager.GetUserSettingAsString(_keyVoipPayload);
             // With nothing stored yet (an empty setting), the Default 1 values are loaded. They are
             // also saved, so every later construction takes the stored branch.
-            if (!string.IsNullOrEmpty(str))
+            if (!string.IsNullOrEmpty(storedPayload))
             {
                 // The stored text is the indented JSON that StoreValuesInTextfields writes from a
                 // VoipPayload, so both sides must keep the same shape.
-                var voipPayload = JsonConvert.DeserializeObject<VoipPayload>(str);
+                var voipPayload = JsonConvert.DeserializeObject<VoipPayload>(storedPayload);
                 CallerName = voipPayload.CallerName;
                 OpenTokApiKey = voipPayload.ApiKey;
                 OpenTokSessionId = voipPayload.SessionId;
@@ -276,14 +276,14 @@ namespace Gandalf.ViewModels
 
         private async Task ShareOpenTokConfigByMailOrOtherComposerAsync()
         {
-            var str1 = "OpenTok.config - " + CallerName;
-            var str2 = "Please find attached file: OpenTok.Config.\n\nStep 1 - Place the file in your FSW folder, i.e.: C:\\Program Files (x86)\\CyveZo\\SmartFit\n\nStep 2 - Start Live Assistance call from FSW.\n\nStep 3 - Enter same OpenTok Api Key and Session ID, but a different Token ID on the phone.\n\nStep 4 - Start call on phone from Test Pages.\n";
+            var subject = "OpenTok.config - " + CallerName;
+            var body = "Please find attached file: OpenTok.Config.\n\nStep 1 - Place the file in your FSW folder, i.e.: C:\\Program Files (x86)\\CyveZo\\SmartFit\n\nStep 2 - Start Live Assistance call from FSW.\n\nStep 3 - Enter same OpenTok Api Key and Session ID, but a different Token ID on the phone.\n\nStep 4 - Start call on phone from Test Pages.\n";
             try
             {
                 var emailMessage = new EmailMessage()
                 {
-                    Subject = str1,
-                    Body = str2
+                    Subject = subject,
+                    Body = body
                 };
                 var fileName = "OpenTok.config";
                 // The file always has the same name in the cache directory, so each share

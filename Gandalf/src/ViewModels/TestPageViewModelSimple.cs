@@ -372,9 +372,9 @@ namespace Gandalf.ViewModels
         {
             // RSSI is shown only outside demo mode while the instrument is connecting or
             // connected; otherwise the text is "N/A".
-            bool flag = ((side != HearingInstrumentSide.Left) ? RSSIAvailableRight : RSSIAvailableLeft);
+            bool rssiAvailable = ((side != HearingInstrumentSide.Left) ? RSSIAvailableRight : RSSIAvailableLeft);
             RSSIInfo rSSIInfo = ((side != HearingInstrumentSide.Left) ? rssiInfoRight : rssiInfoLeft);
-            if (!flag)
+            if (!rssiAvailable)
             {
                 return "N/A";
             }

@@ -39,11 +39,11 @@ namespace Gandalf.ViewModels.Common
             persistenceManager = Singleton.Get<IPersistenceManager>().Result;
             showNotification = persistenceManager.GetUserSettingAsBool(ShowNotificationSettingsName);
 
-            int nt = persistenceManager.GetUserSettingAsInt(NotificationTypeKey);
+            int storedType = persistenceManager.GetUserSettingAsInt(NotificationTypeKey);
             // An unknown stored number keeps the Update default.
-            if (Enum.IsDefined(typeof(HomeNotificationType), nt))
+            if (Enum.IsDefined(typeof(HomeNotificationType), storedType))
             {
-                notificationType = (HomeNotificationType)nt;
+                notificationType = (HomeNotificationType)storedType;
             }
         }
 

@@ -769,24 +769,24 @@ namespace Gandalf.ViewModels.Common.Reconnect
         public bool SomethingSeemsWrongWithHI()
         {
             var hi = hearingModel.CurrentHearingSystem.GetHearingInstrumentForSide(ProgressSide);
-            var returnvalue = (IsVisible && currentState < HearingInstrumentState.Connecting) ||
+            var somethingSeemsWrong = (IsVisible && currentState < HearingInstrumentState.Connecting) ||
 	            (hi.State != HearingInstrumentState.NotConnected
 	             && hi.State != HearingInstrumentState.Connected
 	             && ProgressValue <= 0);
 
-            if (returnvalue)
+            if (somethingSeemsWrong)
 	        {
 				HiImageIconColor = FailureIconColor;
 				ProgressBarTintColor = FailureIconColor;
 				ProgressBarTrackTintColor = FailureIconColor;
-				return returnvalue;
+				return somethingSeemsWrong;
 			}
 			else
 			{
 				HiImageIconColor = SuccessIconColor;
 				ProgressBarTintColor = SuccessIconColor;
 				ProgressBarTrackTintColor = SuccessIconColor;
-				return returnvalue;
+				return somethingSeemsWrong;
 			}
 		}
         private void OnConnectionManagerDiscoverStateChanged(ConnectionManagerDiscoverState discoverState, ConnectionManagerDiscoverIdleStatus discoverIdleStatus)

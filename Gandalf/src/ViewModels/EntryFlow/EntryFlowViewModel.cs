@@ -475,9 +475,9 @@ namespace Gandalf.ViewModels.EntryFlow
             return CreateButton(EntryFlowEventEnum.Next, new StringsIds("EntryflowButtonContinue"), aligment, false);
         }
 
-        protected ToolbarButtonViewModel CreateOpenButton(Alignment aligment, StringsIds str, Func<bool> canExecute = null, Action action = null)
+        protected ToolbarButtonViewModel CreateOpenButton(Alignment aligment, StringsIds text, Func<bool> canExecute = null, Action action = null)
         {
-            return CreateButton(FlowEventEnum.Terminate, str, aligment, false, canExecute, action);
+            return CreateButton(FlowEventEnum.Terminate, text, aligment, false, canExecute, action);
         }
 
         /// <summary>

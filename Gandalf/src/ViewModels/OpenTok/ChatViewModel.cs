@@ -122,15 +122,15 @@ namespace Gandalf.ViewModels.OpenTok
         private void OnSendChatMessage()
         {
             // "app" marks messages written locally, in contrast to "fsw" on received ones.
-            var chartMessage = new ChatMessage("app", ChatMessage);
+            var chatMessage = new ChatMessage("app", ChatMessage);
 
             ChatMessage = string.Empty;
 
             // Does nothing once the view was closed and the receiver set to null, though the
             // message is still added locally.
-            _chatMessageReceiver?.Send(chartMessage.ToJson());
+            _chatMessageReceiver?.Send(chatMessage.ToJson());
 
-            ChatMessages.Add(chartMessage);
+            ChatMessages.Add(chatMessage);
 
             _chatCollectionChanged.Raise();
         }
