@@ -997,7 +997,7 @@ namespace Gandalf.ViewModels
         #region Hearing system
 
         /// <summary>
-        /// The instruments are cast to INotifyPropertyChanged, so both must implement it. Each
+        /// Listens to the property changes of both instruments. Each
         /// battery-low melody event leads to one notification attempt.
         /// </summary>
         private void AttachToHearingSystem(IHearingSystem newHearingSystem)
@@ -1006,8 +1006,8 @@ namespace Gandalf.ViewModels
             HiLeft = hearingSystem.HILeft;
             HiRight = hearingSystem.HIRight;
 
-            ((INotifyPropertyChanged) HiLeft).PropertyChanged += HiPropertyChanged;
-            ((INotifyPropertyChanged) HiRight).PropertyChanged += HiPropertyChanged;
+            HiLeft.PropertyChanged += HiPropertyChanged;
+            HiRight.PropertyChanged += HiPropertyChanged;
 
             HiLeft.BatteryLowMelodyPlayed += () => { DoShowBatteryLowNotification(); };
             HiRight.BatteryLowMelodyPlayed += () => { DoShowBatteryLowNotification(); };
@@ -1015,8 +1015,8 @@ namespace Gandalf.ViewModels
 
         private void DetachFromHearingSystem(IHearingSystem oldHearingSystem)
         {
-            ((INotifyPropertyChanged) oldHearingSystem.HILeft).PropertyChanged -= HiPropertyChanged;
-            ((INotifyPropertyChanged) oldHearingSystem.HIRight).PropertyChanged -= HiPropertyChanged;
+            oldHearingSystem.HILeft.PropertyChanged -= HiPropertyChanged;
+            oldHearingSystem.HIRight.PropertyChanged -= HiPropertyChanged;
         }
 
         #endregion

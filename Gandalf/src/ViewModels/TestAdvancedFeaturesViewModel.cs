@@ -66,10 +66,8 @@ namespace Gandalf.ViewModels
                 {
                     IHearingInstrument hi = hearingSystem.GetHearingInstrumentForSide(side);
                     IProgram program = hi.GetSelectedProgram();
-                    // Casts the program to IAdvancedFeatures, so every program used here must
-                    // implement it or an InvalidCastException is thrown. A null value name means
-                    // the program does not have this feature.
-                    string featureValueName = ((IAdvancedFeatures)program).GetCurrentFeatureValueNameForFeatureWithName(featureName);
+                    // A null value name means the program does not have this feature.
+                    string featureValueName = program.GetCurrentFeatureValueNameForFeatureWithName(featureName);
                     if (featureValueName != null)
                     {
                         return true;
@@ -117,7 +115,7 @@ namespace Gandalf.ViewModels
                     if (hi.State != HearingInstrumentState.None)
                     {
                         IProgram program = hi.GetSelectedProgram();
-                        string featureValueName = ((IAdvancedFeatures)program).GetCurrentFeatureValueNameForFeatureWithName(featureName);
+                        string featureValueName = program.GetCurrentFeatureValueNameForFeatureWithName(featureName);
                         if (featureValueName != null)
                         {
                             return featureValueName;
@@ -146,7 +144,7 @@ namespace Gandalf.ViewModels
         {
             get
             {
-                return EvaluateSelectedProgram(p => ((IAdvancedFeatures)p).AnyChangedSoundEnhancerFeatures());
+                return EvaluateSelectedProgram(p => p.AnyChangedSoundEnhancerFeatures());
             }
         }
 
@@ -274,7 +272,7 @@ namespace Gandalf.ViewModels
         {
             get
             {
-                return EvaluateSelectedProgram(p => ((IAdvancedFeatures)p).AnyChangedTinnitusManagerFeatures());
+                return EvaluateSelectedProgram(p => p.AnyChangedTinnitusManagerFeatures());
             }
         }
 
@@ -413,15 +411,15 @@ namespace Gandalf.ViewModels
             hiLeft.PropertyChanged += HearingInstrumentPropertyChanged;
             foreach(IProgram p in hiLeft.AllPrograms)
             {
-                ((IAdvancedFeatures)p).DefaultFeatureValuesChanged += ProgramOnDefaultFeatureValuesChanged;
-                ((IAdvancedFeatures)p).CurrentFeatureValuesChanged += ProgramOnCurrentFeatureValuesChanged;
+                p.DefaultFeatureValuesChanged += ProgramOnDefaultFeatureValuesChanged;
+                p.CurrentFeatureValuesChanged += ProgramOnCurrentFeatureValuesChanged;
             }
 
             hiRight.PropertyChanged += HearingInstrumentPropertyChanged;
             foreach(IProgram p in hiRight.AllPrograms)
             {
-                ((IAdvancedFeatures)p).DefaultFeatureValuesChanged += ProgramOnDefaultFeatureValuesChanged;
-                ((IAdvancedFeatures)p).CurrentFeatureValuesChanged += ProgramOnCurrentFeatureValuesChanged;
+                p.DefaultFeatureValuesChanged += ProgramOnDefaultFeatureValuesChanged;
+                p.CurrentFeatureValuesChanged += ProgramOnCurrentFeatureValuesChanged;
             }
 
             // Refreshes every binding at once, since all displayed values depend on the new
@@ -438,15 +436,15 @@ namespace Gandalf.ViewModels
             oldHearingSystem.HILeft.PropertyChanged -= HearingInstrumentPropertyChanged;
             foreach(IProgram p in oldHearingSystem.HILeft.AllPrograms)
             {
-                ((IAdvancedFeatures)p).DefaultFeatureValuesChanged -= ProgramOnDefaultFeatureValuesChanged;
-                ((IAdvancedFeatures)p).CurrentFeatureValuesChanged -= ProgramOnCurrentFeatureValuesChanged;
+                p.DefaultFeatureValuesChanged -= ProgramOnDefaultFeatureValuesChanged;
+                p.CurrentFeatureValuesChanged -= ProgramOnCurrentFeatureValuesChanged;
             }
 
             oldHearingSystem.HIRight.PropertyChanged -= HearingInstrumentPropertyChanged;
             foreach(IProgram p in oldHearingSystem.HIRight.AllPrograms)
             {
-                ((IAdvancedFeatures)p).DefaultFeatureValuesChanged -= ProgramOnDefaultFeatureValuesChanged;
-                ((IAdvancedFeatures)p).CurrentFeatureValuesChanged -= ProgramOnCurrentFeatureValuesChanged;
+                p.DefaultFeatureValuesChanged -= ProgramOnDefaultFeatureValuesChanged;
+                p.CurrentFeatureValuesChanged -= ProgramOnCurrentFeatureValuesChanged;
             }
         }
 
@@ -532,7 +530,7 @@ namespace Gandalf.ViewModels
             foreach (IHearingInstrument hi in hearingSystem.GetConnectedHearingInstruments())
             {
                 IProgram selectedProgram = hi.GetSelectedProgram();
-                ((IAdvancedFeatures)selectedProgram).ResetSoundEnhancerFeatures(true);
+                selectedProgram.ResetSoundEnhancerFeatures(true);
             }
         }
 
@@ -545,7 +543,7 @@ namespace Gandalf.ViewModels
             foreach (IHearingInstrument hi in hearingSystem.GetConnectedHearingInstruments())
             {
                 IProgram selectedProgram = hi.GetSelectedProgram();
-                ((IAdvancedFeatures)selectedProgram).ResetTinnitusManagerFeatures(true);
+                selectedProgram.ResetTinnitusManagerFeatures(true);
             }
         }
 
@@ -558,10 +556,10 @@ namespace Gandalf.ViewModels
             // Both the descriptor and the current index come from one instrument, so a binaural
             // pair is assumed to share the same value list for the feature.
             IProgram program = hearingSystem.GetConnectedHearingInstrument().GetSelectedProgram();
-            FeatureDescriptor descriptor = ((IAdvancedFeatures)program).GetFeatureDescriptorForFeatureWithName(featureName);
+            FeatureDescriptor descriptor = program.GetFeatureDescriptorForFeatureWithName(featureName);
             if (descriptor != null)
             {
-                int currentIndex = ((IAdvancedFeatures)program).GetIndexOfCurrentFeatureValueForFeatureWithName(featureName);
+                int currentIndex = program.GetIndexOfCurrentFeatureValueForFeatureWithName(featureName);
                 // -1 means the current value is not among the descriptor's values, so nothing is
                 // changed rather than guessing a starting point.
                 if (currentIndex != -1)
@@ -574,7 +572,7 @@ namespace Gandalf.ViewModels
                     foreach (IHearingInstrument hi in hearingSystem.GetConnectedHearingInstruments())
                     {
                         IProgram selectedProgram = hi.GetSelectedProgram();
-                        ((IAdvancedFeatures)selectedProgram).SetCurrentFeatureValueToFeatureValueWithIndex(featureName, currentIndex, true);
+                        selectedProgram.SetCurrentFeatureValueToFeatureValueWithIndex(featureName, currentIndex, true);
                     }
                 }
             }

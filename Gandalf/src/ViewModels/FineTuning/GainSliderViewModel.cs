@@ -89,9 +89,9 @@ namespace Gandalf.ViewModels.FineTuning
         {
             if (value < 1.0f)
             {
-                return ((int) (- ((int)Math.Floor(13.0f * value) - 6))).ToString();
+                return (- ((int)Math.Floor(13.0f * value) - 6)).ToString();
             }
-            return ((int) (-6)).ToString();
+            return (-6).ToString();
         }
     }
 }

@@ -251,15 +251,15 @@ namespace Gandalf.ViewModels.FineTuning
             {
                 // Takes .Value of the selected program index directly, so it needs a selected
                 // program to exist.
-                this._tracker.SoundEnhancerEvent().NoiseChanged(this.selectedValue, (uint)(int)owner.ProgramManager.GetCurrentSelectedProgramIndex().Value, owner.ProgramManager.GetCurrentSelectedEnvironmentID(), owner.ProgramManager.IsInFavorite, "SmartPhone");
+                this._tracker.SoundEnhancerEvent().NoiseChanged(this.selectedValue, (uint)owner.ProgramManager.GetCurrentSelectedProgramIndex().Value, owner.ProgramManager.GetCurrentSelectedEnvironmentID(), owner.ProgramManager.IsInFavorite, "SmartPhone");
             }
             else if (this.featureName == "Speech.Focus")
             {
-                this._tracker.SoundEnhancerEvent().SpeechFocusChanged(this.selectedValue, (uint)(int)owner.ProgramManager.GetCurrentSelectedProgramIndex().Value, owner.ProgramManager.GetCurrentSelectedEnvironmentID(), owner.ProgramManager.IsInFavorite, "SmartPhone");
+                this._tracker.SoundEnhancerEvent().SpeechFocusChanged(this.selectedValue, (uint)owner.ProgramManager.GetCurrentSelectedProgramIndex().Value, owner.ProgramManager.GetCurrentSelectedEnvironmentID(), owner.ProgramManager.IsInFavorite, "SmartPhone");
             }
             else if (this.featureName == "WindNoiseReduction")
             {
-                this._tracker.SoundEnhancerEvent().NoiseChanged(this.selectedValue, (uint)(int)owner.ProgramManager.GetCurrentSelectedProgramIndex().Value, owner.ProgramManager.GetCurrentSelectedEnvironmentID(), owner.ProgramManager.IsInFavorite, "SmartPhone");
+                this._tracker.SoundEnhancerEvent().NoiseChanged(this.selectedValue, (uint)owner.ProgramManager.GetCurrentSelectedProgramIndex().Value, owner.ProgramManager.GetCurrentSelectedEnvironmentID(), owner.ProgramManager.IsInFavorite, "SmartPhone");
             }
         }
     }

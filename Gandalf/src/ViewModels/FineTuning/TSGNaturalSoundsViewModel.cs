@@ -204,7 +204,7 @@ namespace Gandalf.ViewModels.FineTuning
 						// Selection and device write happen before tracking, so a tracking failure
 						// can't block the change.
 						this.SelectedButton(unifiedValue);
-                        _tracker.TSGEvent().SetNatucyveZo((uint)((int)programManager.GetCurrentSelectedProgramIndex().Value), programManager.GetCurrentSelectedEnvironmentID(), unifiedValue);
+                        _tracker.TSGEvent().SetNatucyveZo((uint)programManager.GetCurrentSelectedProgramIndex().Value, programManager.GetCurrentSelectedEnvironmentID(), unifiedValue);
 					})
 			};
 		}

@@ -295,7 +295,7 @@ namespace Gandalf.ViewModels.FineTuning
 		{
 			ProgramManager programManager = Mvx.GetSingleton<ProgramManager>();
             // Throws if no program index is selected, before any value is written.
-            _tracker.TSGEvent().SetLowCutoffFrequency((uint)((int)programManager.GetCurrentSelectedProgramIndex().Value),
+            _tracker.TSGEvent().SetLowCutoffFrequency((uint)programManager.GetCurrentSelectedProgramIndex().Value,
                 programManager.GetCurrentSelectedEnvironmentID(), value.Value, this.TrackSoundType(owner.VisibleControls));
 			LeftValue = value;
 
@@ -313,7 +313,7 @@ namespace Gandalf.ViewModels.FineTuning
 		void SelectRightFrequence(TSGFrequenceValue value)
 		{
 			ProgramManager programManager = Mvx.GetSingleton<ProgramManager>();
-            _tracker.TSGEvent().SetHighCutoffFrequency((uint)((int)programManager.GetCurrentSelectedProgramIndex().Value),
+            _tracker.TSGEvent().SetHighCutoffFrequency((uint)programManager.GetCurrentSelectedProgramIndex().Value,
                 programManager.GetCurrentSelectedEnvironmentID(), value.Value, this.TrackSoundType(owner.VisibleControls));
 			RightValue = value;
 

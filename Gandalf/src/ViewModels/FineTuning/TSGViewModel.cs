@@ -275,7 +275,7 @@ namespace Gandalf.ViewModels.FineTuning
 
             foreach (Model.IHearingInstrument hi in system.GetConnectedHearingInstruments())
             {
-                if (((Model.IAdvancedFeatures)hi.GetSelectedProgram()).TSGEnabled)
+                if (hi.GetSelectedProgram().TSGEnabled)
                 {
                     program = hi.GetSelectedProgram();
                     break;
@@ -286,8 +286,8 @@ namespace Gandalf.ViewModels.FineTuning
             // tinnitus feature set is enabled on the program.
             bool featureEnabled =
                 !this.owner.ProgramManager.IsHiInTwoDifferentPrograms() &&
-                (((Model.IAdvancedFeatures)program).RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() ||
-                ((Model.IAdvancedFeatures)program).RequiredNatucyveZosTinnitusManagerFeaturesEnabled());
+                (program.RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() ||
+                program.RequiredNatucyveZosTinnitusManagerFeaturesEnabled());
             var enabled = featureEnabled;
 
             if (featureEnabled)
@@ -296,7 +296,7 @@ namespace Gandalf.ViewModels.FineTuning
                 // and the best instrument is ActiveUseCompatible.
                 if (system.AnyConnectivityIssues())
                 {
-                    enabled = (((Model.IAdvancedFeatures)program).TSGEnabled && bestAvailableHI.State == Model.HearingInstrumentState.ActiveUseCompatible);
+                    enabled = (program.TSGEnabled && bestAvailableHI.State == Model.HearingInstrumentState.ActiveUseCompatible);
                 }
             }
             // The parent and the three child view models always share one enabled state.
@@ -305,9 +305,9 @@ namespace Gandalf.ViewModels.FineTuning
             // nothing connected the panel is just disabled.
             this.NotAvailableVisible = !this.Enabled && this.owner.HearingSystem.GetConnectedHearingInstrument() != null;
 
-            Model.FeatureDescriptor naturalSoundsFeatureDescriptor = ((Model.IAdvancedFeatures)program).GetFeatureDescriptorForFeatureWithName("Tsg.NaturalSound");
+            Model.FeatureDescriptor naturalSoundsFeatureDescriptor = program.GetFeatureDescriptorForFeatureWithName("Tsg.NaturalSound");
 
-            Model.FeatureDescriptor amModulationFeatureDescriptor = ((Model.IAdvancedFeatures)program).GetFeatureDescriptorForFeatureWithName("Tsg.AmplitudeModulationAttenuation");
+            Model.FeatureDescriptor amModulationFeatureDescriptor = program.GetFeatureDescriptorForFeatureWithName("Tsg.AmplitudeModulationAttenuation");
 
             // Noise and both frequency ends are always visible. Other controls are OR-ed in below.
             TSGControlVisible controlVisible = TSGControlVisible.Noise | TSGControlVisible.LowFrequence | TSGControlVisible.HighFrequence;
@@ -320,7 +320,7 @@ namespace Gandalf.ViewModels.FineTuning
             // Natural sounds wins when its default value is anything but "Off".
             if (!useDooku)
             {
-                isNatucyveZoAvailable = naturalSoundsFeatureDescriptor != null && ((Model.IAdvancedFeatures)program).GetDefaultFeatureValueNameForFeatureWithName(naturalSoundsFeatureDescriptor.Name) != "Off";
+                isNatucyveZoAvailable = naturalSoundsFeatureDescriptor != null && program.GetDefaultFeatureValueNameForFeatureWithName(naturalSoundsFeatureDescriptor.Name) != "Off";
                 isAmplitudeModAvailable = !isNatucyveZoAvailable;
             }
             if (isNatucyveZoAvailable && featureEnabled)
@@ -329,7 +329,7 @@ namespace Gandalf.ViewModels.FineTuning
 
                 // The second argument false is passed on every selection restored here from the
                 // instrument.
-                this.NaturalSounds.SelectedButton(((Model.IAdvancedFeatures)program).GetCurrentFeatureValueNameForFeatureWithName("Tsg.NaturalSound.Unified"), false);
+                this.NaturalSounds.SelectedButton(program.GetCurrentFeatureValueNameForFeatureWithName("Tsg.NaturalSound.Unified"), false);
             }
             else
             {
@@ -347,7 +347,7 @@ namespace Gandalf.ViewModels.FineTuning
                     // so the two never both appear selected.
                     if (!this.NaturalSounds.Buttons.Any(e => e.Selected))
                     {
-                        this.Amplitude.SelectedButton(((Model.IAdvancedFeatures)program).GetCurrentFeatureValueNameForFeatureWithName("Tsg.AmplitudeModulationAttenuation"), false);
+                        this.Amplitude.SelectedButton(program.GetCurrentFeatureValueNameForFeatureWithName("Tsg.AmplitudeModulationAttenuation"), false);
                     }
                 }
                 else
@@ -417,13 +417,13 @@ namespace Gandalf.ViewModels.FineTuning
                 this.AmplitudeLabel.NormalColor = SharedThemeManager.DarkTheme.FontStyles.BodyLeft.TextColor;
             }
 
-            this.Noise.SetLeftValue(((Model.IAdvancedFeatures)program).GetCurrentFeatureValueNameForFeatureWithName("Tsg.HighpassCutoffFrequency"));
-            this.Noise.SetRightValue(((Model.IAdvancedFeatures)program).GetCurrentFeatureValueNameForFeatureWithName("Tsg.LowpassCutoffFrequency"));
+            this.Noise.SetLeftValue(program.GetCurrentFeatureValueNameForFeatureWithName("Tsg.HighpassCutoffFrequency"));
+            this.Noise.SetRightValue(program.GetCurrentFeatureValueNameForFeatureWithName("Tsg.LowpassCutoffFrequency"));
 
             // The program defaults are replaced by the favorite's cutoffs when a favorite is
             // active.
-            var highpass = ((Model.IAdvancedFeatures)program).GetDefaultFeatureValueNameForFeatureWithName("Tsg.HighpassCutoffFrequency");
-            var lowpass = ((Model.IAdvancedFeatures)program).GetDefaultFeatureValueNameForFeatureWithName("Tsg.LowpassCutoffFrequency");
+            var highpass = program.GetDefaultFeatureValueNameForFeatureWithName("Tsg.HighpassCutoffFrequency");
+            var lowpass = program.GetDefaultFeatureValueNameForFeatureWithName("Tsg.LowpassCutoffFrequency");
             var favorite = this.owner.ProgramManager.Favorite;
             if (favorite != null)
             {
