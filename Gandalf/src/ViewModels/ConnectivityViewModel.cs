@@ -1662,8 +1662,7 @@ namespace Gandalf.ViewModels
             var image = shouldUseChargingImage && !hasError ? _rightHiChargingImage : _rightHiNormalImage;
             var color = hasError ? DeviceFailureTintColor : shouldUseChargingImage ? DeviceSuccessTintColor : TextFontColor;
 
-            var icon = new IconViewModel { IconName = image, NormalColor = color };
-            return icon;
+            return new IconViewModel { IconName = image, NormalColor = color };
         }
 
         private IconViewModel EvaluateLeftIconViewModel()
@@ -1676,8 +1675,7 @@ namespace Gandalf.ViewModels
             var image = shouldUseChargingImage && !hasError ? _leftHiChargingImage : _leftHiNormalImage;
             var color = hasError ? DeviceFailureTintColor : shouldUseChargingImage ? DeviceSuccessTintColor : TextFontColor;
 
-            var icon = new IconViewModel { IconName = image, NormalColor = color };
-            return icon;
+            return new IconViewModel { IconName = image, NormalColor = color };
         }
 
         private void EvaluateReceiverDetectionState()

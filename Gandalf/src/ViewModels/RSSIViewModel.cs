@@ -443,8 +443,7 @@ namespace Gandalf.ViewModels
         /// <param name="e">Event Arguments</param>
         void LeftRSSI_Updated(object sender, RSSIUpdatedEventArgs e)
         {
-            var rssiInfo = e.RSSIInfo;
-            LeftRSSILevelValue = rssiInfo.CurrentValuePercent;
+            LeftRSSILevelValue = e.RSSIInfo.CurrentValuePercent;
         }
 
         /// <summary>
@@ -454,8 +453,7 @@ namespace Gandalf.ViewModels
         /// <param name="e">Event Arguments</param>
         void RightRSSI_Updated(object sender, RSSIUpdatedEventArgs e)
         {
-            var rssiInfo = e.RSSIInfo;
-            RightRSSILevelValue = rssiInfo.CurrentValuePercent;
+            RightRSSILevelValue = e.RSSIInfo.CurrentValuePercent;
         }
 
         /// <summary>

@@ -111,8 +111,7 @@ namespace Gandalf.ViewModels.Nudging
         {
             var dataManager = Mvx.GetSingleton<NudgingDialogViewModelStateManager>();
             // A fresh Guid per dialog keeps arguments for dialogs queued at the same time apart.
-            var state = dataManager.StartNew(Guid.NewGuid());
-            return state;
+            return dataManager.StartNew(Guid.NewGuid());
         }
 
         /// <summary>

@@ -859,8 +859,7 @@ namespace Gandalf.ViewModels.OpenTok
         #region Event handlers (expansion for battery and connectivity
         void Connectivity_ConnectivityTypeChanged(object sender, ConnectivityTypeChangedEventArgs e)
         {
-            var internetValue = InternetEnabled;
-            SetInternetItem(internetValue);
+            SetInternetItem(InternetEnabled);
         }
 
         void Battery_BatteryChanged(object sender, BatteryChangedEventArgs e)

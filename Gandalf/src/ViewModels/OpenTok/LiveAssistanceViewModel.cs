@@ -749,8 +749,7 @@ namespace Gandalf.ViewModels.OpenTok
         {
             if (IsChatViewOpen)
             {
-                var chatViewModel = _stateManager[_chatViewModelId].ViewModel;
-                Close(chatViewModel);
+                Close(_stateManager[_chatViewModelId].ViewModel);
                 IsChatViewOpen = false;
             }
         }
