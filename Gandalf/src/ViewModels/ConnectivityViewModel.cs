@@ -1716,7 +1716,7 @@ namespace Gandalf.ViewModels
             // Levels whose integer value is 5 or more are not tinted, and neither are NotUsed and
             // Empty. Empty is reported through the error paths instead. For example, a level with
             // integer value 3 is tinted.
-            if ((int)level >= 5 || level == BatteryLevel.NotUsed || level == BatteryLevel.Empty)
+            if (level >= BatteryLevel.Half || level == BatteryLevel.NotUsed || level == BatteryLevel.Empty)
             {
                 return false;
             }
@@ -1915,7 +1915,7 @@ namespace Gandalf.ViewModels
                             bodyText = Strings.WatchSystemBatteryLowNotificationBodyRight;
                         }
                     }
-                    else if (LeftBatteryLevel == BatteryLevel.Empty && (int)RightBatteryLevel > 1)
+                    else if (LeftBatteryLevel == BatteryLevel.Empty && RightBatteryLevel > BatteryLevel.Empty)
                     {
                         bodyText = Strings.WatchSystemBatteryLowNotificationBodyLeft;
                         showNotification = HiLeft.BatteryChargingSupported;

@@ -105,8 +105,8 @@ namespace Gandalf.ViewModels
         /// This compares the category's numeric value, so it depends on that enum's underlying
         /// value and not on its name.
         /// </summary>
-        public bool DemoModeHIConnectedHasStreamerDeviceLeft { get { return DemoModeHIConnectedLeft && (int)hiLeft.GetSelectedProgram().Category == 201; }  }
-        public bool DemoModeHIConnectedHasStreamerDeviceRight { get { return DemoModeHIConnectedRight && (int)hiRight.GetSelectedProgram().Category == 201; } }
+        public bool DemoModeHIConnectedHasStreamerDeviceLeft { get { return DemoModeHIConnectedLeft && hiLeft.GetSelectedProgram().Category == ProgramCategory.Streamer; }  }
+        public bool DemoModeHIConnectedHasStreamerDeviceRight { get { return DemoModeHIConnectedRight && hiRight.GetSelectedProgram().Category == ProgramCategory.Streamer; } }
 
         public bool IsDeviceConnectedLeft { get { return hiLeft.IsDeviceConnected; } }
         public bool IsDeviceConnectedRight { get { return hiRight.IsDeviceConnected; } }

@@ -35,7 +35,7 @@ namespace Gandalf.ViewModels.Common
         {
             // Animation runs only while charging and below level 10 of the BatteryLevel enum,
             // compared by its integer value; a full or discharging battery shows static dots.
-            get { return IsCharging && (int)BatteryLevel < 10; }
+            get { return IsCharging && BatteryLevel < BatteryLevel.Full; }
         }
 
         public ObservableCollection<AnimatedChargingDotViewModel> Dots { get; private set; } = new ObservableCollection<AnimatedChargingDotViewModel>();

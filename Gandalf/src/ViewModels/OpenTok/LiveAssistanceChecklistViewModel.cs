@@ -738,8 +738,8 @@ namespace Gandalf.ViewModels.OpenTok
             Model.HearingSystemConfiguration hSC = hearingSystem.GetHearingSystemConfiguration();
             // Battery levels are compared through their integer value, so only levels whose value
             // is above 1 count as OK for each side; the lowest two values count as low.
-            bool leftOK = ((int)ChargingManager.LeftBatteryLevel) > 1;
-            bool rightOK = ((int)ChargingManager.RightBatteryLevel) > 1;
+            bool leftOK = ChargingManager.LeftBatteryLevel > BatteryLevel.Empty;
+            bool rightOK = ChargingManager.RightBatteryLevel > BatteryLevel.Empty;
 
             // Only the configured sides are checked. With LeftAndRight both must pass; with Left
             // only the left level matters. Any other configuration value gives false.
