@@ -1071,8 +1071,8 @@ namespace Gandalf.ViewModels
             Boolean RightSideConnected = false;
             Boolean LeftSideInLegalAutopprogram = false;
             Boolean RightSideInLegalAutopprogram = false;
-            Boolean LeftSideInBtbKraft = false;
-            Boolean RightSideInBtbKraft = false;
+            Boolean LeftSideInDaiOrTelecoil = false;
+            Boolean RightSideInDaiOrTelecoil = false;
 
             // With no paired instruments, all streamer and connection flags stay at their reset
             // values and NumberOfStreamers stays 0.
@@ -1113,8 +1113,8 @@ namespace Gandalf.ViewModels
 
                 // These environment ids are matched as given. The result only widens the
                 // single-streamer checks and the connection image further down.
-                LeftSideInBtbKraft = leftHi.UnifiedEnvironmentId == 9 || leftHi.UnifiedEnvironmentId == 7 || leftHi.UnifiedEnvironmentId == 6;
-                RightSideInBtbKraft = rightHi.UnifiedEnvironmentId == 9 || rightHi.UnifiedEnvironmentId == 7 || rightHi.UnifiedEnvironmentId == 6;
+                LeftSideInDaiOrTelecoil = leftHi.UnifiedEnvironmentId == 9 || leftHi.UnifiedEnvironmentId == 7 || leftHi.UnifiedEnvironmentId == 6;
+                RightSideInDaiOrTelecoil = rightHi.UnifiedEnvironmentId == 9 || rightHi.UnifiedEnvironmentId == 7 || rightHi.UnifiedEnvironmentId == 6;
                 // When either side supports mix-in, both sides lose the "InLegalAutopprogram"
                 // local flags. The public ...InLegalAutoprogram properties above keep their value.
                 var isOneMixInSupported = HiLeft.MixInSupported || HiRight.MixInSupported;
@@ -1225,7 +1225,7 @@ namespace Gandalf.ViewModels
 
                         // A side in MasterDataSync never reports a single-streamer issue, even
                         // when its device link is down.
-                        if ((LeftSideInLegalAutopprogram || LeftSideConnectedAndStreamerPaired || LeftSideInBtbKraft) &&
+                        if ((LeftSideInLegalAutopprogram || LeftSideConnectedAndStreamerPaired || LeftSideInDaiOrTelecoil) &&
                             (LeftSideConnectedAndStreamerPaired || LeftSideInLegalAutopprogram) &&
                             !HiLeft.IsDeviceConnected && HiLeft.MixInState != HIMixInState.MasterDataSync)
                         {
@@ -1497,9 +1497,9 @@ namespace Gandalf.ViewModels
             // Connection lines only appear in the single-source layout, and only for a connected
             // side without its own connection issue.
             RightStreamerConnectionImageVisible = OneStreamerItemsVisible && !RightConnectionIssue && RightSideConnected &&
-                                                  (DookuSpecialBtbCaseRight || (RightSideInLegalAutopprogram || RightSideConnectedAndStreamerPaired) || RightSideInBtbKraft);
+                                                  (DookuSpecialBtbCaseRight || (RightSideInLegalAutopprogram || RightSideConnectedAndStreamerPaired) || RightSideInDaiOrTelecoil);
             LeftStreamerConnectionImageVisible = OneStreamerItemsVisible && !LeftConnectionIssue && LeftSideConnected &&
-                                                 (DookuSpecialBtbCaseLeft || (LeftSideInLegalAutopprogram || LeftSideConnectedAndStreamerPaired || LeftSideInBtbKraft));
+                                                 (DookuSpecialBtbCaseLeft || (LeftSideInLegalAutopprogram || LeftSideConnectedAndStreamerPaired || LeftSideInDaiOrTelecoil));
 
             // Every recompute may bring up the bond alert. bondDialogShown keeps it from stacking.
             CheckBluetoothBonded();

@@ -52,7 +52,7 @@ namespace Gandalf.ViewModels
 		private NudgingManager _nudgingManager;
 		private IPairingProvider pairingProvider;
 		private IAIAssistantManager aiAssistant;
-		private IConnectionManagerConfiguration cmc;
+		private IConnectionManagerConfiguration connectionManagerConfiguration;
 		private ITracker _tracker;
 		public bool ShowWatchSettings = false;
 		private ICommand PairNewHiCommand;
@@ -118,8 +118,8 @@ namespace Gandalf.ViewModels
 			// Only the nudging manager is null-checked here. The other dependencies are
 			// dereferenced below without a check.
 			_nudgingManager = nudgingManager ?? throw new ArgumentNullException("nudgingManager");
-			cmc = Mvx.GetSingleton<IConnectionManagerConfiguration>();
-			cmc.PropertyChanged += ConnectionManagerPropertyChanged;
+			connectionManagerConfiguration = Mvx.GetSingleton<IConnectionManagerConfiguration>();
+			connectionManagerConfiguration.PropertyChanged += ConnectionManagerPropertyChanged;
 			hearingModel.PropertyChanged += HearingModelPropertyChanged;
 
 			// A pairing change refreshes only the group list. It does not recreate the switches.
@@ -472,7 +472,7 @@ namespace Gandalf.ViewModels
 					}
 
 					if (!Mvx.GetSingleton<IConnectionManager>().AnyHearingInstrumentsPairedAtOSLevel()
-					   && cmc.UseScanForDiscovery)
+					   && connectionManagerConfiguration.UseScanForDiscovery)
 					{
 						return true;
 					}
@@ -524,7 +524,7 @@ namespace Gandalf.ViewModels
 		{
 			if (e.PropertyName == nameof(IConnectionManagerConfiguration.DisconnectWhenGoingToBackground))
 			{
-				KeepConnection = cmc.DisconnectWhenGoingToBackground;
+				KeepConnection = connectionManagerConfiguration.DisconnectWhenGoingToBackground;
 			}
 		}
 
@@ -669,7 +669,7 @@ namespace Gandalf.ViewModels
 			// directly.
 			get
 			{
-				return cmc.DisconnectWhenGoingToBackground;
+				return connectionManagerConfiguration.DisconnectWhenGoingToBackground;
 			}
 
 			set
@@ -679,7 +679,7 @@ namespace Gandalf.ViewModels
 					DisconnectInBackgroundSwitch.SwitchViewModel.SelectedValue = value;
 				}
 
-				cmc.DisconnectWhenGoingToBackground = value;
+				connectionManagerConfiguration.DisconnectWhenGoingToBackground = value;
 				RaisePropertyChanged(() => KeepConnection);
 			}
 		}
@@ -759,7 +759,7 @@ namespace Gandalf.ViewModels
 
             if (disposing)
             {
-                cmc.PropertyChanged -= ConnectionManagerPropertyChanged;
+                connectionManagerConfiguration.PropertyChanged -= ConnectionManagerPropertyChanged;
                 hearingModel.PropertyChanged -= HearingModelPropertyChanged;
 
                 pairingProvider.OnPairingChanged -= RefreshMenuHandler;

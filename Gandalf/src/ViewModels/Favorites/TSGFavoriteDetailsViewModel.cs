@@ -258,31 +258,31 @@ namespace Gandalf.ViewModels.Favorites
                         // The high indicator lists Left/Both entries and matches the highpass
                         // value; the low indicator lists Right/Both entries and matches the
                         // lowpass value. The local names are swapped with respect to this.
-                        List<TSGFrequenceValue> highSlRFustomValues = allValues.FindAll(e => e.Side == TSGFrequenceSide.Left || e.Side == TSGFrequenceSide.Both);
-                        List<TSGFrequenceValue> lowRSlFustomValues = allValues.FindAll(e => e.Side == TSGFrequenceSide.Right || e.Side == TSGFrequenceSide.Both);
+                        List<TSGFrequenceValue> leftOrBothValues = allValues.FindAll(e => e.Side == TSGFrequenceSide.Left || e.Side == TSGFrequenceSide.Both);
+                        List<TSGFrequenceValue> rightOrBothValues = allValues.FindAll(e => e.Side == TSGFrequenceSide.Right || e.Side == TSGFrequenceSide.Both);
 
                         string lowDefault = program.GetDefaultFeatureValueNameForFeatureWithName("Tsg.HighpassCutoffFrequency");
                         string highDefault = program.GetDefaultFeatureValueNameForFeatureWithName("Tsg.LowpassCutoffFrequency");
 
                         // FindIndex returns -1 for an unknown value, and the list lookups below
                         // would then throw.
-                        int lowIndex = highSlRFustomValues.FindIndex(e => e.Value == highPassValue);
-                        int highIndex = lowRSlFustomValues.FindIndex(e => e.Value == lowPassValue);
+                        int lowIndex = leftOrBothValues.FindIndex(e => e.Value == highPassValue);
+                        int highIndex = rightOrBothValues.FindIndex(e => e.Value == lowPassValue);
 
-                        int lowDefaultIndex = highSlRFustomValues.FindIndex(e => e.Value == lowDefault);
-                        int highDefaultIndex = lowRSlFustomValues.FindIndex(e => e.Value == highDefault);
+                        int lowDefaultIndex = leftOrBothValues.FindIndex(e => e.Value == lowDefault);
+                        int highDefaultIndex = rightOrBothValues.FindIndex(e => e.Value == highDefault);
 
                         // High step indicator
-                        highFrequency.Steps = highSlRFustomValues.Count;
+                        highFrequency.Steps = leftOrBothValues.Count;
                         highFrequency.SelectedStep = lowIndex;
                         highFrequency.DefaultStep = lowDefaultIndex;
-                        highFrequencyValueLabel.Text = new StringsIds(highSlRFustomValues[lowIndex].ValueKey);
+                        highFrequencyValueLabel.Text = new StringsIds(leftOrBothValues[lowIndex].ValueKey);
 
                         // Low step indicator
-                        lowFrequency.Steps = lowRSlFustomValues.Count;
+                        lowFrequency.Steps = rightOrBothValues.Count;
                         lowFrequency.SelectedStep = highIndex;
                         lowFrequency.DefaultStep = highDefaultIndex;
-                        lowFrequencyValueLabel.Text = new StringsIds(lowRSlFustomValues[highIndex].ValueKey);
+                        lowFrequencyValueLabel.Text = new StringsIds(rightOrBothValues[highIndex].ValueKey);
 
                         // Bind step indicators to label
                         lowFrequency.ValueTitle = lowFrequencyValueLabel;

@@ -735,7 +735,7 @@ namespace Gandalf.ViewModels.OpenTok
                 return true;
             }
 
-            Model.HearingSystemConfiguration hSC = hearingSystem.GetHearingSystemConfiguration();
+            Model.HearingSystemConfiguration configuration = hearingSystem.GetHearingSystemConfiguration();
             // Battery levels are compared through their integer value, so only levels whose value
             // is above 1 count as OK for each side; the lowest two values count as low.
             bool leftOK = ChargingManager.LeftBatteryLevel > BatteryLevel.Empty;
@@ -743,9 +743,9 @@ namespace Gandalf.ViewModels.OpenTok
 
             // Only the configured sides are checked. With LeftAndRight both must pass; with Left
             // only the left level matters. Any other configuration value gives false.
-            return (hSC == Model.HearingSystemConfiguration.Left && leftOK) ||
-                    (hSC == Model.HearingSystemConfiguration.Right && rightOK) ||
-                    (hSC == Model.HearingSystemConfiguration.LeftAndRight && leftOK && rightOK);
+            return (configuration == Model.HearingSystemConfiguration.Left && leftOK) ||
+                    (configuration == Model.HearingSystemConfiguration.Right && rightOK) ||
+                    (configuration == Model.HearingSystemConfiguration.LeftAndRight && leftOK && rightOK);
         }
 
         LabelViewModel EvalHIBattLevelLabel()
