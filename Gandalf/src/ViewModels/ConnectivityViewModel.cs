@@ -1113,8 +1113,8 @@ namespace Gandalf.ViewModels
 
                 // These environment ids are matched as given. The result only widens the
                 // single-streamer checks and the connection image further down.
-                LeftSideInDaiOrTelecoil = leftHi.UnifiedEnvironmentId == 9 || leftHi.UnifiedEnvironmentId == 7 || leftHi.UnifiedEnvironmentId == 6;
-                RightSideInDaiOrTelecoil = rightHi.UnifiedEnvironmentId == 9 || rightHi.UnifiedEnvironmentId == 7 || rightHi.UnifiedEnvironmentId == 6;
+                LeftSideInDaiOrTelecoil = leftHi.UnifiedEnvironmentId == HearingGlobals.DAIUnifiedEnvironmentId || leftHi.UnifiedEnvironmentId == HearingGlobals.TelecoilLoopUnifiedEnvironmentId || leftHi.UnifiedEnvironmentId == HearingGlobals.TelecoilPhoneUnifiedEnvironmentId;
+                RightSideInDaiOrTelecoil = rightHi.UnifiedEnvironmentId == HearingGlobals.DAIUnifiedEnvironmentId || rightHi.UnifiedEnvironmentId == HearingGlobals.TelecoilLoopUnifiedEnvironmentId || rightHi.UnifiedEnvironmentId == HearingGlobals.TelecoilPhoneUnifiedEnvironmentId;
                 // When either side supports mix-in, both sides lose the "InLegalAutopprogram"
                 // local flags. The public ...InLegalAutoprogram properties above keep their value.
                 var isOneMixInSupported = HiLeft.MixInSupported || HiRight.MixInSupported;
@@ -2100,7 +2100,7 @@ namespace Gandalf.ViewModels
             {
                 return CoilImage;
             }
-            if (program.UnifiedEnvironmentId == 110)
+            if (program.UnifiedEnvironmentId == HearingGlobals.SpouseMicUnifiedEnvironmentId)
             {
                 return MiniMicImage;
             }
