@@ -444,7 +444,7 @@ namespace Gandalf.ViewModels
         private void ToggleBatteryStatus(HearingInstrumentSide side)
         {
             HearingInstrument hi = hearingSystem.GetHearingInstrumentForSide(side) as HearingInstrument;
-            byte newLevel = hi.BatteryLevel == 10 ? (byte)1 : (byte)10;
+            byte newLevel = hi.BatteryLevel == HearingGlobals.MaxBatteryLevel ? (byte)1 : HearingGlobals.MaxBatteryLevel;
             hi.SetBatteryLevel(newLevel);
             // Going through the Selected property sets the same level a second time and raises its
             // change, which keeps the spinner text in step with the switch.

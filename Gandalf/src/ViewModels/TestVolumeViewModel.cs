@@ -85,7 +85,7 @@ namespace Gandalf.ViewModels
 		{
 			get
 			{
-				return 255;
+				return HearingGlobals.MaxAttenuation;
 			}
 		}
 

@@ -24,7 +24,7 @@ namespace Gandalf.ViewModels.Favorites
         /// Slider values are CurrentVolume divided by this value. For example, 128 maps to about
         /// 0.502 and 255 maps to 1.0.
         /// </summary>
-        public byte MaxAttenuation => 255;
+        public byte MaxAttenuation => HearingGlobals.MaxAttenuation;
 
         private bool hidden;
 
