@@ -28,9 +28,9 @@ namespace Gandalf.ViewModels.Favorites
 
         public LabelViewModel VolumeRightText { get; set; }
 
-        public VolumeSliderViewModel MicrophoneVolumes { get { return volVM; } }
+        public VolumeSliderViewModel MicrophoneVolumes { get { return microphoneVolumes; } }
 
-        public VolumeSliderViewModel DeviceVolumes { get { return devVolVM; } }
+        public VolumeSliderViewModel DeviceVolumes { get { return deviceVolumes; } }
 
         public AdvancedFeatureSliderViewModel LeftVolumeSlider { get; set; }
 
@@ -41,8 +41,8 @@ namespace Gandalf.ViewModels.Favorites
         public LabelViewModel SoundEnhancerTitle { get; set; }
 
         public SoundEnhancerSliderViewModel FavoritesSoundEnhancerSliders { get; set; }
-        private VolumeSliderViewModel volVM;
-        private VolumeSliderViewModel devVolVM;
+        private VolumeSliderViewModel microphoneVolumes;
+        private VolumeSliderViewModel deviceVolumes;
         public LabelViewModel SmartButtonSectionTitle { get; set; }
         public ToggleViewModel<SmartAdjustmentDefinition> FirstSmartButton { get; set; }
         public ToggleViewModel<SmartAdjustmentDefinition> SecondSmartButton { get; set; }
@@ -63,10 +63,10 @@ namespace Gandalf.ViewModels.Favorites
             programManager = Mvx.GetSingleton<ProgramManager>();
             smartAdjustmentManager = Mvx.GetSingleton<Gandalf.Home.SmartAdjust.ISmartAdjustmentManager>();
 
-            volVM = new VolumeSliderViewModel();
-            devVolVM = new VolumeSliderViewModel();
-            volVM.PrepareMicrophoneSliders(favorite);
-            devVolVM.PrepareDeviceSliders(favorite);
+            microphoneVolumes = new VolumeSliderViewModel();
+            deviceVolumes = new VolumeSliderViewModel();
+            microphoneVolumes.PrepareMicrophoneSliders(favorite);
+            deviceVolumes.PrepareDeviceSliders(favorite);
 
             // The trimmed resource text and a single space prevent a doubled or missing gap before
             // the program name. ProgramIndex is cast through int so that it can be converted
@@ -94,13 +94,13 @@ namespace Gandalf.ViewModels.Favorites
             // are not reflected in this label.
             this.VolumeLeftText = new LabelViewModel()
             {
-                Text = volVM.LeftVolumeSlider.FeatureValue.Text,
+                Text = microphoneVolumes.LeftVolumeSlider.FeatureValue.Text,
                 FontStyle = SharedThemeManager.LightTheme.FontStyles.BodyLeft
             };
 
             this.VolumeRightText = new LabelViewModel()
             {
-                Text = volVM.RightVolumeSlider.FeatureValue.Text,
+                Text = microphoneVolumes.RightVolumeSlider.FeatureValue.Text,
                 FontStyle = SharedThemeManager.LightTheme.FontStyles.BodyLeft
             };
 
@@ -110,10 +110,10 @@ namespace Gandalf.ViewModels.Favorites
                 FontStyle = SharedThemeManager.LightTheme.FontStyles.BodyLeft
             };
 
-            // These share the instances inside volVM rather than copies, so changes made through
+            // These share the instances inside microphoneVolumes rather than copies, so changes made through
             // either reference are visible to both.
-            this.LeftVolumeSlider = volVM.LeftVolumeSlider;
-            this.RightVolumeSlider = volVM.RightVolumeSlider;
+            this.LeftVolumeSlider = microphoneVolumes.LeftVolumeSlider;
+            this.RightVolumeSlider = microphoneVolumes.RightVolumeSlider;
 
             this.SoundEnhancerTitle = new LabelViewModel()
             {

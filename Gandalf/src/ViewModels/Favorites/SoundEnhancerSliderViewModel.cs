@@ -101,14 +101,14 @@ namespace Gandalf.ViewModels.Favorites
 	    {
 		string defaultValue = baseProgram.GetDefaultFeatureValueNameForFeatureWithName(feature.FeatureName);
 		SEFeatureValueDAO selected = feature.Values.FirstOrDefault(e => e.ValueKeys.Contains(selectedValue));
-		SEFeatureValueDAO defaultV = feature.Values.FirstOrDefault(e => e.ValueKeys.Contains(defaultValue));
+		SEFeatureValueDAO defaultEntry = feature.Values.FirstOrDefault(e => e.ValueKeys.Contains(defaultValue));
 		// The indicator is shown only when the favorite's value is non-null and matches an entry,
 		// and the program default is non-null. Step indices are positions in feature.Values whose
 		// ValueKeys contain those names.
 		if (selectedValue != null && selected != null && defaultValue != null)
 		{
 		    indicator.SelectedStep = feature.Values.IndexOf(selected);
-		    indicator.DefaultStep = feature.Values.IndexOf(defaultV);
+		    indicator.DefaultStep = feature.Values.IndexOf(defaultEntry);
 		    indicator.Visible = true;
 		    indicator.ValueTitle.Text = new StringsIds(selected.DisplayNameKey);
 		}

@@ -129,7 +129,7 @@ namespace Gandalf.ViewModels.FineTuning
 
         void Update(IHearingSystem system, IProgramManager programManager, Classes.IChargingManager chargingManager, SEFeatureViewModel[] models)
         {
-            bool hiPer = programManager.IsHiInTwoDifferentPrograms();
+            bool inDifferentPrograms = programManager.IsHiInTwoDifferentPrograms();
             bool isChargerPluggedIn = chargingManager.AnyCharging;
             IHearingInstrument instrument = system.GetHearingInstrumentWithBestAvailableState();
             IProgram program = instrument.GetSelectedProgram();
@@ -138,7 +138,7 @@ namespace Gandalf.ViewModels.FineTuning
             {
                 // Hidden when both instruments are in different programs and nothing is charging,
                 // or when the selected program lacks the feature.
-                if ((hiPer && !isChargerPluggedIn) ||
+                if ((inDifferentPrograms && !isChargerPluggedIn) ||
                     program.GetFeatureDescriptorForFeatureWithName(model.FeatureName) == null)
                 {
                     model.Visible = false;

@@ -19,7 +19,7 @@ namespace Gandalf.ViewModels.Nudging
 {
 	public class NudgingIntroTipsViewModel : ROSPageViewModel<NudgingStateManager, NudgingState>
 	{
-		private SelectionManager sel;
+		private SelectionManager selectionManager;
 		private IPersistenceManager persistenceManager;
 
 		/// <summary>
@@ -27,8 +27,8 @@ namespace Gandalf.ViewModels.Nudging
 		/// </summary>
 		public NudgingIntroTipsViewModel()
 		{
-			sel = new SelectionManager(this, true);
-			sel.AllowMultiSelect = false;
+			selectionManager = new SelectionManager(this, true);
+			selectionManager.AllowMultiSelect = false;
 			Task<IPersistenceManager> task = Singleton.Get<IPersistenceManager>();
 			task.Wait();
 			persistenceManager = task.Result;

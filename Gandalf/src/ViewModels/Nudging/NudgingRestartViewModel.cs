@@ -16,15 +16,15 @@ namespace Gandalf.ViewModels.Nudging
 {
 	public class NudgingRestartViewModel : ROSPageViewModel<NudgingStateManager, NudgingState>
 	{
-		private SelectionManager sel;
+		private SelectionManager selectionManager;
 		private IPersistenceManager persistenceManager;
 
 		public NudgingRestartViewModel()
 		{
 			// Single selection is needed because NavigationWillOccur reads the first selected
 			// choice as the one answer.
-			sel = new SelectionManager(this, true);
-			sel.AllowMultiSelect = false;
+			selectionManager = new SelectionManager(this, true);
+			selectionManager.AllowMultiSelect = false;
 			// Blocks the UI thread until the persistence manager resolves; the constructor needs
 			// it before choosing which continue button to add.
 			Task<IPersistenceManager> task = Singleton.Get<IPersistenceManager>();

@@ -97,9 +97,9 @@ namespace Gandalf.ViewModels.WhatsNew
         private LabelViewModel header_;
         private IconViewModel whatsNewIconImage_;
         private ToolbarButtonViewModel prevButton;
-        private ToolbarButtonViewModel nxtButton;
-        private MvxCommand previousButton;
-        private MvxCommand nextButton;
+        private ToolbarButtonViewModel nextButton;
+        private MvxCommand previousCommand;
+        private MvxCommand nextCommand;
         private readonly WhatsNewModel WhatsNewModel;
         private int currentPage;
         private ToolbarButtonViewModel gotItButton;
@@ -183,8 +183,8 @@ namespace Gandalf.ViewModels.WhatsNew
         #region PRIVATE AND PROTECTED METHODS
         private void CreateButtons()
         {
-            prevButton = Common.Factories.ButtonViewModelFactory.CreateToolbarButton("icon_arrow_left_circle_s", new StringsIds("HelpButtonPreviousLabel"), previousButton = new MvxCommand(ChangePrevious, CanChangePrevious), ColorStyles.Dark, Alignment.Left);
-            nxtButton = Common.Factories.ButtonViewModelFactory.CreateToolbarButton("icon_arrow_right_circle_s", new StringsIds("HelpButtonNextLabel"), nextButton = new MvxCommand(ChangeNext, CanChangeNext), ColorStyles.Dark, Alignment.Right);
+            prevButton = Common.Factories.ButtonViewModelFactory.CreateToolbarButton("icon_arrow_left_circle_s", new StringsIds("HelpButtonPreviousLabel"), previousCommand = new MvxCommand(ChangePrevious, CanChangePrevious), ColorStyles.Dark, Alignment.Left);
+            nextButton = Common.Factories.ButtonViewModelFactory.CreateToolbarButton("icon_arrow_right_circle_s", new StringsIds("HelpButtonNextLabel"), nextCommand = new MvxCommand(ChangeNext, CanChangeNext), ColorStyles.Dark, Alignment.Right);
 
             gotItButton = Common.Factories.ButtonViewModelFactory.CreateToolbarButton("", new StringsIds("NudgingTipConfirmButton"), GotItCommand = new MvxCommand(OnGotIt), ColorStyles.Dark, Alignment.Right);
         }
@@ -222,7 +222,7 @@ namespace Gandalf.ViewModels.WhatsNew
             FooterViewModel.ButtonList.Add(prevButton);
             // The paginator starts on page 0 and has one dot per item.
             FooterViewModel.AddPaginator(NumberOfSubSections, 0);
-            FooterViewModel.ButtonList.Add(nxtButton);
+            FooterViewModel.ButtonList.Add(nextButton);
 
             return FooterViewModel;
         }
@@ -240,11 +240,11 @@ namespace Gandalf.ViewModels.WhatsNew
             // Both swaps run before CurrentPage is updated, because the second check relies on the
             // previous currentPage.
             if (foundIndex == WhatsNewItems.Count - 1)
-                FooterViewModel.ReplaceButton(nxtButton, gotItButton);
+                FooterViewModel.ReplaceButton(nextButton, gotItButton);
             else if (
                 currentPage == WhatsNewItems.Count - 1 &&
                 foundIndex == WhatsNewItems.Count - 2)
-                FooterViewModel.ReplaceButton(gotItButton, nxtButton);
+                FooterViewModel.ReplaceButton(gotItButton, nextButton);
 
             CurrentPage = foundIndex;
         }
@@ -252,9 +252,9 @@ namespace Gandalf.ViewModels.WhatsNew
         void SetCurrentPage(int page)
         {
             if (page == WhatsNewItems.Count - 1)
-                FooterViewModel.ReplaceButton(nxtButton, gotItButton);
+                FooterViewModel.ReplaceButton(nextButton, gotItButton);
             else if (currentPage == WhatsNewItems.Count - 1 && page == WhatsNewItems.Count - 2)
-                FooterViewModel.ReplaceButton(gotItButton, nxtButton);
+                FooterViewModel.ReplaceButton(gotItButton, nextButton);
 
             CurrentPage = page;
         }
@@ -265,7 +265,7 @@ namespace Gandalf.ViewModels.WhatsNew
 
             // Coming back from the last page, for example from 3 to 2 with 4 items, restores Next.
             if (currentPage == WhatsNewItems.Count - 2)
-                FooterViewModel.ReplaceButton(gotItButton, nxtButton);
+                FooterViewModel.ReplaceButton(gotItButton, nextButton);
         }
 
         public void ChangeNext()
@@ -273,7 +273,7 @@ namespace Gandalf.ViewModels.WhatsNew
             CurrentPage++;
 
             if (CurrentPage == WhatsNewItems.Count - 1)
-                FooterViewModel.ReplaceButton(nxtButton, gotItButton);
+                FooterViewModel.ReplaceButton(nextButton, gotItButton);
         }
 
         public bool CanChangePrevious()
@@ -301,8 +301,8 @@ namespace Gandalf.ViewModels.WhatsNew
 
         public void EvaluateExecuteChanged()
         {
-            previousButton.RaiseCanExecuteChanged();
-            nextButton.RaiseCanExecuteChanged();
+            previousCommand.RaiseCanExecuteChanged();
+            nextCommand.RaiseCanExecuteChanged();
         }
         #endregion
     }

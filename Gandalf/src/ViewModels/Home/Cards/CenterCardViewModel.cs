@@ -279,19 +279,19 @@ namespace Gandalf.ViewModels.Home.Cards
         /// </summary>
         private HIMixInState GetCurrentMixInType()
         {
-            IHearingSystem ihs = HearingModel.CurrentHearingSystem;
+            IHearingSystem hearingSystem = HearingModel.CurrentHearingSystem;
             HIMixInState mixInType = HIMixInState.NoMixIn;
             if (ProgramSide == ProgramSide.Left)
             {
-                mixInType = ihs.HILeft.MixInState;
+                mixInType = hearingSystem.HILeft.MixInState;
             }
             else if (ProgramSide == ProgramSide.Right)
             {
-                mixInType = ihs.HIRight.MixInState;
+                mixInType = hearingSystem.HIRight.MixInState;
             }
             else
             {
-                mixInType = ihs.GetHearingInstrumentWithBestAvailableState().MixInState;
+                mixInType = hearingSystem.GetHearingInstrumentWithBestAvailableState().MixInState;
             }
 
             return mixInType;
