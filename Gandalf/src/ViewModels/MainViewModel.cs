@@ -66,14 +66,14 @@ namespace Gandalf.ViewModels
             // Handles an installation that was aborted as soon as the main screen exists.
             Mvx.GetSingleton<RfuFlowManager>().HandleAbortedInstallation();
 
-            _nudgingManager.NudgingDoneChanged += _nudgingManager_NudgingDoneChanged1;
+            _nudgingManager.NudgingDoneChanged += _nudgingManager_NudgingDoneChanged;
         }
 
         /// <summary>
         /// Nudging reports the tab to switch to; assigning it through SelectedIndex also fires
         /// navigation tracking.
         /// </summary>
-        private void _nudgingManager_NudgingDoneChanged1(object sender, int tab)
+        private void _nudgingManager_NudgingDoneChanged(object sender, int tab)
         {
             SelectedIndex = tab;
         }

@@ -700,7 +700,7 @@ namespace Gandalf.ViewModels
         /// <summary>
         /// A null result maps to Undefined, so an unchecked item is not shown as failed.
         /// </summary>
-        private void SetoState(bool? value, ReadyCheckRadioButtonViewModel model)
+        private void SetState(bool? value, ReadyCheckRadioButtonViewModel model)
         {
             if (model == null)
             {
