@@ -198,12 +198,12 @@ namespace Gandalf.ViewModels
             // disarmed, so only pressing BG again re-arms it.
             _startCallWhenAppIsInactive = false;
             // BG starts nothing at once. It only sets the flag that the app state handler checks.
-            var buttonViewModel1 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "BG"), new MvxCommand((() => _startCallWhenAppIsInactive = true)));
-            var buttonViewModel2 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "10 s"), new MvxCommand((() => StartLiveAssistance(10000))));
-            var buttonViewModel3 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "Now"), new MvxCommand((() => StartLiveAssistance())));
-            var buttonViewModel4 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "Cancel"), new MvxCommand((() =>{})));
+            var buttonViewModel1 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "BG"), new MvxCommand((() => _startCallWhenAppIsInactive = true)));
+            var buttonViewModel2 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "10 s"), new MvxCommand((() => StartLiveAssistance(10000))));
+            var buttonViewModel3 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Now"), new MvxCommand((() => StartLiveAssistance())));
+            var buttonViewModel4 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Cancel"), new MvxCommand((() =>{})));
             // Buttons are passed in the order Cancel, 10 s, Now, BG.
-            DialogViewModel.ShowDialog(new StringsIds((string)null, "Start Call"), new StringsIds((string)null, "Do you want to start Live Assistance with a delay?"), new List<DialogButtonViewModel>()
+            DialogViewModel.ShowDialog(new StringsIds(null, "Start Call"), new StringsIds(null, "Do you want to start Live Assistance with a delay?"), new List<DialogButtonViewModel>()
             {
                 buttonViewModel4,
                 buttonViewModel2,
@@ -249,8 +249,8 @@ namespace Gandalf.ViewModels
 
         private void ShowDialogWithOkButton(string title, string body)
         {
-            var buttonViewModel = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "OK"), new MvxCommand((() =>{})));
-            DialogViewModel.ShowDialog(new StringsIds((string)null, title), new StringsIds((string)null, body), new List<DialogButtonViewModel>()
+            var buttonViewModel = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "OK"), new MvxCommand((() =>{})));
+            DialogViewModel.ShowDialog(new StringsIds(null, title), new StringsIds(null, body), new List<DialogButtonViewModel>()
             {
               buttonViewModel
             }, uitestid: null);
@@ -258,15 +258,15 @@ namespace Gandalf.ViewModels
 
         private void ShowCreateOpenTokConfigDialog()
         {
-            var buttonViewModel1 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "Msg"), new MvxCommand((() => ShareOpenTokConfigByMailOrOtherComposerAsync())));
-            var buttonViewModel2 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "Clipboard"), new MvxCommand((() => ShareOpenTokConfigByClipboardAsync())));
-            var buttonViewModel3 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "Cancel"), new MvxCommand((() =>{})));
+            var buttonViewModel1 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Msg"), new MvxCommand((() => ShareOpenTokConfigByMailOrOtherComposerAsync())));
+            var buttonViewModel2 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Clipboard"), new MvxCommand((() => ShareOpenTokConfigByClipboardAsync())));
+            var buttonViewModel3 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Cancel"), new MvxCommand((() =>{})));
             var buttonViewModelArray = new DialogButtonViewModel[] { buttonViewModel3, buttonViewModel2 };
             // On iOS only Cancel and Clipboard are offered. The Msg option is added only on other
             // platforms.
             if (CrossDeviceInfo.Current.Platform != Platform.iOS)
                 buttonViewModelArray = new DialogButtonViewModel[] { buttonViewModel3, buttonViewModel1, buttonViewModel2 };
-            DialogViewModel.ShowDialog(new StringsIds((string)null, "Create OpenTok.config"), new StringsIds((string)null, "How do you want to share OpenTok.config?"), buttonViewModelArray, uitestid: null);
+            DialogViewModel.ShowDialog(new StringsIds(null, "Create OpenTok.config"), new StringsIds(null, "How do you want to share OpenTok.config?"), buttonViewModelArray, uitestid: null);
         }
 
         private async Task ShareOpenTokConfigByClipboardAsync()
