@@ -282,7 +282,7 @@ namespace Gandalf.ViewModels
 						// Cancel sets KeepConnection to false. The KeepConnection setter then
 						// turns the switch back off, which fires this handler again on the off
 						// branch.
-						var dialogButtonViewModel1 = DialogViewModelInitArguments.CreateDefaultButton(
+						var cancelButton = DialogViewModelInitArguments.CreateDefaultButton(
 							new StringsIds("ResponseOptionsCancelCaption"),
 							new MvxCommand(() =>
 							{
@@ -291,7 +291,7 @@ namespace Gandalf.ViewModels
 							true);
 
 						// Only OK keeps the switch on and records the on state in tracking.
-						var dialogButtonViewModel2 = DialogViewModelInitArguments.CreateBoldButton(
+						var okButton = DialogViewModelInitArguments.CreateBoldButton(
 							new StringsIds("ResponseOptionsOKCaption"),
 							new MvxCommand(() =>
 							{
@@ -302,7 +302,7 @@ namespace Gandalf.ViewModels
 
 						DialogViewModel.ShowDialog(new StringsIds("MoreApplicationMFiOptimizeNotificationTitle"),
 												   new StringsIds("MoreApplicationMFiOptimizeNotificationBody"),
-							new[] { dialogButtonViewModel1, dialogButtonViewModel2 },
+							new[] { cancelButton, okButton },
 							float.NaN,
 							DialogPlacement.NotSet,
 							null,
@@ -821,7 +821,7 @@ namespace Gandalf.ViewModels
                         }
                         else
                         {
-                            var dialogButtonViewModel1 = DialogViewModelInitArguments.CreateDefaultButton(
+                            var cancelButton = DialogViewModelInitArguments.CreateDefaultButton(
                                 new StringsIds("ResponseOptionsCancelCaption"),
                                 new MvxCommand(() =>
                                 {
@@ -829,7 +829,7 @@ namespace Gandalf.ViewModels
                                 }),
                                 true);
 
-                            var dialogButtonViewModel2 = DialogViewModelInitArguments.CreateBoldButton(
+                            var okButton = DialogViewModelInitArguments.CreateBoldButton(
                                 new StringsIds("ResponseOptionsOKCaption"),
                                 new MvxCommand(() =>
                                 {
@@ -840,7 +840,7 @@ namespace Gandalf.ViewModels
 
                             DialogViewModel.ShowDialog(new StringsIds("MoreApplicationMFiOptimizeNotificationTitle"),
                                                        new StringsIds("MoreApplicationMFiOptimizeNotificationBody"),
-                                new[] { dialogButtonViewModel1, dialogButtonViewModel2 },
+                                new[] { cancelButton, okButton },
                                 float.NaN,
                                 DialogPlacement.NotSet,
                                 null,

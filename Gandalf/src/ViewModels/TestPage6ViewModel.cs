@@ -198,17 +198,17 @@ namespace Gandalf.ViewModels
             // disarmed, so only pressing BG again re-arms it.
             _startCallWhenAppIsInactive = false;
             // BG starts nothing at once. It only sets the flag that the app state handler checks.
-            var buttonViewModel1 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "BG"), new MvxCommand((() => _startCallWhenAppIsInactive = true)));
-            var buttonViewModel2 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "10 s"), new MvxCommand((() => StartLiveAssistance(10000))));
-            var buttonViewModel3 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Now"), new MvxCommand((() => StartLiveAssistance())));
-            var buttonViewModel4 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Cancel"), new MvxCommand((() =>{})));
+            var backgroundButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "BG"), new MvxCommand((() => _startCallWhenAppIsInactive = true)));
+            var delayedButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "10 s"), new MvxCommand((() => StartLiveAssistance(10000))));
+            var nowButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Now"), new MvxCommand((() => StartLiveAssistance())));
+            var cancelButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Cancel"), new MvxCommand((() =>{})));
             // Buttons are passed in the order Cancel, 10 s, Now, BG.
             DialogViewModel.ShowDialog(new StringsIds(null, "Start Call"), new StringsIds(null, "Do you want to start Live Assistance with a delay?"), new List<DialogButtonViewModel>()
             {
-                buttonViewModel4,
-                buttonViewModel2,
-                buttonViewModel3,
-                buttonViewModel1
+                cancelButton,
+                delayedButton,
+                nowButton,
+                backgroundButton
             }, uitestid: null);
         }
 
@@ -258,15 +258,15 @@ namespace Gandalf.ViewModels
 
         private void ShowCreateOpenTokConfigDialog()
         {
-            var buttonViewModel1 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Msg"), new MvxCommand((() => ShareOpenTokConfigByMailOrOtherComposerAsync())));
-            var buttonViewModel2 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Clipboard"), new MvxCommand((() => ShareOpenTokConfigByClipboardAsync())));
-            var buttonViewModel3 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Cancel"), new MvxCommand((() =>{})));
-            var buttonViewModelArray = new DialogButtonViewModel[] { buttonViewModel3, buttonViewModel2 };
+            var messageButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Msg"), new MvxCommand((() => ShareOpenTokConfigByMailOrOtherComposerAsync())));
+            var clipboardButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Clipboard"), new MvxCommand((() => ShareOpenTokConfigByClipboardAsync())));
+            var cancelButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Cancel"), new MvxCommand((() =>{})));
+            var buttons = new DialogButtonViewModel[] { cancelButton, clipboardButton };
             // On iOS only Cancel and Clipboard are offered. The Msg option is added only on other
             // platforms.
             if (CrossDeviceInfo.Current.Platform != Platform.iOS)
-                buttonViewModelArray = new DialogButtonViewModel[] { buttonViewModel3, buttonViewModel1, buttonViewModel2 };
-            DialogViewModel.ShowDialog(new StringsIds(null, "Create OpenTok.config"), new StringsIds(null, "How do you want to share OpenTok.config?"), buttonViewModelArray, uitestid: null);
+                buttons = new DialogButtonViewModel[] { cancelButton, messageButton, clipboardButton };
+            DialogViewModel.ShowDialog(new StringsIds(null, "Create OpenTok.config"), new StringsIds(null, "How do you want to share OpenTok.config?"), buttons, uitestid: null);
         }
 
         private async Task ShareOpenTokConfigByClipboardAsync()

@@ -67,12 +67,12 @@ namespace Gandalf.ViewModels.More
 
 			// The nulls were already replaced above, so each switch reflects the stored or
 			// defaulted value.
-			var settingVM1 = LabelAndSwitchViewModel.CreateLabelAndSwitchViewModel(new StringsIds("WatchSettingCrownAdjustmentHeader"), SharedThemeManager.LightTheme.Background, crownAdjustmentSetting == null || crownAdjustmentSetting.Value == true);
-			var settingVM2 = LabelAndSwitchViewModel.CreateLabelAndSwitchViewModel(new StringsIds("WatchSettingHapticFeedbackHeader"), SharedThemeManager.LightTheme.Background, hapticFeedbackSetting != null && hapticFeedbackSetting.Value == true);
-			var settingVM3 = LabelAndSwitchViewModel.CreateLabelAndSwitchViewModel(new StringsIds("WatchSettingSoundEnhancerHeader"), SharedThemeManager.LightTheme.Background, soundEnhancerSetting != null && soundEnhancerSetting.Value == true);
+			var crownAdjustmentViewModel = LabelAndSwitchViewModel.CreateLabelAndSwitchViewModel(new StringsIds("WatchSettingCrownAdjustmentHeader"), SharedThemeManager.LightTheme.Background, crownAdjustmentSetting == null || crownAdjustmentSetting.Value == true);
+			var hapticFeedbackViewModel = LabelAndSwitchViewModel.CreateLabelAndSwitchViewModel(new StringsIds("WatchSettingHapticFeedbackHeader"), SharedThemeManager.LightTheme.Background, hapticFeedbackSetting != null && hapticFeedbackSetting.Value == true);
+			var soundEnhancerViewModel = LabelAndSwitchViewModel.CreateLabelAndSwitchViewModel(new StringsIds("WatchSettingSoundEnhancerHeader"), SharedThemeManager.LightTheme.Background, soundEnhancerSetting != null && soundEnhancerSetting.Value == true);
 
 			// Only SelectedValue changes are saved, each under the same key that was read.
-			settingVM1.SwitchViewModel.PropertyChanged += (object sender, PropertyChangedEventArgs e) =>
+			crownAdjustmentViewModel.SwitchViewModel.PropertyChanged += (object sender, PropertyChangedEventArgs e) =>
 			{
 				var control = sender as SwitchViewModel;
 				if (e.PropertyName == PropertyUtility.GetPropertyName(() => control.SelectedValue) && control != null)
@@ -81,7 +81,7 @@ namespace Gandalf.ViewModels.More
 				}
 			};
 
-			settingVM2.SwitchViewModel.PropertyChanged += (object sender, PropertyChangedEventArgs e) =>
+			hapticFeedbackViewModel.SwitchViewModel.PropertyChanged += (object sender, PropertyChangedEventArgs e) =>
 			{
 				var control = sender as SwitchViewModel;
 				if (e.PropertyName == PropertyUtility.GetPropertyName(() => control.SelectedValue) && control != null)
@@ -90,7 +90,7 @@ namespace Gandalf.ViewModels.More
 				}
 			};
 
-			settingVM3.SwitchViewModel.PropertyChanged += (object sender, PropertyChangedEventArgs e) =>
+			soundEnhancerViewModel.SwitchViewModel.PropertyChanged += (object sender, PropertyChangedEventArgs e) =>
 			{
 				var control = sender as SwitchViewModel;
 				if (e.PropertyName == PropertyUtility.GetPropertyName(() => control.SelectedValue) && control != null)
@@ -110,11 +110,11 @@ namespace Gandalf.ViewModels.More
 					BackgroundColor = SharedThemeManager.LightTheme.Background3
 				},
 
-				settingVM1,
+				crownAdjustmentViewModel,
 				FooterMessageViewModel.CreateFooterMessageWithText(new StringsIds("WatchSettingCrownAdjustmentDescription")),
-				settingVM2,
+				hapticFeedbackViewModel,
 				FooterMessageViewModel.CreateFooterMessageWithText(new StringsIds("WatchSettingHapticFeedbackDescription")),
-				settingVM3,
+				soundEnhancerViewModel,
 				FooterMessageViewModel.CreateFooterMessageWithText(new StringsIds("WatchSettingSoundEnhancerDescription")),
 
 			});
