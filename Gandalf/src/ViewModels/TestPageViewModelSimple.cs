@@ -169,79 +169,79 @@ namespace Gandalf.ViewModels
 
         public TestPageViewModelSimple()
         {
-            OnNotUsedHISwitchLeftToggleCommand = new MvxCommand((Action)delegate
+            OnNotUsedHISwitchLeftToggleCommand = new MvxCommand(delegate
             {
                 SetHearingInstrumentState(HearingInstrumentSide.Left, HearingInstrumentState.NotUsed);
             });
-            OnNotUsedHISwitchRightToggleCommand = new MvxCommand((Action)delegate
+            OnNotUsedHISwitchRightToggleCommand = new MvxCommand(delegate
             {
                 SetHearingInstrumentState(HearingInstrumentSide.Right, HearingInstrumentState.NotUsed);
             });
-            OnPairedHISwitchLeftToggleCommand = new MvxCommand((Action)delegate
+            OnPairedHISwitchLeftToggleCommand = new MvxCommand(delegate
             {
                 SetHearingInstrumentState(HearingInstrumentSide.Left, HearingInstrumentState.Paired);
             });
-            OnPairedHISwitchRightToggleCommand = new MvxCommand((Action)delegate
+            OnPairedHISwitchRightToggleCommand = new MvxCommand(delegate
             {
                 SetHearingInstrumentState(HearingInstrumentSide.Right, HearingInstrumentState.Paired);
             });
-            OnConnectingHISwitchLeftToggleCommand = new MvxCommand((Action)delegate
+            OnConnectingHISwitchLeftToggleCommand = new MvxCommand(delegate
             {
                 SetHearingInstrumentState(HearingInstrumentSide.Left, HearingInstrumentState.Connecting);
                 // Connecting is shown at half progress, 0.5, so the connecting view has a value to
                 // display.
                 SetHearingInstrumentConnectingProgress(HearingInstrumentSide.Left, 0.5);
             });
-            OnConnectingHISwitchRightToggleCommand = new MvxCommand((Action)delegate
+            OnConnectingHISwitchRightToggleCommand = new MvxCommand(delegate
             {
                 SetHearingInstrumentState(HearingInstrumentSide.Right, HearingInstrumentState.Connecting);
                 SetHearingInstrumentConnectingProgress(HearingInstrumentSide.Right, 0.5);
             });
-            OnConnectedHISwitchLeftToggleCommand = new MvxCommand((Action)delegate
+            OnConnectedHISwitchLeftToggleCommand = new MvxCommand(delegate
             {
                 SetHearingInstrumentState(HearingInstrumentSide.Left, HearingInstrumentState.Connected);
             });
-            OnConnectedHISwitchRightToggleCommand = new MvxCommand((Action)delegate
+            OnConnectedHISwitchRightToggleCommand = new MvxCommand(delegate
             {
                 SetHearingInstrumentState(HearingInstrumentSide.Right, HearingInstrumentState.Connected);
             });
-            OnBatterySwitchLeftToggleCommand = new MvxCommand((Action)delegate
+            OnBatterySwitchLeftToggleCommand = new MvxCommand(delegate
             {
                 ToggleBatteryStatus(HearingInstrumentSide.Left);
             });
-            OnBatterySwitchRightToggleCommand = new MvxCommand((Action)delegate
+            OnBatterySwitchRightToggleCommand = new MvxCommand(delegate
             {
                 ToggleBatteryStatus(HearingInstrumentSide.Right);
             });
-            OnHasDeviceSwitchLeftToggleCommand = new MvxCommand((Action)delegate
+            OnHasDeviceSwitchLeftToggleCommand = new MvxCommand(delegate
             {
                 ToggleHasDevice(HearingInstrumentSide.Left);
             });
-            OnHasDeviceSwitchRightToggleCommand = new MvxCommand((Action)delegate
+            OnHasDeviceSwitchRightToggleCommand = new MvxCommand(delegate
             {
                 ToggleHasDevice(HearingInstrumentSide.Right);
             });
-            OnIsDeviceConnectedSwitchLeftToggleCommand = new MvxCommand((Action)delegate
+            OnIsDeviceConnectedSwitchLeftToggleCommand = new MvxCommand(delegate
             {
                 ToggleIsDeviceConnected(HearingInstrumentSide.Left);
             });
-            OnIsDeviceConnectedSwitchRightToggleCommand = new MvxCommand((Action)delegate
+            OnIsDeviceConnectedSwitchRightToggleCommand = new MvxCommand(delegate
             {
                 ToggleIsDeviceConnected(HearingInstrumentSide.Right);
             });
-            OnIsRemoteControlPairedSwitchLeftToggleCommand = new MvxCommand((Action)delegate
+            OnIsRemoteControlPairedSwitchLeftToggleCommand = new MvxCommand(delegate
             {
                 ToggleIsRemoteControlPaired(HearingInstrumentSide.Left);
             });
-            OnIsRemoteControlPairedSwitchRightToggleCommand = new MvxCommand((Action)delegate
+            OnIsRemoteControlPairedSwitchRightToggleCommand = new MvxCommand(delegate
             {
                 ToggleIsRemoteControlPaired(HearingInstrumentSide.Right);
             });
-            OnIsBTBPairedSwitchLeftToggleCommand = new MvxCommand((Action)delegate
+            OnIsBTBPairedSwitchLeftToggleCommand = new MvxCommand(delegate
             {
                 ToggleIsBTBPaired(HearingInstrumentSide.Left);
             });
-            OnIsBTBPairedSwitchRightToggleCommand = new MvxCommand((Action)delegate
+            OnIsBTBPairedSwitchRightToggleCommand = new MvxCommand(delegate
             {
                 ToggleIsBTBPaired(HearingInstrumentSide.Right);
             });
