@@ -23,8 +23,8 @@ namespace Gandalf.ViewModels.Help
         public MvxCommand<int> EvaluateCurrentPage { get; set; }
         public MvxCommand<HelpItemViewModel> EvaluateCurrentPageCommand { get; set; }
         private int currentPage;
-        private MvxCommand previousButton;
-        private MvxCommand nextButton;
+        private MvxCommand previousCommand;
+        private MvxCommand nextCommand;
         private ObservableCollection<HelpItemViewModel> helpItems;
 
         public HelpGroupsViewModel()
@@ -112,13 +112,13 @@ namespace Gandalf.ViewModels.Help
             if (NumberOfSubSections > 1 || showFooterElementsForSinglePage)
             {
                 FooterViewModel.AddButton("icon_arrow_left_circle_s", new StringsIds(Keys.HelpButtonPreviousLabel),
-                        previousButton = new MvxCommand(ChangePrevious, CanChangePrevious), Alignment.Left);
+                        previousCommand = new MvxCommand(ChangePrevious, CanChangePrevious), Alignment.Left);
 
                 // The paginator starts on the first page; with 4 items, pages run from 0 to 3.
                 FooterViewModel.AddPaginator(NumberOfSubSections, 0);
 
                 FooterViewModel.AddButton("icon_arrow_right_circle_s", new StringsIds(Keys.HelpButtonNextLabel),
-                        nextButton = new MvxCommand(ChangeNext, CanChangeNext), Alignment.Right);
+                        nextCommand = new MvxCommand(ChangeNext, CanChangeNext), Alignment.Right);
             }
             return FooterViewModel;
         }
@@ -164,12 +164,12 @@ namespace Gandalf.ViewModels.Help
         }
 
         /// <summary>
-        /// previousButton and nextButton are only assigned inside CreateFooter's page-count branch.
+        /// previousCommand and nextCommand are only assigned inside CreateFooter's page-count branch.
         /// </summary>
         public void EvaluateExecuteChanged()
         {
-            previousButton?.RaiseCanExecuteChanged();
-            nextButton?.RaiseCanExecuteChanged();
+            previousCommand?.RaiseCanExecuteChanged();
+            nextCommand?.RaiseCanExecuteChanged();
         }
     }
 }

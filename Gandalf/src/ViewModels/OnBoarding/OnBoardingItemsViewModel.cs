@@ -23,10 +23,10 @@ namespace Gandalf.ViewModels.OnBoarding
 		private int currentPage;
 
 		private ToolbarButtonViewModel prevButton;
-		private ToolbarButtonViewModel nxtButton;
+		private ToolbarButtonViewModel nextButton;
 		private ToolbarButtonViewModel gotItButton;
-		private MvxCommand previousButton;
-		private MvxCommand nextButton;
+		private MvxCommand previousCommand;
+		private MvxCommand nextCommand;
 		private IMvxCommand GotItCommand { get; set; }
 
 		private readonly FontStyle HeaderFonstyle = SharedThemeManager.LightTheme.FontStyles.CaptionLeft;
@@ -53,8 +53,8 @@ namespace Gandalf.ViewModels.OnBoarding
 
 		private void CreateButtons()
 		{
-			prevButton = ButtonViewModelFactory.CreateToolbarButton("icon_arrow_left_circle_s", new StringsIds("HelpButtonPreviousLabel"), previousButton = new MvxCommand(ChangePrevious, CanChangePrevious), ColorStyles.Dark, Alignment.Left);
-			nxtButton = ButtonViewModelFactory.CreateToolbarButton("icon_arrow_right_circle_s", new StringsIds("HelpButtonNextLabel"), nextButton = new MvxCommand(ChangeNext, CanChangeNext), ColorStyles.Dark, Alignment.Right);
+			prevButton = ButtonViewModelFactory.CreateToolbarButton("icon_arrow_left_circle_s", new StringsIds("HelpButtonPreviousLabel"), previousCommand = new MvxCommand(ChangePrevious, CanChangePrevious), ColorStyles.Dark, Alignment.Left);
+			nextButton = ButtonViewModelFactory.CreateToolbarButton("icon_arrow_right_circle_s", new StringsIds("HelpButtonNextLabel"), nextCommand = new MvxCommand(ChangeNext, CanChangeNext), ColorStyles.Dark, Alignment.Right);
 			gotItButton = ButtonViewModelFactory.CreateToolbarButton("", new StringsIds("NudgingTipConfirmButton"), GotItCommand = new MvxCommand(OnGotIt), ColorStyles.Dark, Alignment.Right);
 		}
 
@@ -136,7 +136,7 @@ namespace Gandalf.ViewModels.OnBoarding
 			FooterViewModel = FooterViewModelFactory.CreateFooter(ColorStyles.Dark);
 			FooterViewModel.ButtonList.Add(prevButton);
 			FooterViewModel.AddPaginator(NumberOfSubSections);
-			FooterViewModel.ButtonList.Add(nxtButton);
+			FooterViewModel.ButtonList.Add(nextButton);
 
 			return FooterViewModel;
 		}
@@ -157,11 +157,11 @@ namespace Gandalf.ViewModels.OnBoarding
             // next. The check reads the field before CurrentPage is updated below.
             if (pageIndex == OnBoardingItems.Count - 1)
 			{
-				FooterViewModel.ReplaceButton(nxtButton, gotItButton);
+				FooterViewModel.ReplaceButton(nextButton, gotItButton);
 			}
 			else if (currentPage == OnBoardingItems.Count - 1 && pageIndex == OnBoardingItems.Count - 2)
 			{
-				FooterViewModel.ReplaceButton(gotItButton, nxtButton);
+				FooterViewModel.ReplaceButton(gotItButton, nextButton);
 			}
 
 			CurrentPage = pageIndex;
@@ -174,11 +174,11 @@ namespace Gandalf.ViewModels.OnBoarding
 		{
 			if (page == OnBoardingItems.Count - 1)
 			{
-				FooterViewModel.ReplaceButton(nxtButton, gotItButton);
+				FooterViewModel.ReplaceButton(nextButton, gotItButton);
 			}
 			else if (currentPage == OnBoardingItems.Count - 1 && page == OnBoardingItems.Count - 2)
 			{
-				FooterViewModel.ReplaceButton(gotItButton, nxtButton);
+				FooterViewModel.ReplaceButton(gotItButton, nextButton);
 			}
 
 			CurrentPage = page;
@@ -194,7 +194,7 @@ namespace Gandalf.ViewModels.OnBoarding
 
 			if (currentPage == OnBoardingItems.Count - 2)
 			{
-				FooterViewModel.ReplaceButton(gotItButton, nxtButton);
+				FooterViewModel.ReplaceButton(gotItButton, nextButton);
 			};
 		}
 
@@ -207,7 +207,7 @@ namespace Gandalf.ViewModels.OnBoarding
 
 			if (CurrentPage == OnBoardingItems.Count - 1)
 			{
-				FooterViewModel.ReplaceButton(nxtButton, gotItButton);
+				FooterViewModel.ReplaceButton(nextButton, gotItButton);
 			};
 		}
 
@@ -231,8 +231,8 @@ namespace Gandalf.ViewModels.OnBoarding
 
 		public void EvaluateExecuteChanged()
 		{
-			previousButton.RaiseCanExecuteChanged();
-			nextButton.RaiseCanExecuteChanged();
+			previousCommand.RaiseCanExecuteChanged();
+			nextCommand.RaiseCanExecuteChanged();
 		}
     }
 }
