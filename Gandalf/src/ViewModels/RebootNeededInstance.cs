@@ -92,7 +92,7 @@ namespace Gandalf.ViewModels
         }
 
         /// <summary>
-        /// Set while the ready check or its cancel dialog is on screen so PerformReadyCheckAsync
+        /// Set while the ready check or its cancel dialog is on screen so PerformReadyCheck
         /// does not rebuild the list when the flow returns from the cancel confirmation.
         /// </summary>
         protected bool IsDisplayingReadyCheck
@@ -194,8 +194,7 @@ namespace Gandalf.ViewModels
 
             // Add slight delay to work around possible platform redraw issue
             await Task.Delay(200);
-            // Not awaited; the method is synchronous despite its name.
-            this.PerformReadyCheckAsync();
+            this.PerformReadyCheck();
         }
 
         /// <summary>
@@ -207,7 +206,7 @@ namespace Gandalf.ViewModels
 
             // Add slight delay to work around possible platform redraw issue
             await Task.Delay(200);
-            this.PerformReadyCheckAsync();
+            this.PerformReadyCheck();
         }
 
         /// <summary>
@@ -463,7 +462,7 @@ namespace Gandalf.ViewModels
             return false;
         }
 
-        protected void PerformReadyCheckAsync()
+        protected void PerformReadyCheck()
         {
             if (this.IsDisplayingReadyCheck)
             {
