@@ -108,15 +108,15 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             // The country code becomes a path segment under the discovery URL, for example
             // "country/DK". The result is checked, so a missing response throws instead of
             // returning null.
-            GNOSEndpoints gnosEnpoints = await HttpHelperMethods.GetRegionalEndpointsAsync<GNOSEndpoints>(discoveryURL, $"country/{countryCode}", environment, apiVersion);
-            return HttpHelperMethods.ValidateAndThrow(gnosEnpoints);
+            GNOSEndpoints gnosEndpoints = await HttpHelperMethods.GetRegionalEndpointsAsync<GNOSEndpoints>(discoveryURL, $"country/{countryCode}", environment, apiVersion);
+            return HttpHelperMethods.ValidateAndThrow(gnosEndpoints);
         }
 
         internal async Task<GNOSEndpoints> GetHISpecificEndpointsAsync(string discoveryURL, string hiid, string environment, string apiVersion)
         {
             // Same lookup as the country version, but keyed by hearing instrument ID in the path.
-            GNOSEndpoints gnosEnpoints = await HttpHelperMethods.GetRegionalEndpointsAsync<GNOSEndpoints>(discoveryURL, $"hearinginstruments/{hiid}", environment, apiVersion);
-            return HttpHelperMethods.ValidateAndThrow(gnosEnpoints);
+            GNOSEndpoints gnosEndpoints = await HttpHelperMethods.GetRegionalEndpointsAsync<GNOSEndpoints>(discoveryURL, $"hearinginstruments/{hiid}", environment, apiVersion);
+            return HttpHelperMethods.ValidateAndThrow(gnosEndpoints);
         }
         /// <summary>
         /// Validates the token, maintained for every BaseURL setting, Was added to the test case, where in same process but different URL objects (environments) were being tested.
@@ -306,9 +306,9 @@ namespace CyveZo.XPlatform.CloudAgentMobile
         }
         internal async Task<string> SubmitRemoteServiceRequestAsync(string packageData)
         {
-            RemoteServiceRequestDataModel responses = await HttpHelperMethods.PostDataAsync<string, RemoteServiceRequestDataModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rsr", packageData);
+            RemoteServiceRequestDataModel response = await HttpHelperMethods.PostDataAsync<string, RemoteServiceRequestDataModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rsr", packageData);
             // The returned value is the auto-reply message, not a request ID.
-            return HttpHelperMethods.ValidateAndThrow(responses?.AutoReplyMsg);
+            return HttpHelperMethods.ValidateAndThrow(response?.AutoReplyMsg);
         }
 
         internal async Task<string> SubmitRemoteServiceRequestAsyncV2(string packageData)
@@ -364,7 +364,6 @@ namespace CyveZo.XPlatform.CloudAgentMobile
         /// </summary>
         internal async Task<RemoteServiceRequestMobileStatusModel> GetRemoteServiceRequestCurrentStatusAsync(string remoteServiceRequestId, string hiID, string bleAddress, bool includeRSRPackage = false, RemotePackageDataTypeRSR? payloadType = null)
         {
-            RemoteServiceRequestMobileStatusModel status = null;
             Dictionary<string, string> cookie = new Dictionary<string, string>();
             cookie.Add("id", remoteServiceRequestId);
             cookie.Add("HIID", hiID);
@@ -374,8 +373,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             if (payloadType != null)
                 cookie.Add("payloadType", payloadType.ToString());
             RemoteServiceRequestMobileStatusModel response = await HttpHelperMethods.GetDataAsync<RemoteServiceRequestMobileStatusModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rsr", cookie);
-            status = response;
-            return HttpHelperMethods.ValidateAndThrow(status);
+            return HttpHelperMethods.ValidateAndThrow(response);
         }
         internal async Task<bool> SubmitAdlDataAsync(string adlData)
         {
@@ -425,7 +423,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 cookie.Add("DeviceID", deviceID);
             MyUsageCollection responses = await HttpHelperMethods.GetDataAsync<MyUsageCollection>(_Token.AccessToken, AuthenticationType.GNOS,
                 "gnos/api/hi/myusage", cookie);
-            return HttpHelperMethods.ValidateAndThrow(responses != null ? responses : null);
+            return HttpHelperMethods.ValidateAndThrow(responses);
         }
         internal async Task<string> GetMyUsageDetailsAsync(string id, HearingInstrumentDataModel hiModel)
         {
@@ -443,16 +441,13 @@ namespace CyveZo.XPlatform.CloudAgentMobile
 
         internal async Task<bool> IsRemoteOptimizationServiceAvailableAsync()
         {
-            bool isAvailable = false;
             // A null cookie set asks for the general feature status. The per-instrument call to
             // the same route sends identifiers instead.
-            bool response = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/ros", null);
-            isAvailable = response;
+            bool isAvailable = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/ros", null);
             return HttpHelperMethods.ValidateAndThrow(isAvailable);
         }
         internal async Task<bool> CanPerformRemoteOptimizationServiceOnGivenHIAsync(HearingInstrumentDataModel hiModelData)
         {
-            bool response = false;
             var cookie = new Dictionary<string, string>();
             if (hiModelData != null)
             {
@@ -461,9 +456,8 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 // This route expects the key "LastFittedID", not "FittingID".
                 cookie.Add("LastFittedID", hiModelData.LastFittedID.ToString());
             }
-            bool IsFeatureAvailale = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/ros", cookie);
-            response = IsFeatureAvailale;
-            return HttpHelperMethods.ValidateAndThrow(response);
+            bool isFeatureAvailable = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/ros", cookie);
+            return HttpHelperMethods.ValidateAndThrow(isFeatureAvailable);
         }
         internal async Task<bool> UpdateHIRFTIndicator(string HIID, string BTAddress, bool RFTInd, string PatientID)
         {
@@ -631,7 +625,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             if (!string.IsNullOrWhiteSpace(stateCode))
                 cookie.Add("StateCode", stateCode);
             ConsentModel consentModel = await HttpHelperMethods.GetDataAsync<ConsentModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/consent", cookie);
-            return HttpHelperMethods.ValidateAndThrow(consentModel != null ? consentModel : null);
+            return HttpHelperMethods.ValidateAndThrow(consentModel);
         }
 
         internal async Task<ConsentModel> GetLatestConsentAsyncV2(string language, HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft, string deviceID, string countryCode, string stateCode, string hcpUserId, string storeId)
@@ -660,11 +654,11 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             if (!string.IsNullOrWhiteSpace(stateCode))
                 cookie.Add("StateCode", stateCode);
             if (!string.IsNullOrWhiteSpace(hcpUserId))
-                cookie.Add("HCPUserID", hcpUserId.ToString());
+                cookie.Add("HCPUserID", hcpUserId);
             if (!string.IsNullOrWhiteSpace(storeId))
-                cookie.Add("StoreID", storeId.ToString());
+                cookie.Add("StoreID", storeId);
             ConsentModel consentModel = await HttpHelperMethods.GetDataAsync<ConsentModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/consent/GetLatestconsentV2", cookie);
-            return HttpHelperMethods.ValidateAndThrow(consentModel != null ? consentModel : null);
+            return HttpHelperMethods.ValidateAndThrow(consentModel);
         }
 
         internal async Task<ConsentModel> GetPatientConsentedInfoAsync(string deviceID, HearingInstrumentDataModel hiModel)
@@ -680,7 +674,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 cookie.Add("LastFittedID", hiModel.LastFittedID.ToString());
             }
             ConsentModel consentModel = await HttpHelperMethods.GetDataAsync<ConsentModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/patient", cookie);
-            return HttpHelperMethods.ValidateAndThrow(consentModel != null ? consentModel : null);
+            return HttpHelperMethods.ValidateAndThrow(consentModel);
         }
 
         internal async Task<ConsentModel> GetPatientConsentStatusAsync(string deviceID, HearingInstrumentDataModel hiModel)
@@ -696,7 +690,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             // Asks for status only, without the consent text.
             cookie.Add("includeConsent", "false");
             ConsentModel consentModel = await HttpHelperMethods.GetDataAsync<ConsentModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/patient", cookie);
-            return HttpHelperMethods.ValidateAndThrow(consentModel != null ? consentModel : null);
+            return HttpHelperMethods.ValidateAndThrow(consentModel);
         }
         internal async Task<bool> SubmitPatientConsent(string patientfirstName, string patientLastName, string consentID, ConsentStatus status, HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft, string deviceID, string language, string optionalConsent, string countryCode, string stateCode, string hcpUserId, string storeId)
         {
@@ -771,7 +765,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             };
 
             PatientModel response = await HttpHelperMethods.PostDataAsync<object, PatientModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/patient", model);
-            return HttpHelperMethods.ValidateAndThrow(response != null ? response : null);
+            return HttpHelperMethods.ValidateAndThrow(response);
         }
         internal async Task<bool> UpdatePatientConsent(string consentID, ConsentStatus status, string deviceID, HearingInstrumentDataModel hiModelRight, HearingInstrumentDataModel hiModelLeft)
         {
@@ -895,7 +889,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 cookie.Add("FittingID_2", hiLeft.LastFittedID.ToString());
             }
             RemoteFirmwareUpdateDataModel rfuData = await HttpHelperMethods.GetDataAsync<RemoteFirmwareUpdateDataModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rfu/package", cookie);
-            return HttpHelperMethods.ValidateAndThrow(rfuData != null ? rfuData : null);
+            return HttpHelperMethods.ValidateAndThrow(rfuData);
         }
         internal async Task<List<RemoteFirmwareUpdateDataModel>> GetRFUHIStatusAsync(HearingInstrumentDataModel rightHI, HearingInstrumentDataModel leftHI, string DeviceID)
         {
@@ -918,22 +912,18 @@ namespace CyveZo.XPlatform.CloudAgentMobile
         }
         internal async Task<bool> IsRemoteFirmwareUpdateServiceAvailableAsync()
         {
-            bool isAvailable = false;
-            bool response = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rfu/feature");
-            isAvailable = response;
+            bool isAvailable = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rfu/feature");
             return HttpHelperMethods.ValidateAndThrow(isAvailable);
         }
         internal async Task<bool> CanPerformRemoteFirmwareUpdateOnGivenHIAsync(HearingInstrumentDataModel hiData)
         {
-            bool isFeatureAvailable = false;
             var cookie = new Dictionary<string, string>();
             if (hiData != null)
             {
                 cookie.Add("HIID", hiData.HIID);
                 cookie.Add("BTAddress", hiData.BTAddress);
             }
-            bool response = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rfu/feature", cookie);
-            isFeatureAvailable = response;
+            bool isFeatureAvailable = await HttpHelperMethods.GetDataAsync<bool>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rfu/feature", cookie);
             return HttpHelperMethods.ValidateAndThrow(isFeatureAvailable);
         }
         internal async Task<bool> UpdateCochlearPairingInformation(CochlearPairingInfoModel pairingInformation)
@@ -959,7 +949,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
                 cookie.Add("LeftFittingID", hiModelLeft.LastFittedID.ToString());
             }
             RemoteFineTuningRatingsModel response = await HttpHelperMethods.GetDataAsync<RemoteFineTuningRatingsModel>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/rft/ratings", cookie);
-            return HttpHelperMethods.ValidateAndThrow(response != null ? response : null);
+            return HttpHelperMethods.ValidateAndThrow(response);
         }
         internal async Task<bool> UpdateFittingRatingAsync(HearingInstrumentDataModel hiModelright, HearingInstrumentDataModel hiModelLeft, RemoteFineTuningRatingsModel updateModel)
         {
@@ -1048,7 +1038,7 @@ namespace CyveZo.XPlatform.CloudAgentMobile
             // The message type is always sent, as its enum name.
             cookie.Add("MessageType", hiMsgModel.MessageType.ToString());
             HIMessageCollection response = await HttpHelperMethods.GetDataAsync<HIMessageCollection>(_Token.AccessToken, AuthenticationType.GNOS, "gnos/api/hi/message", cookie);
-            return HttpHelperMethods.ValidateAndThrow(response != null ? response : null);
+            return HttpHelperMethods.ValidateAndThrow(response);
         }
 
         internal async Task<bool> UpdateHIMessageStatusAsync(HIMessageStatusUpdateModel hiMsgStatusUpdateModel)

@@ -129,9 +129,7 @@ namespace Cloud
                 // is present.
                 var hi = regInfo.HIRightModel ?? regInfo.HILeftModel;
                 logger.Trace("GetPatientConsentedInfoAsync – deviceId: \"{0}\", hi: \"{1}\"", _manager.MobileDeviceId, new Common.Logging.LogArgumentDeferred(() => Newtonsoft.Json.JsonConvert.SerializeObject(hi)));
-                var consentedInfo = (await cloudAgent.GetPatientConsentedInfoAsync(_manager.MobileDeviceId, hi)).ToConsentInfo();
-              
-                return consentedInfo;
+                return (await cloudAgent.GetPatientConsentedInfoAsync(_manager.MobileDeviceId, hi)).ToConsentInfo();
             }, CloudCallChecks.Registered);
         }
 
@@ -167,7 +165,7 @@ namespace Cloud
                 var leftHI = mobileDeviceWithHearingInstruments.HearingInstruments.FirstOrDefault(item => item.EarSide == EarSide.Left);
                 var rightHI = mobileDeviceWithHearingInstruments.HearingInstruments.FirstOrDefault(item => item.EarSide == EarSide.Right);
 
-                await AttachChallengeToHearingInsturmentBeforeConsentOperation(
+                await AttachChallengeToHearingInstrumentBeforeConsentOperation(
                 cloudAgent,
                 "update consent",
                 async (leftModel, rightModel) =>
@@ -180,8 +178,7 @@ namespace Cloud
                     // first.
                     if ((status == ConsentStatus.Discontinued) || (await ShouldExecuteUpdateConsent(status)))
                     {
-                        bool updateConsentSuccess = await cloudAgent.UpdatePatientConsentAsync(consentResponse.ConsentId, status, _manager.MobileDeviceId, rightModel, leftModel);
-                        success = updateConsentSuccess;
+                        success = await cloudAgent.UpdatePatientConsentAsync(consentResponse.ConsentId, status, _manager.MobileDeviceId, rightModel, leftModel);
                     }
 
                     // Optional consent is only sent once registered, so registration is attempted
@@ -195,8 +192,7 @@ namespace Cloud
 
                         if (IsRegistered)
                         {
-                            bool updateConsentSuccess = await cloudAgent.UpdateOptionalConsentAsync(consentResponse.ConsentId, consentResponse.OptionalConsent, _manager.MobileDeviceId, rightModel, leftModel);
-                            success = updateConsentSuccess;
+                            success = await cloudAgent.UpdateOptionalConsentAsync(consentResponse.ConsentId, consentResponse.OptionalConsent, _manager.MobileDeviceId, rightModel, leftModel);
                         }
                     }
                     // Refreshes availability from the server whichever branch ran, so local state
@@ -250,7 +246,7 @@ namespace Cloud
                     return;
                 }
 
-                await AttachChallengeToHearingInsturmentBeforeConsentOperation(
+                await AttachChallengeToHearingInstrumentBeforeConsentOperation(
                     cloudAgent,
                     "submit consent",
                     async (leftModel, rightModel) =>
@@ -293,7 +289,7 @@ namespace Cloud
         /// Otherwise the models are built from the instruments, and every instrument must be
         /// connected or a CloudException is thrown.
         /// </summary>
-        private async Task AttachChallengeToHearingInsturmentBeforeConsentOperation(ICloudAgent agent, string operation, Func<HearingInstrumentDataModel, HearingInstrumentDataModel, Task> actionAfterChallengeAddOperation)
+        private async Task AttachChallengeToHearingInstrumentBeforeConsentOperation(ICloudAgent agent, string operation, Func<HearingInstrumentDataModel, HearingInstrumentDataModel, Task> actionAfterChallengeAddOperation)
         {
             var currentRegistrationInfo = CurrentRegistrationInfo;
             if (!string.IsNullOrWhiteSpace(_manager.MobileDeviceId))

@@ -278,16 +278,16 @@ namespace Model
 			GNRemoteCtrl remoteCtrl = root.Lookup<GNRemoteCtrl>();
 			if (all)
 			{
-				float pct2 = pct / 2f;
+				float halfPct = pct / 2f;
 				await hiPlatform.Read(new IHIProperty[2]
 				{
 					criticalAlgoStatus,
 					datalogArea
-				}, (HIProgressReading)delegate(IHIPlatform p, int c, int t)
+				}, delegate(IHIPlatform p, int c, int t)
 				{
 					// This read spends the first half of pct. For example, pct 0.25 moves progress
 					// from 0.75 to 0.875.
-					hearingInstrument.ConnectingProgress = 1f - pct + pct2 * (float)c / (float)t;
+					hearingInstrument.ConnectingProgress = 1f - pct + halfPct * (float)c / (float)t;
 				});
 				hearingInstrument.LastFittedId = fittingId.GetLastFittedID();
 				if (hiPlatform.InterfaceType == HIInterfaceType.IPHone)
@@ -303,23 +303,23 @@ namespace Model
 					hearingInstrument.SatisfyActivated = criticalAlgoStatus.GetSatisfyEnabled(0);
 					// 32767 is used when the datalog area is missing or when the interface is 5 or
 					// newer.
-					hearingInstrument.SatisfyProgress = (datalogArea != null) ? datalogArea.GetSatisfyProgressLocal() : (ushort)32767;
+					hearingInstrument.SatisfyProgress = (datalogArea != null) ? datalogArea.GetSatisfyProgressLocal() : HearingGlobals.SatisfyProgressCompleted;
 				}
 				else
 				{
 					hearingInstrument.SatisfyActivated = false;
-					hearingInstrument.SatisfyProgress = 32767;
+					hearingInstrument.SatisfyProgress = HearingGlobals.SatisfyProgressCompleted;
 				}
 				hearingInstrument.IsRFTEnabled = ((remoteCtrl != null) ? remoteCtrl.GetRFTEnabled() : false);
 				hearingInstrument.IsRFUEnabled = ((remoteCtrl != null) ? remoteCtrl.GetRFUEnabled() : false);
-				pct += pct2;
+				pct += halfPct;
 			}
 			else if (hearingInstrument.SatisfyActivated)
 			{
 				await hiPlatform.Read(new IHIProperty[1] { datalogArea });
-				hearingInstrument.SatisfyProgress = ((datalogArea != null) ? datalogArea.GetSatisfyProgressLocal() : (ushort)32767);
+				hearingInstrument.SatisfyProgress = ((datalogArea != null) ? datalogArea.GetSatisfyProgressLocal() : HearingGlobals.SatisfyProgressCompleted);
 				// A progress value at or above 32767 ends Satisfy tracking.
-				if (hearingInstrument.SatisfyProgress >= 32767)
+				if (hearingInstrument.SatisfyProgress >= HearingGlobals.SatisfyProgressCompleted)
 				{
 					hearingInstrument.SatisfyActivated = false;
 				}
@@ -548,13 +548,13 @@ namespace Model
 			{
 				logger.Warn(ex, "NotSupportedException caught in SetValueForHasActiveVent");
 			}
-			catch (CrcVerificationException ex2)
+			catch (CrcVerificationException ex)
 			{
-				logger.Error(ex2, "CrcVerificationException caught in SetValueForHasActiveVent");
+				logger.Error(ex, "CrcVerificationException caught in SetValueForHasActiveVent");
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				logger.Error(ex3, "Exception caught in SetValueForHasActiveVent");
+				logger.Error(ex, "Exception caught in SetValueForHasActiveVent");
 			}
 		}
 
@@ -959,9 +959,9 @@ namespace Model
 				// expected when the link drops and is only logged.
 				await rftWriteProperty.Write(new byte[2]);
 			}
-			catch (BLEDeviceException ex2)
+			catch (BLEDeviceException ex)
 			{
-				logger.Warn(ex2, "HIPlatformBinding({0}) HearingInstrumentOnApplyRemoteFineTuningPackageAsync - Hearing instrument rebooted: " + ex2.Message);
+				logger.Warn(ex, "HIPlatformBinding({0}) HearingInstrumentOnApplyRemoteFineTuningPackageAsync - Hearing instrument rebooted: " + ex.Message);
 			}
 			// Only if the instrument still reports Connected does the method wait up to 30 s for
 			// the state to change. Any state other than Connected ends the wait. If the state is

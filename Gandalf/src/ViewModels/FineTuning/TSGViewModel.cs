@@ -287,7 +287,7 @@ namespace Gandalf.ViewModels.FineTuning
             bool featureEnabled =
                 !this.owner.ProgramManager.IsHiInTwoDifferentPrograms() &&
                 (program.RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() ||
-                program.RequiredNatucyveZosTinnitusManagerFeaturesEnabled());
+                program.RequiredNatureSoundsTinnitusManagerFeaturesEnabled());
             var enabled = featureEnabled;
 
             if (featureEnabled)

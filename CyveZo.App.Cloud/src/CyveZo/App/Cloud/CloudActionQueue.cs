@@ -88,15 +88,15 @@ namespace CyveZo.App.Cloud
         /// </summary>
         public CloudActionQueueItem Dequeue()
         {
-            var res = _innerQueue.Dequeue();
+            var item = _innerQueue.Dequeue();
 
-            if (res != null)
+            if (item != null)
             {
                 // Saves only after a non-null item is removed.
                 SaveData();
             }
 
-            return res;
+            return item;
         }
 
         public CloudActionQueueItem Enqueue(MethodInfo method, object[] parameters)
@@ -308,8 +308,7 @@ namespace CyveZo.App.Cloud
         /// </summary>
         private MethodInfo GetMethodInfo(object owner)
         {
-            var mi = owner.GetType().GetRuntimeMethods().FirstOrDefault(m => m.ToString().Equals(Signature));
-            return mi;
+            return owner.GetType().GetRuntimeMethods().FirstOrDefault(m => m.ToString().Equals(Signature));
         }
 
     }

@@ -25,7 +25,7 @@ namespace Model
         const int DemoIndexLowpassCutoffFrequency = 4;
         const int DemoIndexHighpassCutoffFrequency = 5;
         const int DemoIndexAmplitudeModulation = 6;
-        const int DemoIndexNatucyveZos = 7;
+        const int DemoIndexNatureSounds = 7;
 
         private static readonly ILogger Logger = LogProvider.LogManager.GetLogger<HIPlatformBindingDemo>();
 
@@ -132,8 +132,8 @@ namespace Model
             _hearingInstrument.Info = info;
 
             _hearingInstrument.State = HearingInstrumentState.Connected;
-            _hearingInstrument.SetRSSI(-32);
-            _hearingInstrument.BatteryLevel = 10;
+            _hearingInstrument.SetRSSI(HearingGlobals.RSSIFullSignalInDb);
+            _hearingInstrument.BatteryLevel = HearingGlobals.MaxBatteryLevel;
             _hearingInstrument.BatteryChargerState = HIBatteryChargerState.NotCharging;
             _hearingInstrument.MixInState = HIMixInState.NoMixIn;
             _hearingInstrument.IsStreamingAudio = false;
@@ -143,7 +143,7 @@ namespace Model
             _hearingInstrument.DeviceVolume = _hearingInstrument.DefaultDeviceVolume;
             _hearingInstrument.IsDeviceConnected = false;
             _hearingInstrument.SatisfyActivated = false;
-            _hearingInstrument.SatisfyProgress = 32767;
+            _hearingInstrument.SatisfyProgress = HearingGlobals.SatisfyProgressCompleted;
             _hearingInstrument.GainInfoEnabled = true;
             _hearingInstrument.Melody = HearingInstrumentMelody.Program1Selected;
             _hearingInstrument.Led = HearingInstrumentLed.Program1;
@@ -174,7 +174,7 @@ namespace Model
             ApplyProgramIsAvailable(availablePrograms);
 
             uint[] environmentIds = new uint[HearingGlobals.NbOfHearingInstrumentPresets];
-            for (var i = 0; i < 4; ++i)
+            for (var i = 0; i < HearingGlobals.NbOfHearingInstrumentManualPrograms; ++i)
             {
                 PresetIndex pi = HearingGlobals.PresetIndexFromProgramIndex((ProgramIndex)i);
                 environmentIds[(int)pi] = demoProgramDescriptorList[i].EnvironmentId;
@@ -226,7 +226,7 @@ namespace Model
             // Default volumes are set after DeviceVolume was copied from the old defaults, so they
             // take effect only on a later reset.
             Volume vol = Volume.Default();
-            vol.CurrentVolume = (byte)hearingInstrumentDescriptor.DefaultAttenuation;
+            vol.CurrentVolume = hearingInstrumentDescriptor.DefaultAttenuation;
             _hearingInstrument.DefaultMicrophoneVolume = vol;
             _hearingInstrument.DefaultDeviceVolume = vol;
 
@@ -292,7 +292,7 @@ namespace Model
                 case "Tsg.AmplitudeModulationAttenuation":
                     return DemoIndexAmplitudeModulation;
                 case "Tsg.NaturalSound":
-                    return DemoIndexNatucyveZos;
+                    return DemoIndexNatureSounds;
                 default:
                     return -1;
             }
@@ -352,9 +352,9 @@ namespace Model
                             // The value name is turned into its unified name and back for this
                             // side, because the stored name differs by variant.
                             featureValueName = AdvancedFeaturesGlobals
-                                .DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(
+                                .DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(
                                     AdvancedFeaturesGlobals
-                                        .DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(
+                                        .DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(
                                             featureValueName), _hearingInstrument.Side);
                         }
 

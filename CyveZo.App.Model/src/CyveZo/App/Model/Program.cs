@@ -42,8 +42,8 @@ namespace Model
         private ProgramCategory category = DefaultCategory;
         private Volume lastKnownMicrophoneVolume = Volume.Undefined();
         private Volume lastKnownDeviceVolume = Volume.Undefined();
-        private byte lastKnownUnmutedMicrophoneAttenuation = 170;
-        private byte lastKnownUnmutedDeviceAttenuation = 170;
+        private byte lastKnownUnmutedMicrophoneAttenuation = HearingGlobals.DefaultAttenuation;
+        private byte lastKnownUnmutedDeviceAttenuation = HearingGlobals.DefaultAttenuation;
         private List<FeatureDescriptor> featureDescriptors = new List<FeatureDescriptor>();
 
         public event DefaultFeatureValuesChanged DefaultFeatureValuesChanged;
@@ -168,10 +168,10 @@ namespace Model
             // text elements keeps combining marks and surrogate pairs whole; a 15-element name
             // keeps its first 13.
             OriginalName = name;
-            if (new StringInfo(name).LengthInTextElements > 13)
+            if (new StringInfo(name).LengthInTextElements > HearingGlobals.MaxProgramNameLength)
             {
                 StringBuilder builder = new StringBuilder();
-                foreach (int textElementIndex in StringInfo.ParseCombiningCharacters(name).Take(13))
+                foreach (int textElementIndex in StringInfo.ParseCombiningCharacters(name).Take(HearingGlobals.MaxProgramNameLength))
                     builder.Append(StringInfo.GetNextTextElement(name, textElementIndex));
                 this.name = builder.ToString();
             }
@@ -482,7 +482,7 @@ namespace Model
             get
             {
                 // A stored null gives the platform default, once an owner is set.
-                if (lastKnownGainInfo != (GainInfo)null || OwnerHI == null)
+                if (lastKnownGainInfo != null || OwnerHI == null)
                     return lastKnownGainInfo;
                 return GainInfo.Default(OwnerHI.Info);
             }
@@ -505,7 +505,7 @@ namespace Model
             set
             {
                 logger.Trace("{0}, {1}:SetDefaultStandardFeatures: {2}", new object[3] { Side, Index, value });
-                if (value != (StandardFeatures)null)
+                if (value != null)
                 {
                     defaultStandardFeatures = value.Clone();
                     // New defaults change which features exist, so the descriptors are rebuilt and
@@ -568,9 +568,9 @@ namespace Model
                 name = DefaultName(index);
             logger.Debug("Program Constructor Side: {0} Index: {1} Name: {2}", new object[3]
             {
-        (object) side,
-        (object) index,
-        (object) name
+        side,
+        index,
+        name
             });
             Side = side;
             Index = index;
@@ -609,9 +609,9 @@ namespace Model
             // A program whose category was never set fails the check.
             if (category == default(ProgramCategory))
                 return false;
-            if (defaultStandardFeatures != (StandardFeatures)null && !defaultStandardFeatures.SanityCheck())
+            if (defaultStandardFeatures != null && !defaultStandardFeatures.SanityCheck())
                 return false;
-            if (standardFeatures != (StandardFeatures)null)
+            if (standardFeatures != null)
             {
                 if (!standardFeatures.SanityCheck())
                     return false;
@@ -626,7 +626,7 @@ namespace Model
         {
             // Indexes 16 to 31 have no named program and give "N/A"; anything above 31 gives null.
             if ((int)programIndex >= 16)
-                return (int)programIndex <= 31 ? "N/A" : (string)null;
+                return (int)programIndex <= 31 ? "N/A" : null;
             switch (programIndex)
             {
                 case ProgramIndex.P1:
@@ -658,7 +658,7 @@ namespace Model
                 case ProgramIndex.AutoPhone_BTB:
                     return "AutoPhone_BTB";
                 default:
-                    return (string)null;
+                    return null;
             }
         }
 
@@ -670,8 +670,8 @@ namespace Model
         {
             logger.Trace("{0}, {1}:Reset", new object[2]
             {
-        (object) Side,
-        (object) Index
+        Side,
+        Index
             });
             nativeEnvironmentId = 0U;
             inputMode = ProgramInputMode.NoInputMode;
@@ -682,8 +682,8 @@ namespace Model
             isFitted = false;
             isAvailable = false;
             ResetLastKnownVolumes();
-            lastKnownUnmutedMicrophoneAttenuation = 170;
-            lastKnownUnmutedDeviceAttenuation = 170;
+            lastKnownUnmutedMicrophoneAttenuation = HearingGlobals.DefaultAttenuation;
+            lastKnownUnmutedDeviceAttenuation = HearingGlobals.DefaultAttenuation;
             lastKnownGainInfo = null;
             defaultStandardFeatures = null;
             standardFeatures = null;
@@ -698,8 +698,8 @@ namespace Model
         {
             logger.Trace("{0}, {1}:ResetLastKnownVolumes", new object[2]
             {
-        (object) Side,
-        (object) Index
+        Side,
+        Index
             });
             lastKnownMicrophoneVolume = Volume.Undefined();
             lastKnownDeviceVolume = Volume.Undefined();
@@ -780,84 +780,84 @@ namespace Model
         {
             logger.Trace("{0}, {1}:ResetFeatureDescriptorList", new object[2]
             {
-        (object) Side,
-        (object) Index
+        Side,
+        Index
             });
             featureDescriptors.Clear();
         }
         private void AddSpeechFocusFeatureDescriptor(FeatureDescriptor beamwidthLFD, FeatureDescriptor bandsplitLFD)
         {
             List<FeatureValueDescriptor> featureValueDescriptors = new List<FeatureValueDescriptor>();
-            byte num = 0;
-            int num2 = 0;
+            byte valueId = 0;
+            int fixedBeamCount = 0;
             // Menu values get consecutive ids (0, 1, 2 …) in a fixed order, and each needs the
             // matching Beamwidth and Bandsplit values. For example, with Dynamic, Narrow+High and
             // Wide+Low present, the ids are Automatic=0, Narrow=1, Wide Low=2.
             if (beamwidthLFD.GetIndexOfFeatureValueWithName("ABWA Dynamic") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Automatic", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Automatic", valueId++));
             if (beamwidthLFD.GetIndexOfFeatureValueWithName("ABWA Narrow") != -1 && bandsplitLFD.GetIndexOfFeatureValueWithName("High") != -1)
             {
-                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Narrow", num++));
-                ++num2;
+                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Narrow", valueId++));
+                ++fixedBeamCount;
             }
             if (beamwidthLFD.GetIndexOfFeatureValueWithName("ABWA Medium") != -1 && bandsplitLFD.GetIndexOfFeatureValueWithName("Medium") != -1)
             {
-                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Medium", num++));
-                ++num2;
+                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Medium", valueId++));
+                ++fixedBeamCount;
             }
             if (beamwidthLFD.GetIndexOfFeatureValueWithName("ABWA Wide") != -1 && bandsplitLFD.GetIndexOfFeatureValueWithName("Mild") != -1)
             {
-                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Wide Mild", num++));
-                ++num2;
+                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Wide Mild", valueId++));
+                ++fixedBeamCount;
             }
             if (beamwidthLFD.GetIndexOfFeatureValueWithName("ABWA Wide") != -1 && bandsplitLFD.GetIndexOfFeatureValueWithName("Low") != -1)
             {
-                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Wide Low", num++));
-                ++num2;
+                featureValueDescriptors.Add(new FeatureValueDescriptor("SF Wide Low", valueId++));
+                ++fixedBeamCount;
             }
-            // num2 counts only the fixed-beam choices, not Automatic. At least two are needed, and
+            // fixedBeamCount counts only the fixed-beam choices, not Automatic. At least two are needed, and
             // only in adaptive directionality modes, before Speech.Focus is offered. Otherwise the
             // list built above is discarded.
-            if (num2 > 1 && (inputMode == ProgramInputMode.AdaptiveDirectionality || inputMode == ProgramInputMode.AdaptiveDirectionalitySoftSwitching))
+            if (fixedBeamCount > 1 && (inputMode == ProgramInputMode.AdaptiveDirectionality || inputMode == ProgramInputMode.AdaptiveDirectionalitySoftSwitching))
             {
                 // The composite shares Beamwidth's slot index, because it has no slot of its own.
                 FeatureDescriptor feature = new FeatureDescriptor("Speech.Focus", beamwidthLFD.IndexInStandardFeatures, featureValueDescriptors);
                 logger.Trace("{0}, {1}:AddFeatureDescriptor: {2}", new object[3]
                 {
-          (object) Side,
-          (object) Index,
-          (object) feature
+          Side,
+          Index,
+          feature
                 });
                 featureDescriptors.Add(feature);
             }
         }
 
-        private void AddNatucyveZosUnifiedFeatureDescriptor(FeatureDescriptor natSoundFD)
+        private void AddNatureSoundsUnifiedFeatureDescriptor(FeatureDescriptor natSoundFD)
         {
             List<FeatureValueDescriptor> featureValueDescriptors = new List<FeatureValueDescriptor>();
-            byte num = 0;
+            byte valueId = 0;
             if (natSoundFD.GetIndexOfFeatureValueWithName("Off") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("Off", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("Off", valueId++));
             // A unified sound is listed only when both its Left and its Right variants exist, so
             // both ears can play it.
             if (natSoundFD.GetIndexOfFeatureValueWithName("Beach waves on rock-Left") != -1 && natSoundFD.GetIndexOfFeatureValueWithName("Beach waves on rock-Right") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("Beach waves on rock", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("Beach waves on rock", valueId++));
             if (natSoundFD.GetIndexOfFeatureValueWithName("Brook-Left") != -1 && natSoundFD.GetIndexOfFeatureValueWithName("Brook-Right") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("Brook", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("Brook", valueId++));
             if (natSoundFD.GetIndexOfFeatureValueWithName("Idyllic beach-Left") != -1 && natSoundFD.GetIndexOfFeatureValueWithName("Idyllic beach-Right") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("Idyllic beach", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("Idyllic beach", valueId++));
             if (natSoundFD.GetIndexOfFeatureValueWithName("Ocean surf-Left") != -1 && natSoundFD.GetIndexOfFeatureValueWithName("Ocean surf-Right") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("Ocean surf", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("Ocean surf", valueId++));
             if (natSoundFD.GetIndexOfFeatureValueWithName("Ocean waves-Left") != -1 && natSoundFD.GetIndexOfFeatureValueWithName("Ocean waves-Right") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("Ocean waves", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("Ocean waves", valueId++));
             if (natSoundFD.GetIndexOfFeatureValueWithName("Ocean waves on shore-Left") != -1 && natSoundFD.GetIndexOfFeatureValueWithName("Ocean waves on shore-Right") != -1)
-                featureValueDescriptors.Add(new FeatureValueDescriptor("Ocean waves on shore", num++));
+                featureValueDescriptors.Add(new FeatureValueDescriptor("Ocean waves on shore", valueId++));
             FeatureDescriptor feature = new FeatureDescriptor("Tsg.NaturalSound.Unified", natSoundFD.IndexInStandardFeatures, featureValueDescriptors);
             logger.Trace("{0}, {1}:AddFeatureDescriptor: {2}", new object[3]
             {
-        (object) Side,
-        (object) Index,
-        (object) feature
+        Side,
+        Index,
+        feature
             });
             featureDescriptors.Add(feature);
         }
@@ -866,17 +866,17 @@ namespace Model
         {
             logger.Trace("{0}, {1}:AddFeatureDescriptor: {2}", new object[3]
             {
-        (object) Side,
-        (object) Index,
-        (object) newFD
+        Side,
+        Index,
+        newFD
             });
             featureDescriptors.Add(newFD);
             // Speech.Focus is added once both parts have been seen, whichever part arrives second.
             // If either part is added again, another Speech.Focus entry is appended.
             if (newFD.Name == "Directionality.BeamwidthLevel" || newFD.Name == "Directionality.BandsplitLevel")
             {
-                FeatureDescriptor beamwidthLFD = (FeatureDescriptor)null;
-                FeatureDescriptor bandsplitLFD = (FeatureDescriptor)null;
+                FeatureDescriptor beamwidthLFD = null;
+                FeatureDescriptor bandsplitLFD = null;
                 foreach (FeatureDescriptor current in featureDescriptors)
                 {
                     if (current.Name == "Directionality.BeamwidthLevel")
@@ -893,7 +893,7 @@ namespace Model
                 // unified companion.
                 if (!(newFD.Name == "Tsg.NaturalSound"))
                     return;
-                AddNatucyveZosUnifiedFeatureDescriptor(newFD);
+                AddNatureSoundsUnifiedFeatureDescriptor(newFD);
             }
         }
 
@@ -902,8 +902,8 @@ namespace Model
             logger.Trace("{0}, {1}:InitialiseFeatureDescriptors",
                 new object[2]
                 {
-                    (object) Side,
-                    (object) Index
+                    Side,
+                    Index
                 });
             featureDescriptors.Clear();
             // Until OwnerHI is set, the list stays empty. A later DefaultStandardFeatures
@@ -943,28 +943,28 @@ namespace Model
                         // Each slot in the fitted defaults holds a command id, and 255 marks an
                         // unused slot. The feature name is resolved per slot, and the descriptor
                         // records the slot index so that values can later be written back to it.
-                        if (defaultStandardFeatures != (StandardFeatures)null)
+                        if (defaultStandardFeatures != null)
                         {
                             for (int index = 0; index < DefaultStandardFeatures.NbOfStandardFeatures; ++index)
                             {
                                 var featureValueCommandId = defaultStandardFeatures[index];
-                                if (featureValueCommandId != (byte)255)
+                                if (featureValueCommandId != StandardFeatures.StandardFeatureDisabled)
                                 {
                                     string featureNameForCmid = instanceSession.GetFeatureNameForFeatureValueCommandId(platform, featureValueCommandId, UnifiedEnvironmentId);
                                     if (featureNameForCmid == null)
                                     {
-                                        logger.Error(" - Feature command id {0} and unified environment id {1} is not supported", (object)featureValueCommandId, (object)UnifiedEnvironmentId);
+                                        logger.Error(" - Feature command id {0} and unified environment id {1} is not supported", featureValueCommandId, UnifiedEnvironmentId);
                                     }
                                     else
                                     {
                                         logger.Trace(" - Feature name for feature value command id {0} and unified environment id {1} is: {2}",
-                                            (object)featureValueCommandId,
-                                            (object)UnifiedEnvironmentId,
-                                            (object)featureNameForCmid);
+                                            featureValueCommandId,
+                                            UnifiedEnvironmentId,
+                                            featureNameForCmid);
                                         List<FeatureValueDescriptor> featureDescriptorsForFeature = instanceSession.GetFeatureValueDescriptorsForFeature(platform, featureNameForCmid, UnifiedEnvironmentId);
                                         FeatureDescriptor newFD = new FeatureDescriptor(featureNameForCmid, index, featureDescriptorsForFeature);
                                         string valueWithCommandId = newFD.GetNameForFeatureValueWithCommandId(featureValueCommandId);
-                                        bool flag = false;
+                                        bool addFeature = false;
                                         // Pnr.Mode is offered only if its fitted value is not
                                         // "Disable" or "Off - PerEnvironment". "PerEnvironment" is
                                         // removed unless it is the fitted value or the instrument
@@ -978,10 +978,10 @@ namespace Model
                                                 newFD.RemoveFeatureValueWithName("Disable");
                                                 if (!OwnerHI.Info.IsAtLeastDooku)
                                                     newFD.RemoveFeatureValueWithName("Off - PerEnvironment");
-                                                flag = true;
+                                                addFeature = true;
                                             }
                                             else
-                                                logger.Trace(" - Feature not added because fitted feature value is: {0}", (object)valueWithCommandId);
+                                                logger.Trace(" - Feature not added because fitted feature value is: {0}", valueWithCommandId);
                                         }
                                         else if (featureNameForCmid == "WindNoiseReduction")
                                         {
@@ -998,23 +998,23 @@ namespace Model
                                                 {
                                                     if (!OwnerHI.Info.IsAtLeastDooku)
                                                         newFD.RemoveFeatureValueWithName("Off");
-                                                    flag = true;
+                                                    addFeature = true;
                                                 }
                                                 else
-                                                    logger.Trace(" - Feature not added because fitted feature value is: {0}", (object)valueWithCommandId);
+                                                    logger.Trace(" - Feature not added because fitted feature value is: {0}", valueWithCommandId);
                                             }
                                             else
-                                                logger.Trace(" - Feature not added because microphone configuration is: {0}", (object)microphoneConfiguration);
+                                                logger.Trace(" - Feature not added because microphone configuration is: {0}", microphoneConfiguration);
                                         }
-                                        else if (!TSGEnabled && ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesTinnitusManager).Contains<string>(featureNameForCmid))
+                                        else if (!TSGEnabled && AdvancedFeaturesGlobals.FeatureNamesTinnitusManager.Contains<string>(featureNameForCmid))
                                         {
                                             logger.Trace(" - Feature not added because tsg is not enabled", Array.Empty<object>());
                                         }
                                         else
-                                            flag = true;
+                                            addFeature = true;
                                         // A feature with one value or none gives the user nothing
                                         // to choose, so it is dropped.
-                                        if (flag && newFD.FeatureValueDescriptors.Count > 1)
+                                        if (addFeature && newFD.FeatureValueDescriptors.Count > 1)
                                             AddFeatureDescriptor(newFD);
                                     }
                                 }
@@ -1034,7 +1034,7 @@ namespace Model
                 if (featureDescriptor.Name == featureName)
                     return featureDescriptor;
             }
-            return (FeatureDescriptor)null;
+            return null;
         }
         //*************************************************************************
         // Advanced Features
@@ -1046,10 +1046,10 @@ namespace Model
             {
                 // This reads the fitted default slot directly. It suits only descriptors with a
                 // real slot, not ones borrowed from the other ear.
-                byte commandId = (byte)defaultStandardFeatures[featureDescriptor.IndexInStandardFeatures];
+                byte commandId = defaultStandardFeatures[featureDescriptor.IndexInStandardFeatures];
                 return featureDescriptor.GetNameForFeatureValueWithCommandId(commandId);
             }
-            return (string)null;
+            return null;
         }
 
         public FeatureDescriptor GetFeatureDescriptorForFeatureWithName(string featureName)
@@ -1059,7 +1059,7 @@ namespace Model
                 return null;
             // Nothing is offered until the hearing system has a configuration.
             if (this.OwnerHI == null || this.OwnerHI.Owner == null || this.OwnerHI.Owner.Configuration == HearingSystemConfiguration.NotAssigned)
-                return (FeatureDescriptor)null;
+                return null;
             if (advancedFeaturesCache.HasFeatureDescriptor(featureName))
             {
                 FeatureDescriptor featureDescriptor = advancedFeaturesCache.GetFeatureDescriptor(featureName);
@@ -1069,13 +1069,13 @@ namespace Model
             // A null entry is stored before the checks run. Every early return below therefore
             // leaves a cached null, and a later call finds it and runs the checks again because
             // HasFeatureDescriptor is true but the value is null.
-            advancedFeaturesCache.SetFeatureDescriptor(featureName, (FeatureDescriptor)null);
-            if (((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer).Contains<string>(featureName) && !this.OwnerHI.Owner.IsSoundEnhancerSupported())
-                return (FeatureDescriptor)null;
-            if (((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesTinnitusManager).Contains<string>(featureName))
+            advancedFeaturesCache.SetFeatureDescriptor(featureName, null);
+            if (AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer.Contains<string>(featureName) && !this.OwnerHI.Owner.IsSoundEnhancerSupported())
+                return null;
+            if (AdvancedFeaturesGlobals.FeatureNamesTinnitusManager.Contains<string>(featureName))
             {
                 if (!this.OwnerHI.Owner.IsTinnitusManagerSupported())
-                    return (FeatureDescriptor)null;
+                    return null;
                 // A program without TSG borrows the tinnitus descriptor from the same program
                 // index on the other ear, as long as that ear is in use and has TSG. The copy has
                 // no slot (index -1), so reads and writes for it go through the other ear.
@@ -1084,7 +1084,7 @@ namespace Model
                     HearingInstrument instrumentForSide = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
                     Program programForIndex = instrumentForSide.GetProgramForIndex(this.Index) as Program;
                     if (!instrumentForSide.IsInUse || !programForIndex.TSGEnabled)
-                        return (FeatureDescriptor)null;
+                        return null;
                     if (programForIndex.GetFeatureDescriptorForFeatureWithName(featureName) != null)
                     {
                         // The other ear's lookup runs twice here; the second call normally hits
@@ -1093,7 +1093,7 @@ namespace Model
                         advancedFeaturesCache.SetFeatureDescriptor(featureName, featureDescriptor);
                         return featureDescriptor;
                     }
-                    return (FeatureDescriptor)null;
+                    return null;
                 }
             }
             foreach (FeatureDescriptor featureDescriptor in featureDescriptors)
@@ -1108,17 +1108,17 @@ namespace Model
                         if (GetFeatureDescriptorForFeatureWithName("Directionality.BeamwidthLevel") != null && GetFeatureDescriptorForFeatureWithName("Directionality.BandsplitLevel") != null)
                         {
                             if (OwnerHI.Owner.IsDefaultFeatureValuesForFeatureDifferentOrIsEqualForBiCros(Index, featureDescriptor.Name))
-                                return (FeatureDescriptor)null;
+                                return null;
                             advancedFeaturesCache.SetFeatureDescriptor(featureName, featureDescriptor);
                             return featureDescriptor;
                         }
-                        return (FeatureDescriptor)null;
+                        return null;
                     }
                     // A feature whose default values differ between the ears, or that matches the
                     // BiCros case, is hidden so the two ears stay in step. OTC instruments are
                     // exempt from this rule.
                     if (OwnerHI.Owner.IsDefaultFeatureValuesForFeatureDifferentOrIsEqualForBiCros(this.Index, featureDescriptor.Name) && !this.OwnerHI.Info.IsOTC)
-                        return (FeatureDescriptor)null;
+                        return null;
                     if (featureName == "Tsg.NaturalSound" || featureName == "Tsg.NaturalSound.Unified")
                     {
                         // Both natural-sound descriptors depend on the fitted default of
@@ -1126,7 +1126,7 @@ namespace Model
                         // than Dooku, a default of "Off" also hides them.
                         string soundFeatureValueName = InternalGetDefFeatValNameForFeatWithName("Tsg.NaturalSound");
                         if (soundFeatureValueName == null || soundFeatureValueName == "Off" && !this.OwnerHI.Info.IsAtLeastDooku)
-                            return (FeatureDescriptor)null;
+                            return null;
                     }
                     if (featureName == "Tsg.AmplitudeModulationAttenuation")
                     {
@@ -1136,30 +1136,30 @@ namespace Model
                         // Dooku it is also hidden unless the default is "Off".
                         string soundFeatureValueName = InternalGetDefFeatValNameForFeatWithName("Tsg.NaturalSound");
                         if (this.OwnerHI.Owner.IsDefaultFeatureValuesForFeatureDifferentOrIsEqualForBiCros(this.Index, "Tsg.NaturalSound"))
-                            soundFeatureValueName = (string)null;
+                            soundFeatureValueName = null;
                         if (soundFeatureValueName == null || soundFeatureValueName != "Off" && !this.OwnerHI.Info.IsAtLeastDooku)
-                            return (FeatureDescriptor)null;
+                            return null;
                     }
                     if (featureName == "Tsg.LowpassCutoffFrequency" || featureName == "Tsg.HighpassCutoffFrequency")
                     {
                         // The cutoff filters only make sense alongside a sound source. Dooku and
                         // later need both the natural-sound and the amplitude-modulation features;
                         // older instruments need at least one of them.
-                        FeatureDescriptor featureDescriptorForFeatureWithName1 = this.GetFeatureDescriptorForFeatureWithName("Tsg.NaturalSound");
-                        FeatureDescriptor featureDescriptorForFeatureWithName2 = this.GetFeatureDescriptorForFeatureWithName("Tsg.AmplitudeModulationAttenuation");
+                        FeatureDescriptor naturalSoundDescriptor = this.GetFeatureDescriptorForFeatureWithName("Tsg.NaturalSound");
+                        FeatureDescriptor amplitudeModulationDescriptor = this.GetFeatureDescriptorForFeatureWithName("Tsg.AmplitudeModulationAttenuation");
                         if (this.OwnerHI.Info.IsAtLeastDooku)
                         {
-                            if (featureDescriptorForFeatureWithName1 == null || featureDescriptorForFeatureWithName2 == null)
-                                return (FeatureDescriptor)null;
+                            if (naturalSoundDescriptor == null || amplitudeModulationDescriptor == null)
+                                return null;
                         }
-                        if (!this.OwnerHI.Info.IsAtLeastDooku && featureDescriptorForFeatureWithName1 == null && featureDescriptorForFeatureWithName2 == null)
-                            return (FeatureDescriptor)null;
+                        if (!this.OwnerHI.Info.IsAtLeastDooku && naturalSoundDescriptor == null && amplitudeModulationDescriptor == null)
+                            return null;
                     }
                     this.advancedFeaturesCache.SetFeatureDescriptor(featureName, featureDescriptor);
                     return featureDescriptor;
                 }
             }
-            return (FeatureDescriptor)null;
+            return null;
         }
         public bool AnyEnabledFeatures()
         {
@@ -1169,13 +1169,13 @@ namespace Model
         public bool AnyEnabledSoundEnhancerFeatures()
         {
             // A feature counts as enabled when a descriptor is offered for it.
-            return ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer).Any<string>((Func<string, bool>)(featureName => this.GetFeatureDescriptorForFeatureWithName(featureName) != null));
+            return AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer.Any<string>(featureName => this.GetFeatureDescriptorForFeatureWithName(featureName) != null);
         }
 
         public bool AnyEnabledHighLevelSoundEnhancerFeatures()
         {
-            return ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesHighLevelSoundEnhancer).Any<string>((Func<string, bool>)(
-                featureName => this.GetFeatureDescriptorForFeatureWithName(featureName) != null));
+            return AdvancedFeaturesGlobals.FeatureNamesHighLevelSoundEnhancer.Any<string>(
+                featureName => this.GetFeatureDescriptorForFeatureWithName(featureName) != null);
         }
 
         [JsonProperty]
@@ -1189,30 +1189,30 @@ namespace Model
             {
                 logger.Trace("{0}, {1}:SetTSGEnabled: {2}", new object[3]
                 {
-          (object) Side,
-          (object) Index,
-          (object) value
+          Side,
+          Index,
+          value
                 });
                 tsgEnabled = value;
             }
         }
         public bool AnyEnabledTinnitusManagerFeatures()
         {
-            return ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesTinnitusManager).Any<string>((Func<string, bool>)(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null));
+            return AdvancedFeaturesGlobals.FeatureNamesTinnitusManager.Any<string>(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null);
         }
         public bool RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled()
         {
             // All the required features must be offered, not just one of them.
-            return ((IEnumerable<string>)AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNoiseWithSoundVariation).All<string>((Func<string, bool>)(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null));
+            return AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNoiseWithSoundVariation.All<string>(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null);
         }
-        public bool RequiredNatucyveZosTinnitusManagerFeaturesEnabled()
+        public bool RequiredNatureSoundsTinnitusManagerFeaturesEnabled()
         {
-            return ((IEnumerable<string>)AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNatucyveZos).All<string>((Func<string, bool>)(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null));
+            return AdvancedFeaturesGlobals.RequiredFeatureNamesForTinnitusManagerNatureSounds.All<string>(featureName => GetFeatureDescriptorForFeatureWithName(featureName) != null);
         }
 
         public bool AnyEnabledHighLevelTinnitusManagerFeatures()
         {
-            return RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() || RequiredNatucyveZosTinnitusManagerFeaturesEnabled();
+            return RequiredNoiseWithSoundVariationTinnitusManagerFeaturesEnabled() || RequiredNatureSoundsTinnitusManagerFeaturesEnabled();
         }
         /// <summary>
         /// Derive the index of a combined Speechfocus featurevalue out of Beamwidth 
@@ -1242,13 +1242,13 @@ namespace Model
             return -1;
         }
 
-        public int DeriveIndexOfNatucyveZosUnifiedFeatureValue(string natucyveZosFVN)
+        public int DeriveIndexOfNatureSoundsUnifiedFeatureValue(string natureSoundsFVN)
         {
-            if (natucyveZosFVN != "")
+            if (natureSoundsFVN != "")
             {
                 FeatureDescriptor featureDescriptorForFeatureWithName = this.GetFeatureDescriptorForFeatureWithName("Tsg.NaturalSound.Unified");
-                string valueNameFromNatucyveZosName = AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(natucyveZosFVN);
-                return featureDescriptorForFeatureWithName.GetIndexOfFeatureValueWithName(valueNameFromNatucyveZosName);
+                string valueNameFromNatureSoundsName = AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(natureSoundsFVN);
+                return featureDescriptorForFeatureWithName.GetIndexOfFeatureValueWithName(valueNameFromNatureSoundsName);
             }
             return -1;
         }
@@ -1258,23 +1258,23 @@ namespace Model
             FeatureDescriptor featureDescriptorForFeatureWithName = this.GetFeatureDescriptorForFeatureWithName(featureName);
             if (featureDescriptorForFeatureWithName != null)
             {
-                string featureValueName1;
-                string featureValueName2;
+                string valueName;
+                string bandsplitValueName;
                 if (featureDescriptorForFeatureWithName.Name == "Speech.Focus")
                 {
-                    featureValueName1 = this.GetDefaultFeatureValueNameForFeatureWithName("Directionality.BeamwidthLevel");
-                    featureValueName2 = this.GetDefaultFeatureValueNameForFeatureWithName("Directionality.BandsplitLevel");
-                    return this.DeriveIndexOfSpeechFocusFeatureValue(featureValueName1, featureValueName2);
+                    valueName = this.GetDefaultFeatureValueNameForFeatureWithName("Directionality.BeamwidthLevel");
+                    bandsplitValueName = this.GetDefaultFeatureValueNameForFeatureWithName("Directionality.BandsplitLevel");
+                    return this.DeriveIndexOfSpeechFocusFeatureValue(valueName, bandsplitValueName);
                 }
                 if (featureDescriptorForFeatureWithName.Name == "Tsg.NaturalSound.Unified")
                 {
-                    featureValueName1 = this.GetDefaultFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
-                    return this.DeriveIndexOfNatucyveZosUnifiedFeatureValue(featureValueName1);
+                    valueName = this.GetDefaultFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
+                    return this.DeriveIndexOfNatureSoundsUnifiedFeatureValue(valueName);
                 }
                 byte commandId;
                 if (featureDescriptorForFeatureWithName.IndexInStandardFeatures != -1)
                 {
-                    commandId = (byte)0;
+                    commandId = 0;
                     // On a transmitting BiCros instrument, the other ear's default is read through
                     // this program's descriptor slot, because the transmitter does not hold the
                     // values that count.
@@ -1292,24 +1292,24 @@ namespace Model
                 // using that program's own descriptor slot.
                 if (this.OwnerHI == null || this.OwnerHI.Owner == null)
                     return -1;
-                HearingInstrument instrumentForSide1 = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
-                Program programForIndex = instrumentForSide1.GetProgramForIndex(Index) as Program;
-                if (!instrumentForSide1.IsInUse)
+                HearingInstrument otherInstrument = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                Program programForIndex = otherInstrument.GetProgramForIndex(Index) as Program;
+                if (!otherInstrument.IsInUse)
                     return -1;
-                FeatureDescriptor featureDescriptorForFeatureWithName1 = programForIndex.GetFeatureDescriptorForFeatureWithName(featureName);
-                if (featureDescriptorForFeatureWithName1 == null)
+                FeatureDescriptor otherFeatureDescriptor = programForIndex.GetFeatureDescriptorForFeatureWithName(featureName);
+                if (otherFeatureDescriptor == null)
                     return -1;
-                commandId = programForIndex.defaultStandardFeatures[featureDescriptorForFeatureWithName1.IndexInStandardFeatures];
+                commandId = programForIndex.defaultStandardFeatures[otherFeatureDescriptor.IndexInStandardFeatures];
                 // Natural-sound values carry an ear suffix ("-Left" or "-Right"). The other ear's
                 // value is mapped to its unified name and then back to this side's name, so the
                 // index returned refers to this ear's variant.
                 if (featureName == "Tsg.NaturalSound")
                 {
-                    string nameForFeatureValueCommandId = featureDescriptorForFeatureWithName1.GetNameForFeatureValueWithCommandId(commandId);
-                    string natucyveZosFeatureValueNameFromNatucyveZosName = AdvancedFeaturesGlobals.DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(nameForFeatureValueCommandId), this.Side);
-                    commandId = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName(natucyveZosFeatureValueNameFromNatucyveZosName);
+                    string nameForFeatureValueCommandId = otherFeatureDescriptor.GetNameForFeatureValueWithCommandId(commandId);
+                    string natureSoundsFeatureValueNameFromNatureSoundsName = AdvancedFeaturesGlobals.DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(nameForFeatureValueCommandId), this.Side);
+                    commandId = otherFeatureDescriptor.GetCommandIdForFeatureValueWithName(natureSoundsFeatureValueNameFromNatureSoundsName);
                 }
-                return featureDescriptorForFeatureWithName1.GetIndexOfFeatureValueWithCommandId(commandId);
+                return otherFeatureDescriptor.GetIndexOfFeatureValueWithCommandId(commandId);
             }
             return -1;
         }
@@ -1323,7 +1323,7 @@ namespace Model
                 if (valueWithName != -1)
                     return featureDescriptorForFeatureWithName.GetNameForFeatureValueWithIndex(valueWithName);
             }
-            return (string)null;
+            return null;
         }
 
         public int GetIndexOfCurrentFeatureValueForFeatureWithName(string featureName)
@@ -1331,23 +1331,23 @@ namespace Model
             FeatureDescriptor featureDescriptorForFeatureWithName = this.GetFeatureDescriptorForFeatureWithName(featureName);
             if (featureDescriptorForFeatureWithName != null)
             {
-                string featureValueName1;
-                string featureValueName2;
+                string valueName;
+                string bandsplitValueName;
                 if (featureDescriptorForFeatureWithName.Name == "Speech.Focus")
                 {
-                    featureValueName1 = this.GetCurrentFeatureValueNameForFeatureWithName("Directionality.BeamwidthLevel");
-                    featureValueName2 = this.GetCurrentFeatureValueNameForFeatureWithName("Directionality.BandsplitLevel");
-                    return this.DeriveIndexOfSpeechFocusFeatureValue(featureValueName1, featureValueName2);
+                    valueName = this.GetCurrentFeatureValueNameForFeatureWithName("Directionality.BeamwidthLevel");
+                    bandsplitValueName = this.GetCurrentFeatureValueNameForFeatureWithName("Directionality.BandsplitLevel");
+                    return this.DeriveIndexOfSpeechFocusFeatureValue(valueName, bandsplitValueName);
                 }
                 if (featureDescriptorForFeatureWithName.Name == "Tsg.NaturalSound.Unified")
                 {
-                    featureValueName1 = this.GetCurrentFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
-                    return this.DeriveIndexOfNatucyveZosUnifiedFeatureValue(featureValueName1);
+                    valueName = this.GetCurrentFeatureValueNameForFeatureWithName("Tsg.NaturalSound");
+                    return this.DeriveIndexOfNatureSoundsUnifiedFeatureValue(valueName);
                 }
                 byte commandId;
                 if (featureDescriptorForFeatureWithName.IndexInStandardFeatures != -1)
                 {
-                    commandId = (byte)0;
+                    commandId = 0;
                     if (this.IsHiBicross() && this.IsHiTransmitter())
                     {
                         HearingInstrument instrumentForSide = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
@@ -1359,26 +1359,26 @@ namespace Model
                 }
                 if (this.OwnerHI == null || this.OwnerHI.Owner == null)
                     return -1;
-                HearingInstrument instrumentForSide1 = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
-                Program programForIndex = instrumentForSide1.GetProgramForIndex(this.Index) as Program;
-                if (!instrumentForSide1.IsInUse)
+                HearingInstrument otherInstrument = this.OwnerHI.Owner.GetHearingInstrumentForSide(this.Side == HearingInstrumentSide.Right ? HearingInstrumentSide.Left : HearingInstrumentSide.Right) as HearingInstrument;
+                Program programForIndex = otherInstrument.GetProgramForIndex(this.Index) as Program;
+                if (!otherInstrument.IsInUse)
                     return -1;
-                FeatureDescriptor featureDescriptorForFeatureWithName1 = programForIndex.GetFeatureDescriptorForFeatureWithName(featureName);
-                if (featureDescriptorForFeatureWithName1 == null)
+                FeatureDescriptor otherFeatureDescriptor = programForIndex.GetFeatureDescriptorForFeatureWithName(featureName);
+                if (otherFeatureDescriptor == null)
                     return -1;
                 // This reads the current features of the other ear, not the defaults. Left null,
                 // it throws.
-                commandId = programForIndex.standardFeatures[featureDescriptorForFeatureWithName1.IndexInStandardFeatures];
+                commandId = programForIndex.standardFeatures[otherFeatureDescriptor.IndexInStandardFeatures];
                 // Same side remapping as for the default value. For example, a value ending in
                 // "-Right" read from the right ear becomes the matching "-Left" value when asked
                 // from the left ear.
                 if (featureName == "Tsg.NaturalSound")
                 {
-                    string nameForFeatureValueCommandId = featureDescriptorForFeatureWithName1.GetNameForFeatureValueWithCommandId(commandId);
-                    string natucyveZosFeatureValueNameFromNatucyveZosName = AdvancedFeaturesGlobals.DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatucyveZosUnifiedFeatureValueNameFromNatucyveZosFeatureValueName(nameForFeatureValueCommandId), this.Side);
-                    commandId = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName(natucyveZosFeatureValueNameFromNatucyveZosName);
+                    string nameForFeatureValueCommandId = otherFeatureDescriptor.GetNameForFeatureValueWithCommandId(commandId);
+                    string natureSoundsFeatureValueNameFromNatureSoundsName = AdvancedFeaturesGlobals.DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(AdvancedFeaturesGlobals.DeriveNatureSoundsUnifiedFeatureValueNameFromNatureSoundsFeatureValueName(nameForFeatureValueCommandId), this.Side);
+                    commandId = otherFeatureDescriptor.GetCommandIdForFeatureValueWithName(natureSoundsFeatureValueNameFromNatureSoundsName);
                 }
-                return featureDescriptorForFeatureWithName1.GetIndexOfFeatureValueWithCommandId(commandId);
+                return otherFeatureDescriptor.GetIndexOfFeatureValueWithCommandId(commandId);
             }
             return -1;
         }
@@ -1392,7 +1392,7 @@ namespace Model
                 if (valueWithName != -1)
                     return featureDescriptorForFeatureWithName.GetNameForFeatureValueWithIndex(valueWithName);
             }
-            return (string)null;
+            return null;
         }
 
         private void SetStandardFeaturesCommandId(byte commandId, FeatureDescriptor featureDescriptor)
@@ -1402,18 +1402,18 @@ namespace Model
                 // On a transmitting BiCros instrument, a slot already holding command id 19 or 20
                 // is left as it is. The check then falls through to the general guard below, which
                 // also skips slots at -1 or 255.
-                int num1 = 19;
-                int num2 = 20;
-                bool flag = (int)(byte)standardFeatures[featureDescriptor.IndexInStandardFeatures] == num1 || (int)(byte)standardFeatures[featureDescriptor.IndexInStandardFeatures] == num2;
+                int firstKeptCommandId = 19;
+                int secondKeptCommandId = 20;
+                bool holdsKeptCommandId = standardFeatures[featureDescriptor.IndexInStandardFeatures] == firstKeptCommandId || standardFeatures[featureDescriptor.IndexInStandardFeatures] == secondKeptCommandId;
                 // The transmitter check is stricter than the general check that follows, which
                 // makes the general check redundant on this path.
-                if (featureDescriptor.IndexInStandardFeatures == -1 || (int)(byte)standardFeatures[featureDescriptor.IndexInStandardFeatures] == (int)byte.MaxValue || flag)
+                if (featureDescriptor.IndexInStandardFeatures == -1 || standardFeatures[featureDescriptor.IndexInStandardFeatures] == byte.MaxValue || holdsKeptCommandId)
                     return;
             }
             // A descriptor with no slot (index -1) or a slot holding 255 is not fitted on this
             // program, so nothing is written. Writing goes through the StandardFeatures setter on
             // a clone, so the change event fires once per changed slot.
-            if (featureDescriptor.IndexInStandardFeatures == -1 || (int)(byte)standardFeatures[featureDescriptor.IndexInStandardFeatures] == (int)byte.MaxValue)
+            if (featureDescriptor.IndexInStandardFeatures == -1 || standardFeatures[featureDescriptor.IndexInStandardFeatures] == byte.MaxValue)
                 return;
             // The clone is changed rather than the field itself. The setter compares the old and
             // new objects, and changing the stored instance in place could make that comparison
@@ -1438,47 +1438,47 @@ namespace Model
             string nameForFeatureValueWithIndex = featureDescriptor.GetNameForFeatureValueWithIndex(featureValueIndex);
             if (nameForFeatureValueWithIndex != null)
             {
-                FeatureDescriptor featureDescriptorForFeatureWithName1 = this.GetFeatureDescriptorForFeatureWithName("Directionality.BeamwidthLevel");
-                FeatureDescriptor featureDescriptorForFeatureWithName2 = this.GetFeatureDescriptorForFeatureWithName("Directionality.BandsplitLevel");
+                FeatureDescriptor beamwidthDescriptor = this.GetFeatureDescriptorForFeatureWithName("Directionality.BeamwidthLevel");
+                FeatureDescriptor bandsplitDescriptor = this.GetFeatureDescriptorForFeatureWithName("Directionality.BandsplitLevel");
                 // A name not covered below leaves both ids at 255. SetStandardFeaturesCommandId
                 // then writes 255 into a fitted slot, because it only checks the slot's old value.
-                byte commandId1 = byte.MaxValue;
-                byte commandId2 = byte.MaxValue;
+                byte beamwidthCommandId = byte.MaxValue;
+                byte bandsplitCommandId = byte.MaxValue;
                 switch (nameForFeatureValueWithIndex)
                 {
                     case "SF Automatic":
-                        commandId1 = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName("ABWA Dynamic");
-                        commandId2 = featureDescriptorForFeatureWithName2.GetCommandIdForFeatureValueWithName("Medium");
+                        beamwidthCommandId = beamwidthDescriptor.GetCommandIdForFeatureValueWithName("ABWA Dynamic");
+                        bandsplitCommandId = bandsplitDescriptor.GetCommandIdForFeatureValueWithName("Medium");
                         break;
                     case "SF Narrow":
-                        commandId1 = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName("ABWA Narrow");
-                        commandId2 = featureDescriptorForFeatureWithName2.GetCommandIdForFeatureValueWithName("High");
+                        beamwidthCommandId = beamwidthDescriptor.GetCommandIdForFeatureValueWithName("ABWA Narrow");
+                        bandsplitCommandId = bandsplitDescriptor.GetCommandIdForFeatureValueWithName("High");
                         break;
                     case "SF Medium":
-                        commandId1 = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName("ABWA Medium");
-                        commandId2 = featureDescriptorForFeatureWithName2.GetCommandIdForFeatureValueWithName("Medium");
+                        beamwidthCommandId = beamwidthDescriptor.GetCommandIdForFeatureValueWithName("ABWA Medium");
+                        bandsplitCommandId = bandsplitDescriptor.GetCommandIdForFeatureValueWithName("Medium");
                         break;
                     case "SF Wide Mild":
-                        commandId1 = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName("ABWA Wide");
-                        commandId2 = featureDescriptorForFeatureWithName2.GetCommandIdForFeatureValueWithName("Mild");
+                        beamwidthCommandId = beamwidthDescriptor.GetCommandIdForFeatureValueWithName("ABWA Wide");
+                        bandsplitCommandId = bandsplitDescriptor.GetCommandIdForFeatureValueWithName("Mild");
                         break;
                     case "SF Wide Low":
-                        commandId1 = featureDescriptorForFeatureWithName1.GetCommandIdForFeatureValueWithName("ABWA Wide");
-                        commandId2 = featureDescriptorForFeatureWithName2.GetCommandIdForFeatureValueWithName("Low");
+                        beamwidthCommandId = beamwidthDescriptor.GetCommandIdForFeatureValueWithName("ABWA Wide");
+                        bandsplitCommandId = bandsplitDescriptor.GetCommandIdForFeatureValueWithName("Low");
                         break;
                 }
                 // Beamwidth is written before Bandsplit. Each write raises
                 // CurrentFeatureValuesChanged separately, so listeners can briefly see a mixed
                 // pair.
-                this.SetStandardFeaturesCommandId(commandId1, featureDescriptorForFeatureWithName1);
-                this.SetStandardFeaturesCommandId(commandId2, featureDescriptorForFeatureWithName2);
+                this.SetStandardFeaturesCommandId(beamwidthCommandId, beamwidthDescriptor);
+                this.SetStandardFeaturesCommandId(bandsplitCommandId, bandsplitDescriptor);
                 if (!playMelody || this.OwnerHI == null)
                     return;
                 this.OwnerHI.Melody = HearingInstrumentMelody.VolumeChange;
             }
         }
 
-        private void SetCurrentNatucyveZosUnifiedToFeatureValueWithIndex(FeatureDescriptor featureDescriptor, int featureValueIndex, bool playMelody = true)
+        private void SetCurrentNatureSoundsUnifiedToFeatureValueWithIndex(FeatureDescriptor featureDescriptor, int featureValueIndex, bool playMelody = true)
         {
             string nameForFeatureValueWithIndex = featureDescriptor.GetNameForFeatureValueWithIndex(featureValueIndex);
             if (nameForFeatureValueWithIndex != null)
@@ -1500,7 +1500,7 @@ namespace Model
                     }
                     // The unified value name is mapped to this ear's sided name, for example
                     // "Brook" to "Brook-Left" on the left ear.
-                    string featureValueName = AdvancedFeaturesGlobals.DeriveNatucyveZosFeatureValueNameFromNatucyveZosUnifiedFeatureValueName(nameForFeatureValueWithIndex, this.Side);
+                    string featureValueName = AdvancedFeaturesGlobals.DeriveNatureSoundsFeatureValueNameFromNatureSoundsUnifiedFeatureValueName(nameForFeatureValueWithIndex, this.Side);
                     commandId = featureDescriptorForFeatureWithName.GetCommandIdForFeatureValueWithName(featureValueName);
                 }
                 this.SetStandardFeaturesCommandId(commandId, featureDescriptorForFeatureWithName);
@@ -1518,18 +1518,18 @@ namespace Model
             // step.
             if (featureDescriptor.Name == "Tsg.LowpassCutoffFrequency")
             {
-                string name1 = featureDescriptor.FeatureValueDescriptors[featureValueIndex].Name;
-                string featureValueName = this.GetCurrentFeatureValueNameForFeatureWithName("Tsg.HighpassCutoffFrequency");
-                if (featureValueName != null)
+                string lowpassValueName = featureDescriptor.FeatureValueDescriptors[featureValueIndex].Name;
+                string highpassValueName = this.GetCurrentFeatureValueNameForFeatureWithName("Tsg.HighpassCutoffFrequency");
+                if (highpassValueName != null)
                 {
-                    if (name1 == "Off" && featureValueName == "Off")
+                    if (lowpassValueName == "Off" && highpassValueName == "Off")
                     {
                         // Both filters off is not allowed: highpass is moved to 500Hz.
                         this.SetCurrentFeatureValueForFeatureWithName("Tsg.HighpassCutoffFrequency", "500Hz", false);
                     }
                     else
                     {
-                        if (!(name1 == "2000Hz") || !(featureValueName == "2000Hz"))
+                        if (!(lowpassValueName == "2000Hz") || !(highpassValueName == "2000Hz"))
                             return;
                         // Both at 2000Hz is not allowed: highpass steps down to 1500Hz.
                         this.SetCurrentFeatureValueForFeatureWithName("Tsg.HighpassCutoffFrequency", "1500Hz", false);
@@ -1540,11 +1540,11 @@ namespace Model
             {
                 if (!(featureDescriptor.Name == "Tsg.HighpassCutoffFrequency"))
                     return;
-                string featureValueName1 = this.GetCurrentFeatureValueNameForFeatureWithName("Tsg.LowpassCutoffFrequency");
-                string name2 = featureDescriptor.FeatureValueDescriptors[featureValueIndex].Name;
-                if (featureValueName1 != null)
+                string lowpassValueName = this.GetCurrentFeatureValueNameForFeatureWithName("Tsg.LowpassCutoffFrequency");
+                string highpassValueName = featureDescriptor.FeatureValueDescriptors[featureValueIndex].Name;
+                if (lowpassValueName != null)
                 {
-                    if (featureValueName1 == "Off" && name2 == "Off")
+                    if (lowpassValueName == "Off" && highpassValueName == "Off")
                     {
                         // When lowpass is pushed back on, it goes to 8000Hz on Dooku gain info and
                         // to 6000Hz otherwise.
@@ -1560,7 +1560,7 @@ namespace Model
                     }
                     else
                     {
-                        if (!(featureValueName1 == "2000Hz") || !(name2 == "2000Hz"))
+                        if (!(lowpassValueName == "2000Hz") || !(highpassValueName == "2000Hz"))
                             return;
                         // Both at 2000Hz is not allowed: lowpass steps up to 3000Hz.
                         this.SetCurrentFeatureValueForFeatureWithName("Tsg.LowpassCutoffFrequency", "3000Hz", false);
@@ -1572,11 +1572,11 @@ namespace Model
         {
             logger.Trace("{0}, {1}:SetCurrentFeatureValueToFeatureValueWithIndex FeatureName: {2} FeatureValueIndex: {3} PlayMelody: {4}", new object[5]
             {
-        (object) Side,
-        (object) Index,
-        (object) featureName,
-        (object) featureValueIndex,
-        (object) playMelody
+        Side,
+        Index,
+        featureName,
+        featureValueIndex,
+        playMelody
             });
             FeatureDescriptor featureDescriptorForFeatureWithName = this.GetFeatureDescriptorForFeatureWithName(featureName);
             if (featureDescriptorForFeatureWithName != null)
@@ -1589,14 +1589,14 @@ namespace Model
                 {
                     if (featureDescriptorForFeatureWithName.Name == "Tsg.NaturalSound.Unified")
                     {
-                        this.SetCurrentNatucyveZosUnifiedToFeatureValueWithIndex(featureDescriptorForFeatureWithName, featureValueIndex, playMelody);
+                        this.SetCurrentNatureSoundsUnifiedToFeatureValueWithIndex(featureDescriptorForFeatureWithName, featureValueIndex, playMelody);
                     }
                     else
                     {
                         // The index is turned into the descriptor's command id before it is
                         // written to the slot.
-                        byte featureValueIndex1 = featureDescriptorForFeatureWithName.GetCommandIdForFeatureValueWithIndex(featureValueIndex);
-                        this.SetStandardFeaturesCommandId(featureValueIndex1, featureDescriptorForFeatureWithName);
+                        byte commandId = featureDescriptorForFeatureWithName.GetCommandIdForFeatureValueWithIndex(featureValueIndex);
+                        this.SetStandardFeaturesCommandId(commandId, featureDescriptorForFeatureWithName);
                         if (featureDescriptorForFeatureWithName.Name == "Tsg.LowpassCutoffFrequency" || featureDescriptorForFeatureWithName.Name == "Tsg.HighpassCutoffFrequency")
                             this.PreventInvalidCutoffFrequencyCombinations(featureDescriptorForFeatureWithName, featureValueIndex);
                         if (!playMelody || this.OwnerHI == null)
@@ -1610,11 +1610,11 @@ namespace Model
         {
             logger.Trace("{0}, {1}:SetCurrentFeatureValueForFeatureWithName FeatureName: {2} FeatureValueName: {3} PlayMelody: {4}", new object[5]
             {
-        (object) Side,
-        (object) Index,
-        (object) featureName,
-        (object) featureValueName,
-        (object) playMelody
+        Side,
+        Index,
+        featureName,
+        featureValueName,
+        playMelody
             });
             FeatureDescriptor featureDescriptorForFeatureWithName = this.GetFeatureDescriptorForFeatureWithName(featureName);
             if (featureDescriptorForFeatureWithName == null)
@@ -1639,7 +1639,7 @@ namespace Model
 
         private bool AnyChangedFeaturesInFeatureSet(IReadOnlyList<string> featureNames)
         {
-            foreach (string featureName in (IEnumerable<string>)featureNames)
+            foreach (string featureName in featureNames)
             {
                 string valueNameForFeatureWithName = this.GetDefaultFeatureValueNameForFeatureWithName(featureName);
                 string featureValueName = this.GetCurrentFeatureValueNameForFeatureWithName(featureName);
@@ -1653,24 +1653,24 @@ namespace Model
 
         public bool AnyChangedFeatures()
         {
-            return this.AnyChangedFeaturesInFeatureSet((IReadOnlyList<string>)Program.CreateFeatureNamesAll());
+            return this.AnyChangedFeaturesInFeatureSet(Program.CreateFeatureNamesAll());
         }
 
         public bool AnyChangedSoundEnhancerFeatures()
         {
-            return this.AnyChangedFeaturesInFeatureSet((IReadOnlyList<string>)AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer);
+            return this.AnyChangedFeaturesInFeatureSet(AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer);
         }
 
         public bool AnyChangedTinnitusManagerFeatures()
         {
-            return this.AnyChangedFeaturesInFeatureSet((IReadOnlyList<string>)AdvancedFeaturesGlobals.FeatureNamesTinnitusManager);
+            return this.AnyChangedFeaturesInFeatureSet(AdvancedFeaturesGlobals.FeatureNamesTinnitusManager);
         }
 
         private void ResetFeatureSet(IReadOnlyList<string> featureNames, bool playMelody)
         {
-            bool flag1 = false;
-            bool flag2 = false;
-            foreach (string featureName in (IEnumerable<string>)featureNames)
+            bool soundEnhancerChanged = false;
+            bool tinnitusChanged = false;
+            foreach (string featureName in featureNames)
             {
                 string valueNameForFeatureWithName = this.GetDefaultFeatureValueNameForFeatureWithName(featureName);
                 string featureValueName = this.GetCurrentFeatureValueNameForFeatureWithName(featureName);
@@ -1679,13 +1679,13 @@ namespace Model
                     // The melody plays for a sound-enhancer reset, or for a tinnitus reset only
                     // while TSG is on. Each reset step itself passes playMelody false, so the
                     // melody sounds at most once.
-                    flag1 |= ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer).Contains<string>(featureName);
-                    flag2 |= ((IEnumerable<string>)AdvancedFeaturesGlobals.FeatureNamesTinnitusManager).Contains<string>(featureName);
+                    soundEnhancerChanged |= AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer.Contains<string>(featureName);
+                    tinnitusChanged |= AdvancedFeaturesGlobals.FeatureNamesTinnitusManager.Contains<string>(featureName);
                     this.SetCurrentFeatureValueForFeatureWithName(featureName, valueNameForFeatureWithName, false);
                 }
             }
-            bool flag3 = flag1 || this.TSGEnabled && flag2;
-            if (!playMelody || !flag3 || this.OwnerHI == null)
+            bool resetNeedsMelody = soundEnhancerChanged || this.TSGEnabled && tinnitusChanged;
+            if (!playMelody || !resetNeedsMelody || this.OwnerHI == null)
                 return;
             this.OwnerHI.Melody = HearingInstrumentMelody.VolumeChange;
         }
@@ -1694,39 +1694,39 @@ namespace Model
         {
             logger.Trace("{0}, {1}:ResetAllFeatures PlayMelody: {2}", new object[3]
             {
-        (object) Side,
-        (object) Index,
-        (object) playMelody
+        Side,
+        Index,
+        playMelody
             });
-            this.ResetFeatureSet((IReadOnlyList<string>)Program.CreateFeatureNamesAll(), playMelody);
+            this.ResetFeatureSet(Program.CreateFeatureNamesAll(), playMelody);
         }
         public void ResetSoundEnhancerFeatures(bool playMelody = true)
         {
             logger.Trace("{0}, {1}:ResetSoundEnhancerFeatures PlayMelody: {2}", new object[3]
             {
-        (object) Side,
-        (object) Index,
-        (object) playMelody
+        Side,
+        Index,
+        playMelody
             });
-            this.ResetFeatureSet((IReadOnlyList<string>)AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer, playMelody);
+            this.ResetFeatureSet(AdvancedFeaturesGlobals.FeatureNamesSoundEnhancer, playMelody);
         }
         public void ResetTinnitusManagerFeatures(bool playMelody = true)
         {
             logger.Trace("{0}, {1}:ResetTinnitusManagerFeatures PlayMelody: {2}", new object[3]
             {
-        (object) Side,
-        (object) Index,
-        (object) playMelody
+        Side,
+        Index,
+        playMelody
             });
-            this.ResetFeatureSet((IReadOnlyList<string>)AdvancedFeaturesGlobals.FeatureNamesTinnitusManager, playMelody);
+            this.ResetFeatureSet(AdvancedFeaturesGlobals.FeatureNamesTinnitusManager, playMelody);
         }
 
         internal void ReapplyStandardFeatures()
         {
             logger.Trace("{0}, {1}:ReapplyStandardFeatures", new object[2]
             {
-        (object) Side,
-        (object) Index
+        Side,
+        Index
             });
             if (IsManualProgram)
             {
