@@ -47,7 +47,7 @@ namespace Gandalf.ViewModels.Favorites
             };
             SetupFrequency();
             SetupAmplitudeModulation();
-            SetupNatucyveZos();
+            SetupNatureSounds();
             // The tracker is assigned after the Setup methods, so the sub view models built in
             // them receive null.
             _tracker = tracker;
@@ -94,7 +94,7 @@ namespace Gandalf.ViewModels.Favorites
             }
         }
 
-        private void SetupNatucyveZos()
+        private void SetupNatureSounds()
         {
             natucyveZoLabel = new LabelViewModel
             {
@@ -207,12 +207,12 @@ namespace Gandalf.ViewModels.Favorites
                 string lowPassValue = favorite.LowpassCutoffFrequency;
                 string highPassValue = favorite.HighpassCutoffFrequency;
 
-                string natucyveZo = favorite.NatucyveZosUnified;
+                string natureSound = favorite.NatucyveZosUnified;
                 string amplitudeValue = favorite.AmplitudeModulation;
 
                 // Nature sound and amplitude modulation are exclusive here: nature sound takes
                 // priority, and each needs its feature to exist in the program.
-                if (natucyveZo != "Off" && !string.IsNullOrWhiteSpace(natucyveZo)
+                if (natureSound != "Off" && !string.IsNullOrWhiteSpace(natureSound)
                     && program.GetDefaultFeatureValueNameForFeatureWithName("Tsg.NaturalSound") != null)
                 {
                     controlVisibility |= TSGControlVisible.NatucyveZos;
@@ -220,12 +220,12 @@ namespace Gandalf.ViewModels.Favorites
                     // Set selected button
                     foreach (var button in natucyveZos.Buttons)
                     {
-                        button.Selected = (natucyveZo == button.Value);
+                        button.Selected = (natureSound == button.Value);
                         button.BackgroundImage = "";
                     }
 
                     // Find description for selected button
-                    TSGNaturalSoundsViewModel.FindFeatureForValue(natucyveZo);
+                    TSGNaturalSoundsViewModel.FindFeatureForValue(natureSound);
                     natucyveZoValueLabel.Text = new StringsIds();
                 }
                 else if (!string.IsNullOrWhiteSpace(amplitudeValue) && program.GetDefaultFeatureValueNameForFeatureWithName("Tsg.AmplitudeModulationAttenuation") != null)
@@ -245,7 +245,7 @@ namespace Gandalf.ViewModels.Favorites
                 if (!string.IsNullOrWhiteSpace(lowPassValue) && !string.IsNullOrWhiteSpace(highPassValue))
                 {
                     // The frequency range shows only when no nature sound is active.
-                    if (natucyveZo == "Off" || string.IsNullOrWhiteSpace(natucyveZo))
+                    if (natureSound == "Off" || string.IsNullOrWhiteSpace(natureSound))
                     {
                         // The frequency table depends on the instrument family.
                         List<TSGFrequenceValue> allValues = mainInstrument.GainInfo.IsD1

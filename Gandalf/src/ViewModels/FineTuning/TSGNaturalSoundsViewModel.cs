@@ -123,7 +123,7 @@ namespace Gandalf.ViewModels.FineTuning
 		/// Maps device value names to animations; any other value, including "Off", gives null, and
 		/// NatureAnimation then keeps its amplitude.
 		/// </summary>
-		internal TSGNatureAnimation NatucyveZoFromValue(string value)
+		internal TSGNatureAnimation NatureSoundFromValue(string value)
 		{
 			switch (value)
 			{
@@ -161,7 +161,7 @@ namespace Gandalf.ViewModels.FineTuning
 					button.Selected = (button.Value == value);
 				}
 
-			    owner.Noise.NatureAnimation = NatucyveZoFromValue(value);
+			    owner.Noise.NatureAnimation = NatureSoundFromValue(value);
 
 			    // A nature sound and amplitude variation are exclusive, so every amplitude button
 			    // is cleared.

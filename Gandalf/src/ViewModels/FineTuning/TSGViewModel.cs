@@ -313,17 +313,17 @@ namespace Gandalf.ViewModels.FineTuning
             TSGControlVisible controlVisible = TSGControlVisible.Noise | TSGControlVisible.LowFrequence | TSGControlVisible.HighFrequence;
 
             var useDooku = system.GetHearingInstrumentWithBestAvailableState().Info.IsAtLeastDooku;
-            var isNatucyveZoAvailable = naturalSoundsFeatureDescriptor != null || useDooku;
+            var isNatureSoundAvailable = naturalSoundsFeatureDescriptor != null || useDooku;
 
             var isAmplitudeModAvailable = amModulationFeatureDescriptor != null || useDooku;
             // On pre-Dooku aids, natural sounds and amplitude modulation are mutually exclusive.
             // Natural sounds wins when its default value is anything but "Off".
             if (!useDooku)
             {
-                isNatucyveZoAvailable = naturalSoundsFeatureDescriptor != null && program.GetDefaultFeatureValueNameForFeatureWithName(naturalSoundsFeatureDescriptor.Name) != "Off";
-                isAmplitudeModAvailable = !isNatucyveZoAvailable;
+                isNatureSoundAvailable = naturalSoundsFeatureDescriptor != null && program.GetDefaultFeatureValueNameForFeatureWithName(naturalSoundsFeatureDescriptor.Name) != "Off";
+                isAmplitudeModAvailable = !isNatureSoundAvailable;
             }
-            if (isNatucyveZoAvailable && featureEnabled)
+            if (isNatureSoundAvailable && featureEnabled)
             {
                 controlVisible |= TSGControlVisible.NatucyveZos;
 
