@@ -997,7 +997,7 @@ namespace Gandalf.ViewModels
         #region Hearing system
 
         /// <summary>
-        /// The instruments are cast to INotifyPropertyChanged, so both must implement it. Each
+        /// Listens to the property changes of both instruments. Each
         /// battery-low melody event leads to one notification attempt.
         /// </summary>
         private void AttachToHearingSystem(IHearingSystem newHearingSystem)
@@ -1006,8 +1006,8 @@ namespace Gandalf.ViewModels
             HiLeft = hearingSystem.HILeft;
             HiRight = hearingSystem.HIRight;
 
-            ((INotifyPropertyChanged) HiLeft).PropertyChanged += HiPropertyChanged;
-            ((INotifyPropertyChanged) HiRight).PropertyChanged += HiPropertyChanged;
+            HiLeft.PropertyChanged += HiPropertyChanged;
+            HiRight.PropertyChanged += HiPropertyChanged;
 
             HiLeft.BatteryLowMelodyPlayed += () => { DoShowBatteryLowNotification(); };
             HiRight.BatteryLowMelodyPlayed += () => { DoShowBatteryLowNotification(); };
@@ -1015,8 +1015,8 @@ namespace Gandalf.ViewModels
 
         private void DetachFromHearingSystem(IHearingSystem oldHearingSystem)
         {
-            ((INotifyPropertyChanged) oldHearingSystem.HILeft).PropertyChanged -= HiPropertyChanged;
-            ((INotifyPropertyChanged) oldHearingSystem.HIRight).PropertyChanged -= HiPropertyChanged;
+            oldHearingSystem.HILeft.PropertyChanged -= HiPropertyChanged;
+            oldHearingSystem.HIRight.PropertyChanged -= HiPropertyChanged;
         }
 
         #endregion
@@ -1071,8 +1071,8 @@ namespace Gandalf.ViewModels
             Boolean RightSideConnected = false;
             Boolean LeftSideInLegalAutopprogram = false;
             Boolean RightSideInLegalAutopprogram = false;
-            Boolean LeftSideInBtbKraft = false;
-            Boolean RightSideInBtbKraft = false;
+            Boolean LeftSideInDaiOrTelecoil = false;
+            Boolean RightSideInDaiOrTelecoil = false;
 
             // With no paired instruments, all streamer and connection flags stay at their reset
             // values and NumberOfStreamers stays 0.
@@ -1113,8 +1113,8 @@ namespace Gandalf.ViewModels
 
                 // These environment ids are matched as given. The result only widens the
                 // single-streamer checks and the connection image further down.
-                LeftSideInBtbKraft = leftHi.UnifiedEnvironmentId == 9 || leftHi.UnifiedEnvironmentId == 7 || leftHi.UnifiedEnvironmentId == 6;
-                RightSideInBtbKraft = rightHi.UnifiedEnvironmentId == 9 || rightHi.UnifiedEnvironmentId == 7 || rightHi.UnifiedEnvironmentId == 6;
+                LeftSideInDaiOrTelecoil = leftHi.UnifiedEnvironmentId == HearingGlobals.DAIUnifiedEnvironmentId || leftHi.UnifiedEnvironmentId == HearingGlobals.TelecoilLoopUnifiedEnvironmentId || leftHi.UnifiedEnvironmentId == HearingGlobals.TelecoilPhoneUnifiedEnvironmentId;
+                RightSideInDaiOrTelecoil = rightHi.UnifiedEnvironmentId == HearingGlobals.DAIUnifiedEnvironmentId || rightHi.UnifiedEnvironmentId == HearingGlobals.TelecoilLoopUnifiedEnvironmentId || rightHi.UnifiedEnvironmentId == HearingGlobals.TelecoilPhoneUnifiedEnvironmentId;
                 // When either side supports mix-in, both sides lose the "InLegalAutopprogram"
                 // local flags. The public ...InLegalAutoprogram properties above keep their value.
                 var isOneMixInSupported = HiLeft.MixInSupported || HiRight.MixInSupported;
@@ -1225,7 +1225,7 @@ namespace Gandalf.ViewModels
 
                         // A side in MasterDataSync never reports a single-streamer issue, even
                         // when its device link is down.
-                        if ((LeftSideInLegalAutopprogram || LeftSideConnectedAndStreamerPaired || LeftSideInBtbKraft) &&
+                        if ((LeftSideInLegalAutopprogram || LeftSideConnectedAndStreamerPaired || LeftSideInDaiOrTelecoil) &&
                             (LeftSideConnectedAndStreamerPaired || LeftSideInLegalAutopprogram) &&
                             !HiLeft.IsDeviceConnected && HiLeft.MixInState != HIMixInState.MasterDataSync)
                         {
@@ -1497,9 +1497,9 @@ namespace Gandalf.ViewModels
             // Connection lines only appear in the single-source layout, and only for a connected
             // side without its own connection issue.
             RightStreamerConnectionImageVisible = OneStreamerItemsVisible && !RightConnectionIssue && RightSideConnected &&
-                                                  (DookuSpecialBtbCaseRight || (RightSideInLegalAutopprogram || RightSideConnectedAndStreamerPaired) || RightSideInBtbKraft);
+                                                  (DookuSpecialBtbCaseRight || (RightSideInLegalAutopprogram || RightSideConnectedAndStreamerPaired) || RightSideInDaiOrTelecoil);
             LeftStreamerConnectionImageVisible = OneStreamerItemsVisible && !LeftConnectionIssue && LeftSideConnected &&
-                                                 (DookuSpecialBtbCaseLeft || (LeftSideInLegalAutopprogram || LeftSideConnectedAndStreamerPaired || LeftSideInBtbKraft));
+                                                 (DookuSpecialBtbCaseLeft || (LeftSideInLegalAutopprogram || LeftSideConnectedAndStreamerPaired || LeftSideInDaiOrTelecoil));
 
             // Every recompute may bring up the bond alert. bondDialogShown keeps it from stacking.
             CheckBluetoothBonded();
@@ -1662,8 +1662,7 @@ namespace Gandalf.ViewModels
             var image = shouldUseChargingImage && !hasError ? _rightHiChargingImage : _rightHiNormalImage;
             var color = hasError ? DeviceFailureTintColor : shouldUseChargingImage ? DeviceSuccessTintColor : TextFontColor;
 
-            var icon = new IconViewModel { IconName = image, NormalColor = color };
-            return icon;
+            return new IconViewModel { IconName = image, NormalColor = color };
         }
 
         private IconViewModel EvaluateLeftIconViewModel()
@@ -1676,8 +1675,7 @@ namespace Gandalf.ViewModels
             var image = shouldUseChargingImage && !hasError ? _leftHiChargingImage : _leftHiNormalImage;
             var color = hasError ? DeviceFailureTintColor : shouldUseChargingImage ? DeviceSuccessTintColor : TextFontColor;
 
-            var icon = new IconViewModel { IconName = image, NormalColor = color };
-            return icon;
+            return new IconViewModel { IconName = image, NormalColor = color };
         }
 
         private void EvaluateReceiverDetectionState()
@@ -1696,21 +1694,21 @@ namespace Gandalf.ViewModels
 
         private Boolean CheckConnectivityForHi(IHearingInstrument hi)
         {
-            var ret = false;
+            var hasConnectionIssue = false;
             // Only Lost and Disconnected count as a connection issue. Every other state, including
             // InitialState, does not.
             switch (hi.State)
             {
                 case HearingInstrumentState.Lost:
-                    ret = true;
+                    hasConnectionIssue = true;
                     break;
                 case HearingInstrumentState.Disconnected:
-                    ret = true;
+                    hasConnectionIssue = true;
                     break;
                 default:
                     break;
             }
-            return (ret);
+            return (hasConnectionIssue);
         }
 
         public Boolean ShouldTintBatteriesDueToLevel(BatteryLevel level)
@@ -1718,7 +1716,7 @@ namespace Gandalf.ViewModels
             // Levels whose integer value is 5 or more are not tinted, and neither are NotUsed and
             // Empty. Empty is reported through the error paths instead. For example, a level with
             // integer value 3 is tinted.
-            if ((int)level >= 5 || level == BatteryLevel.NotUsed || level == BatteryLevel.Empty)
+            if (level >= BatteryLevel.Half || level == BatteryLevel.NotUsed || level == BatteryLevel.Empty)
             {
                 return false;
             }
@@ -1727,19 +1725,19 @@ namespace Gandalf.ViewModels
 
         public Boolean IsSameProgram(IProgram p1, IProgram p2)
         {
-            Boolean ret = false;
+            Boolean isSame = false;
             // A missing program never counts as the same. Otherwise both the name (ordinal Equals)
             // and the index must match.
             if (p1 == null || p2 == null)
             {
-                return ret;
+                return isSame;
             }
 
             if (p1.Name.Equals(p2.Name) && p1.Index == p2.Index)
             {
-                ret = true;
+                isSame = true;
             }
-            return ret;
+            return isSame;
         }
 
         #region Show dialog on tap
@@ -1917,7 +1915,7 @@ namespace Gandalf.ViewModels
                             bodyText = Strings.WatchSystemBatteryLowNotificationBodyRight;
                         }
                     }
-                    else if (LeftBatteryLevel == BatteryLevel.Empty && (int)RightBatteryLevel > 1)
+                    else if (LeftBatteryLevel == BatteryLevel.Empty && RightBatteryLevel > BatteryLevel.Empty)
                     {
                         bodyText = Strings.WatchSystemBatteryLowNotificationBodyLeft;
                         showNotification = HiLeft.BatteryChargingSupported;
@@ -2102,7 +2100,7 @@ namespace Gandalf.ViewModels
             {
                 return CoilImage;
             }
-            if (program.UnifiedEnvironmentId == 110)
+            if (program.UnifiedEnvironmentId == HearingGlobals.SpouseMicUnifiedEnvironmentId)
             {
                 return MiniMicImage;
             }

@@ -52,7 +52,7 @@ namespace Gandalf.ViewModels
 		private NudgingManager _nudgingManager;
 		private IPairingProvider pairingProvider;
 		private IAIAssistantManager aiAssistant;
-		private IConnectionManagerConfiguration cmc;
+		private IConnectionManagerConfiguration connectionManagerConfiguration;
 		private ITracker _tracker;
 		public bool ShowWatchSettings = false;
 		private ICommand PairNewHiCommand;
@@ -118,8 +118,8 @@ namespace Gandalf.ViewModels
 			// Only the nudging manager is null-checked here. The other dependencies are
 			// dereferenced below without a check.
 			_nudgingManager = nudgingManager ?? throw new ArgumentNullException("nudgingManager");
-			cmc = Mvx.GetSingleton<IConnectionManagerConfiguration>();
-			cmc.PropertyChanged += ConnectionManagerPropertyChanged;
+			connectionManagerConfiguration = Mvx.GetSingleton<IConnectionManagerConfiguration>();
+			connectionManagerConfiguration.PropertyChanged += ConnectionManagerPropertyChanged;
 			hearingModel.PropertyChanged += HearingModelPropertyChanged;
 
 			// A pairing change refreshes only the group list. It does not recreate the switches.
@@ -282,7 +282,7 @@ namespace Gandalf.ViewModels
 						// Cancel sets KeepConnection to false. The KeepConnection setter then
 						// turns the switch back off, which fires this handler again on the off
 						// branch.
-						var dialogButtonViewModel1 = DialogViewModelInitArguments.CreateDefaultButton(
+						var cancelButton = DialogViewModelInitArguments.CreateDefaultButton(
 							new StringsIds("ResponseOptionsCancelCaption"),
 							new MvxCommand(() =>
 							{
@@ -291,7 +291,7 @@ namespace Gandalf.ViewModels
 							true);
 
 						// Only OK keeps the switch on and records the on state in tracking.
-						var dialogButtonViewModel2 = DialogViewModelInitArguments.CreateBoldButton(
+						var okButton = DialogViewModelInitArguments.CreateBoldButton(
 							new StringsIds("ResponseOptionsOKCaption"),
 							new MvxCommand(() =>
 							{
@@ -302,7 +302,7 @@ namespace Gandalf.ViewModels
 
 						DialogViewModel.ShowDialog(new StringsIds("MoreApplicationMFiOptimizeNotificationTitle"),
 												   new StringsIds("MoreApplicationMFiOptimizeNotificationBody"),
-							new[] { dialogButtonViewModel1, dialogButtonViewModel2 },
+							new[] { cancelButton, okButton },
 							float.NaN,
 							DialogPlacement.NotSet,
 							null,
@@ -465,14 +465,14 @@ namespace Gandalf.ViewModels
 			{
 				if (!DemoModeHelper.IsInDemoMode)
 				{
-					var lockedToHisoftinstrument = persistenceManager.UsesLockedInInstrument();
-					if (lockedToHisoftinstrument)
+					var usesLockedInInstrument = persistenceManager.UsesLockedInInstrument();
+					if (usesLockedInInstrument)
 					{
 						return true;
 					}
 
 					if (!Mvx.GetSingleton<IConnectionManager>().AnyHearingInstrumentsPairedAtOSLevel()
-					   && cmc.UseScanForDiscovery)
+					   && connectionManagerConfiguration.UseScanForDiscovery)
 					{
 						return true;
 					}
@@ -524,7 +524,7 @@ namespace Gandalf.ViewModels
 		{
 			if (e.PropertyName == nameof(IConnectionManagerConfiguration.DisconnectWhenGoingToBackground))
 			{
-				KeepConnection = cmc.DisconnectWhenGoingToBackground;
+				KeepConnection = connectionManagerConfiguration.DisconnectWhenGoingToBackground;
 			}
 		}
 
@@ -669,7 +669,7 @@ namespace Gandalf.ViewModels
 			// directly.
 			get
 			{
-				return cmc.DisconnectWhenGoingToBackground;
+				return connectionManagerConfiguration.DisconnectWhenGoingToBackground;
 			}
 
 			set
@@ -679,7 +679,7 @@ namespace Gandalf.ViewModels
 					DisconnectInBackgroundSwitch.SwitchViewModel.SelectedValue = value;
 				}
 
-				cmc.DisconnectWhenGoingToBackground = value;
+				connectionManagerConfiguration.DisconnectWhenGoingToBackground = value;
 				RaisePropertyChanged(() => KeepConnection);
 			}
 		}
@@ -759,7 +759,7 @@ namespace Gandalf.ViewModels
 
             if (disposing)
             {
-                cmc.PropertyChanged -= ConnectionManagerPropertyChanged;
+                connectionManagerConfiguration.PropertyChanged -= ConnectionManagerPropertyChanged;
                 hearingModel.PropertyChanged -= HearingModelPropertyChanged;
 
                 pairingProvider.OnPairingChanged -= RefreshMenuHandler;
@@ -821,7 +821,7 @@ namespace Gandalf.ViewModels
                         }
                         else
                         {
-                            var dialogButtonViewModel1 = DialogViewModelInitArguments.CreateDefaultButton(
+                            var cancelButton = DialogViewModelInitArguments.CreateDefaultButton(
                                 new StringsIds("ResponseOptionsCancelCaption"),
                                 new MvxCommand(() =>
                                 {
@@ -829,7 +829,7 @@ namespace Gandalf.ViewModels
                                 }),
                                 true);
 
-                            var dialogButtonViewModel2 = DialogViewModelInitArguments.CreateBoldButton(
+                            var okButton = DialogViewModelInitArguments.CreateBoldButton(
                                 new StringsIds("ResponseOptionsOKCaption"),
                                 new MvxCommand(() =>
                                 {
@@ -840,7 +840,7 @@ namespace Gandalf.ViewModels
 
                             DialogViewModel.ShowDialog(new StringsIds("MoreApplicationMFiOptimizeNotificationTitle"),
                                                        new StringsIds("MoreApplicationMFiOptimizeNotificationBody"),
-                                new[] { dialogButtonViewModel1, dialogButtonViewModel2 },
+                                new[] { cancelButton, okButton },
                                 float.NaN,
                                 DialogPlacement.NotSet,
                                 null,

@@ -105,8 +105,8 @@ namespace Gandalf.ViewModels
         /// This compares the category's numeric value, so it depends on that enum's underlying
         /// value and not on its name.
         /// </summary>
-        public bool DemoModeHIConnectedHasStreamerDeviceLeft { get { return DemoModeHIConnectedLeft && (int)hiLeft.GetSelectedProgram().Category == 201; }  }
-        public bool DemoModeHIConnectedHasStreamerDeviceRight { get { return DemoModeHIConnectedRight && (int)hiRight.GetSelectedProgram().Category == 201; } }
+        public bool DemoModeHIConnectedHasStreamerDeviceLeft { get { return DemoModeHIConnectedLeft && hiLeft.GetSelectedProgram().Category == ProgramCategory.Streamer; }  }
+        public bool DemoModeHIConnectedHasStreamerDeviceRight { get { return DemoModeHIConnectedRight && hiRight.GetSelectedProgram().Category == ProgramCategory.Streamer; } }
 
         public bool IsDeviceConnectedLeft { get { return hiLeft.IsDeviceConnected; } }
         public bool IsDeviceConnectedRight { get { return hiRight.IsDeviceConnected; } }
@@ -444,7 +444,7 @@ namespace Gandalf.ViewModels
         private void ToggleBatteryStatus(HearingInstrumentSide side)
         {
             HearingInstrument hi = hearingSystem.GetHearingInstrumentForSide(side) as HearingInstrument;
-            byte newLevel = hi.BatteryLevel == 10 ? (byte)1 : (byte)10;
+            byte newLevel = hi.BatteryLevel == HearingGlobals.MaxBatteryLevel ? (byte)1 : HearingGlobals.MaxBatteryLevel;
             hi.SetBatteryLevel(newLevel);
             // Going through the Selected property sets the same level a second time and raises its
             // change, which keeps the spinner text in step with the switch.

@@ -135,8 +135,8 @@ namespace Gandalf.ViewModels
             {
                 // A field that is null shows up as an empty line, because string concatenation
                 // treats null as empty.
-                var s = "Caller Name:\n" + CallerName + "\n\nOpenTok API Key:\n" + OpenTokApiKey + "\n\nOpenTok Session ID:\n" + OpenTokSessionId + "\n\nOpenTok Token ID:\n" + OpenTokTokenId;
-                ShowDialogWithOkButton("OpenTok Info", s);
+                var infoText = "Caller Name:\n" + CallerName + "\n\nOpenTok API Key:\n" + OpenTokApiKey + "\n\nOpenTok Session ID:\n" + OpenTokSessionId + "\n\nOpenTok Token ID:\n" + OpenTokTokenId;
+                ShowDialogWithOkButton("OpenTok Info", infoText);
             }));
             OnStartCall = new MvxCommand((() =>
             {
@@ -156,20 +156,20 @@ namespace Gandalf.ViewModels
         {
             // HasVideo is always true in the stored payload, because it comes from
             // GetVoipPayloadFromTextFields.
-            var s = JsonConvert.SerializeObject(GetVoipPayloadFromTextFields(), Formatting.Indented);
-            _persistenceManager.SetUserSetting(_keyVoipPayload, s);
+            var payloadJson = JsonConvert.SerializeObject(GetVoipPayloadFromTextFields(), Formatting.Indented);
+            _persistenceManager.SetUserSetting(_keyVoipPayload, payloadJson);
         }
 
         private void InsertStoredValuesInTextfields()
         {
-            var str = _persistenceManager.GetUserSettingAsString(_keyVoipPayload);
+            var storedPayload = _persistenceManager.GetUserSettingAsString(_keyVoipPayload);
             // With nothing stored yet (an empty setting), the Default 1 values are loaded. They are
             // also saved, so every later construction takes the stored branch.
-            if (!string.IsNullOrEmpty(str))
+            if (!string.IsNullOrEmpty(storedPayload))
             {
                 // The stored text is the indented JSON that StoreValuesInTextfields writes from a
                 // VoipPayload, so both sides must keep the same shape.
-                var voipPayload = JsonConvert.DeserializeObject<VoipPayload>(str);
+                var voipPayload = JsonConvert.DeserializeObject<VoipPayload>(storedPayload);
                 CallerName = voipPayload.CallerName;
                 OpenTokApiKey = voipPayload.ApiKey;
                 OpenTokSessionId = voipPayload.SessionId;
@@ -198,17 +198,17 @@ namespace Gandalf.ViewModels
             // disarmed, so only pressing BG again re-arms it.
             _startCallWhenAppIsInactive = false;
             // BG starts nothing at once. It only sets the flag that the app state handler checks.
-            var buttonViewModel1 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "BG"), new MvxCommand((() => _startCallWhenAppIsInactive = true)));
-            var buttonViewModel2 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "10 s"), new MvxCommand((() => StartLiveAssistance(10000))));
-            var buttonViewModel3 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "Now"), new MvxCommand((() => StartLiveAssistance())));
-            var buttonViewModel4 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "Cancel"), new MvxCommand((() =>{})));
+            var backgroundButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "BG"), new MvxCommand((() => _startCallWhenAppIsInactive = true)));
+            var delayedButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "10 s"), new MvxCommand((() => StartLiveAssistance(10000))));
+            var nowButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Now"), new MvxCommand((() => StartLiveAssistance())));
+            var cancelButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Cancel"), new MvxCommand((() =>{})));
             // Buttons are passed in the order Cancel, 10 s, Now, BG.
-            DialogViewModel.ShowDialog(new StringsIds((string)null, "Start Call"), new StringsIds((string)null, "Do you want to start Live Assistance with a delay?"), new List<DialogButtonViewModel>()
+            DialogViewModel.ShowDialog(new StringsIds(null, "Start Call"), new StringsIds(null, "Do you want to start Live Assistance with a delay?"), new List<DialogButtonViewModel>()
             {
-                buttonViewModel4,
-                buttonViewModel2,
-                buttonViewModel3,
-                buttonViewModel1
+                cancelButton,
+                delayedButton,
+                nowButton,
+                backgroundButton
             }, uitestid: null);
         }
 
@@ -249,8 +249,8 @@ namespace Gandalf.ViewModels
 
         private void ShowDialogWithOkButton(string title, string body)
         {
-            var buttonViewModel = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "OK"), new MvxCommand((() =>{})));
-            DialogViewModel.ShowDialog(new StringsIds((string)null, title), new StringsIds((string)null, body), new List<DialogButtonViewModel>()
+            var buttonViewModel = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "OK"), new MvxCommand((() =>{})));
+            DialogViewModel.ShowDialog(new StringsIds(null, title), new StringsIds(null, body), new List<DialogButtonViewModel>()
             {
               buttonViewModel
             }, uitestid: null);
@@ -258,15 +258,15 @@ namespace Gandalf.ViewModels
 
         private void ShowCreateOpenTokConfigDialog()
         {
-            var buttonViewModel1 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "Msg"), new MvxCommand((() => ShareOpenTokConfigByMailOrOtherComposerAsync())));
-            var buttonViewModel2 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "Clipboard"), new MvxCommand((() => ShareOpenTokConfigByClipboardAsync())));
-            var buttonViewModel3 = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds((string)null, "Cancel"), new MvxCommand((() =>{})));
-            var buttonViewModelArray = new DialogButtonViewModel[] { buttonViewModel3, buttonViewModel2 };
+            var messageButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Msg"), new MvxCommand((() => ShareOpenTokConfigByMailOrOtherComposerAsync())));
+            var clipboardButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Clipboard"), new MvxCommand((() => ShareOpenTokConfigByClipboardAsync())));
+            var cancelButton = DialogViewModelInitArguments.CreateDefaultButton(new StringsIds(null, "Cancel"), new MvxCommand((() =>{})));
+            var buttons = new DialogButtonViewModel[] { cancelButton, clipboardButton };
             // On iOS only Cancel and Clipboard are offered. The Msg option is added only on other
             // platforms.
             if (CrossDeviceInfo.Current.Platform != Platform.iOS)
-                buttonViewModelArray = new DialogButtonViewModel[] { buttonViewModel3, buttonViewModel1, buttonViewModel2 };
-            DialogViewModel.ShowDialog(new StringsIds((string)null, "Create OpenTok.config"), new StringsIds((string)null, "How do you want to share OpenTok.config?"), buttonViewModelArray, uitestid: null);
+                buttons = new DialogButtonViewModel[] { cancelButton, messageButton, clipboardButton };
+            DialogViewModel.ShowDialog(new StringsIds(null, "Create OpenTok.config"), new StringsIds(null, "How do you want to share OpenTok.config?"), buttons, uitestid: null);
         }
 
         private async Task ShareOpenTokConfigByClipboardAsync()
@@ -276,14 +276,14 @@ namespace Gandalf.ViewModels
 
         private async Task ShareOpenTokConfigByMailOrOtherComposerAsync()
         {
-            var str1 = "OpenTok.config - " + CallerName;
-            var str2 = "Please find attached file: OpenTok.Config.\n\nStep 1 - Place the file in your FSW folder, i.e.: C:\\Program Files (x86)\\CyveZo\\SmartFit\n\nStep 2 - Start Live Assistance call from FSW.\n\nStep 3 - Enter same OpenTok Api Key and Session ID, but a different Token ID on the phone.\n\nStep 4 - Start call on phone from Test Pages.\n";
+            var subject = "OpenTok.config - " + CallerName;
+            var body = "Please find attached file: OpenTok.Config.\n\nStep 1 - Place the file in your FSW folder, i.e.: C:\\Program Files (x86)\\CyveZo\\SmartFit\n\nStep 2 - Start Live Assistance call from FSW.\n\nStep 3 - Enter same OpenTok Api Key and Session ID, but a different Token ID on the phone.\n\nStep 4 - Start call on phone from Test Pages.\n";
             try
             {
                 var emailMessage = new EmailMessage()
                 {
-                    Subject = str1,
-                    Body = str2
+                    Subject = subject,
+                    Body = body
                 };
                 var fileName = "OpenTok.config";
                 // The file always has the same name in the cache directory, so each share

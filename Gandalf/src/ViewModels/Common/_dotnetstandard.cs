@@ -35,7 +35,7 @@ namespace Gandalf.ViewModels.Common
         {
             // Animation runs only while charging and below level 10 of the BatteryLevel enum,
             // compared by its integer value; a full or discharging battery shows static dots.
-            get { return IsCharging && (int)BatteryLevel < 10; }
+            get { return IsCharging && BatteryLevel < BatteryLevel.Full; }
         }
 
         public ObservableCollection<AnimatedChargingDotViewModel> Dots { get; private set; } = new ObservableCollection<AnimatedChargingDotViewModel>();
@@ -769,24 +769,24 @@ namespace Gandalf.ViewModels.Common.Reconnect
         public bool SomethingSeemsWrongWithHI()
         {
             var hi = hearingModel.CurrentHearingSystem.GetHearingInstrumentForSide(ProgressSide);
-            var returnvalue = (IsVisible && currentState < HearingInstrumentState.Connecting) ||
+            var somethingSeemsWrong = (IsVisible && currentState < HearingInstrumentState.Connecting) ||
 	            (hi.State != HearingInstrumentState.NotConnected
 	             && hi.State != HearingInstrumentState.Connected
 	             && ProgressValue <= 0);
 
-            if (returnvalue)
+            if (somethingSeemsWrong)
 	        {
 				HiImageIconColor = FailureIconColor;
 				ProgressBarTintColor = FailureIconColor;
 				ProgressBarTrackTintColor = FailureIconColor;
-				return returnvalue;
+				return somethingSeemsWrong;
 			}
 			else
 			{
 				HiImageIconColor = SuccessIconColor;
 				ProgressBarTintColor = SuccessIconColor;
 				ProgressBarTrackTintColor = SuccessIconColor;
-				return returnvalue;
+				return somethingSeemsWrong;
 			}
 		}
         private void OnConnectionManagerDiscoverStateChanged(ConnectionManagerDiscoverState discoverState, ConnectionManagerDiscoverIdleStatus discoverIdleStatus)

@@ -735,17 +735,17 @@ namespace Gandalf.ViewModels.OpenTok
                 return true;
             }
 
-            Model.HearingSystemConfiguration hSC = hearingSystem.GetHearingSystemConfiguration();
+            Model.HearingSystemConfiguration configuration = hearingSystem.GetHearingSystemConfiguration();
             // Battery levels are compared through their integer value, so only levels whose value
             // is above 1 count as OK for each side; the lowest two values count as low.
-            bool leftOK = ((int)ChargingManager.LeftBatteryLevel) > 1;
-            bool rightOK = ((int)ChargingManager.RightBatteryLevel) > 1;
+            bool leftOK = ChargingManager.LeftBatteryLevel > BatteryLevel.Empty;
+            bool rightOK = ChargingManager.RightBatteryLevel > BatteryLevel.Empty;
 
             // Only the configured sides are checked. With LeftAndRight both must pass; with Left
             // only the left level matters. Any other configuration value gives false.
-            return (hSC == Model.HearingSystemConfiguration.Left && leftOK) ||
-                    (hSC == Model.HearingSystemConfiguration.Right && rightOK) ||
-                    (hSC == Model.HearingSystemConfiguration.LeftAndRight && leftOK && rightOK);
+            return (configuration == Model.HearingSystemConfiguration.Left && leftOK) ||
+                    (configuration == Model.HearingSystemConfiguration.Right && rightOK) ||
+                    (configuration == Model.HearingSystemConfiguration.LeftAndRight && leftOK && rightOK);
         }
 
         LabelViewModel EvalHIBattLevelLabel()
@@ -859,8 +859,7 @@ namespace Gandalf.ViewModels.OpenTok
         #region Event handlers (expansion for battery and connectivity
         void Connectivity_ConnectivityTypeChanged(object sender, ConnectivityTypeChangedEventArgs e)
         {
-            var internetValue = InternetEnabled;
-            SetInternetItem(internetValue);
+            SetInternetItem(InternetEnabled);
         }
 
         void Battery_BatteryChanged(object sender, BatteryChangedEventArgs e)
