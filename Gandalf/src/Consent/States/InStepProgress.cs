@@ -51,7 +51,7 @@ namespace Gandalf.Consent.States
 
 			do
 			{
-				nextStep = _consentContext.Iterator.PeakNextStep();
+				nextStep = _consentContext.Iterator.PeekNextStep();
 				_consentContext.Iterator.MoveNext(ConsentStepState.Declined);
 				_consentContext.ChangeState(_consentContext.InStepProgress);
 			} while(nextStep != null); // if nextStep is null, we were on the last one. 
@@ -67,7 +67,7 @@ namespace Gandalf.Consent.States
 
 		private bool IsLastStep()
         {
-			return _consentContext.Iterator.PeakNextStep() == null;
+			return _consentContext.Iterator.PeekNextStep() == null;
         }
 		#endregion
 	}

@@ -17,7 +17,7 @@ namespace Gandalf.Consent.States
         /// Skips the current step, so on the last unanswered step this returns null even though
         /// that step is still NotAnswered.
         /// </summary>
-        public ConsentCheckboxInfo PeakNextStep()
+        public ConsentCheckboxInfo PeekNextStep()
         {
             return _consentSteps.FirstOrDefault(kpv => kpv.Value == ConsentStepState.NotAnswered && kpv.Key.Id != _consentContext.CurrentStep.Id).Key;
         }

@@ -14,7 +14,7 @@ namespace Model
         /// <summary>
         /// Returns the next step without advancing. MoveNext records the given state and advances.
         /// </summary>
-        ConsentCheckboxInfo PeakNextStep();
+        ConsentCheckboxInfo PeekNextStep();
         bool MoveNext(ConsentStepState stepState);
         void SetStepState(ConsentStepState stepState);
         void ResetConsentState();
