@@ -148,9 +148,9 @@ namespace Gandalf.ViewModels.Favorites
                             foreach (var f in favoriteManager.Favorites.Where(f => f.Id != this.Favoritemodel.Id))
                             {
                                 LocationCoordinate location = new LocationCoordinate { Longitude = f.Longitude, Latitude = f.Latitude };
-                                // Another favourite within 150 m counts as occupying the place;
+                                // Another favourite within the conflict radius (150 m) counts as occupying the place;
                                 // only the first match is used.
-                                if (Distance.BetweenTwoLocationsInMeters(location, thisSelection) < 150d)
+                                if (Distance.BetweenTwoLocationsInMeters(location, thisSelection) < Distance.RegionAvoidConflictingRadius)
                                 {
                                     occupyingFavorite = f;
                                     break;

@@ -1225,9 +1225,9 @@ namespace Model
                             var otherProgram = other.AllPrograms[(int)program.Index] as Program;
 
                             // Alignment to the other side happens only for a fitted program whose
-                            // UnifiedEnvironmentId is 9; any other program still clears this
+                            // UnifiedEnvironmentId is the DAI one (9); any other program still clears this
                             // side's FittingChanged below.
-                            if (program.IsFitted && program.UnifiedEnvironmentId == 9u)
+                            if (program.IsFitted && program.UnifiedEnvironmentId == HearingGlobals.DAIUnifiedEnvironmentId)
                             {
                                 // Make sure we do not reenter this if-section.
                                 aligningIsAutoDAIManualProgram = true;

@@ -394,10 +394,10 @@ namespace Model
                         // Last() throws if no manual program is fitted. P1 always reports fitted,
                         // so as long as P1 is among the manual programs the list is never empty.
                         IProgram lastFittedProgram = OwnerHI.ManualPrograms.Where(program => program.IsFitted).ToList().Last();
-                        // When the last fitted manual program (not P1), with environment id 9,
+                        // When the last fitted manual program (not P1), with the DAI environment id (9),
                         // becomes unavailable, it is marked as an auto-DAI program instead.
                         if (IsManualProgram && IsFitted && !isAvailable && Index != ProgramIndex.P1 && Index == lastFittedProgram.Index &&
-                            UnifiedEnvironmentId == 9U && !isAutoDAIManualProgram)
+                            UnifiedEnvironmentId == HearingGlobals.DAIUnifiedEnvironmentId && !isAutoDAIManualProgram)
                             IsAutoDAIManualProgram = true;
                     }
                 }
