@@ -34,39 +34,39 @@ namespace BLE.HI
         /// <summary>
         /// First byte of every plaintext command written to _gnCommand.
         /// </summary>
-        private const byte GnCommandSetNotify = (byte)1;
+        private const byte GnCommandSetNotify = 1;
 
-        private const byte GnCommandGetNotify = (byte)2;
+        private const byte GnCommandGetNotify = 2;
 
-        private const byte GnCommandWriteHandle = (byte)3;
+        private const byte GnCommandWriteHandle = 3;
 
-        private const byte GnCommandReadHandles = (byte)4;
+        private const byte GnCommandReadHandles = 4;
 
-        private const byte GnCommandReadBlob = (byte)5;
+        private const byte GnCommandReadBlob = 5;
 
-        private const byte GnCommandDiscover = (byte)6;
+        private const byte GnCommandDiscover = 6;
 
         /// <summary>
         /// First byte of every notification on _gnNotification, outside DFU mode; Notification
         /// switches on these values.
         /// </summary>
-        private const byte GnNotifyResponseAccepted = (byte)1;
+        private const byte GnNotifyResponseAccepted = 1;
 
-        private const byte GnNotifyNotificationBitfield = (byte)2;
+        private const byte GnNotifyNotificationBitfield = 2;
 
-        private const byte GnNotifyHandleReadout = (byte)3;
+        private const byte GnNotifyHandleReadout = 3;
 
-        private const byte GnNotifyHandleNotification = (byte)4;
+        private const byte GnNotifyHandleNotification = 4;
 
-        private const byte GnNotifyHandleBlobReadout = (byte)5;
+        private const byte GnNotifyHandleBlobReadout = 5;
 
-        private const byte GnNotifyDiscoverResponse = (byte)6;
+        private const byte GnNotifyDiscoverResponse = 6;
 
-        private const byte GnNotifyDiscoverLastResponse = (byte)7;
+        private const byte GnNotifyDiscoverLastResponse = 7;
 
-        private const byte GnNotifyErrorCode = (byte)8;
+        private const byte GnNotifyErrorCode = 8;
 
-        private const byte GnNotifyMicErrorCode = (byte)9;
+        private const byte GnNotifyMicErrorCode = 9;
 
         private static readonly ILogger logger;
 
