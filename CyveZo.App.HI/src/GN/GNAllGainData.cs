@@ -26,7 +26,7 @@ namespace BLE.HI.GN {
             if ((Data != null) && (Data.Length == 132)) { // 11 x 12
                 GainInfoBLE[] infos = new GainInfoBLE[NB_OF_HI_PROGRAMS];
                 for (int i = 0; i < infos.Length; i++) {
-                    byte[] gainDataForOneProgram = ((byte[]) Data).Skip(i * 12).Take(12).ToArray();
+                    byte[] gainDataForOneProgram = Data.Skip(i * 12).Take(12).ToArray();
                     infos[i] = GainDataUtility.CreateGainInfoFromGainDataP6(gainDataForOneProgram);
                 }
                 return infos;
@@ -38,7 +38,7 @@ namespace BLE.HI.GN {
             if ((Data != null) && ((Data.Length == 117 || Data.Length == 52))) {
                 GainInfoBLE[] infos = new GainInfoBLE[NB_OF_HI_PROGRAMS];
                 for (int i = 0; i < infos.Length - 2; i++) {
-                    byte[] gainDataForOneProgram = ((byte[]) Data).Skip(i  * 13).Take(13).ToArray();
+                    byte[] gainDataForOneProgram = Data.Skip(i  * 13).Take(13).ToArray();
                     infos[i] = GainDataUtility.CreateGainInfoFromGainDataDooku(gainDataForOneProgram);
                 }
                 infos[9] = GainInfoBLE.Default(true, false, 10);
@@ -48,7 +48,7 @@ namespace BLE.HI.GN {
             
             // A single 24-byte record describes one program, so the result has length 1.
             if ((Data != null) && (Data.Length == 24)) {
-                return new[] {GainDataUtility.CreateGainInfoFromGainDataWolverine((byte[]) Data)};
+                return new[] {GainDataUtility.CreateGainInfoFromGainDataWolverine(Data)};
             }
 
             // 13 by 13 bytes gives 169, but only slots 0 to 8 are decoded. Slots 9 to 12 get
@@ -56,7 +56,7 @@ namespace BLE.HI.GN {
             if ((Data != null) && (Data.Length == 169)) { // 13 x 13
                 GainInfoBLE[] infos = new GainInfoBLE[13];
                 for (int i = 0; i < infos.Length - 2; i++) {
-                    byte[] gainDataForOneProgram = ((byte[])Data).Skip(i * 13).Take(13).ToArray();
+                    byte[] gainDataForOneProgram = Data.Skip(i * 13).Take(13).ToArray();
                     infos[i] = GainDataUtility.CreateGainInfoFromGainDataDooku(gainDataForOneProgram);
                 }
                 infos[9] = GainInfoBLE.Default(true, false, 10);
@@ -117,7 +117,7 @@ namespace BLE.HI.GN {
             GainInfoBLE[] gainInfos = new GainInfoBLE[Data.Length / GainDataLength];
 
             for (int i = 0; i < gainInfos.Length; i++) {
-                byte[] gainDataForOneProgram = ((byte[]) Data).Skip(i * GainDataLength).Take(GainDataLength).ToArray();
+                byte[] gainDataForOneProgram = Data.Skip(i * GainDataLength).Take(GainDataLength).ToArray();
                 gainInfos[i] = GainDataUtility.CreateGainInfoFromGainDataDooku(gainDataForOneProgram);
             }
             return gainInfos;

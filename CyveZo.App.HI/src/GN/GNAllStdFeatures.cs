@@ -37,7 +37,7 @@ namespace BLE.HI.GN {
 
             StandardFeaturesBLE[] stdFeatures = new StandardFeaturesBLE[nbOfProgramsWithStdFeatures];
             for (int i = 0; i < nbOfProgramsWithStdFeatures; i++) {
-                stdFeatures[i] = new StandardFeaturesBLE(((byte[]) Data).Skip(i * nbOfStdFeaturesPerProgram).Take(nbOfStdFeaturesPerProgram).ToArray());
+                stdFeatures[i] = new StandardFeaturesBLE(Data.Skip(i * nbOfStdFeaturesPerProgram).Take(nbOfStdFeaturesPerProgram).ToArray());
             }
             return stdFeatures;
         }

@@ -18,7 +18,7 @@ namespace BLE.HI.GN
 			{
 				// The device sends the configuration offset by one, so raw 0 maps to -1 (Unknown)
 				// and raw 1 maps to 0.
-				return (int)(Data[1] - 1);
+				return Data[1] - 1;
 			}
 			// With no second byte the result is 0, which is indistinguishable from a real
 			// NormalPowerClosed.

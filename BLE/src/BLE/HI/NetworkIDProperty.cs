@@ -18,7 +18,7 @@ namespace BLE.HI
 			get { 
 				if (Data != null && Data.Length > 0) {
 					foreach (var d in Data) {
-						if (d != (byte)0) {
+						if (d != 0) {
 							return true;
 						}
 					}
