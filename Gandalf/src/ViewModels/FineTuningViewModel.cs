@@ -407,10 +407,10 @@ namespace Gandalf.ViewModels
                 // Unlike gain, sound-enhancer features are written to any fitted side regardless
                 // of charger state.
                 if (leftHI.State == HearingInstrumentState.Fitted)
-                    (leftHI.GetSelectedProgram() as IAdvancedFeatures).SetCurrentFeatureValueForFeatureWithName(feature, value);
+                    leftHI.GetSelectedProgram().SetCurrentFeatureValueForFeatureWithName(feature, value);
 
                 if (rightHI.State == HearingInstrumentState.Fitted)
-                    (rightHI.GetSelectedProgram() as IAdvancedFeatures).SetCurrentFeatureValueForFeatureWithName(feature, value);
+                    rightHI.GetSelectedProgram().SetCurrentFeatureValueForFeatureWithName(feature, value);
 
                 resetButton.RaiseCanExecuteChanged();
             });
@@ -440,7 +440,7 @@ namespace Gandalf.ViewModels
                         ToastIt(new StringsIds("FineTuneToastReset"));
                 }
 
-                Tracker.SoundEnhancerEvent().Reset((uint)1, (uint)1, ProgramManager.IsInFavorite);
+                Tracker.SoundEnhancerEvent().Reset(1, 1, ProgramManager.IsInFavorite);
             });
         }
 

@@ -628,16 +628,16 @@ namespace Gandalf.ViewModels
             hiLeft = hearingSystem.HILeft;
             hiRight = hearingSystem.HIRight;
 
-            (hiLeft as INotifyPropertyChanged).PropertyChanged += HearingInstrumentPropertyChanged;
-            (hiRight as INotifyPropertyChanged).PropertyChanged += HearingInstrumentPropertyChanged;
+            hiLeft.PropertyChanged += HearingInstrumentPropertyChanged;
+            hiRight.PropertyChanged += HearingInstrumentPropertyChanged;
 
             RaiseAllPropertiesChanged();
         }
 
         private void DetachFromHearingSystem(IHearingSystem oldHearingSystem)
         {
-            (oldHearingSystem.HILeft as INotifyPropertyChanged).PropertyChanged -= HearingInstrumentPropertyChanged;
-            (oldHearingSystem.HIRight as INotifyPropertyChanged).PropertyChanged -= HearingInstrumentPropertyChanged;
+            oldHearingSystem.HILeft.PropertyChanged -= HearingInstrumentPropertyChanged;
+            oldHearingSystem.HIRight.PropertyChanged -= HearingInstrumentPropertyChanged;
         }
         #endregion
 
