@@ -50,5 +50,17 @@ namespace Gandalf.Tests.Jobs
             var configuration = Mvx.Resolve<global::Model.Configuration.ConfigurationManager>();
             await phone.WaitFor(() => configuration.Configuration.AdlSendInterval == 60 ? configuration : null);
         }
+
+        [Fact]
+        public async Task AConfigurationThatNamesOnlyTheIntervalKeepsTheLogLevelEnvironmentAndDebugMode()
+        {
+            using var phone = await MainScreenTests.DemoMainScreen();
+            var configuration = Mvx.Resolve<global::Model.Configuration.ConfigurationManager>();
+            configuration.Load("{\"LogLevel\":\"Info\",\"CloudEnvironment\":\"Test\",\"DebugMode\":true}");
+
+            var loaded = configuration.Load("{\"AdlSendInterval\":60}");
+
+            Assert.Equal((60L, "Info", "Test", (bool?)true), (loaded.AdlSendInterval, loaded.LogLevel, loaded.CloudEnvironment, loaded.DebugMode));
+        }
     }
 }

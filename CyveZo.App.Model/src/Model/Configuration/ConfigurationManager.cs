@@ -130,6 +130,15 @@ namespace Model.Configuration
                 if (!config.LogToFile.HasValue)
                     config.LogToFile = Configuration.LogToFile;
 
+                if (config.LogLevel == null)
+                    config.LogLevel = Configuration.LogLevel;
+
+                if (config.CloudEnvironment == null)
+                    config.CloudEnvironment = Configuration.CloudEnvironment;
+
+                if (!config.DebugMode.HasValue)
+                    config.DebugMode = Configuration.DebugMode;
+
                 // Zero or negative counts as unset, so an interval can never be switched off this
                 // way.
                 if (config.AdlSendInterval <= 0)

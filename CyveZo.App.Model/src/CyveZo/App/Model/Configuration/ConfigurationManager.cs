@@ -125,6 +125,9 @@ namespace CyveZo.App.Model.Configuration
             cfg.SubscriptionKeys ??= defaultConfiguration.SubscriptionKeys;
             cfg.LogToConsole ??= defaultConfiguration.LogToConsole;
             cfg.LogToFile ??= defaultConfiguration.LogToFile;
+            cfg.LogLevel ??= defaultConfiguration.LogLevel;
+            cfg.GnOsCloudEnvironment ??= defaultConfiguration.GnOsCloudEnvironment;
+            cfg.DebugMode ??= defaultConfiguration.DebugMode;
             
             if (!forceClearClientLicense)
             {
