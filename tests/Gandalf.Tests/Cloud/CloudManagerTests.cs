@@ -61,6 +61,24 @@ namespace Gandalf.Tests.Cloud
         }
 
         [Fact]
+        public async Task ANewPushHandleAndLanguageReachTheCloudThoughTheFittingIsUnchanged()
+        {
+            using var rig = new CloudRig(Registration);
+            var manager = await rig.StartAsync();
+            await manager.RegisterAppAsync(manager.CurrentRegistrationInfo);
+
+            // what the cloud was last told differs from the phone's handle and language now
+            rig.Persistence.SetPNSHandle(rig.Configuration.Configuration, "push-0");
+            rig.Persistence.SetUILanguage(rig.Configuration.Configuration, "en");
+            await manager.RegisterAppAsync(manager.CurrentRegistrationInfo);
+
+            var updates = rig.Server.Requests.Where(r => r.Method == "PUT" && r.Path == "gnos/api/device/register")
+                .Select(r => JsonConvert.DeserializeObject<MobileDevice>(r.Body)).ToList();
+            Assert.Contains(updates, d => d.PNSHandle == "push-1");
+            Assert.Contains(updates, d => d.Language == "da");
+        }
+
+        [Fact]
         public async Task TheAgentTakesItsAddressSubscriptionKeyAndAppHeadersFromTheConfiguration()
         {
             using var rig = new CloudRig(r => r.Path == "rdv/api/hi/la/status"
@@ -288,6 +306,22 @@ namespace Gandalf.Tests.Cloud
             data[5] ^= 0xFF;
             Assert.Throws<CrcVerificationException>(() => ReceiverDataParser.Parse(data));
         }
+
+        /// <summary>A service that registers the phone, with consent given, and takes its updates.</summary>
+        private static (int, string)? Registration(TestCloudServer.Request r) => r.Path switch
+        {
+            "gnos/api/device/initialize" => (200, Json(new MobileInitializationInfo
+            {
+                HearingInstruments = new List<HearingInstrumentDataModel>(),
+                Consent = new ConsentModel { ConsentID = "c1", Status = ConsentStatus.Approved, ConsentType = ConsentTypes.NewConsent },
+            })),
+            "gnos/api/device/challenge" => (200, Json(new HiChallengeModel { Challenge = "AQID" })),
+            "gnos/api/device/register" => (200, r.Method == "POST" ? Json(new MobileDeviceWithHearingInstruments { DeviceID = "device-7" }) : ServiceOk),
+            "gnos/api/device/hi" or "gnos/api/hi/cochlearpairing" => (200, ServiceOk),
+            "gnos/api/telekey" => (200, "false"),
+            "rdv/api/hi/la/status" => (200, Json(new HIDataModelCollection { HIs = new List<HIDataModel>() })),
+            _ => null,
+        };
 
         private static byte Crc8(byte[] data, int count)
         {

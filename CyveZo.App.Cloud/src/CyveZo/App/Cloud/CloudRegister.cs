@@ -327,6 +327,9 @@ namespace Cloud
                 {
                     await UpdateLiveAssistanceAvailability();
                     await _manager._cloudFR.GetFittingRatingAsync();
+                    // A new push handle or language still goes to the cloud before it is stored.
+                    await HandlePnsHandle();
+                    await HandleLanguage();
                     // Nothing changed, so last fitted ids are not rewritten. Settings and the
                     // known-device file are still refreshed.
                     PersistCloudRegistration();
@@ -336,8 +339,7 @@ namespace Cloud
                 await HandlePnsHandle();
                 await HandleLanguage();
                 // Reached only after a new registration or an update of an existing one has
-                // succeeded; the unchanged path returns early above and skips these three cloud
-                // calls.
+                // succeeded; the unchanged path returns early above and skips this cloud call.
                 await HandleRegisterOtherIdChanged();
                 PersistCloudRegistration();
 
