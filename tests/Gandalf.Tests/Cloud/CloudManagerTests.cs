@@ -79,6 +79,24 @@ namespace Gandalf.Tests.Cloud
         }
 
         [Fact]
+        public async Task APairingTheCloudDidNotTakeIsSentAgainAtTheNextUpdate()
+        {
+            var pairingUp = false;
+            using var rig = new CloudRig(r => r.Path == "gnos/api/hi/cochlearpairing" ? (pairingUp ? 200 : 500, ServiceOk) : Registration(r));
+            var manager = await rig.StartAsync();
+            await manager.RegisterAppAsync(manager.CurrentRegistrationInfo);
+
+            // the service is back and the clinic fits the left instrument anew: the next start updates
+            pairingUp = true;
+            rig.Left.Fake.Returns["LastFittedId"] = 0x5F00000001020305UL;
+            var restarted = await rig.StartAsync();
+            await restarted.RegisterAppAsync(restarted.CurrentRegistrationInfo);
+
+            var pairings = rig.Server.Requests.Where(r => r.Path == "gnos/api/hi/cochlearpairing").Select(r => JsonConvert.DeserializeObject<CochlearPairingInfoModel>(r.Body).HIID).ToList();
+            Assert.Equal(2, pairings.Count(h => h == pairings[0]));
+        }
+
+        [Fact]
         public async Task TheAgentTakesItsAddressSubscriptionKeyAndAppHeadersFromTheConfiguration()
         {
             using var rig = new CloudRig(r => r.Path == "rdv/api/hi/la/status"

@@ -489,13 +489,14 @@ namespace Cloud
                     continue;
 
                 var agent = await GetCloudAgent();
+                CochlearPairingInfoModel pairingInfo = hiInfo.ToCochlearPairingInfoModel(MobileDeviceId, currentValueOtherId);
+                await agent.UpdateCochlearPairingInformationAsync(pairingInfo);
+
+                // Stored only once the cloud took it, so a failed update is sent again next time.
                 // An empty id is stored as the monaural marker, because an empty stored value
                 // would fail the unchanged test above and repeat the update each time.
                 _persistenceManager.SetUserSetting(persistenceKey, currentValueOtherId != "" ? currentValueOtherId : "Not Used (Monaural)");
                 mustSaveChanges = true;
-
-                CochlearPairingInfoModel pairingInfo = hiInfo.ToCochlearPairingInfoModel(MobileDeviceId, currentValueOtherId);
-                await agent.UpdateCochlearPairingInformationAsync(pairingInfo);
             }
 
             if (mustSaveChanges)
