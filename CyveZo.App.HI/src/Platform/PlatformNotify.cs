@@ -68,13 +68,11 @@ namespace CyveZo.App.HI.Platform
         public bool PreventNotification => false;
 
         /// <summary>
-        /// Waits up to 25 s. On timeout it returns whatever Data holds, possibly null or stale, and
-        /// does not report the timeout.
+        /// Waits up to 25 s. On timeout it returns null, as no reply, and does not throw.
         /// </summary>
         public async Task<byte[]> WaitForResponse()
         {
-            await Task.Run<bool>(() => this.resetEvent.WaitOne(25000)); //should be enough..
-            return this.data;
+            return await Task.Run<bool>(() => this.resetEvent.WaitOne(25000)) ? this.data : null; //should be enough..
         }
 
         public byte[] Data

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
@@ -97,6 +98,18 @@ namespace Gandalf.Tests.BLE
             mask.Notify(0x40, 0x20, 0x00, 0x00);
             var current = fitted.GetFittedPrograms();
             Assert.True(!current[0] && current[1] && current[10]);
+        }
+
+        [Fact]
+        public async Task ANotifyReplyTheDeviceDoesNotSendReadsAsNoneAndNotAsTheLastOne()
+        {
+            var notify = new PlatformNotify();
+            await notify.Initialize(new HandleBasedPlatform(true, null, new List<Guid>()) { device = new FakeInstrument() }, "notify", Guid.Empty);
+            // the last reply: a DFU status asking for the next data
+            notify.Data = new byte[] { 0, 0, 32, 0, 1, 0 };
+
+            notify.Reset();
+            Assert.Null(await notify.WaitForResponse());
         }
     }
 }

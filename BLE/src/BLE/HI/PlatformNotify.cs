@@ -64,10 +64,9 @@ namespace BLE.HI
 		public async Task<byte[]> WaitForResponse()
 		{
 			Debug.WriteLine("{0} wait for response", platform.Device.UUID);
-			// Waits at most 25 seconds. On timeout it does not throw and returns whatever data
-			// holds, which may be stale or null.
-			await Task.Run(() => (resetEvent.WaitOne(25000)));
-			return data;
+			// Waits at most 25 seconds. On timeout it does not throw and returns null, as no
+			// reply.
+			return await Task.Run(() => (resetEvent.WaitOne(25000))) ? data : null;
 		}
 
 		public byte[] Data
