@@ -41,6 +41,22 @@ namespace Gandalf.Tests.Jobs
         }
 
         [Fact]
+        public async Task TheFirmwareUpdatesScreenLeftAndResumedStillShowsTheRefusal()
+        {
+            await _phone.Phone.Tap("My hearing");
+            await _phone.Phone.Tap("Firmware updates");
+
+            // The user switches to another app and back while the releases load.
+            var launch = await _phone.Phone.WaitFor(() => _phone.Phone.Host.TopActivity as RfuLaunchActivity);
+            _phone.Phone.Host.RunOnMainSync(() => { launch.PerformPause(); launch.PerformStop(); launch.PerformRestart(); launch.PerformResume(); });
+
+            Assert.True(launch.ViewModel.IsOnScreen);
+            await _phone.Phone.Shown("The update could not be installed.");
+            await _phone.Phone.Tap("Close");
+            await _phone.Phone.WaitFor(() => _phone.Phone.Host.TopActivity as MainActivity);
+        }
+
+        [Fact]
         public async Task TheStartedAppUploadsUsageAndHistoryAndKeepsItsEventsUnsent()
         {
             // The activity log of both instruments in one upload, a history record and the

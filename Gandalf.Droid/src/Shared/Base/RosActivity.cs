@@ -197,6 +197,12 @@ namespace Gandalf.Droid.Shared.Base
             ButtonList = evm.Footer.ButtonList;
         }
 
+        protected override void OnResume()
+        {
+            base.OnResume();
+            ViewModel.IsOnScreen = true;
+        }
+
         protected override void OnPause()
         {
             //set overridden transition function pair
