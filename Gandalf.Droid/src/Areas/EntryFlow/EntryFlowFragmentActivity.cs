@@ -158,8 +158,8 @@ namespace Gandalf.Droid.Areas.EntryFlow
             set.Bind(_titleControl).To(vm => vm.TitleLabelModel);
             set.Bind(_imageControl).For("ImageSrc").To(vm => vm.HiCloseToMobileImage.IconName);
             set.Bind(_spinnerControl).To(vm => vm.SpinnerIcon);
-            // ShowAnimation and ShowBondedDevice are private and are set only through these
-            // bindings on IsScanning and HasBondedDevice.
+            // ShowAnimation and ShowBondedDevice are public, as the binding engine sets only public
+            // properties, and are set only through these bindings on IsScanning and HasBondedDevice.
             set.Bind(this).For(view => view.ShowAnimation).To(vm => vm.IsScanning);
             set.Bind(this).For(view => view.ShowBondedDevice).To(vm => vm.HasBondedDevice);
             set.Bind(_spinnerControl).For("GNVisible").To(vm => vm.IsScanning);
@@ -175,7 +175,7 @@ namespace Gandalf.Droid.Areas.EntryFlow
         /// Bound to HasBondedDevice; every true value opens the system Bluetooth settings, and
         /// false only records the state.
         /// </summary>
-        private bool ShowBondedDevice {
+        public bool ShowBondedDevice {
 			get { return _showBondedDevice; }
 			set {
 				_showBondedDevice = value;
@@ -196,7 +196,7 @@ namespace Gandalf.Droid.Areas.EntryFlow
             this.StartActivity(intent);
 		}
 
-		private bool ShowAnimation {
+		public bool ShowAnimation {
 			get { return _showAnimation; }          
 			set {
 				_showAnimation = value;
