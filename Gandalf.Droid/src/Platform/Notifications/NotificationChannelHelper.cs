@@ -62,8 +62,8 @@ namespace Gandalf.Droid.Platform.Notifications
 
         public static void CancelRosNotifications()
         {
-            // This id is a generated resource id, so the value can change when resources are
-            // rebuilt.
+            // The same id the support-request notification is posted under, in
+            // NotificationFirebaseListenerService.
             CancelNotification(Gandalf.ROS.RosNotificationHelper.ROSNotificationId);
         }
 
