@@ -487,10 +487,10 @@ namespace Gandalf.Location
                     if (actualFavorite != null && !actualFavorite.IsSelected)
                     {
                         FavoriteRegionEnteredChangeProgram(actualFavorite);
-                    }
 
-                    //apply the program to the HI's
-                    _favoriteExecuter.ApplyFavorite(actualFavorite);
+                        //apply the program to the HI's
+                        _favoriteExecuter.ApplyFavorite(actualFavorite);
+                    }
                     //finally, suspend Discovery
                     if (AppIsInBackground())
                     {
