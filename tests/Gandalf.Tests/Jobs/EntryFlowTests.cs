@@ -130,5 +130,18 @@ namespace Gandalf.Tests.Jobs
             Assert.IsType<EntryFlowFragmentActivity>(phone.Host.TopActivity);
             Assert.Null(phone.Host.PermissionRequest);
         }
+
+        [Fact]
+        public async Task APageOpenedOutsideARunningFlowTakesItsButtonWithoutFailing()
+        {
+            new AppRig(onDevice: false);
+            var page = new Gandalf.ViewModels.EntryFlow.EntryFlowDoneViewModel();
+            page.Init(null);
+            await PairedPhone.Until(() => page.Buttons.Count > 0);
+
+            page.Buttons.Last().Click.Execute(null);
+
+            Assert.Null(page.StateMachine);
+        }
     }
 }

@@ -304,8 +304,7 @@ namespace Gandalf.ViewModels.EntryFlow
             else
             {
                 // A parameter of any other type is ignored, which also leaves StateMachine null;
-                // button commands and the demo dialog call StateMachine.OnEvent and would then
-                // throw.
+                // button commands and the demo dialog then pass no event on to a state machine.
                 var machine = parameter as EntryFlowStateMachine;
                 if (machine != null)
                 {
@@ -490,7 +489,7 @@ namespace Gandalf.ViewModels.EntryFlow
             {
                 action?.Invoke();
                 OnEvent(evnt);
-                StateMachine.OnEvent(evnt, this);
+                StateMachine?.OnEvent(evnt, this);
             }, model => canExecute == null || canExecute());
             // Without an arrow the icon is an empty name; with one, left alignment gets the
             // left-pointing arrow and any other alignment the right-pointing one.
@@ -617,7 +616,7 @@ namespace Gandalf.ViewModels.EntryFlow
             {
                 if (!stay)
                 {
-                    StateMachine.OnEvent(EntryFlowEventEnum.Demo, this);
+                    StateMachine?.OnEvent(EntryFlowEventEnum.Demo, this);
                 }
             };
 
