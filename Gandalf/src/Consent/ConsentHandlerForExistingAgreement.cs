@@ -131,12 +131,9 @@ namespace Gandalf.Consent
 		/// </summary>
 		public void AbortConsentFlow(Model.Consent.IConsentManager mgr)
 		{
-			// The signal is set before ConsentResponse is replaced. The waiting thread resumes
-			// through an await, so it may read ConsentResponse before the Break result is in
-			// place.
-			consentCloudHasResponseSignal.Set();
 		    ConsentResponse = new Model.ConsentResponse(mgr.ConsentContextInstance);
 			SetConsentResult(Model.Consent.ConsentResult.Break);
+			consentCloudHasResponseSignal.Set();
 		} 
 
 
