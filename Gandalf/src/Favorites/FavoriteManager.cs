@@ -223,9 +223,12 @@ namespace Gandalf.Favorites
             favorite.IsSelected = false;
             var favoriteDb = favorite.ModelToDb(_hearingModel.DemoMode);
             favorite.Id = _favoritesDataAccess.SaveFavorite(favoriteDb);
-            // Unlike AddFavorite, this adds without checking for an entry already put in by the
-            // insert event, and it leaves selection unchanged.
-            Favorites.Add(favorite);
+            // As in AddFavorite, the insert event may already have added it; selection is left
+            // unchanged.
+            if (!Favorites.Any(f => f.Id == favorite.Id))
+            {
+                Favorites.Add(favorite);
+            }
 
             return favorite;
         }

@@ -29,5 +29,18 @@ namespace Gandalf.Tests.App
             Assert.Throws<global::Persistence.MaxNumberOfFavoritesException>(() => favorites.AddFavorite(Snapshot("Place 11")));
             Assert.Equal(10, favorites.Favorites.Count);
         }
+
+        [Fact]
+        public void AddUnmodifiedFavoriteListsTheFavoriteOnce()
+        {
+            new AppRig(onDevice: false);
+            var favorites = Mvx.GetSingleton<FavoriteManager>();
+            var favorite = favorites.CreateFavoriteSnapShotFromHI();
+            favorite.FriendlyName = "Place 1";
+
+            favorites.AddUnmodifiedFavorite(favorite);
+
+            Assert.Single(favorites.Favorites);
+        }
     }
 }
