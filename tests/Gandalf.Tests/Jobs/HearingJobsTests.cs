@@ -116,5 +116,23 @@ namespace Gandalf.Tests.Jobs
             var system = MvvmCross.Platform.Mvx.Resolve<global::Model.IHearingModel>().CurrentHearingSystem;
             await PairedPhone.Until(() => home.HomeDisableState == Gandalf.ViewModels.HomeDisableStateEnum.Enabled && system.GetConnectedHearingInstruments().Count == 2);
         }
+
+        [Fact]
+        public async Task TheReconnectOfAnInstrumentBackInRangeEndsOnlyOnceItIsConnected()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            var connection = MvvmCross.Platform.Mvx.Resolve<global::Model.IConnectionManager>();
+            var system = MvvmCross.Platform.Mvx.Resolve<global::Model.IHearingModel>().CurrentHearingSystem;
+            var endedWhileConnecting = false;
+            paired.Main.ViewModel.ReconnectModel.LeftModel.ReconnectHasFinished += (s, e) =>
+                endedWhileConnecting |= connection.DiscoverState != global::Model.ConnectionManagerDiscoverState.Idle && !system.HearingSystemFullyConnected();
+
+            paired.Pair.Left.InRange = false;
+            await PairedPhone.Until(() => !system.HearingSystemFullyConnected());
+            paired.Pair.Left.InRange = true;
+            await PairedPhone.Until(() => system.HearingSystemFullyConnected());
+
+            Assert.False(endedWhileConnecting);
+        }
     }
 }

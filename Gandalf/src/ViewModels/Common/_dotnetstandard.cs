@@ -796,7 +796,7 @@ namespace Gandalf.ViewModels.Common.Reconnect
             
             // If the paring state is idle, we have successfully connected to both quies and isOnHand. 
             // When this happens, we can dismiss the ConnectionStatusProgressView
-            if (ProgressIdleStatus != ConnectionManagerDiscoverIdleStatus.NoCentralsFound)
+            if (ProgressDiscoverState == ConnectionManagerDiscoverState.Idle && ProgressIdleStatus != ConnectionManagerDiscoverIdleStatus.NoCentralsFound)
             {
              	IsVisible = false;
                 ReconnectHasFinished.Raise(this, EventArgs.Empty);   
