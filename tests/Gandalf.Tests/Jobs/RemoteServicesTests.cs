@@ -108,5 +108,13 @@ namespace Gandalf.Tests.Jobs
                 .AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTop).PutExtra("gn-type", "RFT").PutExtra("message", "New settings")));
             await phone.WaitFor(() => (phone.Host.TopActivity as Android.Support.V4.App.FragmentActivity)?.SupportFragmentManager.Fragments.OfType<UpdatesAndRequestsFragment>().FirstOrDefault());
         }
+
+        [Fact]
+        public void ARequestWithoutDataBecomesACardWithoutLabels()
+        {
+            new AppRig(onDevice: false);
+            var card = new Gandalf.ROS.UpdatesAndRequests.UpdateAndRequestPageElementViewModel(new Gandalf.ROS.RsrViewModel());
+            Assert.Null(card.Title);
+        }
     }
 }

@@ -207,14 +207,14 @@ namespace Gandalf.ROS.UpdatesAndRequests
         public UpdateAndRequestPageElementViewModel(RsrViewModel rsrVM)
         {
             var rsrData = rsrVM.RsrData;
-            // Init dereferences rsrData, so a null RsrData throws there. The null check below
-            // never returns early.
-            Init(rsrData);
-
+            // Init dereferences rsrData, so a request without data returns before it and its card
+            // stays without labels.
             if (rsrData == null)
             {
                 return;
             }
+
+            Init(rsrData);
 
             // An answered request that is still new gets the new badge and an unread-mail icon,
             // replacing the icon Init picked.
