@@ -72,6 +72,15 @@ namespace Gandalf.Tests.Jobs
             await phone.WaitFor(() => phone.Host.TopActivity as MainActivity);
         }
 
+        [Fact]
+        public void TheProgressOfARightOnlySystemShowsTheRightInstrument()
+        {
+            new AppRig(onDevice: false);
+            var ui = new Gandalf.ViewModels.OpenTok.LiveAssistanceUIViewModel(null);
+            ui.UpdateProgress(0.5f, global::Model.HearingSystemConfiguration.RightOnly);
+            Assert.Equal((false, true), (ui.LeftHiEnabled, ui.RightHiEnabled));
+        }
+
         /// <summary>
         /// The clinic offers the session, and the push service hands its call to the app's
         /// messaging service.

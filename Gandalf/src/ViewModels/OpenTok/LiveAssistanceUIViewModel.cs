@@ -222,16 +222,16 @@ namespace Gandalf.ViewModels.OpenTok
 
             switch (hearingSystemConfiguration)
             {
-                // Each case sets the opposite side's flag, so RightOnly enables the left icon and
-                // LeftOnly the right one.
+                // Each case enables the icon of the side that is fitted, so RightOnly enables the
+                // right icon and LeftOnly the left one.
                 case HearingSystemConfiguration.RightOnly:
-                    RightHiEnabled = false;
-                    LeftHiEnabled = true;
+                    RightHiEnabled = true;
+                    LeftHiEnabled = false;
                     return;
 
                 case HearingSystemConfiguration.LeftOnly:
-                    RightHiEnabled = true;
-                    LeftHiEnabled = false;
+                    RightHiEnabled = false;
+                    LeftHiEnabled = true;
                     return;
 
                 // A configuration outside these three cases is still cached but leaves both flags
