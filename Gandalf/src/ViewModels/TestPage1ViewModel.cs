@@ -262,18 +262,7 @@ namespace Gandalf.ViewModels
             // Commands must exist before this point because AttachToHearingSystem raises all
             // properties and ReCreateHISettingLists hands the commands to the rows.
             _hearingModel = Mvx.GetSingleton<IHearingModel>();
-            _hearingModel.CurrentHearingSystemChanged += (IHearingSystem oldHearingSystem, IHearingSystem newHearingSystem) =>
-            {
-                // Unsubscribe while hiLeft and hiRight still point at the old instruments, because
-                // AttachToHearingSystem overwrites both fields. Reversing these steps would leave
-                // the RSSI handlers on the old instruments and subscribe nothing to the new ones.
-                StopSubscriptions();
-                DetachFromHearingSystem(oldHearingSystem);
-                AttachToHearingSystem(newHearingSystem);
-                // This resubscribes even when the page is inactive, so RSSI updates flow again
-                // until the next BecomeInactive.
-                StartSubscriptions();
-            };
+            _hearingModel.CurrentHearingSystemChanged += OnCurrentHearingSystemChanged;
             // Attaching must come before SetRieInitialState, which reads instruments through
             // hearingSystem.
             AttachToHearingSystem(_hearingModel.CurrentHearingSystem);
@@ -315,6 +304,18 @@ namespace Gandalf.ViewModels
         {
             StopSubscriptions();
             DetachFromHearingSystem(hearingSystem);
+        }
+
+        /// <summary>
+        /// The hearing model and the instruments outlive the page, so their handlers go with its
+        /// view; until then they keep it reachable and the finalizer does not run.
+        /// </summary>
+        public override void ViewDestroy()
+        {
+            _hearingModel.CurrentHearingSystemChanged -= OnCurrentHearingSystemChanged;
+            StopSubscriptions();
+            DetachFromHearingSystem(hearingSystem);
+            base.ViewDestroy();
         }
 
         #endregion
@@ -618,6 +619,19 @@ namespace Gandalf.ViewModels
         #endregion
 
         #region Attach/detach to/from Hearing System and HI's
+        private void OnCurrentHearingSystemChanged(IHearingSystem oldHearingSystem, IHearingSystem newHearingSystem)
+        {
+            // Unsubscribe while hiLeft and hiRight still point at the old instruments, because
+            // AttachToHearingSystem overwrites both fields. Reversing these steps would leave
+            // the RSSI handlers on the old instruments and subscribe nothing to the new ones.
+            StopSubscriptions();
+            DetachFromHearingSystem(oldHearingSystem);
+            AttachToHearingSystem(newHearingSystem);
+            // This resubscribes even when the page is inactive, so RSSI updates flow again
+            // until the next BecomeInactive.
+            StartSubscriptions();
+        }
+
         /// <summary>
         /// The new system's instruments are cached, and every bound property is raised so the view
         /// re-reads them.

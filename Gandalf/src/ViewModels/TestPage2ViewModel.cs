@@ -263,12 +263,7 @@ namespace Gandalf.ViewModels
             hearingModel = Mvx.GetSingleton<IHearingModel>();
             // The old system is detached before the new one is attached, so instrument events from
             // the old system stop reaching this view model.
-            hearingModel.CurrentHearingSystemChanged += (oldHearingSystem, newHearingSystem) =>
-            {
-                DetachFromHearingSystem(oldHearingSystem);
-                AttachToHearingSystem(newHearingSystem);
-                ReCreateProgramsList();
-            };
+            hearingModel.CurrentHearingSystemChanged += OnCurrentHearingSystemChanged;
             // Attaching must come first, because it sets hiLeft and hiRight, which the next line
             // reads.
             AttachToHearingSystem(hearingModel.CurrentHearingSystem);
@@ -288,6 +283,24 @@ namespace Gandalf.ViewModels
         ~TestPage2ViewModel()
         {
             DetachFromHearingSystem(hearingSystem);
+        }
+
+        /// <summary>
+        /// The hearing model and the instruments outlive the page, so their handlers go with its
+        /// view; until then they keep it reachable and the finalizer does not run.
+        /// </summary>
+        public override void ViewDestroy()
+        {
+            hearingModel.CurrentHearingSystemChanged -= OnCurrentHearingSystemChanged;
+            DetachFromHearingSystem(hearingSystem);
+            base.ViewDestroy();
+        }
+
+        private void OnCurrentHearingSystemChanged(IHearingSystem oldHearingSystem, IHearingSystem newHearingSystem)
+        {
+            DetachFromHearingSystem(oldHearingSystem);
+            AttachToHearingSystem(newHearingSystem);
+            ReCreateProgramsList();
         }
 
         /// <summary>

@@ -252,11 +252,7 @@ namespace Gandalf.ViewModels
 
             // When the current hearing system changes, instrument handlers move from the old
             // system to the new one, so only the current pair raises refreshes.
-            hearingModel.CurrentHearingSystemChanged += (oldHearingSystem, newHearingSystem) =>
-            {
-                DetachFromHearingSystem(oldHearingSystem);
-                AttachToHearingSystem(newHearingSystem);
-            };
+            hearingModel.CurrentHearingSystemChanged += OnCurrentHearingSystemChanged;
 
             // This initial attach runs after the singletons are resolved, because it raises change
             // notifications for properties that read them.
@@ -285,15 +281,32 @@ namespace Gandalf.ViewModels
 
         /// <summary>
         /// The finalizer unsubscribes from the last attached system's instruments. It does not
-        /// remove the CurrentHearingSystemChanged lambda added in the constructor.
+        /// remove the CurrentHearingSystemChanged handler added in the constructor.
         /// </summary>
         ~TestPage3ViewModel()
         {
             DetachFromHearingSystem(hearingSystem);
         }
+
+        /// <summary>
+        /// The hearing model and the instruments outlive the page, so their handlers go with its
+        /// view; until then they keep it reachable and the finalizer does not run.
+        /// </summary>
+        public override void ViewDestroy()
+        {
+            hearingModel.CurrentHearingSystemChanged -= OnCurrentHearingSystemChanged;
+            DetachFromHearingSystem(hearingSystem);
+            base.ViewDestroy();
+        }
         #endregion Init and destroy
 
         #region Helpers
+        void OnCurrentHearingSystemChanged(IHearingSystem oldHearingSystem, IHearingSystem newHearingSystem)
+        {
+            DetachFromHearingSystem(oldHearingSystem);
+            AttachToHearingSystem(newHearingSystem);
+        }
+
         /// <summary>
         /// Instrument handlers are attached here, so every call needs a later
         /// DetachFromHearingSystem on the same system to avoid duplicate handlers. The system and

@@ -217,11 +217,7 @@ namespace Gandalf.ViewModels
             hearingModel = Mvx.GetSingleton<IHearingModel>();
             persistenceManager = Mvx.GetSingleton<IPersistenceManager>();
 
-            hearingModel.CurrentHearingSystemChanged += (oldHearingSystem, newHearingSystem) =>
-            {
-                DetachFromHearingSystem(oldHearingSystem);
-                AttachToHearingSystem(newHearingSystem);
-            };
+            hearingModel.CurrentHearingSystemChanged += OnCurrentHearingSystemChanged;
 
             AttachToHearingSystem(hearingModel.CurrentHearingSystem);
 
@@ -266,8 +262,25 @@ namespace Gandalf.ViewModels
             DetachFromHearingSystem(hearingSystem);
         }
 
+        /// <summary>
+        /// The hearing model and the instruments outlive the page, so their handlers go with its
+        /// view; until then they keep it reachable and the finalizer does not run.
+        /// </summary>
+        public override void ViewDestroy()
+        {
+            hearingModel.CurrentHearingSystemChanged -= OnCurrentHearingSystemChanged;
+            DetachFromHearingSystem(hearingSystem);
+            base.ViewDestroy();
+        }
+
         #endregion Init and destroy
         #region Helpers
+
+        void OnCurrentHearingSystemChanged(IHearingSystem oldHearingSystem, IHearingSystem newHearingSystem)
+        {
+            DetachFromHearingSystem(oldHearingSystem);
+            AttachToHearingSystem(newHearingSystem);
+        }
 
         void AttachToHearingSystem(IHearingSystem newHearingSystem)
         {

@@ -143,6 +143,18 @@ namespace Gandalf.ViewModels
             GetFWVersion();
         }
 
+        /// <summary>
+        /// The hearing model, the cloud and the instruments outlive the page, so their handlers go
+        /// with its view; until then they keep it reachable.
+        /// </summary>
+        public override void ViewDestroy()
+        {
+            _hearingModel.CurrentHearingSystemChanged -= OnHearingSystemChanged;
+            _cloudManager.Consent.CloudAvailabilityChanged -= CloudAvailabilityChanged;
+            DetachFromHearingSystem(_hearingSystem);
+            base.ViewDestroy();
+        }
+
         private void GetFWVersion()
         {
             FWVLeft = _hearingModel?.CurrentHearingSystem.HILeft?.Info.FirmwareRevision;

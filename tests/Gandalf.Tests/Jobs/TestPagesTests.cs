@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.Widget;
@@ -7,6 +8,7 @@ using Gandalf.Droid.Areas.TestPage;
 using Gandalf.Droid.Shared.ViewControls;
 using Gandalf.Tests.App;
 using Gandalf.Tests.Droid;
+using Gandalf.ViewModels;
 using MvvmCross.Platform;
 using Xunit;
 
@@ -28,6 +30,32 @@ namespace Gandalf.Tests.Jobs
             var pages = await phone.WaitFor(() => ((MainActivity)phone.Host.TopActivity).SupportFragmentManager.Fragments.OfType<TestPageDialogFragment>().FirstOrDefault());
             await phone.Shown("Hearing Instruments");
             Assert.Equal(7, pages.ChildFragmentManager.Fragments.Count);
+        }
+
+        [Fact]
+        public async Task ClosedTestPagesAreLetGo()
+        {
+            // The sixth page stays, listening for the app to go to the background to start the
+            // call armed there.
+            using var phone = await MainScreenTests.DemoMainScreen();
+            var pages = await OpenAndCloseTestPages(phone);
+            for (var i = 0; i < 5; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+
+            Assert.Empty(pages.Where(p => p.IsAlive && !(p.Target is TestPage6ViewModel)).Select(p => p.Target.GetType().Name));
+        }
+
+        private static async Task<WeakReference[]> OpenAndCloseTestPages(Phone phone)
+        {
+            phone.Host.RunOnMainSync(() => phone.Host.TopActivity.FindViewById(Resource.Id.connectivityTab).PerformLongClick());
+            var dialog = await phone.WaitFor(() => ((MainActivity)phone.Host.TopActivity).SupportFragmentManager.Fragments.OfType<TestPageDialogFragment>().FirstOrDefault());
+            var pages = await phone.WaitFor(() => dialog.ChildFragmentManager.Fragments.OfType<MvvmCross.Droid.Support.V4.MvxFragment>().Where(f => f.ViewModel != null).Select(f => new WeakReference(f.ViewModel)).ToArray() is var all && all.Length == 7 ? all : null);
+            phone.Host.SendKeyDownUpSync(Android.Views.Keycode.Back);
+            await phone.WaitFor(() => ((MainActivity)phone.Host.TopActivity).SupportFragmentManager.Fragments.OfType<TestPageDialogFragment>().Any() ? null : phone);
+            return pages;
         }
 
         [Fact]
