@@ -186,7 +186,7 @@ namespace Gandalf
         public static ROS.RsrViewModel ToRsrViewModel(
             this ROS.Common.RsrFlow flow)
         {
-            // Built but never handed to the view model, which gets a null view button.
+            // The view button opens the flow's summary.
             var showStatuButton = new ViewModels.Common.ButtonViewModel
             {
 				Click = flow.CreateShowSummaryCommand()
@@ -199,7 +199,7 @@ namespace Gandalf
                 timeStamp: DateTimeOffset.Now,
 				status: flow.FlowState == ROS.Common.RsrFlowState.Failed ? Cloud.RSRStatus.Failed : Cloud.RSRStatus.Sent,
 				iconName: "ros_entry_illustration_2_s",
-				actionViewModel: null);
+				actionViewModel: showStatuButton);
         }
     }
 }

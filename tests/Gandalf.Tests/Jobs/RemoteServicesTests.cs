@@ -116,5 +116,13 @@ namespace Gandalf.Tests.Jobs
             var card = new Gandalf.ROS.UpdatesAndRequests.UpdateAndRequestPageElementViewModel(new Gandalf.ROS.RsrViewModel());
             Assert.Null(card.Title);
         }
+
+        [Fact]
+        public void ARequestFlowListedAsARequestOpensItsSummary()
+        {
+            new AppRig(onDevice: false);
+            var entry = new RsrFlow { Title = new StringsIds("RemoteOptimizationRFXCaptionRequests") }.ToRsrViewModel();
+            Assert.NotNull(entry.ActionViewModel?.Click);
+        }
     }
 }
