@@ -124,5 +124,27 @@ namespace Gandalf.Tests.Jobs
             var entry = new RsrFlow { Title = new StringsIds("RemoteOptimizationRFXCaptionRequests") }.ToRsrViewModel();
             Assert.NotNull(entry.ActionViewModel?.Click);
         }
+
+        [Fact]
+        public async Task TheInstrumentsLetADisposedConnectionProgressGo()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            System.WeakReference element = null;
+            paired.Phone.Host.RunOnMainSync(() => element = DisposedConnectionProgress());
+            for (var i = 0; i < 5 && element.IsAlive; i++)
+            {
+                System.GC.Collect();
+                System.GC.WaitForPendingFinalizers();
+            }
+
+            Assert.False(element.IsAlive);
+        }
+
+        private static System.WeakReference DisposedConnectionProgress()
+        {
+            var element = new Gandalf.ViewModels.Common.Pages.ConnectionProgressViewModel(true);
+            element.Dispose();
+            return new System.WeakReference(element);
+        }
     }
 }

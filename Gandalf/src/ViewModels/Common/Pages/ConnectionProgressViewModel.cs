@@ -49,8 +49,8 @@ namespace Gandalf.ViewModels.Common.Pages
 
                     if (leftHi != null)
                     {
-                        // Handlers are never removed, so the instruments keep this element
-                        // referenced for their lifetime.
+                        // The instruments keep this element referenced until Dispose removes
+                        // the handlers.
                         leftHi.PropertyChanged += HI_PropertyChanged;
                     }
                     if (rightHi != null)
@@ -121,6 +121,18 @@ namespace Gandalf.ViewModels.Common.Pages
             }
 
             UpdateDisplay(hi);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            if (disposing && hearingSystem != null)
+            {
+                foreach (var hi in hearingSystem.HearingInstruments)
+                {
+                    hi.PropertyChanged -= HI_PropertyChanged;
+                }
+            }
         }
     }
 }
