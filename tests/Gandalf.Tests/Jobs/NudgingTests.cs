@@ -1,4 +1,7 @@
+using System;
+using System.Linq;
 using System.Threading.Tasks;
+using Gandalf.Droid.Areas.Personal.Nudging;
 using Gandalf.Tests.App;
 using Xunit;
 
@@ -22,6 +25,33 @@ namespace Gandalf.Tests.Jobs
             await phone.Shown(Resources.Strings.NudgingMotivationalTip1Week3);
             await phone.Tap(Resources.Strings.NudgingTipConfirmButton);
             await phone.WaitFor(() => phone.Host.Dialogs.Count == 0 ? phone : null);
+        }
+
+        [Fact]
+        public async Task AnArchiveLeftAndOpenedAgainIsLetGo()
+        {
+            using var phone = await MainScreenTests.DemoMainScreen();
+            await phone.Tap("My hearing");
+            var archive = await OpenAndLeaveArchive(phone);
+            // The activity keeps the fragment it showed last until it shows that one again.
+            await OpenAndLeaveArchive(phone);
+            for (var i = 0; i < 5; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+
+            Assert.False(archive.IsAlive);
+        }
+
+        private static async Task<WeakReference> OpenAndLeaveArchive(Droid.Phone phone)
+        {
+            await phone.Tap(Resources.Strings.MyMenuNudgingTipsText);
+            var main = (Gandalf.Droid.MainActivity)phone.Host.TopActivity;
+            var archive = await phone.WaitFor(() => main.SupportFragmentManager.Fragments.OfType<NudgeItemsFragment>().FirstOrDefault()?.ViewModel is { } vm ? new WeakReference(vm) : null);
+            phone.Host.SendKeyDownUpSync(Android.Views.Keycode.Back);
+            await phone.WaitFor(() => main.SupportFragmentManager.Fragments.OfType<NudgeItemsFragment>().Any() ? null : phone);
+            return archive;
         }
 
         [Fact]

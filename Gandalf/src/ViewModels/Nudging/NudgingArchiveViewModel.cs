@@ -159,8 +159,8 @@ namespace Gandalf.ViewModels.Nudging
         }
 
         /// <summary>
-        /// Unsubscribing happens only when the finalizer runs, so the handlers stay attached to the
-        /// shared events until then.
+        /// ViewDestroy unsubscribes when the view goes; this covers an archive whose view never
+        /// called it.
         /// </summary>
         ~NudgingArchiveViewModel()
         {
@@ -171,6 +171,23 @@ namespace Gandalf.ViewModels.Nudging
             _hearingModel.CurrentHearingSystemChanged -= OnCurrentHearingSystemChanged;
 
             _nudgingManager.NudgeResetCompleted -= NudgesResetCompleted;
+        }
+
+        /// <summary>
+        /// The cloud, the demo mode, the hearing model and the nudging manager outlive the archive,
+        /// so its handlers go with its view; until then they keep it reachable and the finalizer
+        /// does not run.
+        /// </summary>
+        public override void ViewDestroy()
+        {
+            _cloudManager.Consent.CloudAvailabilityChanged -= CloudAvailabilityChanged;
+            DemoModeHelper.IsInDemoModeChanged -= IsInDemoModeChanged;
+
+            DetachFromHearingSystem(_hearingSystem);
+            _hearingModel.CurrentHearingSystemChanged -= OnCurrentHearingSystemChanged;
+
+            _nudgingManager.NudgeResetCompleted -= NudgesResetCompleted;
+            base.ViewDestroy();
         }
 
         /// <summary>
