@@ -296,13 +296,7 @@ namespace Gandalf.ViewModels
 
             
             hearingModel = Mvx.GetSingleton<IHearingModel>();
-            hearingModel.CurrentHearingSystemChanged += (oldHearingSystem, newHearingSystem) =>
-            {
-                // Detach runs before attach so the old system's instruments stop raising into this
-                // view model before the new ones are wired up.
-                DetachFromHearingSystem(oldHearingSystem);
-                AttachToHearingSystem(newHearingSystem);
-            };
+            hearingModel.CurrentHearingSystemChanged += OnCurrentHearingSystemChanged;
 
             AttachToHearingSystem(hearingModel.CurrentHearingSystem);
         }
@@ -311,6 +305,25 @@ namespace Gandalf.ViewModels
         {
             // The finalizer runs on the finalizer thread, and only for the system attached last.
             DetachFromHearingSystem(hearingSystem);
+        }
+
+        /// <summary>
+        /// The hearing model and the instruments outlive the page, so their handlers go with its
+        /// view; until then they keep it reachable and the finalizer does not run.
+        /// </summary>
+        public override void ViewDestroy()
+        {
+            hearingModel.CurrentHearingSystemChanged -= OnCurrentHearingSystemChanged;
+            DetachFromHearingSystem(hearingSystem);
+            base.ViewDestroy();
+        }
+
+        private void OnCurrentHearingSystemChanged(IHearingSystem oldHearingSystem, IHearingSystem newHearingSystem)
+        {
+            // Detach runs before attach so the old system's instruments stop raising into this
+            // view model before the new ones are wired up.
+            DetachFromHearingSystem(oldHearingSystem);
+            AttachToHearingSystem(newHearingSystem);
         }
 
         private void HearingInstrumentPropertyChanged(object sender, PropertyChangedEventArgs e)

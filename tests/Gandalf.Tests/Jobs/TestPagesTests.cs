@@ -48,6 +48,31 @@ namespace Gandalf.Tests.Jobs
             Assert.Empty(pages.Where(p => p.IsAlive && !(p.Target is TestPage6ViewModel)).Select(p => p.Target.GetType().Name));
         }
 
+        [Fact]
+        public async Task TestViewModelsWithoutAPageAreLetGoOnceTheirViewIsDestroyed()
+        {
+            using var phone = await MainScreenTests.DemoMainScreen();
+            var viewModels = MadeAndDestroyed(phone, typeof(TestGainViewModel));
+            for (var i = 0; i < 5; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+
+            Assert.Empty(viewModels.Where(v => v.IsAlive).Select(v => v.Target.GetType().Name));
+        }
+
+        private static WeakReference[] MadeAndDestroyed(Phone phone, params Type[] types) => types.Select(type =>
+        {
+            MvvmCross.Core.ViewModels.IMvxViewModel viewModel = null;
+            phone.Host.RunOnMainSync(() =>
+            {
+                viewModel = (MvvmCross.Core.ViewModels.IMvxViewModel)Activator.CreateInstance(type);
+                viewModel.ViewDestroy();
+            });
+            return new WeakReference(viewModel);
+        }).ToArray();
+
         private static async Task<WeakReference[]> OpenAndCloseTestPages(Phone phone)
         {
             phone.Host.RunOnMainSync(() => phone.Host.TopActivity.FindViewById(Resource.Id.connectivityTab).PerformLongClick());
