@@ -246,19 +246,7 @@ namespace Gandalf.ViewModels
                 ToggleIsBTBPaired(HearingInstrumentSide.Right);
             });
             hearingModel = Mvx.GetSingleton<IHearingModel>();
-            hearingModel.CurrentHearingSystemChanged += delegate (IHearingSystem oldHearingSystem, IHearingSystem newHearingSystem)
-            {
-                // Order matters: RSSI handlers are removed from the old instruments before hiLeft
-                // and hiRight are replaced, otherwise StopSubscriptions would act on the new ones
-                // and the old ones would keep calling OnRSSIUpdate.
-                StopSubscriptions();
-                DetachFromHearingSystem(oldHearingSystem);
-                AttachToHearingSystem(newHearingSystem);
-                ReCreateHISettingLists();
-                // Subscribing again here follows the page being active when the system changes; it
-                // runs whether or not BecomeActive was called.
-                StartSubscriptions();
-            };
+            hearingModel.CurrentHearingSystemChanged += OnCurrentHearingSystemChanged;
             // The first system is attached without StartSubscriptions, so RSSI values arrive only
             // after BecomeActive.
             AttachToHearingSystem(hearingModel.CurrentHearingSystem);
@@ -275,6 +263,32 @@ namespace Gandalf.ViewModels
         {
             StopSubscriptions();
             DetachFromHearingSystem(hearingSystem);
+        }
+
+        /// <summary>
+        /// The hearing model and the instruments outlive the page, so their handlers go with its
+        /// view; until then they keep it reachable and the finalizer does not run.
+        /// </summary>
+        public override void ViewDestroy()
+        {
+            hearingModel.CurrentHearingSystemChanged -= OnCurrentHearingSystemChanged;
+            StopSubscriptions();
+            DetachFromHearingSystem(hearingSystem);
+            base.ViewDestroy();
+        }
+
+        private void OnCurrentHearingSystemChanged(IHearingSystem oldHearingSystem, IHearingSystem newHearingSystem)
+        {
+            // Order matters: RSSI handlers are removed from the old instruments before hiLeft
+            // and hiRight are replaced, otherwise StopSubscriptions would act on the new ones
+            // and the old ones would keep calling OnRSSIUpdate.
+            StopSubscriptions();
+            DetachFromHearingSystem(oldHearingSystem);
+            AttachToHearingSystem(newHearingSystem);
+            ReCreateHISettingLists();
+            // Subscribing again here follows the page being active when the system changes; it
+            // runs whether or not BecomeActive was called.
+            StartSubscriptions();
         }
 
         private void HearingInstrumentPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -52,7 +52,7 @@ namespace Gandalf.Tests.Jobs
         public async Task TestViewModelsWithoutAPageAreLetGoOnceTheirViewIsDestroyed()
         {
             using var phone = await MainScreenTests.DemoMainScreen();
-            var viewModels = MadeAndDestroyed(phone, typeof(TestGainViewModel));
+            var viewModels = MadeAndDestroyed(phone, typeof(TestGainViewModel), typeof(TestPageViewModelSimple));
             for (var i = 0; i < 5; i++)
             {
                 GC.Collect();
