@@ -507,8 +507,7 @@ namespace Gandalf.Wearables
 
         /// <summary>
         /// Async void: the handler runs up to three times, waiting 500 ms and then 5000 ms between
-        /// tries. After the third failure it logs and rethrows, and the exception escapes to the
-        /// synchronization context.
+        /// tries. After the third failure it logs the exception, which goes no further.
         /// </summary>
         private async void OnProgramChanged(object sender, EventArgs e)
         {
@@ -535,7 +534,6 @@ namespace Gandalf.Wearables
                     catch (Exception ex3)
                     {
                         logger.Error(ex3, "Exception caught in OnProgramChanged", new object[0]);
-                        throw ex3;
                     }
                 }
             }
