@@ -490,12 +490,11 @@ namespace Gandalf.Favorites
             for (ProgramIndex programIndex = ProgramIndex.First; programIndex <= ProgramIndex.Fourth; programIndex++)
             {
                 IProgram programIndexed = hearingInstrument.GetProgramForIndex(programIndex);
-                // The favorite's own index is tried first, so an index at or above First that was
-                // unchanged is returned even if that program is no longer available; only a lower
-                // slot with the same environment can win before it.
+                // The favorite's own slot is skipped: its program is no longer available or no
+                // longer has the favorite's environment.
                 if ((ushort)programIndex == favorite.ProgramIndex)
                 {
-                    return (ushort)programIndex;
+                    continue;
                 }
                 // A different slot counts as the new home of the program only when it is available
                 // and has the same unified environment id as the one saved in the favorite.

@@ -42,5 +42,22 @@ namespace Gandalf.Tests.App
 
             Assert.Single(favorites.Favorites);
         }
+
+        [Fact]
+        public void AFavoriteWhoseProgramMovedToAHigherSlotFollowsIt()
+        {
+            new AppRig(onDevice: false);
+            var favorites = Mvx.GetSingleton<FavoriteManager>();
+            var favorite = favorites.CreateFavoriteSnapShotFromHI();
+            favorite.FriendlyName = "Place 1";
+            // Saved on the first slot, whose program (environment 3) now stands in the third.
+            favorite.ProgramIndex = 0;
+            favorite.ProgramEnvironmentId = 3;
+            favorites.AddUnmodifiedFavorite(favorite);
+
+            favorites.DeleteInconsistentFavorites();
+
+            Assert.Equal(2U, Assert.Single(favorites.Favorites).ProgramIndex);
+        }
     }
 }
