@@ -464,10 +464,11 @@ namespace Gandalf.Favorites
                             else
                             {
                                 // When the program moved to another slot, the favorite follows it
-                                // and is saved before its features are checked against the old
-                                // slot's program.
+                                // and is saved before its features are checked against the
+                                // program in the new slot.
                                 favorite.ProgramIndex = newProgramIndex.Value;
                                 UpdateFavorite(favorite);
+                                programFavorite = hearingInstrument.GetProgramForIndex((ProgramIndex)favorite.ProgramIndex);
                             }
                         }
                         // A favorite whose saved features no longer exist in the program is

@@ -66,6 +66,29 @@ namespace Gandalf.Tests.Jobs
             Assert.Equal((55.6761, 12.5683), (renamed.Latitude, renamed.Longitude));
         }
 
+        [Fact]
+        public async Task AFavoriteWhoseProgramMovedIsCheckedAgainstTheProgramItMovedTo()
+        {
+            using var paired = await PairedPhone.AtMainScreen();
+            var (phone, pair) = (paired.Phone, paired.Pair);
+            var favorites = Mvx.GetSingleton<FavoriteManager>();
+            pair.Left.SelectProgram(2);
+            var favorite = await phone.WaitFor(() =>
+                favorites.CanAddFavorite() == AddFavoriteEnumStatus.IsPossible && favorites.CreateFavoriteSnapShotFromHI() is { ProgramIndex: 1 } snapshot ? snapshot : null);
+            favorite.FriendlyName = "Restaurant";
+
+            // Saved when the second program stood in the third slot, where the tinnitus program
+            // is now.
+            favorite.ProgramIndex = 2;
+            phone.Host.RunOnMainSync(() =>
+            {
+                favorites.AddUnmodifiedFavorite(favorite);
+                favorites.DeleteInconsistentFavorites();
+            });
+
+            Assert.Equal(1U, Assert.Single(favorites.Favorites).ProgramIndex);
+        }
+
         /// <summary>
         /// A position fix, as the example host reports it to each location stand-in the app
         /// listens to.
