@@ -1,5 +1,8 @@
 using System;
 using Gandalf.Favorites;
+using Gandalf.Tests.Model;
+using Gandalf.ViewModels.Favorites;
+using Model;
 using MvvmCross.Platform;
 using Xunit;
 
@@ -58,6 +61,27 @@ namespace Gandalf.Tests.App
             favorites.DeleteInconsistentFavorites();
 
             Assert.Equal(2U, Assert.Single(favorites.Favorites).ProgramIndex);
+        }
+
+        [Fact]
+        public void TheTinnitusDetailsOfAFavoriteWithANatureSoundNameTheSound()
+        {
+            new AppRig(onDevice: false);
+            var (program, programFake) = Fake<IProgram>.Create();
+            programFake.Returns["AnyEnabledHighLevelTinnitusManagerFeatures"] = true;
+            programFake.Returns["GetDefaultFeatureValueNameForFeatureWithName"] = "Off";
+            var (instrument, instrumentFake) = Fake<IHearingInstrument>.Create();
+            instrumentFake.Returns["GetProgramForIndex"] = program;
+            var (system, systemFake) = Fake<IHearingSystem>.Create();
+            systemFake.Returns["GetHearingInstrumentWithBestAvailableState"] = instrument;
+            var (model, modelFake) = Fake<IHearingModel>.Create();
+            modelFake.Returns["CurrentHearingSystem"] = system;
+            Mvx.RegisterSingleton(model);
+            var details = new TSGFavoriteDetailsViewModel(null);
+
+            details.ReflectFromFavorite(new Favorite { NatucyveZosUnified = "Brook" });
+
+            Assert.Equal("Water creek", details.NatucyveZoValueLabel.Text.Text);
         }
     }
 }

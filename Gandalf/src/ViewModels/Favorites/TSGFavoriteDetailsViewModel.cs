@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Gandalf.Favorites;
 using Gandalf.ViewModels.Common;
 using Gandalf.ViewModels.FineTuning;
+using Gandalf.ViewModels.FineTuning.DAO;
 using Model;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
@@ -225,8 +226,8 @@ namespace Gandalf.ViewModels.Favorites
                     }
 
                     // Find description for selected button
-                    TSGNaturalSoundsViewModel.FindFeatureForValue(natucyveZo);
-                    natucyveZoValueLabel.Text = new StringsIds();
+                    TSGFeatureDAO natucyveZoFeature = TSGNaturalSoundsViewModel.FindFeatureForValue(natucyveZo);
+                    natucyveZoValueLabel.Text = new StringsIds(natucyveZoFeature?.TitleKey);
                 }
                 else if (!string.IsNullOrWhiteSpace(amplitudeValue) && program.GetDefaultFeatureValueNameForFeatureWithName("Tsg.AmplitudeModulationAttenuation") != null)
                 {
